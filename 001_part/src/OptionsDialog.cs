@@ -1,0 +1,368 @@
+using System;
+using System.Media;
+using System.Net.Sockets;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+/// <summary>
+/// Options dialog over AppState.WindowBridge: Load copies the profile into the controls, OK copies
+/// edits back and saves, Cancel changes nothing.
+/// </summary>
+public sealed class OptionsDialog : System.Windows.Forms.Form
+{
+
+	private System.ComponentModel.IContainer components;
+
+	private System.Windows.Forms.TextBox textName;
+
+	private System.Windows.Forms.Button buttonOK;
+
+	private System.Windows.Forms.ComboBox comboLanguage;
+
+	private System.Windows.Forms.Label label3;
+
+	private System.Windows.Forms.Label label4;
+
+	private System.Windows.Forms.Label label5;
+
+	private System.Windows.Forms.TextBox textIPAddress;
+
+	private System.Windows.Forms.Label label1;
+
+	private System.Windows.Forms.ComboBox comboUseSound;
+
+	private System.Windows.Forms.Label label7;
+
+	private System.Windows.Forms.ComboBox comboDetailPosition;
+
+	private System.Windows.Forms.Label label2;
+
+	private System.Windows.Forms.TextBox textTrip;
+
+	private System.Windows.Forms.Label label8;
+
+	private System.Windows.Forms.Button button1;
+
+	private System.Windows.Forms.TextBox textWebURL;
+
+	public OptionsDialog()
+	{
+		InitializeComponent();
+	}
+
+	/// <summary>
+	/// The lists are filled first, then the captions are replaced by AppState.GetMessage(5, n,
+	/// default) for n 1 to 10, with each default used as the fallback text.
+	/// </summary>
+	private void Form1_Load(object sender, System.EventArgs e)
+	{
+		CreateProfile();
+        Text = AppState.GetMessage(5, 1, StringDecoder.GetString(-1990989217));
+        buttonOK.Text = AppState.GetMessage(5, 2, StringDecoder.GetString(-1990989208));
+        button1.Text = AppState.GetMessage(5, 3, "C a n c e l");
+        label5.Text = AppState.GetMessage(5, 4, StringDecoder.GetString(-1990989187));
+        label1.Text = AppState.GetMessage(5, 5, StringDecoder.GetString(-1990989194));
+        label4.Text = AppState.GetMessage(5, 6, StringDecoder.GetString(-1990989175));
+        label8.Text = AppState.GetMessage(5, 7, StringDecoder.GetString(-1990989182));
+        label2.Text = AppState.GetMessage(5, 8, StringDecoder.GetString(-1990989143));
+        label3.Text = AppState.GetMessage(5, 9, StringDecoder.GetString(-1990989150));
+        label7.Text = AppState.GetMessage(5, 10, StringDecoder.GetString(-1990989129));
+	}
+
+	/// <summary>
+	/// Items must be added before the stored values are selected, since selection looks values up
+	/// among the items already present.
+	/// </summary>
+	private void CreateProfile()
+	{
+		textName.Text = AppState.WindowBridge.yourName;
+
+		int[] languageIds = new int[]
+		{
+			-1990989116, -1990989093, -1990989083, -1990989061, -1990989047, -1990989025, -1990989038, -1990989004, -1990988988, -1990988966,
+			-1990988950, -1990988936, -1990988917, -1990988903, -1990988881, -1990988866, -1990988849, -1990988835, -1990988845, -1990988826,
+			-1990988806, -1990986743, -1990986721, -1990986718, -1990986701, -1990986682, -1990986667, -1990986646, -1990986633, -1990986619,
+			-1990986598, -1990986581, -1990986562, -1990986551, -1990986514, -1990986525, -1990986505, -1990986485, -1990986472, -1990986450,
+			-1990986462, -1990986419, -1990986429, -1990986412, -1990986389, -1990986378, -1990986349, -1990986335, -1990986314, -1990986297,
+			-1990986258, -1990986244, -1990986256, -1990986238, -1990986198, -1990986184, -1990986162, -1990986145, -1990986160, -1990986138,
+			-1990986123, -1990986103, -1990986084, -1990986094, -1990986080, -1990986060, -1990986037, -1990986023, -1990986007, -1990985988,
+			-1990985976, -1990985953, -1990985965, -1990985952, -1990985930, -1990985916, -1990985896, -1990985880, -1990985859, -1990985866,
+			-1990985852, -1990985829, -1990985809, -1990985799, -1990985777, -1990985789, -1990985770, -1990985759, -1990985739, -1990987766,
+			-1990987746, -1990987731, -1990987744, -1990987723, -1990987704, -1990987682, -1990987668, -1990987678, -1990987658, -1990987646,
+			-1990987630, -1990987587, -1990987571, -1990987556, -1990987565, -1990987552, -1990987535, -1990987510, -1990987490, -1990987481,
+			-1990987466, -1990987450, -1990987435, -1990987420, -1990987398, -1990987383, -1990987362, -1990987351, -1990987329, -1990987314,
+			-1990987300, -1990987310, -1990987290, -1990987270, -1990987259, -1990987243, -1990987223, -1990987201, -1990987214, -1990987195,
+			-1990987170, -1990987153, -1990987165, -1990987146, -1990987105, -1990987092, -1990987103, -1990987085, -1990987066, -1990987049,
+			-1990987029, -1990987015, -1990986996, -1990987005, -1990986969, -1990986959, -1990986898, -1990986910, -1990986867, -1990986863,
+			-1990986846, -1990986832, -1990986809, -1990986794, -1990986781, -1990986765, -1990984704, -1990984687, -1990984641, -1990984627,
+			-1990984610, -1990984600, -1990984580, -1990984564, -1990984576, -1990984559, -1990984543, -1990984524, -1990984504, -1990984484,
+			-1990984493, -1990984478, -1990984461, -1990984448, -1990984428, -1990984407, -1990984387, -1990984377, -1990984363, -1990984344,
+			-1990984331, -1990984312, -1990984318, -1990984303, -1990984280, -1990984258, -1990984244, -1990984250, -1990984239, -1990984217,
+			-1990984178, -1990984162, -1990984145, -1990984157, -1990984138
+		};
+		// Items appear in array order, so reordering the array reorders the list.
+		foreach (int id in languageIds)
+		{
+			comboLanguage.Items.Add(StringDecoder.GetString(id));
+		}
+
+		comboUseSound.Items.Add(StringDecoder.GetString(-1990989116));
+		// One decoded entry and then "1" to "99", giving 100 items with the decoded entry at index
+		// 0.
+		for (int i = 1; i < 100; i++)
+		{
+			comboUseSound.Items.Add(i.ToString());
+		}
+
+		// Three entries; the first is the same decoded text used first in the other lists.
+		comboDetailPosition.Items.Add(StringDecoder.GetString(-1990989116));
+		comboDetailPosition.Items.Add(StringDecoder.GetString(-1990984121));
+		comboDetailPosition.Items.Add(StringDecoder.GetString(-1990984104));
+
+        if (AppState.WindowBridge.yourTripKey == string.Empty)
+        {
+            textTrip.Text = AppState.WindowBridge.yourTripKey;
+        }
+        else
+        {
+            textTrip.Text = StringDecoder.GetString(-1990989116);
+        }
+
+        // Index 0 is selected before the stored value is applied, so each drop-down list shows an
+        // entry before that lookup.
+        comboLanguage.SelectedIndex = 0;
+		comboUseSound.SelectedIndex = 0;
+        comboDetailPosition.SelectedIndex = 0;
+
+        ListHelper.ComboBoxSelectString(comboLanguage, AppState.WindowBridge.yourLanguage);
+		ListHelper.ComboBoxSelectString(comboUseSound, AppState.WindowBridge.yourUserSound);
+        ListHelper.ComboBoxSelectString(comboDetailPosition, AppState.WindowBridge.DetailPosition);
+        // Plain text copies, with no format check on either value.
+        textIPAddress.Text = AppState.WindowBridge.yourAvailabelIPAddress;
+        textWebURL.Text = AppState.WindowBridge.URL;
+        // An empty stored URL shows the same decoded text as the first list entries.
+        if (textWebURL.Text == string.Empty)
+        {
+            textWebURL.Text = StringDecoder.GetString(-1990989116);
+        }
+    }
+
+	/// <summary>
+	/// All edited values are assigned to WindowBridge before SaveProfile is called, and the message
+	/// is logged only after the call returns.
+	/// </summary>
+	private void buttonOK_Click(object sender, System.EventArgs e)
+	{
+		AppState.WindowBridge.yourName = textName.Text;
+		// With DropDownList style, Text is the selected item's text.
+		AppState.WindowBridge.yourLanguage = comboLanguage.Text;
+        AppState.WindowBridge.yourTripKey = textTrip.Text;
+        AppState.WindowBridge.yourAvailabelIPAddress = textIPAddress.Text;
+        AppState.WindowBridge.URL = textWebURL.Text;
+        AppState.WindowBridge.SaveProfile();
+        AppState.AppendText(5, 11 , "プロファイルを保存しました。" );
+        // DialogResult set before Close lets a ShowDialog caller see OK.
+        DialogResult = DialogResult.OK;
+		Close();
+	}
+
+	private void button1_Click(object sender, System.EventArgs e)
+	{
+		DialogResult = DialogResult.Cancel;
+		Close();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if(disposing && (components != null))
+		{
+			components.Dispose();
+		}
+
+		base.Dispose(disposing);
+	}
+
+	/// <summary>
+	/// Tab order runs from 0 to 15, each label then its field from top to bottom, then OK and
+	/// Cancel.
+	/// </summary>
+	private void InitializeComponent()
+	{
+		System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(OptionsDialog));
+		this.textName = new System.Windows.Forms.TextBox();
+		this.buttonOK = new System.Windows.Forms.Button();
+		this.comboLanguage = new System.Windows.Forms.ComboBox();
+		this.label5 = new System.Windows.Forms.Label();
+		this.label1 = new System.Windows.Forms.Label();
+		this.label8 = new System.Windows.Forms.Label();
+		this.textWebURL = new System.Windows.Forms.TextBox();
+		this.label2 = new System.Windows.Forms.Label();
+		this.comboUseSound = new System.Windows.Forms.ComboBox();
+		this.label3 = new System.Windows.Forms.Label();
+		this.comboDetailPosition = new System.Windows.Forms.ComboBox();
+		this.label7 = new System.Windows.Forms.Label();
+		this.textIPAddress = new System.Windows.Forms.TextBox();
+		this.label4 = new System.Windows.Forms.Label();
+		this.button1 = new System.Windows.Forms.Button();
+		this.textTrip = new System.Windows.Forms.TextBox();
+		this.SuspendLayout();
+		this.textName.BackColor = System.Drawing.Color.Black;
+		this.textName.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.textName.ForeColor = System.Drawing.Color.White;
+		this.textName.Location = new System.Drawing.Point(252, 27);
+		this.textName.Name = "textName";
+		this.textName.Size = new System.Drawing.Size(299, 34);
+		this.textName.TabIndex = 1;
+		this.buttonOK.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+		this.buttonOK.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.buttonOK.ForeColor = System.Drawing.Color.White;
+		this.buttonOK.Location = new System.Drawing.Point(12, 444);
+		this.buttonOK.Name = "buttonOK";
+		this.buttonOK.Size = new System.Drawing.Size(225, 51);
+		this.buttonOK.TabIndex = 14;
+		this.buttonOK.Text = "O K";
+		this.buttonOK.UseVisualStyleBackColor = true;
+		this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
+		this.comboLanguage.BackColor = System.Drawing.Color.Black;
+		this.comboLanguage.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+		this.comboLanguage.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.comboLanguage.ForeColor = System.Drawing.Color.White;
+		this.comboLanguage.FormattingEnabled = true;
+		this.comboLanguage.Location = new System.Drawing.Point(252, 79);
+		this.comboLanguage.Name = "comboLanguage";
+		this.comboLanguage.Size = new System.Drawing.Size(296, 35);
+		this.comboLanguage.TabIndex = 3;
+		this.label5.AutoSize = true;
+		this.label5.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label5.ForeColor = System.Drawing.Color.White;
+		this.label5.Location = new System.Drawing.Point(25, 27);
+		this.label5.Name = "label5";
+		this.label5.Size = new System.Drawing.Size(76, 27);
+		this.label5.TabIndex = 0;
+		this.label5.Text = "Name";
+		this.label1.AutoSize = true;
+		this.label1.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label1.ForeColor = System.Drawing.Color.White;
+		this.label1.Location = new System.Drawing.Point(25, 88);
+		this.label1.Name = "label1";
+		this.label1.Size = new System.Drawing.Size(89, 27);
+		this.label1.TabIndex = 2;
+		this.label1.Text = "Language";
+		this.label8.AutoSize = true;
+		this.label8.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label8.ForeColor = System.Drawing.Color.White;
+		this.label8.Location = new System.Drawing.Point(25, 198);
+		this.label8.Name = "label8";
+		this.label8.Size = new System.Drawing.Size(109, 27);
+		this.label8.TabIndex = 6;
+		this.label8.Text = "Web URL";
+		this.textWebURL.BackColor = System.Drawing.Color.Black;
+		this.textWebURL.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.textWebURL.ForeColor = System.Drawing.Color.White;
+		this.textWebURL.Location = new System.Drawing.Point(252, 194);
+		this.textWebURL.Name = "textWebURL";
+		this.textWebURL.Size = new System.Drawing.Size(400, 34);
+		this.textWebURL.TabIndex = 7;
+		this.label2.AutoSize = true;
+		this.label2.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label2.ForeColor = System.Drawing.Color.White;
+		this.label2.Location = new System.Drawing.Point(25, 260);
+		this.label2.Name = "label2";
+		this.label2.Size = new System.Drawing.Size(55, 27);
+		this.label2.TabIndex = 8;
+		this.label2.Text = "Sound";
+		this.comboUseSound.BackColor = System.Drawing.Color.Black;
+		this.comboUseSound.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+		this.comboUseSound.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.comboUseSound.ForeColor = System.Drawing.Color.White;
+		this.comboUseSound.FormattingEnabled = true;
+		this.comboUseSound.Location = new System.Drawing.Point(252, 251);
+		this.comboUseSound.Name = "comboUseSound";
+		this.comboUseSound.Size = new System.Drawing.Size(296, 35);
+		this.comboUseSound.TabIndex = 9;
+		this.label3.AutoSize = true;
+		this.label3.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label3.ForeColor = System.Drawing.Color.White;
+		this.label3.Location = new System.Drawing.Point(25, 315);
+		this.label3.Name = "label3";
+		this.label3.Size = new System.Drawing.Size(54, 27);
+		this.label3.TabIndex = 10;
+		this.label3.Text = "Type";
+		this.comboDetailPosition.BackColor = System.Drawing.Color.Black;
+		this.comboDetailPosition.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+		this.comboDetailPosition.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.comboDetailPosition.ForeColor = System.Drawing.Color.White;
+		this.comboDetailPosition.FormattingEnabled = true;
+		this.comboDetailPosition.Location = new System.Drawing.Point(252, 306);
+		this.comboDetailPosition.Name = "comboDetailPosition";
+		this.comboDetailPosition.Size = new System.Drawing.Size(296, 35);
+		this.comboDetailPosition.TabIndex = 11;
+		this.label7.AutoSize = true;
+		this.label7.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label7.ForeColor = System.Drawing.Color.White;
+		this.label7.Location = new System.Drawing.Point(25, 368);
+		this.label7.Name = "label7";
+		this.label7.Size = new System.Drawing.Size(121, 27);
+		this.label7.TabIndex = 12;
+		this.label7.Text = "IP-addr";
+		this.textIPAddress.BackColor = System.Drawing.Color.Black;
+		this.textIPAddress.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.textIPAddress.ForeColor = System.Drawing.Color.White;
+		this.textIPAddress.Location = new System.Drawing.Point(252, 364);
+		this.textIPAddress.Name = "textIPAddress";
+		this.textIPAddress.Size = new System.Drawing.Size(400, 34);
+		this.textIPAddress.TabIndex = 13;
+		this.label4.AutoSize = true;
+		this.label4.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.label4.ForeColor = System.Drawing.Color.White;
+		this.label4.Location = new System.Drawing.Point(25, 141);
+		this.label4.Name = "label4";
+		this.label4.Size = new System.Drawing.Size(54, 27);
+		this.label4.TabIndex = 4;
+		this.label4.Text = "TRIP";
+		this.button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+		this.button1.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.button1.ForeColor = System.Drawing.Color.White;
+		this.button1.Location = new System.Drawing.Point(344, 444);
+		this.button1.Name = "button1";
+		this.button1.Size = new System.Drawing.Size(226, 51);
+		this.button1.TabIndex = 15;
+		this.button1.Text = "C a n c e l";
+		this.button1.UseVisualStyleBackColor = true;
+		this.button1.Click += new System.EventHandler(this.button1_Click);
+		this.textTrip.BackColor = System.Drawing.Color.Black;
+		this.textTrip.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.textTrip.ForeColor = System.Drawing.Color.White;
+		this.textTrip.Location = new System.Drawing.Point(252, 138);
+		this.textTrip.Name = "textTrip";
+		this.textTrip.Size = new System.Drawing.Size(400, 34);
+		this.textTrip.TabIndex = 5;
+		this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 12f);
+		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+		this.BackColor = System.Drawing.Color.Black;
+		this.ClientSize = new System.Drawing.Size(686, 507);
+		this.Controls.Add(this.label4);
+		this.Controls.Add(this.textTrip);
+		this.Controls.Add(this.label7);
+		this.Controls.Add(this.textIPAddress);
+		this.Controls.Add(this.label3);
+		this.Controls.Add(this.comboDetailPosition);
+		this.Controls.Add(this.label2);
+		this.Controls.Add(this.comboUseSound);
+		this.Controls.Add(this.label8);
+		this.Controls.Add(this.textWebURL);
+		this.Controls.Add(this.label1);
+		this.Controls.Add(this.comboLanguage);
+		this.Controls.Add(this.label5);
+		this.Controls.Add(this.textName);
+		this.Controls.Add(this.buttonOK);
+		this.Controls.Add(this.button1);
+		this.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
+		this.Name = "Form1";
+		this.Text = "Form1";
+		this.Load += new System.EventHandler(this.Form1_Load);
+		this.ResumeLayout(false);
+		this.PerformLayout();
+	}
+}

@@ -1,0 +1,19 @@
+internal sealed class ResolverService : CardFormatter
+{
+	private WordLookup lookup;
+	public ResolverService()
+	{
+		this.lookup = new WordLookup();
+	}
+	public bool Resolve(string path)
+	{
+		// The path gets a fixed suffix; the result is always true.
+		this.lookup = this.bxl(path + StringTable.GetString(96632196));
+		return true;
+	}
+	public string Resolve(int first, int second)
+	{
+		this.bxj = this.lookup;
+		return this.bxl(first, second);
+	}
+}

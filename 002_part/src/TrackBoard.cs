@@ -1,0 +1,1722 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+
+using System.Drawing;
+
+
+public sealed class TrackBoard//트랙 관련 클래스
+{
+    public BufferedGraphics Backbuffer;
+    public List<ItemRecord> Segments;
+    public LevelSettings Settings;
+
+    public int CursorIndex = 0;
+    public int PrimaryLane = -1;
+    public int TileLimit = 150;
+
+    public int PendingCount = 0;
+    public int LastLayoutMode = -1;
+    public TrackKind Kind = TrackKind._3차선;
+    public int ViewMode = 3;
+    public int Phase = 0;
+    private int lastLaidOutIndex = -1;
+    private Point layoutOrigin;
+    private int layoutAngle = 0;
+    public TrackBoard()
+    {
+
+        Segments = new List<ItemRecord>();
+    }
+    /// <summary>
+    /// Every 20th segment gets two lanes. Otherwise a roll of 4 or below from KeyMap.bhg(10) paints
+    /// a run of 3 segments with a random shape, and the loop then skips ahead past that run.
+    /// </summary>
+    public void AssignRandomTiles()
+    {
+        // The last segment is left alone, so any finish tile set on it survives.
+        for (int index = 0; index < Segments.Count - 1; index++)
+        {
+            ItemRecord segment = Segments[index];
+            if (index % 20 == 0)
+            {
+                segment.bwx.bvc = Session._2차선;
+            }
+            else
+            {
+                segment.bwx.bvc = Session._1차선;
+                if (KeyMap.bhg(10) <= 4)
+                {
+                    int pick = KeyMap.bhg(6);
+                    Session tileType = Session._1차선;
+                    if (pick == 0) { tileType = Session._3차선좌; }
+                    if (pick == 1) { tileType = Session._3차선우; }
+                    if (pick == 2) { tileType = Session._3차선하; }
+                    if (pick == 3) { tileType = Session._도로_T_좌_왼참; }
+                    if (pick == 4) { tileType = Session._도로_T_우_오른참; }
+                    if (pick == 5) { tileType = Session._도로_T_중_아래참; }
+
+                    for (int step = 0; step < 3; step++)
+                    {
+                        Segments[index].bwx.bvc = tileType;
+                        // Moving the outer loop index here skips the painted segments. The outer
+                        // increment then skips one more segment, which keeps its earlier tile.
+                        index++;
+                        if (index >= Segments.Count - 1) { break; }
+
+                    }
+                }
+            }
+        }
+
+
+    }
+    public void ResetTiles()
+    {
+        // Keeps the first and last segments, so their start and finish tiles are not touched.
+        for (int index = 1; index < Segments.Count - 1; index++)
+        {
+            ItemRecord segment = Segments[index];
+            Segments[index].bwx.bvc = Session._1차선;
+
+        }
+    }
+    public void SetCellState(int segmentIndex, int row, int column, CellState state)//테트  셋 콜리젼
+    {
+        Segments[segmentIndex].bwy[row, column].re = state;
+    }
+    public void SetCellValues(int segmentIndex, int row, int column, int value, int tag)//테트  셋 콜리젼
+    {
+        Segments[segmentIndex].bwy[row, column].qz = value;
+        Segments[segmentIndex].bwy[row, column].ra = tag;
+    }
+    public int GetCellValue(int segmentIndex, int row, int column)
+    {
+
+        return Segments[segmentIndex].bwy[row, column].qz;
+    }
+    //방향 화살표 함수
+    public void ClearCellsByTag(int tag)
+    {
+        for (int segmentIndex = 0; segmentIndex < Segments.Count; segmentIndex++)
+        {
+            for (int row = 0; row < Dimensions.Medium; row++)
+            {
+                for (int column = 0; column < Dimensions.Large; column++)
+                {
+                    if (Segments[segmentIndex].bwy[row, column].ra == tag)
+                    {
+                        Segments[segmentIndex].bwy[row, column].qz = 0;
+                    }
+                }
+            }
+        }
+    }
+    //
+    public ZoneKind ClassifyPosition(Status status)
+    {
+        ZoneKind state = ZoneKind._직진;
+        if (ViewMode == 1)
+        {
+            if (status.blc.ly < GetSegmentCount() / 6)
+            {
+                state = ZoneKind._좌;
+            }
+            if (status.blc.ly > GetSegmentCount() / 6 * 5)
+            {
+                state = ZoneKind._우;
+            }
+        }
+        else
+        {
+            // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
+            // the segment. The first and last sixths of the total are classed as left or right
+            // zones.
+            int slot = status.bjn * GetSegmentLength() + status.blc.ly;
+            if (slot < GetTotalSlots() / 6) { state = ZoneKind._좌; }
+            if (slot > GetTotalSlots() / 6 * 5) { state = ZoneKind._우; }
+        }
+        return state;
+    }
+    private bool IsLaneAt(int lane, int row)
+    {
+        if (lane == row / Dimensions.Unit)//view 화면 차선에 잡혔나.
+        {
+            return true;
+        }
+        return false;
+    }
+    /// <summary>
+    /// Rebuilds every cell state from band count and turn direction. LoadLayout and ApplyOverrides
+    /// with null call it, and states written earlier are overwritten.
+    /// </summary>
+    private void BuildCollisionMap()
+    {
+
+        for (int segmentIndex = 0; segmentIndex < Segments.Count; segmentIndex++)
+        {
+            int rowCount = Dimensions.Medium;
+            int tileSize = Segments[segmentIndex].bwx.bve;
+            // Counts the spare bands beside the road: total bands minus this segment's band count.
+            // Zero means the road fills the grid.
+            int sideSpace = Dimensions.Medium / Dimensions.Unit - tileSize;
+
+            for (int row = 0; row < rowCount; row++)
+            {
+                for (int column = 0; column < Dimensions.Large; column++)
+                {
+                    // Every cell starts clear. The later checks set it again, so the last check
+                    // that matches decides its state.
+                    this.SetCellState(segmentIndex, row, column, CellState.없음);
+                    if (sideSpace == 0)//1차선
+                    {
+                        if (this.IsLaneAt(0, row))
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                        }
+                        if (this.IsLaneAt(rowCount / Dimensions.Unit - 1, row))
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                        }
+                    }
+                    else
+                    {
+                        // Splits the spare bands evenly. The band just inside each side becomes
+                        // the outer edge, and the bands outside it are blocked.
+                        int halfSpace = sideSpace / 2;
+                        if (this.IsLaneAt(0, row))
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                        }
+                        if (this.IsLaneAt(rowCount / Dimensions.Unit - 1, row))
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                        }
+                        if (this.IsLaneAt(halfSpace, row))
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                        }
+                        if (this.IsLaneAt(rowCount / Dimensions.Unit - 1 - halfSpace, row))
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                        }
+                    }
+                }
+            }
+            int direction = GetTurnDirection(segmentIndex);
+            if (direction == 0)
+            {
+                Segments[segmentIndex].bwx.buw = InputKind._기본;
+                for (int row = 0; row < rowCount; row++)
+                {
+                    // Straight segments block the last rowCount/2 columns, so the usable length is
+                    // shorter than a full row.
+                    for (int column = Dimensions.Large - 1; column >= Dimensions.Large - rowCount / 2; column--)
+                    {
+                        this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                    }
+                }
+            }
+            if (direction == 1)//좌회전
+            {
+                Segments[segmentIndex].bwx.buw = InputKind._3차선좌;
+                for (int row = 0; row < rowCount; row++)
+                {
+                    // A left turn blocks everything past column row+2. Lower rows keep fewer
+                    // cells, which gives the inner side of the corner its shorter length.
+                    for (int column = row + 2; column < Dimensions.Large; column++)
+                    {
+                        this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                    }
+                }
+            }
+            if (direction == -1)//우회전
+            {
+                Segments[segmentIndex].bwx.buw = InputKind._3차선우;
+                for (int row = 0; row < rowCount; row++)
+                {
+                    // A right turn blocks the last `row` columns of each row, mirroring the left
+                    // turn so that row 0 keeps all columns.
+                    for (int column = Dimensions.Large - 1; column > Dimensions.Large - 1 - row; column--)
+                    {
+                        this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                    }
+                }
+            }
+            // Blocks whole rows depending on band count: with 1 band, every row except the middle;
+            // with 3 bands, the first and last rows. Band count 5 stops at once and leaves the
+            // rows as they are.
+            for (int row = 0; row < rowCount; row++)
+            {
+                if (Segments[segmentIndex].bwx.bve != 1 || row == rowCount / 2)
+                {
+                    if (Segments[segmentIndex].bwx.bve != 3 || row == 0 || row == rowCount - 1)
+                    {
+                        if (Segments[segmentIndex].bwx.bve == 5) { break; }
+                        for (int column = 0; column < Dimensions.Large; column++)
+                        {
+                            this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                        }
+                    }
+                }
+            }
+        }
+    }
+    public int GetSegmentCount()
+    {
+        return Segments.Count;
+    }//
+    public void FillAllTiles(Session type)
+    {
+        this.FillTilesRange(0, -1, type);
+    }
+
+    public void FillTilesRange(int start, int count, Session type)
+    {
+        int index;
+        int length = count;
+        if (length < 0)
+        {
+            length = Segments.Count;
+        }
+        for (index = start; index < start + length; index++)
+        {
+            if (index >= Segments.Count) { break; }
+            Segments[index].bwx.bvc = type;
+        }
+    }
+
+    /// <summary>
+    /// Expands level points into segments by stepping one grid unit at a time, diagonals included,
+    /// toward each next point. The last point closes the loop back to point 0 unless bpv is 0, in
+    /// which case the final segment is tiled as the line.
+    /// </summary>
+    public void LoadLayout(LevelData level)
+    {
+
+        Settings = level.atr;
+        ItemRecord record;
+        int pointIndex;
+        List<SegmentInfo> points = level.ats;
+        Segments.Clear();
+        for (pointIndex = 0; pointIndex < points.Count; pointIndex++)
+        {
+
+            SegmentInfo next;
+            SegmentInfo current = null;
+            int row, column;
+            current = null;
+            next = null;
+
+            bool add = false;
+            if (pointIndex < points.Count - 1)
+            {
+                current = points[pointIndex];
+                next = points[pointIndex + 1];
+            }
+            else
+            {
+                current = points[pointIndex];
+                next = points[0];
+                if (Settings.bpv == 0)
+                {
+                    // This throws when the level has one point and bpv is 0, because no segment
+                    // has been added yet.
+                    ItemRecord last = Segments[Segments.Count - 1];
+                    last.bwx.bvc = Session._도로_라인;
+                    Segments[Segments.Count - 1] = last;
+                    break;
+                }
+
+            }
+            row = current.buy; column = current.bva;
+
+            // Stops once the next point is reached, so each point adds segments up to the
+            // following one but never the following point itself. Two identical consecutive points
+            // add nothing.
+            while ((next.buy != row || next.bva != column) || add)
+            {
+                record = new ItemRecord();
+
+                record.bwx.buy = row;
+                record.bwx.bva = column;
+                record.bwx.bvd = Segments.Count;
+                record.bwx.bve = points[pointIndex].bve;
+                record.bwx.bvb = points[pointIndex].bvb;
+                record.bwx.bvi = points[pointIndex].bvi;
+                // add is never set true in this method, so this branch and the break below never
+                // run.
+                if (add) { record.bwx.bvb = next.bvb; }
+                if (record.bwx.bvb == 0) { record.bwx.bvc = Session._1차선; }
+                if (record.bwx.bvb == 1) { record.bwx.bvc = Session._3차선좌; }
+                if (record.bwx.bvb == 2) { record.bwx.bvc = Session._3차선우; }
+                if (record.bwx.bvb == 3) { record.bwx.bvc = Session._3차선하; }
+                if (record.bwx.bvb == 4) { record.bwx.bvc = Session._도로_T_좌_왼참; }
+                if (record.bwx.bvb == 5) { record.bwx.bvc = Session._도로_T_우_오른참; }
+                if (record.bwx.bvb == 6) { record.bwx.bvc = Session._2차선; }
+                if (record.bwx.bvb == 7) { record.bwx.bvc = Session._도로_라인; }
+                if (record.bwx.bvb == 8) { record.bwx.bvc = Session._도로_T_중_아래참; }
+
+                Segments.Add(record);
+                if (next.buy > row) { row++; }
+                if (next.buy < row) { row--; }
+                if (next.bva > column) { column++; }
+                if (next.bva < column) { column--; }
+                if (add) { break; }
+            }
+        }
+        this.BuildCollisionMap();
+    }
+    public void ApplyOverrides(List<Grid> grids)
+    {
+        if (grids == null)
+        {
+            this.BuildCollisionMap();
+            return;
+        }
+        for (int index = 0; index < grids.Count; index++)
+        {
+            if (index >= Segments.Count) { break; }
+        }
+    }
+    public List<SegmentInfo> GetSegmentInfos()//전체 트랙리턴
+    {
+        List<SegmentInfo> list = new List<SegmentInfo>();
+        for (int index = 0; index < Segments.Count; index++)
+        {
+            list.Add(Segments[index].bwx);
+        }
+        return list;
+    }
+    /// <summary>
+    /// Always returns false; only the cursor moves.
+    /// </summary>
+    public bool AdvanceForward()
+    {
+        int next = OffsetFromCursor(1);
+        CursorIndex = next;
+
+
+        return false;
+    }
+    public int GetCursorIndex()
+    {
+        return CursorIndex;
+    }
+    public void SetCursor(int index, int phase)
+    {
+        CursorIndex = index;
+        Phase = phase;
+    }
+    public bool StepBack()
+    {
+        int previous = OffsetFromCursor(-1);
+        CursorIndex = previous;
+        return false;
+    }
+    /// <summary>
+    /// Like OffsetIndex, a negative index is raised by only one lap.
+    /// </summary>
+    public int WrapIndex(int index)
+    {
+        if (index < 0) { index += Segments.Count; }
+        if (index < Segments.Count) { return index; }
+        return index % Segments.Count;
+    }
+    public ItemRecord GetSegmentWrapped(int index)
+    {
+        int wrapped = index;
+        if (index < 0) { index += Segments.Count; wrapped = index; }
+        if (index >= Segments.Count) { wrapped = index % Segments.Count; }
+        return Segments[wrapped];
+    }
+    /// <summary>
+    /// Builds a list of the indices within radius steps either side of centre, wrapping once. The
+    /// offsets run from 0 to radius-1, so centre itself appears twice and centre±radius is
+    /// excluded; radius 0 always gives false.
+    /// </summary>
+    public bool IsWithinRadius(int index, int centre, int radius)
+    {
+        int[] candidates = new int[radius * 2];
+        int i = 0;
+        for (; i < radius; i++)
+        {
+            candidates[i] = centre - i;
+            candidates[i + radius] = centre + i;
+            if (candidates[i] < 0) { candidates[i] = candidates[i] + Segments.Count; }
+            if (candidates[i + radius] >= Segments.Count) { candidates[i + radius] = candidates[i + radius] - Segments.Count; }
+        }
+        i = 0;
+        for (; i < candidates.Length; i++)
+        {
+            if (index == candidates[i]) { return true; }
+        }
+        return false;
+    }
+    public int OffsetFromCursor(int offset)
+    {
+        return OffsetIndex(CursorIndex, offset);
+    }
+    /// <summary>
+    /// Moves index by offset around the loop. A negative result wraps only once, so offsets below
+    /// -Count stay negative.
+    /// </summary>
+    public int OffsetIndex(int index, int offset)
+    {
+        int result = index;
+        result += offset;
+        if (result < 0) { result = Segments.Count + result; }
+        if (result >= Segments.Count) { result %= Segments.Count; }
+        return result;
+    }
+    public ItemRecord GetNeighbour(ItemRecord record, int offset)
+    {
+        int index = record.bwx.bvd;
+        index = OffsetIndex(index, offset);
+        return Segments[index];
+
+    }
+    public Location ToPosition(SegmentInfo info)
+    {
+        return new Location { ly = info.bvd, lz = info.buy, ma = info.buz, mb = info.bva };
+    }
+    public SegmentInfo GetStepSegment(Location position, int rowOffset, int steps)
+    {
+        return ComputeSegmentAt(position.ly, position.lz, position.mb, rowOffset, steps);
+    }
+    /// <summary>
+    /// Walks steps cells forward along a row clamped to the grid, moving to column 0 of the next
+    /// segment at the row end or at a blocked cell, and wrapping to segment 0. Blocked cells are
+    /// always checked against the starting segment's grid, not the current one.
+    /// </summary>
+    public SegmentInfo ComputeSegmentAt(int segmentIndex, int row, int column, int rowOffset, int steps)
+    {
+        int segment, targetRow, targetColumn;
+        SegmentInfo result;
+        int step, rowCount;
+        Cell[,] cells;
+        SegmentInfo info;
+        cells = GetCellGrid(segmentIndex);
+        info = GetSegmentInfo(segmentIndex);
+        result = new SegmentInfo();
+        segment = segmentIndex;
+        targetRow = row + rowOffset;
+        targetColumn = column;
+        rowCount = GetRowCount(segmentIndex);
+        if (targetRow < 0) { targetRow = 0; }
+        if (targetRow > rowCount - 1) { targetRow = rowCount - 1; }
+        for (step = 0; step < steps; step++)
+        {
+            targetColumn = targetColumn + 1;
+            if (targetColumn > Dimensions.Large - 1)
+            {
+                segment = segment + 1;
+                targetColumn = 0;
+            }
+            else
+            {
+                if (cells[targetRow, targetColumn].re == CellState.콜리젼)
+                {
+                    segment = segment + 1;
+                    targetColumn = 0;
+                }
+            }
+            if (segment >= Segments.Count) { segment = 0; }
+        }
+        result.bvd = segment;
+        result.buy = targetRow;
+        result.bva = targetColumn;
+        result.bvc = info.bvc;
+        return result;
+    }
+    public SegmentInfo GetSegmentInfo(int index)
+    {
+        ItemRecord record = GetSegment(index);
+        if (record == null)
+        {
+            return null;
+        }
+        return record.bwx;
+    }
+    public int GetRowCount(int index)
+    {
+        ItemRecord record = GetSegment(index);
+        return Dimensions.Medium;
+    }
+    public int GetBandCount(int index)
+    {
+        ItemRecord record = GetSegment(index);
+        if (record == null)
+        {
+            return Dimensions.Medium / Dimensions.Unit;
+        }
+        return record.bwx.bve;
+    }
+    public SegmentInfo GetSegmentData(int index)
+    {
+        ItemRecord record = GetSegment(index);
+        if (record == null)
+        {
+            return null;
+        }
+        return record.bwx;
+    }
+    public Cell[,] GetCellGrid(int index)
+    {
+        ItemRecord record = GetSegment(index);
+        if (record == null)
+        {
+            return null;
+        }
+        return record.bwy;
+    }
+    public Cell[,] GetCellGridAt(int index)
+    {
+        ItemRecord record = GetSegment(index);
+        if (record == null)
+        {
+            return null;
+        }
+        return record.bwy;
+    }
+    public Cell GetCellAt(Location position)
+    {
+        return FindCell(position.ly, position.lz, position.mb);
+    }
+    /// <summary>
+    /// Walks steps cells along row, starting at the cursor-relative segment, and moves on when it
+    /// meets a blocked cell. A steps value of 0 returns a default Cell.
+    /// </summary>
+    public Cell FindCell(int segmentIndex, int row, int steps)
+    {
+        int column;
+        int current = segmentIndex;
+        column = 0;
+        int step;
+        ItemRecord record;
+        Cell found = new Cell();
+        for (step = 0; step < steps; step++)
+        {
+            record = GetSegmentAhead(current);
+            if (record.bwy[row, column].re == CellState.콜리젼)
+            {
+                current = OffsetIndex(current, 1);
+                column = 0;
+                record = GetSegmentAhead(current);
+            }
+            found = record.bwy[row, column];
+            column = column + 1;
+        }
+        return found;
+    }
+
+    public ItemRecord GetSegment(int index)
+    {
+        int wrapped = index;
+        if (Segments.Count == 0) { return null; }
+        if (wrapped < 0) { wrapped += Segments.Count; }
+        if (wrapped >= Segments.Count) { wrapped %= Segments.Count; }
+        return Segments[wrapped];
+    }
+
+    public ItemRecord GetCurrentSegment()
+    {
+        ItemRecord current = GetSegmentAhead(0);
+        return current;
+    }
+    public ItemRecord GetSegmentAhead(int offset)
+    {
+        int index = CursorIndex + offset;
+        return GetSegment(index);
+    }
+    /// <summary>
+    /// Gives the non-negative difference of the two indices if it is below the track length,
+    /// otherwise the track length.
+    /// </summary>
+    public int GetShortestSpan(int first, int second)
+    {
+        int i;
+        int span = 0;
+        int[] differences = new int[2 * 2];
+        differences[0] = first - second;
+        differences[1] = second - first;
+        span = GetSegmentLength();
+        for (i = 0; i < 2; i++)
+        {
+            if (differences[i] >= 0 && differences[i] < span)
+            {
+                span = differences[i];
+            }
+        }
+        return span;
+    }
+
+    public int MeasureRouteDistance(Route route, Target target)
+    {
+        Route targetRoute = new Route();
+        targetRoute.cip().cbd(target.cbz());
+        return this.MeasureSignedDistance(route, targetRoute);
+    }
+
+    /// <summary>
+    /// Signed cell distance between routes. The sign is -1 when the second route's aya is larger.
+    /// The loop takes whole laps off from.ly, at most 100 of them, until it is within one lap of
+    /// to.
+    /// </summary>
+    public int MeasureSignedDistance(Route first, Route second)
+    {
+        int i;
+        int sign = 1;
+        if (first.aya() == second.aya())
+        {
+            return CompareRoutes(first, second);
+        }
+        Location from = first.cig();
+        Location to = second.cig();
+        if (second.aya() > first.aya())
+        {
+            from = second.cig();
+            to = first.cig();
+            sign = -1;
+        }
+        for (i = 0; i < 100; i++)
+        {
+            if (from.ly - to.ly < Segments.Count) { break; }
+            from.ly -= Segments.Count;
+        }
+        return this.CountCellsBetween(from, to) * sign;
+    }
+    public int CompareRoutes(Route first, Route second)//차선거리를 리턴
+    {
+        if (first.cja() > second.cja())
+        {
+            return this.CountCellsBetween(second.cig(), first.cig());
+        }
+        return this.CountCellsBetween(first.cig(), second.cig());
+    }
+    /// <summary>
+    /// Counts the free cells along row to.lz from the lower position to the higher one, stopping
+    /// each segment at its first blocked cell. Dividing by Unit gives the distance in bands.
+    /// </summary>
+    public int CountCellsBetween(Location from, Location to)
+    {
+        int i, column;
+        int count = 0;
+        new Cell();
+        int arIdx1 = to.ly;
+        arIdx1 = GetShortestSpan(to.ly, from.ly);
+        int arNodeIdx1 = from.mb;
+        int arNodeIdx2 = to.mb;
+        // Segments are ordered by ly*100 + mb, which assumes mb stays below 100.
+        if (to.ly * 100 + to.mb > from.ly * 100 + from.mb)
+        {
+            arNodeIdx1 = to.mb;
+            arNodeIdx2 = from.mb;
+        }
+        for (i = 0; i <= arIdx1; i++)
+        {
+            int segmentIndex = OffsetIndex(to.ly, i);
+            // The segment is fetched relative to the cursor, so the walked segments are shifted by
+            // CursorIndex.
+            ItemRecord segment = GetSegmentAhead(segmentIndex);
+            int start = 0;
+            if (i == 0)
+            {
+                start = arNodeIdx2;
+            }
+            for (column = start; column < Dimensions.Large; column++)
+            {
+                if ((i == arIdx1 && column >= arNodeIdx1) || segment.bwy[to.lz, column].re == CellState.콜리젼)
+                {
+                    break;
+                }
+                count = count + 1;
+            }
+        }
+        return count / Dimensions.Unit;
+    }
+    public int NormalizeIndex(int index)
+    {
+        int result = index;
+        while (result > GetSegmentLength())
+        {
+            result -= GetSegmentLength();
+        }
+        return result;
+    }
+    public int CircularDistance(int first, int second)
+    {
+        int normalizedFirst = NormalizeIndex(first);
+        int normalizedSecond = NormalizeIndex(second);
+        if (normalizedFirst >= normalizedSecond)
+        {
+            return normalizedFirst - normalizedSecond;
+        }
+        return normalizedSecond - normalizedFirst;
+    }
+    public Location ComputeOffset(Location from, Location to)
+    {
+        Location result = new Location();
+        Location lower, upper, end;
+        Location start = new Location();
+        end = new Location();
+        end.ly = GetSegmentCount();
+        new Cell();
+        result.lz = to.lz - from.lz;
+        if (from.ly == to.ly)
+        {
+            result.mb = to.mb - from.mb;
+        }
+        else
+        {
+            lower = new Location();
+            upper = new Location();
+            if (to.ly > from.ly)
+            {
+                lower.cbd(from);
+                upper.cbd(to);
+            }
+            else
+            {
+                lower.cbd(to);
+                upper.cbd(from);
+            }
+            // For positions less than half a lap apart the path is counted directly; otherwise the
+            // count runs through the end of the loop and back from segment 0.
+            if (upper.ly - lower.ly < GetSegmentCount() / 2)
+            {
+                result.mb = CountPathCells(upper, lower);
+            }
+            else
+            {
+                result.mb = CountPathCells(end, upper);
+                result.mb = result.mb + CountPathCells(lower, start);
+            }
+            if (result.mb < 0)
+            {
+                result.mb = -result.mb;
+            }
+        }
+        return result;
+    }
+    /// <summary>
+    /// Counts the cells from `to` forward to `from`, starting at -1. If the first pass counts
+    /// nothing, it counts the other way and returns a negative value.
+    /// </summary>
+    public int CountPathCells(Location from, Location to)
+    {
+        int i, column;
+        int count = -1;
+        int span = from.ly - to.ly;
+        for (i = 0; i <= span; i++)
+        {
+            int segmentIndex = OffsetIndex(to.ly, i);
+            ItemRecord segment = GetSegmentAhead(segmentIndex);
+            for (column = 0; column < Dimensions.Large; column++)
+            {
+                if (i != 0 || column >= to.mb)
+                {
+                    if ((i == span) && (column > from.mb))
+                    {
+                        break;
+                    }
+                    else if (segment.bwy[from.lz, column].re == CellState.콜리젼)
+                    {
+                        break;
+                    }
+                    count++;
+                }
+            }
+        }
+        if (count < 0)
+        {
+            span = to.ly - from.ly;
+            for (i = 0; i <= span; i++)
+            {
+                int segmentIndex = OffsetIndex(from.ly, i);
+                ItemRecord segment = GetSegmentAhead(segmentIndex);
+                for (column = 0; column < Dimensions.Large; column++)
+                {
+                    if (i != 0 || column >= from.mb)
+                    {
+                        if ((i == span) && (column > to.mb))
+                        {
+                            break;
+                        }
+                        else if (segment.bwy[to.lz, column].re == CellState.콜리젼)
+                        {
+                            break;
+                        }
+                        count++;
+                    }
+                }
+            }
+            if (count > 0)
+            {
+                count = -count;
+            }
+        }
+        return count;
+    }
+    public int GetCurrentTurnClass()
+    {
+        return GetTurnDirection(CursorIndex);
+    }
+    /// <summary>
+    /// Gives the sign of the 2D cross product of the previous and next points taken relative to
+    /// this segment's grid position: 1 or -1 for a bend, 0 for straight or reversing. The
+    /// neighbours wrap so the first and last segments see each other.
+    /// </summary>
+    public int GetTurnDirection(int index)
+    {
+        int i;
+        Point[] points = new Point[3];
+        int cross;
+
+        for (i = 0; i < 3; i++)
+        {
+            int neighbour = index + i - 1;
+            if (neighbour < 0) { neighbour = Segments.Count - 1; }
+            if (neighbour >= Segments.Count) { neighbour = 0; }
+
+            SegmentInfo ti = Segments[neighbour].bwx;
+            points[i].X = ti.buy;
+            points[i].Y = ti.bva;
+        }
+
+        // The value is zero when the three points are collinear. For example, (0,0),(1,0),(2,0)
+        // give 0, while (0,0),(1,0),(1,1) give -1.
+        cross = ((points[0].X - points[1].X) * (points[2].Y - points[1].Y)) - ((points[0].Y - points[1].Y) * (points[2].X - points[1].X));
+        if (cross < 0)
+        {
+            return -1;
+        }
+        else if (cross > 0)
+        {
+            return 1;
+        }
+        return 0;
+    }
+    /// <summary>
+    /// Gives the angle in whole degrees between the directions from the current segment to its
+    /// previous and next segments. GetSegmentData(-1) wraps to the last segment, so the direction
+    /// of the wrap matters here.
+    /// </summary>
+    public int ComputeTurnAngle()//로드 경사에 의한 회전 각도값
+    {
+        double angle;
+        SegmentInfo ti1 = GetSegmentData(-1);
+        SegmentInfo ti2 = GetSegmentData(0);
+        SegmentInfo ti3 = GetSegmentData(1);
+        double baseAngle;
+
+        Point point = new Point(ti1.buy, ti1.bva);
+        Point point2 = new Point(ti2.buy, ti2.bva);
+        Point point3 = new Point(ti3.buy, ti3.bva);
+        Point toPrevious = new Point(point.X - point2.X, point.Y - point2.Y);
+        Point toNext = new Point(point3.X - point2.X, point3.Y - point2.Y);
+        baseAngle = Math.Atan2((double)toPrevious.Y, (double)toPrevious.X);
+        angle = Math.Atan2((double)toNext.Y, (double)toNext.X) - baseAngle;
+        if (angle > 3.141592653589793d)
+        {
+            angle -= 6.283185307179586d;
+        }
+        else if (-3.141592653589793d > angle)
+        {
+            angle += 6.283185307179586d;
+        }
+        // Converts radians to degrees and truncates toward zero; for example, pi/3 gives 60.
+        return (int)((angle / 3.141592653589793d) * 180d);
+
+    }
+    public int AdvancePosition(ref Location position, ref int lap)
+    {
+        return this.AdvanceCellPosition(ref position.ly, ref position.lz, ref position.mb, ref lap);
+    }
+    /// <summary>
+    /// Clamps the row into the road band, returning -1 or 1 when it had to be pushed in. It moves
+    /// to the next segment when the column passes the end or hits a blocked cell, and raises the
+    /// lap count on wrapping to segment 0.
+    /// </summary>
+    public int AdvanceCellPosition(ref int segment, ref int row, ref int column, ref int lap)//이동방향에 의하여 집입과 출입방향에 유용
+    {
+        int retNodeDir = 0;
+        Cell[,] aiwArr;
+        int tile_size;
+        bool overLane;
+        aiwArr = GetCellGrid(segment);
+        // The margin is half the spare rows. For example, 2 spare bands of Unit rows each give a
+        // margin of Unit rows per side.
+        tile_size = Dimensions.Medium - GetBandCount(segment) * Dimensions.Unit;
+        tile_size /= 2;
+        overLane = false;
+        if (row < tile_size) { row = tile_size; retNodeDir = -1; }
+        if (row > Dimensions.Medium - tile_size - 1) { row = Dimensions.Medium - tile_size - 1; retNodeDir = 1; }
+        if (column > Dimensions.Large - 1)
+        {
+            overLane = true;
+        }
+        else if (aiwArr[row, column].re == CellState.콜리젼)
+        {
+            overLane = true;
+        }
+        if (overLane)
+        {
+            segment = segment + 1;
+            if (segment >= GetSegmentCount())
+            {
+                lap = lap + 1;
+                segment = 0;
+            }
+            column = 0;
+        }
+        return retNodeDir;
+    }
+
+    public InputKind GetSegmentState(int index)
+    {
+        return GetSegment(index).bwx.buw;
+    }
+    /// <summary>
+    /// Returns the first non-default turn kind within distance segments ahead. Failing that, it
+    /// returns the kind of the segment just past the range.
+    /// </summary>
+    public InputKind GetLookaheadState(int index, int distance)
+    {
+        int i;
+        ItemRecord record;
+        for (i = 1; i < distance + 1; i++)
+        {
+            record = GetSegment(index + i);
+            if (record.bwx.buw != InputKind._기본) { return record.bwx.buw; }
+        }
+        record = GetSegment(index + i);
+        return record.bwx.buw;
+    }
+
+
+    public Session GetSegmentTile(int index)
+    {
+        return GetSegment(index).bwx.bvc;
+    }
+    /// <summary>
+    /// The loop returns on its first pass, so with distance of 1 or more this is always the next
+    /// segment's tile.
+    /// </summary>
+    public Session GetLookaheadTile(int index, int distance)
+    {
+        int i = 1;
+        while (i < distance + 1)
+        {
+            return GetSegment(index + i).bwx.bvc;
+        }
+        return Session._1차선;
+    }
+    //
+    public CellState GetCellStateDefault(int index, int offset, int lane)
+    {
+        return this.GetCellStateForKind(index, offset, lane, InputKind._기본);
+    }
+    /// <summary>
+    /// Shifts the lane by one against the turn direction, clamps it to the band range, and reads
+    /// the state at that band's middle row in column 0.
+    /// </summary>
+    public CellState GetCellStateForKind(int index, int offset, int lane, InputKind kind)
+    {
+        int i;
+
+        i = lane;
+        int j = GetRowCount(index);
+        if (kind == InputKind._3차선우)
+        {
+            i++;
+        }
+        if (kind == InputKind._3차선좌)
+        {
+            i--;
+        }
+        if (i < 0)
+        {
+            i = 0;
+        }
+        if (i >= j / Dimensions.Unit)
+        {
+            i = j / Dimensions.Unit - 1;
+        }
+        int row = (i * Dimensions.Unit) + (int)(Dimensions.Unit / 2);
+        return GetSegment(index + offset).bwy[row, 0].re;
+    }
+    private Direction2 RotateDirection(Direction2 direction, InputKind kind)
+    {
+        if (kind == InputKind._3차선좌)
+        {
+            if (direction == Direction2._왼쪽방향) { return Direction2._밑쪽방향; }
+            if (direction == Direction2._밑쪽방향) { return Direction2._오른쪽끝; }
+            if (direction == Direction2._오른쪽끝) { return Direction2._오른쪽아래끝; }
+            if (direction == Direction2._오른쪽아래끝) { return Direction2._오른쪽위끝; }
+            if (direction == Direction2._오른쪽위끝) { return Direction2._위쪽방향; }
+            if (direction == Direction2._위쪽방향) { return Direction2._오른쪽방향; }
+            if (direction == Direction2._오른쪽방향) { return Direction2._아래쪽방향; }
+            if (direction == Direction2._아래쪽방향) { return Direction2._왼쪽방향; }
+        }
+        if (kind == InputKind._3차선우)
+        {
+            if (direction == Direction2._왼쪽방향) { return Direction2._아래쪽방향; }
+            if (direction == Direction2._아래쪽방향) { return Direction2._오른쪽방향; }
+            if (direction == Direction2._오른쪽방향) { return Direction2._위쪽방향; }
+            if (direction == Direction2._위쪽방향) { return Direction2._오른쪽위끝; }
+            if (direction == Direction2._오른쪽위끝) { return Direction2._오른쪽아래끝; }
+            if (direction == Direction2._오른쪽아래끝) { return Direction2._오른쪽끝; }
+            if (direction == Direction2._오른쪽끝) { return Direction2._밑쪽방향; }
+            if (direction == Direction2._밑쪽방향) { return Direction2._왼쪽방향; }
+        }
+        return direction;
+    }
+    /// <summary>
+    /// Shifts the running angle by 60 for each right turn and by -60 for each left turn, and stores
+    /// it in every cell. On turns, column 0 takes the angle from cell [4,5] of the previous segment
+    /// so that the joint keeps the incoming angle.
+    /// </summary>
+    private int ApplySegmentAngle(int par1, int par2)
+    {
+        int res = par2;
+        int i, j;
+        ItemRecord cur, prev;
+        int iPrev = OffsetIndex(par1, -1);
+        cur = Segments[par1];
+        prev = Segments[iPrev];
+        int s = GetRowCount(par1);
+        if (cur.bwx.buw == InputKind._3차선우)
+        {
+            res += 60;
+        }
+        if (cur.bwx.buw == InputKind._3차선좌)
+        {
+            res -= 60;
+        }
+        for (i = 0; i < s; i++)
+        {
+            for (j = 0; j < Dimensions.Large; j++) { Segments[par1].bwy[i, j].rf = res; }
+            if ((cur.bwx.buw == InputKind._3차선우) || (cur.bwx.buw == InputKind._3차선좌))
+            {
+                Segments[par1].bwy[i, 0].rf = prev.bwy[4, 5].rf;
+            }
+        }
+        return res;
+    }
+    private void ResetAllSegments()
+    {
+        foreach (ItemRecord record in Segments)
+        {
+            record.bxc();
+        }
+    }
+    public void ClearVisitedFlags()
+    {
+        foreach (ItemRecord record in Segments)
+        {
+            record.bxa = false;
+        }
+    }
+
+    /// <summary>
+    /// Builds the four screen corners of every cell in one segment, starting from (sx, zy), and
+    /// returns the point where the next segment begins. The straight part uses square cells; turn
+    /// parts use slanted cells whose height is h*sqrt(3)/2.
+    /// </summary>
+    public System.Drawing.Point LayoutHexRow(int par1, int sx, int zy, float tileW, float tileH, InputKind slant, int rotAngle)
+    {
+        Point[] pa;
+        int k, r;
+        ItemRecord nd;
+        Point[] temp;
+
+        float _tileWidth = tileW;
+        float _tileHeight = tileH;
+        // Height of an equilateral triangle with side tileH; the slanted cells use it as their
+        // vertical step.
+        float tileWid2 = (float)((_tileHeight / 2f) * Math.Sqrt(3d));
+        Point tep;
+        int mean_size;//기준로드
+        int firstTile = rotAngle;
+
+        tep = new Point();
+
+        nd = Segments[par1];
+
+        int size = GetRowCount(par1);
+
+        Point pa1;
+        Point[] arDashPos1 = new Point[] { new Point(sx, zy), new Point(sx, zy), new Point(sx, zy), new Point(sx, zy) };
+        pa = new Point[4];
+
+        mean_size = 1;
+        if (slant == InputKind._기본)
+        {
+            // Number of columns drawn straight. For a turn it stays 1, so only the first column is
+            // square and the rest are laid out by the slant loop.
+            mean_size = Dimensions.Large - size + (int)Math.Ceiling((float)(size / 2f));
+        }
+
+        for (k = 0; k < size; k++)
+        {
+            for (r = 0; r < mean_size; r++)
+            {
+                pa1 = new Point(0, 0); pa[0] = pa1; pa[1] = pa1; pa[2] = pa1; pa[3] = pa1;
+
+                pa[0].X = arDashPos1[0].X + (int)(_tileWidth * k);
+                pa[0].Y = arDashPos1[0].Y - (int)(_tileHeight * r);
+                pa[1].X = pa[0].X + (int)_tileWidth;
+                pa[1].Y = pa[0].Y;
+                pa[2].X = pa[1].X;
+                pa[2].Y = pa[1].Y - (int)_tileHeight;
+                pa[3].X = pa[0].X;
+                pa[3].Y = pa[0].Y - (int)_tileHeight;
+
+                for (int q = 0; q < 4; q++)
+                {
+                    nd.bwy[k, r].rc[q] = pa[q];
+                }
+            }
+        }
+
+        if ((slant == InputKind._3차선우) || (slant == InputKind._3차선좌))
+        {
+            int ty, tx;
+            tx = arDashPos1[0].X;
+            ty = arDashPos1[0].Y - ((int)(_tileHeight * mean_size));
+
+            for (k = 0; k < size; k++)
+            {
+                for (r = 0; r < Dimensions.Large - 1 - k; r++)
+                {
+
+                    int k2 = k;
+                    for (int q = 0; q < 4; q++)
+                    {
+                        pa[q] = new Point(0, 0);
+                    }
+                    if (slant == InputKind._3차선좌)
+                    {
+                        k2 = size - 1 - k;
+                    }
+                    pa[0].X = tx + (int)((_tileWidth * k2) + ((_tileWidth / 2d) * r));
+                    pa[0].Y = ty - (int)(tileWid2 * r);
+                    if (slant == InputKind._3차선좌)
+                    {
+                        pa[0].X -= (int)(_tileWidth * r);
+                    }
+                    pa[1].X = pa[0].X + (int)(_tileWidth / 2f);
+                    pa[1].Y = pa[0].Y + (int)tileWid2;
+                    pa[2].X = pa[0].X + (int)_tileWidth;
+                    pa[2].Y = pa[0].Y;
+                    pa[3].X = pa[1].X;
+                    pa[3].Y = pa[0].Y - (int)tileWid2;
+
+                    // From the second slanted cell on, corners are copied from neighbouring cells
+                    // already placed, so adjacent cells share edges without rounding gaps. The
+                    // indices r+mean_size±1 depend on mean_size being 1 for turns.
+                    if (slant == InputKind._3차선좌)
+                    {
+                        if (r > 0)
+                        {
+                            if (k == 0)
+                            {
+                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[0].X;
+                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[0].Y;
+                                pa[2].X = nd.bwy[k2, r + mean_size - 1].rc[3].X;
+                                pa[2].Y = nd.bwy[k2, r + mean_size - 1].rc[3].Y;
+                            }
+                            else
+                            {
+                                pa[3].X = nd.bwy[k2 + 1, r + mean_size + 1].rc[0].X;
+                                pa[3].Y = nd.bwy[k2 + 1, r + mean_size + 1].rc[0].Y;
+                                pa[2].X = nd.bwy[k2 + 1, r + mean_size + 1].rc[1].X;
+                                pa[2].Y = nd.bwy[k2 + 1, r + mean_size + 1].rc[1].Y;
+                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[0].X;
+                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[0].Y;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if (r > 0)
+                        {
+                            if (k2 == 0)
+                            {
+                                pa[0].X = nd.bwy[k2, r + mean_size - 1].rc[3].X;
+                                pa[0].Y = nd.bwy[k2, r + mean_size - 1].rc[3].Y;
+                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[2].X;
+                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[2].Y;
+                            }
+                            else
+                            {
+                                pa[3].X = nd.bwy[k2 - 1, r + mean_size + 1].rc[2].X;
+                                pa[3].Y = nd.bwy[k2 - 1, r + mean_size + 1].rc[2].Y;
+                                pa[0].X = nd.bwy[k2 - 1, r + mean_size + 1].rc[1].X;
+                                pa[0].Y = nd.bwy[k2 - 1, r + mean_size + 1].rc[1].Y;
+                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[2].X;
+                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[2].Y;
+                            }
+                        }
+                    }
+
+                    for (int q = 0; q < 4; q++)
+                    {
+                        nd.bwy[k2, r + mean_size].rc[q] = pa[q];
+                    }
+
+                }
+            }
+        }
+
+        for (k = 0; k < size; k++)
+        {
+            for (r = 0; r < Dimensions.Large; r++)
+            {
+                if (nd.bwy[k, r].re != CellState.콜리젼)
+                {
+                    temp = nd.bwy[k, r].rc;
+
+                    for (int q = 0; q < 4; q++)
+                    {
+                        nd.bwz[k, q].X = temp[q].X;
+                        nd.bwz[k, q].Y = temp[q].Y;
+                    }
+
+                    // A nonzero angle rotates every corner about the segment origin. Corners that
+                    // already sit on the origin are skipped.
+                    if (firstTile != 0)
+                    {
+                        for (int q = 0; q < 4; q++)
+                        {
+                            if ((temp[q].X != arDashPos1[0].X) || (temp[q].Y != arDashPos1[0].Y))
+                            {
+                                float p1_x = temp[q].X;
+                                float p1_y = temp[q].Y;// 포인트를 회전합니다.
+                                float angle = (float)Math.PI * firstTile / 180.0f;
+                                this.RotatePoint(temp[q].X, temp[q].Y, arDashPos1[0].X, arDashPos1[0].Y, angle, out p1_x, out p1_y);
+
+                                temp[q].X = (int)p1_x;
+                                temp[q].Y = (int)p1_y;
+                            }
+                        }
+                        nd.bwy[k, r].rc = temp;
+                    }
+
+
+                    // The two signed area terms split the diagonal from corner 0 to corner 2 at
+                    // the crossing of the two diagonals, which gives the cell centre. When either
+                    // term is zero the cell is degenerate and the centre is left as it was.
+                    int re = ((temp[3].X - temp[1].X) * (temp[0].Y - temp[1].Y) - (temp[3].Y - temp[1].Y) * (temp[0].X - temp[1].X)) / 2;
+                    int r2 = ((temp[3].X - temp[1].X) * (temp[1].Y - temp[2].Y) - (temp[3].Y - temp[1].Y) * (temp[1].X - temp[2].X)) / 2;
+                    if (re != 0 && r2 != 0)
+                    {
+                        nd.bwy[k, r].rd.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
+                        nd.bwy[k, r].rd.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
+                        if ((nd.bwy[k, r].rd.X == 0) && (nd.bwy[k, r].rd.Y == 0)) { nd.bwy[k, r].rd.Y = 0; }
+                    }
+                }
+            }
+        }
+
+        Segments[par1] = nd;
+
+        // The returned point is the corner where the next segment joins: the top-left of the last
+        // straight column, or the end or start column of a turn.
+        if (slant == InputKind._기본)
+        {
+            tep = nd.bwy[0, mean_size - 1].rc[3];
+        }
+        else if (slant == InputKind._3차선우)
+        {
+            tep = nd.bwy[0, Dimensions.Large - 1].rc[3];
+        }
+        else if (slant == InputKind._3차선좌)
+        {
+            tep = nd.bwy[0, 0].rc[3];
+        }
+
+        return tep;
+    }
+
+    /// <summary>
+    /// Lays out a segment by stacking cells onto the first column of segment prevIdx, then rotates
+    /// them. Straight segments fill only columns Large/2 down to 0.
+    /// </summary>
+    public Point LayoutRowPoints(int par1Idx, int prevIdx, int mTileWidth, int mTileHeight, InputKind mSlant, int par5)
+    {
+        int k, r, z;
+        Point[] temp;
+        Point[] basePoints = new Point[4];
+        Point[] pa = new Point[4];
+        ItemRecord nd, pnd;
+        int tileWid2 = (int)(mTileHeight / 2 * Math.Sqrt(3d));
+        Point tep = new Point();
+        int rotAngle = par5;
+
+        nd = Segments[par1Idx];
+        pnd = Segments[prevIdx];
+        int size = this.GetRowCount(par1Idx);
+
+        if ((mSlant == InputKind._3차선우) || (mSlant == InputKind._3차선좌))
+        {
+            for (k = 0; k < size; k++)
+            {
+                for (z = 0; z < 4; z++)
+                {
+                    basePoints[z].X = pnd.bwy[k, 0].rc[z].X;
+                    basePoints[z].Y = pnd.bwy[k, 0].rc[z].Y;
+                }
+                for (r = 0; r < Dimensions.Large; r++)
+                {
+                    for (z = 0; z < 4; z++)
+                    {
+                        pa[z] = new Point(0, 0);
+                    }
+                    pa[3].X = basePoints[0].X;
+                    pa[3].Y = basePoints[0].Y;
+                    pa[2].X = basePoints[1].X;
+                    pa[2].Y = basePoints[1].Y;
+                    pa[0].X = basePoints[0].X + mTileWidth / 2;
+                    pa[0].Y = basePoints[0].Y + tileWid2;
+                    pa[1].X = basePoints[1].X + mTileWidth / 2;
+                    pa[1].Y = basePoints[1].Y + tileWid2;
+                    if (mSlant == InputKind._3차선좌)
+                    {
+                        pa[0].X = pa[0].X - mTileWidth;
+                        pa[1].X = pa[1].X - mTileWidth;
+                    }
+                    for (z = 0; z < 4; z++)
+                    {
+                        nd.bwy[k, r].rc[z] = pa[z];
+                    }
+                    for (z = 0; z < 4; z++)
+                    {
+                        basePoints[z].X = pa[z].X;
+                        basePoints[z].Y = pa[z].Y;
+                    }
+                }
+            }
+        }
+        else
+        {
+            for (k = 0; k < size; k++)
+            {
+                for (z = 0; z < 4; z++)
+                {
+                    basePoints[z].X = pnd.bwy[k, 0].rc[z].X;
+                    basePoints[z].Y = pnd.bwy[k, 0].rc[z].Y;
+                }
+                for (r = Dimensions.Large / 2; r > -1; r--)
+                {
+                    for (z = 0; z < 4; z++)
+                    {
+                        pa[z] = new Point(0, 0);
+                    }
+                    pa[3].X = basePoints[0].X;
+                    pa[3].Y = basePoints[0].Y;
+                    pa[2].X = basePoints[1].X;
+                    pa[2].Y = basePoints[1].Y;
+                    pa[0].X = basePoints[0].X;
+                    pa[0].Y = basePoints[0].Y + mTileHeight;
+                    pa[1].X = basePoints[1].X;
+                    pa[1].Y = basePoints[1].Y + mTileHeight;
+                    for (z = 0; z < 4; z++)
+                    {
+                        nd.bwy[k, r].rc[z] = pa[z];
+                    }
+                    for (z = 0; z < 4; z++)
+                    {
+                        basePoints[z].X = pa[z].X;
+                        basePoints[z].Y = pa[z].Y;
+                    }
+                }
+            }
+        }
+
+        for (k = 0; k < size; k++)
+        {
+            for (z = 0; z < 4; z++)
+            {
+                basePoints[z].X = pnd.bwy[k, 0].rc[z].X;
+                basePoints[z].Y = pnd.bwy[k, 0].rc[z].Y;
+            }
+            for (r = 0; r < Dimensions.Large; r++)
+            {
+                if (nd.bwy[k, r].re != CellState.콜리젼)
+                {
+                    temp = nd.bwy[k, r].rc;
+                    if (rotAngle != 0)
+                    {
+                        for (z = 0; z < 4; z++)
+                        {
+                            if ((temp[z].X != basePoints[z].X) || (temp[z].Y != basePoints[z].Y))
+                            {
+                                float p1_x = temp[z].X;
+                                float p1_y = temp[z].Y;// 포인트를 회전합니다.
+                                float angle = (float)Math.PI * rotAngle / 180.0f;
+                                this.RotatePoint(temp[z].X, temp[z].Y, basePoints[z].X, basePoints[z].Y, angle, out p1_x, out p1_y);
+
+                                temp[z].X = (int)p1_x;
+                                temp[z].Y = (int)p1_y;
+                            }
+                        }
+                        nd.bwy[k, r].rc = temp;
+                    }
+                    int re = ((temp[3].X - temp[1].X) * (temp[0].Y - temp[1].Y) - (temp[3].Y - temp[1].Y) * (temp[0].X - temp[1].X)) / 2;
+                    int r2 = ((temp[3].X - temp[1].X) * (temp[1].Y - temp[2].Y) - (temp[3].Y - temp[1].Y) * (temp[1].X - temp[2].X)) / 2;
+                    // Unlike LayoutHexRow, this also guards against a zero sum so the division
+                    // cannot fail on opposite signed areas.
+                    if (re != 0 && r2 != 0 && re + r2 != 0)
+                    {
+                        nd.bwy[k, r].rd.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
+                        nd.bwy[k, r].rd.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
+                        if ((nd.bwy[k, r].rd.X == 0) && (nd.bwy[k, r].rd.Y == 0)) { nd.bwy[k, r].rd.Y = 0; }
+                    }
+                }
+            }
+        }
+        Segments[par1Idx] = nd;
+
+        if (mSlant == InputKind._기본)
+        {
+            tep = nd.bwy[0, Dimensions.Large / 2].rc[3];
+        }
+        else if (mSlant == InputKind._3차선우)
+        {
+            tep = nd.bwy[0, Dimensions.Large - 1].rc[1];
+        }
+        else if (mSlant == InputKind._3차선좌)
+        {
+            tep = nd.bwy[0, 0].rc[3];
+        }
+
+        return tep;
+    }
+
+    public void SwapPoints(ref Point po1, ref Point po2)
+    {
+        Point temp = po2;
+        po2 = po1;
+        po1 = temp;
+    }
+
+
+    /// <summary>
+    /// The cell size assumes the track spans three grids of Medium rows across the width.
+    /// </summary>
+    public int GetCellWidth(Rectangle re)
+    {
+        return re.Width / (Dimensions.Medium * 3);
+    }
+
+    /// <summary>
+    /// Lays out half the track, or all of it when ViewMode is 0, carrying on from the last segment
+    /// laid out. Origin and angle carry across calls, so a second layout continues the path rather
+    /// than redrawing it.
+    /// </summary>
+    public void RenderTrack(Rectangle rs)
+    {
+        int step;
+        int mode = 0;
+        if (ViewMode == 0)
+        {
+            if (this.LastLayoutMode == mode) { return; }
+        }
+        else
+        {
+            // Splits the course into thirds by cursor position. A new layout happens only when the
+            // third changes mode, and the last third reuses mode 0.
+            if (CursorIndex > Segments.Count / 3) { mode = 1; }
+            if (CursorIndex > Segments.Count / 3 * 2) { mode = 0; }
+            if (LastLayoutMode > -1 && LastLayoutMode == mode) { return; }
+        }
+        this.LastLayoutMode = mode;
+        int segmentIndex;
+        int cellWidth = this.GetCellWidth(rs);
+        int startIndex, drawCount;
+        ItemRecord segment;
+        int cellHeight = cellWidth;
+        if (lastLaidOutIndex < 0)
+        {
+            // The origin is set only before the first layout. After that, each segment's returned
+            // endpoint becomes the next origin.
+            layoutOrigin = new Point(rs.Left + cellWidth, rs.Bottom - cellWidth * 2);
+        }
+        startIndex = lastLaidOutIndex;
+        startIndex++;
+        drawCount = Segments.Count / 2;
+        if (ViewMode == 0) { drawCount = Segments.Count; }
+        step = 0;
+        for (; step < drawCount; step++)
+        {
+            segmentIndex = OffsetIndex(startIndex, step);
+            segment = Segments[segmentIndex];
+            segment.bxa = true;
+            // The layout must run before ApplySegmentAngle, because the angle update reads the
+            // previous segment's stored cell angle.
+            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, (float)cellWidth, (float)cellHeight, segment.bwx.buw, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
+            lastLaidOutIndex = segmentIndex;
+            // When passing segment 0 on a later phase, it is retiled: as a line on the last phase,
+            // otherwise as two lanes.
+            if (this.Phase > 0 && segmentIndex == 0) { if (this.Phase == ViewMode - 1) { Segments[0].bwx.bvc = Session._도로_라인; } else { Segments[0].bwx.bvc = Session._2차선; } }
+        }
+    } //
+
+    public Point[] GetCellCorners(int segmentIndex, int row, int column)
+    {
+        return Segments[segmentIndex].bwy[row, column].rc;
+    }
+    public Point GetCellCentre(int segmentIndex, int row, int column)
+    {
+        return Segments[segmentIndex].bwy[row, column].rd;
+    }
+    public int GetSegmentLength()
+    {
+        return Segments.Count;
+    }
+    public int GetTotalSlots()
+    {
+        int ways = ViewMode;
+        if (ways == 0)
+        {
+            ways = 1;
+        }
+        return GetSegmentLength() * ways;
+    }
+    public bool IsSegmentVisited(int index)
+    {
+        return Segments[index].bxa;
+    }
+    /// <summary>
+    /// True when par1 is the cursor or one of the next 3 segments, wrapping around the loop.
+    /// </summary>
+    public bool ContainsDirection(int par1)
+    {
+        int i;
+        bool res = false;
+        for (i = 0; i < 4; i++)
+        {
+            if (OffsetFromCursor(i) == par1)
+            {
+                return true;
+            }
+        }
+        return res;
+    }
+    //
+    public int FindTopFilledRow(int segmentIndex, int row)
+    {
+        int column;
+        ItemRecord record = Segments[segmentIndex];
+        // Only columns 5 down to 0 are searched; a row blocked through all of them returns 0.
+        for (column = 5; column > -1; column--)
+        {
+            if (record.bwy[row, column].re != CellState.콜리젼) { return column; }
+        }
+        return 0;
+    }
+    /// <summary>
+    /// Compares positions counted across laps; a positive result means A is ahead. Both indices
+    /// must be in range, because the segments are read.
+    /// </summary>
+    public int CompareSegmentOffsets(int lapA, int indexA, int lapB, int indexB)
+    {
+        int difference = 0;
+        ItemRecord node1 = Segments[indexA];
+        ItemRecord node2 = Segments[indexB];
+        int tls = Segments.Count;
+        difference = (lapA * tls + indexA) - (lapB * tls + indexB);
+        return difference;
+    }
+
+    /// <summary>
+    /// Rotates (x, y) about (centreX, centreY) by angle radians, going through polar form so the
+    /// result depends on ToPolar recovering the right quadrant.
+    /// </summary>
+    private void RotatePoint(float x, float y, float centreX, float centreY, float angle, out float x_out, out float y_out)
+    {
+        float dx = x - centreX;
+
+        float radius, theta;
+        ToPolar(dx, (y - centreY), out radius, out theta);
+
+        float rotated = theta + angle;
+        x_out = centreX + radius * (float)Math.Cos(rotated);
+        y_out = centreY + radius * (float)Math.Sin(rotated);
+    }
+    /// <summary>
+    /// Converts to polar form with Math.Atan rather than Atan2, so the quadrant is repaired by hand
+    /// below. When x is zero the division gives an infinity or NaN and the angle follows from that.
+    /// </summary>
+    public static void ToPolar(float x, float y, out float radius, out float angle)
+    {
+        radius = (float)Math.Sqrt((x * x) + (y * y));
+        angle = (float)Math.Atan((double)y / (double)x);
+        // Atan returns a value in (-pi/2, pi/2); normalising first moves negative results into [0,
+        // 2pi), which the quadrant tests below depend on.
+        NormalizeAngleTurns(ref angle);
+        // With x negative and y positive, Atan was negative and became a value near 2pi after
+        // normalising; taking pi off puts it in the second quadrant.
+        if (x < 0.0f && y >= 0.0f && 4.39822971502571d < angle)
+        {
+            angle = (float)(angle - Math.PI);
+            return;
+        }
+        // With x negative and y zero, Atan gives zero, but the point lies on the negative axis, so
+        // the angle is pi.
+        if (x < 0.0f && y >= 0.0f && angle == 0.0f)
+        {
+            angle = (float)Math.PI;
+            return;
+        }
+        // With both negative, Atan was positive and below pi/2; adding pi puts it in the third
+        // quadrant.
+        if (x < 0.0f && y < 0.0f && angle < 1.8849555921538759d)
+        {
+            angle = (float)(angle + Math.PI);
+        }
+    }
+    /// <summary>
+    /// Folds the angle into [0, 2pi) and returns how many whole turns were removed, negated for
+    /// negative input. For example, -1 becomes 2pi - 1, with 0 turns.
+    /// </summary>
+    public static int NormalizeAngleTurns(ref float angle)
+    {
+        double value;
+        int turns = 0;
+        bool positive;
+        if (angle < 0.0d)
+        {
+            positive = false;
+            value = -angle;
+        }
+        else
+        {
+            positive = true;
+            value = angle;
+        }
+        // Whole turns are counted only when the magnitude reaches 2pi. The loop works in units of
+        // pi, so each step of 2 is one turn.
+        if (value >= 2.0d * Math.PI)
+        {
+            value /= Math.PI;
+            for (; value >= 2.0d; value -= 2d)
+            {
+                turns++;
+            }
+            value *= Math.PI;
+        }
+        // A negative angle is measured back from 2pi. An input of exactly -2pi comes out as 0.
+        if (!positive)
+        {
+            value = 2.0d * Math.PI - value;
+            turns = -1 * turns;
+        }
+        angle = (float)value;
+        return turns;
+    }
+}
