@@ -34,8 +34,8 @@ public sealed class AlertDialog : Form
 		if (this.ShowRightButton == true)
 		{
 			SimpleButton2.Visible = true;
-			SimpleButton1.Text = StringDecoder.GetString(-1990984769);
-			SimpleButton2.Text = StringDecoder.GetString(-1990984783);
+			SimpleButton1.Text = StringTable.GetString(-1990984769);
+			SimpleButton2.Text = StringTable.GetString(-1990984783);
 		}
 	}
 
@@ -78,13 +78,13 @@ public sealed class AlertDialog : Form
 		// SimpleButton2
 		// 
 		this.SimpleButton2.FlatStyle = FlatStyle.Flat;
-		this.SimpleButton2.Font = new Font(StringDecoder.GetString(-1990989459), 30F, FontStyle.Regular, GraphicsUnit.Point, 128);
+		this.SimpleButton2.Font = new Font(StringTable.GetString(-1990989459), 30F, FontStyle.Regular, GraphicsUnit.Point, 128);
 		this.SimpleButton2.ForeColor = Color.White;
 		this.SimpleButton2.Location = new Point(461, 338);
-		this.SimpleButton2.Name = StringDecoder.GetString(-1990989355);
+		this.SimpleButton2.Name = StringTable.GetString(-1990989355);
 		this.SimpleButton2.Size = new Size(181, 48);
 		this.SimpleButton2.TabIndex = 8;
-		this.SimpleButton2.Text = StringDecoder.GetString(-1990989334);
+		this.SimpleButton2.Text = StringTable.GetString(-1990989334);
 		this.SimpleButton2.UseVisualStyleBackColor = true;
 		this.SimpleButton2.Visible = false;
 		this.SimpleButton2.Click += new EventHandler(this.SimpleButton2_Click);
@@ -92,13 +92,13 @@ public sealed class AlertDialog : Form
 		// SimpleButton1
 		// 
 		this.SimpleButton1.FlatStyle = FlatStyle.Flat;
-		this.SimpleButton1.Font = new Font(StringDecoder.GetString(-1990989459), 30F, FontStyle.Regular, GraphicsUnit.Point, 128);
+		this.SimpleButton1.Font = new Font(StringTable.GetString(-1990989459), 30F, FontStyle.Regular, GraphicsUnit.Point, 128);
 		this.SimpleButton1.ForeColor = Color.White;
 		this.SimpleButton1.Location = new Point(130, 338);
-		this.SimpleButton1.Name = StringDecoder.GetString(-1990989319);
+		this.SimpleButton1.Name = StringTable.GetString(-1990989319);
 		this.SimpleButton1.Size = new Size(181, 48);
 		this.SimpleButton1.TabIndex = 7;
-		this.SimpleButton1.Text = StringDecoder.GetString(-1990989326);
+		this.SimpleButton1.Text = StringTable.GetString(-1990989326);
 		this.SimpleButton1.UseVisualStyleBackColor = true;
 		this.SimpleButton1.Click += new EventHandler(this.SimpleButton1_Click);
 		// 
@@ -106,13 +106,13 @@ public sealed class AlertDialog : Form
 		// 
 		this.LabelLabel.AutoSize = true;
 		this.LabelLabel.Dock = DockStyle.Top;
-		this.LabelLabel.Font = new Font(StringDecoder.GetString(-1990989459), 27.75F, FontStyle.Regular, GraphicsUnit.Point, 128);
+		this.LabelLabel.Font = new Font(StringTable.GetString(-1990989459), 27.75F, FontStyle.Regular, GraphicsUnit.Point, 128);
 		this.LabelLabel.ForeColor = Color.White;
 		this.LabelLabel.Location = new Point(0, 0);
-		this.LabelLabel.Name = StringDecoder.GetString(-1990984760);
+		this.LabelLabel.Name = StringTable.GetString(-1990984760);
 		this.LabelLabel.Size = new Size(107, 37);
 		this.LabelLabel.TabIndex = 9;
-		this.LabelLabel.Text = StringDecoder.GetString(-1990989370);
+		this.LabelLabel.Text = StringTable.GetString(-1990989370);
 		// 
 		// Timer1
 		// 
@@ -129,8 +129,8 @@ public sealed class AlertDialog : Form
 		this.Controls.Add(this.SimpleButton2);
 		this.Controls.Add(this.SimpleButton1);
 		this.ForeColor = Color.White;
-		this.Name = StringDecoder.GetString(-1990984737);
-		this.Text = StringDecoder.GetString(-1990984737);
+		this.Name = StringTable.GetString(-1990984737);
+		this.Text = StringTable.GetString(-1990984737);
 		this.Load += new EventHandler(this.AlertDialog_Load);
 		this.ResumeLayout(false);
 		this.PerformLayout();

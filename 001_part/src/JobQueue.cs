@@ -91,10 +91,10 @@ public sealed class JobQueue
 		for (ii = 0; ii < sBariBariNetLobby.Rows.Count; ii++)
 		{
 			DataRow dx = sBariBariNetLobby.Rows[ii];
-			this.ids.Add((int)dx[StringDecoder.GetString(-1990991308)]);
-			this.names.Add((string)dx[StringDecoder.GetString(-1990991294)]);
-			this.kinds.Add((string)dx[StringDecoder.GetString(-1990991254)]);
-			this.categories.Add((string)dx[StringDecoder.GetString(-1990991244)]);
+			this.ids.Add((int)dx[StringTable.GetString(-1990991308)]);
+			this.names.Add((string)dx[StringTable.GetString(-1990991294)]);
+			this.kinds.Add((string)dx[StringTable.GetString(-1990991254)]);
+			this.categories.Add((string)dx[StringTable.GetString(-1990991244)]);
 		}
 	}
 
@@ -114,7 +114,7 @@ public sealed class JobQueue
 		{
 			if (this.categories[j] == this.GroupName && this.names[j] == this.BariBariNetLobbyname)
 			{
-				if (this.kinds[j] == StringDecoder.GetString(-1990991212))
+				if (this.kinds[j] == StringTable.GetString(-1990991212))
 				{
 					this.BDLlayer.会談Pair(this.ids[j]);
 				}

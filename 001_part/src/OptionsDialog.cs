@@ -58,16 +58,16 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 	private void Form1_Load(object sender, System.EventArgs e)
 	{
 		CreateProfile();
-        Text = AppState.GetMessage(5, 1, StringDecoder.GetString(-1990989217));
-        buttonOK.Text = AppState.GetMessage(5, 2, StringDecoder.GetString(-1990989208));
+        Text = AppState.GetMessage(5, 1, StringTable.GetString(-1990989217));
+        buttonOK.Text = AppState.GetMessage(5, 2, StringTable.GetString(-1990989208));
         button1.Text = AppState.GetMessage(5, 3, "C a n c e l");
-        label5.Text = AppState.GetMessage(5, 4, StringDecoder.GetString(-1990989187));
-        label1.Text = AppState.GetMessage(5, 5, StringDecoder.GetString(-1990989194));
-        label4.Text = AppState.GetMessage(5, 6, StringDecoder.GetString(-1990989175));
-        label8.Text = AppState.GetMessage(5, 7, StringDecoder.GetString(-1990989182));
-        label2.Text = AppState.GetMessage(5, 8, StringDecoder.GetString(-1990989143));
-        label3.Text = AppState.GetMessage(5, 9, StringDecoder.GetString(-1990989150));
-        label7.Text = AppState.GetMessage(5, 10, StringDecoder.GetString(-1990989129));
+        label5.Text = AppState.GetMessage(5, 4, StringTable.GetString(-1990989187));
+        label1.Text = AppState.GetMessage(5, 5, StringTable.GetString(-1990989194));
+        label4.Text = AppState.GetMessage(5, 6, StringTable.GetString(-1990989175));
+        label8.Text = AppState.GetMessage(5, 7, StringTable.GetString(-1990989182));
+        label2.Text = AppState.GetMessage(5, 8, StringTable.GetString(-1990989143));
+        label3.Text = AppState.GetMessage(5, 9, StringTable.GetString(-1990989150));
+        label7.Text = AppState.GetMessage(5, 10, StringTable.GetString(-1990989129));
 	}
 
 	/// <summary>
@@ -104,10 +104,10 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		// Items appear in array order, so reordering the array reorders the list.
 		foreach (int id in languageIds)
 		{
-			comboLanguage.Items.Add(StringDecoder.GetString(id));
+			comboLanguage.Items.Add(StringTable.GetString(id));
 		}
 
-		comboUseSound.Items.Add(StringDecoder.GetString(-1990989116));
+		comboUseSound.Items.Add(StringTable.GetString(-1990989116));
 		// One decoded entry and then "1" to "99", giving 100 items with the decoded entry at index
 		// 0.
 		for (int i = 1; i < 100; i++)
@@ -116,9 +116,9 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		}
 
 		// Three entries; the first is the same decoded text used first in the other lists.
-		comboDetailPosition.Items.Add(StringDecoder.GetString(-1990989116));
-		comboDetailPosition.Items.Add(StringDecoder.GetString(-1990984121));
-		comboDetailPosition.Items.Add(StringDecoder.GetString(-1990984104));
+		comboDetailPosition.Items.Add(StringTable.GetString(-1990989116));
+		comboDetailPosition.Items.Add(StringTable.GetString(-1990984121));
+		comboDetailPosition.Items.Add(StringTable.GetString(-1990984104));
 
         if (AppState.WindowBridge.yourTripKey == string.Empty)
         {
@@ -126,7 +126,7 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
         }
         else
         {
-            textTrip.Text = StringDecoder.GetString(-1990989116);
+            textTrip.Text = StringTable.GetString(-1990989116);
         }
 
         // Index 0 is selected before the stored value is applied, so each drop-down list shows an
@@ -144,7 +144,7 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
         // An empty stored URL shows the same decoded text as the first list entries.
         if (textWebURL.Text == string.Empty)
         {
-            textWebURL.Text = StringDecoder.GetString(-1990989116);
+            textWebURL.Text = StringTable.GetString(-1990989116);
         }
     }
 

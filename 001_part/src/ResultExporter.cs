@@ -18,7 +18,7 @@ internal sealed class ResultExporter : ExportBase
 	public bool AppendRecord(string sFilename)
 	{
 		// The filename gets a decoded suffix before the append.
-		this.ファイル追加処理(sFilename + StringDecoder.GetString(-1990998551), ref this.MyConfigItems);
+		this.ファイル追加処理(sFilename + StringTable.GetString(-1990998551), ref this.MyConfigItems);
 
 		return true;
 	}

@@ -42,25 +42,25 @@ public sealed class Startup
         // only at its start.
         foreach (string value in args)
         {
-            AppState.AcceptFilePost = GetValue(value, StringDecoder.GetString(-1990998866), AppState.AcceptFilePost);
-            AppState.AcceptFilePort = GetValue(value, StringDecoder.GetString(-1990998878), AppState.AcceptFilePort);
-            AppState.Port = GetValue(value, StringDecoder.GetString(-1990998857), AppState.Port);
-            AppState.AdminPort = GetValue(value, StringDecoder.GetString(-1990998840), AppState.AdminPort);
-            AppState.SendFilePort = GetValue(value, StringDecoder.GetString(-1990998819), AppState.SendFilePort);
-            AppState.ConfigFile = GetValue(value, StringDecoder.GetString(-1990998826), AppState.ConfigFile);
-            AppState.UseScriptLogSearch = GetValue(value, StringDecoder.GetString(-1990998807), AppState.UseScriptLogSearch);
-            AppState.SendFilePost = GetValue(value, StringDecoder.GetString(-1990998813), AppState.SendFilePost);
-            AppState.AccessServer = GetValue(value, StringDecoder.GetString(-1990998796), AppState.AccessServer);
-            AppState.SelectedRoomNo = GetValue(value, StringDecoder.GetString(-1990998770), AppState.SelectedRoomNo);
-            AppState.StartupOption1 = GetValue(value, StringDecoder.GetString(-1990998781), AppState.StartupOption1);
-            AppState.StartupOption2 = GetValue(value, StringDecoder.GetString(-1990998767), AppState.StartupOption2);
-            AppState.StartupOption3 = GetValue(value, StringDecoder.GetString(-1990998747), AppState.StartupOption3);
-            AppState.StartupOption4 = GetValue(value, StringDecoder.GetString(-1990998725), AppState.StartupOption4);
-            if (value.IndexOf(StringDecoder.GetString(-1990998711)) > -1)
+            AppState.AcceptFilePost = GetValue(value, StringTable.GetString(-1990998866), AppState.AcceptFilePost);
+            AppState.AcceptFilePort = GetValue(value, StringTable.GetString(-1990998878), AppState.AcceptFilePort);
+            AppState.Port = GetValue(value, StringTable.GetString(-1990998857), AppState.Port);
+            AppState.AdminPort = GetValue(value, StringTable.GetString(-1990998840), AppState.AdminPort);
+            AppState.SendFilePort = GetValue(value, StringTable.GetString(-1990998819), AppState.SendFilePort);
+            AppState.ConfigFile = GetValue(value, StringTable.GetString(-1990998826), AppState.ConfigFile);
+            AppState.UseScriptLogSearch = GetValue(value, StringTable.GetString(-1990998807), AppState.UseScriptLogSearch);
+            AppState.SendFilePost = GetValue(value, StringTable.GetString(-1990998813), AppState.SendFilePost);
+            AppState.AccessServer = GetValue(value, StringTable.GetString(-1990998796), AppState.AccessServer);
+            AppState.SelectedRoomNo = GetValue(value, StringTable.GetString(-1990998770), AppState.SelectedRoomNo);
+            AppState.StartupOption1 = GetValue(value, StringTable.GetString(-1990998781), AppState.StartupOption1);
+            AppState.StartupOption2 = GetValue(value, StringTable.GetString(-1990998767), AppState.StartupOption2);
+            AppState.StartupOption3 = GetValue(value, StringTable.GetString(-1990998747), AppState.StartupOption3);
+            AppState.StartupOption4 = GetValue(value, StringTable.GetString(-1990998725), AppState.StartupOption4);
+            if (value.IndexOf(StringTable.GetString(-1990998711)) > -1)
             {
                 AppState.DisablePopupConfirmation = true;
             }
-            if (value.IndexOf(StringDecoder.GetString(-1990998689)) > -1)
+            if (value.IndexOf(StringTable.GetString(-1990998689)) > -1)
             {
                 AppState.DisablePopupMenu = true;
             }
@@ -75,8 +75,8 @@ public sealed class Startup
 
         AppState.ExceptionOccurred = false;
         AppState.CurrentPath = Application.StartupPath;
-        AppState.LogPath = Application.StartupPath + StringDecoder.GetString(-1990998657);
-        AppState.WorkPath = Application.StartupPath + StringDecoder.GetString(-1990998669);
+        AppState.LogPath = Application.StartupPath + StringTable.GetString(-1990998657);
+        AppState.WorkPath = Application.StartupPath + StringTable.GetString(-1990998669);
 
         AppState.WindowBridge = new Config();
         AppState.WindowBridge.SetConfig(AppState.ConfigFile);
@@ -115,17 +115,17 @@ public sealed class Startup
         }
 
         // Built only after the room choice above.
-        AppState.RoomLogPath = AppState.LogPath + StringDecoder.GetString(-1990990692) + AppState.SelectedRoomNo;
+        AppState.RoomLogPath = AppState.LogPath + StringTable.GetString(-1990990692) + AppState.SelectedRoomNo;
 
         AppState.PublicLog = new ResultExporter();
-        AppState.PublicLog.AppendRecord(AppState.RoomLogPath + StringDecoder.GetString(-1990998649));
+        AppState.PublicLog.AppendRecord(AppState.RoomLogPath + StringTable.GetString(-1990998649));
 
         AppState.ActionList = new Playlist();
 
         string strValue = AppState.AppRegistry.AppendZLayoutConfigFile(1);
         if (strValue == string.Empty)
         {
-            strValue = StringDecoder.GetString(-1990998633);
+            strValue = StringTable.GetString(-1990998633);
         }
         AppState.TripKeyString = AppState.GetMessage(strValue);
 

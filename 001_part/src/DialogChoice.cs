@@ -1,0 +1,9 @@
+/// <summary>
+/// What an AlertDialog button answers.
+/// </summary>
+public enum DialogChoice
+{
+	None,
+	Yes,
+	No
+}
