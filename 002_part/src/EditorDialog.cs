@@ -19,13 +19,13 @@ public sealed partial class EditorDialog : FormBase
     private void ItemSelecting(object seneder, EventArgs e)
     {
 		if (Mode == EditorDialog.DialogMode.Item) {
-			this.Text = AppSettings.bwv(11, 1);
-			button6.Text = AppSettings.bwv(11, 2);
-			button3.Text = AppSettings.bwv(11, 3);
+			this.Text = AppSettings.GetMessage(11, 1);
+			button6.Text = AppSettings.GetMessage(11, 2);
+			button3.Text = AppSettings.GetMessage(11, 3);
 		}
 		if (Mode == EditorDialog.DialogMode.Controller) {
-			this.Text = AppSettings.bwv(30, 0);
-			button6.Text = AppSettings.bwv(11, 2);
+			this.Text = AppSettings.GetMessage(30, 0);
+			button6.Text = AppSettings.GetMessage(11, 2);
 			button3.Visible = false;
 		}
         textBox3.Text = ResultText;

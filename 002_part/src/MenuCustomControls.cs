@@ -456,7 +456,7 @@ public sealed partial class SelectionPanel : UserControl
 
 			// The confirm key is handled before the bounds clamping below, and Escape before that,
 			// so both work even when inputBlocked is set.
-			if (KeyMap.bhn(e.KeyCode)) // 決定キー
+			if (KeyMap.IsEnter(e.KeyCode)) // 決定キー
 			{
 				if (!istaiki)
 				{
@@ -523,30 +523,30 @@ public sealed partial class SelectionPanel : UserControl
 
 			int 前回 = selectedIndex;
 
-			if (KeyMap.bhf(e.KeyCode))
+			if (KeyMap.IsUp(e.KeyCode))
 			{
 				selectedIndex--;
 			}
-			if (KeyMap.bhg(e.KeyCode))
+			if (KeyMap.IsDown(e.KeyCode))
 			{
 				selectedIndex++;
 			}
 
 
-			if (KeyMap.bhj(e.KeyCode))
+			if (KeyMap.IsPageUp(e.KeyCode))
 			{
 				selectedIndex -= 5;
 			}
-			if (KeyMap.bhk(e.KeyCode))
+			if (KeyMap.IsPageDown(e.KeyCode))
 			{
 				selectedIndex += 5;
 			}
 
-			if (KeyMap.bhl(e.KeyCode))
+			if (KeyMap.IsHome(e.KeyCode))
 			{
 				selectedIndex = 0;
 			}
-			if (KeyMap.bhm(e.KeyCode))
+			if (KeyMap.IsEnd(e.KeyCode))
 			{
 				selectedIndex = 選択数 - 1;
 			}
@@ -593,11 +593,11 @@ public sealed partial class SelectionPanel : UserControl
 					// up gives 100, not 103.
 					int 当選配列 = AppSettings.bvj.aet[selectedIndex];
 					int インデックスだよ = 当選配列;
-					if (KeyMap.bhh(e.KeyCode) == true)
+					if (KeyMap.IsLeft(e.KeyCode) == true)
 					{
 						インデックスだよ -= 5;
 					}
-					if (KeyMap.bhi(e.KeyCode) == true)
+					if (KeyMap.IsRight(e.KeyCode) == true)
 					{
 						インデックスだよ += 5;
 					}

@@ -16,7 +16,7 @@ public sealed class MessageDialog : FormBase
         this.Label1.Height = this.Height - 200;
         this.Button1.Top = this.Height - 180;
         this.Button2.Top = this.Height - 180;
-        this.Button1.Text = AppSettings.bwv(11, 2); this.Button2.Text = AppSettings.bwv(11, 3);
+        this.Button1.Text = AppSettings.GetMessage(11, 2); this.Button2.Text = AppSettings.GetMessage(11, 3);
 
         this.xm();
     }

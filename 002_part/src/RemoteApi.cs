@@ -119,12 +119,12 @@ public sealed class RemoteApi
 
         if (str == "90")
         {
-            MessageBox.Show(AppSettings.bwv(12, 3));
+            MessageBox.Show(AppSettings.GetMessage(12, 3));
             return false;
         }
         if (str == "91")
         {
-            MessageBox.Show(AppSettings.bwv(12, 2));
+            MessageBox.Show(AppSettings.GetMessage(12, 2));
             return false;
         }
         if (str == String.Empty)
@@ -268,10 +268,10 @@ public sealed class RemoteApi
         // Only an exact reply of "1" counts as success, and a message is shown either way.
         if (FetchWithRetry(url) != "1")
         {
-            MessageBox.Show(AppSettings.bwv(12, 2));
+            MessageBox.Show(AppSettings.GetMessage(12, 2));
             return false;
         }
-        MessageBox.Show(AppSettings.bwv(12, 1));
+        MessageBox.Show(AppSettings.GetMessage(12, 1));
         return true;
     }
     public bool SubmitDetailedReport(int hiscoreId, int ers, int eas, int elr, int ela, int eld, int eob, int dop, int dwt, string name, string car, string cycle, string nit, string tea, string mode)
@@ -310,10 +310,10 @@ public sealed class RemoteApi
         }
         if (FetchWithRetry(url) != "1")
         {
-            MessageBox.Show(AppSettings.bwv(12, 2));
+            MessageBox.Show(AppSettings.GetMessage(12, 2));
             return false;
         }
-        MessageBox.Show(AppSettings.bwv(12, 1));
+        MessageBox.Show(AppSettings.GetMessage(12, 1));
         return true;
     }
 
@@ -387,7 +387,7 @@ public sealed class RemoteApi
         string str = String.Empty;
         if (values.Length != 0)
         {
-            str = Convert.ToBase64String(KeyMap.bhf(values));
+            str = Convert.ToBase64String(KeyMap.ToBytes(values));
             str = EncodeValue(str);
         }
         return BuildEncodedUrlWithData(maxNum, hiscoreId, str);
@@ -467,11 +467,11 @@ public sealed class RemoteApi
         x = KeyMap.cms(parts[0]);
         y = KeyMap.cms(parts[1]);
         // z is left unchanged when the third field is missing or empty. Otherwise it is
-        // URL-decoded, then Base64-decoded, then passed to KeyMap.bhf.
+        // URL-decoded, then Base64-decoded, then passed to KeyMap.ToInts.
         if (parts.Length > 2 && parts[2].Length > 0)
         {
             byte[] bytes = Convert.FromBase64String(DecodeValue(parts[2]));
-            z = KeyMap.bhf(bytes);
+            z = KeyMap.ToInts(bytes);
         }
         return true;
     }

@@ -1,9 +1,9 @@
 internal sealed class ResolverService : CardFormatter
 {
-	private WordLookup lookup;
+	private ResultExporter lookup;
 	public ResolverService()
 	{
-		this.lookup = new WordLookup();
+		this.lookup = new ResultExporter();
 	}
 	public bool Resolve(string path)
 	{

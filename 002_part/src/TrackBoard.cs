@@ -31,7 +31,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         Segments = new List<ItemRecord>();
     }
     /// <summary>
-    /// Every 20th segment gets two lanes. Otherwise a roll of 4 or below from KeyMap.bhg(10) paints
+    /// Every 20th segment gets two lanes. Otherwise a roll of 4 or below from KeyMap.Random(10) paints
     /// a run of 3 segments with a random shape, and the loop then skips ahead past that run.
     /// </summary>
     public void AssignRandomTiles()
@@ -47,9 +47,9 @@ public sealed class TrackBoard//트랙 관련 클래스
             else
             {
                 segment.bwx.bvc = Session._1차선;
-                if (KeyMap.bhg(10) <= 4)
+                if (KeyMap.Random(10) <= 4)
                 {
-                    int pick = KeyMap.bhg(6);
+                    int pick = KeyMap.Random(6);
                     Session tileType = Session._1차선;
                     if (pick == 0) { tileType = Session._3차선좌; }
                     if (pick == 1) { tileType = Session._3차선우; }

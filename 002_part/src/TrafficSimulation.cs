@@ -164,7 +164,7 @@ public sealed partial class TrafficSimulation
             // kept.
             for(pz=0;pz<pid2;pz++)
             {
-                pz2= KeyMap.bhg ( 4);
+                pz2= KeyMap.Random(4);
                 ay.awr[pz2]++;
                 acp += pz2; acp += 2;
                 if(acp>pid2){break;}
@@ -316,7 +316,7 @@ public sealed partial class TrafficSimulation
     public Direction RandomKind()
     {
         Direction dv = Direction.Straight;
-        int pid = KeyMap.bhg(7);
+        int pid = KeyMap.Random(7);
         // Values above 6 are clamped to 6, which maps to Back.
         if (pid > 6) { pid = 6; }
         if (pid == 0) { dv = Direction.Forward; }
@@ -703,7 +703,7 @@ public sealed partial class TrafficSimulation
         // The base step is a random value plus 2. Personality then overrides it: Aggressive 5,
         // Tactical 5 (2 when in first place), Steady 2, and Shadow 1 while its tracked car bjy is
         // placed behind it.
-        move = KeyMap.bhg(4)+2;
+        move = KeyMap.Random(4)+2;
         if (da.ajx == bm.Aggressive) { move= 5; }
         if (da.ajx == bm.Tactical) { move = 5; if (cc.bjt == 1) { move = 2; } }
         if (da.ajx == bm.Steady) { move = 2; }
@@ -800,7 +800,7 @@ public sealed partial class TrafficSimulation
              // current band, and player input is ignored.
              if (kn.cjd(0) < 0)
              {
-                 if (KeyMap.bhg(100) > 40)
+                 if (KeyMap.Random(100) > 40)
                  {
                      kn.awm.bjd = kn.awm.blc.mg();
                  }
@@ -818,7 +818,7 @@ public sealed partial class TrafficSimulation
              if (cc.bje <= 0)
              {
                  cc.bje = 10;
-                 if (KeyMap.bhg(100) > 50) {cc.bjd++;} else { cc.bjd--; }
+                 if (KeyMap.Random(100) > 50) {cc.bjd++;} else { cc.bjd--; }
                    if(cc.bjd<0) { cc.bjd=0; }
                    if (cc.bjd > 4) { cc.bjd = 4; }   
              }
@@ -869,7 +869,7 @@ public sealed partial class TrafficSimulation
                  if (wda3.bvc == Session.Breakdown)
                  {
                      // Breakdown tiles set bkv when the random draw is above 97.
-                     if (KeyMap.bhg(100) > 97)
+                     if (KeyMap.Random(100) > 97)
                      {
                          cc.bkv = true;
                      }
@@ -938,7 +938,7 @@ public sealed partial class TrafficSimulation
          InputKind steer;
          
          bool forward = false;
-        int choice = KeyMap.bhg ( 100);
+        int choice = KeyMap.Random(100);
 
          bool useItems;
          bool crowded;
@@ -1058,7 +1058,7 @@ if (da.ajy == gq.Attacker) {
              if (da.ajv == dc.NoItems) { useItems = false; }
              if (useItems)
              {
-                 if (KeyMap.bhg(10) > 7) { lane = 3; } else if (cc.bjt == 1) { lane = 0; } else { lane = 2; }
+                 if (KeyMap.Random(10) > 7) { lane = 3; } else if (cc.bjt == 1) { lane = 0; } else { lane = 2; }
                  TryApplyAction(ay, lane);
 
                  pz = FindActionSlot(ay, ad.Boost);

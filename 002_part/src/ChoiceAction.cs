@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// What a sound channel plays: effects (bpr) or music (bps).
+/// </summary>
+public enum ActionKind
+{
+	bpr,
+	bps
+}
+
+/// <summary>
+/// A sound channel: it keeps its level and the handles of what it plays, and hands the output to
+/// the sound device.
+/// </summary>
+public sealed class ChoiceAction
+{
+	public ActionKind bqv;
+
+	private int level = 100;
+	private readonly List<int> handles = new List<int>();
+
+	public ChoiceAction(ActionKind kind)
+	{
+		bqv = kind;
+	}
+
+	/// <summary>
+	/// Plays the sound once and gives its handle.
+	/// </summary>
+	public int brc(string name)
+	{
+		int handle = SoundDevice.Play(name, false, level);
+		handles.Add(handle);
+		return handle;
+	}
+
+	/// <summary>
+	/// Plays the music in a loop, in place of what the channel played.
+	/// </summary>
+	public void brd(string name)
+	{
+		brd();
+		handles.Add(SoundDevice.Play(name, true, level));
+	}
+
+	public void cpz(string name)
+	{
+		brd(name);
+	}
+
+	/// <summary>
+	/// Stops what the channel plays.
+	/// </summary>
+	public void brd()
+	{
+		foreach (int handle in handles)
+		{
+			SoundDevice.Stop(handle);
+		}
+		handles.Clear();
+	}
+
+	public void brk()
+	{
+		brd();
+	}
+
+	/// <summary>
+	/// Sets the level (0 to 100) of the channel and of what it plays.
+	/// </summary>
+	public void brc(int newLevel)
+	{
+		level = newLevel;
+		foreach (int handle in handles)
+		{
+			SoundDevice.SetVolume(handle, level);
+		}
+	}
+}

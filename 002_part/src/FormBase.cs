@@ -1,0 +1,14 @@
+using System.Windows.Forms;
+
+/// <summary>
+/// The dialogs' base: once a dialog has set its texts, xm shows it in front and speaks its title.
+/// </summary>
+public class FormBase : Form
+{
+	protected void xm()
+	{
+		CenterToScreen();
+		Activate();
+		AppSettings.bwc.cqf(new System.Collections.Generic.List<Card> { new Card { Text = Text } });
+	}
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Speech.Synthesis;
+
+/// <summary>
+/// Speech output. The program's engine (AppSettings.bwc) holds the line waiting to be spoken;
+/// PollWorker's own engine speaks it through the synthesizer.
+/// </summary>
+public sealed class SpeechEngine
+{
+	public bool ve;
+	public bool vd;
+	public string vc = string.Empty;
+	public int vf = 100;
+	public List<string> un = new List<string>();
+
+	private string voice = string.Empty;
+	private SpeechSynthesizer synthesizer;
+
+	/// <summary>
+	/// The name of the selected voice.
+	/// </summary>
+	public string cdo()
+	{
+		return voice;
+	}
+
+	public void cdf(string name)
+	{
+		voice = name;
+		if (synthesizer != null)
+		{
+			synthesizer.SelectVoice(name);
+		}
+	}
+
+	/// <summary>
+	/// Cuts what is being spoken.
+	/// </summary>
+	public void cds()
+	{
+		if (synthesizer != null)
+		{
+			synthesizer.SpeakAsyncCancelAll();
+		}
+	}
+
+	/// <summary>
+	/// Speaks text at rate percent of the normal speed; async returns at once.
+	/// </summary>
+	public void vi(string text, int rate, bool async)
+	{
+		if (synthesizer == null)
+		{
+			synthesizer = new SpeechSynthesizer();
+			if (voice != string.Empty)
+			{
+				synthesizer.SelectVoice(voice);
+			}
+		}
+		synthesizer.Rate = Math.Max(-10, Math.Min(10, (rate - 100) / 10));
+		if (async)
+		{
+			synthesizer.SpeakAsync(text);
+		}
+		else
+		{
+			synthesizer.Speak(text);
+		}
+	}
+
+	/// <summary>
+	/// Drops the waiting line and asks the worker to cut the current one.
+	/// </summary>
+	public void brj()
+	{
+		lock (AppSettings.bwr)
+		{
+			vc = string.Empty;
+			vd = true;
+		}
+	}
+
+	/// <summary>
+	/// Puts the cards' text up to be spoken, in place of a line not yet taken.
+	/// </summary>
+	public void cqf(List<Card> cards)
+	{
+		lock (AppSettings.bwr)
+		{
+			vc = CardFormatter.bxl(cards);
+		}
+	}
+}
