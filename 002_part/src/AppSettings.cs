@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-
 /// <summary>
 /// The game's shared settings and outputs: the text catalogue, the locks of the speech worker and
 /// the player's profile.
@@ -28,7 +26,7 @@ public static partial class AppSettings
 		if (messages == null)
 		{
 			ResolverService catalogue = new ResolverService();
-			catalogue.Resolve(Application.StartupPath + "/texts");
+			catalogue.Resolve(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "texts"));
 			messages = catalogue;
 		}
 		return messages.Resolve(group, index);

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+public class FoundationTests
+{
+	private static void Press(SelectionPanel panel, Keys key)
+	{
+		typeof(SelectionPanel).GetMethod("SelectionPanel_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { panel, new KeyEventArgs(key) });
+		panel.ProcessKey(panel, new KeyEventArgs(key));
+	}
+
+	/// <summary>
+	/// Runs a modal call while a timer clicks the named button of the dialog it opens.
+	/// </summary>
+	private static void ClickWhenShown(Form dialog, string button, Action show)
+	{
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+		timer.Tick += (s, e) => { if (dialog.Visible) { timer.Stop(); ((Button)dialog.Controls[button]).PerformClick(); } };
+		timer.Start();
+		show();
+		timer.Stop();
+	}
+
+	[Fact]
+	public void MainMenuHandsTheChosenEntryOnAndQuits()
+	{
+		MainWindow window = new MainWindow();
+		List<int> chosen = new List<int>();
+		window.Menu.AddIndexChanged(value => chosen.Add(value));
+		window.Show();
+		Assert.Equal(Enum.GetValues(typeof(StageKind)).Length + 2, window.Menu.ColumnCount());
+		Press(window.Menu, Keys.Down);
+		Press(window.Menu, Keys.Down);
+		Press(window.Menu, Keys.Enter);
+		Press(window.Menu, Keys.Escape);
+		Assert.Equal(new[] { (int)StageKind.Free3, -1 }, chosen);
+		Assert.True(window.Visible);
+		Press(window.Menu, Keys.End);
+		Press(window.Menu, Keys.Enter);
+		Assert.Equal(MainWindow.QuitEntry, chosen[2]);
+		Assert.True(window.IsDisposed);
+	}
+
+	[Fact]
+	public void MenuClampsAtItsEndsAndStepsLevelsInSelectMode()
+	{
+		Form form = new Form();
+		SelectionPanel panel = new SelectionPanel();
+		form.Controls.Add(panel);
+		form.Show();
+		panel.AddIndexChanged(value => { });
+		panel.SetSelectMode();
+		panel.AddChoice(new List<Card> { new Card { Text = "a", bie = 0 } }, "s", "p", new ChoiceAction(ActionKind.bpr), 0);
+		panel.AddChoice(new List<Card> { new Card { Text = "b", bie = 1 } }, "s", "p", new ChoiceAction(ActionKind.bpr), 0);
+		Press(panel, Keys.Up);
+		Assert.Equal(0, panel.GetSelectedIndex());
+		Press(panel, Keys.PageDown);
+		Assert.Equal(1, panel.GetSelectedIndex());
+		AppSettings.bvj.aet[1] = 98;
+		Press(panel, Keys.Right);
+		Assert.Equal(100, AppSettings.bvj.aet[1]);
+		Press(panel, Keys.Left);
+		Assert.Equal(95, AppSettings.bvj.aet[1]);
+		form.Close();
+	}
+
+	[Fact]
+	public void MessageAndEditorDialogsReturnTheirButtons()
+	{
+		MessageDialog message = new MessageDialog();
+		bool answer = false;
+		ClickWhenShown(message, StringTable.GetString(96631271), () => answer = message.Confirm("sure?"));
+		Assert.True(answer);
+		message = new MessageDialog();
+		ClickWhenShown(message, StringTable.GetString(96631289), () => answer = message.Confirm("sure?"));
+		Assert.False(answer);
+		message = new MessageDialog();
+		ClickWhenShown(message, StringTable.GetString(96631271), () => message.ShowMessage("note"));
+		Assert.False(message.Controls[StringTable.GetString(96631289)].Visible);
+
+		EditorDialog editor = new EditorDialog { ResultText = "old" };
+		editor.Show();
+		editor.Controls["textBox3"].Text = "new";
+		((Button)editor.Controls["button3"]).PerformClick();
+		Assert.Equal("old", editor.ResultText);
+		editor = new EditorDialog { ResultText = "old", Mode = EditorDialog.DialogMode.Controller };
+		editor.Show();
+		Assert.False(editor.Controls["button3"].Visible);
+		Assert.Equal(AppSettings.GetMessage(11, 2), editor.Controls["button6"].Text);
+		editor.Controls["textBox3"].Text = "new";
+		((Button)editor.Controls["button6"]).PerformClick();
+		Assert.Equal(DialogResult.OK, editor.DialogResult);
+		Assert.Equal("new", editor.ResultText);
+		editor.Close();
+	}
+
+	[Fact]
+	public void SpeechWorkerSpeaksQueuedLinesInOrderAndTakesOverTheVoice()
+	{
+		string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "speech.log");
+		File.Delete(log);
+		SpeechEngine source = new SpeechEngine();
+		Thread worker = new Thread(new PollWorker(source).Poll);
+		worker.Start();
+		foreach (string line in new[] { "one", "two" })
+		{
+			source.cqf(new List<Card> { new Card { Text = line } });
+			for (int i = 0; i < 100 && source.vc != string.Empty; i++)
+			{
+				Thread.Sleep(20);
+			}
+		}
+		lock (AppSettings.bwr)
+		{
+			source.un.Add("list");
+			source.cdf("voiceB");
+		}
+		Thread.Sleep(300);
+		source.cqf(new List<Card> { new Card { Text = "three" } });
+		Thread.Sleep(400);
+		lock (AppSettings.bwr)
+		{
+			source.ve = true;
+		}
+		Assert.True(worker.Join(2000));
+		string[] lines = File.ReadAllLines(log);
+		Assert.Equal(new[] { "speak [,0] one", "speak [,0] two", "voice voiceB", "speak [voiceB,0] three" }, lines);
+	}
+
+	[Fact]
+	public void TextCatalogueAndHelpersGiveTheirResults()
+	{
+		Assert.Equal("OK", AppSettings.GetMessage(11, 2));
+		Assert.Equal(string.Empty, AppSettings.GetMessage(99, 9));
+		ResolverService resolver = new ResolverService();
+		Assert.True(resolver.Resolve(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "texts")));
+		Assert.Equal("Cancel", resolver.Resolve(11, 3));
+
+		List<Page> pages = new List<Page> { new Page { avd = 105, ave = 0 }, new Page { avd = 310, ave = 1 }, new Page { avd = 207, ave = 2 } };
+		ListSorter sorter = new ListSorter();
+		Assert.Same(pages, sorter.SortDescending(pages));
+		Assert.Equal(new[] { 1, 2, 0 }, pages.ConvertAll(p => p.ave));
+		sorter.SortAscending(pages);
+		Assert.Equal(new[] { 0, 2, 1 }, pages.ConvertAll(p => p.ave));
+
+		StructBytes bytes = new StructBytes();
+		StructBytes.Margins margins = bytes.FromBytes(bytes.ToBytes(1, -2, 3, 400));
+		Assert.Equal(new[] { 1, -2, 3, 400 }, new[] { margins.Left, margins.Top, margins.Right, margins.Bottom });
+		Assert.Equal(new[] { 7, -1 }, KeyMap.ToInts(KeyMap.ToBytes(new[] { 7, -1 })));
+		Assert.Equal(0, KeyMap.cms("x"));
+
+		Location a = new Location { Column = 2, Depth = 7, Lane = 3 };
+		Location b = new Location();
+		b.CopyFrom(a);
+		Assert.True(a.EqualsPosition(b));
+		Assert.Equal(2 * Dimensions.Large + 3, a.GetIndex());
+		Assert.Equal(1, a.GetRow());
+		b.Lane = 5;
+		Assert.True(a.IsNear(b));
+		b.Column = 3;
+		Assert.False(a.IsNear(b));
+	}
+
+	[Fact]
+	public void StateTrackerReportsEachChangeOnce()
+	{
+		StateTracker tracker = new StateTracker { Source = new Status() };
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectLoadChange());
+		tracker.Source.bjl = true;
+		Assert.Equal(StateTracker.ChangeKind.On, tracker.DetectLoadChange());
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectLoadChange());
+		tracker.Source.bku = 2;
+		Assert.Equal(StateTracker.ChangeKind.ModeTwo, tracker.DetectModeChange());
+		tracker.Source.bku = 1;
+		Assert.Equal(StateTracker.ChangeKind.Off, tracker.DetectModeChange());
+		tracker.Source.bku = 2;
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectModeChange());
+		ItemRecord record = new ItemRecord { bwx = new SegmentInfo { bvd = 4, buw = InputKind.Secondary } };
+		Assert.Equal(StateTracker.ChangeKind.ModeThree, tracker.GetItemChange(record, true));
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.GetItemChange(record, true));
+		tracker.Source.bja = 11;
+		tracker.Source.bjb = 2;
+		int tier = 0;
+		Assert.True(tracker.ClampToTier(ref tier));
+		Assert.Equal(2, tier);
+		Assert.False(tracker.ClampToTier(ref tier));
+		tracker.SetPendingAction(new PendingAction());
+		Assert.NotNull(tracker.TakePendingAction());
+		Assert.Null(tracker.TakePendingAction());
+	}
+}
