@@ -75,6 +75,7 @@ public sealed class MainWindow : Form
 		if (value == OptionsEntry)
 		{
 			new OptionsDialog().ShowDialog(this);
+			this.Menu.Focus();
 		}
 		else if (value == QuitEntry)
 		{
