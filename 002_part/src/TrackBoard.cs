@@ -42,21 +42,21 @@ public sealed class TrackBoard//트랙 관련 클래스
             ItemRecord segment = Segments[index];
             if (index % 20 == 0)
             {
-                segment.bwx.bvc = Session._2차선;
+                segment.bwx.bvc = Session.Item;
             }
             else
             {
-                segment.bwx.bvc = Session._1차선;
+                segment.bwx.bvc = Session.Bump;
                 if (KeyMap.Random(10) <= 4)
                 {
                     int pick = KeyMap.Random(6);
-                    Session tileType = Session._1차선;
-                    if (pick == 0) { tileType = Session._3차선좌; }
-                    if (pick == 1) { tileType = Session._3차선우; }
-                    if (pick == 2) { tileType = Session._3차선하; }
-                    if (pick == 3) { tileType = Session._도로_T_좌_왼참; }
-                    if (pick == 4) { tileType = Session._도로_T_우_오른참; }
-                    if (pick == 5) { tileType = Session._도로_T_중_아래참; }
+                    Session tileType = Session.Bump;
+                    if (pick == 0) { tileType = Session.Spring; }
+                    if (pick == 1) { tileType = Session.Sand; }
+                    if (pick == 2) { tileType = Session.Water; }
+                    if (pick == 3) { tileType = Session.Mud; }
+                    if (pick == 4) { tileType = Session.Warp; }
+                    if (pick == 5) { tileType = Session.Ice; }
 
                     for (int step = 0; step < 3; step++)
                     {
@@ -79,7 +79,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (int index = 1; index < Segments.Count - 1; index++)
         {
             ItemRecord segment = Segments[index];
-            Segments[index].bwx.bvc = Session._1차선;
+            Segments[index].bwx.bvc = Session.Bump;
 
         }
     }
@@ -117,16 +117,16 @@ public sealed class TrackBoard//트랙 관련 클래스
     //
     public ZoneKind ClassifyPosition(Status status)
     {
-        ZoneKind state = ZoneKind._직진;
+        ZoneKind state = ZoneKind.Clear;
         if (ViewMode == 1)
         {
-            if (status.blc.ly < GetSegmentCount() / 6)
+            if (status.blc.Column < GetSegmentCount() / 6)
             {
-                state = ZoneKind._좌;
+                state = ZoneKind.Front;
             }
-            if (status.blc.ly > GetSegmentCount() / 6 * 5)
+            if (status.blc.Column > GetSegmentCount() / 6 * 5)
             {
-                state = ZoneKind._우;
+                state = ZoneKind.Back;
             }
         }
         else
@@ -134,9 +134,9 @@ public sealed class TrackBoard//트랙 관련 클래스
             // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
             // the segment. The first and last sixths of the total are classed as left or right
             // zones.
-            int slot = status.bjn * GetSegmentLength() + status.blc.ly;
-            if (slot < GetTotalSlots() / 6) { state = ZoneKind._좌; }
-            if (slot > GetTotalSlots() / 6 * 5) { state = ZoneKind._우; }
+            int slot = status.bjn * GetSegmentLength() + status.blc.Column;
+            if (slot < GetTotalSlots() / 6) { state = ZoneKind.Front; }
+            if (slot > GetTotalSlots() / 6 * 5) { state = ZoneKind.Back; }
         }
         return state;
     }
@@ -169,16 +169,16 @@ public sealed class TrackBoard//트랙 관련 클래스
                 {
                     // Every cell starts clear. The later checks set it again, so the last check
                     // that matches decides its state.
-                    this.SetCellState(segmentIndex, row, column, CellState.없음);
+                    this.SetCellState(segmentIndex, row, column, CellState.None);
                     if (sideSpace == 0)//1차선
                     {
                         if (this.IsLaneAt(0, row))
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
                         if (this.IsLaneAt(rowCount / Dimensions.Unit - 1, row))
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
                     }
                     else
@@ -188,19 +188,19 @@ public sealed class TrackBoard//트랙 관련 클래스
                         int halfSpace = sideSpace / 2;
                         if (this.IsLaneAt(0, row))
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                         }
                         if (this.IsLaneAt(rowCount / Dimensions.Unit - 1, row))
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                         }
                         if (this.IsLaneAt(halfSpace, row))
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
                         if (this.IsLaneAt(rowCount / Dimensions.Unit - 1 - halfSpace, row))
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.외곽_콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
                     }
                 }
@@ -208,40 +208,40 @@ public sealed class TrackBoard//트랙 관련 클래스
             int direction = GetTurnDirection(segmentIndex);
             if (direction == 0)
             {
-                Segments[segmentIndex].bwx.buw = InputKind._기본;
+                Segments[segmentIndex].bwx.buw = InputKind.Straight;
                 for (int row = 0; row < rowCount; row++)
                 {
                     // Straight segments block the last rowCount/2 columns, so the usable length is
                     // shorter than a full row.
                     for (int column = Dimensions.Large - 1; column >= Dimensions.Large - rowCount / 2; column--)
                     {
-                        this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                        this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                     }
                 }
             }
             if (direction == 1)//좌회전
             {
-                Segments[segmentIndex].bwx.buw = InputKind._3차선좌;
+                Segments[segmentIndex].bwx.buw = InputKind.Left;
                 for (int row = 0; row < rowCount; row++)
                 {
                     // A left turn blocks everything past column row+2. Lower rows keep fewer
                     // cells, which gives the inner side of the corner its shorter length.
                     for (int column = row + 2; column < Dimensions.Large; column++)
                     {
-                        this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                        this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                     }
                 }
             }
             if (direction == -1)//우회전
             {
-                Segments[segmentIndex].bwx.buw = InputKind._3차선우;
+                Segments[segmentIndex].bwx.buw = InputKind.Right;
                 for (int row = 0; row < rowCount; row++)
                 {
                     // A right turn blocks the last `row` columns of each row, mirroring the left
                     // turn so that row 0 keeps all columns.
                     for (int column = Dimensions.Large - 1; column > Dimensions.Large - 1 - row; column--)
                     {
-                        this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                        this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                     }
                 }
             }
@@ -257,7 +257,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                         if (Segments[segmentIndex].bwx.bve == 5) { break; }
                         for (int column = 0; column < Dimensions.Large; column++)
                         {
-                            this.SetCellState(segmentIndex, row, column, CellState.콜리젼);
+                            this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                         }
                     }
                 }
@@ -290,7 +290,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
     /// <summary>
     /// Expands level points into segments by stepping one grid unit at a time, diagonals included,
-    /// toward each next point. The last point closes the loop back to point 0 unless bpv is 0, in
+    /// toward each next point. The last point closes the loop back to point 0 unless LapCount is 0, in
     /// which case the final segment is tiled as the line.
     /// </summary>
     public void LoadLayout(LevelData level)
@@ -320,12 +320,12 @@ public sealed class TrackBoard//트랙 관련 클래스
             {
                 current = points[pointIndex];
                 next = points[0];
-                if (Settings.bpv == 0)
+                if (Settings.LapCount == 0)
                 {
-                    // This throws when the level has one point and bpv is 0, because no segment
+                    // This throws when the level has one point and LapCount is 0, because no segment
                     // has been added yet.
                     ItemRecord last = Segments[Segments.Count - 1];
-                    last.bwx.bvc = Session._도로_라인;
+                    last.bwx.bvc = Session.Goal;
                     Segments[Segments.Count - 1] = last;
                     break;
                 }
@@ -349,15 +349,15 @@ public sealed class TrackBoard//트랙 관련 클래스
                 // add is never set true in this method, so this branch and the break below never
                 // run.
                 if (add) { record.bwx.bvb = next.bvb; }
-                if (record.bwx.bvb == 0) { record.bwx.bvc = Session._1차선; }
-                if (record.bwx.bvb == 1) { record.bwx.bvc = Session._3차선좌; }
-                if (record.bwx.bvb == 2) { record.bwx.bvc = Session._3차선우; }
-                if (record.bwx.bvb == 3) { record.bwx.bvc = Session._3차선하; }
-                if (record.bwx.bvb == 4) { record.bwx.bvc = Session._도로_T_좌_왼참; }
-                if (record.bwx.bvb == 5) { record.bwx.bvc = Session._도로_T_우_오른참; }
-                if (record.bwx.bvb == 6) { record.bwx.bvc = Session._2차선; }
-                if (record.bwx.bvb == 7) { record.bwx.bvc = Session._도로_라인; }
-                if (record.bwx.bvb == 8) { record.bwx.bvc = Session._도로_T_중_아래참; }
+                if (record.bwx.bvb == 0) { record.bwx.bvc = Session.Bump; }
+                if (record.bwx.bvb == 1) { record.bwx.bvc = Session.Spring; }
+                if (record.bwx.bvb == 2) { record.bwx.bvc = Session.Sand; }
+                if (record.bwx.bvb == 3) { record.bwx.bvc = Session.Water; }
+                if (record.bwx.bvb == 4) { record.bwx.bvc = Session.Mud; }
+                if (record.bwx.bvb == 5) { record.bwx.bvc = Session.Warp; }
+                if (record.bwx.bvb == 6) { record.bwx.bvc = Session.Item; }
+                if (record.bwx.bvb == 7) { record.bwx.bvc = Session.Goal; }
+                if (record.bwx.bvb == 8) { record.bwx.bvc = Session.Ice; }
 
                 Segments.Add(record);
                 if (next.buy > row) { row++; }
@@ -480,11 +480,11 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public Location ToPosition(SegmentInfo info)
     {
-        return new Location { ly = info.bvd, lz = info.buy, ma = info.buz, mb = info.bva };
+        return new Location { Column = info.bvd, Depth = info.buy, Layer = info.buz, Lane = info.bva };
     }
     public SegmentInfo GetStepSegment(Location position, int rowOffset, int steps)
     {
-        return ComputeSegmentAt(position.ly, position.lz, position.mb, rowOffset, steps);
+        return ComputeSegmentAt(position.Column, position.Depth, position.Lane, rowOffset, steps);
     }
     /// <summary>
     /// Walks steps cells forward along a row clamped to the grid, moving to column 0 of the next
@@ -517,7 +517,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             else
             {
-                if (cells[targetRow, targetColumn].re == CellState.콜리젼)
+                if (cells[targetRow, targetColumn].re == CellState.Blocked)
                 {
                     segment = segment + 1;
                     targetColumn = 0;
@@ -583,7 +583,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public Cell GetCellAt(Location position)
     {
-        return FindCell(position.ly, position.lz, position.mb);
+        return FindCell(position.Column, position.Depth, position.Lane);
     }
     /// <summary>
     /// Walks steps cells along row, starting at the cursor-relative segment, and moves on when it
@@ -600,7 +600,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (step = 0; step < steps; step++)
         {
             record = GetSegmentAhead(current);
-            if (record.bwy[row, column].re == CellState.콜리젼)
+            if (record.bwy[row, column].re == CellState.Blocked)
             {
                 current = OffsetIndex(current, 1);
                 column = 0;
@@ -656,13 +656,13 @@ public sealed class TrackBoard//트랙 관련 클래스
     public int MeasureRouteDistance(Route route, Target target)
     {
         Route targetRoute = new Route();
-        targetRoute.cip().cbd(target.cbz());
+        targetRoute.cip().CopyFrom(target.cbz());
         return this.MeasureSignedDistance(route, targetRoute);
     }
 
     /// <summary>
     /// Signed cell distance between routes. The sign is -1 when the second route's aya is larger.
-    /// The loop takes whole laps off from.ly, at most 100 of them, until it is within one lap of
+    /// The loop takes whole laps off from.Column, at most 100 of them, until it is within one lap of
     /// to.
     /// </summary>
     public int MeasureSignedDistance(Route first, Route second)
@@ -683,8 +683,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         for (i = 0; i < 100; i++)
         {
-            if (from.ly - to.ly < Segments.Count) { break; }
-            from.ly -= Segments.Count;
+            if (from.Column - to.Column < Segments.Count) { break; }
+            from.Column -= Segments.Count;
         }
         return this.CountCellsBetween(from, to) * sign;
     }
@@ -697,7 +697,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         return this.CountCellsBetween(first.cig(), second.cig());
     }
     /// <summary>
-    /// Counts the free cells along row to.lz from the lower position to the higher one, stopping
+    /// Counts the free cells along row to.Depth from the lower position to the higher one, stopping
     /// each segment at its first blocked cell. Dividing by Unit gives the distance in bands.
     /// </summary>
     public int CountCellsBetween(Location from, Location to)
@@ -705,19 +705,19 @@ public sealed class TrackBoard//트랙 관련 클래스
         int i, column;
         int count = 0;
         new Cell();
-        int arIdx1 = to.ly;
-        arIdx1 = GetShortestSpan(to.ly, from.ly);
-        int arNodeIdx1 = from.mb;
-        int arNodeIdx2 = to.mb;
-        // Segments are ordered by ly*100 + mb, which assumes mb stays below 100.
-        if (to.ly * 100 + to.mb > from.ly * 100 + from.mb)
+        int arIdx1 = to.Column;
+        arIdx1 = GetShortestSpan(to.Column, from.Column);
+        int arNodeIdx1 = from.Lane;
+        int arNodeIdx2 = to.Lane;
+        // Segments are ordered by Column*100 + Lane, which assumes Lane stays below 100.
+        if (to.Column * 100 + to.Lane > from.Column * 100 + from.Lane)
         {
-            arNodeIdx1 = to.mb;
-            arNodeIdx2 = from.mb;
+            arNodeIdx1 = to.Lane;
+            arNodeIdx2 = from.Lane;
         }
         for (i = 0; i <= arIdx1; i++)
         {
-            int segmentIndex = OffsetIndex(to.ly, i);
+            int segmentIndex = OffsetIndex(to.Column, i);
             // The segment is fetched relative to the cursor, so the walked segments are shifted by
             // CursorIndex.
             ItemRecord segment = GetSegmentAhead(segmentIndex);
@@ -728,7 +728,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             for (column = start; column < Dimensions.Large; column++)
             {
-                if ((i == arIdx1 && column >= arNodeIdx1) || segment.bwy[to.lz, column].re == CellState.콜리젼)
+                if ((i == arIdx1 && column >= arNodeIdx1) || segment.bwy[to.Depth, column].re == CellState.Blocked)
                 {
                     break;
                 }
@@ -762,41 +762,41 @@ public sealed class TrackBoard//트랙 관련 클래스
         Location lower, upper, end;
         Location start = new Location();
         end = new Location();
-        end.ly = GetSegmentCount();
+        end.Column = GetSegmentCount();
         new Cell();
-        result.lz = to.lz - from.lz;
-        if (from.ly == to.ly)
+        result.Depth = to.Depth - from.Depth;
+        if (from.Column == to.Column)
         {
-            result.mb = to.mb - from.mb;
+            result.Lane = to.Lane - from.Lane;
         }
         else
         {
             lower = new Location();
             upper = new Location();
-            if (to.ly > from.ly)
+            if (to.Column > from.Column)
             {
-                lower.cbd(from);
-                upper.cbd(to);
+                lower.CopyFrom(from);
+                upper.CopyFrom(to);
             }
             else
             {
-                lower.cbd(to);
-                upper.cbd(from);
+                lower.CopyFrom(to);
+                upper.CopyFrom(from);
             }
             // For positions less than half a lap apart the path is counted directly; otherwise the
             // count runs through the end of the loop and back from segment 0.
-            if (upper.ly - lower.ly < GetSegmentCount() / 2)
+            if (upper.Column - lower.Column < GetSegmentCount() / 2)
             {
-                result.mb = CountPathCells(upper, lower);
+                result.Lane = CountPathCells(upper, lower);
             }
             else
             {
-                result.mb = CountPathCells(end, upper);
-                result.mb = result.mb + CountPathCells(lower, start);
+                result.Lane = CountPathCells(end, upper);
+                result.Lane = result.Lane + CountPathCells(lower, start);
             }
-            if (result.mb < 0)
+            if (result.Lane < 0)
             {
-                result.mb = -result.mb;
+                result.Lane = -result.Lane;
             }
         }
         return result;
@@ -809,20 +809,20 @@ public sealed class TrackBoard//트랙 관련 클래스
     {
         int i, column;
         int count = -1;
-        int span = from.ly - to.ly;
+        int span = from.Column - to.Column;
         for (i = 0; i <= span; i++)
         {
-            int segmentIndex = OffsetIndex(to.ly, i);
+            int segmentIndex = OffsetIndex(to.Column, i);
             ItemRecord segment = GetSegmentAhead(segmentIndex);
             for (column = 0; column < Dimensions.Large; column++)
             {
-                if (i != 0 || column >= to.mb)
+                if (i != 0 || column >= to.Lane)
                 {
-                    if ((i == span) && (column > from.mb))
+                    if ((i == span) && (column > from.Lane))
                     {
                         break;
                     }
-                    else if (segment.bwy[from.lz, column].re == CellState.콜리젼)
+                    else if (segment.bwy[from.Depth, column].re == CellState.Blocked)
                     {
                         break;
                     }
@@ -832,20 +832,20 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         if (count < 0)
         {
-            span = to.ly - from.ly;
+            span = to.Column - from.Column;
             for (i = 0; i <= span; i++)
             {
-                int segmentIndex = OffsetIndex(from.ly, i);
+                int segmentIndex = OffsetIndex(from.Column, i);
                 ItemRecord segment = GetSegmentAhead(segmentIndex);
                 for (column = 0; column < Dimensions.Large; column++)
                 {
-                    if (i != 0 || column >= from.mb)
+                    if (i != 0 || column >= from.Lane)
                     {
-                        if ((i == span) && (column > to.mb))
+                        if ((i == span) && (column > to.Lane))
                         {
                             break;
                         }
-                        else if (segment.bwy[to.lz, column].re == CellState.콜리젼)
+                        else if (segment.bwy[to.Depth, column].re == CellState.Blocked)
                         {
                             break;
                         }
@@ -933,7 +933,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public int AdvancePosition(ref Location position, ref int lap)
     {
-        return this.AdvanceCellPosition(ref position.ly, ref position.lz, ref position.mb, ref lap);
+        return this.AdvanceCellPosition(ref position.Column, ref position.Depth, ref position.Lane, ref lap);
     }
     /// <summary>
     /// Clamps the row into the road band, returning -1 or 1 when it had to be pushed in. It moves
@@ -958,7 +958,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             overLane = true;
         }
-        else if (aiwArr[row, column].re == CellState.콜리젼)
+        else if (aiwArr[row, column].re == CellState.Blocked)
         {
             overLane = true;
         }
@@ -990,7 +990,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (i = 1; i < distance + 1; i++)
         {
             record = GetSegment(index + i);
-            if (record.bwx.buw != InputKind._기본) { return record.bwx.buw; }
+            if (record.bwx.buw != InputKind.Straight) { return record.bwx.buw; }
         }
         record = GetSegment(index + i);
         return record.bwx.buw;
@@ -1012,12 +1012,12 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             return GetSegment(index + i).bwx.bvc;
         }
-        return Session._1차선;
+        return Session.Bump;
     }
     //
     public CellState GetCellStateDefault(int index, int offset, int lane)
     {
-        return this.GetCellStateForKind(index, offset, lane, InputKind._기본);
+        return this.GetCellStateForKind(index, offset, lane, InputKind.Straight);
     }
     /// <summary>
     /// Shifts the lane by one against the turn direction, clamps it to the band range, and reads
@@ -1029,11 +1029,11 @@ public sealed class TrackBoard//트랙 관련 클래스
 
         i = lane;
         int j = GetRowCount(index);
-        if (kind == InputKind._3차선우)
+        if (kind == InputKind.Right)
         {
             i++;
         }
-        if (kind == InputKind._3차선좌)
+        if (kind == InputKind.Left)
         {
             i--;
         }
@@ -1050,7 +1050,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     private Direction2 RotateDirection(Direction2 direction, InputKind kind)
     {
-        if (kind == InputKind._3차선좌)
+        if (kind == InputKind.Left)
         {
             if (direction == Direction2._왼쪽방향) { return Direction2._밑쪽방향; }
             if (direction == Direction2._밑쪽방향) { return Direction2._오른쪽끝; }
@@ -1061,7 +1061,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             if (direction == Direction2._오른쪽방향) { return Direction2._아래쪽방향; }
             if (direction == Direction2._아래쪽방향) { return Direction2._왼쪽방향; }
         }
-        if (kind == InputKind._3차선우)
+        if (kind == InputKind.Right)
         {
             if (direction == Direction2._왼쪽방향) { return Direction2._아래쪽방향; }
             if (direction == Direction2._아래쪽방향) { return Direction2._오른쪽방향; }
@@ -1088,18 +1088,18 @@ public sealed class TrackBoard//트랙 관련 클래스
         cur = Segments[par1];
         prev = Segments[iPrev];
         int s = GetRowCount(par1);
-        if (cur.bwx.buw == InputKind._3차선우)
+        if (cur.bwx.buw == InputKind.Right)
         {
             res += 60;
         }
-        if (cur.bwx.buw == InputKind._3차선좌)
+        if (cur.bwx.buw == InputKind.Left)
         {
             res -= 60;
         }
         for (i = 0; i < s; i++)
         {
             for (j = 0; j < Dimensions.Large; j++) { Segments[par1].bwy[i, j].rf = res; }
-            if ((cur.bwx.buw == InputKind._3차선우) || (cur.bwx.buw == InputKind._3차선좌))
+            if ((cur.bwx.buw == InputKind.Right) || (cur.bwx.buw == InputKind.Left))
             {
                 Segments[par1].bwy[i, 0].rf = prev.bwy[4, 5].rf;
             }
@@ -1153,7 +1153,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         pa = new Point[4];
 
         mean_size = 1;
-        if (slant == InputKind._기본)
+        if (slant == InputKind.Straight)
         {
             // Number of columns drawn straight. For a turn it stays 1, so only the first column is
             // square and the rest are laid out by the slant loop.
@@ -1182,7 +1182,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
         }
 
-        if ((slant == InputKind._3차선우) || (slant == InputKind._3차선좌))
+        if ((slant == InputKind.Right) || (slant == InputKind.Left))
         {
             int ty, tx;
             tx = arDashPos1[0].X;
@@ -1198,13 +1198,13 @@ public sealed class TrackBoard//트랙 관련 클래스
                     {
                         pa[q] = new Point(0, 0);
                     }
-                    if (slant == InputKind._3차선좌)
+                    if (slant == InputKind.Left)
                     {
                         k2 = size - 1 - k;
                     }
                     pa[0].X = tx + (int)((_tileWidth * k2) + ((_tileWidth / 2d) * r));
                     pa[0].Y = ty - (int)(tileWid2 * r);
-                    if (slant == InputKind._3차선좌)
+                    if (slant == InputKind.Left)
                     {
                         pa[0].X -= (int)(_tileWidth * r);
                     }
@@ -1218,7 +1218,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                     // From the second slanted cell on, corners are copied from neighbouring cells
                     // already placed, so adjacent cells share edges without rounding gaps. The
                     // indices r+mean_size±1 depend on mean_size being 1 for turns.
-                    if (slant == InputKind._3차선좌)
+                    if (slant == InputKind.Left)
                     {
                         if (r > 0)
                         {
@@ -1276,7 +1276,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             for (r = 0; r < Dimensions.Large; r++)
             {
-                if (nd.bwy[k, r].re != CellState.콜리젼)
+                if (nd.bwy[k, r].re != CellState.Blocked)
                 {
                     temp = nd.bwy[k, r].rc;
 
@@ -1326,15 +1326,15 @@ public sealed class TrackBoard//트랙 관련 클래스
 
         // The returned point is the corner where the next segment joins: the top-left of the last
         // straight column, or the end or start column of a turn.
-        if (slant == InputKind._기본)
+        if (slant == InputKind.Straight)
         {
             tep = nd.bwy[0, mean_size - 1].rc[3];
         }
-        else if (slant == InputKind._3차선우)
+        else if (slant == InputKind.Right)
         {
             tep = nd.bwy[0, Dimensions.Large - 1].rc[3];
         }
-        else if (slant == InputKind._3차선좌)
+        else if (slant == InputKind.Left)
         {
             tep = nd.bwy[0, 0].rc[3];
         }
@@ -1361,7 +1361,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         pnd = Segments[prevIdx];
         int size = this.GetRowCount(par1Idx);
 
-        if ((mSlant == InputKind._3차선우) || (mSlant == InputKind._3차선좌))
+        if ((mSlant == InputKind.Right) || (mSlant == InputKind.Left))
         {
             for (k = 0; k < size; k++)
             {
@@ -1384,7 +1384,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                     pa[0].Y = basePoints[0].Y + tileWid2;
                     pa[1].X = basePoints[1].X + mTileWidth / 2;
                     pa[1].Y = basePoints[1].Y + tileWid2;
-                    if (mSlant == InputKind._3차선좌)
+                    if (mSlant == InputKind.Left)
                     {
                         pa[0].X = pa[0].X - mTileWidth;
                         pa[1].X = pa[1].X - mTileWidth;
@@ -1446,7 +1446,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             for (r = 0; r < Dimensions.Large; r++)
             {
-                if (nd.bwy[k, r].re != CellState.콜리젼)
+                if (nd.bwy[k, r].re != CellState.Blocked)
                 {
                     temp = nd.bwy[k, r].rc;
                     if (rotAngle != 0)
@@ -1481,15 +1481,15 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         Segments[par1Idx] = nd;
 
-        if (mSlant == InputKind._기본)
+        if (mSlant == InputKind.Straight)
         {
             tep = nd.bwy[0, Dimensions.Large / 2].rc[3];
         }
-        else if (mSlant == InputKind._3차선우)
+        else if (mSlant == InputKind.Right)
         {
             tep = nd.bwy[0, Dimensions.Large - 1].rc[1];
         }
-        else if (mSlant == InputKind._3차선좌)
+        else if (mSlant == InputKind.Left)
         {
             tep = nd.bwy[0, 0].rc[3];
         }
@@ -1562,7 +1562,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             lastLaidOutIndex = segmentIndex;
             // When passing segment 0 on a later phase, it is retiled: as a line on the last phase,
             // otherwise as two lanes.
-            if (this.Phase > 0 && segmentIndex == 0) { if (this.Phase == ViewMode - 1) { Segments[0].bwx.bvc = Session._도로_라인; } else { Segments[0].bwx.bvc = Session._2차선; } }
+            if (this.Phase > 0 && segmentIndex == 0) { if (this.Phase == ViewMode - 1) { Segments[0].bwx.bvc = Session.Goal; } else { Segments[0].bwx.bvc = Session.Item; } }
         }
     } //
 
@@ -1615,7 +1615,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         // Only columns 5 down to 0 are searched; a row blocked through all of them returns 0.
         for (column = 5; column > -1; column--)
         {
-            if (record.bwy[row, column].re != CellState.콜리젼) { return column; }
+            if (record.bwy[row, column].re != CellState.Blocked) { return column; }
         }
         return 0;
     }

@@ -47,17 +47,17 @@ public sealed partial class TrafficSimulation
     /// Linear race progress: band times segment count plus current row. For example, band 2 with 40
     /// segments at row 7 gives 87. Gap and ordering checks compare these values.
     /// </summary>
-    public int LaneOrderOf(Route ay) { return ay.cii().bjn * Track.GetSegmentCount() + ay.cii().blc.ly; }
-    public int ComputeOffset(Location ay, int pid) { return pid * Track.GetSegmentCount() + ay.ly; }
-    public int PixelPosition(Route ay) { return ay.cii().bjn * Track.GetSegmentCount() + ay.cii().bld.ly; }
+    public int LaneOrderOf(Route ay) { return ay.cii().bjn * Track.GetSegmentCount() + ay.cii().blc.Column; }
+    public int ComputeOffset(Location ay, int pid) { return pid * Track.GetSegmentCount() + ay.Column; }
+    public int PixelPosition(Route ay) { return ay.cii().bjn * Track.GetSegmentCount() + ay.cii().bld.Column; }
     public void ApplyToAll(int pid) { foreach (Route di in Vehicles) { di.axk(pid);  } }
-    public int PositionOfIndex(int pid) { Route ay = FindVehicleById(pid); return ay.cii().bjn * Track.GetSegmentCount() + ay.cii().blc.ly; }
+    public int PositionOfIndex(int pid) { Route ay = FindVehicleById(pid); return ay.cii().bjn * Track.GetSegmentCount() + ay.cii().blc.Column; }
     public Status StateAtIndex(int pid) { Route ay = FindVehicleById(pid); if (ay == null) { return null; }  return ay.awm;  }
     public int DistanceToEnd(Route ay) { return Track.ViewMode - ay.cii().bjn; }
     /// <summary>
     /// Uses segment length here, not segment count as in LaneOrderOf.
     /// </summary>
-    public int PositionWithOffset(Route ay) { return ay.cii().bjn * Track.GetSegmentLength() + ay.cii().blc.ly; }
+    public int PositionWithOffset(Route ay) { return ay.cii().bjn * Track.GetSegmentLength() + ay.cii().blc.Column; }
     public int RowStart(Route ay) { return ay.cii().bjn * Track.ViewMode; }
     public ft SpeedClass(int pid)
     {
@@ -80,7 +80,7 @@ public sealed partial class TrafficSimulation
         ay.axk(pid3, st);
         Status cc = ay.awm;
         int pz, pz2, pz3, acp;
-        int mpd = Track.GetBandCount(cc.cnq().ly);
+        int mpd = Track.GetBandCount(cc.cnq().Column);
         ay.axd = Tempo;
         ay.axb = Track.GetSegmentLength();
         cc.bip = SpeedClass(cc.bio);
@@ -175,12 +175,12 @@ public sealed partial class TrafficSimulation
         return ay;
     }
 
-        public void AssignColumn(Route ay, int mp) { ay.cii().blc.lz = mp * Dimensions.Unit; ay.cii().bjd = mp; }
+        public void AssignColumn(Route ay, int mp) { ay.cii().blc.Depth = mp * Dimensions.Unit; ay.cii().bjd = mp; }
 
     //Fix lanes for car positions
     public void RelayoutAll()
     {
-        int mpd = Track.GetBandCount(CurrentVehicleState().cnq().ly);
+        int mpd = Track.GetBandCount(CurrentVehicleState().cnq().Column);
         foreach (Route ay in Vehicles)
         {
             PlaceInSlot(mpd, Vehicles.Count, ay.cix(), ay.cii());
@@ -215,10 +215,10 @@ public sealed partial class TrafficSimulation
             else if (seq < 10) { row = 1; }
             else { row = 0; }
         }
-        cc.blc.ly = 0;
+        cc.blc.Column = 0;
         // Lateral position is centred in the column: column times Unit plus half a Unit.
-        cc.blc.lz = cc.bjd * Dimensions.Unit + Dimensions.Unit / 2;
-        cc.blc.mb = row * Dimensions.Unit;
+        cc.blc.Depth = cc.bjd * Dimensions.Unit + Dimensions.Unit / 2;
+        cc.blc.Lane = row * Dimensions.Unit;
     }
 
     public int SelectVehicle(int pid)
@@ -243,16 +243,16 @@ public sealed partial class TrafficSimulation
         if (cc.bkt < 1) { return; }
         // Changing column uses one unit of the bkr reserve, except while the car is flagged as
         // blocked side by side (bjl).
-        if (cc.blc.mb != column && !cc.bjl) { cc.bkr--; }
+        if (cc.blc.Lane != column && !cc.bjl) { cc.bkr--; }
         ay.cjs();
         cc.bjn = band;
-        cc.blc.ly = row;
-        cc.blc.mb = column;
-        if (!cc.blg) { cc.blc.lz = lane; }
+        cc.blc.Column = row;
+        cc.blc.Lane = column;
+        if (!cc.blg) { cc.blc.Depth = lane; }
         // Lateral position is clamped so the car's centre stays half a Unit inside both edges of
         // the Medium width.
-        if (cc.blc.lz < Dimensions.Unit / 2) { cc.blc.lz = Dimensions.Unit / 2; }
-        if (cc.blc.lz > Dimensions.Medium - Dimensions.Unit / 2) { cc.blc.lz = Dimensions.Medium - Dimensions.Unit / 2; }
+        if (cc.blc.Depth < Dimensions.Unit / 2) { cc.blc.Depth = Dimensions.Unit / 2; }
+        if (cc.blc.Depth > Dimensions.Medium - Dimensions.Unit / 2) { cc.blc.Depth = Dimensions.Medium - Dimensions.Unit / 2; }
         // After finishing, the car keeps moving for 10 more steps. On the 11th it is marked
         // retired (bjp), which moves it to the shared last place in SortBy.
         if (cc.bjo && !cc.bjp)
@@ -261,7 +261,7 @@ public sealed partial class TrafficSimulation
             if (cc.bjq > 10) { cc.bjp = true; }
         }
         cc.biy--;
-        if (cc.blc.mg() != cc.bld.mg()) { cc.bjf = cc.blc.mg(); }
+        if (cc.blc.GetRow() != cc.bld.GetRow()) { cc.bjf = cc.blc.GetRow(); }
     }
 
     public int CountActive()
@@ -294,7 +294,7 @@ public sealed partial class TrafficSimulation
         }
         cc.bjo = true;
         cc.bjr = place;
-        if (cc.bjs == 0) { cc.bjs = AppSettings.bwn.chy(); }
+        if (cc.bjs == 0) { cc.bjs = AppSettings.Clock.Now(); }
     }
 
     public Direction KindForCode(int pid)
@@ -362,19 +362,19 @@ public sealed partial class TrafficSimulation
         foreach (Route ay in Vehicles)
         {
             cc2 = ay.awm;
-            // Only cars on the same band (mg) are considered. The first car in list order within
+            // Only cars on the same band (GetRow) are considered. The first car in list order within
             // dist is returned, and it need not be the nearest. A negative difference also passes,
             // so a car on the opposite side matches too.
-            if (mp.cix() != cc2.bio && cc.blc.mg() == cc2.blc.mg())
+            if (mp.cix() != cc2.bio && cc.blc.GetRow() == cc2.blc.GetRow())
             {
                 int df = 0;
                 if (dir == 1)
                 {
-                    df = cc2.blc.lz - cc.blc.lz;
+                    df = cc2.blc.Depth - cc.blc.Depth;
                 }
                 else
                 {
-                    df = cc.blc.lz - cc2.blc.lz;
+                    df = cc.blc.Depth - cc2.blc.Depth;
                 }
                 if (df <= dist)
                 {
@@ -404,7 +404,7 @@ public sealed partial class TrafficSimulation
                 Page model1 = new Page();
                 // Sort key is progress times 100 plus column. For example, progress 87 at column
                 // 12 gives 8712. Columns of 100 or more would spill into the next progress step.
-                model1.avd = LaneOrderOf(Vehicles[pz]) * 100 + Vehicles[pz].cip().mb;
+                model1.avd = LaneOrderOf(Vehicles[pz]) * 100 + Vehicles[pz].cip().Lane;
                 model1.ave = pz;
                 xss.Add(model1);
             }
@@ -461,10 +461,10 @@ public sealed partial class TrafficSimulation
     }
     public bool AllReady() { for (int pz = 0; pz < Vehicles.Count; pz++) { if (Vehicles[pz].cjh() < 1) { return false; } }  return true; }
     /// <summary>
-    /// Picks the eligible car with the lowest cja. Returns null if that car's axw is below mp.ly.
+    /// Picks the eligible car with the lowest cja. Returns null if that car's axw is below mp.Column.
     /// </summary>
     public Route FindFrontRunner(Location mp) { int pz; Route cc = null; for (pz = 0; pz < Vehicles.Count; pz++) { Route car = Vehicles[pz]; if (!car.cii().cnu(CodeValues.CodeThirteen) && !car.cji()) { if (cc == null) { cc = car; } else { if (car.cja() < cc.cja()) { cc = car; } } } }
-        if (cc == null) { return cc; } if (cc.axw() < mp.ly) { cc = null; } return cc; }
+        if (cc == null) { return cc; } if (cc.axw() < mp.Column) { cc = null; } return cc; }
     public Route FindByPlace(int pid) { for (int pz = 0; pz < Vehicles.Count; pz++)
         { if (Vehicles[pz].cja() == pid) { return Vehicles[pz]; }  } return null; }
     public Route FindByRank(int pid) { for (int pz = 0; pz < Vehicles.Count; pz++)
@@ -472,8 +472,8 @@ public sealed partial class TrafficSimulation
     /// <summary>
     /// Band offset starts at band 1, so band 1 adds nothing.
     /// </summary>
-    public int ScreenXOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.cii().bjn - 1); int finalpos = ay.cip().ly + rsp;  return finalpos; }
-    public int ScreenXEndOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.cii().bjn - 1); int finalpos = ay.cis().ly + rsp;  return finalpos; }
+    public int ScreenXOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.cii().bjn - 1); int finalpos = ay.cip().Column + rsp;  return finalpos; }
+    public int ScreenXEndOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.cii().bjn - 1); int finalpos = ay.cis().Column + rsp;  return finalpos; }
     public void RefreshBounds() { for (int pid = 0; pid < Vehicles.Count; pid++) { Vehicles[pid].awm.cns(); }
     }
     /// <summary>
@@ -563,7 +563,7 @@ public sealed partial class TrafficSimulation
         if (ka.cix() == kn.cix()) { return true; }
         Status cc = ka.cii(); Status cc2 = kn.cii();
         // True for the same car, or when the other car is exactly one row ahead.
-        if (cc2.blc.ly - cc.blc.ly < 2 && cc2.blc.ly - cc.blc.ly > 0) { return true; }
+        if (cc2.blc.Column - cc.blc.Column < 2 && cc2.blc.Column - cc.blc.Column > 0) { return true; }
         return false;
     }
 
@@ -571,8 +571,8 @@ public sealed partial class TrafficSimulation
     {
         // Result is relative to the selected car: -1 when mp is on a lower band, 1 when higher, 0
         // when level.
-        int base_y = CurrentVehicle().awm.blc.mg();
-        int pz = mp.mg();
+        int base_y = CurrentVehicle().awm.blc.GetRow();
+        int pz = mp.GetRow();
         int pres = base_y - pz;
         if (pres > 0) { return -1; }
         if (pres < 0) { return 1; }
@@ -648,16 +648,16 @@ public sealed partial class TrafficSimulation
     
     private int CheckSideBySide(Status kn, Status ac, int pxn)
     {
-        int po = kn.blc.ly; int pm = ac.blc.ly;
+        int po = kn.blc.Column; int pm = ac.blc.Column;
         // In multi-band mode, a car whose row is lower than ours is treated as one lap ahead by
         // adding the segment count.
         if (Track.ViewMode > 1 && pm > po) { po += Track.GetSegmentCount(); }
         if (po == pm)
         {
-            if (kn.blc.mb < ac.blc.mb) { return -1; }
+            if (kn.blc.Lane < ac.blc.Lane) { return -1; }
             // On the same row, the other car counts as alongside only when it is more than 10
             // columns ahead.
-            if (kn.blc.mb - 10 > ac.blc.mb) { return 1; }
+            if (kn.blc.Lane - 10 > ac.blc.Lane) { return 1; }
             return -1;
         }
         if (po - pm <= pxn && po - pm > 0)
@@ -710,19 +710,19 @@ public sealed partial class TrafficSimulation
         if (da.ajx == bm.Shadow) { if (cc2 != null) { if (cc2.bjt > cc.bjt) { move = 1; } } }
         return pxn.cjq(move);
      }
-     public gu ScanAhead(Route kn)
+     public MoveResult ScanAhead(Route kn)
      {
          Route pxn = kn;
          int pz, pt;
          Status cc = pxn.awm;
-         gu pab = gu.Clear;
+         MoveResult pab = MoveResult.None;
          pt = pxn.cir();
-         int pg = cc.blc.lz;
-         int pks = cc.blc.mb;
+         int pg = cc.blc.Depth;
+         int pks = cc.blc.Lane;
          dz wepdata;
          wepdata = pxn.awm.bji;
          bool filtered = false;
-         Cell[,] matrix = Track.GetCellGrid(cc.blc.ly);
+         Cell[,] matrix = Track.GetCellGrid(cc.blc.Column);
          // A pending sideways input is dropped when bjh is below 1.
          if (wepdata != dz.None && pxn.awm.bjh < 1) { wepdata = dz.None; }
                 
@@ -737,14 +737,14 @@ public sealed partial class TrafficSimulation
                     break;
                 }
              }
-            if (filtered == true) { pab = gu.Blocked; } 
+            if (filtered == true) { pab = MoveResult.Stopped; } 
            //Calc Final DX
              pxn.awm.bji = wepdata;
              // The car advances pt single steps. Forced means one of those steps ended the race
              // for it.
              for (pz = 0; pz < pt; pz++)
              {
-                 if (StepVehicle(pxn, 1, pt, pxn.awm.bji) == true) { pab = gu.Forced; }
+                 if (StepVehicle(pxn, 1, pt, pxn.awm.bji) == true) { pab = MoveResult.Finished; }
              }
              return pab;
      }
@@ -763,22 +763,22 @@ public sealed partial class TrafficSimulation
          InputKind srr3;
          dz srr2;
          InputKind srr;
-         int row = cc.blc.ly;
+         int row = cc.blc.Column;
          int lane = 0;
-         int column = cc.blc.mb + cr;
+         int column = cc.blc.Lane + cr;
          int band = cc.bjn;
          srr = InputKind.Straight;
-         kn.awm.blc.mg();
+         kn.awm.blc.GetRow();
          wda3 = Track.GetSegmentData(row);
          int xm = Track.GetBandCount(row);
          srr2 = dz.None;
          // A Drain tile takes 1 from bks on every step unless code Five is set.
-         if (!cc.cnu(CodeValues.CodeFive) && wda3.bvc == Session.Drain) { kn.awm.bks -= 1; }
+         if (!cc.cnu(CodeValues.CodeFive) && wda3.bvc == Session.Sand) { kn.awm.bks -= 1; }
          //Exchange then we are on a road workzone, not intersection
-         if (cc.blc.ly != cc.bld.ly)
+         if (cc.blc.Column != cc.bld.Column)
          {
-             srr3 = Track.GetSegmentState(cc.blc.ly);
-             InputKind last = Track.GetSegmentState(cc.bld.ly);
+             srr3 = Track.GetSegmentState(cc.blc.Column);
+             InputKind last = Track.GetSegmentState(cc.bld.Column);
              if (srr3 != InputKind.Straight)
              {
                  if (last == InputKind.Straight)
@@ -802,7 +802,7 @@ public sealed partial class TrafficSimulation
              {
                  if (KeyMap.Random(100) > 40)
                  {
-                     kn.awm.bjd = kn.awm.blc.mg();
+                     kn.awm.bjd = kn.awm.blc.GetRow();
                  }
              }
              else if (wepdata != dz.None) {   srr = cc.bli(wepdata, xm); } 
@@ -811,7 +811,7 @@ public sealed partial class TrafficSimulation
         { 
             srr = cc.bli(srr2, xm); }
          
-         if (wda3.bvc == Session.Drift && !cc.cnu(CodeValues.CodeFive))
+         if (wda3.bvc == Session.Mud && !cc.cnu(CodeValues.CodeFive))
          {
              // On Drift tiles, every 10 steps the target column shifts one either way at random,
              // clamped to 0 to 4.
@@ -831,21 +831,21 @@ public sealed partial class TrafficSimulation
          // The lane moves at most 1 toward the centre of the target column per step. For example,
          // with a Unit of 10 and target column 2, the target is 25.
          int target = cc.bjd * Dimensions.Unit + (Dimensions.Unit / 2);
-         if (cc.blc.lz == target) { lane = cc.blc.lz; }
+         if (cc.blc.Depth == target) { lane = cc.blc.Depth; }
          else
-         if (cc.blc.lz < target)
+         if (cc.blc.Depth < target)
          {
-             lane = cc.blc.lz + 1;
+             lane = cc.blc.Depth + 1;
          }
          else
          {
-             lane = cc.blc.lz - 1;
+             lane = cc.blc.Depth - 1;
          }
 
          //High speed turbulence at high speeds
          if (!cc.cnu(CodeValues.CodeFive))
          {
-             if (wda3.bvc == Session.Turbulent)
+             if (wda3.bvc == Session.Water)
              {
                  // On Turbulent tiles, the last sideways input (bjj) keeps pushing the car one
                  // lane per step even without new input.
@@ -853,20 +853,20 @@ public sealed partial class TrafficSimulation
                  if (cc.bji == dz.Left) { cc.bjj = dz.Left; }
                  if (cc.bjj == dz.Right)
                  {
-                     lane = cc.blc.lz + 1;
+                     lane = cc.blc.Depth + 1;
 
                  }
                  if (cc.bjj == dz.Left)
                  {
-                     lane = cc.blc.lz - 1;
+                     lane = cc.blc.Depth - 1;
                  }
                  if (lane < 0) { lane = 0; }
                  if (lane >= Dimensions.Medium) { lane = Dimensions.Medium; }
 
              }
-             else if (wda3.bvc != Session.Drift)
+             else if (wda3.bvc != Session.Mud)
              {
-                 if (wda3.bvc == Session.Breakdown)
+                 if (wda3.bvc == Session.Spring)
                  {
                      // Breakdown tiles set bkv when the random draw is above 97.
                      if (KeyMap.Random(100) > 97)
@@ -917,7 +917,7 @@ public sealed partial class TrafficSimulation
 
          // The car finishes when its band reaches ViewMode (only when ViewMode is positive) or
          // when it is on a Finish tile. bji is left as set on that step.
-         if ((Track.ViewMode > 0 && band >= Track.ViewMode) || wda3.bvc == Session.Finish)
+         if ((Track.ViewMode > 0 && band >= Track.ViewMode) || wda3.bvc == Session.Goal)
          {
              MarkFinished(kn);
               
@@ -952,14 +952,14 @@ public sealed partial class TrafficSimulation
          Route caro;
          Route target;
          int wda, wda2b;
-         int wap4 = Track.GetRowCount(cc.cnq().ly);
-         Session wda2 = Track.GetSegmentTile(cc.blc.ly);
+         int wap4 = Track.GetRowCount(cc.cnq().Column);
+         Session wda2 = Track.GetSegmentTile(cc.blc.Column);
 
          ChooseStep(pxn);
          // snk is the middle column index: rows divided by Unit, halved.
          int snk = wap4 / Dimensions.Unit / 2;
-         Track.GetSegmentInfo(cc.blc.ly);
-         Track.GetSegmentInfo(cc.blc.ly + 1);
+         Track.GetSegmentInfo(cc.blc.Column);
+         Track.GetSegmentInfo(cc.blc.Column + 1);
         
          // wap is this car's place minus the reserve count. It indexes PendingVehicles as wap - 1.
          wap = cc.bjt - ReserveVehicles.Count;
@@ -968,15 +968,15 @@ public sealed partial class TrafficSimulation
          if (cc.cnt() == false) { return false; }
          steer = InputKind.Straight;
 
-         if (da.ajw == g.Planner) { steer = Track.GetSegmentState (cc.blc.ly);
-             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.blc.ly, 2); } }
-         if (da.ajw == g.Follower) { steer = Track.GetSegmentState(cc.blc.ly);
-             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.blc.ly, 1); } }
+         if (da.ajw == g.Planner) { steer = Track.GetSegmentState (cc.blc.Column);
+             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.blc.Column, 2); } }
+         if (da.ajw == g.Follower) { steer = Track.GetSegmentState(cc.blc.Column);
+             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.blc.Column, 1); } }
          if (da.ajw == g.Cautious) { if (choice < 30) {
-                 if (cc.cnq().mg() < snk) { steer = InputKind.Right; }
-                    if(cc.cnq().mg() > snk) { steer = InputKind.Left; }
+                 if (cc.cnq().GetRow() < snk) { steer = InputKind.Right; }
+                    if(cc.cnq().GetRow() > snk) { steer = InputKind.Left; }
              }
-             steer = Track.GetLookaheadState(cc.blc.ly, 1);
+             steer = Track.GetLookaheadState(cc.blc.Column, 1);
              
          }
  if (da.ajw == g.Erratic) { if (choice < 30)
@@ -998,7 +998,7 @@ if (da.ajy == gq.Attacker) {
          {
             foreach (Route cc2 in Vehicles)
             {
-                if (cc2 != pxn && cc2.axw() == pxn.axw() && cc.blc.mb > cc2.cip().mb - 2 && cc.blc.mb < cc2.cip().mb + 2)
+                if (cc2 != pxn && cc2.axw() == pxn.axw() && cc.blc.Lane > cc2.cip().Lane - 2 && cc.blc.Lane < cc2.cip().Lane + 2)
                  {
                     vbk = ActionAtCell(pxn, cc2.cip());
                     if (vbk != InputKind.Straight) { steer=vbk; }
@@ -1046,7 +1046,7 @@ if (da.ajy == gq.Attacker) {
          caro = null;
          // caro is only set when the pending list is long enough to hold index wap - 1.
          if (wap > 1 && PendingVehicles.Count >= wap) { caro = PendingVehicles[wap - 1]; }
-         if (Track.GetSegmentTile(ay.axw()) != Session.NoActions)
+         if (Track.GetSegmentTile(ay.axw()) != Session.Ice)
          {
              lane = -1;
              useItems = false;
@@ -1054,7 +1054,7 @@ if (da.ajy == gq.Attacker) {
              if (da.ajz == am.Occasional && choice > 96) { useItems = true; }
              // Late users fire only in the last quarter of the segments in single-band mode, for
              // example rows above 30 of 40, or only on the final band otherwise.
-             if (da.ajz == am.Late && choice > 90) { if (Track.ViewMode < 2) { if (cc.blc.ly > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (cc.bjn == Track.ViewMode) { useItems = true; } } }
+             if (da.ajz == am.Late && choice > 90) { if (Track.ViewMode < 2) { if (cc.blc.Column > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (cc.bjn == Track.ViewMode) { useItems = true; } } }
              if (da.ajv == dc.NoItems) { useItems = false; }
              if (useItems)
              {
@@ -1064,10 +1064,10 @@ if (da.ajy == gq.Attacker) {
                  pz = FindActionSlot(ay, ad.Boost);
                  if (pz > -1)
                  {
-                     if (da.ajx == bm.Steady && zone == ZoneKind.Contested) { TryApplyAction(ay, pz); }
+                     if (da.ajx == bm.Steady && zone == ZoneKind.Back) { TryApplyAction(ay, pz); }
                      if (da.ajx == bm.Aggressive && zone == ZoneKind.Clear) { TryApplyAction(ay, pz); }
                      if (da.ajx == bm.Tactical && cc.bkd == eg.FrontFar) { TryApplyAction(ay, pz); }
-                     if (da.ajx == bm.Shadow && zone == ZoneKind.Contested) { TryApplyAction(ay, pz); }
+                     if (da.ajx == bm.Shadow && zone == ZoneKind.Back) { TryApplyAction(ay, pz); }
                  }
                  pz = FindActionSlot(ay, ad.Block);
                  if (pz > -1 && (cc.bke == eg.BehindClose || crowded)) { TryApplyAction(ay, pz); }
@@ -1093,7 +1093,7 @@ if (da.ajy == gq.Attacker) {
                  pz = FindActionSlot(ay, ad.Patch);
                  if (pz > -1 && ay.cii().bkt < 10) { TryApplyAction(ay, pz); }
                  pz = FindActionSlot(ay, ad.Patch);
-                 if (pz > -1 && (zone == ZoneKind.Contested || crowded)) { TryApplyAction(ay, pz); }
+                 if (pz > -1 && (zone == ZoneKind.Back || crowded)) { TryApplyAction(ay, pz); }
                  pz = FindActionSlot(ay, ad.Shield);
                  if (pz > -1)
                  {
@@ -1117,7 +1117,7 @@ if (da.ajy == gq.Attacker) {
                  pz = FindActionSlot(ay, ad.Jump);
                  if (pz > -1)
                  {
-                     if (zone == ZoneKind.Contested || cc.bkd == eg.FrontClose || cc.bkd == eg.Level) { TryApplyAction(ay, pz); }
+                     if (zone == ZoneKind.Back || cc.bkd == eg.FrontClose || cc.bkd == eg.Level) { TryApplyAction(ay, pz); }
                  }
              }
              // Fuel and Repair checks run even when useItems is false, but never on NoActions
@@ -1131,7 +1131,7 @@ if (da.ajy == gq.Attacker) {
         // The reserve counts as low when the remaining rows times 25 exceed bkr. For example, 10
         // rows left need 250. When low, forward is cancelled and the car follows the segment
         // state.
-        if ((Track.GetSegmentCount() - cc.cnq().ly) * 25 > cc.bkr) { lowReserve = true; }
+        if ((Track.GetSegmentCount() - cc.cnq().Column) * 25 > cc.bkr) { lowReserve = true; }
         if (!cc.bjl)
         {
             if(da.ajx==bm.Aggressive && choice > 91){forward = true;}
@@ -1140,7 +1140,7 @@ if (da.ajy == gq.Attacker) {
             if (da.ajx == bm.Shadow && choice > 95 && cc.bkd == eg.FrontClose) { forward = true; }
         }
         //Overtake (arcade sys overtake)
-        if (zone == ZoneKind.Contested)
+        if (zone == ZoneKind.Back)
         {
             if (da.ajx == bm.Shadow || da.ajx == bm.Steady || da.ajx == bm.Tactical)
             {
@@ -1158,8 +1158,8 @@ if (da.ajy == gq.Attacker) {
         if (steer == InputKind.Left) { volatile1 -= 1; }
         // If the column it would steer into is a Hazard, the car goes straight, or turns inward
         // when already on an edge column.
-        if (Track.GetCellStateDefault(cc.blc.ly, 0, volatile1)==CellState.Hazard) { steer = InputKind.Straight; if (pxn.cii().cnq().mg() == 0) { steer = InputKind.Right; } if (pxn.cii().cnq().mg() >= wap4 / Dimensions.Unit - 1) { steer = InputKind.Left; } }
-if (wda2 == Session.PitLane && !pxn.cii().cnu(CodeValues.CodeFive) && zone != ZoneKind.Contested)
+        if (Track.GetCellStateDefault(cc.blc.Column, 0, volatile1)==CellState.Hazard) { steer = InputKind.Straight; if (pxn.cii().cnq().GetRow() == 0) { steer = InputKind.Right; } if (pxn.cii().cnq().GetRow() >= wap4 / Dimensions.Unit - 1) { steer = InputKind.Left; } }
+if (wda2 == Session.Warp && !pxn.cii().cnu(CodeValues.CodeFive) && zone != ZoneKind.Back)
         {
             
             // On a pit lane outside contested zones, awu is set when damage, fuel or reserve is
@@ -1175,7 +1175,7 @@ if (wda2 == Session.PitLane && !pxn.cii().cnu(CodeValues.CodeFive) && zone != Zo
         // it always wins.
         if (forward) { ay.cio(); }
 
-        if (lowReserve) { steer = Track.GetSegmentState(cc.blc.ly); }
+        if (lowReserve) { steer = Track.GetSegmentState(cc.blc.Column); }
         if (da.ajv == dc.NoSteering) { steer = InputKind.Straight; }
         if (steer == InputKind.Right) { pxn.awm.bji = dz.Right; }
         if (steer == InputKind.Left) { pxn.awm.bji = dz.Left; }
@@ -1188,10 +1188,10 @@ if (wda2 == Session.PitLane && !pxn.cii().cnu(CodeValues.CodeFive) && zone != Zo
         Location cc2 = ay.cip();
         // Only reacts to a car on the same row within one lateral unit. It steers Left when our
         // lateral position is smaller.
-        if (cc2.ly == mp.ly && cc2.lz > mp.lz - 2 && cc2.lz < mp.lz + 2)
+        if (cc2.Column == mp.Column && cc2.Depth > mp.Depth - 2 && cc2.Depth < mp.Depth + 2)
         {
-            if (cc2.lz < mp.lz) { ft = InputKind.Left; }
-            if (cc2.lz > mp.lz) { ft = InputKind.Right; }
+            if (cc2.Depth < mp.Depth) { ft = InputKind.Left; }
+            if (cc2.Depth > mp.Depth) { ft = InputKind.Right; }
         }
         return ft;
     }
@@ -1199,17 +1199,17 @@ if (wda2 == Session.PitLane && !pxn.cii().cnu(CodeValues.CodeFive) && zone != Zo
     {
         SegmentInfo me;
         Status cc = ay.cii(); Status cc2 = by.cii();
-        Track.GetRowCount(cc2.cnq().ly);
+        Track.GetRowCount(cc2.cnq().Column);
         int pxn = 0;
-        if (cc.blc.lz < cc2.blc.lz) { pxn = Dimensions.Unit; }
-        if (cc.blc.lz > cc2.blc.lz) { pxn = -Dimensions.Unit; }
+        if (cc.blc.Depth < cc2.blc.Depth) { pxn = Dimensions.Unit; }
+        if (cc.blc.Depth > cc2.blc.Depth) { pxn = -Dimensions.Unit; }
         //Now calc it for cell types
-        pxn = (cc2.blc.lz + pxn) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
-        pxn -= cc2.blc.lz;
+        pxn = (cc2.blc.Depth + pxn) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
+        pxn -= cc2.blc.Depth;
         me = Track.GetStepSegment(cc2.blc, pxn, 0);
-        cc2.blc.lz = me.buy;
-        cc2.blc.mb = me.bva;
-        cc2.blc.ly = me.bvd;
+        cc2.blc.Depth = me.buy;
+        cc2.blc.Lane = me.bva;
+        cc2.blc.Column = me.bvd;
         return true;
     }
     
@@ -1238,7 +1238,7 @@ if (wda2 == Session.PitLane && !pxn.cii().cnu(CodeValues.CodeFive) && zone != Zo
         }
         return false;
     }
-    public bool IsOnSpecial(Route kn) { Location p = kn.cii().cnq(); if (Track.GetCellGrid(p.ly)[p.lz, p.mb].re == CellState.Hazard) { return true; } return false; }
+    public bool IsOnSpecial(Route kn) { Location p = kn.cii().cnq(); if (Track.GetCellGrid(p.Column)[p.Depth, p.Lane].re == CellState.Hazard) { return true; } return false; }
 
     //Check if fewer than two cars are still racing - used to end race
     public bool FewActiveRemain() { int pid = 0;

@@ -194,8 +194,8 @@ public sealed partial class StateTracker
             else this.LastCountValue = nowValue;
         }
 
-        if (record.bwx.buw == InputKind.Primary)   return StateTracker.ChangeKind.ModeTwo;
-        else if (record.bwx.buw == InputKind.Secondary)   return StateTracker.ChangeKind.ModeThree;
+        if (record.bwx.buw == InputKind.Right)   return StateTracker.ChangeKind.ModeTwo;
+        else if (record.bwx.buw == InputKind.Left)   return StateTracker.ChangeKind.ModeThree;
         else return StateTracker.ChangeKind.Other;
     }
 

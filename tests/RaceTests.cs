@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class RaceTests
+{
+	private static TrackBoard Load(int level, int size)
+	{
+		CourseCatalog.Current.Select(level, size);
+		TrackBoard board = new TrackBoard();
+		board.LoadLayout(CourseCatalog.Current.Layout());
+		board.ViewMode = board.Settings.LapCount;
+		return board;
+	}
+
+	// Joins the course and the cars the way the race screen's StartRace does.
+	private static TrafficSimulation Field(TrackBoard board, int cars)
+	{
+		TrafficSimulation sim = new TrafficSimulation();
+		sim.AttachTrack(board);
+		for (int code = 1; code <= cars; code++)
+		{
+			sim.SpawnVehicle(cars, board.GetSegmentCount() * 5, code, "car", sim.KindForCode(code));
+		}
+		sim.SelectVehicle(0);
+		return sim;
+	}
+
+	private static Route Place(TrafficSimulation sim, int index, int segment, int row, int cell)
+	{
+		Route car = sim.VehicleAt(index);
+		car.awm.blc.Column = segment;
+		car.awm.blc.Depth = row;
+		car.awm.blc.Lane = cell;
+		car.awm.bjd = row / Dimensions.Unit;
+		car.cjs();
+		car.cjq(1);
+		return car;
+	}
+
+	[Fact]
+	public void ACourseLoadsIntoSegmentsTurnsAndACollisionMap()
+	{
+		TrackBoard board = Load(1, 1);
+		Assert.Equal(32, board.GetSegmentCount());
+		Assert.Equal(6, board.Segments.Count(s => s.bwx.buw == InputKind.Right));
+		Assert.Equal(26, board.Segments.Count(s => s.bwx.buw == InputKind.Straight));
+		Cell[,] straight = board.GetCellGrid(board.Segments.First(s => s.bwx.buw == InputKind.Straight).bwx.bvd);
+		Assert.Equal(CellState.Hazard, straight[2, 0].re);
+		Assert.Equal(CellState.None, straight[12, 17].re);
+		Assert.Equal(CellState.Blocked, straight[12, 18].re);
+		Assert.Equal(CellState.Hazard, straight[22, 0].re);
+		Cell[,] turn = board.GetCellGrid(board.Segments.First(s => s.bwx.buw == InputKind.Right).bwx.bvd);
+		Assert.Equal(CellState.Hazard, turn[0, 29].re);
+		Assert.Equal(CellState.Hazard, turn[24, 5].re);
+		Assert.Equal(CellState.Blocked, turn[24, 6].re);
+
+		TrackBoard narrow = Load(4, 4);
+		Cell[,] cells = narrow.GetCellGrid(narrow.Segments.First(s => s.bwx.bve == 3).bwx.bvd);
+		Assert.Equal(CellState.Blocked, cells[2, 0].re);
+		Assert.Equal(CellState.Hazard, cells[7, 0].re);
+		Assert.Equal(CellState.None, cells[12, 0].re);
+		Assert.Equal(CellState.Blocked, cells[24, 0].re);
+	}
+
+	[Theory]
+	[InlineData(1, 1)]
+	[InlineData(2, 3)]
+	public void CarsMoveChangeLanesCountLapsTakePlacesAndFinish(int level, int size)
+	{
+		TrackBoard board = Load(level, size);
+		TrafficSimulation sim = Field(board, 10);
+		HashSet<int> bands = new HashSet<int>();
+		bool sorted = false;
+		for (int tick = 0; tick < 5000 && !sim.Vehicles.All(v => v.ciw() || v.cit()); tick++)
+		{
+			sim.SortBy(0);
+			sim.LinkBlockers();
+			foreach (Route car in sim.SortedVehicleList().ToList())
+			{
+				if (car.cin() || car.cit())
+				{
+					continue;
+				}
+				sim.DecideAction(car);
+				if (sim.ScanAhead(car) == TrafficSimulation.MoveResult.Finished)
+				{
+					sim.AddToReserve(car);
+				}
+				bands.Add(car.cix() * 10 + car.axv());
+			}
+			sim.SortBy(1);
+			if (tick == 100)
+			{
+				List<Route> running = sim.GetPendingVehicles();
+				for (int index = 0; index < running.Count; index++)
+				{
+					Assert.Equal(index + 1, running[index].cja());
+					Assert.True(index == 0 || sim.LaneOrderOf(running[index - 1]) >= sim.LaneOrderOf(running[index]));
+				}
+				sorted = true;
+			}
+		}
+		Assert.True(sorted);
+		Assert.True(bands.Count > sim.VehicleCount());
+		List<Route> finished = sim.GetReserveVehicles();
+		Assert.True(finished.Count >= 8);
+		for (int place = 1; place <= finished.Count; place++)
+		{
+			Route car = finished[place - 1];
+			Assert.Equal(place, car.cjh());
+			Assert.Equal(place, car.cjj());
+			Assert.Equal(board.Settings.LapCount, car.aya());
+		}
+		if (board.Settings.LapCount == 0)
+		{
+			Assert.All(finished, car => Assert.Equal(board.GetSegmentCount() - 1, car.cip().Column));
+		}
+		Assert.All(sim.Vehicles.Except(finished), car => Assert.True(car.cit()));
+	}
+
+	[Fact]
+	public void ACarAtTheRoadsEdgeIsHeldInsideAndHurt()
+	{
+		TrackBoard board = Load(4, 4);
+		int segment = board.Segments.First(s => s.bwx.bve == 3).bwx.bvd;
+		TrafficSimulation sim = Field(board, 2);
+		Route left = Place(sim, 0, segment, 0, 0);
+		Route right = Place(sim, 1, segment, 24, 0);
+		left.awm.bjd = 1;
+		right.awm.bjd = 3;
+		sim.ScanAhead(left);
+		sim.ScanAhead(right);
+		Assert.Equal(5, left.cip().Depth);
+		Assert.Equal(3, left.awm.bku);
+		Assert.Equal(19, left.ayd());
+		Assert.Equal(19, right.cip().Depth);
+		Assert.Equal(2, right.awm.bku);
+		Assert.Equal(19, right.ayd());
+	}
+
+	[Fact]
+	public void ACollisionPushesTheLoserIntoTheNextBandAwayFromTheWinner()
+	{
+		TrafficSimulation sim = Field(Load(1, 1), 3);
+		Route winner = Place(sim, 0, 3, 12, 8);
+		Route loser = Place(sim, 1, 3, 13, 9);
+		sim.SnapToGrid(winner, loser);
+		Assert.Equal(17, loser.cip().Depth);
+		Assert.Equal(3, loser.cip().Column);
+		Assert.Equal(9, loser.cip().Lane);
+		Route other = Place(sim, 2, 3, 11, 9);
+		sim.SnapToGrid(winner, other);
+		Assert.Equal(7, other.cip().Depth);
+	}
+
+	[Fact]
+	public void TheShippedCoursesAreTheOnesTheRaceAsksForAndKeepTheRules()
+	{
+		List<int[]> asked = new List<int[]> { new[] { 1, 1 }, new[] { 999, 1 }, new[] { 999, 2 }, new[] { 999, 3 } };
+		for (int level = 2; level <= 4; level++)
+		{
+			asked.AddRange(Enumerable.Range(1, 9).Select(size => new[] { level, size }));
+			Assert.False(CourseCatalog.Current.Exists(level, 10));
+		}
+		foreach (int[] course in asked)
+		{
+			Assert.True(CourseCatalog.Current.Exists(course[0], course[1]));
+			CourseCatalog.Current.Select(course[0], course[1]);
+			LevelData data = CourseCatalog.Current.Layout();
+			List<SegmentInfo> points = data.ats;
+			for (int index = 0; index < points.Count - (data.atr.LapCount == 0 ? 1 : 0); index++)
+			{
+				SegmentInfo next = points[(index + 1) % points.Count];
+				int dx = Math.Abs(next.buy - points[index].buy), dy = Math.Abs(next.bva - points[index].bva);
+				Assert.True(dx + dy > 0);
+				Assert.True(dx == 0 || dy == 0 || dx == dy);
+				Assert.Contains(points[index].bve, new[] { 3, 5 });
+				Assert.NotEqual(7, points[index].bvb);
+			}
+			TrackBoard board = new TrackBoard();
+			board.LoadLayout(data);
+			Assert.InRange(board.GetSegmentCount(), 5, board.TileLimit);
+			int goals = board.Segments.Count(s => s.bwx.bvc == Session.Goal);
+			Assert.Equal(data.atr.LapCount == 0 ? 1 : 0, goals);
+			Assert.True(data.atr.LapCount > 0 || board.GetSegmentTile(board.GetSegmentCount() - 1) == Session.Goal);
+		}
+		CourseCatalog.Current.Select(1, 1);
+		CourseCatalog.Current.Layout().atr.LapCount = 100;
+		Assert.Equal(3, CourseCatalog.Current.Layout().atr.LapCount);
+	}
+
+	[Fact]
+	public void SlipstreamMovesCostNoFuelAndTheRacePhaseFollowsTheLaps()
+	{
+		TrackBoard board = Load(1, 1);
+		TrafficSimulation sim = Field(board, 2);
+		Route behind = Place(sim, 0, 1, 12, 0);
+		Route ahead = Place(sim, 1, 4, 12, 0);
+		sim.LinkBlockers();
+		Assert.True(behind.awm.bjl);
+		Assert.Same(ahead, behind.awv);
+		Assert.False(ahead.awm.bjl);
+		int fuel = behind.ayb();
+		sim.ScanAhead(behind);
+		sim.ScanAhead(ahead);
+		Assert.Equal(fuel, behind.ayb());
+		Assert.Equal(fuel - 1, ahead.ayb());
+
+		Assert.Equal(ZoneKind.Front, board.ClassifyPosition(behind.awm));
+		behind.awm.bjn = 1;
+		Assert.Equal(ZoneKind.Clear, board.ClassifyPosition(behind.awm));
+		behind.awm.bjn = 2;
+		behind.awm.blc.Column = 30;
+		Assert.Equal(ZoneKind.Back, board.ClassifyPosition(behind.awm));
+	}
+
+	[Fact]
+	public void BrokenCoursesUnknownCoursesAndStoppedCarsFail()
+	{
+		LevelData single = new LevelData();
+		single.ats.Add(new SegmentInfo { bve = 5 });
+		Assert.Throws<ArgumentOutOfRangeException>(() => new TrackBoard().LoadLayout(single));
+		Assert.Throws<KeyNotFoundException>(() => CourseCatalog.Current.Select(5, 1));
+
+		TrafficSimulation sim = Field(Load(1, 1), 2);
+		Route empty = Place(sim, 0, 2, 12, 0);
+		Route held = Place(sim, 1, 2, 17, 0);
+		empty.awm.bkr = 0;
+		held.awm.Effects[CodeValues.CodeSix].Expires = int.MaxValue;
+		sim.ScanAhead(empty);
+		sim.ScanAhead(held);
+		Assert.Equal(0, empty.cip().Lane);
+		Assert.Equal(0, held.cip().Lane);
+	}
+}
