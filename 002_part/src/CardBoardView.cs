@@ -81,7 +81,7 @@ class CardBoardView {
 	#region 選択画面
 	public BufferedGraphics HudBuffer;
 	public BufferedGraphics SceneBuffer;
-	private ScreenState[] screens;
+	private MenuScreen[] screens;
 	private List<int> screenStack;
 	private int screenCount;
 	public bool handleCreated;
@@ -182,7 +182,7 @@ class CardBoardView {
 
 		//選択画面用。
 		screenCount = Enum.GetNames(typeof(選択画面)).Length;
-		screens = new ScreenState[screenCount];
+		screens = new MenuScreen[screenCount];
 		screenStack = new List<int>();
 	}
 	/// <summary>
@@ -525,7 +525,7 @@ class CardBoardView {
 	/// </summary>
 	public bool ClearBackground() {
 		if(this.IsHandleCreated()) {
-			if(!Host.chq(BackgroundColor.R, BackgroundColor.G, BackgroundColor.B)) {
+			if(!Host.BeginScene(BackgroundColor.R, BackgroundColor.G, BackgroundColor.B)) {
 				return false;
 			}
 			return true;
@@ -553,7 +553,7 @@ class CardBoardView {
 			Point pp = default(Point);
 			pp.X = xx + (int)(System.Math.Sin(rad) * (-100));
 			pp.Y = yy + (int)(System.Math.Cos(rad) * (-100));
-			this.Host.chf(pp.X / WorldScale, 2, pp.Y / WorldScale, (xx / WorldScale), 0, yy / WorldScale);
+			this.Host.SetCamera(pp.X / WorldScale, 2, pp.Y / WorldScale, (xx / WorldScale), 0, yy / WorldScale);
 
 		} else {
 			PointF cnt = new PointF(roiCenter.Width / 2F, roiCenter.Height / 2F);
@@ -609,8 +609,8 @@ class CardBoardView {
 		SceneBuffer.Render();
 
 		if(this.IsHandleCreated()) {
-			this.Host.chs();
-			this.Host.chw();
+			this.Host.EndScene();
+			this.Host.Present();
 			return;
 		}
 	}
@@ -881,7 +881,7 @@ class CardBoardView {
 	/// </summary>
 	public bool DrawScreen(BufferedGraphics g, Rectangle rc, 選択画面 screen) {
 		int x;
-		ScreenState xl;
+		MenuScreen xl;
 		int j;
 		int sptx;
 		SolidBrush b;
@@ -901,8 +901,8 @@ class CardBoardView {
 		b = null;
 		//ここでリセットが必要
 		g.Graphics.ResetTransform();
-		for(sptx = 0; sptx < xl.avc() + 1; sptx++) {
-			MenuNode sps = xl.auz(sptx);
+		for(sptx = 0; sptx < xl.Root.CountSelectedDepth() + 1; sptx++) {
+			MenuNode sps = xl.Root.FindSelectedChildByLevel(sptx);
 			if(sps.HasEntries()) {
 				j = sptx * 50;
 				Rectangle rp = new Rectangle(rc.Left + j, rc.Top + j, rc.Width - j, rc.Height - j);
@@ -940,8 +940,8 @@ class CardBoardView {
 	public List<Card> DealCards(int x, int y) {
 		List<Card> ret = null;
 		if(screens[CurrentScreenIndex()] != null) {
-			screens[CurrentScreenIndex()].auz(x, y);
-			ret = screens[CurrentScreenIndex()].cgr();
+			screens[CurrentScreenIndex()].Focus().MoveSelection(x, y);
+			ret = screens[CurrentScreenIndex()].Focus().GetSelectedTags();
 			ShowMainText(screens[CurrentScreenIndex()].cgs());
 		}
 		IsReady();
@@ -951,7 +951,7 @@ class CardBoardView {
 		List<Card> ret = null;
 		if(screens[CurrentScreenIndex()] != null) {
 			if(screens[CurrentScreenIndex()].cgu(i)) {
-				ret = screens[CurrentScreenIndex()].cgr();
+				ret = screens[CurrentScreenIndex()].Focus().GetSelectedTags();
 				ShowMainText(screens[CurrentScreenIndex()].cgs());
 			}
 		}
@@ -960,7 +960,7 @@ class CardBoardView {
 	}
 	public void PlaceCard(int i, int j) {
 		if(screens[CurrentScreenIndex()] != null) {
-			screens[CurrentScreenIndex()].ava(i, j);
+			screens[CurrentScreenIndex()].Focus().SelectEntryAt(i, j);
 		}
 		IsReady();
 	}
@@ -992,7 +992,7 @@ class CardBoardView {
 		if(screens[CurrentScreenIndex()] == null) {
 			return false;
 		}
-		return screens[CurrentScreenIndex()].cgp();
+		return screens[CurrentScreenIndex()].Root.HasEntries();
 	}
 	public bool IsFinished() {
 		if(screens[CurrentScreenIndex()] == null) {
@@ -1004,7 +1004,7 @@ class CardBoardView {
 		if(screens[CurrentScreenIndex()] == null) {
 			return false;
 		}
-		if(screens[CurrentScreenIndex()].cgq() == MenuNode.LayoutMode.ghd) {
+		if(screens[CurrentScreenIndex()].Focus().GetLayout() == MenuNode.LayoutMode.Horizontal) {
 			return true;
 		}
 		return false;
@@ -1025,7 +1025,7 @@ class CardBoardView {
 	}
 	public void SetCardMode(選択画面 screen, int i, MenuNode.LayoutMode d) {
 		int intIndex = EnsureScreen(screen);
-		screens[intIndex].auz(i, d);
+		screens[intIndex].Root.SetLayoutByKey(i, d);
 	}
 	public void SetScreenItems(選択画面 screen, int mx, int my, List<Card> r) {
 		SetScreenItemsWithSecond(screen, mx, my, r, null);
@@ -1050,7 +1050,7 @@ class CardBoardView {
 	private int EnsureScreen(選択画面 screen) {
 		int ret = (int)screen;
 		if(screens[ret] == null) {
-			screens[ret] = new ScreenState();
+			screens[ret] = new MenuScreen();
 		}
 		return ret;
 	}
@@ -1090,7 +1090,7 @@ class CardBoardView {
 		if(screens[intIndex] == null) {
 			return null;
 		}
-		return screens[intIndex].cgr();
+		return screens[intIndex].Focus().GetSelectedTags();
 
 	}
 	#endregion
