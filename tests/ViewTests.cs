@@ -93,4 +93,119 @@ public class ViewTests
 		Assert.Equal("y", Text(view.GetCards(1)));
 		Assert.True(view.DrawScreen(view.HudBuffer, view.ScaledBottom, 選択画面.カード1));
 	}
+
+	/// <summary>
+	/// Course 1/1 with three cars on the starting grid in colours 2, 3 and 4, the first the
+	/// player's; art is looked for under basePath (null: the exe's folder, where the placeholders are).
+	/// </summary>
+	private static BoardView Race(string basePath, out List<Route> cars)
+	{
+		Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+		CourseCatalog.Current.Select(1, 1);
+		TrackBoard board = new TrackBoard();
+		board.LoadLayout(CourseCatalog.Current.Layout());
+		board.ViewMode = board.Settings.LapCount;
+		TrafficSimulation sim = new TrafficSimulation();
+		sim.AttachTrack(board);
+		for (int code = 1; code <= 3; code++)
+		{
+			sim.SpawnVehicle(3, board.GetSegmentCount() * 5, code, "car", sim.KindForCode(code));
+		}
+		sim.SelectVehicle(0);
+		sim.RelayoutAll();
+		cars = sim.VehicleList();
+		for (int i = 0; i < cars.Count; i++)
+		{
+			cars[i].awm.ColorIndex = i + 2;
+			cars[i].awm.Icon = (IconKind)(i + 1);
+		}
+		BoardView view = LaidOut(new BoardView());
+		view.basePath = basePath;
+		view.SetModel(board);
+		view.AddLabelsFromList(cars);
+		view.OnInitialize();
+		view.AddLabelsFromList(cars);
+		view.selectedId = cars[0].awm.bio;
+		return view;
+	}
+
+	private static int Count(Bitmap bitmap, Color color)
+	{
+		int count = 0;
+		for (int x = 0; x < bitmap.Width; x++)
+		{
+			for (int y = 0; y < bitmap.Height; y++)
+			{
+				if (bitmap.GetPixel(x, y).ToArgb() == color.ToArgb())
+				{
+					count++;
+				}
+			}
+		}
+		return count;
+	}
+
+	[Fact]
+	public void BoardDrawsTheCourseAndTheCarsAroundThePlayersCar()
+	{
+		List<Route> cars;
+		BoardView view = Race(null, out cars);
+		Assert.True(view.IsReady());
+		Assert.True(view.IsReady());
+		Bitmap scene = Scene(view);
+		Assert.Equal(Color.Red.ToArgb(), scene.GetPixel(view.ScaledMain.Width / 2, view.ScaledMain.Height / 2).ToArgb());
+		Assert.True(Count(scene, Color.LightGray) > 1000);
+		Assert.True(Count(scene, Color.Gray) > 1000);
+		Assert.True(Count(scene, Color.Black) > 1000);
+		Assert.True(Count(scene, Color.Yellow) + Count(scene, Color.Green) > 50);
+	}
+
+	[Fact]
+	public void CarMarksFollowTheirStatusAndPiecesComeAndGo()
+	{
+		List<Route> cars;
+		BoardView view = Race(null, out cars);
+		Status status = cars[1].awm;
+		status.Health = -25;
+		status.BoostCount = 1;
+		status.Effects[CodeValues.CodeOne].Expires = int.MaxValue;
+		status.Effects[CodeValues.CodeThirteen].Expires = int.MaxValue;
+		view.SyncPiece(status);
+		List<BoardView.DrawItem> items = view.Pieces[1].Items;
+		Assert.Equal(6, items.Count);
+		Assert.Same(view.MediumBluePen, items[4].Pen);
+		Assert.Same(view.MediumBlackPen, items[5].Pen);
+		status.Effects[CodeValues.CodeThree].Expires = int.MaxValue;
+		view.SyncPiece(status);
+		Assert.True(view.Pieces[1].Hidden);
+		cars[2].awm.IsGhost = true;
+		view.SyncPiece(cars[2].awm);
+		Assert.Equal(Color.FromArgb(100, 228, 100).ToArgb(), ((Bitmap)view.Pieces[2].Items[0].Image).GetPixel(8, 8).ToArgb());
+
+		Target item = new Target { Id = 7, Icon = (IconKind)11 };
+		view.SyncSecondaryPiece(item);
+		view.SyncSecondaryPiece(item);
+		Assert.Single(view.secondaryPieces);
+		view.RemovePiece(1, 7);
+		Assert.Empty(view.secondaryPieces);
+		view.RemovePiece(0, cars[1].awm.bio);
+		Assert.Equal(2, view.Pieces.Count);
+		Assert.True(view.IsReady());
+	}
+
+	[Fact]
+	public void MissingArtAndAMissingPlayerLeavePicturesOutWithoutFailing()
+	{
+		List<Route> cars;
+		BoardView view = Race("missing/", out cars);
+		Assert.Empty(view.Icons);
+		view.selectedId = -1;
+		view.ShowTextWithStyle(StatusCodes.Archived, "x", 0);
+		Assert.True(view.IsReady());
+		Assert.True(view.IsReady());
+		Assert.Empty(view.TextItems);
+		Bitmap scene = Scene(view);
+		Assert.True(Count(scene, Color.LightGray) > 1000);
+		Assert.Equal(0, Count(scene, Color.Yellow) + Count(scene, Color.Green));
+	}
 }

@@ -95,7 +95,7 @@ internal sealed class BoardView : CardBoardView
 	{
 		for (int i = 0; i < routes.Count; i++)
 		{
-			this.SyncPiece(routes[i].State);
+			this.SyncPiece(routes[i].awm);
 		}
 	}
 	/// <summary>
@@ -112,22 +112,22 @@ internal sealed class BoardView : CardBoardView
 		{
 			piece.History[i].CopyFrom(piece.History[i - 1]);
 		}
-		piece.Id = status.Id;
+		piece.Id = status.bio;
 		piece.ColorIndex = status.ColorIndex;
 		piece.Icon = status.Icon;
-		piece.History[0].CopyFrom(status.Location);
-		piece.History[0].Column = status.Location.Column;
-		piece.Position.CopyFrom(status.Location);
+		piece.History[0].CopyFrom(status.blc);
+		piece.History[0].Column = status.blc.Column;
+		piece.Position.CopyFrom(status.blc);
 		piece.Angle = status.Angle;
 		piece.AngleOffset = status.AngleOffset;
 		piece.Items.Clear();
 		piece.Hidden = status.Hidden;
 		// CodeThree hides the piece even when status.Hidden is false.
-		if (status.HasCode(CodeValues.CodeThree))
+		if (status.cnu(CodeValues.CodeThree))
 		{
 			piece.Hidden = true;
 		}
-		piece.Heading = status.Heading;
+		piece.Heading = status.bkz;
 		// Only one base icon is added. Ghost is checked first and wins over CodeFive and CodeSix.
 		if (status.IsGhost)
 		{
@@ -135,14 +135,14 @@ internal sealed class BoardView : CardBoardView
 		}
 		else
 		{
-			if (status.HasCode(CodeValues.CodeFive))
+			if (status.cnu(CodeValues.CodeFive))
 			{
 				// Style 1 makes DrawLayer paint a faded shadow under the icon.
 				piece.Items.Add(this.CreateDrawItem(this.GetIconImage(status.Icon), null, 1));
 			}
 			else
 			{
-				if (status.HasCode(CodeValues.CodeSix))
+				if (status.cnu(CodeValues.CodeSix))
 				{
 					piece.Items.Add(this.CreateDrawItem(this.FadeImage(this.GetIconImage(status.Icon), 255)));
 				}
@@ -164,15 +164,15 @@ internal sealed class BoardView : CardBoardView
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)35)));
 		}
-		if (status.HasCode(CodeValues.CodeTwelve))
+		if (status.cnu(CodeValues.CodeTwelve))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)15)));
 		}
-		if (status.HasCode(CodeValues.CodeSeven))
+		if (status.cnu(CodeValues.CodeSeven))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)14)));
 		}
-		if (status.HasCode(CodeValues.CodeEight))
+		if (status.cnu(CodeValues.CodeEight))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)31)));
 		}
@@ -197,35 +197,35 @@ internal sealed class BoardView : CardBoardView
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)51)));
 		}
-		if (status.HasCode(CodeValues.CodeNine))
+		if (status.cnu(CodeValues.CodeNine))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)33)));
 		}
-		if (status.HasCode(CodeValues.CodeZero))
+		if (status.cnu(CodeValues.CodeZero))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)32)));
 		}
-		if (status.HasCode(CodeValues.CodeOne))
+		if (status.cnu(CodeValues.CodeOne))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.MediumBluePen));
 		}
-		if (status.HasCode(CodeValues.CodeTwo))
+		if (status.cnu(CodeValues.CodeTwo))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.MediumRedPen));
 		}
-		if (status.HasCode(CodeValues.CodeFour))
+		if (status.cnu(CodeValues.CodeFour))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)29)));
 		}
-		if (status.HasCode(CodeValues.CodeTen))
+		if (status.cnu(CodeValues.CodeTen))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)27)));
 		}
-		if (status.HasCode(CodeValues.CodeEleven))
+		if (status.cnu(CodeValues.CodeEleven))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)24)));
 		}
-		if (status.HasCode(CodeValues.CodeThirteen))
+		if (status.cnu(CodeValues.CodeThirteen))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.MediumBlackPen));
 		}
@@ -252,21 +252,21 @@ internal sealed class BoardView : CardBoardView
 		};
 	}
 	/// <summary>
-	/// Looks up by status.Id only and ignores piece. Pieces is searched before secondaryPieces, so
+	/// Looks up by status.bio only and ignores piece. Pieces is searched before secondaryPieces, so
 	/// an id found in both returns the primary one.
 	/// </summary>
 	public BoardView.PieceState FindPieceState(BoardView.PieceState piece, Status status)
 	{
 		for (int i = 0; i < this.Pieces.Count; i++)
 		{
-			if (this.Pieces[i].Id == status.Id)
+			if (this.Pieces[i].Id == status.bio)
 			{
 				return this.Pieces[i];
 			}
 		}
 		for (int i = 0; i < this.secondaryPieces.Count; i++)
 		{
-			if (this.secondaryPieces[i].Id == status.Id)
+			if (this.secondaryPieces[i].Id == status.bio)
 			{
 				return this.secondaryPieces[i];
 			}
@@ -277,7 +277,7 @@ internal sealed class BoardView : CardBoardView
 	{
 		for (int i = 0; i < routes.Count; i++)
 		{
-			this.SyncPiece(routes[i].State);
+			this.SyncPiece(routes[i].awm);
 		}
 	}
 	/// <summary>
@@ -289,7 +289,7 @@ internal sealed class BoardView : CardBoardView
 		for (int i = 0; i < this.Pieces.Count; i++)
 		{
 			BoardView.PieceState piece = this.Pieces[i];
-			if (status.Id == piece.Id)
+			if (status.bio == piece.Id)
 			{
 				this.UpdatePieceFromState(piece, status);
 				return;
@@ -305,7 +305,7 @@ internal sealed class BoardView : CardBoardView
 		piece.Icon = target.Icon;
 		piece.Items.Clear();
 		piece.Items.Add(this.CreateDrawItem(this.GetIconImage(target.Icon)));
-		piece.Position.CopyFrom(target.Location);
+		piece.Position.CopyFrom(target.Position);
 		piece.Angle = target.Angle;
 		piece.Speed = target.Speed;
 		piece.AngleOffset = target.AngleOffset;
@@ -398,11 +398,11 @@ internal sealed class BoardView : CardBoardView
 			{
 				text = StringTable.GetString(96626470);
 			}
-			if (this.Pieces[i].Heading == Direction.Up)
+			if (this.Pieces[i].Heading == Direction.Straight)
 			{
 				text = StringTable.GetString(96626486);
 			}
-			if (this.Pieces[i].Heading == Direction.Down)
+			if (this.Pieces[i].Heading == Direction.BackLeft)
 			{
 				text = StringTable.GetString(96625938);
 			}
@@ -619,10 +619,10 @@ internal sealed class BoardView : CardBoardView
 		}
 		if (this.ClearBackground())
 		{
-			this.DrawBoardCells(this.GetControlBounds(this.MainPanel));
-			this.DrawSecondLayer(this.GetControlBounds(this.MainPanel));
-			this.DrawFirstLayer(this.GetControlBounds(this.MainPanel));
-			this.FollowSelected(this.GetControlBounds(this.MainPanel));
+			this.DrawBoardCells(this.ZeroOriginRect(this.MainPanel));
+			this.DrawSecondLayer(this.ZeroOriginRect(this.MainPanel));
+			this.DrawFirstLayer(this.ZeroOriginRect(this.MainPanel));
+			this.FollowSelected(this.ZeroOriginRect(this.MainPanel));
 		}
 		this.DrawPanels(this.ScaledSide);
 		this.DrawTextLines();
@@ -700,9 +700,9 @@ internal sealed class BoardView : CardBoardView
 					// is skipped.
 					if (centre.X != 0 && centre.Y != 0)
 					{
-						Cell cell = this.board.GetSegment(segmentIndex).Cells[piece.Position.Depth, piece.Position.Lane];
+						Cell cell = this.board.GetSegment(segmentIndex).bwy[piece.Position.Depth, piece.Position.Lane];
 						Rectangle rectangle = new Rectangle(centre.X - AppSettings.CellRadius, centre.Y - AppSettings.CellRadius, AppSettings.CellRadius * 2, AppSettings.CellRadius * 2);
-						int angle = cell.Angle + piece.Angle + piece.AngleOffset;
+						int angle = cell.rf + piece.Angle + piece.AngleOffset;
 						// The angle is in degrees; 57.2957... is degrees per radian, so 90 becomes
 						// about 1.5708.
 						double radians = (double)angle / 57.29577951308232;
@@ -815,9 +815,9 @@ internal sealed class BoardView : CardBoardView
 			{
 				return;
 			}
-			Cell cell = this.board.GetSegment(selected.Position.Column).Cells[selected.Position.Depth, selected.Position.Lane];
+			Cell cell = this.board.GetSegment(selected.Position.Column).bwy[selected.Position.Depth, selected.Position.Lane];
 			this.currentLayer = selected.Position.Column;
-			int targetAngle = cell.Angle + selected.Angle;
+			int targetAngle = cell.rf + selected.Angle;
 			// The view angle moves 2 degrees per frame toward the target instead of jumping.
 			// Turning from 0 to 90 takes 45 frames.
 			if (targetAngle > this.FrameCounter)
@@ -857,7 +857,7 @@ internal sealed class BoardView : CardBoardView
 			{
 				// A segment 5 ahead that is not loaded raises isChanged; ConsumeChanged reports it
 				// once.
-				if (!this.board.GetSegmentWrapped(this.currentLayer + 5).IsLoaded)
+				if (!this.board.GetSegmentWrapped(this.currentLayer + 5).bxa)
 				{
 					this.isChanged = true;
 				}
@@ -866,25 +866,25 @@ internal sealed class BoardView : CardBoardView
 			{
 				ItemRecord segment = this.board.Segments[segmentIndex];
 				int rowCount = this.board.GetRowCount(segmentIndex);
-				Session surface = segment.Details.Kind;
+				Session surface = segment.bwx.bvc;
 				for (int row = 0; row < rowCount; row++)
 				{
 					// Lanes are filled from the last down to 0, so lower lanes paint over higher
 					// ones where the polygons overlap.
 					for (int lane = Dimensions.Large - 1; lane > -1; lane--)
 					{
-						CellState state = segment.Cells[row, lane].State;
-						if (state != CellState.Hidden)
+						CellState state = segment.bwy[row, lane].re;
+						if (state != CellState.Blocked)
 						{
-							int count = segment.Cells[row, lane].Polygon.Length;
+							int count = segment.bwy[row, lane].rc.Length;
 							System.Drawing.Point[] array = new System.Drawing.Point[count];
 							for (int p = 0; p < count; p++)
 							{
 								array[p] = default(System.Drawing.Point);
-								array[p].X = segment.Cells[row, lane].Polygon[p].X;
-								array[p].Y = segment.Cells[row, lane].Polygon[p].Y + yOffset;
+								array[p].X = segment.bwy[row, lane].rc[p].X;
+								array[p].Y = segment.bwy[row, lane].rc[p].Y + yOffset;
 							}
-							if (state == CellState.Wall)
+							if (state == CellState.Hazard)
 							{
 								this.SceneBuffer.Graphics.FillPolygon(Brushes.Gray, array);
 							}
@@ -896,13 +896,13 @@ internal sealed class BoardView : CardBoardView
 								}
 								else
 								{
-									if (surface == Session.Dirt)
+									if (surface == Session.Sand)
 									{
 										this.SceneBuffer.Graphics.FillPolygon(Brushes.Brown, array);
 									}
 									else
 									{
-										if (surface == Session.Snow)
+										if (surface == Session.Spring)
 										{
 											this.SceneBuffer.Graphics.FillPolygon(Brushes.LightBlue, array);
 										}
@@ -914,31 +914,31 @@ internal sealed class BoardView : CardBoardView
 											}
 											else
 											{
-												if (surface == Session.Grass)
+												if (surface == Session.Item)
 												{
 													this.SceneBuffer.Graphics.FillPolygon(Brushes.YellowGreen, array);
 												}
 												else
 												{
-													if (surface == Session.Swamp)
+													if (surface == Session.Mud)
 													{
 														this.SceneBuffer.Graphics.FillPolygon(Brushes.DarkViolet, array);
 													}
 													else
 													{
-														if (surface == Session.Neon)
+														if (surface == Session.Warp)
 														{
 															this.SceneBuffer.Graphics.FillPolygon(Brushes.Magenta, array);
 														}
 														else
 														{
-															if (surface == Session.Gravel)
+															if (surface == Session.Bump)
 															{
 																this.SceneBuffer.Graphics.FillPolygon(Brushes.LightGray, array);
 															}
 															else
 															{
-																if (surface == Session.Checker)
+																if (surface == Session.Goal)
 																{
 																	// Checker cells alternate by the parity of row +
 																	// lane: (0,0) is red and (0,1) is white.
@@ -965,7 +965,7 @@ internal sealed class BoardView : CardBoardView
 								}
 							}
 							// Marker 1 repaints the cell yellow over its surface colour.
-							if (segment.Cells[row, lane].Marker == 1)
+							if (segment.bwy[row, lane].qz == 1)
 							{
 								this.SceneBuffer.Graphics.FillPolygon(Brushes.Yellow, array);
 							}
@@ -1063,21 +1063,21 @@ internal sealed class BoardView : CardBoardView
 		for (int i = 0; i < this.board.GetSegmentInfos().Count; i++)
 		{
 			SegmentInfo info = this.board.GetSegmentInfos()[i];
-			if (minX > info.GridX)
+			if (minX > info.buy)
 			{
-				minX = info.GridX;
+				minX = info.buy;
 			}
-			if (maxX < info.GridX)
+			if (maxX < info.buy)
 			{
-				maxX = info.GridX;
+				maxX = info.buy;
 			}
-			if (minY > info.GridY)
+			if (minY > info.bva)
 			{
-				minY = info.GridY;
+				minY = info.bva;
 			}
-			if (maxY < info.GridY)
+			if (maxY < info.bva)
 			{
-				maxY = info.GridY;
+				maxY = info.bva;
 			}
 		}
 		// The +1 gives the last grid cell its own span and keeps a one-cell-wide course from
@@ -1097,7 +1097,7 @@ internal sealed class BoardView : CardBoardView
 			scaleX = scaleY;
 		}
 		System.Drawing.Point[] array = null;
-		if (this.board.Settings.LoopMode == 0)
+		if (this.board.Settings.LapCount == 0)
 		{
 			array = new System.Drawing.Point[this.board.GetSegmentInfos().Count];
 		}
@@ -1109,10 +1109,10 @@ internal sealed class BoardView : CardBoardView
 		for (int j = 0; j < this.board.GetSegmentInfos().Count; j++)
 		{
 			SegmentInfo info2 = this.board.GetSegmentInfos()[j];
-			int offsetX = (info2.GridX - minX) * scaleX;
-			int offsetY = (info2.GridY - minY) * scaleY;
-			array[j].X = bounds.Left + (info2.GridX - minX) * scaleX + 10;
-			array[j].Y = bounds.Top + (info2.GridY - minY) * scaleY + 10;
+			int offsetX = (info2.buy - minX) * scaleX;
+			int offsetY = (info2.bva - minY) * scaleY;
+			array[j].X = bounds.Left + (info2.buy - minX) * scaleX + 10;
+			array[j].Y = bounds.Top + (info2.bva - minY) * scaleY + 10;
 			for (int k = 0; k < this.Pieces.Count; k++)
 			{
 				if (j == this.Pieces[k].Position.Column)
@@ -1124,7 +1124,7 @@ internal sealed class BoardView : CardBoardView
 				}
 			}
 		}
-		if (this.board.Settings.LoopMode > 0)
+		if (this.board.Settings.LapCount > 0)
 		{
 			int last = this.board.GetSegmentInfos().Count;
 			array[last].X = array[0].X;

@@ -735,7 +735,14 @@ class CardBoardView {
 			return;
 		}
 
-		SceneBuffer.Graphics.DrawImage(img, points);
+		// libgdiplus (Mono) ignores the world transform when drawing to corner points, so the
+		// corners are mapped here and drawn untransformed; GDI+ gives the same picture either way.
+		System.Drawing.Drawing2D.Matrix world = SceneBuffer.Graphics.Transform;
+		Point[] mapped = (Point[])points.Clone();
+		world.TransformPoints(mapped);
+		SceneBuffer.Graphics.ResetTransform();
+		SceneBuffer.Graphics.DrawImage(img, mapped);
+		SceneBuffer.Graphics.Transform = world;
 
 		#endregion
 	}

@@ -271,6 +271,15 @@ public sealed class Target
 {
 	public Location Position = new Location();
 
+	/// <summary>
+	/// How the board view draws it: its id, picture, turn in degrees on the cell's, and speed.
+	/// </summary>
+	public int Id;
+	public IconKind Icon;
+	public int Angle;
+	public int AngleOffset;
+	public int Speed;
+
 	public Location cbz()
 	{
 		return Position;

@@ -71,6 +71,22 @@ public sealed class Status
 	public bool blg;
 
 	/// <summary>
+	/// How the board view draws the car: colour (1 to 10), picture, turn in degrees on the cell's,
+	/// hidden, ghost, and the marks for boost, power (2 or 3), damage (health below -10, -20, -30)
+	/// and a negative score.
+	/// </summary>
+	public int ColorIndex;
+	public IconKind Icon;
+	public int Angle;
+	public int AngleOffset;
+	public bool Hidden;
+	public bool IsGhost;
+	public int BoostCount;
+	public int PowerLevel;
+	public int Health;
+	public int Score;
+
+	/// <summary>
 	/// Timed effects by CodeValues code.
 	/// </summary>
 	public TimedEffect[] Effects = new TimedEffect[CodeValues.CodeThirteen + 1];
