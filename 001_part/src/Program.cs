@@ -34,6 +34,12 @@ public sealed class MainWindow : Form
 
 	public SelectionPanel Menu = new SelectionPanel();
 
+	/// <summary>
+	/// The screen shown in place of the menu, and the game loop that runs it.
+	/// </summary>
+	public GameScreenBase Screen;
+	private System.Windows.Forms.Timer loop = new System.Windows.Forms.Timer();
+
 	public MainWindow()
 	{
 		this.BackColor = System.Drawing.Color.Black;
@@ -42,6 +48,8 @@ public sealed class MainWindow : Form
 		this.Controls.Add(this.Menu);
 		this.Menu.AddIndexChanged(new IndexChangedHandler(this.MenuChosen));
 		this.Load += new EventHandler(this.MainWindow_Load);
+		this.loop.Interval = 50;
+		this.loop.Tick += new EventHandler(this.Loop_Tick);
 	}
 
 	private void MainWindow_Load(object sender, EventArgs e)
@@ -65,6 +73,77 @@ public sealed class MainWindow : Form
 	private static List<Card> Line(string text, int value)
 	{
 		return new List<Card> { new Card { Text = text, bie = value } };
+	}
+
+	/// <summary>
+	/// Shows the screen in place of the menu; the game loop starts with StartLoop.
+	/// </summary>
+	public void ShowScreen(GameScreenBase screen)
+	{
+		this.Screen = screen;
+		screen.Dock = DockStyle.Fill;
+		screen.RoundEnded += new Action<int>(this.Screen_RoundEnded);
+		this.Menu.Visible = false;
+		this.Controls.Add(screen);
+		screen.OnInitialize();
+		screen.OnActivate();
+		screen.Focus();
+	}
+
+	public void StartLoop()
+	{
+		this.loop.Start();
+	}
+
+	/// <summary>
+	/// Each tick the screen runs its due events, then its frame; a paused screen only its events.
+	/// </summary>
+	private void Loop_Tick(object sender, EventArgs e)
+	{
+		GameScreenBase screen = this.Screen;
+		screen.ProcessEvents();
+		if (screen == this.Screen && !screen.IsPaused())
+		{
+			screen.OnTick();
+		}
+	}
+
+	/// <summary>
+	/// The round is over: the screen closes and the menu comes back.
+	/// </summary>
+	private void Screen_RoundEnded(int result)
+	{
+		GameScreenBase screen = this.Screen;
+		this.loop.Stop();
+		this.Screen = null;
+		screen.OnDeactivate();
+		screen.OnClose();
+		this.Controls.Remove(screen);
+		this.Menu.Visible = true;
+		ShowMenu();
+		this.Menu.Focus();
+	}
+
+	/// <summary>
+	/// While a screen is shown, every key goes to it.
+	/// </summary>
+	protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+	{
+		if (this.Screen != null && (msg.Msg == 0x100 || msg.Msg == 0x104))
+		{
+			this.Screen.OnKeyDown(keyData & Keys.KeyCode);
+			return true;
+		}
+		return base.ProcessCmdKey(ref msg, keyData);
+	}
+
+	protected override void OnSizeChanged(EventArgs e)
+	{
+		base.OnSizeChanged(e);
+		if (this.Screen != null)
+		{
+			this.Screen.OnResized();
+		}
 	}
 
 	/// <summary>

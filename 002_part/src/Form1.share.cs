@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Layout = GameScreenBase.Layout;
 
 /// <summary>
 /// Plain data holder; Items is not created here, so it stays null until assigned.

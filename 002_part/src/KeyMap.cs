@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 
 /// <summary>
@@ -8,6 +10,7 @@ using System.Windows.Forms;
 public static class KeyMap
 {
 	private static readonly Random random = new Random();
+	private static Dictionary<string, Keys> bindings;
 
 	public static bool IsUp(Keys key)
 	{
@@ -52,6 +55,91 @@ public static class KeyMap
 	public static bool IsEnter(Keys key)
 	{
 		return key == Keys.Enter || key == Keys.Space;
+	}
+
+	public static bool IsCancel(Keys key)
+	{
+		return key == Keys.Escape;
+	}
+
+	public static bool IsHelp(Keys key)
+	{
+		return key == Keys.F1;
+	}
+
+	public static bool IsReplay(Keys key)
+	{
+		return key == Keys.F2;
+	}
+
+	public static bool IsRanking(Keys key)
+	{
+		return key == Keys.F3;
+	}
+
+	public static bool IsPause(Keys key)
+	{
+		return key == Keys.Pause;
+	}
+
+	/// <summary>
+	/// The digit of a number key, or -1.
+	/// </summary>
+	public static int DigitOf(Keys key)
+	{
+		if (key >= Keys.D0 && key <= Keys.D9)
+		{
+			return key - Keys.D0;
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// Whether the key is the one bound to the name in keys.txt beside the exe ("name,key" lines,
+	/// the key by its Keys name).
+	/// </summary>
+	public static bool IsKey(Keys key, string name)
+	{
+		if (bindings == null)
+		{
+			Dictionary<string, Keys> read = new Dictionary<string, Keys>();
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "keys.txt");
+			if (File.Exists(path))
+			{
+				foreach (string line in File.ReadAllLines(path))
+				{
+					string[] parts = line.Split(new char[] { ',' }, 2);
+					if (parts.Length == 2)
+					{
+						read[parts[0].Trim()] = (Keys)Enum.Parse(typeof(Keys), parts[1].Trim());
+					}
+				}
+			}
+			bindings = read;
+		}
+		Keys bound;
+		return bindings.TryGetValue(name, out bound) && bound == key;
+	}
+
+	/// <summary>
+	/// The time seconds after now, both on the race clock.
+	/// </summary>
+	public static int Deadline(int seconds, int now)
+	{
+		return now + seconds * 1000;
+	}
+
+	/// <summary>
+	/// True when there is no deadline or it has passed; a passed one is cleared.
+	/// </summary>
+	public static bool Expired(ref int deadline, int now)
+	{
+		if (deadline != 0 && now < deadline)
+		{
+			return false;
+		}
+		deadline = 0;
+		return true;
 	}
 
 	/// <summary>

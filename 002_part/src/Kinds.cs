@@ -33,13 +33,6 @@ public enum StageKind
 	Network
 }
 
-/// <summary>
-/// The kind of a timed screen event.
-/// </summary>
-public enum Layout
-{
-}
-
 public sealed partial class StateTracker
 {
 	/// <summary>

@@ -1,0 +1,438 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+
+/// <summary>
+/// A screen of the program, hosted one at a time by the main window: the lifecycle calls, the
+/// game loop's hooks, the timed event queue, the sound calls, and the network calls, which answer
+/// as a local game.
+/// </summary>
+public class GameScreenBase : UserControl
+{
+	/// <summary>
+	/// The kind of a timed screen event. Nested so that it hides Control.Layout in the screens.
+	/// </summary>
+	public enum Layout
+	{
+		None,
+		Picture,
+		ClearScreen,
+		Speak,
+		Say,
+		SayOther,
+		Narrate,
+		Timer,
+		Music,
+		Sound,
+		SoundAtVolume,
+		PlaySound,
+		Draw,
+		Menu,
+		Command
+	}
+
+	/// <summary>
+	/// How the race runs: turn by turn, in real time, or in real time with the engine and texts
+	/// silenced.
+	/// </summary>
+	public enum PlayMode
+	{
+		TurnBased,
+		Realtime,
+		Silent
+	}
+
+	public PlayMode Mode;
+	public int Volume;
+	public bool Loaded;
+	public bool Locked;
+	public bool Skipping;
+	public int TutorialStage;
+	public bool TutorialLocked;
+	public int[] Selection = new int[2];
+
+	/// <summary>
+	/// Raised by EndRound with the result: 1 won, 0 neither, -1 lost.
+	/// </summary>
+	public event Action<int> RoundEnded;
+
+	private sealed class ScheduledEvent
+	{
+		public Layout Kind;
+		public int Value1, Value2, Value3, Extra1, Extra2;
+		public List<Card> Lines;
+		public object Payload;
+		public int Due;
+		public bool Skip;
+	}
+
+	private List<ScheduledEvent> events = new List<ScheduledEvent>();
+	private bool paused;
+
+	public virtual void OnInitialize()
+	{
+	}
+
+	public virtual void OnActivate()
+	{
+	}
+
+	public virtual void OnDeactivate()
+	{
+	}
+
+	public virtual void OnClose()
+	{
+	}
+
+	public virtual void ProcessEvents()
+	{
+	}
+
+	public virtual void OnTick()
+	{
+	}
+
+	public virtual void OnResized()
+	{
+	}
+
+	public virtual void OnKeyDown(Keys key)
+	{
+	}
+
+	public virtual void OnScheduled(Layout kind, int value1, int value2, int value3, int value4, int value5, object payload, int delay)
+	{
+	}
+
+	protected override void OnLoad(EventArgs e)
+	{
+		Loaded = true;
+		base.OnLoad(e);
+	}
+
+	/// <summary>
+	/// Empties the queue and unpauses; a screen calls it before each round.
+	/// </summary>
+	protected void InitBase()
+	{
+		events = new List<ScheduledEvent>();
+		paused = false;
+	}
+
+	/// <summary>
+	/// True while the game loop skips the screen's ticks.
+	/// </summary>
+	public bool IsPaused()
+	{
+		return paused;
+	}
+
+	protected void SetPaused(bool pause)
+	{
+		paused = pause;
+	}
+
+	protected bool IsBusy()
+	{
+		return paused;
+	}
+
+	protected void EndRound(int result)
+	{
+		if (RoundEnded != null)
+		{
+			RoundEnded(result);
+		}
+	}
+
+	/// <summary>
+	/// Writes to the program's log file: level as its section, flag as its key.
+	/// </summary>
+	protected void Log(string text, int level, bool flag)
+	{
+		AppState.AppendText(level, flag ? 1 : 0, text);
+	}
+
+	// The timed event queue: each event falls due delay ms after it is posted; events due at the
+	// same time come out in the order they were posted. Post and Queue are the same queue.
+
+	private void Add(Layout kind, int value1, int value2, int value3, int extra1, int extra2, List<Card> lines, object payload, int delay)
+	{
+		ScheduledEvent scheduled = new ScheduledEvent();
+		scheduled.Kind = kind;
+		scheduled.Value1 = value1;
+		scheduled.Value2 = value2;
+		scheduled.Value3 = value3;
+		scheduled.Extra1 = extra1;
+		scheduled.Extra2 = extra2;
+		scheduled.Lines = lines;
+		scheduled.Payload = payload;
+		scheduled.Due = Environment.TickCount + delay;
+		int index = events.Count;
+		while (index > 0 && events[index - 1].Due - scheduled.Due > 0)
+		{
+			index--;
+		}
+		events.Insert(index, scheduled);
+		OnScheduled(kind, value1, value2, value3, extra1, extra2, payload, delay);
+	}
+
+	protected void Post(Layout kind, int value1, int delay)
+	{
+		Add(kind, value1, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Post(Layout kind, SoundEffect effect, int delay)
+	{
+		Add(kind, (int)effect, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Post(Layout kind, MusicTrack track, int delay)
+	{
+		Add(kind, (int)track, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Post(Layout kind, Picture picture, int delay)
+	{
+		Add(kind, (int)picture, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Post(Layout kind, int value1, int value2, int delay)
+	{
+		Add(kind, value1, value2, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Post(Layout kind, int value1, int value2, int value3, int delay)
+	{
+		Add(kind, value1, value2, value3, 0, 0, null, null, delay);
+	}
+
+	protected void Post(Layout kind, int value1, object payload, int delay)
+	{
+		Add(kind, value1, 0, 0, 0, 0, null, payload, delay);
+	}
+
+	protected void Queue(Layout kind, List<Card> lines, int delay)
+	{
+		Add(kind, 0, 0, 0, 0, 0, lines, null, delay);
+	}
+
+	protected void Queue(Layout kind, SoundEffect effect, int delay)
+	{
+		Add(kind, (int)effect, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Queue(Layout kind, SoundEffect effect, int value2, int delay)
+	{
+		Add(kind, (int)effect, value2, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Queue(Layout kind, MusicTrack track, int delay)
+	{
+		Add(kind, (int)track, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Queue(Layout kind, Picture picture, int delay)
+	{
+		Add(kind, (int)picture, 0, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Queue(Layout kind, int value1, int value2, int delay)
+	{
+		Add(kind, value1, value2, 0, 0, 0, null, null, delay);
+	}
+
+	protected void Queue(Layout kind, int value1, int value2, int value3, int delay)
+	{
+		Add(kind, value1, value2, value3, 0, 0, null, null, delay);
+	}
+
+	protected void Queue(Layout kind, int value1, int value2, int value3, int extra1, int delay)
+	{
+		Add(kind, value1, value2, value3, extra1, 0, null, null, delay);
+	}
+
+	/// <summary>
+	/// Takes the first event that has fallen due; false when none has.
+	/// </summary>
+	protected bool NextEvent(ref Layout kind, ref int value1, ref int value2, ref int value3, ref int extra1, ref int extra2, ref List<Card> lines, ref object payload, ref bool skip)
+	{
+		if (events.Count == 0 || events[0].Due - Environment.TickCount > 0)
+		{
+			return false;
+		}
+		ScheduledEvent scheduled = events[0];
+		events.RemoveAt(0);
+		kind = scheduled.Kind;
+		value1 = scheduled.Value1;
+		value2 = scheduled.Value2;
+		value3 = scheduled.Value3;
+		extra1 = scheduled.Extra1;
+		extra2 = scheduled.Extra2;
+		lines = scheduled.Lines;
+		payload = scheduled.Payload;
+		skip = scheduled.Skip;
+		return true;
+	}
+
+	/// <summary>
+	/// Every waiting event falls due at once, marked skipped: commands, menus and drawing still
+	/// run, sounds, speech and pictures are dropped.
+	/// </summary>
+	protected void CancelPending()
+	{
+		int now = Environment.TickCount;
+		foreach (ScheduledEvent scheduled in events)
+		{
+			scheduled.Due = now;
+			scheduled.Skip = true;
+		}
+	}
+
+	// Sound: the screen's sounds go to the program's sound player, which pans them.
+
+	protected bool HasDirectionalSound()
+	{
+		return true;
+	}
+
+	/// <summary>
+	/// A looped sound, started unless paused; its handle.
+	/// </summary>
+	protected int PlaySoundFile(string key, bool paused)
+	{
+		int sound = AppSettings.SoundPlayer.Load(key, true);
+		if (!paused)
+		{
+			AppSettings.SoundPlayer.Play(sound);
+		}
+		return sound;
+	}
+
+	/// <summary>
+	/// A sound played once, panned left (-1), centre (0) or right (1); its handle.
+	/// </summary>
+	protected int PlaySoundFile(string key, int pan)
+	{
+		int sound = AppSettings.SoundPlayer.Load(key, false);
+		AppSettings.SoundPlayer.SetPan(sound, pan);
+		AppSettings.SoundPlayer.Play(sound);
+		return sound;
+	}
+
+	// Network: this program plays local games; the transport comes with the network game.
+
+	protected bool IsHost()
+	{
+		return false;
+	}
+
+	protected bool IsClient()
+	{
+		return false;
+	}
+
+	protected bool IsNetworkGame()
+	{
+		return false;
+	}
+
+	protected void Send(int channel, int code, byte value)
+	{
+		Send(channel, code, new byte[] { value }, -1);
+	}
+
+	protected void Send(int channel, int code, byte value, int clientId)
+	{
+		Send(channel, code, new byte[] { value }, clientId);
+	}
+
+	protected void Send(int channel, int code, byte[] data)
+	{
+		Send(channel, code, data, -1);
+	}
+
+	protected void Send(int channel, int code, List<Card> lines, int clientId)
+	{
+		Send(channel, code, EncodeLines(lines), clientId);
+	}
+
+	/// <summary>
+	/// To one client, or to all with clientId -1. A local game has no one to send to.
+	/// </summary>
+	protected void Send(int channel, int code, byte[] data, int clientId)
+	{
+	}
+
+	protected void ForwardKey(Keys key)
+	{
+	}
+
+	/// <summary>
+	/// True when the command may go ahead now; a local game has no peers to wait for.
+	/// </summary>
+	protected bool WaitFor(int command)
+	{
+		return true;
+	}
+
+	public virtual void OnRemoteKey(int clientId, int value, Keys key, int x, int y, int extra)
+	{
+	}
+
+	public virtual void OnCommand(int command)
+	{
+	}
+
+	public virtual void OnConnected(int clientId)
+	{
+	}
+
+	public virtual void OnDataReceived(int clientId, int channel, int code, byte[] data)
+	{
+	}
+
+	/// <summary>
+	/// Cards as bytes: their count, then each card's text and its six ids.
+	/// </summary>
+	private static byte[] EncodeLines(List<Card> lines)
+	{
+		MemoryStream stream = new MemoryStream();
+		BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+		writer.Write(lines.Count);
+		foreach (Card card in lines)
+		{
+			writer.Write(card.Text);
+			writer.Write(card.bhz);
+			writer.Write(card.bia);
+			writer.Write(card.bib);
+			writer.Write(card.bic);
+			writer.Write(card.bid);
+			writer.Write(card.bie);
+		}
+		writer.Flush();
+		return stream.ToArray();
+	}
+
+	protected List<Card> DecodeLines(byte[] data)
+	{
+		BinaryReader reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8);
+		List<Card> lines = new List<Card>();
+		for (int count = reader.ReadInt32(); count > 0; count--)
+		{
+			Card card = new Card();
+			card.Text = reader.ReadString();
+			card.bhz = reader.ReadInt32();
+			card.bia = reader.ReadInt32();
+			card.bib = reader.ReadInt32();
+			card.bic = reader.ReadInt32();
+			card.bid = reader.ReadInt32();
+			card.bie = reader.ReadInt32();
+			lines.Add(card);
+		}
+		return lines;
+	}
+}
