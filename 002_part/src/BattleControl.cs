@@ -111,8 +111,8 @@ public sealed partial class BattleControl : GameScreenBase
         this.Battlefield = new TrafficSimulation();
         this.効果音再生キャラ = MusicTrack.Stop;
         this.DownedCarAutoChange = true;
-        this.ui.Layer = UILayer;
-        this.ui.Attach(this);
+        this.ui.ScreenPanel = UILayer;
+        this.ui.InitializeLayout(this);
         this.TouchRemainRecorder.Start();
         // The touch counter runs at a rate of 100.
         this.TouchRemainRecorder.SetRate(100);
@@ -459,7 +459,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         Battlefield.AttachTrack(City1);
         Effects.Attach(City1);
-        ui.SetTrack(City1);
+        ui.SetModel(City1);
         std1速度 = 0;
         City1.ViewMode = City1.Settings.LapCount;
         AppSettings.SoundPlayer.SetListener(0, 0, 1);
@@ -480,7 +480,7 @@ public sealed partial class BattleControl : GameScreenBase
             route.RefreshColor();
             route.Reset();
             route.Configure(City1.ViewMode, City1.GetSegmentCount(), OpponentCount);
-            ui.UpdateStatus(route.CurrentState());
+            ui.SyncPiece(route.CurrentState());
             // Spawn delays rise in steps of three cars, because the integer division runs before
             // the multiply. Indexes 0 to 2 get 0, 3 to 5 get 20, 6 to 8 get 40, and index 9 gets
             // 60.
@@ -501,7 +501,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Battlefield.VehicleAt(index).Seat = seats[index];
             }
-        ui.RefreshLayout();
+        ui.OnInitialize();
         // CurrentIndex is replaced by whatever SelectVehicle returns, which may differ from
         // playerNumber.
         CurrentIndex = Battlefield.SelectVehicle(playerNumber);
@@ -511,13 +511,13 @@ public sealed partial class BattleControl : GameScreenBase
             // rivals.
             Battlefield.CurrentVehicle().Control = 0;
             }
-        ui.PlayerNumber = CurrentIndex;
+        ui.selectedId = CurrentIndex;
         foreach(Route listed in Battlefield.VehicleList())
             {
-            ui.AddLine(AppSettings.Texts.Catalog().Names().Text(1, listed.Number()), listed.CurrentState().Brush);
+            ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.Number()), listed.CurrentState().Brush);
             }
-        ui.Ready = true;
-        ui.SetVehicles(Battlefield.Vehicles);
+        ui.LayoutDone = true;
+        ui.AddLabelsFrom(Battlefield.Vehicles);
         if(Mode == GameScreenBase.PlayMode.Realtime)
             {
             SetState(ScreenState.Racing);
@@ -675,7 +675,7 @@ public sealed partial class BattleControl : GameScreenBase
             StateTracker.ChangeKind flag = current.Sounds.UpdateFlagFromValue(distance);
             // When this change begins, both loops are stopped and true is returned early, so the
             // bump and wind handling below is skipped for this car on this pass.
-            if(flag == StateTracker.ChangeKind.Began)
+            if(flag == StateTracker.ChangeKind.On)
                 {
                 StopSound(engine);
                 StopSound(wind);
@@ -695,7 +695,7 @@ public sealed partial class BattleControl : GameScreenBase
             AppSettings.SoundPlayer.SetPitch(engine, pitch);
             }
         change = current.Sounds.DetectActiveChange();
-        if(change == StateTracker.ChangeKind.Began)
+        if(change == StateTracker.ChangeKind.On)
             {
             AppSettings.SoundPlayer.Play(wind);
             if(current != player)
@@ -703,7 +703,7 @@ public sealed partial class BattleControl : GameScreenBase
                 StopSound(engine);
                 }
             }
-        else if(change == StateTracker.ChangeKind.Ended)
+        else if(change == StateTracker.ChangeKind.Off)
             {
             StopSound(wind);
             if(current != player)
@@ -833,7 +833,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return delay;
             }
-        ui.ShowCaption(string.Empty);
+        ui.SetSingleLine(string.Empty);
         Post(Layout.Command, 2, 0, delay);
         Queue(Layout.Speak, 9, 2, 1, delay);
         delay += 2000;
@@ -861,13 +861,13 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return;
             }
-        ui.ShowMessage(string.Empty);
-        ui.ShowCaption(string.Empty);
+        ui.ShowFlashText(string.Empty, 0);
+        ui.SetSingleLine(string.Empty);
         }
 
     private void ClearText(int start, int value)
         {
-        ui.ShowMessage(string.Empty);
+        ui.ShowFlashText(string.Empty, 0);
         }
 
     public override void OnInitialize()
@@ -928,17 +928,17 @@ public sealed partial class BattleControl : GameScreenBase
                 // Only positive picture ids are shown, but the screen is redrawn either way.
                 if(value1 >= 0 && value1 != 0)
                     {
-                    ui.ShowPicture(0, (Picture)value1, Rectangle.Empty);
+                    ui.ShowIconInRect(0, (IconKind)value1, Rectangle.Empty);
                     }
-                ui.Redraw();
+                ui.IsReady();
                 }
             if(kind == Layout.ClearScreen)
                 {
-                ui.ClearPictures();
-                ui.ClearMessage();
-                ui.ShowSubtitle(string.Empty);
+                ui.ClearOverlay(-1);
+                ui.ClearMessages();
+                ui.ShowMainText(string.Empty);
                 DowndedCarIsMine = false;
-                ui.Redraw();
+                ui.IsReady();
                 }
             if(kind == Layout.Speak)
                 {
@@ -951,7 +951,7 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = VoiceLines(value1, value2, value3);
                     }
                 spoken = AppSettings.Voices.Compose(lines);
-                ui.ShowSubtitle(spoken);
+                ui.ShowMainText(spoken);
                 }
             if(kind == Layout.Say)
                 {
@@ -964,7 +964,7 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = MessageLines(value1, value2);
                     }
                 said = AppSettings.Texts.Compose(lines);
-                ui.ShowMessage(said, 5);
+                ui.ShowFlashText(said, 5);
                 }
             if(kind == Layout.SayOther)
                 {
@@ -977,7 +977,7 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = MessageLines(value1, value2);
                     }
                 saidOther = AppSettings.Texts.Format(lines);
-                ui.ShowMessage(saidOther, 5);
+                ui.ShowFlashText(saidOther, 5);
                 }
             if(kind == Layout.Narrate)
                 {
@@ -990,7 +990,7 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = MessageLines(value1, value2);
                     }
                 narrated = AppSettings.Texts.Compose(lines);
-                ui.ShowSubtitle(narrated);
+                ui.ShowMainText(narrated);
                 }
             if(kind == Layout.Timer)
                 {
@@ -1008,7 +1008,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(kind == Layout.Music)
                 {
                 // Music is stopped even for a skipped event, so the old track never keeps playing.
-                AppSettings.MusicPlayer.Stop();
+                AppSettings.bwa.brd();
                 if(skip)
                     {
                     continue;
@@ -1058,16 +1058,16 @@ public sealed partial class BattleControl : GameScreenBase
                     message = (StateMessage)CloneMessage(payload);
                     if(message.Target != null)
                         {
-                        ui.SetTarget(message.Target);
+                        ui.SyncSecondaryPiece(message.Target);
                         }
                     }
                 if(value1 == 3)
                     {
-                    ui.SetMarker(0, value2);
+                    ui.RemovePiece(0, value2);
                     }
                 if(value1 == 4)
                     {
-                    ui.SetMarker(1, value2);
+                    ui.RemovePiece(1, value2);
                     }
                 }
             if(kind == Layout.Menu)
@@ -1078,7 +1078,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(value1 == 1)
                     {
-                    ui.ShowCaption(value2.ToString());
+                    ui.SetSingleLine(value2.ToString());
                     }
                 if(value1 == 2)
                     {
@@ -1120,7 +1120,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(value1 == 4)
                     {
-                    ui.ShowCaption(value2.ToString());
+                    ui.SetSingleLine(value2.ToString());
                     }
                 if(value1 == 5 && value2 == 1)
                     {
@@ -1181,7 +1181,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void RefreshVehicles(int segment)
         {
-        ui.RefreshVehicles(Battlefield.Vehicles);
+        ui.AddLabelsFromList(Battlefield.Vehicles);
         }
 
     private void ShowRetired(int value, int start)
@@ -1234,16 +1234,16 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return;
             }
-        ui.Time = ElapsedTime;
+        ui.pageIndex = ElapsedTime;
         ui.Energy = Battlefield.CurrentVehicle().CurrentState().Energy;
         ui.Fuel = Battlefield.CurrentVehicle().CurrentState().Fuel;
-        City1.SetCursor(Battlefield.CurrentVehicle().CurrentState().Cursor().Segment, Battlefield.CurrentVehicle().CurrentState().Lane);
+        City1.SetCursor(Battlefield.CurrentVehicle().CurrentState().Cursor().Column, Battlefield.CurrentVehicle().CurrentState().Lane);
         // The vehicle strip is redrawn only when the view needs to scroll.
-        if(ui.NeedsScroll())
+        if(ui.ConsumeChanged())
             {
-            RefreshVehicles(Battlefield.CurrentVehicle().CurrentState().Cursor().Segment);
+            RefreshVehicles(Battlefield.CurrentVehicle().CurrentState().Cursor().Column);
             }
-        ui.Redraw();
+        ui.IsReady();
         }
 
     public override void OnResized()
@@ -1252,7 +1252,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return;
             }
-        ui.RefreshLayout(this.Size);
+        ui.ApplyLayout(this.Size);
         }
 
     /// <summary>
@@ -1330,10 +1330,10 @@ public sealed partial class BattleControl : GameScreenBase
     private List<Card> DescribePosition(Location position, int laps)
         {
         List<Card> lines = new List<Card>();
-        int lane = position.Lane();
+        int lane = position.GetRow();
         lines.AddRange(NameLines(3, 3));
         lines.AddRange(NumberLines(Battlefield.ComputeOffset(position, laps)));
-        lines.AddRange(NumberLines(position.Row));
+        lines.AddRange(NumberLines(position.Lane));
         if(lane == 0)
             {
             lines.AddRange(NameLines(400, 1));
@@ -1479,8 +1479,8 @@ public sealed partial class BattleControl : GameScreenBase
         // Opening a menu pauses the race clock and cancels pending events.
         Battlefield.SortAll();
         AppSettings.Clock.Pause();
-        ui.ClearMenu();
-        ui.ClearMessage();
+        ui.ClearScreen(選択画面.選択1);
+        ui.ClearMessages();
         Log(StringTable.Get(96624920), 0, false);
         Battlefield.CurrentVehicleDirection();
         List<Route> pending = Battlefield.GetPendingVehicles();
@@ -1552,22 +1552,22 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Players, MenuLines(1, 4));
                 }
-            SetLayout(選択画面.選択1, LayoutSlot.Players, LayoutMode.Collapsed);
+            SetLayout(選択画面.選択1, LayoutSlot.Players, MenuNode.LayoutMode.Vertical);
             if(menu != MenuKind.Result)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Course, MenuLines(1, 5));
                 }
-            SetLayout(選択画面.選択1, LayoutSlot.Header, LayoutMode.Collapsed);
-            SetLayout(選択画面.選択1, LayoutSlot.Info, LayoutMode.Collapsed);
+            SetLayout(選択画面.選択1, LayoutSlot.Header, MenuNode.LayoutMode.Vertical);
+            SetLayout(選択画面.選択1, LayoutSlot.Info, MenuNode.LayoutMode.Vertical);
             if(menu != MenuKind.Result)
                 {
-                SetLayout(選択画面.選択1, LayoutSlot.Course, LayoutMode.Collapsed);
+                SetLayout(選択画面.選択1, LayoutSlot.Course, MenuNode.LayoutMode.Vertical);
                 }
             targets = Effects.Ahead(player.Position());
             if(targets.Count > 0)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Items, MenuLines(1, 7));
-                SetLayout(選択画面.選択1, LayoutSlot.Items, LayoutMode.Expanded);
+                SetLayout(選択画面.選択1, LayoutSlot.Items, MenuNode.LayoutMode.VerticalNested);
                 index = 0;
                 // At most 30 upcoming targets are listed.
                 for(; index < targets.Count && index < 30; index++)
@@ -1582,12 +1582,12 @@ public sealed partial class BattleControl : GameScreenBase
             if(menu != MenuKind.Start)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Log, MenuLines(1, 11));
-                SetLayout(選択画面.選択1, LayoutSlot.Log, LayoutMode.Expanded);
+                SetLayout(選択画面.選択1, LayoutSlot.Log, MenuNode.LayoutMode.VerticalNested);
                 }
             if(menu != MenuKind.Result)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Options, MenuLines(1, 10));
-                SetLayout(選択画面.選択1, LayoutSlot.Options, LayoutMode.Expanded);
+                SetLayout(選択画面.選択1, LayoutSlot.Options, MenuNode.LayoutMode.VerticalNested);
                 }
             listed = new List<Route>();
             reserveCount = 0;
@@ -1739,7 +1739,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(menu != MenuKind.Result)
                 {
-                index = player.Position().Segment;
+                index = player.Position().Column;
                 // The course list runs from the player's segment and includes the first goal tile,
                 // then stops.
                 for(; index < City1.GetSegmentCount(); index++)
@@ -1762,7 +1762,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     int tileIndex = (int)tile;
                     tileLines = NameLines(7, tileIndex);
-                    if(index == player.Position().Segment)
+                    if(index == player.Position().Column)
                         {
                         AddMenuItem(選択画面.選択1, LayoutSlot.Course, LayoutSlot.Root, MenuLines(11, 2), cueLines, tileLines);
                         }
@@ -1790,7 +1790,7 @@ public sealed partial class BattleControl : GameScreenBase
                 AddMenuItem(選択画面.選択1, LayoutSlot.Options, LayoutSlot.Quit, MenuLines(8, 3));
                 }
             }
-        menuLines = ui.Lines();
+        menuLines = ui.GetCurrentCards();
         AppSettings.Texts.Compose(menuLines);
         // While skipping, the menu contents are built but the screen state is not switched to
         // Menu.
@@ -1802,29 +1802,29 @@ public sealed partial class BattleControl : GameScreenBase
         return true;
         }
 
-    private void SetLayout(選択画面 screen, LayoutSlot slot, LayoutMode mode)
+    private void SetLayout(選択画面 screen, LayoutSlot slot, MenuNode.LayoutMode mode)
         {
-        ui.SetLayout(screen, (int)slot, mode);
+        ui.SetCardMode(screen, (int)slot, mode);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first)
         {
-        ui.AddItem(選択画面.選択1, (int)parent, (int)slot, first);
+        ui.SetScreenItems(選択画面.選択1, (int)parent, (int)slot, first);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first, List<Card> second)
         {
-        ui.AddItem(選択画面.選択1, (int)parent, (int)slot, first, second);
+        ui.SetScreenItemsWithSecond(選択画面.選択1, (int)parent, (int)slot, first, second);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first, List<Card> second, List<Card> third)
         {
-        ui.AddItem(選択画面.選択1, (int)parent, (int)slot, first, second, third);
+        ui.SetScreenItemsWithThird(選択画面.選択1, (int)parent, (int)slot, first, second, third);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first, List<Card> second, List<Card> third, List<Card> fourth)
         {
-        ui.AddItem(選択画面.選択1, (int)parent, (int)slot, first, second, third, fourth);
+        ui.SetScreenItemsWithFourth(選択画面.選択1, (int)parent, (int)slot, first, second, third, fourth);
         }
 
     private void AddOpponents(LayoutSlot parent)
@@ -1894,7 +1894,7 @@ public sealed partial class BattleControl : GameScreenBase
             CancelPending();
             if(KeyMap.IsHome(key))
                 {
-                lines = ui.MoveCursor(0, -1);
+                lines = ui.DealCards(0, -1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1907,7 +1907,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsEnd(key))
                 {
-                lines = ui.MoveCursor(1, -1);
+                lines = ui.DealCards(1, -1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1920,7 +1920,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsPageUp(key))
                 {
-                lines = ui.MoveCursor(0, 5);
+                lines = ui.DealCards(0, 5);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1933,7 +1933,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsPageDown(key))
                 {
-                lines = ui.MoveCursor(1, 5);
+                lines = ui.DealCards(1, 5);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1946,7 +1946,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsDown(key))
                 {
-                lines = ui.Page(1);
+                lines = ui.GetCards(1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1959,7 +1959,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsUp(key))
                 {
-                lines = ui.Page(0);
+                lines = ui.GetCards(0);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1972,7 +1972,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsLeft(key))
                 {
-                lines = ui.PageLines(0);
+                lines = ui.TakeCards(0);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1985,7 +1985,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsRight(key))
                 {
-                lines = ui.PageLines(1);
+                lines = ui.TakeCards(1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1999,8 +1999,8 @@ public sealed partial class BattleControl : GameScreenBase
             if(KeyMap.IsEnter(key))
                 {
                 DowndedCarIsMine = false;
-                selected = ui.SelectedId();
-                ui.CloseMenu();
+                selected = ui.GetSelectedIndex();
+                ui.ReleaseScreen();
                 // Menu id 72 ends the round directly. In a network game a first-place car counts
                 // as a win, and anything else counts as a loss.
                 if(selected == 72)
@@ -2023,8 +2023,8 @@ public sealed partial class BattleControl : GameScreenBase
             if(KeyMap.IsCancel(key))
                 {
                 DowndedCarIsMine = false;
-                selected = ui.SelectedId();
-                ui.CloseMenu();
+                selected = ui.GetSelectedIndex();
+                ui.ReleaseScreen();
                 confirmed = true;
                 }
             if(confirmed)
@@ -2078,12 +2078,12 @@ public sealed partial class BattleControl : GameScreenBase
             CancelPending();
             if(KeyMap.IsLeft(key) || KeyMap.IsUp(key))
                 {
-                ui.Page(0);
+                ui.GetCards(0);
                 return;
                 }
             if(KeyMap.IsRight(key) || KeyMap.IsDown(key))
                 {
-                ui.Page(1);
+                ui.GetCards(1);
                 return;
                 }
             digit = KeyMap.DigitOf(key);
@@ -2097,8 +2097,8 @@ public sealed partial class BattleControl : GameScreenBase
             if(KeyMap.IsEnter(key))
                 {
                 DowndedCarIsMine = false;
-                selected = ui.SelectedId();
-                ui.CloseMenu();
+                selected = ui.GetSelectedIndex();
+                ui.ReleaseScreen();
                 if(メニューEvent == InputMode.Main)
                     {
                     if(selected == 20)
@@ -2227,7 +2227,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(finish)
                 {
                 Log(StringTable.Get(96624997), 0, true);
-                ui.UpdateStatus(Battlefield.CurrentVehicle().State);
+                ui.SyncPiece(Battlefield.CurrentVehicle().State);
                 SetState(ScreenState.Busy);
                 // The turn ends by posting command 2/2 after the 500 ms delay. ProcessEvents then
                 // routes it to OnTurnEnd or NextTurn depending on the mode.
@@ -2341,12 +2341,12 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     private void SetListener(Location position)
         {
-        AppSettings.SoundPlayer.SetListenerPosition(position.Column * 10, position.Height * 10, position.Row * 10);
+        AppSettings.SoundPlayer.SetListenerPosition(position.Depth * 10, position.Layer * 10, position.Lane * 10);
         }
 
     private void SetSoundPosition(int sound, Location position)
         {
-        AppSettings.SoundPlayer.SetPosition(sound, position.Column * 10, position.Height * 10, position.Row * 10);
+        AppSettings.SoundPlayer.SetPosition(sound, position.Depth * 10, position.Layer * 10, position.Lane * 10);
         }
 
     private int Step(bool redraw)
@@ -2557,16 +2557,16 @@ public sealed partial class BattleControl : GameScreenBase
                         City1.GetSegment(vehicle.Segment());
                         // A turn cue is played only when the player enters a new segment, based on
                         // the segment after it.
-                        if(player.Sounds.SetStep(player.Segment()) == StateTracker.ChangeKind.Began)
+                        if(player.Sounds.SetStep(player.Segment()) == StateTracker.ChangeKind.On)
                             {
                             ItemRecord record = City1.GetSegmentWrapped(player.Segment() + 1);
                             StateTracker.ChangeKind turn = player.Sounds.GetItemChange(record, false);
                             cue = InputKind.Straight;
-                            if(turn == StateTracker.ChangeKind.Increased)
+                            if(turn == StateTracker.ChangeKind.ModeTwo)
                                 {
                                 cue = InputKind.Right;
                                 }
-                            if(turn == StateTracker.ChangeKind.Decreased)
+                            if(turn == StateTracker.ChangeKind.ModeThree)
                                 {
                                 cue = InputKind.Left;
                                 }
@@ -2576,18 +2576,18 @@ public sealed partial class BattleControl : GameScreenBase
                         if(target != null)
                             {
                             direction = SortOrder.Equal;
-                            if(target.Position.Lane() < state.Position.Lane())
+                            if(target.Position.GetRow() < state.Position.GetRow())
                                 {
                                 direction = SortOrder.Less;
                                 }
-                            if(target.Position.Lane() > state.Position.Lane())
+                            if(target.Position.GetRow() > state.Position.GetRow())
                                 {
                                 direction = SortOrder.Greater;
                                 }
                             // A mine warns only when it is in the same segment and further along
                             // in rows. Missiles and traps are also rate-limited by the throttle
                             // check.
-                            if(target.Kind == ItemKind.Mine && target.Position.Segment == state.Position.Segment && target.Position.Row > state.Position.Row)
+                            if(target.Kind == ItemKind.Mine && target.Position.Column == state.Position.Column && target.Position.Lane > state.Position.Lane)
                                 {
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
@@ -2600,8 +2600,8 @@ public sealed partial class BattleControl : GameScreenBase
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
                             }
-                        tile = City1.GetSegmentTile(state.Cursor().Segment);
-                        cell = City1.GetCellStateDefault(state.Cursor().Segment, 0, state.Cursor().Lane());
+                        tile = City1.GetSegmentTile(state.Cursor().Column);
+                        cell = City1.GetCellStateDefault(state.Cursor().Column, 0, state.Cursor().GetRow());
                         if(vehicle.Sounds.SetSession(tile))
                             {
                             effect = TileSound(tile);
@@ -2630,7 +2630,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             }
                         StateTracker.ChangeKind laneChange = vehicle.Sounds.DetectModeChange();
-                        if(laneChange == StateTracker.ChangeKind.Increased)
+                        if(laneChange == StateTracker.ChangeKind.ModeTwo)
                             {
                             // Only the local player's car rumbles on a lane change. The sound
                             // plays for any car processed here.
@@ -2640,7 +2640,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             PlayPanned(SoundEffect.LaneChange, SortOrder.Greater);
                             }
-                        if(laneChange == StateTracker.ChangeKind.Decreased)
+                        if(laneChange == StateTracker.ChangeKind.ModeThree)
                             {
                             if(vehicle.Number() == CurrentIndex)
                                 {
@@ -2690,7 +2690,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(vehicle.IsDirty())
                     {
-                    ui.UpdateStatus(vehicle.State);
+                    ui.SyncPiece(vehicle.State);
                     }
                 }
             // Blockers are relinked before each pass, so ordering decisions use current positions.
@@ -2773,12 +2773,12 @@ public sealed partial class BattleControl : GameScreenBase
                         first = pending[0];
                         // A moving target within 3 segments of the first pending car is halted
                         // before it is advanced.
-                        if(City1.GetShortestSpan(first.Position().Segment, moving.Position.Segment) < 3)
+                        if(City1.GetShortestSpan(first.Position().Column, moving.Position.Column) < 3)
                             {
                             moving.Halt();
                             }
                         }
-                    if(moving.Destination != null && moving.Destination.Segment > -1)
+                    if(moving.Destination != null && moving.Destination.Column > -1)
                         {
                         destination = moving.Destination;
                         }
@@ -2791,7 +2791,7 @@ public sealed partial class BattleControl : GameScreenBase
                     if(moving.Mode == TargetMode.Homing && moving.Owner == null)
                         {
                         runner = Battlefield.FindByPlace(1);
-                        if(runner != null && moving.Position.Segment < runner.Position().Segment)
+                        if(runner != null && moving.Position.Column < runner.Position().Column)
                             {
                             moving.Owner = runner;
                             }
@@ -2872,29 +2872,29 @@ public sealed partial class BattleControl : GameScreenBase
         engine = player.CurrentState().EngineSound;
         // Engine pan is centred on column 12 and spans twelve columns to each side. Column 18
         // gives 0.5, column 0 gives -1, and column 24 gives 1.
-        AppSettings.SoundPlayer.SetPan(engine, (float)((player.Position().Column - 12) / 12f));
+        AppSettings.SoundPlayer.SetPan(engine, (float)((player.Position().Depth - 12) / 12f));
         AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
         loadChange = player.Sounds.DetectLoadChange();
         tires = Battlefield.CurrentVehicleState().TireSound;
-        if(loadChange == StateTracker.ChangeKind.Began)
+        if(loadChange == StateTracker.ChangeKind.On)
             {
             AppSettings.SoundPlayer.Play(tires);
             }
-        else if(loadChange == StateTracker.ChangeKind.Ended)
+        else if(loadChange == StateTracker.ChangeKind.Off)
             {
             StopSound(tires);
             }
         // The display list uses sort key 1 after the simulation used key 0.
         Battlefield.SortBy(1);
-        ui.ClearLines();
-        ui.AddLine(FormatTime(AppSettings.Clock.Now()), Brushes.Black);
+        ui.ClearLabels();
+        ui.AddLabel(FormatTime(AppSettings.Clock.Now()), Brushes.Black);
         foreach(Route finished in Battlefield.GetReserveVehicles())
             {
-            ui.AddLine(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.FinishTime()), Brushes.Green);
+            ui.AddLabel(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.FinishTime()), Brushes.Green);
             }
         foreach(Route running in Battlefield.GetPendingVehicles())
             {
-            ui.AddLine(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.CurrentState().Brush);
+            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.CurrentState().Brush);
             }
         DrawHighlight();
         DrawExtras();
@@ -3681,7 +3681,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(result == 2)
             {
             string text = MessageText(122, 1);
-            ui.ShowStatus(StatusCodes.Imported, text, 3);
+            ui.ShowTextWithStyle(StatusCodes.Imported, text, 3);
             Console.Beep();
             }
         }
@@ -3701,7 +3701,7 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines = null;
         int delay = start;
         int segment = vehicle.Segment();
-        City1.GetCellStateDefault(segment, 0, vehicle.Position().Lane());
+        City1.GetCellStateDefault(segment, 0, vehicle.Position().GetRow());
         vehicle.PendingWarp = false;
         if(City1.GetSegmentTile(segment) != Session.Warp)
             {
@@ -3737,7 +3737,7 @@ public sealed partial class BattleControl : GameScreenBase
         int segment, roll, index;
         int delay = start;
         segment = vehicle.Segment();
-        City1.GetCellStateDefault(segment, 0, vehicle.Position().Lane());
+        City1.GetCellStateDefault(segment, 0, vehicle.Position().GetRow());
         if(City1.GetSegmentTile(segment) != Session.Item)
             {
             return false;
@@ -3788,7 +3788,7 @@ public sealed partial class BattleControl : GameScreenBase
                 text = SayFor(vehicle, 120, index);
                 }
             }
-        ui.ShowStatus(StatusCodes.Imported, text, 3);
+        ui.ShowTextWithStyle(StatusCodes.Imported, text, 3);
         return true;
         }
 
@@ -3813,7 +3813,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(City1.GetSegmentTile(segment) == Session.Ice)
             {
             ApplyEffect(vehicle, CodeValues.CodeTwelve, SoundEffect.None, 1);
-            ui.UpdateStatus(vehicle.State);
+            ui.SyncPiece(vehicle.State);
             PlayFor(vehicle, SoundEffect.Blocked, 0);
             return false;
             }
@@ -3856,7 +3856,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(track == MusicTrack.Stop)
             {
-            AppSettings.MusicPlayer.Pause();
+            AppSettings.bwa.brd();
             }
         効果音再生キャラ = track;
         // The track is recorded even when playback is suppressed, so the same request later is
@@ -3879,7 +3879,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(key != string.Empty)
             {
-            AppSettings.MusicPlayer.Play(key);
+            AppSettings.bwa.brd(key);
             }
         }
 
@@ -4066,7 +4066,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     // A warp moves the car 15 rows forward, one at a time, so segment and lane
                     // wrapping is applied on every step.
-                    current.State.Position.Row++;
+                    current.State.Position.Lane++;
                     City1.AdvancePosition(ref current.State.Position, ref current.State.Lane);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
@@ -4136,7 +4136,7 @@ public sealed partial class BattleControl : GameScreenBase
         int segmentIndex, row, column, cellTag;
         // A lane is Dimensions.Unit columns wide. The paint skips the first and last column of the
         // lane and only covers the ones in between.
-        int firstColumn = position.Lane() * Dimensions.Unit;
+        int firstColumn = position.GetRow() * Dimensions.Unit;
         for(segmentIndex = 0; segmentIndex < segments; segmentIndex++)
             {
             int firstRow = 0;
@@ -4144,10 +4144,10 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 // Only the first segment starts at the car's row. Later segments are painted from
                 // row 0.
-                firstRow = position.Row;
+                firstRow = position.Lane;
                 }
-            City1.GetCellGrid(position.Segment + segmentIndex);
-            SegmentInfo info = City1.GetSegmentInfo(position.Segment + segmentIndex);
+            City1.GetCellGrid(position.Column + segmentIndex);
+            SegmentInfo info = City1.GetSegmentInfo(position.Column + segmentIndex);
             List<NativeHeader> headers = new List<NativeHeader>();
             cellTag = Effects.NextTag();
             byte[] data;
@@ -4198,7 +4198,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(vehicle.Number() != source.Number())
                 {
                 state = vehicle.State;
-                cell = City1.GetSegment(state.Position.Segment).Cells[state.Position.Column, state.Position.Row];
+                cell = City1.GetSegment(state.Position.Column).Cells[state.Position.Depth, state.Position.Lane];
                 // Tag 0 means unpainted, so a matching tag must also be nonzero.
                 if(cell.Tag != 0 && cell.Tag == tag)
                     {
@@ -4295,15 +4295,15 @@ public sealed partial class BattleControl : GameScreenBase
     public bool MoveTarget(Target target, int rows, int columns)
         {
         Target moving = target;
-        int segment = moving.Position.Segment;
-        int column = moving.Position.Column + columns;
-        int row = moving.Position.Row + rows;
+        int segment = moving.Position.Column;
+        int column = moving.Position.Depth + columns;
+        int row = moving.Position.Lane + rows;
         int lane = 0;
         City1.AdvanceCellPosition(ref segment, ref column, ref row, ref lane);
         moving.Touch();
-        moving.Position.Segment = segment;
-        moving.Position.Row = row;
-        moving.Position.Column = column;
+        moving.Position.Column = segment;
+        moving.Position.Lane = row;
+        moving.Position.Depth = column;
         // Range drops only on forward row moves.
         if(rows > 0)
             {
@@ -4451,7 +4451,7 @@ public sealed partial class BattleControl : GameScreenBase
                 return true;
                 }
             }
-        else if(first.Position.Matches(second.Position))
+        else if(first.Position.IsNear(second.Position))
             {
             return true;
             }
@@ -4583,7 +4583,7 @@ public sealed partial class BattleControl : GameScreenBase
             flag = player.Sounds.UpdateFlagFromValue(distance);
             // A target's hum is released when it is out of range, on cooldown, or when the
             // player's flag change begins.
-            if(level < 0f || target.Cooldown > 0 || flag == StateTracker.ChangeKind.Began)
+            if(level < 0f || target.Cooldown > 0 || flag == StateTracker.ChangeKind.On)
                 {
                 if(sound > 0)
                     {
@@ -4612,17 +4612,17 @@ public sealed partial class BattleControl : GameScreenBase
                 if(sound > 0)
                     {
                     SetLevel(sound, level);
-                    if(flag == StateTracker.ChangeKind.Ended)
+                    if(flag == StateTracker.ChangeKind.Off)
                         {
                         AppSettings.SoundPlayer.Play(sound);
                         }
                     // Pitch shows relative depth: 0.8 when the player is deeper than the target,
                     // 1.2 when shallower, and 1 when level.
-                    if(player.Position().Depth() > target.Location().Depth())
+                    if(player.Position().Depth > target.Location().Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
                         }
-                    else if(player.Position().Depth() < target.Location().Depth())
+                    else if(player.Position().Depth < target.Location().Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 1.2f);
                         }
@@ -4649,7 +4649,7 @@ public sealed partial class BattleControl : GameScreenBase
         object snapshot = SnapshotState(vehicle.State);
         if(Mode == GameScreenBase.PlayMode.Realtime)
             {
-            ui.UpdateStatus(vehicle.State);
+            ui.SyncPiece(vehicle.State);
             }
         else
             {
@@ -4663,7 +4663,7 @@ public sealed partial class BattleControl : GameScreenBase
         object snapshot = SnapshotTarget(target);
         if(Mode == GameScreenBase.PlayMode.Realtime)
             {
-            ui.SetTarget(((StateMessage)snapshot).Target);
+            ui.SyncSecondaryPiece(((StateMessage)snapshot).Target);
             }
         else
             {
@@ -4753,12 +4753,12 @@ public sealed partial class BattleControl : GameScreenBase
         int index = 0;
         snapshot = new RaceSnapshot();
         state = vehicle.CurrentState();
-        ItemRecord record = City1.GetSegment(state.Position.Segment);
+        ItemRecord record = City1.GetSegment(state.Position.Column);
         snapshot.Id = state.Id;
-        snapshot.Segment = state.Position.Segment;
-        snapshot.Column = state.Position.Column;
-        snapshot.Height = state.Position.Height;
-        snapshot.Row = state.Position.Row;
+        snapshot.Segment = state.Position.Column;
+        snapshot.Column = state.Position.Depth;
+        snapshot.Height = state.Position.Layer;
+        snapshot.Row = state.Position.Lane;
         snapshot.Tile = record.Info.Tile;
         snapshot.Index = state.Index;
         snapshot.Total = state.Total;
@@ -4855,7 +4855,7 @@ public sealed partial class BattleControl : GameScreenBase
         // tone.
         for(int step = 1; step < 10; step++)
             {
-            SegmentInfo info = City1.ComputeSegmentAt(head.Segment, head.Column, head.Row, 0, step);
+            SegmentInfo info = City1.ComputeSegmentAt(head.Column, head.Depth, head.Lane, 0, step);
             Location position = City1.ToPosition(info);
             Post(Layout.Sound, SoundEffect.Mine, delay);
             delay += 1000;
@@ -5139,11 +5139,11 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(leader == player)
                     {
-                    lines = FillNumber(VoiceLines(71, 1, leader.Place()), leader);
+                    lines = FillName(VoiceLines(71, 1, leader.Place()), leader);
                     }
                 else if(!player.IsFinished())
                     {
-                    lines = FillNumber(MessageLines(9, leader.Place()), leader);
+                    lines = FillName(MessageLines(9, leader.Place()), leader);
                     }
                 }
             }
@@ -5179,18 +5179,18 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines == null)
             {
             StateTracker.ChangeKind change = player.Progress.DetectModeChange();
-            if(change == StateTracker.ChangeKind.Increased)
+            if(change == StateTracker.ChangeKind.ModeTwo)
                 {
                 lines = VoiceLines(30, 1, 7);
                 }
-            if(change == StateTracker.ChangeKind.Decreased)
+            if(change == StateTracker.ChangeKind.ModeThree)
                 {
                 lines = VoiceLines(30, 1, 6);
                 }
             }
         if(lines == null)
             {
-            if(player.Progress.DetectLoadChange() == StateTracker.ChangeKind.Began)
+            if(player.Progress.DetectLoadChange() == StateTracker.ChangeKind.On)
                 {
                 lines = FillName(VoiceLines(30, 1, 1), player.Leader);
                 }
@@ -5704,7 +5704,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(LoopAnimePattern == ScreenState.Menu && LoopAnimePattern != GachiAnimePattern)
             {
             DowndedCarIsMine = false;
-            ui.CloseMenu();
+            ui.ReleaseScreen();
             }
         }
 
@@ -5757,7 +5757,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             picture = Picture.One;
             }
-        ui.ShowPicture(0, picture, new Rectangle(0, 0, 600, 300));
+        ui.ShowIconInRect(0, (IconKind)picture, new Rectangle(0, 0, 600, 300));
         }
 
     private void DrawExtras()
@@ -5776,8 +5776,8 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Battlefield.RelayoutAll();
             }
-        ui.RefreshVehicles(Battlefield.Vehicles);
-        ui.RefreshLayout();
+        ui.AddLabelsFromList(Battlefield.Vehicles);
+        ui.OnInitialize();
         }
 
     private void LoadCourse(int level, int size)
@@ -5792,7 +5792,7 @@ public sealed partial class BattleControl : GameScreenBase
         City1.LoadLayout(CourseCatalog.Current.Layout());
         Battlefield.AttachTrack(City1);
         Effects.Attach(City1);
-        ui.SetTrack(City1);
+        ui.SetModel(City1);
         }
 
     /// <summary>
@@ -5804,7 +5804,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             City1.Segments[index].Info.Tile = Session.Item;
             }
-        ui.SetTrack(City1);
+        ui.SetModel(City1);
         }
 
     public void ApplyEffect(Route vehicle, int code, SoundEffect effect, int seconds)
@@ -6017,7 +6017,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Pass)
             {
             Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
-            Battlefield.StateAt(1).Position.Segment = Battlefield.StateAt(0).Position.Segment + 1;
+            Battlefield.StateAt(1).Position.Column = Battlefield.StateAt(0).Position.Column + 1;
             next = TutorialStep.Pass1;
             }
         if(step == TutorialStep.Pass2)
@@ -6075,23 +6075,23 @@ public sealed partial class BattleControl : GameScreenBase
             {
             // Paint7 and Paint8 place the two cars on segment 0 at rows 0 and 20, swapping them
             // between the steps.
-            Battlefield.VehicleAt(1).CurrentState().Position.Column = origin.Column;
+            Battlefield.VehicleAt(1).CurrentState().Position.Depth = origin.Depth;
             Battlefield.VehicleAt(1).CurrentState().Offset = Battlefield.VehicleAt(0).CurrentState().Offset;
-            Battlefield.VehicleAt(1).CurrentState().Position.Row = 0;
-            Battlefield.VehicleAt(0).CurrentState().Position.Segment = 0;
-            Battlefield.VehicleAt(0).CurrentState().Position.Row = 20;
-            Battlefield.VehicleAt(0).CurrentState().Start.Segment = 0;
-            Battlefield.VehicleAt(0).CurrentState().Start.Row = 20;
+            Battlefield.VehicleAt(1).CurrentState().Position.Lane = 0;
+            Battlefield.VehicleAt(0).CurrentState().Position.Column = 0;
+            Battlefield.VehicleAt(0).CurrentState().Position.Lane = 20;
+            Battlefield.VehicleAt(0).CurrentState().Start.Column = 0;
+            Battlefield.VehicleAt(0).CurrentState().Start.Lane = 20;
             }
         if(step == TutorialStep.Paint8)
             {
-            Battlefield.VehicleAt(1).CurrentState().Position.Column = origin.Column;
+            Battlefield.VehicleAt(1).CurrentState().Position.Depth = origin.Depth;
             Battlefield.VehicleAt(1).CurrentState().Offset = Battlefield.VehicleAt(0).CurrentState().Offset;
-            Battlefield.VehicleAt(1).CurrentState().Position.Segment = origin.Segment;
-            Battlefield.VehicleAt(1).CurrentState().Position.Row = 20;
-            Battlefield.VehicleAt(0).CurrentState().Position.Row = 0;
-            Battlefield.VehicleAt(0).CurrentState().Position.Segment = 0;
-            Battlefield.VehicleAt(1).CurrentState().Position.Segment = 0;
+            Battlefield.VehicleAt(1).CurrentState().Position.Column = origin.Column;
+            Battlefield.VehicleAt(1).CurrentState().Position.Lane = 20;
+            Battlefield.VehicleAt(0).CurrentState().Position.Lane = 0;
+            Battlefield.VehicleAt(0).CurrentState().Position.Column = 0;
+            Battlefield.VehicleAt(1).CurrentState().Position.Column = 0;
             }
         if(step == TutorialStep.Paint9)
             {
@@ -6714,10 +6714,10 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void RedrawTargets()
         {
-        ui.ClearTargets(1);
+        ui.ClearPieces(1);
         foreach(Target target in Effects.Targets())
             {
-            ui.SetTarget(target);
+            ui.SyncSecondaryPiece(target);
             }
         }
 

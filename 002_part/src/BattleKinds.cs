@@ -185,15 +185,6 @@ public enum LayoutSlot
 	Quit = 73
 }
 
-/// <summary>
-/// Whether a menu entry shows its children.
-/// </summary>
-public enum LayoutMode
-{
-	Collapsed,
-	Expanded
-}
-
 public enum HighlightKind
 {
 	None,
@@ -231,19 +222,21 @@ public enum ScreenState
 }
 
 /// <summary>
-/// The pictures shown over the course: the countdown and the end of a race.
+/// The pictures shown over the course: the countdown and the end of a race. Each is the number of
+/// the board view's picture (IconKind) it shows: the countdown shares the picture loaded under the
+/// countdown beep's name, Go the one under the go sound's, Win and Lose theirs.
 /// </summary>
 public enum Picture
 {
-	None,
-	Three,
-	Two,
-	One,
-	Go,
-	Wrecked,
-	NoFuel,
-	Win,
-	Lose
+	None = 0,
+	Three = 17,
+	Two = 17,
+	One = 17,
+	Go = 18,
+	Wrecked = 19,
+	NoFuel = 20,
+	Lose = 22,
+	Win = 23
 }
 
 /// <summary>
