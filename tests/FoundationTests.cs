@@ -180,7 +180,7 @@ public class FoundationTests
 		Assert.Equal(StateTracker.ChangeKind.Off, tracker.DetectModeChange());
 		tracker.Source.bku = 2;
 		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectModeChange());
-		ItemRecord record = new ItemRecord { bwx = new SegmentInfo { bvd = 4, buw = InputKind.Secondary } };
+		ItemRecord record = new ItemRecord { bwx = new SegmentInfo { bvd = 4, buw = InputKind.Left } };
 		Assert.Equal(StateTracker.ChangeKind.ModeThree, tracker.GetItemChange(record, true));
 		Assert.Equal(StateTracker.ChangeKind.None, tracker.GetItemChange(record, true));
 		tracker.Source.bja = 11;
