@@ -96,14 +96,14 @@ public sealed partial class BattleControl : GameScreenBase
         this.プレーヤー順 = new int[32];
         InitBase();
         this.ui = new BoardView();
-        this.ui.Theme = AppSettings.Theme;
+        this.ui.basePath = AppSettings.Theme;
         this.GachiAnimePattern = ScreenState.None;
         this.LoopAnimePattern = ScreenState.None;
         this.メニューEvent = InputMode.None;
         // The menu mode ends up as Main. The None assignment just before it is overwritten.
         this.メニューEvent = InputMode.Main;
         this.Mode = GameScreenBase.PlayMode.Realtime;
-        this.OnlyFirstCarColor = Direction.Black;
+        this.OnlyFirstCarColor = Direction.Forward;
         this.ClientCommNetwork = new PacketCodec();
         this.Volume = 100;
         this.City1 = new TrackBoard();
@@ -126,22 +126,22 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     public Direction ColorForIndex(int index)
         {
-        Direction result = Direction.Black;
+        Direction result = Direction.Forward;
 
         if(index == 1)
-            result = Direction.Black;
+            result = Direction.Forward;
         if(index == 2)
-            result = Direction.Silver;
+            result = Direction.Straight;
         if(index == 3)
-            result = Direction.White;
+            result = Direction.Left;
         if(index == 4)
-            result = Direction.All;
+            result = Direction.Right;
         if(index == 5)
-            result = Direction.Red;
+            result = Direction.BackLeft;
         if(index == 6)
-            result = Direction.Yellow;
+            result = Direction.BackRight;
         if(index == 7)
-            result = Direction.Blue;
+            result = Direction.Back;
 
         return result;
         }
@@ -190,7 +190,7 @@ public sealed partial class BattleControl : GameScreenBase
             colors.Add(this.OnlyFirstCarColor);
             codes.Add(2);
             controls.Add(3);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
             level = 999;
             size = 1;
             }
@@ -201,7 +201,7 @@ public sealed partial class BattleControl : GameScreenBase
             colors.Add(this.OnlyFirstCarColor);
             codes.Add(2);
             controls.Add(3);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
             level = 999;
             size = 2;
             }
@@ -212,7 +212,7 @@ public sealed partial class BattleControl : GameScreenBase
             colors.Add(this.OnlyFirstCarColor);
             codes.Add(2);
             controls.Add(3);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
             level = 999;
             size = 3;
             }
@@ -220,7 +220,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
             level = 999;
             TutorialStage = TutorialStep.Intro;
             }
@@ -228,7 +228,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
             level = 999;
             TutorialStage = TutorialStep.Steer;
             }
@@ -236,7 +236,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
             level = 999;
             TutorialStage = TutorialStep.Colors;
             }
@@ -246,8 +246,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Black);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
+            colors.Add(Direction.Forward);
             TutorialStage = TutorialStep.Pass;
             level = 999;
             }
@@ -257,8 +257,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Black);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
+            colors.Add(Direction.Forward);
             TutorialStage = TutorialStep.Tiles;
             level = 999;
             }
@@ -268,8 +268,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Black);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
+            colors.Add(Direction.Forward);
             level = 999;
             TutorialStage = TutorialStep.Paint;
             }
@@ -279,8 +279,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Black);
-            colors.Add(Direction.Black);
+            colors.Add(Direction.Forward);
+            colors.Add(Direction.Forward);
             TutorialStage = TutorialStep.Free;
             level = 999;
             }
@@ -394,7 +394,7 @@ public sealed partial class BattleControl : GameScreenBase
             index = 1;
             for(; index < colors.Count; index++)
                 {
-                colors[index] = Direction.Black;
+                colors[index] = Direction.Forward;
                 }
             }
         else if(TurnRule != RuleKind.Plain)
@@ -418,7 +418,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(TurnRule == RuleKind.Solid)
                         {
-                        colors[index] = Direction.Black;
+                        colors[index] = Direction.Forward;
                         }
                     codes[index] = index + 1;
                     }
@@ -443,7 +443,7 @@ public sealed partial class BattleControl : GameScreenBase
                     kind = Battlefield.RandomKind();
                     if(TurnRule == RuleKind.Solid)
                         {
-                        kind = Direction.Black;
+                        kind = Direction.Forward;
                         }
                     colors.Add(kind);
                     }
@@ -475,12 +475,12 @@ public sealed partial class BattleControl : GameScreenBase
                 route.SetThrottle(30);
                 route.Brake();
                 }
-            route.Control = controls[index];
+            route.awo = controls[index];
             route.Level = LevelNumber;
             route.RefreshColor();
             route.Reset();
             route.Configure(City1.ViewMode, City1.GetSegmentCount(), OpponentCount);
-            ui.SyncPiece(route.CurrentState());
+            ui.SyncPiece(route.cii());
             // Spawn delays rise in steps of three cars, because the integer division runs before
             // the multiply. Indexes 0 to 2 get 0, 3 to 5 get 20, 6 to 8 get 40, and index 9 gets
             // 60.
@@ -491,7 +491,7 @@ public sealed partial class BattleControl : GameScreenBase
         for(; index < codes.Count; index++)
             {
             vehicle = Battlefield.VehicleAt(index);
-            if(vehicle.Color() == Direction.Yellow)
+            if(vehicle.cil() == Direction.BackRight)
                 {
                 vehicle.Appearance.Style = VehicleStyle.Striped;
                 }
@@ -509,12 +509,12 @@ public sealed partial class BattleControl : GameScreenBase
             {
             // Auto-pilot hands the player's own car to the computer, but only when there are
             // rivals.
-            Battlefield.CurrentVehicle().Control = 0;
+            Battlefield.CurrentVehicle().awo = 0;
             }
         ui.selectedId = CurrentIndex;
         foreach(Route listed in Battlefield.VehicleList())
             {
-            ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.Number()), listed.CurrentState().Brush);
+            ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.cix()), listed.cii().Brush);
             }
         ui.LayoutDone = true;
         ui.AddLabelsFrom(Battlefield.Vehicles);
@@ -555,10 +555,10 @@ public sealed partial class BattleControl : GameScreenBase
             Route vehicle = Battlefield.VehicleAt(index);
             if(Battlefield.VehicleAt(index) == Battlefield.CurrentVehicle())
                 {
-                ReleaseSound(vehicle.CurrentState().EngineSound);
-                ReleaseSound(vehicle.CurrentState().SkidSound);
-                ReleaseSound(vehicle.CurrentState().WindSound);
-                ReleaseSound(vehicle.CurrentState().TireSound);
+                ReleaseSound(vehicle.cii().EngineSound);
+                ReleaseSound(vehicle.cii().SkidSound);
+                ReleaseSound(vehicle.cii().WindSound);
+                ReleaseSound(vehicle.cii().TireSound);
                 // Old handles are released before new ones are stored, so no loop is left running
                 // without an owner.
                 Battlefield.StateAt(index).EngineSound = PlayLooped(SoundEffect.Engine);
@@ -572,8 +572,8 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else
                 {
-                ReleaseSound(vehicle.CurrentState().EngineSound);
-                ReleaseSound(vehicle.CurrentState().WindSound);
+                ReleaseSound(vehicle.cii().EngineSound);
+                ReleaseSound(vehicle.cii().WindSound);
                 Battlefield.StateAt(index).EngineSound = PlayLooped(Battlefield.StateAt(index).EngineKind);
                 AppSettings.SoundPlayer.Loop(Battlefield.StateAt(index).EngineSound);
                 Battlefield.StateAt(index).WindSound = PlayLooped(SoundEffect.Wind, true);
@@ -634,7 +634,7 @@ public sealed partial class BattleControl : GameScreenBase
         Bailout2 = false;
         Route player = Battlefield.CurrentVehicle();
         Route current = vehicle;
-        Status state = vehicle.CurrentState();
+        Status state = vehicle.cii();
         int engine = state.EngineSound;
         int wind = state.WindSound;
         int speed = current.Speed();
@@ -656,8 +656,8 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f + distance) / 5f;
             }
         float pitch = distance;
-        int pan = Battlefield.CompareToLeader(current.Position());
-        if(current.Rank() > player.Rank())
+        int pan = Battlefield.CompareToLeader(current.cip());
+        if(current.cjj() > player.cjj())
             {
             pitch = -pitch;
             }
@@ -667,7 +667,7 @@ public sealed partial class BattleControl : GameScreenBase
         StateTracker.ChangeKind change;
         if(current == player)
             {
-            AppSettings.SoundPlayer.Play(player.CurrentState().EngineSound);
+            AppSettings.SoundPlayer.Play(player.cii().EngineSound);
             AppSettings.SoundPlayer.SetPitch(engine, (float)speed);
             }
         else
@@ -717,9 +717,9 @@ public sealed partial class BattleControl : GameScreenBase
             AppSettings.SoundPlayer.SetPan(wind, (float)pan);
             AppSettings.SoundPlayer.SetPitch(wind, pitch);
             }
-        if(current.CurrentState().Bumped)
+        if(current.cii().Bumped)
             {
-            current.CurrentState().Bumped = false;
+            current.cii().Bumped = false;
             int bump = Play(SoundEffect.Bump);
             SetLevel(bump, level);
             AppSettings.SoundPlayer.SetPan(bump, (float)pan);
@@ -1235,13 +1235,13 @@ public sealed partial class BattleControl : GameScreenBase
             return;
             }
         ui.pageIndex = ElapsedTime;
-        ui.Energy = Battlefield.CurrentVehicle().CurrentState().Energy;
-        ui.Fuel = Battlefield.CurrentVehicle().CurrentState().Fuel;
-        City1.SetCursor(Battlefield.CurrentVehicle().CurrentState().Cursor().Column, Battlefield.CurrentVehicle().CurrentState().Lane);
+        ui.progressValue = Battlefield.CurrentVehicle().cii().bks;
+        ui.progressMax = Battlefield.CurrentVehicle().cii().bkr;
+        City1.SetCursor(Battlefield.CurrentVehicle().cii().cnq().Column, Battlefield.CurrentVehicle().cii().bjn);
         // The vehicle strip is redrawn only when the view needs to scroll.
         if(ui.ConsumeChanged())
             {
-            RefreshVehicles(Battlefield.CurrentVehicle().CurrentState().Cursor().Column);
+            RefreshVehicles(Battlefield.CurrentVehicle().cii().cnq().Column);
             }
         ui.IsReady();
         }
@@ -1509,7 +1509,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else if(menu == MenuKind.Result)
                 {
-                if(player.Rank() == 1)
+                if(player.cjj() == 1)
                     {
                     if(StoveGameOver)
                         {
@@ -1522,27 +1522,27 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.Place()), NameLines(15, 3));
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.cja()), NameLines(15, 3));
                     }
                 }
             else if(menu == MenuKind.Wreck)
                 {
-                if(player.CurrentState().Durability < 1)
+                if(player.cii().bkt < 1)
                     {
                     AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 4));
                     }
-                if(player.CurrentState().Fuel < 1)
+                if(player.cii().bkr < 1)
                     {
                     AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 5));
                     }
                 }
-            else if(City1.ViewMode > 0 && City1.ViewMode - player.Laps() > 0)
+            else if(City1.ViewMode > 0 && City1.ViewMode - player.aya() > 0)
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.Standing()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.ViewMode - player.Laps()), NumberLines(City1.GetSegmentCount() - player.Segment()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.cjj()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.ViewMode - player.aya()), NumberLines(City1.GetSegmentCount() - player.axw()));
                 }
             else
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.Standing()), TimeLines(AppSettings.Clock.Now()), NameLines(3, 2), NumberLines(City1.GetSegmentCount() - player.Segment()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.cjj()), TimeLines(AppSettings.Clock.Now()), NameLines(3, 2), NumberLines(City1.GetSegmentCount() - player.axw()));
                 }
             if(menu == MenuKind.Start)
                 {
@@ -1563,7 +1563,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 SetLayout(選択画面.選択1, LayoutSlot.Course, MenuNode.LayoutMode.Vertical);
                 }
-            targets = Effects.Ahead(player.Position());
+            targets = Effects.Ahead(player.cip());
             if(targets.Count > 0)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Items, MenuLines(1, 7));
@@ -1574,7 +1574,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     target = targets[index];
                     Location position = target.Position;
-                    List<Card> whereLines = DescribePosition(position, player.Laps());
+                    List<Card> whereLines = DescribePosition(position, player.aya());
                     List<Card> nameLines = ItemNameLines(target.Kind);
                     AddMenuItem(選択画面.選択1, LayoutSlot.Items, LayoutSlot.Item, nameLines, whereLines);
                     }
@@ -1615,11 +1615,11 @@ public sealed partial class BattleControl : GameScreenBase
                 vehicle = listed[index];
                 // Player rows use consecutive layout slots starting at 21, one per listed car.
                 slot = (LayoutSlot)(21 + index);
-                Location position = vehicle.Position();
-                positionLines = DescribePosition(position, vehicle.Laps());
+                Location position = vehicle.cip();
+                positionLines = DescribePosition(position, vehicle.aya());
                 // Retired cars show a retired label instead of a position, except on the result
                 // menu.
-                if(vehicle.IsRetired() && menu != MenuKind.Result)
+                if(vehicle.cin() && menu != MenuKind.Result)
                     {
                     positionLines = NameLines(9, 8);
                     }
@@ -1634,71 +1634,71 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         role = 3;
                         }
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(1, vehicle.Number()), NameLines(8, role), positionLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(1, vehicle.cix()), NameLines(8, role), positionLines);
                     }
                 else if(reserveCount > index)
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.Number()), TimeLines(vehicle.FinishTime()));
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.cix()), TimeLines(vehicle.awm.bjs));
                     }
-                else if(vehicle.Health() < 1)
+                else if(vehicle.ayd() < 1)
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(12, 1), NameLines(1, vehicle.Number()), positionLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(12, 1), NameLines(1, vehicle.cix()), positionLines);
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.Number()), positionLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.cix()), positionLines);
                     }
-                if(vehicle.Color() == Direction.Black)
+                if(vehicle.cil() == Direction.Forward)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 1));
                     }
-                if(vehicle.Color() == Direction.Silver)
+                if(vehicle.cil() == Direction.Straight)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 2));
                     }
-                if(vehicle.Color() == Direction.White)
+                if(vehicle.cil() == Direction.Left)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 3));
                     }
-                if(vehicle.Color() == Direction.All)
+                if(vehicle.cil() == Direction.Right)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 4));
                     }
-                if(vehicle.Color() == Direction.Red)
+                if(vehicle.cil() == Direction.BackLeft)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 5));
                     }
-                if(vehicle.Color() == Direction.Yellow)
+                if(vehicle.cil() == Direction.BackRight)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 6));
                     }
-                if(vehicle.Color() == Direction.Blue)
+                if(vehicle.cil() == Direction.Back)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 7));
                     }
-                if(vehicle.Health() < 1)
+                if(vehicle.ayd() < 1)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NameLines(10, 2));
                     }
-                else if(vehicle.Health() < 3)
+                else if(vehicle.ayd() < 3)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NameLines(10, 1));
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NumberLines(vehicle.Health()));
+                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NumberLines(vehicle.ayd()));
                     }
-                if(vehicle.Charge() < 1)
+                if(vehicle.ayb() < 1)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NameLines(11, 2));
                     }
-                else if(vehicle.Charge() < 30)
+                else if(vehicle.ayb() < 30)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NameLines(11, 1));
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NumberLines(vehicle.Charge()));
+                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NumberLines(vehicle.ayb()));
                     }
                 if(vehicle.Score() < 0)
                     {
@@ -1708,38 +1708,38 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 3), NumberLines(vehicle.Score()));
                     }
-                if(vehicle.CurrentState().Flagged)
+                if(vehicle.cii().Flagged)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 1));
                     }
-                if(vehicle.CurrentState().Invincible > 0)
+                if(vehicle.cii().Invincible > 0)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 2));
                     }
-                if(vehicle.CurrentState().HasEffect(CodeValues.CodeZero))
+                if(vehicle.cii().cnu(CodeValues.CodeZero))
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 3));
                     }
-                if(vehicle.CurrentState().HasEffect(CodeValues.CodeTwo))
+                if(vehicle.cii().cnu(CodeValues.CodeTwo))
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 4));
                     }
-                if(vehicle.CurrentState().HasEffect(CodeValues.CodeThirteen))
+                if(vehicle.cii().cnu(CodeValues.CodeThirteen))
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 5));
                     }
-                foreach(PendingAction action in vehicle.Items)
+                foreach(PendingAction action in vehicle.awt)
                     {
                     if(action.Kind != ItemKind.None)
                         {
                         List<Card> itemLines = ItemNameLines(action.Kind);
-                        AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, itemLines, NumberLines(action.Count));
+                        AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, itemLines, NumberLines(action.xp));
                         }
                     }
                 }
             if(menu != MenuKind.Result)
                 {
-                index = player.Position().Column;
+                index = player.cip().Column;
                 // The course list runs from the player's segment and includes the first goal tile,
                 // then stops.
                 for(; index < City1.GetSegmentCount(); index++)
@@ -1762,7 +1762,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     int tileIndex = (int)tile;
                     tileLines = NameLines(7, tileIndex);
-                    if(index == player.Position().Column)
+                    if(index == player.cip().Column)
                         {
                         AddMenuItem(選択画面.選択1, LayoutSlot.Course, LayoutSlot.Root, MenuLines(11, 2), cueLines, tileLines);
                         }
@@ -1834,7 +1834,7 @@ public sealed partial class BattleControl : GameScreenBase
             Route vehicle = Battlefield.VehicleAt(index);
             if(vehicle != Battlefield.CurrentVehicle())
                 {
-                AddMenuItem(選択画面.選択1, parent, LayoutSlot.Players, NameLines(1, vehicle.Number()));
+                AddMenuItem(選択画面.選択1, parent, LayoutSlot.Players, NameLines(1, vehicle.cix()));
                 }
             }
         }
@@ -2007,7 +2007,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(IsNetworkGame())
                         {
-                        if(Battlefield.CurrentVehicle().Place() == 1)
+                        if(Battlefield.CurrentVehicle().cja() == 1)
                             {
                             EndRound(1);
                             return;
@@ -2039,8 +2039,8 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(IsState(ScreenState.Finished) || IsState(ScreenState.Retired))
                     {
-                    AppRandom = Battlefield.CurrentVehicle().FinishTime();
-                    if(Battlefield.CurrentVehicle().Place() == 1)
+                    AppRandom = Battlefield.CurrentVehicle().awm.bjs;
+                    if(Battlefield.CurrentVehicle().cja() == 1)
                         {
                         EndRound(1);
                         return;
@@ -2109,7 +2109,7 @@ public sealed partial class BattleControl : GameScreenBase
                     else if(selected < 10)
                         {
                         Battlefield.CurrentVehicle().SelectItem(selected);
-                        Battlefield.CurrentVehicle().SetHeading(Battlefield.CurrentVehicle().State.Heading);
+                        Battlefield.CurrentVehicle().SetHeading(Battlefield.CurrentVehicle().awm.Heading);
                         SetState(ScreenState.Racing);
                         }
                     else
@@ -2152,7 +2152,7 @@ public sealed partial class BattleControl : GameScreenBase
                     UseItem(player, Selection[0] - 1);
                     // Menu ids are one-based, and item slots and vehicle ids are zero-based, hence
                     // the minus one.
-                    Battlefield.CurrentVehicle().Items[Selection[0] - 1].Target = Battlefield.FindVehicleById(selected - 1);
+                    Battlefield.CurrentVehicle().awt[Selection[0] - 1].Target = Battlefield.FindVehicleById(selected - 1);
                     メニューEvent = InputMode.Main;
                     ShowMenuPage(0);
                     return;
@@ -2219,7 +2219,7 @@ public sealed partial class BattleControl : GameScreenBase
                     HandleExtraKey(key);
                     }
                 // A heading below 1 after a digit or extra key ends the turn, just as Enter does.
-                if(Battlefield.CurrentVehicle().State.Heading < 1)
+                if((int)Battlefield.CurrentVehicle().awm.Heading < 1)
                     {
                     finish = true;
                     }
@@ -2227,7 +2227,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(finish)
                 {
                 Log(StringTable.Get(96624997), 0, true);
-                ui.SyncPiece(Battlefield.CurrentVehicle().State);
+                ui.SyncPiece(Battlefield.CurrentVehicle().awm);
                 SetState(ScreenState.Busy);
                 // The turn ends by posting command 2/2 after the 500 ms delay. ProcessEvents then
                 // routes it to OnTurnEnd or NextTurn depending on the mode.
@@ -2296,7 +2296,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int code = action;
         Route player = Battlefield.CurrentVehicle();
-        int bands = City1.GetBandCount(player.Segment());
+        int bands = City1.GetBandCount(player.axw());
         if(code == 63)
             {
             player.Steer(Steer.Left, bands);
@@ -2315,19 +2315,19 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(code == 67)
             {
-            UseItemOfKind(player, player.Items[0].Kind);
+            UseItemOfKind(player, player.awt[0].Kind);
             }
         if(code == 68)
             {
-            UseItemOfKind(player, player.Items[1].Kind);
+            UseItemOfKind(player, player.awt[1].Kind);
             }
         if(code == 69)
             {
-            UseItemOfKind(player, player.Items[2].Kind);
+            UseItemOfKind(player, player.awt[2].Kind);
             }
         if(code == 70)
             {
-            UseItemOfKind(player, player.Items[3].Kind);
+            UseItemOfKind(player, player.awt[3].Kind);
             }
         if(code == 66)
             {
@@ -2460,7 +2460,7 @@ public sealed partial class BattleControl : GameScreenBase
                 champion = false;
                 if(StageMode == StageKind.Cup1 || StageMode == StageKind.Cup2 || StageMode == StageKind.Cup3 || StageMode == StageKind.Cup4)
                     {
-                    if(!StoveGameOver && player.Place() == 1)
+                    if(!StoveGameOver && player.cja() == 1)
                         {
                         champion = true;
                         }
@@ -2480,7 +2480,7 @@ public sealed partial class BattleControl : GameScreenBase
             // Effects on the track are updated from the race clock only while the race has not
             // finished.
             Effects.Update(AppSettings.Clock.Now());
-            if(player.CurrentState().Durability < 1 || player.CurrentState().Fuel < 1)
+            if(player.cii().bkt < 1 || player.cii().bkr < 1)
                 {
                 // In a network game a wreck is logged once, while the flag is still 0, and the car
                 // keeps running instead of switching to the Wrecked state.
@@ -2488,12 +2488,12 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(逆走ジャミング群 == 0)
                         {
-                        if(player.CurrentState().Durability < 1)
+                        if(player.cii().bkt < 1)
                             {
                             lines = FillTextName(MessageLines(40, 2), player);
                             AddLog(lines);
                             }
-                        if(player.CurrentState().Fuel < 1)
+                        if(player.cii().bkr < 1)
                             {
                             lines = FillTextName(MessageLines(40, 3), player);
                             AddLog(lines);
@@ -2507,14 +2507,14 @@ public sealed partial class BattleControl : GameScreenBase
                     StopAllSounds();
                     Queue(Layout.Sound, SoundEffect.Lose, 0);
                     Queue(Layout.Music, MusicTrack.Lose, 2000);
-                    if(player.CurrentState().Durability < 1)
+                    if(player.cii().bkt < 1)
                         {
                         Queue(Layout.Speak, 70, 6, 1, 0);
                         Queue(Layout.Picture, Picture.Wrecked, 2000);
                         lines = FillTextName(MessageLines(40, 2), player);
                         AddLog(lines);
                         }
-                    if(player.CurrentState().Fuel < 1)
+                    if(player.cii().bkr < 1)
                         {
                         Queue(Layout.Speak, 70, 5, 1, 0);
                         Queue(Layout.Picture, Picture.NoFuel, 2000);
@@ -2534,32 +2534,32 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 ExpireEffects(vehicle);
                 UpdateVehicleSound(vehicle);
-                vehicle.CurrentState().Update(clock);
+                vehicle.cii().Update(clock);
                 // Each car's wreck or out-of-fuel line is logged once, and never after it has
                 // finished.
-                if(!vehicle.CurrentState().Announced && !vehicle.CurrentState().Finished)
+                if(!vehicle.cii().Announced && !vehicle.cii().bjo)
                     {
-                    if(vehicle.CurrentState().Durability < 1)
+                    if(vehicle.cii().bkt < 1)
                         {
                         lines = FillTextName(MessageLines(40, 2), vehicle);
                         AddLog(lines);
-                        vehicle.CurrentState().Announced = true;
+                        vehicle.cii().Announced = true;
                         }
-                    else if(vehicle.CurrentState().Fuel < 1)
+                    else if(vehicle.cii().bkr < 1)
                         {
                         lines = FillTextName(MessageLines(40, 3), vehicle);
                         AddLog(lines);
-                        vehicle.CurrentState().Announced = true;
+                        vehicle.cii().Announced = true;
                         }
                     else if(player == vehicle)
                         {
-                        state = vehicle.CurrentState();
-                        City1.GetSegment(vehicle.Segment());
+                        state = vehicle.cii();
+                        City1.GetSegment(vehicle.axw());
                         // A turn cue is played only when the player enters a new segment, based on
                         // the segment after it.
-                        if(player.Sounds.SetStep(player.Segment()) == StateTracker.ChangeKind.On)
+                        if(player.Sounds.SetStep(player.axw()) == StateTracker.ChangeKind.On)
                             {
-                            ItemRecord record = City1.GetSegmentWrapped(player.Segment() + 1);
+                            ItemRecord record = City1.GetSegmentWrapped(player.axw() + 1);
                             StateTracker.ChangeKind turn = player.Sounds.GetItemChange(record, false);
                             cue = InputKind.Straight;
                             if(turn == StateTracker.ChangeKind.ModeTwo)
@@ -2572,22 +2572,22 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             PlayCues(cue, InputKind.None, 0);
                             }
-                        target = Effects.FindNear(state.Cursor(), 10);
+                        target = Effects.FindNear(state.cnq(), 10);
                         if(target != null)
                             {
                             direction = SortOrder.Equal;
-                            if(target.Position.GetRow() < state.Position.GetRow())
+                            if(target.Position.GetRow() < state.blc.GetRow())
                                 {
                                 direction = SortOrder.Less;
                                 }
-                            if(target.Position.GetRow() > state.Position.GetRow())
+                            if(target.Position.GetRow() > state.blc.GetRow())
                                 {
                                 direction = SortOrder.Greater;
                                 }
                             // A mine warns only when it is in the same segment and further along
                             // in rows. Missiles and traps are also rate-limited by the throttle
                             // check.
-                            if(target.Kind == ItemKind.Mine && target.Position.Column == state.Position.Column && target.Position.Lane > state.Position.Lane)
+                            if(target.Kind == ItemKind.Mine && target.Position.Column == state.blc.Column && target.Position.Lane > state.blc.Lane)
                                 {
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
@@ -2600,8 +2600,8 @@ public sealed partial class BattleControl : GameScreenBase
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
                             }
-                        tile = City1.GetSegmentTile(state.Cursor().Column);
-                        cell = City1.GetCellStateDefault(state.Cursor().Column, 0, state.Cursor().GetRow());
+                        tile = City1.GetSegmentTile(state.cnq().Column);
+                        cell = City1.GetCellStateDefault(state.cnq().Column, 0, state.cnq().GetRow());
                         if(vehicle.Sounds.SetSession(tile))
                             {
                             effect = TileSound(tile);
@@ -2634,7 +2634,7 @@ public sealed partial class BattleControl : GameScreenBase
                             {
                             // Only the local player's car rumbles on a lane change. The sound
                             // plays for any car processed here.
-                            if(vehicle.Number() == CurrentIndex)
+                            if(vehicle.cix() == CurrentIndex)
                                 {
                                 AppSettings.Rumble.Vibrate(0, 0, 200, 8000, 200);
                                 }
@@ -2642,7 +2642,7 @@ public sealed partial class BattleControl : GameScreenBase
                             }
                         if(laneChange == StateTracker.ChangeKind.ModeThree)
                             {
-                            if(vehicle.Number() == CurrentIndex)
+                            if(vehicle.cix() == CurrentIndex)
                                 {
                                 AppSettings.Rumble.Vibrate(0, 8000, 200, 0, 200);
                                 }
@@ -2666,14 +2666,14 @@ public sealed partial class BattleControl : GameScreenBase
             {
             foreach(Route vehicle in Battlefield.SortedVehicleList())
                 {
-                if(vehicle.CurrentState().Color != vehicle.CurrentState().DrawnColor)
+                if(vehicle.cii().bkz != vehicle.cii().bla)
                     {
-                    Recolor(vehicle, vehicle.CurrentState().Color);
+                    Recolor(vehicle, vehicle.cii().bkz);
                     }
                 delay = DrawVehicle(vehicle, delay);
-                if(vehicle.IsFinished())
+                if(vehicle.ciw())
                     {
-                    Queue(Layout.Draw, 3, vehicle.Number(), 0, 0, delay);
+                    Queue(Layout.Draw, 3, vehicle.cix(), 0, 0, delay);
                     }
                 }
             // Clients hold back the rest of the frame until the time stored at the end of the
@@ -2690,7 +2690,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(vehicle.IsDirty())
                     {
-                    ui.SyncPiece(vehicle.State);
+                    ui.SyncPiece(vehicle.awm);
                     }
                 }
             // Blockers are relinked before each pass, so ordering decisions use current positions.
@@ -2699,7 +2699,7 @@ public sealed partial class BattleControl : GameScreenBase
                 Battlefield.LinkBlockers();
                 foreach(Route vehicle in Battlefield.SortedVehicleList())
                     {
-                    if(!vehicle.IsOut() && !vehicle.IsStopped())
+                    if(!vehicle.ciz() && !vehicle.IsStopped())
                         {
                         if(vehicle.IsAutomatic())
                             {
@@ -2707,7 +2707,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 {
                                 if(!automatic)
                                     {
-                                    vehicle.CurrentState().AiFlag = 1;
+                                    vehicle.cii().AiFlag = 1;
                                     }
                                 // The player's car is driven by the computer only under
                                 // auto-pilot.
@@ -2715,7 +2715,7 @@ public sealed partial class BattleControl : GameScreenBase
                                     {
                                     Battlefield.DecideAction(vehicle);
                                     ApplySelectedItem(vehicle, 0);
-                                    if(vehicle.PendingWarp)
+                                    if(vehicle.awu)
                                         {
                                         TryWarp(vehicle, 0);
                                         }
@@ -2723,7 +2723,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             }
                         result = TrafficSimulation.MoveResult.None;
-                        if(vehicle.CurrentState().HasEffect(CodeValues.CodeZero))
+                        if(vehicle.cii().cnu(CodeValues.CodeZero))
                             {
                             // With the CodeZero effect a car moves on roughly one tick in three.
                             if(RandomInt(3) == 0)
@@ -2739,9 +2739,9 @@ public sealed partial class BattleControl : GameScreenBase
                         if(result == TrafficSimulation.MoveResult.Finished)
                             {
                             OnFinished(vehicle);
-                            if(vehicle.IsFinished())
+                            if(vehicle.ciw())
                                 {
-                                Queue(Layout.Draw, 3, vehicle.Number(), 0, 0, delay);
+                                Queue(Layout.Draw, 3, vehicle.cix(), 0, 0, delay);
                                 }
                             }
                         // An automatic step that stops the player's car opens the menu.
@@ -2752,15 +2752,15 @@ public sealed partial class BattleControl : GameScreenBase
                                 Post(Layout.Menu, 1, 1, 0, delay);
                                 }
                             }
-                        if(vehicle.CurrentState().ShakeRequest == 1)
+                        if(vehicle.cii().ShakeRequest == 1)
                             {
                             ShakeVehicle(vehicle, 0, 1);
-                            vehicle.CurrentState().ShakeRequest = 0;
+                            vehicle.cii().ShakeRequest = 0;
                             }
-                        if(vehicle.CurrentState().CrashRequest)
+                        if(vehicle.cii().CrashRequest)
                             {
                             SpinVehicle(vehicle, delay);
-                            vehicle.CurrentState().CrashRequest = false;
+                            vehicle.cii().CrashRequest = false;
                             }
                         }
                     }
@@ -2773,7 +2773,7 @@ public sealed partial class BattleControl : GameScreenBase
                         first = pending[0];
                         // A moving target within 3 segments of the first pending car is halted
                         // before it is advanced.
-                        if(City1.GetShortestSpan(first.Position().Column, moving.Position.Column) < 3)
+                        if(City1.GetShortestSpan(first.cip().Column, moving.Position.Column) < 3)
                             {
                             moving.Halt();
                             }
@@ -2784,14 +2784,14 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(moving.Owner != null)
                         {
-                        destination = moving.Owner.CurrentState().Cursor();
+                        destination = moving.Owner.cii().cnq();
                         }
                     // A homing target with no owner adopts the first-placed car as its owner, but
                     // only while it is still behind that car.
                     if(moving.Mode == TargetMode.Homing && moving.Owner == null)
                         {
                         runner = Battlefield.FindByPlace(1);
-                        if(runner != null && moving.Position.Column < runner.Position().Column)
+                        if(runner != null && moving.Position.Column < runner.cip().Column)
                             {
                             moving.Owner = runner;
                             }
@@ -2869,10 +2869,10 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        engine = player.CurrentState().EngineSound;
+        engine = player.cii().EngineSound;
         // Engine pan is centred on column 12 and spans twelve columns to each side. Column 18
         // gives 0.5, column 0 gives -1, and column 24 gives 1.
-        AppSettings.SoundPlayer.SetPan(engine, (float)((player.Position().Depth - 12) / 12f));
+        AppSettings.SoundPlayer.SetPan(engine, (float)((player.cip().Depth - 12) / 12f));
         AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
         loadChange = player.Sounds.DetectLoadChange();
         tires = Battlefield.CurrentVehicleState().TireSound;
@@ -2890,11 +2890,11 @@ public sealed partial class BattleControl : GameScreenBase
         ui.AddLabel(FormatTime(AppSettings.Clock.Now()), Brushes.Black);
         foreach(Route finished in Battlefield.GetReserveVehicles())
             {
-            ui.AddLabel(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.FinishTime()), Brushes.Green);
+            ui.AddLabel(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.awm.bjs), Brushes.Green);
             }
         foreach(Route running in Battlefield.GetPendingVehicles())
             {
-            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.CurrentState().Brush);
+            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.cii().Brush);
             }
         DrawHighlight();
         DrawExtras();
@@ -2926,7 +2926,7 @@ public sealed partial class BattleControl : GameScreenBase
             StopAllSounds();
             lines = FillTextName(MessageLines(16, 1), player);
             AddLog(lines);
-            place = player.Place();
+            place = player.cja();
             if(place == 1)
                 {
                 Queue(Layout.Speak, 70, 3, 1, 0);
@@ -2949,10 +2949,10 @@ public sealed partial class BattleControl : GameScreenBase
                 lines = FillTextName(MessageLines(9, place), player);
                 AddLog(lines);
                 }
-            StopSound(Battlefield.CurrentVehicle().CurrentState().EngineSound);
+            StopSound(Battlefield.CurrentVehicle().cii().EngineSound);
             }
         // A Silenced value other than 0 mutes the per-frame commentary but not the event updates.
-        if(Battlefield.CurrentVehicle().CurrentState().Silenced == 0)
+        if(Battlefield.CurrentVehicle().cii().Silenced == 0)
             {
             Comment();
             }
@@ -3488,7 +3488,7 @@ public sealed partial class BattleControl : GameScreenBase
             FinishLineup(delay, false);
             return;
             }
-        int id = vehicle.State.Id;
+        int id = vehicle.awm.bio;
         bool blocked = false;
         blocked = Battlefield.IsBlocked(vehicle);
         Post(Layout.Music, MusicTrack.Stop, delay);
@@ -3526,13 +3526,13 @@ public sealed partial class BattleControl : GameScreenBase
         int index;
         int delay = start;
         Route vehicle = Battlefield.CurrentLineup();
-        Status state = vehicle.CurrentState();
+        Status state = vehicle.cii();
         // A flagged car is announced, and its flag is cleared before it moves.
-        if(vehicle.State.Flagged)
+        if(vehicle.awm.Flagged)
             {
             Post(Layout.Speak, 10, 1, 1, delay);
             delay += 2000;
-            vehicle.State.Flagged = false;
+            vehicle.awm.Flagged = false;
             }
         vehicle.Advance();
         Battlefield.DecideAction(vehicle);
@@ -3595,7 +3595,7 @@ public sealed partial class BattleControl : GameScreenBase
     public bool HandleVehicleKey(Route vehicle, Keys key)
         {
         Route current = vehicle;
-        int rows = City1.GetRowCount(current.Segment());
+        int rows = City1.GetRowCount(current.axw());
         if(KeyMap.IsLeft(key))
             {
             current.Steer(Steer.Left, rows);
@@ -3637,7 +3637,7 @@ public sealed partial class BattleControl : GameScreenBase
                 // is shown here.
                 if(vehicle != Battlefield.CurrentVehicle())
                     {
-                    BroadcastEvent(1, (byte)vehicle.Number(), vehicle.ClientId());
+                    BroadcastEvent(1, (byte)vehicle.cix(), vehicle.ClientId());
                     }
                 else
                     {
@@ -3646,7 +3646,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else if(vehicle != Battlefield.CurrentVehicle())
                 {
-                BroadcastEvent(2, (byte)vehicle.Number(), vehicle.ClientId());
+                BroadcastEvent(2, (byte)vehicle.cix(), vehicle.ClientId());
                 }
             else
                 {
@@ -3694,22 +3694,22 @@ public sealed partial class BattleControl : GameScreenBase
     public bool TryWarp(Route vehicle, int start)
         {
         // A car with the CodeFive effect cannot warp or pick up items.
-        if(vehicle.CurrentState().HasEffect(CodeValues.CodeFive))
+        if(vehicle.cii().cnu(CodeValues.CodeFive))
             {
             return false;
             }
         List<Card> lines = null;
         int delay = start;
-        int segment = vehicle.Segment();
-        City1.GetCellStateDefault(segment, 0, vehicle.Position().GetRow());
-        vehicle.PendingWarp = false;
+        int segment = vehicle.axw();
+        City1.GetCellStateDefault(segment, 0, vehicle.cip().GetRow());
+        vehicle.awu = false;
         if(City1.GetSegmentTile(segment) != Session.Warp)
             {
             return false;
             }
         // The warp message is queued only for the local player's car. The log line is added for
         // every car.
-        if(vehicle.Number() == CurrentIndex)
+        if(vehicle.cix() == CurrentIndex)
             {
             Queue(Layout.Say, 122, 2, delay);
             MessageText(122, 2);
@@ -3728,7 +3728,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool TryPickup(Route vehicle, int start)
         {
-        if(vehicle.CurrentState().HasEffect(CodeValues.CodeFive))
+        if(vehicle.cii().cnu(CodeValues.CodeFive))
             {
             return false;
             }
@@ -3736,8 +3736,8 @@ public sealed partial class BattleControl : GameScreenBase
         bool crashed, reset;
         int segment, roll, index;
         int delay = start;
-        segment = vehicle.Segment();
-        City1.GetCellStateDefault(segment, 0, vehicle.Position().GetRow());
+        segment = vehicle.axw();
+        City1.GetCellStateDefault(segment, 0, vehicle.cip().GetRow());
         if(City1.GetSegmentTile(segment) != Session.Item)
             {
             return false;
@@ -3797,7 +3797,7 @@ public sealed partial class BattleControl : GameScreenBase
         int delay = 0;
         int result = vehicle.TryJump();
         // Result -2 means the jump failed, and only the local player hears about it.
-        if(vehicle.Number() == CurrentIndex && result == -2)
+        if(vehicle.cix() == CurrentIndex && result == -2)
             {
             Post(Layout.Say, 20, 1, delay + 200);
             Post(Layout.Sound, SoundEffect.Fail, delay);
@@ -3807,13 +3807,13 @@ public sealed partial class BattleControl : GameScreenBase
     public bool UseItem(Route vehicle, int slot)
         {
         bool used = false;
-        int segment = vehicle.Segment();
+        int segment = vehicle.axw();
         // Items cannot be used on an ice tile. The car gets a CodeTwelve effect for one second
         // instead.
         if(City1.GetSegmentTile(segment) == Session.Ice)
             {
             ApplyEffect(vehicle, CodeValues.CodeTwelve, SoundEffect.None, 1);
-            ui.SyncPiece(vehicle.State);
+            ui.SyncPiece(vehicle.awm);
             PlayFor(vehicle, SoundEffect.Blocked, 0);
             return false;
             }
@@ -3885,9 +3885,9 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void ResetItems(Route vehicle)
         {
-        for(int index = 0; index < vehicle.Items.Length; index++)
+        for(int index = 0; index < vehicle.awt.Length; index++)
             {
-            vehicle.Items[index].Clear();
+            vehicle.awt[index].Clear();
             }
         }
 
@@ -3898,9 +3898,9 @@ public sealed partial class BattleControl : GameScreenBase
             {
             int index;
             Route vehicle = Battlefield.VehicleAt(vehicleIndex);
-            for(index = 0; index < vehicle.Items.Length; index++)
+            for(index = 0; index < vehicle.awt.Length; index++)
                 {
-                vehicle.Items[index].Clear();
+                vehicle.awt[index].Clear();
                 }
             }
         }
@@ -3933,7 +3933,7 @@ public sealed partial class BattleControl : GameScreenBase
         Route current;
         int delay = start;
         current = vehicle;
-        current.Number();
+        current.cix();
         ItemKind item;
         int index;
         Route target, other;
@@ -3953,16 +3953,16 @@ public sealed partial class BattleControl : GameScreenBase
         // Only the first selected slot among the four is used and consumed.
         for(; index < 4; index++)
             {
-            if(current.Items[index].Selected)
+            if(current.awt[index].Selected)
                 {
-                target = current.Items[index].Target;
+                target = current.awt[index].Target;
                 // Using an item zeroes the heading, which in turn-based play makes the Heading
                 // check end the turn.
-                current.State.Heading = 0;
-                item = current.Items[index].Kind;
-                current.Ranking.SetPendingAction(current.Items[index]);
-                current.Progress.SetPendingAction(current.Items[index]);
-                current.Items[index].Consume();
+                current.awm.Heading = 0;
+                item = current.awt[index].Kind;
+                current.Ranking.SetPendingAction(current.awt[index]);
+                current.Progress.SetPendingAction(current.awt[index]);
+                current.awt[index].Consume();
                 break;
                 }
             }
@@ -4066,8 +4066,8 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     // A warp moves the car 15 rows forward, one at a time, so segment and lane
                     // wrapping is applied on every step.
-                    current.State.Position.Lane++;
-                    City1.AdvancePosition(ref current.State.Position, ref current.State.Lane);
+                    current.awm.blc.Lane++;
+                    City1.AdvancePosition(ref current.awm.blc, ref current.awm.bjn);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
                 delay += 200;
@@ -4091,8 +4091,8 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     target = other;
                     }
-                Direction ownColor = current.Color();
-                Direction otherColor = other.Color();
+                Direction ownColor = current.cil();
+                Direction otherColor = other.cil();
                 Recolor(current, otherColor, false);
                 Recolor(other, ownColor, false);
                 current.RefreshColor();
@@ -4155,13 +4155,13 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 for(column = firstColumn + 1; column < firstColumn + Dimensions.Unit - 1; column++)
                     {
-                    City1.SetCellValues(info.Index, column, row, tag, cellTag);
+                    City1.SetCellValues(info.bvd, column, row, tag, cellTag);
                     // Only the host builds cell headers and sends them to clients.
                     if(IsHost())
                         {
                         NativeHeader header;
                         header = default(NativeHeader);
-                        header.Handle = info.Index;
+                        header.Handle = info.bvd;
                         header.Flag1 = (byte)column;
                         header.Flag2 = 0;
                         header.Flag3 = (byte)row;
@@ -4195,12 +4195,12 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines;
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            if(vehicle.Number() != source.Number())
+            if(vehicle.cix() != source.cix())
                 {
-                state = vehicle.State;
-                cell = City1.GetSegment(state.Position.Column).Cells[state.Position.Depth, state.Position.Lane];
+                state = vehicle.awm;
+                cell = City1.GetSegment(state.blc.Column).bwy[state.blc.Depth, state.blc.Lane];
                 // Tag 0 means unpainted, so a matching tag must also be nonzero.
-                if(cell.Tag != 0 && cell.Tag == tag)
+                if(cell.qz != 0 && cell.qz == tag)
                     {
                     shake = 0;
                     shake = ShakeVehicle(vehicle, shake, 2);
@@ -4223,7 +4223,7 @@ public sealed partial class BattleControl : GameScreenBase
         target = source;
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            if(vehicle.Number() != source.Number() && !vehicle.IsFinished())
+            if(vehicle.cix() != source.cix() && !vehicle.ciw())
                 {
                 candidates.Add(vehicle);
                 }
@@ -4264,11 +4264,11 @@ public sealed partial class BattleControl : GameScreenBase
     private int SpinVehicle(Route vehicle, int start)
         {
         int delay = start;
-        if(vehicle.CurrentState().HasEffect(CodeValues.CodeFive))
+        if(vehicle.cii().cnu(CodeValues.CodeFive))
             {
             return delay;
             }
-        if(vehicle.CurrentState().HasEffect(CodeValues.CodeThirteen))
+        if(vehicle.cii().cnu(CodeValues.CodeThirteen))
             {
             return delay;
             }
@@ -4318,7 +4318,7 @@ public sealed partial class BattleControl : GameScreenBase
         int delay = start;
         current = vehicle;
         List<Card> lines;
-        Status state = current.CurrentState();
+        Status state = current.cii();
         Status otherState;
         bool wins;
         ItemKind stolen;
@@ -4331,16 +4331,16 @@ public sealed partial class BattleControl : GameScreenBase
             return delay;
             }
         Battlefield.CurrentVehicle().ClientId();
-        if(vehicle.IsOut())
+        if(vehicle.ciz())
             {
             return delay;
             }
         int firstIndex, secondIndex;
         foreach(Route candidate in Battlefield.VehicleList())
             {
-            otherState = candidate.State;
+            otherState = candidate.awm;
             // The car never collides with itself, since ids must differ.
-            if(otherState.Id != state.Id && !candidate.IsOut() && Collides(state, otherState))
+            if(otherState.bio != state.bio && !candidate.ciz() && Collides(state, otherState))
                 {
                 wins = false;
                 other = candidate;
@@ -4351,11 +4351,11 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     Battlefield.ResolveVehicle(current).Rival = other;
                     Battlefield.ResolveVehicle(other).Rival = current;
-                    if(state.HasEffect(CodeValues.CodeSeven) && !otherState.HasEffect(CodeValues.CodeSeven))
+                    if(state.cnu(CodeValues.CodeSeven) && !otherState.cnu(CodeValues.CodeSeven))
                         {
                         wins = true;
                         }
-                    else if(!state.HasEffect(CodeValues.CodeSeven) && otherState.HasEffect(CodeValues.CodeSeven))
+                    else if(!state.cnu(CodeValues.CodeSeven) && otherState.cnu(CodeValues.CodeSeven))
                         {
                         wins = false;
                         }
@@ -4368,14 +4368,14 @@ public sealed partial class BattleControl : GameScreenBase
                         Battlefield.SnapToGrid(current, candidate);
                         other.Damage(1);
                         ShakeVehicle(other, delay, 1);
-                        other.State.Flagged = false;
-                        other.State.BoostTime = 0;
+                        other.awm.Flagged = false;
+                        other.awm.BoostTime = 0;
                         stealing = false;
                         stolen = ItemKind.None;
                         // Only a yellow car takes an item from the car it beats.
-                        if(current.Color() == Direction.Yellow)
+                        if(current.cil() == Direction.BackRight)
                             {
-                            stolen = current.Steal(ref other.Items);
+                            stolen = current.Steal(ref other.awt);
                             if(stolen != ItemKind.None)
                                 {
                                 PlayFor(current, SoundEffect.Grab, 0);
@@ -4424,23 +4424,23 @@ public sealed partial class BattleControl : GameScreenBase
             return false;
             }
         // Two cars collide only when both have the CodeFive effect or neither does.
-        if(first.HasEffect(CodeValues.CodeFive) && !second.HasEffect(CodeValues.CodeFive))
+        if(first.cnu(CodeValues.CodeFive) && !second.cnu(CodeValues.CodeFive))
             {
             return false;
             }
-        if(!first.HasEffect(CodeValues.CodeFive) && second.HasEffect(CodeValues.CodeFive))
+        if(!first.cnu(CodeValues.CodeFive) && second.cnu(CodeValues.CodeFive))
             {
             return false;
             }
-        if(first.HasEffect(CodeValues.CodeThirteen) || second.HasEffect(CodeValues.CodeThirteen))
+        if(first.cnu(CodeValues.CodeThirteen) || second.cnu(CodeValues.CodeThirteen))
             {
             return false;
             }
-        if(first.Durability < 1 || second.Durability < 1)
+        if(first.bkt < 1 || second.bkt < 1)
             {
             return false;
             }
-        if(first.Fuel < 1 || second.Fuel < 1)
+        if(first.bkr < 1 || second.bkr < 1)
             {
             return false;
             }
@@ -4451,7 +4451,7 @@ public sealed partial class BattleControl : GameScreenBase
                 return true;
                 }
             }
-        else if(first.Position.IsNear(second.Position))
+        else if(first.blc.IsNear(second.blc))
             {
             return true;
             }
@@ -4466,13 +4466,13 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines = null;
         int now = AppSettings.Clock.Now();
         current = vehicle;
-        Status state = current.CurrentState();
+        Status state = current.cii();
         // The CodeFour effect skips all target contact.
-        if(state.HasEffect(CodeValues.CodeFour))
+        if(state.cnu(CodeValues.CodeFour))
             {
             return delay;
             }
-        target = Effects.FindAt(state.Cursor());
+        target = Effects.FindAt(state.cnq());
         if(target != null)
             {
             // A target still on cooldown is ignored. A spike sets a cooldown of 20 rather than
@@ -4499,7 +4499,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             ShakeVehicle(current, delay, 2);
             AnnounceHit(vehicle, target.Kind);
-            vehicle.CurrentState().Bumped = true;
+            vehicle.cii().Bumped = true;
             lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), current);
             SayLinesFor(current, lines);
             AddLog(lines);
@@ -4514,8 +4514,8 @@ public sealed partial class BattleControl : GameScreenBase
     public int CheckCell(Route vehicle, int start)
         {
         int delay = start;
-        Status state = vehicle.CurrentState();
-        City1.GetCellAt(state.Position);
+        Status state = vehicle.cii();
+        City1.GetCellAt(state.blc);
         return delay;
         }
 
@@ -4548,7 +4548,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            Status state = vehicle.CurrentState();
+            Status state = vehicle.cii();
             StopSound(state.TireSound);
             StopSound(state.EngineSound);
             StopSound(state.SkidSound);
@@ -4572,7 +4572,7 @@ public sealed partial class BattleControl : GameScreenBase
         StateTracker.ChangeKind flag;
         foreach(Target target in Effects.Targets())
             {
-            Battlefield.CompareToLeader(target.Location());
+            Battlefield.CompareToLeader(target.Location);
             distance = City1.MeasureRouteDistance(player, target);
             if(distance < 0)
                 {
@@ -4618,11 +4618,11 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     // Pitch shows relative depth: 0.8 when the player is deeper than the target,
                     // 1.2 when shallower, and 1 when level.
-                    if(player.Position().Depth > target.Location().Depth)
+                    if(player.cip().Depth > target.Location.Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
                         }
-                    else if(player.Position().Depth < target.Location().Depth)
+                    else if(player.cip().Depth < target.Location.Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 1.2f);
                         }
@@ -4646,10 +4646,10 @@ public sealed partial class BattleControl : GameScreenBase
             }
         // The snapshot is only needed outside realtime mode, where the drawing is deferred through
         // a posted event.
-        object snapshot = SnapshotState(vehicle.State);
+        object snapshot = SnapshotState(vehicle.awm);
         if(Mode == GameScreenBase.PlayMode.Realtime)
             {
-            ui.SyncPiece(vehicle.State);
+            ui.SyncPiece(vehicle.awm);
             }
         else
             {
@@ -4752,21 +4752,21 @@ public sealed partial class BattleControl : GameScreenBase
         int number;
         int index = 0;
         snapshot = new RaceSnapshot();
-        state = vehicle.CurrentState();
-        ItemRecord record = City1.GetSegment(state.Position.Column);
-        snapshot.Id = state.Id;
-        snapshot.Segment = state.Position.Column;
-        snapshot.Column = state.Position.Depth;
-        snapshot.Height = state.Position.Layer;
-        snapshot.Row = state.Position.Lane;
-        snapshot.Tile = record.Info.Tile;
+        state = vehicle.cii();
+        ItemRecord record = City1.GetSegment(state.blc.Column);
+        snapshot.Id = state.bio;
+        snapshot.Segment = state.blc.Column;
+        snapshot.Column = state.blc.Depth;
+        snapshot.Height = state.blc.Layer;
+        snapshot.Row = state.blc.Lane;
+        snapshot.Tile = record.bwx.bvc;
         snapshot.Index = state.Index;
         snapshot.Total = state.Total;
         snapshot.Next = -1;
         snapshot.Previous = -1;
         foreach(Route pending in Battlefield.GetPendingVehicles())
             {
-            number = pending.Number();
+            number = pending.cix();
             snapshot.Order[index] = number;
             if(snapshot.Index - 1 == number)
                 {
@@ -4783,7 +4783,7 @@ public sealed partial class BattleControl : GameScreenBase
     private void OnFinished(Route vehicle)
         {
         Battlefield.AddToReserve(vehicle);
-        StopSound(vehicle.CurrentState().EngineSound);
+        StopSound(vehicle.cii().EngineSound);
         // A finish in a tutorial runs the Finished step instead of the results.
         if(vehicle.IsPlayer())
             {
@@ -4793,12 +4793,12 @@ public sealed partial class BattleControl : GameScreenBase
                 return;
                 }
             SetState(ScreenState.Finished);
-            ui.ShowSummary();
+            ui.DrawMessages(Rectangle.Empty);
             }
         // The host sends every finish to clients, and clients replay it through OnFinished.
         if(IsHost())
             {
-            byte[] data = ClientCommNetwork.EncodeScore(PacketCodec.Kind.Finish, vehicle.Number(), vehicle.Place(), vehicle.FinishTime(), 0);
+            byte[] data = ClientCommNetwork.EncodeScore(PacketCodec.Kind.Finish, vehicle.cix(), vehicle.cja(), vehicle.awm.bjs, 0);
             if(data != null)
                 {
                 Send(COMM_DATA, COMM_DATA_FINISH, data);
@@ -4810,7 +4810,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int index;
         int delay = start;
-        if(vehicle.Number() == CurrentIndex)
+        if(vehicle.cix() == CurrentIndex)
             {
             // Rumble duration scales with strength: strength 2 gives 5000 on each motor.
             AppSettings.Rumble.Vibrate(0, 20000, 2500 * strength, 20000, 2500 * strength);
@@ -4907,7 +4907,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private SoundEffect CellSound(CellState cell)
         {
-        if(cell == CellState.Oil)
+        if(cell == CellState.Hazard)
             {
             return SoundEffect.Skid;
             }
@@ -4945,14 +4945,14 @@ public sealed partial class BattleControl : GameScreenBase
             {
             foreach(Route vehicle in Battlefield.GetPendingVehicles())
                 {
-                standing = vehicle.Standing();
+                standing = vehicle.cjj();
                 // A LastValue of 0 means the first report, which logs the standing and seeds the
                 // value.
                 if(vehicle.Ranking.LastValue == 0)
                     {
                     lines = FillTextName(MessageLines(9, standing), vehicle);
                     AddLog(lines);
-                    vehicle.Ranking.LastValue = vehicle.Rank();
+                    vehicle.Ranking.LastValue = vehicle.cjj();
                     }
                 else if(vehicle.Ranking.AdvanceValue())
                     {
@@ -4977,7 +4977,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 firstLines.AddRange(lines);
                 }
-            int place = leader.Place();
+            int place = leader.cja();
             lines = FillTextName(MessageLines(9, place), leader);
             AddLog(lines);
             }
@@ -5123,8 +5123,8 @@ public sealed partial class BattleControl : GameScreenBase
         LanePosition order, leftSide, rightSide;
         int delay = 0;
         value = 0;
-        area = City1.ClassifyPosition(player.CurrentState());
-        rank = player.Rank();
+        area = City1.ClassifyPosition(player.cii());
+        rank = player.cjj();
         phase = Battlefield.LeftLane.Phase();
         // The remaining checks run in priority order, and each runs only while no line has been
         // chosen yet. The first match is the one spoken.
@@ -5139,15 +5139,15 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(leader == player)
                     {
-                    lines = FillName(VoiceLines(71, 1, leader.Place()), leader);
+                    lines = FillName(VoiceLines(71, 1, leader.cja()), leader);
                     }
-                else if(!player.IsFinished())
+                else if(!player.ciw())
                     {
-                    lines = FillName(MessageLines(9, leader.Place()), leader);
+                    lines = FillName(MessageLines(9, leader.cja()), leader);
                     }
                 }
             }
-        if(lines == null && Battlefield.FirstStopPoint().Info.Index == 1 && Battlefield.CurrentVehicle().Laps() > 0)
+        if(lines == null && Battlefield.FirstStopPoint().bwx.bvd == 1 && Battlefield.CurrentVehicle().aya() > 0)
             {
             lines = VoiceLines(70, 2, Battlefield.RemainingCells());
             }
@@ -5159,11 +5159,11 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines == null && Battlefield.VehicleCount() > 2 && lines == null && Battlefield.LeftLane.CheckEvent())
             {
             first = Battlefield.SortedVehicles[0];
-            if(first.State.RightSide == LanePosition.Leader)
+            if(first.awm.RightSide == LanePosition.Leader)
                 {
                 lines = FillName(VoiceLines(30, 9, 2), first);
                 }
-            else if(first.State.RightSide == LanePosition.Blocked)
+            else if(first.awm.RightSide == LanePosition.Blocked)
                 {
                 lines = FillName(VoiceLines(30, 9, 3), first);
                 }
@@ -5192,7 +5192,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             if(player.Progress.DetectLoadChange() == StateTracker.ChangeKind.On)
                 {
-                lines = FillName(VoiceLines(30, 1, 1), player.Leader);
+                lines = FillName(VoiceLines(30, 1, 1), player.awv);
                 }
             if(player.Progress.DetectFirstPositive())
                 {
@@ -5246,7 +5246,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(phase == 2)
                 {
-                shownRank = player.Rank();
+                shownRank = player.cjj();
                 // Ranks above 3 share the third phrasing.
                 if(shownRank > 3)
                     {
@@ -5257,10 +5257,10 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null && Battlefield.VehicleCount() > 1)
             {
-            order = player.State.Order;
-            zone = player.State.Zone;
-            leftSide = player.State.LeftSide;
-            rightSide = player.State.RightSide;
+            order = player.awm.Order;
+            zone = player.awm.Zone;
+            leftSide = player.awm.LeftSide;
+            rightSide = player.awm.RightSide;
             standing = rank;
             if(area == ZoneKind.Back)
                 {
@@ -5364,7 +5364,7 @@ public sealed partial class BattleControl : GameScreenBase
                             }
                         if(kind != 0)
                             {
-                            lines = FillName(VoiceLines(21, standing, kind), player.RightNeighbour);
+                            lines = FillName(VoiceLines(21, standing, kind), player.awx);
                             }
                         if(lines == null)
                             {
@@ -5387,7 +5387,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             if(kind != 0)
                                 {
-                                lines = FillName(VoiceLines(21, standing, kind), player.LeftNeighbour);
+                                lines = FillName(VoiceLines(21, standing, kind), player.aww);
                                 }
                             }
                         }
@@ -5454,19 +5454,19 @@ public sealed partial class BattleControl : GameScreenBase
             if(Chance10() && lines == null && Battlefield.GetReserveVehicles().Count == 0)
                 {
                 TrackPattern pattern = Battlefield.Pattern;
-                if(pattern == TrackPattern.Runaway)
+                if(pattern == TrackPattern.LeaderAway)
                     {
                     lines = FillName(VoiceLines(22, 1, 1), Battlefield.FindByRank(1));
                     }
-                if(pattern == TrackPattern.Pack && Battlefield.VehicleCount() > 2)
+                if(pattern == TrackPattern.SecondAway && Battlefield.VehicleCount() > 2)
                     {
                     lines = FillNames(VoiceLines(22, 1, 2), Battlefield.FindByRank(1), Battlefield.FindByRank(2));
                     }
-                if(pattern == TrackPattern.Even)
+                if(pattern == TrackPattern.Pack)
                     {
                     lines = VoiceLines(22, 1, 3);
                     }
-                if(pattern == TrackPattern.Spread && player.Lead() > 10)
+                if(pattern == TrackPattern.None && player.Lead() > 10)
                     {
                     lines = VoiceLines(22, 1, 4);
                     }
@@ -5474,16 +5474,16 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null)
             {
-            stop = Battlefield.FirstStopPoint().Info;
-            if(Battlefield.LeftLane.CheckEvent(stop.Stop))
+            stop = Battlefield.FirstStopPoint().bwx;
+            if(Battlefield.LeftLane.CheckEvent(stop.bvi))
                 {
                 if(Battlefield.RemainingCells() == 1)
                     {
-                    lines = VoiceLines(41, 2, stop.Stop);
+                    lines = VoiceLines(41, 2, stop.bvi);
                     }
                 else
                     {
-                    lines = VoiceLines(41, 1, stop.Stop);
+                    lines = VoiceLines(41, 1, stop.bvi);
                     }
                 }
             }
@@ -5491,13 +5491,13 @@ public sealed partial class BattleControl : GameScreenBase
             {
             cueIndex = 0;
             gap = 0;
-            turn = City1.GetSegmentAhead(record.Info.Index + 1).Info.Turn;
+            turn = City1.GetSegmentAhead(record.bwx.bvd + 1).bwx.buw;
             gap = 2;
             // The turn at +1 is compared with +2 and +3. If both match, the loop ends with gap at
             // 4 and the long-run cue is used.
             for(; gap < 4; gap++)
                 {
-                if(City1.GetSegmentAhead(record.Info.Index + gap).Info.Turn != turn)
+                if(City1.GetSegmentAhead(record.bwx.bvd + gap).bwx.buw != turn)
                     {
                     break;
                     }
@@ -5525,15 +5525,15 @@ public sealed partial class BattleControl : GameScreenBase
             if(lines == null)
                 {
                 cueIndex = 0;
-                if(record.Info.Turn == InputKind.Straight)
+                if(record.bwx.buw == InputKind.Straight)
                     {
                     cueIndex = 1;
                     }
-                if(record.Info.Turn == InputKind.Right)
+                if(record.bwx.buw == InputKind.Right)
                     {
                     cueIndex = 2;
                     }
-                if(record.Info.Turn == InputKind.Left)
+                if(record.bwx.buw == InputKind.Left)
                     {
                     cueIndex = 3;
                     }
@@ -5545,7 +5545,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(lines == null)
                 {
                 // Tile lines are offset by one from the tile's numeric value.
-                cueIndex = (int)record.Info.Tile;
+                cueIndex = (int)record.bwx.bvc;
                 lines = VoiceLines(45, 2, cueIndex + 1);
                 }
             }
@@ -5615,7 +5615,7 @@ public sealed partial class BattleControl : GameScreenBase
         int place = 0;
         int lead;
         int now = Environment.TickCount;
-        place = player.Place();
+        place = player.cja();
         if(place == 1)
             {
             // A winner's margin chooses the line: under 2, under 5, under 10, or more.
@@ -5659,7 +5659,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private List<Card> FillName(List<Card> template, Route vehicle)
         {
-        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, vehicle.Number()));
+        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, vehicle.cix()));
         }
 
     private List<Card> FillNames(List<Card> template, Route first, Route second)
@@ -5667,23 +5667,23 @@ public sealed partial class BattleControl : GameScreenBase
         // With no second car only one name is filled.
         if(second == null)
             {
-            return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.Number()));
+            return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.cix()));
             }
-        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.Number()), VoiceNames(1, second.Number()));
+        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.cix()), VoiceNames(1, second.cix()));
         }
 
     private List<Card> FillTextName(List<Card> template, Route vehicle)
         {
-        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, vehicle.Number()));
+        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, vehicle.cix()));
         }
 
     private List<Card> FillTextNames(List<Card> template, Route first, Route second)
         {
         if(second == null)
             {
-            return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.Number()));
+            return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.cix()));
             }
-        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.Number()), NameLines(1, second.Number()));
+        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.cix()), NameLines(1, second.cix()));
         }
 
     private bool IsState(ScreenState state)
@@ -5802,7 +5802,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         for(int index = 0; index < City1.Segments.Count; index++)
             {
-            City1.Segments[index].Info.Tile = Session.Item;
+            City1.Segments[index].bwx.bvc = Session.Item;
             }
         ui.SetModel(City1);
         }
@@ -5822,7 +5822,7 @@ public sealed partial class BattleControl : GameScreenBase
         float level;
         bool audible = true;
         Route player = Battlefield.CurrentVehicle();
-        TimedEffect timed = vehicle.CurrentState().Effects[code];
+        TimedEffect timed = vehicle.cii().Effects[code];
         if(timed.Sound > 0)
             {
             ReleaseSound(timed.Sound);
@@ -5859,12 +5859,12 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         // Expiry is an absolute clock time. Five seconds applied at clock 12000 expires at 17000.
-        vehicle.CurrentState().SetEffect(code, sound, AppSettings.Clock.Now() + seconds * 1000);
+        vehicle.cii().SetEffect(code, sound, AppSettings.Clock.Now() + seconds * 1000);
         }
 
     public void ExpireEffects(Route vehicle)
         {
-        for(int index = 0; index < vehicle.CurrentState().Effects.Length; index++)
+        for(int index = 0; index < vehicle.cii().Effects.Length; index++)
             {
             CheckEffect(vehicle, index);
             }
@@ -5873,7 +5873,7 @@ public sealed partial class BattleControl : GameScreenBase
     public bool CheckEffect(Route vehicle, int code)
         {
         bool active = true;
-        TimedEffect timed = vehicle.CurrentState().Effects[code];
+        TimedEffect timed = vehicle.cii().Effects[code];
         // An expired effect is zeroed first, so the check below releases its sound on the same
         // call.
         if(timed.Expires <= AppSettings.Clock.Now())
@@ -5906,7 +5906,7 @@ public sealed partial class BattleControl : GameScreenBase
         player = Battlefield.CurrentVehicle();
         Battlefield.CurrentVehicleState();
         int index;
-        Location origin = Battlefield.CurrentVehicleState().Position;
+        Location origin = Battlefield.CurrentVehicleState().blc;
         TutorialLocked = true;
         player.Stop();
         if(Battlefield.VehicleCount() > 1)
@@ -6017,7 +6017,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Pass)
             {
             Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
-            Battlefield.StateAt(1).Position.Column = Battlefield.StateAt(0).Position.Column + 1;
+            Battlefield.StateAt(1).blc.Column = Battlefield.StateAt(0).blc.Column + 1;
             next = TutorialStep.Pass1;
             }
         if(step == TutorialStep.Pass2)
@@ -6046,8 +6046,8 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Paint)
             {
             next = TutorialStep.Paint1;
-            player.Shape().Flag = ShapeFlag.Visible;
-            Recolor(player, Direction.Silver);
+            player.cij().Flag = ShapeFlag.Visible;
+            Recolor(player, Direction.Straight);
             }
         // Paint2 through Paint23 all relayout before their own step runs.
         if(step >= TutorialStep.Paint2 && step <= TutorialStep.Paint23)
@@ -6062,12 +6062,12 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(step == TutorialStep.Paint3)
             {
-            Battlefield.VehicleAt(0).CurrentState().Distance = 0;
+            Battlefield.VehicleAt(0).cii().Distance = 0;
             }
         if(step == TutorialStep.Paint5)
             {
             StopAllSounds();
-            Recolor(player, Direction.White);
+            Recolor(player, Direction.Left);
             next = TutorialStep.Paint6;
             player.RefreshColor();
             }
@@ -6075,57 +6075,57 @@ public sealed partial class BattleControl : GameScreenBase
             {
             // Paint7 and Paint8 place the two cars on segment 0 at rows 0 and 20, swapping them
             // between the steps.
-            Battlefield.VehicleAt(1).CurrentState().Position.Depth = origin.Depth;
-            Battlefield.VehicleAt(1).CurrentState().Offset = Battlefield.VehicleAt(0).CurrentState().Offset;
-            Battlefield.VehicleAt(1).CurrentState().Position.Lane = 0;
-            Battlefield.VehicleAt(0).CurrentState().Position.Column = 0;
-            Battlefield.VehicleAt(0).CurrentState().Position.Lane = 20;
-            Battlefield.VehicleAt(0).CurrentState().Start.Column = 0;
-            Battlefield.VehicleAt(0).CurrentState().Start.Lane = 20;
+            Battlefield.VehicleAt(1).cii().blc.Depth = origin.Depth;
+            Battlefield.VehicleAt(1).cii().Offset = Battlefield.VehicleAt(0).cii().Offset;
+            Battlefield.VehicleAt(1).cii().blc.Lane = 0;
+            Battlefield.VehicleAt(0).cii().blc.Column = 0;
+            Battlefield.VehicleAt(0).cii().blc.Lane = 20;
+            Battlefield.VehicleAt(0).cii().Start.Column = 0;
+            Battlefield.VehicleAt(0).cii().Start.Lane = 20;
             }
         if(step == TutorialStep.Paint8)
             {
-            Battlefield.VehicleAt(1).CurrentState().Position.Depth = origin.Depth;
-            Battlefield.VehicleAt(1).CurrentState().Offset = Battlefield.VehicleAt(0).CurrentState().Offset;
-            Battlefield.VehicleAt(1).CurrentState().Position.Column = origin.Column;
-            Battlefield.VehicleAt(1).CurrentState().Position.Lane = 20;
-            Battlefield.VehicleAt(0).CurrentState().Position.Lane = 0;
-            Battlefield.VehicleAt(0).CurrentState().Position.Column = 0;
-            Battlefield.VehicleAt(1).CurrentState().Position.Column = 0;
+            Battlefield.VehicleAt(1).cii().blc.Depth = origin.Depth;
+            Battlefield.VehicleAt(1).cii().Offset = Battlefield.VehicleAt(0).cii().Offset;
+            Battlefield.VehicleAt(1).cii().blc.Column = origin.Column;
+            Battlefield.VehicleAt(1).cii().blc.Lane = 20;
+            Battlefield.VehicleAt(0).cii().blc.Lane = 0;
+            Battlefield.VehicleAt(0).cii().blc.Column = 0;
+            Battlefield.VehicleAt(1).cii().blc.Column = 0;
             }
         if(step == TutorialStep.Paint9)
             {
             StopAllSounds();
-            Recolor(player, Direction.All);
+            Recolor(player, Direction.Right);
             next = TutorialStep.Paint10;
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint13)
             {
             StopAllSounds();
-            Recolor(player, Direction.Red);
-            Recolor(Battlefield.VehicleAt(1), Direction.Silver);
+            Recolor(player, Direction.BackLeft);
+            Recolor(Battlefield.VehicleAt(1), Direction.Straight);
             next = TutorialStep.Paint14;
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint15)
             {
-            Recolor(player, Direction.Red);
-            Recolor(Battlefield.VehicleAt(1), Direction.Black);
+            Recolor(player, Direction.BackLeft);
+            Recolor(Battlefield.VehicleAt(1), Direction.Forward);
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint17)
             {
             StopAllSounds();
-            Recolor(player, Direction.Blue);
+            Recolor(player, Direction.Back);
             next = TutorialStep.Paint18;
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint21)
             {
             StopAllSounds();
-            Recolor(player, Direction.Yellow);
-            Recolor(Battlefield.VehicleAt(1), Direction.White);
+            Recolor(player, Direction.BackRight);
+            Recolor(Battlefield.VehicleAt(1), Direction.Left);
             next = TutorialStep.Paint22;
             player.RefreshColor();
             }
@@ -6138,8 +6138,8 @@ public sealed partial class BattleControl : GameScreenBase
             {
             FillItemTiles(RuleKind.Finale);
             StopAllSounds();
-            Recolor(player, Direction.Black);
-            Recolor(Battlefield.VehicleAt(1), Direction.Black);
+            Recolor(player, Direction.Forward);
+            Recolor(Battlefield.VehicleAt(1), Direction.Forward);
             next = TutorialStep.PaintDone;
             player.RefreshColor();
             }
@@ -6197,7 +6197,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Tiles7)
             {
             City1.FillAllTiles(Session.Item);
-            Recolor(player, Direction.Silver);
+            Recolor(player, Direction.Straight);
             Battlefield.RelayoutAll();
             next = TutorialStep.TilesDone;
             wait = 20000;
@@ -6757,7 +6757,7 @@ public sealed partial class BattleControl : GameScreenBase
             // A freed seat's car is handed to the computer, and only the first match is changed.
             if(vehicle.IsHuman() && vehicle.Seat == seat)
                 {
-                vehicle.Control = 0;
+                vehicle.awo = 0;
                 return;
                 }
             }

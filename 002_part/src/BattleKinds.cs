@@ -278,6 +278,7 @@ public enum VehicleStyle
 /// </summary>
 public enum LanePosition
 {
+	None,
 	Leader,
 	Blocked,
 	Front,

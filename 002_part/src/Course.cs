@@ -23,7 +23,7 @@ public sealed class LevelSettings
 /// The courses by level and size, read from courses.txt beside the program. A line holds the
 /// level, the size and the laps, then the control points as x,y,bands,tile,stop.
 /// </summary>
-public sealed class CourseCatalog
+public sealed partial class CourseCatalog
 {
 	public static readonly CourseCatalog Current = new CourseCatalog(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "courses.txt"));
 

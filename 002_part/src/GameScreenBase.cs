@@ -114,12 +114,14 @@ public class GameScreenBase : UserControl
 	}
 
 	/// <summary>
-	/// Empties the queue and unpauses; a screen calls it before each round.
+	/// Empties the queue, unpauses, and stops the race clock so the round's starts from 0; a screen
+	/// calls it before each round.
 	/// </summary>
 	protected void InitBase()
 	{
 		events = new List<ScheduledEvent>();
 		paused = false;
+		AppSettings.Clock.Stop();
 	}
 
 	/// <summary>
@@ -290,6 +292,27 @@ public class GameScreenBase : UserControl
 			scheduled.Due = now;
 			scheduled.Skip = true;
 		}
+	}
+
+	/// <summary>
+	/// A copy of a drawing message, so a later change of the car or target does not reach it.
+	/// </summary>
+	protected object CloneMessage(object payload)
+	{
+		StateMessage message = (StateMessage)payload;
+		StateMessage copy = new StateMessage();
+		copy.Tick = message.Tick;
+		if (message.Status != null)
+		{
+			copy.Status = new Status();
+			copy.Status.CopyFrom(message.Status);
+		}
+		if (message.Target != null)
+		{
+			copy.Target = new Target();
+			copy.Target.CopyFrom(message.Target);
+		}
+		return copy;
 	}
 
 	// Sound: the screen's sounds go to the program's sound player, which pans them.

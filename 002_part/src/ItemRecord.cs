@@ -65,7 +65,8 @@ public enum InputKind
 {
 	Straight,
 	Right,
-	Left
+	Left,
+	None
 }
 
 /// <summary>
@@ -81,7 +82,7 @@ public enum CellState
 /// <summary>
 /// An item slot of a car: the item, how many, and whether it is spent.
 /// </summary>
-public sealed class PendingAction
+public sealed partial class PendingAction
 {
 	public ad xo;
 	public int xp;

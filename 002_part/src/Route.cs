@@ -2,7 +2,7 @@
 /// One car: its state, driver, item slots, the cars it follows and is followed by, and the cells
 /// it moves a step.
 /// </summary>
-public sealed class Route
+public sealed partial class Route
 {
 	public Status awm = new Status();
 	public df awn = new df();
@@ -246,7 +246,7 @@ public sealed class Route
 /// <summary>
 /// A driver's profile: limits, route choice, pace, attack and item use.
 /// </summary>
-public sealed class df
+public sealed partial class df
 {
 	public dc ajv;
 	public g ajw;
@@ -258,21 +258,87 @@ public sealed class df
 /// <summary>
 /// The race-event watcher of a simulation on its course.
 /// </summary>
-public sealed class Lane
+public sealed partial class Lane
 {
 	public TrafficSimulation atb;
 	public TrackBoard atc;
 }
 
 /// <summary>
-/// Something placed on the course.
+/// Something placed on the course: a hazard lying on it, or a missile flying after a car (Owner,
+/// or Destination when it has no car) at Speed cells a step.
 /// </summary>
 public sealed class Target
 {
 	public Location Position = new Location();
+	public int Id;
+	public ItemKind Kind;
+	public IconKind Icon;
+	public int Angle;
+	public int Speed;
+	public int AngleOffset;
+	public int Damage;
+	public TargetMode Mode;
+	public Route Owner;
+	public Location Destination;
+
+	/// <summary>
+	/// The steps it still flies, and the race clock time it is gone at (0 never).
+	/// </summary>
+	public int Range;
+	public int Expires;
+
+	/// <summary>
+	/// Its hum's sound handle (0 none), the race clock time until which it does nothing (0 none),
+	/// and whether its hum is heard.
+	/// </summary>
+	public int SoundHandle;
+	public int Cooldown;
+	public bool Audible;
+
+	public Location Location
+	{
+		get { return Position; }
+	}
 
 	public Location cbz()
 	{
 		return Position;
+	}
+
+	/// <summary>
+	/// It stops where it is.
+	/// </summary>
+	public void Halt()
+	{
+		Speed = 0;
+	}
+
+	/// <summary>
+	/// It was moved by hand: it stops heading for a place of its own.
+	/// </summary>
+	public void Touch()
+	{
+		Destination = null;
+	}
+
+	public void CopyFrom(Target other)
+	{
+		Position.CopyFrom(other.Position);
+		Id = other.Id;
+		Kind = other.Kind;
+		Icon = other.Icon;
+		Angle = other.Angle;
+		Speed = other.Speed;
+		AngleOffset = other.AngleOffset;
+		Damage = other.Damage;
+		Mode = other.Mode;
+		Owner = other.Owner;
+		Destination = other.Destination;
+		Range = other.Range;
+		Expires = other.Expires;
+		SoundHandle = other.SoundHandle;
+		Cooldown = other.Cooldown;
+		Audible = other.Audible;
 	}
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// A car's state in a race: laps, positions, meters, effects.
 /// </summary>
-public sealed class Status
+public sealed partial class Status
 {
 	public bool bjl;
 	public int biu;
@@ -159,7 +159,7 @@ public sealed class Status
 /// <summary>
 /// One timed effect: the race clock time it ends at.
 /// </summary>
-public sealed class TimedEffect
+public sealed partial class TimedEffect
 {
 	public int Expires;
 }

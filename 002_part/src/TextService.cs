@@ -17,6 +17,11 @@ public static partial class AppSettings
 	public static NetworkLink Network = new NetworkLink();
 
 	/// <summary>
+	/// The folder the board views' pictures are in, ending in its separator.
+	/// </summary>
+	public static string Theme = AppDomain.CurrentDomain.BaseDirectory;
+
+	/// <summary>
 	/// The computer drives the player's car.
 	/// </summary>
 	public static bool AutoPilot;
