@@ -36,14 +36,22 @@ public class FoundationTests
 		Assert.Equal(Enum.GetValues(typeof(StageKind)).Length + 2, window.Menu.ColumnCount());
 		Press(window.Menu, Keys.Down);
 		Press(window.Menu, Keys.Down);
-		Press(window.Menu, Keys.Enter);
 		Press(window.Menu, Keys.Escape);
-		Assert.Equal(new[] { (int)StageKind.Free3, -1 }, chosen);
+		Assert.Equal(new[] { -1 }, chosen);
 		Assert.True(window.Visible);
 		Press(window.Menu, Keys.End);
 		Press(window.Menu, Keys.Enter);
-		Assert.Equal(MainWindow.QuitEntry, chosen[2]);
+		Assert.Equal(MainWindow.QuitEntry, chosen[1]);
 		Assert.True(window.IsDisposed);
+
+		window = new MainWindow();
+		window.Show();
+		Press(window.Menu, Keys.Down);
+		Press(window.Menu, Keys.Down);
+		Press(window.Menu, Keys.Enter);
+		Assert.Equal(StageKind.Free3, ((BattleControl)window.Screen).StageMode);
+		Assert.False(window.Menu.Visible);
+		window.Close();
 	}
 
 	[Fact]

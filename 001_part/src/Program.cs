@@ -147,11 +147,30 @@ public sealed class MainWindow : Form
 	}
 
 	/// <summary>
+	/// A free or cup race, run by the item rule, in place of the menu: its start menu comes first.
+	/// </summary>
+	public BattleControl StartRace(StageKind stage)
+	{
+		BattleControl race = new BattleControl();
+		race.StageMode = stage;
+		race.TurnRule = RuleKind.ItemHunt;
+		ShowScreen(race);
+		race.Initialize();
+		race.StartRace(0);
+		StartLoop();
+		return race;
+	}
+
+	/// <summary>
 	/// Escape (-1) leaves the menu as it is.
 	/// </summary>
 	private void MenuChosen(int value)
 	{
-		if (value == OptionsEntry)
+		if (value >= (int)StageKind.Free1 && value <= (int)StageKind.Cup4)
+		{
+			StartRace((StageKind)value);
+		}
+		else if (value == OptionsEntry)
 		{
 			new OptionsDialog().ShowDialog(this);
 		}

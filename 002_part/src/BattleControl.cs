@@ -2253,6 +2253,8 @@ public sealed partial class BattleControl : GameScreenBase
     private void Resume()
         {
         SetState(ScreenState.Racing);
+        // The race clock, held while the menu was open, runs on.
+        AppSettings.Clock.Start();
         SetupSounds();
         Step(false, false);
         }
@@ -4572,7 +4574,7 @@ public sealed partial class BattleControl : GameScreenBase
         StateTracker.ChangeKind flag;
         foreach(Target target in Effects.Targets())
             {
-            Battlefield.CompareToLeader(target.Location);
+            Battlefield.CompareToLeader(target.Position);
             distance = City1.MeasureRouteDistance(player, target);
             if(distance < 0)
                 {
@@ -4618,11 +4620,11 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     // Pitch shows relative depth: 0.8 when the player is deeper than the target,
                     // 1.2 when shallower, and 1 when level.
-                    if(player.cip().Depth > target.Location.Depth)
+                    if(player.cip().Depth > target.Position.Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
                         }
-                    else if(player.cip().Depth < target.Location.Depth)
+                    else if(player.cip().Depth < target.Position.Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 1.2f);
                         }

@@ -64,11 +64,12 @@ public sealed partial class Route
 	}
 
 	/// <summary>
-	/// The car of the player at this screen.
+	/// The car of the player at this screen (the one the simulation selected), even when the
+	/// computer drives it.
 	/// </summary>
 	public bool IsPlayer()
 	{
-		return awo == 1;
+		return awm.bkk == dq.Human;
 	}
 
 	/// <summary>
@@ -270,11 +271,15 @@ public sealed partial class Route
 	}
 
 	/// <summary>
-	/// Its colour is the one its state holds; the view draws it anew.
+	/// Its colour is the one its state holds: the view draws it anew, with its own picture (its
+	/// number) in the view's colour nearest to it (black, sky blue for silver, white, purple for
+	/// the rainbow, red, yellow, blue).
 	/// </summary>
 	public void RefreshColor()
 	{
 		awm.bla = awm.bkz;
+		awm.ColorIndex = new int[] { 9, 7, 10, 5, 2, 3, 1 }[(int)awm.bkz];
+		awm.Icon = (IconKind)awm.bio;
 		dirty = true;
 	}
 
@@ -496,7 +501,6 @@ public sealed partial class Status
 	public int Index;
 	public int Total;
 	public int Distance;
-	public int AngleOffset;
 
 	/// <summary>
 	/// How it stands to the cars around it.

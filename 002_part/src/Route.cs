@@ -271,12 +271,7 @@ public sealed partial class Lane
 public sealed class Target
 {
 	public Location Position = new Location();
-	public int Id;
 	public ItemKind Kind;
-	public IconKind Icon;
-	public int Angle;
-	public int Speed;
-	public int AngleOffset;
 	public int Damage;
 	public TargetMode Mode;
 	public Route Owner;
@@ -296,10 +291,14 @@ public sealed class Target
 	public int Cooldown;
 	public bool Audible;
 
-	public Location Location
-	{
-		get { return Position; }
-	}
+	/// <summary>
+	/// How the board view draws it: its id, picture, turn in degrees on the cell's, and speed.
+	/// </summary>
+	public int Id;
+	public IconKind Icon;
+	public int Angle;
+	public int AngleOffset;
+	public int Speed;
 
 	public Location cbz()
 	{
