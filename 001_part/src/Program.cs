@@ -109,7 +109,7 @@ public sealed class MainWindow : Form
 	}
 
 	/// <summary>
-	/// The round is over: the screen closes and the menu comes back.
+	/// The round is over: the screen closes, its sounds and music stop, and the menu comes back.
 	/// </summary>
 	private void Screen_RoundEnded(int result)
 	{
@@ -118,6 +118,8 @@ public sealed class MainWindow : Form
 		this.Screen = null;
 		screen.OnDeactivate();
 		screen.OnClose();
+		AppSettings.SoundPlayer.StopAll();
+		AppSettings.bwa.brd();
 		this.Controls.Remove(screen);
 		this.Menu.Visible = true;
 		ShowMenu();

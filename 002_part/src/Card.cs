@@ -68,11 +68,19 @@ internal class CardFormatter
 {
 	public ResultExporter bxj;
 
+	/// <summary>
+	/// The cards' texts one after the other, a space between two that would otherwise run
+	/// together (not before punctuation).
+	/// </summary>
 	public static string bxl(List<Card> cards)
 	{
 		StringBuilder text = new StringBuilder();
 		foreach (Card card in cards)
 		{
+			if (text.Length > 0 && card.Text.Length > 0 && !char.IsWhiteSpace(text[text.Length - 1]) && !char.IsWhiteSpace(card.Text[0]) && !char.IsPunctuation(card.Text[0]))
+			{
+				text.Append(' ');
+			}
 			text.Append(card.Text);
 		}
 		return text.ToString();
