@@ -1176,6 +1176,13 @@ internal sealed class BoardView : CardBoardView
 	{
 		this.Messages.Clear();
 	}
+	/// <summary>
+	/// Whether two cars' squares on the board overlap.
+	/// </summary>
+	public bool Overlaps(Rectangle first, Rectangle second)
+	{
+		return first.IntersectsWith(second);
+	}
 	public bool AreIconsConnected(IconKind first, IconKind second)
 	{
 		int firstId = this.GetModelId(first);
