@@ -150,12 +150,13 @@ public sealed class MainWindow : Form
 
 	/// <summary>
 	/// A free or cup race, run by the item rule, in place of the menu: its start menu comes first.
+	/// A lesson runs by the tutorial rule and starts with its first step.
 	/// </summary>
 	public BattleControl StartRace(StageKind stage)
 	{
 		BattleControl race = new BattleControl();
 		race.StageMode = stage;
-		race.TurnRule = RuleKind.ItemHunt;
+		race.TurnRule = stage >= StageKind.TutorialIntro ? RuleKind.Tutorial : RuleKind.ItemHunt;
 		ShowScreen(race);
 		race.Initialize();
 		race.StartRace(0);
@@ -168,7 +169,7 @@ public sealed class MainWindow : Form
 	/// </summary>
 	private void MenuChosen(int value)
 	{
-		if (value >= (int)StageKind.Free1 && value <= (int)StageKind.Cup4)
+		if (value >= (int)StageKind.Free1 && value <= (int)StageKind.TutorialFree)
 		{
 			StartRace((StageKind)value);
 		}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The lessons: one from the main menu through its steps to its end, and the rules of its keys and
+/// its timer.
+/// </summary>
+public class TutorialTests
+{
+	private static IList Events(BattleControl race)
+	{
+		return (IList)typeof(GameScreenBase).GetField("events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race);
+	}
+
+	private static int Field(object scheduled, string name)
+	{
+		return Convert.ToInt32(scheduled.GetType().GetField(name).GetValue(scheduled));
+	}
+
+	/// <summary>
+	/// Lets ms of time pass for the lesson's events, then runs a tick.
+	/// </summary>
+	private static void Pass(BattleControl race, int ms)
+	{
+		foreach (object scheduled in Events(race))
+		{
+			scheduled.GetType().GetField("Due").SetValue(scheduled, Field(scheduled, "Due") - ms);
+		}
+		race.ProcessEvents();
+		race.OnTick();
+		Application.DoEvents();
+	}
+
+	/// <summary>
+	/// Lets the time pass until the lesson's next command (100/x) falls due.
+	/// </summary>
+	private static void Wait(BattleControl race)
+	{
+		int ms = 0;
+		foreach (object scheduled in Events(race))
+		{
+			if (Field(scheduled, "Kind") == (int)GameScreenBase.Layout.Command && Field(scheduled, "Value1") == 100)
+			{
+				ms = Field(scheduled, "Due") - Environment.TickCount;
+				break;
+			}
+		}
+		Pass(race, ms);
+	}
+
+	/// <summary>
+	/// Runs the lesson until the step has been read out and its keys are free.
+	/// </summary>
+	private static void ReadStep(BattleControl race, int step)
+	{
+		for (int wait = 0; wait < 20 && (race.TutorialStage != step || race.TutorialLocked); wait++)
+		{
+			Wait(race);
+		}
+		Assert.Equal(step, race.TutorialStage);
+		Assert.False(race.TutorialLocked, "unlocked");
+	}
+
+	private static BattleControl NewLesson(StageKind stage)
+	{
+		BattleControl race = new BattleControl();
+		race.StageMode = stage;
+		race.TurnRule = RuleKind.Tutorial;
+		race.Initialize();
+		race.StartRace(0);
+		return race;
+	}
+
+	[Fact]
+	public void SteerLessonFromTheMenuRunsOnItsKeysToItsEndAndBack()
+	{
+		MainWindow window = new MainWindow();
+		window.Show();
+		int result = 99;
+		try
+		{
+			for (DateTime end = DateTime.Now.AddMilliseconds(700); DateTime.Now < end; )
+			{
+				Application.DoEvents();
+			}
+			foreach (Keys key in new[] { Keys.PageDown, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter })
+			{
+				typeof(SelectionPanel).GetMethod("SelectionPanel_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.Menu, new object[] { window.Menu, new KeyEventArgs(key) });
+				window.Menu.ProcessKey(window.Menu, new KeyEventArgs(key));
+			}
+			BattleControl race = (BattleControl)window.Screen;
+			Assert.Equal(StageKind.TutorialSteer, race.StageMode);
+			race.RoundEnded += value => result = value;
+			Assert.Equal(RuleKind.Tutorial, race.TurnRule);
+			Assert.Equal(TutorialStep.Steer, race.TutorialStage);
+			Assert.True(race.TutorialLocked);
+			Wait(race);
+			Assert.Equal(GameScreenBase.PlayMode.Silent, race.Mode);
+			Assert.Equal("Steering. Wait for the countdown.", AppSettings.bwc.vc);
+			Route player = race.Battlefield.CurrentVehicle();
+			int[] steps = { TutorialStep.Steer1, TutorialStep.Steer2, TutorialStep.Steer3, TutorialStep.Steer5, TutorialStep.Steer6 };
+			Keys[] keys = { Keys.Right, Keys.Right, Keys.Right, Keys.Down, Keys.Up };
+			int[] actions = { 0, 0, 0, 2, 1 };
+			Assert.Equal(-1, player.LastAction());
+			for (int index = 0; index < steps.Length; index++)
+			{
+				ReadStep(race, steps[index]);
+				Assert.Equal(GameScreenBase.PlayMode.Realtime, race.Mode);
+				race.OnKeyDown(keys[index]);
+				Assert.Equal(TutorialStep.Waiting, race.TutorialStage);
+				Assert.Equal(actions[index], player.LastAction());
+			}
+			ReadStep(race, TutorialStep.SteerDone);
+			Assert.Equal("Well done. Drive on for a while.", AppSettings.bwc.vc);
+			Wait(race);
+			Assert.Equal(TutorialStep.Finished, race.TutorialStage);
+			Assert.Equal("The lesson is over. Press any key.", AppSettings.bwc.vc);
+			Assert.Equal(99, result);
+			race.OnKeyDown(Keys.Space);
+			Assert.Equal(0, result);
+			Assert.Null(window.Screen);
+			Assert.True(window.Menu.Visible, "menu");
+		}
+		finally
+		{
+			window.Close();
+		}
+	}
+
+	[Fact]
+	public void KeysWaitForTheLessonToBeReadAndOnlyTheExpectedOneMovesOn()
+	{
+		BattleControl race = NewLesson(StageKind.TutorialPass);
+		Wait(race);
+		while (race.TutorialStage != TutorialStep.Pass1)
+		{
+			Wait(race);
+		}
+		Assert.True(race.TutorialLocked);
+		Route player = race.Battlefield.CurrentVehicle();
+		race.OnKeyDown(Keys.Right);
+		Assert.Equal(TutorialStep.Pass1, race.TutorialStage);
+		Assert.Equal(-1, player.LastAction());
+		ReadStep(race, TutorialStep.Pass1);
+		race.OnKeyDown(Keys.Left);
+		race.OnKeyDown(Keys.Up);
+		Assert.Equal(TutorialStep.Pass1, race.TutorialStage);
+		Assert.Equal(-1, player.LastAction());
+		Pass(race, 3000);
+		Assert.Equal("That is not the key for this step.", AppSettings.bwc.vc);
+		race.OnKeyDown(Keys.Right);
+		Assert.Equal(TutorialStep.Waiting, race.TutorialStage);
+		Assert.Equal(0, player.LastAction());
+		ReadStep(race, TutorialStep.Pass4);
+	}
+
+	[Fact]
+	public void TimedStepsMoveOnWhenTheirTimeIsUp()
+	{
+		BattleControl race = NewLesson(StageKind.TutorialColors);
+		ReadStep(race, TutorialStep.Colors);
+		ReadStep(race, TutorialStep.Colors1);
+		for (int tick = 0; tick < 10; tick++)
+		{
+			race.ProcessEvents();
+			race.OnTick();
+		}
+		Assert.Equal(TutorialStep.Colors1, race.TutorialStage);
+		ReadStep(race, TutorialStep.Colors2);
+		ReadStep(race, TutorialStep.Colors3);
+	}
+}
