@@ -101,6 +101,10 @@ public sealed class MainWindow : Form
 	private void Loop_Tick(object sender, EventArgs e)
 	{
 		GameScreenBase screen = this.Screen;
+		if (screen == null)
+		{
+			return;
+		}
 		screen.ProcessEvents();
 		if (screen == this.Screen && !screen.IsPaused())
 		{
@@ -121,17 +125,18 @@ public sealed class MainWindow : Form
 		AppSettings.SoundPlayer.StopAll();
 		AppSettings.bwa.brd();
 		this.Controls.Remove(screen);
+		screen.Dispose();
 		this.Menu.Visible = true;
 		ShowMenu();
 		this.Menu.Focus();
 	}
 
 	/// <summary>
-	/// While a screen is shown, every key goes to it.
+	/// While a screen is shown, every key pressed goes to it (not those with Alt).
 	/// </summary>
 	protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
 	{
-		if (this.Screen != null && (msg.Msg == 0x100 || msg.Msg == 0x104))
+		if (this.Screen != null && msg.Msg == 0x100)
 		{
 			this.Screen.OnKeyDown(keyData & Keys.KeyCode);
 			return true;
