@@ -164,6 +164,28 @@ public sealed class MainWindow : Form
 	}
 
 	/// <summary>
+	/// A network race of two instances on this machine, by the item rule on the Free2 course: the
+	/// first to choose it on the port option hosts and drives car 1, the one that joins drives
+	/// car 2. Each shows its start menu; the countdown starts once both have confirmed it.
+	/// </summary>
+	public BattleControl StartNetworkRace()
+	{
+		BattleControl race = new BattleControl();
+		race.StageMode = StageKind.Network;
+		race.TurnRule = RuleKind.ItemHunt;
+		ShowScreen(race);
+		race.Initialize();
+		int seat = race.Connect(AppState.Port);
+		race.KakutokuNiteiList.Add(new TripleInt { X = 0, Y = 1, Z = 1 });
+		race.KakutokuNiteiList.Add(new TripleInt { X = 1, Y = 2, Z = 2 });
+		CourseCatalog.Current.Select(999, 1);
+		CourseCatalog.Current.SetRule(race.TurnRule);
+		race.StartRace(seat);
+		StartLoop();
+		return race;
+	}
+
+	/// <summary>
 	/// Escape (-1) leaves the menu as it is.
 	/// </summary>
 	private void MenuChosen(int value)
@@ -171,6 +193,10 @@ public sealed class MainWindow : Form
 		if (value >= (int)StageKind.Free1 && value <= (int)StageKind.Cup4)
 		{
 			StartRace((StageKind)value);
+		}
+		else if (value == (int)StageKind.Network)
+		{
+			StartNetworkRace();
 		}
 		else if (value == OptionsEntry)
 		{

@@ -6747,7 +6747,7 @@ public sealed partial class BattleControl : GameScreenBase
         return Battlefield.FewActiveRemain();
         }
 
-    public void ReleaseSeat(int seat)
+    public override void ReleaseSeat(int seat)
         {
         if(Battlefield == null)
             {

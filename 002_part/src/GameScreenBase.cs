@@ -142,8 +142,15 @@ public class GameScreenBase : UserControl
 		return paused;
 	}
 
+	/// <summary>
+	/// The round's end closes the screen's network link.
+	/// </summary>
 	protected void EndRound(int result)
 	{
+		if (link != null)
+		{
+			link.Close();
+		}
 		if (RoundEnded != null)
 		{
 			RoundEnded(result);
@@ -346,23 +353,41 @@ public class GameScreenBase : UserControl
 		return sound;
 	}
 
-	// Network: this program plays local games; the transport comes with the network game.
+	// Network: with no link the screen plays a local game. Connect opens the link (NetworkLink):
+	// the host runs the race, and each client's screen draws what the host sends.
+
+	private NetworkLink link;
+
+	/// <summary>
+	/// The host's barriers: for each command, the ids (the host is 0) that are ready for it.
+	/// </summary>
+	private Dictionary<int, List<int>> ready = new Dictionary<int, List<int>>();
+
+	/// <summary>
+	/// Hosts a network game on the port, or joins the one hosted there; this instance's id, which
+	/// is its seat in the race.
+	/// </summary>
+	public int Connect(int port)
+	{
+		link = new NetworkLink(this);
+		AppSettings.Network = link;
+		return link.Open(port);
+	}
 
 	protected bool IsHost()
 	{
-		return false;
+		return link != null && link.IsHost;
 	}
 
 	protected bool IsClient()
 	{
-		return false;
+		return link != null && !link.IsHost;
 	}
 
 	protected bool IsNetworkGame()
 	{
-		return false;
+		return link != null;
 	}
-
 	protected void Send(int channel, int code, byte value)
 	{
 		Send(channel, code, new byte[] { value }, -1);
@@ -384,22 +409,117 @@ public class GameScreenBase : UserControl
 	}
 
 	/// <summary>
-	/// To one client, or to all with clientId -1. A local game has no one to send to.
+	/// To one client, or to all with clientId -1; a client's goes to the host. A local game has no
+	/// one to send to.
 	/// </summary>
 	protected void Send(int channel, int code, byte[] data, int clientId)
 	{
-	}
-
-	protected void ForwardKey(Keys key)
-	{
+		if (link != null)
+		{
+			link.Send(channel, code, data, clientId);
+		}
 	}
 
 	/// <summary>
-	/// True when the command may go ahead now; a local game has no peers to wait for.
+	/// A client's key goes to the host, which gets it as OnRemoteKey.
+	/// </summary>
+	protected void ForwardKey(Keys key)
+	{
+		Send(NetworkLink.Own, NetworkLink.Key, BitConverter.GetBytes((int)key), -1);
+	}
+
+	/// <summary>
+	/// True when the command may go ahead now, as in a local game. In a network game the host
+	/// and every client joined must be ready for it: then OnCommand(command) fires on each.
 	/// </summary>
 	protected bool WaitFor(int command)
 	{
-		return true;
+		if (link == null)
+		{
+			return true;
+		}
+		if (IsHost())
+		{
+			SetReady(0, command);
+		}
+		else
+		{
+			Send(NetworkLink.Own, NetworkLink.Ready, BitConverter.GetBytes(command), -1);
+		}
+		return false;
+	}
+
+	private void SetReady(int id, int command)
+	{
+		if (!ready.ContainsKey(command))
+		{
+			ready[command] = new List<int>();
+		}
+		ready[command].Add(id);
+		CheckReady(command);
+	}
+
+	/// <summary>
+	/// Once a client has joined, a command goes ahead when the host and those still joined are
+	/// ready; after the call that waited for it.
+	/// </summary>
+	private void CheckReady(int command)
+	{
+		List<int> ids = ready[command];
+		if (!ids.Contains(0) || link.JoinedCount == 0)
+		{
+			return;
+		}
+		foreach (int id in link.Clients())
+		{
+			if (!ids.Contains(id))
+			{
+				return;
+			}
+		}
+		ready.Remove(command);
+		Send(NetworkLink.Own, NetworkLink.Go, BitConverter.GetBytes(command), -1);
+		BeginInvoke(new MethodInvoker(delegate { OnCommand(command); }));
+	}
+
+	/// <summary>
+	/// What the link brings, on the UI thread: its own channel here, the others to OnDataReceived.
+	/// A client that left has its seat handed to the computer and is waited for no more.
+	/// </summary>
+	internal void Receive(int clientId, int channel, int code, byte[] data)
+	{
+		if (channel != NetworkLink.Own)
+		{
+			OnDataReceived(clientId, channel, code, data);
+		}
+		else if (code == NetworkLink.Joined)
+		{
+			OnConnected(clientId);
+		}
+		else if (code == NetworkLink.Key)
+		{
+			OnRemoteKey(clientId, 0, (Keys)BitConverter.ToInt32(data, 0), 0, 0, 0);
+		}
+		else if (code == NetworkLink.Ready)
+		{
+			SetReady(clientId, BitConverter.ToInt32(data, 0));
+		}
+		else if (code == NetworkLink.Go)
+		{
+			OnCommand(BitConverter.ToInt32(data, 0));
+		}
+		else if (code == NetworkLink.Left)
+		{
+			ReleaseSeat(clientId);
+			foreach (int command in new List<int>(ready.Keys))
+			{
+				CheckReady(command);
+			}
+		}
+	}
+
+	public virtual void ReleaseSeat(int seat)
+	{
 	}
 
 	public virtual void OnRemoteKey(int clientId, int value, Keys key, int x, int y, int extra)

@@ -44,7 +44,8 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Every car's state by its number; null with no cars.
+	/// Every car's number, the number of the car last side by side with it (0 none), and its
+	/// state; null with no cars.
 	/// </summary>
 	public byte[] EncodeVehicles(TrafficSimulation simulation)
 	{
@@ -58,13 +59,15 @@ public sealed class PacketCodec
 		foreach (Route vehicle in simulation.VehicleList())
 		{
 			writer.Write(vehicle.cix());
+			writer.Write(vehicle.awv == null ? 0 : vehicle.awv.cix());
 			WriteFields(writer, vehicle.awm);
 		}
 		return stream.ToArray();
 	}
 
 	/// <summary>
-	/// Sets each car's state in place, so the lists that hold the cars keep them.
+	/// Sets each car's state in place, so the lists that hold the cars keep them. Which car is the
+	/// player's, and the handles of its sound loops, stay this side's.
 	/// </summary>
 	public void DecodeVehicles(byte[] data, ref TrafficSimulation simulation)
 	{
@@ -72,7 +75,23 @@ public sealed class PacketCodec
 		for (int count = reader.ReadInt32(); count > 0; count--)
 		{
 			Route vehicle = simulation.FindVehicleById(reader.ReadInt32());
-			ReadFields(reader, vehicle == null ? new Status() : vehicle.awm);
+			Route beside = simulation.FindVehicleById(reader.ReadInt32());
+			if (vehicle != null)
+			{
+				vehicle.awv = beside;
+			}
+			Status state = vehicle == null ? new Status() : vehicle.awm;
+			dq[] marks = { state.bkk, state.bkl, state.bkm };
+			int[] sounds = { state.EngineSound, state.SkidSound, state.WindSound, state.TireSound, state.HornSound };
+			ReadFields(reader, state);
+			state.bkk = marks[0];
+			state.bkl = marks[1];
+			state.bkm = marks[2];
+			state.EngineSound = sounds[0];
+			state.SkidSound = sounds[1];
+			state.WindSound = sounds[2];
+			state.TireSound = sounds[3];
+			state.HornSound = sounds[4];
 		}
 	}
 

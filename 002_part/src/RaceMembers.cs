@@ -51,11 +51,12 @@ public sealed partial class Route
 	}
 
 	/// <summary>
-	/// The network client that drives it; none (-1) in a local race.
+	/// The network client that drives it: on the host, a remote car's seat, which is its client's
+	/// id; none (-1) otherwise.
 	/// </summary>
 	public int ClientId()
 	{
-		return -1;
+		return awo == 2 ? Seat : -1;
 	}
 
 	public bool IsHuman()

@@ -14,7 +14,10 @@ public static partial class AppSettings
 	/// </summary>
 	public static TextService Voices = new TextService(true);
 
-	public static NetworkLink Network = new NetworkLink();
+	/// <summary>
+	/// The network link of the screen that opened one last; offline until then.
+	/// </summary>
+	public static NetworkLink Network = new NetworkLink(null);
 
 	/// <summary>
 	/// The folder the board views' pictures are in, ending in its separator.
@@ -212,16 +215,5 @@ public sealed class LineFormatter
 			}
 		}
 		return lines;
-	}
-}
-
-/// <summary>
-/// The link to the other players of a network race; this program plays local races.
-/// </summary>
-public sealed class NetworkLink
-{
-	public bool IsOnline()
-	{
-		return false;
 	}
 }

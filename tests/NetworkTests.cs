@@ -1,0 +1,154 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The network race: a host and a client in this process over loopback, and peers that go wrong.
+/// </summary>
+public class NetworkTests
+{
+	private static int FreePort()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	/// <summary>
+	/// Runs both game loops (and what the link brings) until done says so or the time is up.
+	/// </summary>
+	private static void Run(Func<bool> done, int seconds, params BattleControl[] races)
+	{
+		DateTime end = DateTime.Now.AddSeconds(seconds);
+		while (DateTime.Now < end && !done())
+		{
+			foreach (BattleControl race in races)
+			{
+				race.ProcessEvents();
+				if (!race.IsPaused())
+				{
+					race.OnTick();
+				}
+			}
+			Application.DoEvents();
+			Thread.Sleep(2);
+		}
+	}
+
+	private static MainWindow NewWindow()
+	{
+		AppState.MaxPacketLength = 50005;
+		MainWindow window = new MainWindow();
+		window.Show();
+		return window;
+	}
+
+	[Fact]
+	public void AClientJoinsDrivesItsCarOnTheHostAndFollowsTheHostToTheFinish()
+	{
+		AppState.Port = FreePort();
+		MainWindow hostWindow = NewWindow();
+		MainWindow clientWindow = NewWindow();
+		try
+		{
+			BattleControl host = hostWindow.StartNetworkRace();
+			BattleControl client = clientWindow.StartNetworkRace();
+			Route remote = host.Battlefield.FindVehicleById(2);
+			Assert.Equal(2, host.Battlefield.VehicleCount());
+			Assert.Same(client.Battlefield.FindVehicleById(2), client.Battlefield.CurrentVehicle());
+			Assert.Equal(1, remote.ClientId());
+			// The countdown waits for both.
+			host.OnKeyDown(Keys.Enter);
+			Run(() => false, 1, host, client);
+			int clock = AppSettings.Clock.Now();
+			Thread.Sleep(100);
+			Assert.Equal(clock, AppSettings.Clock.Now());
+			client.OnKeyDown(Keys.Enter);
+			Run(() => AppSettings.Clock.Now() > clock, 30, host, client);
+			Assert.NotEqual(clock, AppSettings.Clock.Now());
+			// The client's key uses the item in its car's slot on the host, and the host's state
+			// comes back to the client.
+			remote.awt[1].Kind = ItemKind.Shield;
+			remote.awt[1].xp = 1;
+			client.OnKeyDown(Keys.X);
+			Route mirror = client.Battlefield.FindVehicleById(2);
+			Run(() => mirror.awm.cnu(CodeValues.CodeNine), 10, host, client);
+			Assert.Equal(ItemKind.None, remote.awt[1].Kind);
+			Assert.True(remote.awm.cnu(CodeValues.CodeNine), "host's car");
+			Assert.True(mirror.awm.cnu(CodeValues.CodeNine), "client's car");
+			Assert.True(mirror.IsPlayer() && !client.Battlefield.FindVehicleById(1).IsPlayer());
+			// Hazards follow the host's.
+			Assert.Equal(host.Effects.Count(), client.Effects.Count());
+			// To the finish: the computer drives the client's car on the host, the host's car waits.
+			// With fewer than two cars running, the host ends the race.
+			remote.awo = 0;
+			host.Battlefield.FindVehicleById(1).Delay(1000000);
+			Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 120, host, client);
+			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
+			Assert.Same(remote, host.Battlefield.GetReserveVehicles()[0]);
+			// The host ends the race and unlocks the client's results.
+			Run(() => false, 5, host, client);
+			foreach (Route car in host.Battlefield.VehicleList())
+			{
+				Location at = client.Battlefield.FindVehicleById(car.cix()).awm.blc;
+				Assert.True(at.Column == car.awm.blc.Column && at.Lane == car.awm.blc.Lane, "car " + car.cix());
+			}
+			Assert.True(mirror.ciw() && mirror.cja() == 1, "finished first on the client");
+			AppSettings.bwc.vc = string.Empty;
+			client.OnKeyDown(Keys.Enter);
+			string header = AppSettings.bwc.vc;
+			Assert.True(header.Contains("won") || header.Contains("place"), header);
+		}
+		finally
+		{
+			AppSettings.AutoPilot = false;
+			hostWindow.Close();
+			clientWindow.Close();
+		}
+	}
+
+	[Fact]
+	public void AClientThatDropsOrSendsAShortPacketIsLetGoAndTheRaceGoesOn()
+	{
+		AppState.Port = FreePort();
+		MainWindow hostWindow = NewWindow();
+		try
+		{
+			BattleControl host = hostWindow.StartNetworkRace();
+			Route remote = host.Battlefield.FindVehicleById(2);
+			host.OnKeyDown(Keys.Enter);
+			// A client joins, sends a key frame cut short and drops: its car goes to the computer,
+			// and the countdown no longer waits for it.
+			TcpClient peer = new TcpClient("127.0.0.1", AppState.Port);
+			byte[] hello = new byte[16];
+			Assert.Equal(16, peer.GetStream().Read(hello, 0, 16));
+			Assert.Equal(1, BitConverter.ToInt32(hello, 12));
+			byte[] cut = new byte[] { 12, 0, 0, 0, 0, 0, 0, 0, 1, 0, 0, 0, 37 };
+			peer.GetStream().Write(cut, 0, cut.Length);
+			peer.Close();
+			int clock = AppSettings.Clock.Now();
+			Run(() => AppSettings.Clock.Now() > clock, 30, host);
+			Assert.Equal(0, remote.awo);
+			Assert.Equal(-1, remote.ClientId());
+			// A frame shorter than its head drops the next client too; the host runs on.
+			peer = new TcpClient("127.0.0.1", AppState.Port);
+			peer.GetStream().Write(new byte[] { 3, 0, 0, 0, 1, 2, 3 }, 0, 7);
+			peer.GetStream().ReadTimeout = 5000;
+			Assert.Equal(16, peer.GetStream().Read(hello, 0, 16));
+			Assert.Equal(0, peer.GetStream().Read(hello, 0, 16));
+			peer.Close();
+			int column = host.Battlefield.CurrentVehicle().awm.blc.Column;
+			Run(() => host.Battlefield.CurrentVehicle().awm.blc.Column != column, 10, host);
+			Assert.NotEqual(column, host.Battlefield.CurrentVehicle().awm.blc.Column);
+		}
+		finally
+		{
+			hostWindow.Close();
+		}
+	}
+}
