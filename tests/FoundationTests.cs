@@ -29,6 +29,7 @@ public class FoundationTests
 	[Fact]
 	public void MainMenuHandsTheChosenEntryOnAndQuits()
 	{
+		AppSettings.bvj.aeg = false;
 		MainWindow window = new MainWindow();
 		List<int> chosen = new List<int>();
 		window.Menu.AddIndexChanged(value => chosen.Add(value));

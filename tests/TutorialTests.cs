@@ -77,6 +77,8 @@ public class TutorialTests
 	[Fact]
 	public void SteerLessonFromTheMenuRunsOnItsKeysToItsEndAndBack()
 	{
+		// The keys choose the entry: the pointer, wherever it rests on the display, must not.
+		AppSettings.bvj.aeg = false;
 		MainWindow window = new MainWindow();
 		window.Show();
 		int result = 99;
