@@ -26,7 +26,7 @@ public class StartupTests
 	{
 		AppState.Port = 0;
 		Timer closer = new Timer { Interval = 200 };
-		closer.Tick += (s, e) => Application.OpenForms[Application.OpenForms.Count - 1].Close();
+		closer.Tick += (s, e) => { if (Application.OpenForms.Count > 0) Application.OpenForms[Application.OpenForms.Count - 1].Close(); };
 		closer.Start();
 		Assert.False(new Startup().Initialize(0, "-1990998770/room1"));
 		closer.Stop();
