@@ -87,6 +87,9 @@ public class NetworkTests
 			// To the finish: the computer drives the client's car on the host, the host's car waits.
 			// With fewer than two cars running, the host ends the race.
 			remote.awo = 0;
+			// Fuel and durability to spare, so the computer cannot wreck it on the way.
+			remote.awm.bkr = 1000000;
+			remote.awm.bkt = 1000000;
 			host.Battlefield.FindVehicleById(1).Delay(1000000);
 			Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 120, host, client);
 			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
