@@ -77,9 +77,10 @@ public class NetworkTests
 			remote.awt[1].xp = 1;
 			client.OnKeyDown(Keys.X);
 			Route mirror = client.Battlefield.FindVehicleById(2);
-			Run(() => mirror.awm.cnu(CodeValues.CodeNine), 10, host, client);
+			Run(() => remote.awt[1].Kind == ItemKind.None, 10, host, client);
 			Assert.Equal(ItemKind.None, remote.awt[1].Kind);
 			Assert.True(remote.awm.cnu(CodeValues.CodeNine), "host's car");
+			Run(() => mirror.awm.cnu(CodeValues.CodeNine), 10, host, client);
 			Assert.True(mirror.awm.cnu(CodeValues.CodeNine), "client's car");
 			Assert.True(mirror.IsPlayer() && !client.Battlefield.FindVehicleById(1).IsPlayer());
 			// Hazards follow the host's.
