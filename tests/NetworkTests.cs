@@ -139,6 +139,9 @@ public class NetworkTests
 			Run(() => AppSettings.Clock.Now() > clock, 30, host);
 			Assert.Equal(0, remote.awo);
 			Assert.Equal(-1, remote.ClientId());
+			// Durability to spare, so that neither car wrecks at a corner and ends the race early.
+			remote.awm.bkt = 1000000;
+			host.Battlefield.CurrentVehicle().awm.bkt = 1000000;
 			// A frame shorter than its head drops the next client too; the host runs on.
 			peer = new TcpClient("127.0.0.1", AppState.Port);
 			peer.GetStream().Write(new byte[] { 3, 0, 0, 0, 1, 2, 3 }, 0, 7);
