@@ -95,18 +95,22 @@ public class NetworkTests
 			Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 120, host, client);
 			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
 			Assert.Same(remote, host.Battlefield.GetReserveVehicles()[0]);
-			// The host ends the race and unlocks the client's results.
-			Run(() => false, 5, host, client);
+			// The host ends the race and unlocks the client's results: until then Enter does nothing.
+			string header = string.Empty;
+			Run(() =>
+			{
+				AppSettings.bwc.vc = string.Empty;
+				client.OnKeyDown(Keys.Enter);
+				header = AppSettings.bwc.vc;
+				return header.Length > 0;
+			}, 60, host, client);
+			Assert.True(header.Contains("won") || header.Contains("place"), header);
 			foreach (Route car in host.Battlefield.VehicleList())
 			{
 				Location at = client.Battlefield.FindVehicleById(car.cix()).awm.blc;
 				Assert.True(at.Column == car.awm.blc.Column && at.Lane == car.awm.blc.Lane, "car " + car.cix());
 			}
 			Assert.True(mirror.ciw() && mirror.cja() == 1, "finished first on the client");
-			AppSettings.bwc.vc = string.Empty;
-			client.OnKeyDown(Keys.Enter);
-			string header = AppSettings.bwc.vc;
-			Assert.True(header.Contains("won") || header.Contains("place"), header);
 		}
 		finally
 		{

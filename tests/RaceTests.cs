@@ -68,7 +68,11 @@ public class RaceTests
 			Countdown(race);
 			Assert.Contains("96625302", SoundLog());
 			Route player = race.Battlefield.CurrentVehicle();
-			for (int tick = 0; tick < 5000 && !player.ciw(); tick++)
+			// Fuel and durability to spare, so the computer cannot wreck the car on the way.
+			player.awm.bkr = 1000000;
+			player.awm.bkt = 1000000;
+			DateTime end = DateTime.Now.AddSeconds(180);
+			while (DateTime.Now < end && !player.ciw())
 			{
 				Tick(race, 1);
 			}
