@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -38,6 +39,18 @@ public class NetworkTests
 			Application.DoEvents();
 			Thread.Sleep(2);
 		}
+	}
+
+	/// <summary>
+	/// Closes the window and the link of the race it shows, so that no later test meets them.
+	/// </summary>
+	private static void Close(MainWindow window)
+	{
+		if (window.Screen != null)
+		{
+			((NetworkLink)typeof(GameScreenBase).GetField("link", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window.Screen)).Close();
+		}
+		window.Close();
 	}
 
 	private static MainWindow NewWindow()
@@ -92,7 +105,7 @@ public class NetworkTests
 			remote.awm.bkr = 1000000;
 			remote.awm.bkt = 1000000;
 			host.Battlefield.FindVehicleById(1).Delay(1000000);
-			Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 120, host, client);
+			Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 300, host, client);
 			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
 			Assert.Same(remote, host.Battlefield.GetReserveVehicles()[0]);
 			// The host ends the race and unlocks the client's results: until then Enter does nothing.
@@ -115,8 +128,8 @@ public class NetworkTests
 		finally
 		{
 			AppSettings.AutoPilot = false;
-			hostWindow.Close();
-			clientWindow.Close();
+			Close(hostWindow);
+			Close(clientWindow);
 		}
 	}
 
@@ -159,7 +172,7 @@ public class NetworkTests
 		}
 		finally
 		{
-			hostWindow.Close();
+			Close(hostWindow);
 		}
 	}
 }

@@ -144,6 +144,15 @@ public sealed class MainWindow : Form
 		return base.ProcessCmdKey(ref msg, keyData);
 	}
 
+	/// <summary>
+	/// The game loop ends with the window.
+	/// </summary>
+	protected override void OnFormClosed(FormClosedEventArgs e)
+	{
+		this.loop.Stop();
+		base.OnFormClosed(e);
+	}
+
 	protected override void OnSizeChanged(EventArgs e)
 	{
 		base.OnSizeChanged(e);
