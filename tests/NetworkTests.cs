@@ -134,6 +134,36 @@ public class NetworkTests
 	}
 
 	[Fact]
+	public void TheHostLeavingFromItsStatusMenuEndsItsRoundAndBringsItsMenuBack()
+	{
+		AppState.Port = FreePort();
+		MainWindow hostWindow = NewWindow();
+		MainWindow clientWindow = NewWindow();
+		try
+		{
+			BattleControl host = hostWindow.StartNetworkRace();
+			BattleControl client = clientWindow.StartNetworkRace();
+			host.OnKeyDown(Keys.Enter);
+			client.OnKeyDown(Keys.Enter);
+			int clock = AppSettings.Clock.Now();
+			Run(() => AppSettings.Clock.Now() > clock, 30, host, client);
+			// The status menu, its last group (the options), its first entry: leave the race.
+			foreach (Keys key in new[] { Keys.Enter, Keys.End, Keys.Right, Keys.Enter })
+			{
+				host.OnKeyDown(key);
+				Run(() => false, 1, host, client);
+			}
+			Assert.Null(hostWindow.Screen);
+			Assert.True(hostWindow.Menu.Visible, "menu");
+		}
+		finally
+		{
+			Close(hostWindow);
+			Close(clientWindow);
+		}
+	}
+
+	[Fact]
 	public void AClientThatDropsOrSendsAShortPacketIsLetGoAndTheRaceGoesOn()
 	{
 		AppState.Port = FreePort();

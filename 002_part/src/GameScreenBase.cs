@@ -143,13 +143,14 @@ public class GameScreenBase : UserControl
 	}
 
 	/// <summary>
-	/// The round's end closes the screen's network link.
+	/// The round's end closes the screen's network link: the screen is in no network game after.
 	/// </summary>
 	protected void EndRound(int result)
 	{
 		if (link != null)
 		{
 			link.Close();
+			link = null;
 		}
 		if (RoundEnded != null)
 		{
