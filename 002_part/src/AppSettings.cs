@@ -16,20 +16,14 @@ public static partial class AppSettings
 	public static ChoiceAction bwb = new ChoiceAction(ActionKind.bpr);
 	public static SpeechEngine bwc = new SpeechEngine();
 
-	private static ResolverService messages;
+	private static TextGroup messages = new TextGroup("texts");
 
 	/// <summary>
 	/// The catalogue text of group and index; loaded from the file beside the exe on first use.
 	/// </summary>
 	public static string GetMessage(int group, int index)
 	{
-		if (messages == null)
-		{
-			ResolverService catalogue = new ResolverService();
-			catalogue.Resolve(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "texts"));
-			messages = catalogue;
-		}
-		return messages.Resolve(group, index);
+		return messages.Text(group, index);
 	}
 }
 

@@ -175,7 +175,6 @@ public static class KeyMap
 	/// </summary>
 	public static int cms(string text)
 	{
-		int value;
-		return int.TryParse(text, out value) ? value : 0;
+		return ListHelper.ParseInt(text);
 	}
 }

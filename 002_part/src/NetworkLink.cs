@@ -29,7 +29,6 @@ public sealed class NetworkLink
 	public const int Left = 4;
 
 	public bool IsHost;
-	public int Id;
 
 	/// <summary>
 	/// How many clients have joined the host, those since gone included.
@@ -71,7 +70,7 @@ public sealed class NetworkLink
 		{
 			IsHost = true;
 			Start(Accept);
-			return Id;
+			return 0;
 		}
 		TcpClient client = new TcpClient();
 		client.NoDelay = true;
@@ -79,9 +78,8 @@ public sealed class NetworkLink
 		host = client.GetStream();
 		int channel, code;
 		byte[] data = ReadFrame(host, out channel, out code);
-		Id = BitConverter.ToInt32(data, 0);
 		Start(delegate { Read(0, host); });
-		return Id;
+		return BitConverter.ToInt32(data, 0);
 	}
 
 	public void Close()

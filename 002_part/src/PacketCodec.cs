@@ -247,11 +247,7 @@ public sealed class PacketCodec
 		byte[] data = new byte[0];
 		foreach (NativeHeader header in headers)
 		{
-			byte[] one = structs.StructToBytes(header);
-			byte[] joined = new byte[data.Length + one.Length];
-			Buffer.BlockCopy(data, 0, joined, 0, data.Length);
-			Buffer.BlockCopy(one, 0, joined, data.Length, one.Length);
-			data = joined;
+			data = structs.AppendStruct(header, data);
 		}
 		return data;
 	}

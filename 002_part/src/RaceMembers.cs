@@ -237,9 +237,7 @@ public sealed partial class Route
 	/// </summary>
 	public void Reset()
 	{
-		awm.bkr = 5000;
-		awm.bks = 100;
-		awm.bkt = 20;
+		FillMeters();
 		foreach (TimedEffect effect in awm.Effects)
 		{
 			effect.Expires = 0;
@@ -350,6 +348,16 @@ public sealed partial class Route
 	public ItemKind PickItem()
 	{
 		ItemKind item = (ItemKind)(KeyMap.Random((int)ItemKind.Shockwave) + 1);
+		Store(item);
+		dirty = true;
+		return item;
+	}
+
+	/// <summary>
+	/// Puts the item into the slot holding its kind, or else into the first empty one.
+	/// </summary>
+	private void Store(ItemKind item)
+	{
 		foreach (PendingAction action in awt)
 		{
 			if (action.Kind == item || action.xp < 1)
@@ -360,8 +368,6 @@ public sealed partial class Route
 				break;
 			}
 		}
-		dirty = true;
-		return item;
 	}
 
 	/// <summary>
@@ -390,16 +396,7 @@ public sealed partial class Route
 			{
 				ItemKind item = other.Kind;
 				other.Clear();
-				foreach (PendingAction mine in awt)
-				{
-					if (mine.Kind == item || mine.xp < 1)
-					{
-						mine.Kind = item;
-						mine.xp++;
-						mine.xq = false;
-						break;
-					}
-				}
+				Store(item);
 				return item;
 			}
 		}
@@ -526,12 +523,10 @@ public sealed partial class Status
 	/// </summary>
 	public Brush Brush
 	{
-		get
-		{
-			Brush[] brushes = new Brush[] { Brushes.Black, Brushes.Silver, Brushes.White, Brushes.Purple, Brushes.Red, Brushes.Yellow, Brushes.Blue };
-			return brushes[Math.Max(0, Math.Min(brushes.Length - 1, (int)bkz))];
-		}
+		get { return ColorBrushes[Math.Max(0, Math.Min(ColorBrushes.Length - 1, (int)bkz))]; }
 	}
+
+	private static readonly Brush[] ColorBrushes = new Brush[] { Brushes.Black, Brushes.Silver, Brushes.White, Brushes.Purple, Brushes.Red, Brushes.Yellow, Brushes.Blue };
 
 	/// <summary>
 	/// Counts the ticks of the race clock it was updated at, and its invincibility down.
@@ -575,12 +570,14 @@ public sealed partial class Status
 		return Math.Max(1, bks / 20);
 	}
 
+	private static readonly System.Reflection.FieldInfo[] CopiedFields = typeof(Status).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
 	/// <summary>
 	/// Takes every value of the other state; positions and effects are copied, not shared.
 	/// </summary>
 	public void CopyFrom(Status other)
 	{
-		foreach (System.Reflection.FieldInfo field in typeof(Status).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+		foreach (System.Reflection.FieldInfo field in CopiedFields)
 		{
 			object value = field.GetValue(other);
 			if (field.FieldType == typeof(Location))
@@ -659,9 +656,17 @@ public sealed partial class Lane
 	private bool Changed(string key, int value)
 	{
 		int last;
+		return Remember(key, value, out last) && last != value;
+	}
+
+	/// <summary>
+	/// Keeps the value under the key; whether one was kept before, and which.
+	/// </summary>
+	private bool Remember(string key, int value, out int last)
+	{
 		bool known = seen.TryGetValue(key, out last);
 		seen[key] = value;
-		return known && last != value;
+		return known;
 	}
 
 	/// <summary>
@@ -723,10 +728,8 @@ public sealed partial class Lane
 	{
 		int place = vehicle.cja();
 		int last;
-		bool known = seen.TryGetValue("up" + vehicle.cix(), out last);
-		seen["up" + vehicle.cix()] = place;
 		value = place;
-		return known && place < last;
+		return Remember("up" + vehicle.cix(), place, out last) && place < last;
 	}
 
 	/// <summary>
@@ -736,9 +739,7 @@ public sealed partial class Lane
 	{
 		int place = vehicle.cja();
 		int last;
-		bool known = seen.TryGetValue("down" + vehicle.cix(), out last);
-		seen["down" + vehicle.cix()] = place;
-		if (known && place > last)
+		if (Remember("down" + vehicle.cix(), place, out last) && place > last)
 		{
 			LastGap = vehicle.aww == null ? 0 : vehicle.aww.Lead();
 			return true;
@@ -808,13 +809,10 @@ public sealed partial class Lane
 
 public sealed partial class CourseCatalog
 {
-	private RuleKind rule;
-
 	/// <summary>
-	/// The rule the selected course is run by.
+	/// The rule the selected course is run by: the courses are the same under every rule.
 	/// </summary>
 	public void SetRule(RuleKind newRule)
 	{
-		rule = newRule;
 	}
 }

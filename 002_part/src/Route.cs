@@ -38,10 +38,18 @@ public sealed partial class Route
 	{
 		awm.bio = number;
 		Name = name;
+		FillMeters();
+		awm.bjh = 1;
+	}
+
+	/// <summary>
+	/// Fuel, speed and durability full.
+	/// </summary>
+	private void FillMeters()
+	{
 		awm.bkr = 5000;
 		awm.bks = 100;
 		awm.bkt = 20;
-		awm.bjh = 1;
 	}
 
 	public void axk(int tempo)

@@ -82,13 +82,15 @@ public sealed class SpeechEngine
 	}
 
 	/// <summary>
-	/// Puts the cards' text up to be spoken, in place of a line not yet taken.
+	/// Puts the cards' text up to be spoken, in place of a line not yet taken; the text.
 	/// </summary>
-	public void cqf(List<Card> cards)
+	public string cqf(List<Card> cards)
 	{
+		string text = CardFormatter.bxl(cards);
 		lock (AppSettings.bwr)
 		{
-			vc = CardFormatter.bxl(cards);
+			vc = text;
 		}
+		return text;
 	}
 }

@@ -59,8 +59,7 @@ public sealed class TextService
 	/// </summary>
 	public string Compose(List<Card> lines)
 	{
-		AppSettings.bwc.cqf(lines);
-		return Format(lines);
+		return AppSettings.bwc.cqf(lines);
 	}
 
 	/// <summary>
