@@ -5,28 +5,6 @@ using Xunit;
 
 public class CourseTests
 {
-	private static TrackBoard Load(int level, int size)
-	{
-		CourseCatalog.Current.Select(level, size);
-		TrackBoard board = new TrackBoard();
-		board.LoadLayout(CourseCatalog.Current.Layout());
-		board.ViewMode = board.Settings.LapCount;
-		return board;
-	}
-
-	// Joins the course and the cars the way the race screen's StartRace does.
-	private static TrafficSimulation Field(TrackBoard board, int cars)
-	{
-		TrafficSimulation sim = new TrafficSimulation();
-		sim.AttachTrack(board);
-		for (int code = 1; code <= cars; code++)
-		{
-			sim.SpawnVehicle(cars, board.GetSegmentCount() * 5, code, "car", sim.KindForCode(code));
-		}
-		sim.SelectVehicle(0);
-		return sim;
-	}
-
 	private static Route Place(TrafficSimulation sim, int index, int segment, int row, int cell)
 	{
 		Route car = sim.VehicleAt(index);
@@ -42,7 +20,7 @@ public class CourseTests
 	[Fact]
 	public void ACourseLoadsIntoSegmentsTurnsAndACollisionMap()
 	{
-		TrackBoard board = Load(1, 1);
+		TrackBoard board = TestSupport.Load(1, 1);
 		Assert.Equal(32, board.GetSegmentCount());
 		Assert.Equal(6, board.Segments.Count(s => s.bwx.buw == InputKind.Right));
 		Assert.Equal(26, board.Segments.Count(s => s.bwx.buw == InputKind.Straight));
@@ -56,7 +34,7 @@ public class CourseTests
 		Assert.Equal(CellState.Hazard, turn[24, 5].re);
 		Assert.Equal(CellState.Blocked, turn[24, 6].re);
 
-		TrackBoard narrow = Load(4, 4);
+		TrackBoard narrow = TestSupport.Load(4, 4);
 		Cell[,] cells = narrow.GetCellGrid(narrow.Segments.First(s => s.bwx.bve == 3).bwx.bvd);
 		Assert.Equal(CellState.Blocked, cells[2, 0].re);
 		Assert.Equal(CellState.Hazard, cells[7, 0].re);
@@ -69,8 +47,8 @@ public class CourseTests
 	[InlineData(2, 3)]
 	public void CarsMoveChangeLanesCountLapsTakePlacesAndFinish(int level, int size)
 	{
-		TrackBoard board = Load(level, size);
-		TrafficSimulation sim = Field(board, 10);
+		TrackBoard board = TestSupport.Load(level, size);
+		TrafficSimulation sim = TestSupport.Field(board, 10);
 		HashSet<int> bands = new HashSet<int>();
 		bool sorted = false;
 		for (int tick = 0; tick < 5000 && !sim.Vehicles.All(v => v.ciw() || v.cit()); tick++)
@@ -120,9 +98,9 @@ public class CourseTests
 	[Fact]
 	public void ACarAtTheRoadsEdgeIsHeldInsideAndHurt()
 	{
-		TrackBoard board = Load(4, 4);
+		TrackBoard board = TestSupport.Load(4, 4);
 		int segment = board.Segments.First(s => s.bwx.bve == 3).bwx.bvd;
-		TrafficSimulation sim = Field(board, 2);
+		TrafficSimulation sim = TestSupport.Field(board, 2);
 		Route left = Place(sim, 0, segment, 0, 0);
 		Route right = Place(sim, 1, segment, 24, 0);
 		left.awm.bjd = 1;
@@ -140,7 +118,7 @@ public class CourseTests
 	[Fact]
 	public void ACollisionPushesTheLoserIntoTheNextBandAwayFromTheWinner()
 	{
-		TrafficSimulation sim = Field(Load(1, 1), 3);
+		TrafficSimulation sim = TestSupport.Field(TestSupport.Load(1, 1), 3);
 		Route winner = Place(sim, 0, 3, 12, 8);
 		Route loser = Place(sim, 1, 3, 13, 9);
 		sim.SnapToGrid(winner, loser);
@@ -191,8 +169,8 @@ public class CourseTests
 	[Fact]
 	public void SlipstreamMovesCostNoFuelAndTheRacePhaseFollowsTheLaps()
 	{
-		TrackBoard board = Load(1, 1);
-		TrafficSimulation sim = Field(board, 2);
+		TrackBoard board = TestSupport.Load(1, 1);
+		TrafficSimulation sim = TestSupport.Field(board, 2);
 		Route behind = Place(sim, 0, 1, 12, 0);
 		Route ahead = Place(sim, 1, 4, 12, 0);
 		sim.LinkBlockers();
@@ -221,7 +199,7 @@ public class CourseTests
 		Assert.Throws<ArgumentOutOfRangeException>(() => new TrackBoard().LoadLayout(single));
 		Assert.Throws<KeyNotFoundException>(() => CourseCatalog.Current.Select(5, 1));
 
-		TrafficSimulation sim = Field(Load(1, 1), 2);
+		TrafficSimulation sim = TestSupport.Field(TestSupport.Load(1, 1), 2);
 		Route empty = Place(sim, 0, 2, 12, 0);
 		Route held = Place(sim, 1, 2, 17, 0);
 		empty.awm.bkr = 0;

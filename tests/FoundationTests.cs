@@ -8,12 +8,6 @@ using Xunit;
 
 public class FoundationTests
 {
-	private static void Press(SelectionPanel panel, Keys key)
-	{
-		typeof(SelectionPanel).GetMethod("SelectionPanel_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { panel, new KeyEventArgs(key) });
-		panel.ProcessKey(panel, new KeyEventArgs(key));
-	}
-
 	/// <summary>
 	/// Runs a modal call while a timer clicks the named button of the dialog it opens.
 	/// </summary>
@@ -35,21 +29,21 @@ public class FoundationTests
 		window.Menu.AddIndexChanged(value => chosen.Add(value));
 		window.Show();
 		Assert.Equal(Enum.GetValues(typeof(StageKind)).Length + 2, window.Menu.ColumnCount());
-		Press(window.Menu, Keys.Down);
-		Press(window.Menu, Keys.Down);
-		Press(window.Menu, Keys.Escape);
+		TestSupport.Press(window.Menu, Keys.Down);
+		TestSupport.Press(window.Menu, Keys.Down);
+		TestSupport.Press(window.Menu, Keys.Escape);
 		Assert.Equal(new[] { -1 }, chosen);
 		Assert.True(window.Visible);
-		Press(window.Menu, Keys.End);
-		Press(window.Menu, Keys.Enter);
+		TestSupport.Press(window.Menu, Keys.End);
+		TestSupport.Press(window.Menu, Keys.Enter);
 		Assert.Equal(MainWindow.QuitEntry, chosen[1]);
 		Assert.True(window.IsDisposed);
 
 		window = new MainWindow();
 		window.Show();
-		Press(window.Menu, Keys.Down);
-		Press(window.Menu, Keys.Down);
-		Press(window.Menu, Keys.Enter);
+		TestSupport.Press(window.Menu, Keys.Down);
+		TestSupport.Press(window.Menu, Keys.Down);
+		TestSupport.Press(window.Menu, Keys.Enter);
 		Assert.Equal(StageKind.Free3, ((BattleControl)window.Screen).StageMode);
 		Assert.False(window.Menu.Visible);
 		window.Close();
@@ -66,14 +60,14 @@ public class FoundationTests
 		panel.SetSelectMode();
 		panel.AddChoice(new List<Card> { new Card { Text = "a", bie = 0 } }, "s", "p", new ChoiceAction(ActionKind.bpr), 0);
 		panel.AddChoice(new List<Card> { new Card { Text = "b", bie = 1 } }, "s", "p", new ChoiceAction(ActionKind.bpr), 0);
-		Press(panel, Keys.Up);
+		TestSupport.Press(panel, Keys.Up);
 		Assert.Equal(0, panel.GetSelectedIndex());
-		Press(panel, Keys.PageDown);
+		TestSupport.Press(panel, Keys.PageDown);
 		Assert.Equal(1, panel.GetSelectedIndex());
 		AppSettings.bvj.aet[1] = 98;
-		Press(panel, Keys.Right);
+		TestSupport.Press(panel, Keys.Right);
 		Assert.Equal(100, AppSettings.bvj.aet[1]);
-		Press(panel, Keys.Left);
+		TestSupport.Press(panel, Keys.Left);
 		Assert.Equal(95, AppSettings.bvj.aet[1]);
 		form.Close();
 	}

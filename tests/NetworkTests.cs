@@ -21,27 +21,6 @@ public class NetworkTests
 	}
 
 	/// <summary>
-	/// Runs both game loops (and what the link brings) until done says so or the time is up.
-	/// </summary>
-	private static void Run(Func<bool> done, int seconds, params BattleControl[] races)
-	{
-		DateTime end = DateTime.Now.AddSeconds(seconds);
-		while (DateTime.Now < end && !done())
-		{
-			foreach (BattleControl race in races)
-			{
-				race.ProcessEvents();
-				if (!race.IsPaused())
-				{
-					race.OnTick();
-				}
-			}
-			Application.DoEvents();
-			Thread.Sleep(2);
-		}
-	}
-
-	/// <summary>
 	/// Closes the window and the link of the race it shows, so that no later test meets them.
 	/// </summary>
 	private static void Close(MainWindow window)
@@ -77,12 +56,12 @@ public class NetworkTests
 			Assert.Equal(1, remote.ClientId());
 			// The countdown waits for both.
 			host.OnKeyDown(Keys.Enter);
-			Run(() => false, 1, host, client);
+			TestSupport.Run(() => false, 1, host, client);
 			int clock = AppSettings.Clock.Now();
 			Thread.Sleep(100);
 			Assert.Equal(clock, AppSettings.Clock.Now());
 			client.OnKeyDown(Keys.Enter);
-			Run(() => AppSettings.Clock.Now() > clock, 30, host, client);
+			TestSupport.Run(() => AppSettings.Clock.Now() > clock, 30, host, client);
 			Assert.NotEqual(clock, AppSettings.Clock.Now());
 			// The client's key uses the item in its car's slot on the host, and the host's state
 			// comes back to the client.
@@ -90,10 +69,10 @@ public class NetworkTests
 			remote.awt[1].xp = 1;
 			client.OnKeyDown(Keys.X);
 			Route mirror = client.Battlefield.FindVehicleById(2);
-			Run(() => remote.awt[1].Kind == ItemKind.None, 10, host, client);
+			TestSupport.Run(() => remote.awt[1].Kind == ItemKind.None, 10, host, client);
 			Assert.Equal(ItemKind.None, remote.awt[1].Kind);
 			Assert.True(remote.awm.cnu(CodeValues.CodeNine), "host's car");
-			Run(() => mirror.awm.cnu(CodeValues.CodeNine), 10, host, client);
+			TestSupport.Run(() => mirror.awm.cnu(CodeValues.CodeNine), 10, host, client);
 			Assert.True(mirror.awm.cnu(CodeValues.CodeNine), "client's car");
 			Assert.True(mirror.IsPlayer() && !client.Battlefield.FindVehicleById(1).IsPlayer());
 			// Hazards follow the host's.
@@ -105,12 +84,12 @@ public class NetworkTests
 			remote.awm.bkr = 1000000;
 			remote.awm.bkt = 1000000;
 			host.Battlefield.FindVehicleById(1).Delay(1000000);
-			Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 300, host, client);
+			TestSupport.Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 300, host, client);
 			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
 			Assert.Same(remote, host.Battlefield.GetReserveVehicles()[0]);
 			// The host ends the race and unlocks the client's results: until then Enter does nothing.
 			string header = string.Empty;
-			Run(() =>
+			TestSupport.Run(() =>
 			{
 				AppSettings.bwc.vc = string.Empty;
 				client.OnKeyDown(Keys.Enter);
@@ -127,7 +106,6 @@ public class NetworkTests
 		}
 		finally
 		{
-			AppSettings.AutoPilot = false;
 			Close(hostWindow);
 			Close(clientWindow);
 		}
@@ -146,12 +124,12 @@ public class NetworkTests
 			host.OnKeyDown(Keys.Enter);
 			client.OnKeyDown(Keys.Enter);
 			int clock = AppSettings.Clock.Now();
-			Run(() => AppSettings.Clock.Now() > clock, 30, host, client);
+			TestSupport.Run(() => AppSettings.Clock.Now() > clock, 30, host, client);
 			// The status menu, its last group (the options), its first entry: leave the race.
 			foreach (Keys key in new[] { Keys.Enter, Keys.End, Keys.Right, Keys.Enter })
 			{
 				host.OnKeyDown(key);
-				Run(() => false, 1, host, client);
+				TestSupport.Run(() => false, 1, host, client);
 			}
 			Assert.Null(hostWindow.Screen);
 			Assert.True(hostWindow.Menu.Visible, "menu");
@@ -183,7 +161,7 @@ public class NetworkTests
 			peer.GetStream().Write(cut, 0, cut.Length);
 			peer.Close();
 			int clock = AppSettings.Clock.Now();
-			Run(() => AppSettings.Clock.Now() > clock, 30, host);
+			TestSupport.Run(() => AppSettings.Clock.Now() > clock, 30, host);
 			Assert.Equal(0, remote.awo);
 			Assert.Equal(-1, remote.ClientId());
 			// Durability to spare, so that neither car wrecks at a corner and ends the race early.
@@ -197,7 +175,7 @@ public class NetworkTests
 			Assert.Equal(0, peer.GetStream().Read(hello, 0, 16));
 			peer.Close();
 			int column = host.Battlefield.CurrentVehicle().awm.blc.Column;
-			Run(() => host.Battlefield.CurrentVehicle().awm.blc.Column != column, 10, host);
+			TestSupport.Run(() => host.Battlefield.CurrentVehicle().awm.blc.Column != column, 10, host);
 			Assert.NotEqual(column, host.Battlefield.CurrentVehicle().awm.blc.Column);
 		}
 		finally

@@ -10,16 +10,6 @@ using Xunit;
 /// </summary>
 public class RaceTests
 {
-	private static void Tick(BattleControl race, int ticks)
-	{
-		for (int tick = 0; tick < ticks; tick++)
-		{
-			race.ProcessEvents();
-			race.OnTick();
-			Application.DoEvents();
-		}
-	}
-
 	/// <summary>
 	/// Runs the game loop until the countdown is over and the race clock runs.
 	/// </summary>
@@ -30,7 +20,7 @@ public class RaceTests
 		int before = AppSettings.Clock.Now();
 		while (DateTime.Now < end && AppSettings.Clock.Now() == before)
 		{
-			Tick(race, 1);
+			TestSupport.Tick(race, 1);
 			Thread.Sleep(20);
 		}
 		Assert.NotEqual(before, AppSettings.Clock.Now());
@@ -40,16 +30,6 @@ public class RaceTests
 	{
 		string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound.log");
 		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
-	}
-
-	private static BattleControl NewRace(StageKind stage)
-	{
-		BattleControl race = new BattleControl();
-		race.StageMode = stage;
-		race.TurnRule = RuleKind.ItemHunt;
-		race.Initialize();
-		race.StartRace(0);
-		return race;
 	}
 
 	[Fact]
@@ -71,13 +51,9 @@ public class RaceTests
 			// Fuel and durability to spare, so the computer cannot wreck the car on the way.
 			player.awm.bkr = 1000000;
 			player.awm.bkt = 1000000;
-			DateTime end = DateTime.Now.AddSeconds(180);
-			while (DateTime.Now < end && !player.ciw())
-			{
-				Tick(race, 1);
-			}
+			TestSupport.Run(() => player.ciw(), 180, race);
 			Assert.True(player.ciw(), "finished");
-			Tick(race, 1);
+			TestSupport.Tick(race, 1);
 			race.OnKeyDown(Keys.Enter);
 			string header = AppSettings.bwc.vc;
 			Assert.True(header.Contains("won") || header.Contains("place"), header);
@@ -97,27 +73,27 @@ public class RaceTests
 	[Fact]
 	public void EnterInARaceOpensTheStatusMenuAndHoldsTheRace()
 	{
-		BattleControl race = NewRace(StageKind.Free2);
+		BattleControl race = TestSupport.NewRace(StageKind.Free2, RuleKind.ItemHunt);
 		Countdown(race);
 		Route player = race.Battlefield.CurrentVehicle();
-		Tick(race, 20);
+		TestSupport.Tick(race, 20);
 		race.OnKeyDown(Keys.Enter);
-		Tick(race, 1);
+		TestSupport.Tick(race, 1);
 		int clock = AppSettings.Clock.Now();
 		int lane = player.awm.blc.Lane;
 		int segment = player.awm.blc.Column;
 		Thread.Sleep(200);
-		Tick(race, 20);
+		TestSupport.Tick(race, 20);
 		Assert.Equal(clock, AppSettings.Clock.Now());
 		Assert.Equal(segment, player.awm.blc.Column);
 		Assert.Equal(lane, player.awm.blc.Lane);
 		AppSettings.bwc.vc = string.Empty;
 		race.OnKeyDown(Keys.Down);
-		Tick(race, 1);
+		TestSupport.Tick(race, 1);
 		Assert.NotEqual(string.Empty, AppSettings.bwc.vc);
 		race.OnKeyDown(Keys.Enter);
 		Thread.Sleep(100);
-		Tick(race, 20);
+		TestSupport.Tick(race, 20);
 		Assert.True(AppSettings.Clock.Now() > clock, "clock runs again");
 		Assert.True(player.awm.blc.Column != segment || player.awm.blc.Lane != lane, "car moves again");
 	}
@@ -125,7 +101,7 @@ public class RaceTests
 	[Fact]
 	public void ItemKeysUseTheItemInTheirSlotButNotOnIce()
 	{
-		BattleControl race = NewRace(StageKind.Free1);
+		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
 		player.awt[0].Kind = ItemKind.Boost;
 		player.awt[0].xp = 1;
@@ -152,7 +128,7 @@ public class RaceTests
 	[Fact]
 	public void TimedEffectsEndOnTheRaceClockAndLetTheirLoopGo()
 	{
-		BattleControl race = NewRace(StageKind.Free1);
+		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
 		AppSettings.Clock.Set(10000);
 		race.ApplyEffect(player, CodeValues.CodeSeven, SoundEffect.Heavy, 5);
@@ -168,7 +144,7 @@ public class RaceTests
 	[Fact]
 	public void CarsSideBySideCollideAndTheLoserTakesDamage()
 	{
-		BattleControl race = NewRace(StageKind.Free2);
+		BattleControl race = TestSupport.NewRace(StageKind.Free2, RuleKind.ItemHunt);
 		Route first = race.Battlefield.VehicleAt(0);
 		Route second = race.Battlefield.VehicleAt(1);
 		second.awm.blc.CopyFrom(first.awm.blc);
@@ -185,7 +161,7 @@ public class RaceTests
 	[Fact]
 	public void HazardsHitTheCarThatRunsIntoThem()
 	{
-		BattleControl race = NewRace(StageKind.Free1);
+		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
 		race.Effects.Clear();
 		Location at = player.awm.blc;

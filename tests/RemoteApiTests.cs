@@ -29,17 +29,7 @@ public class RemoteApiTests
 	/// </summary>
 	private System.Windows.Forms.Timer Closer()
 	{
-		System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 };
-		closer.Tick += (s, e) =>
-		{
-			if (Application.OpenForms.Count > 0)
-			{
-				Application.OpenForms[Application.OpenForms.Count - 1].Close();
-				shown++;
-			}
-		};
-		closer.Start();
-		return closer;
+		return TestSupport.CloseEachForm(() => shown++);
 	}
 
 	private static RemoteApi LoggedIn(string name)

@@ -25,9 +25,7 @@ public class StartupTests
 	public void PortZeroStopsWithAMessage()
 	{
 		AppState.Port = 0;
-		Timer closer = new Timer { Interval = 200 };
-		closer.Tick += (s, e) => { if (Application.OpenForms.Count > 0) Application.OpenForms[Application.OpenForms.Count - 1].Close(); };
-		closer.Start();
+		Timer closer = TestSupport.CloseEachForm(() => { });
 		Assert.False(new Startup().Initialize(0, "-1990998770/room1"));
 		closer.Stop();
 	}

@@ -29,9 +29,7 @@ public class TutorialTests
 		{
 			scheduled.GetType().GetField("Due").SetValue(scheduled, Field(scheduled, "Due") - ms);
 		}
-		race.ProcessEvents();
-		race.OnTick();
-		Application.DoEvents();
+		TestSupport.Tick(race, 1);
 	}
 
 	/// <summary>
@@ -64,16 +62,6 @@ public class TutorialTests
 		Assert.False(race.TutorialLocked, "unlocked");
 	}
 
-	private static BattleControl NewLesson(StageKind stage)
-	{
-		BattleControl race = new BattleControl();
-		race.StageMode = stage;
-		race.TurnRule = RuleKind.Tutorial;
-		race.Initialize();
-		race.StartRace(0);
-		return race;
-	}
-
 	[Fact]
 	public void SteerLessonFromTheMenuRunsOnItsKeysToItsEndAndBack()
 	{
@@ -90,8 +78,7 @@ public class TutorialTests
 			}
 			foreach (Keys key in new[] { Keys.PageDown, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter })
 			{
-				typeof(SelectionPanel).GetMethod("SelectionPanel_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.Menu, new object[] { window.Menu, new KeyEventArgs(key) });
-				window.Menu.ProcessKey(window.Menu, new KeyEventArgs(key));
+				TestSupport.Press(window.Menu, key);
 			}
 			BattleControl race = (BattleControl)window.Screen;
 			Assert.Equal(StageKind.TutorialSteer, race.StageMode);
@@ -135,8 +122,7 @@ public class TutorialTests
 	[Fact]
 	public void KeysWaitForTheLessonToBeReadAndOnlyTheExpectedOneMovesOn()
 	{
-		BattleControl race = NewLesson(StageKind.TutorialPass);
-		Wait(race);
+		BattleControl race = TestSupport.NewRace(StageKind.TutorialPass, RuleKind.Tutorial);
 		while (race.TutorialStage != TutorialStep.Pass1)
 		{
 			Wait(race);
@@ -162,14 +148,10 @@ public class TutorialTests
 	[Fact]
 	public void TimedStepsMoveOnWhenTheirTimeIsUp()
 	{
-		BattleControl race = NewLesson(StageKind.TutorialColors);
+		BattleControl race = TestSupport.NewRace(StageKind.TutorialColors, RuleKind.Tutorial);
 		ReadStep(race, TutorialStep.Colors);
 		ReadStep(race, TutorialStep.Colors1);
-		for (int tick = 0; tick < 10; tick++)
-		{
-			race.ProcessEvents();
-			race.OnTick();
-		}
+		TestSupport.Tick(race, 10);
 		Assert.Equal(TutorialStep.Colors1, race.TutorialStage);
 		ReadStep(race, TutorialStep.Colors2);
 		ReadStep(race, TutorialStep.Colors3);

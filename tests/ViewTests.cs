@@ -101,17 +101,8 @@ public class ViewTests
 	private static BoardView Race(string basePath, out List<Route> cars)
 	{
 		Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-		CourseCatalog.Current.Select(1, 1);
-		TrackBoard board = new TrackBoard();
-		board.LoadLayout(CourseCatalog.Current.Layout());
-		board.ViewMode = board.Settings.LapCount;
-		TrafficSimulation sim = new TrafficSimulation();
-		sim.AttachTrack(board);
-		for (int code = 1; code <= 3; code++)
-		{
-			sim.SpawnVehicle(3, board.GetSegmentCount() * 5, code, "car", sim.KindForCode(code));
-		}
-		sim.SelectVehicle(0);
+		TrackBoard board = TestSupport.Load(1, 1);
+		TrafficSimulation sim = TestSupport.Field(board, 3);
 		sim.RelayoutAll();
 		cars = sim.VehicleList();
 		for (int i = 0; i < cars.Count; i++)
