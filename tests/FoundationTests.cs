@@ -29,6 +29,12 @@ public class FoundationTests
 		window.Menu.AddIndexChanged(value => chosen.Add(value));
 		window.Show();
 		Assert.Equal(Enum.GetValues(typeof(StageKind)).Length + 2, window.Menu.ColumnCount());
+		// The pointer on the second column's second-to-last row, inside the window, is on Options.
+		window.Menu.Refresh();
+		AppSettings.bvj.aeg = true;
+		typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.Menu, new object[] { new MouseEventArgs(MouseButtons.None, 0, 500, 600, 0) });
+		AppSettings.bvj.aeg = false;
+		Assert.Equal(MainWindow.OptionsEntry, window.Menu.GetSelectedValue());
 		TestSupport.Press(window.Menu, Keys.Down);
 		TestSupport.Press(window.Menu, Keys.Down);
 		TestSupport.Press(window.Menu, Keys.Escape);

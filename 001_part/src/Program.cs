@@ -43,7 +43,7 @@ public sealed class MainWindow : Form
 	public MainWindow()
 	{
 		this.BackColor = System.Drawing.Color.Black;
-		this.ClientSize = new System.Drawing.Size(800, 600);
+		this.ClientSize = new System.Drawing.Size(800, 800);
 		this.Menu.Dock = DockStyle.Fill;
 		this.Controls.Add(this.Menu);
 		this.Menu.AddIndexChanged(new IndexChangedHandler(this.MenuChosen));
