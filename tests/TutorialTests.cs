@@ -62,6 +62,14 @@ public class TutorialTests
 		Assert.False(race.TutorialLocked, "unlocked");
 	}
 
+	/// <summary>
+	/// How far the car is along the course in its lap: its segment, then its cell in it.
+	/// </summary>
+	private static int Place(Route car)
+	{
+		return car.cii().blc.Column * 1000 + car.cii().blc.Lane;
+	}
+
 	[Fact]
 	public void SteerLessonFromTheMenuRunsOnItsKeysToItsEndAndBack()
 	{
@@ -104,6 +112,9 @@ public class TutorialTests
 			}
 			ReadStep(race, TutorialStep.SteerDone);
 			Assert.Equal("Well done. Drive on for a while.", AppSettings.bwc.vc);
+			int place = Place(player);
+			TestSupport.Tick(race, 5);
+			Assert.NotEqual(place, Place(player));
 			Wait(race);
 			Assert.Equal(TutorialStep.Finished, race.TutorialStage);
 			Assert.Equal("The lesson is over. Press any key.", AppSettings.bwc.vc);
@@ -143,6 +154,15 @@ public class TutorialTests
 		Assert.Equal(TutorialStep.Waiting, race.TutorialStage);
 		Assert.Equal(0, player.LastAction());
 		ReadStep(race, TutorialStep.Pass4);
+		TestSupport.Tick(race, 60);
+		race.OnKeyDown(Keys.Right);
+		while (race.TutorialStage != TutorialStep.Pass5)
+		{
+			Wait(race);
+		}
+		TestSupport.Tick(race, 1);
+		Assert.Equal("You passed it.", AppSettings.bwc.vc);
+		Assert.True(Place(player) > Place(race.Battlefield.VehicleAt(1)), "ahead");
 	}
 
 	[Fact]
@@ -151,8 +171,10 @@ public class TutorialTests
 		BattleControl race = TestSupport.NewRace(StageKind.TutorialColors, RuleKind.Tutorial);
 		ReadStep(race, TutorialStep.Colors);
 		ReadStep(race, TutorialStep.Colors1);
+		int place = Place(race.Battlefield.CurrentVehicle());
 		TestSupport.Tick(race, 10);
 		Assert.Equal(TutorialStep.Colors1, race.TutorialStage);
+		Assert.Equal(place, Place(race.Battlefield.CurrentVehicle()));
 		ReadStep(race, TutorialStep.Colors2);
 		ReadStep(race, TutorialStep.Colors3);
 	}

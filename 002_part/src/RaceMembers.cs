@@ -82,7 +82,7 @@ public sealed partial class Route
 	}
 
 	/// <summary>
-	/// Not moving this step: still waiting at the start, or held in place.
+	/// Not moving this step: still waiting (at the start or after a stop), held, or its state locked.
 	/// </summary>
 	public bool IsStopped()
 	{
@@ -91,7 +91,7 @@ public sealed partial class Route
 			startDelay--;
 			return true;
 		}
-		return frozen;
+		return frozen || awm.IsLocked();
 	}
 
 	public bool IsHidden()
@@ -316,7 +316,7 @@ public sealed partial class Route
 	}
 
 	/// <summary>
-	/// Held in place until it is moved on.
+	/// Held in place until it is moved on or its timer is reset.
 	/// </summary>
 	public void Freeze()
 	{
@@ -328,18 +328,24 @@ public sealed partial class Route
 		frozen = false;
 	}
 
+	/// <summary>
+	/// Slows to one cell a step and waits StopTicks steps of the game loop (10 s) before it moves on.
+	/// </summary>
 	public void Stop()
 	{
 		Brake();
-		frozen = true;
+		startDelay = StopTicks;
 	}
 
+	public const int StopTicks = 200;
+
 	/// <summary>
-	/// Its start wait is over.
+	/// Its waits are over: a stop or start wait, and a hold.
 	/// </summary>
 	public void ResetTimer()
 	{
 		startDelay = 0;
+		frozen = false;
 	}
 
 	/// <summary>
