@@ -112,6 +112,22 @@ public class NetworkTests
 	}
 
 	[Fact]
+	public void AClientsTargetsTakeTheHostsStateAndKeepTheirOwnHumHandles()
+	{
+		EffectBoard hostEffects = new EffectBoard();
+		hostEffects.Place(ItemKind.Trap, 1, 2, 3, 1);
+		hostEffects.TargetAt(0).SoundHandle = 5;
+		EffectBoard clientEffects = new EffectBoard();
+		PacketCodec codec = new PacketCodec();
+		codec.DecodeEffects(clientEffects, codec.EncodeEffects(hostEffects));
+		Target mirror = clientEffects.TargetAt(0);
+		mirror.SoundHandle = 9;
+		codec.DecodeTargets(new TrafficSimulation(), codec.EncodeTargets(hostEffects), clientEffects);
+		Assert.Equal(3, mirror.Position.Lane);
+		Assert.Equal(9, mirror.SoundHandle);
+	}
+
+	[Fact]
 	public void TheHostLeavingFromItsStatusMenuEndsItsRoundAndBringsItsMenuBack()
 	{
 		AppState.Port = FreePort();

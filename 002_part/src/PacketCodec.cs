@@ -199,6 +199,9 @@ public sealed class PacketCodec
 		return stream.ToArray();
 	}
 
+	/// <summary>
+	/// Sets each target's state in place; the handle of its hum stays this side's.
+	/// </summary>
 	public void DecodeTargets(TrafficSimulation simulation, byte[] data, EffectBoard effects)
 	{
 		BinaryReader reader = new BinaryReader(new MemoryStream(data));
@@ -209,7 +212,9 @@ public sealed class PacketCodec
 			bool headed = reader.ReadBoolean();
 			Location destination = new Location();
 			ReadFields(reader, destination);
+			int sound = target.SoundHandle;
 			ReadFields(reader, target);
+			target.SoundHandle = sound;
 			target.Owner = owner;
 			target.Destination = headed ? destination : null;
 		}
