@@ -128,7 +128,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void TheHostLeavingFromItsStatusMenuEndsItsRoundAndBringsItsMenuBack()
+	public void TheHostLeavingFromItsStatusMenuEndsBothRoundsAndBringsBothMenusBack()
 	{
 		AppState.Port = FreePort();
 		MainWindow hostWindow = NewWindow();
@@ -149,6 +149,10 @@ public class NetworkTests
 			}
 			Assert.Null(hostWindow.Screen);
 			Assert.True(hostWindow.Menu.Visible, "menu");
+			// The client is told its host is gone: its round ends too.
+			TestSupport.Run(() => clientWindow.Screen == null, 10, client);
+			Assert.Null(clientWindow.Screen);
+			Assert.True(clientWindow.Menu.Visible, "client's menu");
 		}
 		finally
 		{

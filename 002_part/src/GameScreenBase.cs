@@ -485,7 +485,8 @@ public class GameScreenBase : UserControl
 
 	/// <summary>
 	/// What the link brings, on the UI thread: its own channel here, the others to OnDataReceived.
-	/// A client that left has its seat handed to the computer and is waited for no more.
+	/// A client that left has its seat handed to the computer and is waited for no more; a client
+	/// whose host left ends its round.
 	/// </summary>
 	internal void Receive(int clientId, int channel, int code, byte[] data)
 	{
@@ -508,6 +509,10 @@ public class GameScreenBase : UserControl
 		else if (code == NetworkLink.Go)
 		{
 			OnCommand(BitConverter.ToInt32(data, 0));
+		}
+		else if (code == NetworkLink.Left && IsClient())
+		{
+			EndRound(0);
 		}
 		else if (code == NetworkLink.Left)
 		{

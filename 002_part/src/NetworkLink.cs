@@ -257,14 +257,15 @@ public sealed class NetworkLink
 	}
 
 	/// <summary>
-	/// A client gone from the host is told to the screen once; a client whose host is gone goes
-	/// offline.
+	/// A client gone from the host is told to the screen once; a client whose host is gone tells
+	/// its screen so and goes offline.
 	/// </summary>
 	private void Drop(int id, NetworkStream stream)
 	{
 		stream.Close();
 		if (!IsHost)
 		{
+			Deliver(id, Own, Left, null);
 			closed = true;
 			return;
 		}
