@@ -52,29 +52,31 @@ public sealed class NetworkLink
 	}
 
 	/// <summary>
-	/// Hosts on the port, or joins its host when another instance already listens there; the id.
+	/// Joins the instance that already listens on the port, or hosts there when none answers; the
+	/// id. The port is reused, so it can be listened on again while the last race's connections
+	/// linger in TIME_WAIT; under Mono a reused port can be listened on twice, so it is tried first.
 	/// </summary>
 	public int Open(int port)
 	{
+		TcpClient client = new TcpClient();
+		client.NoDelay = true;
 		try
 		{
-			listener = new TcpListener(IPAddress.Loopback, port);
-			listener.ExclusiveAddressUse = true;
-			listener.Start();
+			client.Connect(IPAddress.Loopback, port);
 		}
 		catch (SocketException)
 		{
-			listener = null;
+			client = null;
 		}
-		if (listener != null)
+		if (client == null)
 		{
+			listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+			listener.Start();
 			IsHost = true;
 			Start(Accept);
 			return 0;
 		}
-		TcpClient client = new TcpClient();
-		client.NoDelay = true;
-		client.Connect(IPAddress.Loopback, port);
 		host = client.GetStream();
 		int channel, code;
 		byte[] data = ReadFrame(host, out channel, out code);
