@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -112,7 +113,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void AClientsTargetsTakeTheHostsStateAndKeepTheirOwnHumHandles()
+	public void AClientsTargetsTakeTheHostsStateKeepTheirOwnHumHandlesAndStopTheirHumsWhenGone()
 	{
 		EffectBoard hostEffects = new EffectBoard();
 		hostEffects.Place(ItemKind.Trap, 1, 2, 3, 1);
@@ -125,6 +126,13 @@ public class NetworkTests
 		codec.DecodeTargets(new TrafficSimulation(), codec.EncodeTargets(hostEffects), clientEffects);
 		Assert.Equal(3, mirror.Position.Lane);
 		Assert.Equal(9, mirror.SoundHandle);
+		// The host takes the target away: the client's hum of it stops.
+		mirror.SoundHandle = AppSettings.SoundPlayer.Load("hum", true);
+		AppSettings.SoundPlayer.Play(mirror.SoundHandle);
+		hostEffects.Remove(hostEffects.TargetAt(0));
+		codec.DecodeEffects(clientEffects, codec.EncodeEffects(hostEffects));
+		object hum = ((IDictionary)typeof(SoundMixer).GetField("sounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppSettings.SoundPlayer))[mirror.SoundHandle];
+		Assert.Equal(0, hum.GetType().GetField("Device").GetValue(hum));
 	}
 
 	[Fact]

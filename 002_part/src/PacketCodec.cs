@@ -151,7 +151,7 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Takes away the targets not in the data and adds those new to it.
+	/// Takes away the targets not in the data, their hums stopped, and adds those new to it.
 	/// </summary>
 	public void DecodeEffects(EffectBoard effects, byte[] data)
 	{
@@ -171,6 +171,7 @@ public sealed class PacketCodec
 		{
 			if (!ids.Contains(target.Id))
 			{
+				AppSettings.SoundPlayer.Stop(target.SoundHandle);
 				effects.Remove(target);
 			}
 		}
