@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -112,7 +113,30 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void TheHostLeavingFromItsStatusMenuEndsItsRoundAndBringsItsMenuBack()
+	public void AClientsTargetsTakeTheHostsStateKeepTheirOwnHumHandlesAndStopTheirHumsWhenGone()
+	{
+		EffectBoard hostEffects = new EffectBoard();
+		hostEffects.Place(ItemKind.Trap, 1, 2, 3, 1);
+		hostEffects.TargetAt(0).SoundHandle = 5;
+		EffectBoard clientEffects = new EffectBoard();
+		PacketCodec codec = new PacketCodec();
+		codec.DecodeEffects(clientEffects, codec.EncodeEffects(hostEffects));
+		Target mirror = clientEffects.TargetAt(0);
+		mirror.SoundHandle = 9;
+		codec.DecodeTargets(new TrafficSimulation(), codec.EncodeTargets(hostEffects), clientEffects);
+		Assert.Equal(3, mirror.Position.Lane);
+		Assert.Equal(9, mirror.SoundHandle);
+		// The host takes the target away: the client's hum of it stops.
+		mirror.SoundHandle = AppSettings.SoundPlayer.Load("hum", true);
+		AppSettings.SoundPlayer.Play(mirror.SoundHandle);
+		hostEffects.Remove(hostEffects.TargetAt(0));
+		codec.DecodeEffects(clientEffects, codec.EncodeEffects(hostEffects));
+		object hum = ((IDictionary)typeof(SoundMixer).GetField("sounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppSettings.SoundPlayer))[mirror.SoundHandle];
+		Assert.Equal(0, hum.GetType().GetField("Device").GetValue(hum));
+	}
+
+	[Fact]
+	public void TheHostLeavingFromItsStatusMenuEndsBothRoundsAndBringsBothMenusBack()
 	{
 		AppState.Port = FreePort();
 		MainWindow hostWindow = NewWindow();
@@ -133,6 +157,10 @@ public class NetworkTests
 			}
 			Assert.Null(hostWindow.Screen);
 			Assert.True(hostWindow.Menu.Visible, "menu");
+			// The client is told its host is gone: its round ends too.
+			TestSupport.Run(() => clientWindow.Screen == null, 10, client);
+			Assert.Null(clientWindow.Screen);
+			Assert.True(clientWindow.Menu.Visible, "client's menu");
 		}
 		finally
 		{

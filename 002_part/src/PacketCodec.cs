@@ -151,7 +151,7 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Takes away the targets not in the data and adds those new to it.
+	/// Takes away the targets not in the data, their hums stopped, and adds those new to it.
 	/// </summary>
 	public void DecodeEffects(EffectBoard effects, byte[] data)
 	{
@@ -171,6 +171,7 @@ public sealed class PacketCodec
 		{
 			if (!ids.Contains(target.Id))
 			{
+				AppSettings.SoundPlayer.Stop(target.SoundHandle);
 				effects.Remove(target);
 			}
 		}
@@ -199,6 +200,9 @@ public sealed class PacketCodec
 		return stream.ToArray();
 	}
 
+	/// <summary>
+	/// Sets each target's state in place; the handle of its hum stays this side's.
+	/// </summary>
 	public void DecodeTargets(TrafficSimulation simulation, byte[] data, EffectBoard effects)
 	{
 		BinaryReader reader = new BinaryReader(new MemoryStream(data));
@@ -209,7 +213,9 @@ public sealed class PacketCodec
 			bool headed = reader.ReadBoolean();
 			Location destination = new Location();
 			ReadFields(reader, destination);
+			int sound = target.SoundHandle;
 			ReadFields(reader, target);
+			target.SoundHandle = sound;
 			target.Owner = owner;
 			target.Destination = headed ? destination : null;
 		}
