@@ -41,16 +41,31 @@ public class NetworkTests
 		return window;
 	}
 
-	[Fact]
-	public void AClientJoinsDrivesItsCarOnTheHostAndFollowsTheHostToTheFinish()
+	/// <summary>
+	/// Two windows on a free port choose Network: the first hosts, the second joins; both are
+	/// closed after the race.
+	/// </summary>
+	private static void HostAndClient(Action<MainWindow, BattleControl, MainWindow, BattleControl> race)
 	{
 		AppState.Port = FreePort();
 		MainWindow hostWindow = NewWindow();
 		MainWindow clientWindow = NewWindow();
 		try
 		{
-			BattleControl host = hostWindow.StartNetworkRace();
-			BattleControl client = clientWindow.StartNetworkRace();
+			race(hostWindow, hostWindow.StartNetworkRace(), clientWindow, clientWindow.StartNetworkRace());
+		}
+		finally
+		{
+			Close(hostWindow);
+			Close(clientWindow);
+		}
+	}
+
+	[Fact]
+	public void AClientJoinsDrivesItsCarOnTheHostAndFollowsTheHostToTheFinish()
+	{
+		HostAndClient((hostWindow, host, clientWindow, client) =>
+		{
 			Route remote = host.Battlefield.FindVehicleById(2);
 			Assert.Equal(2, host.Battlefield.VehicleCount());
 			Assert.Same(client.Battlefield.FindVehicleById(2), client.Battlefield.CurrentVehicle());
@@ -104,12 +119,7 @@ public class NetworkTests
 				Assert.True(at.Column == car.awm.blc.Column && at.Lane == car.awm.blc.Lane, "car " + car.cix());
 			}
 			Assert.True(mirror.ciw() && mirror.cja() == 1, "finished first on the client");
-		}
-		finally
-		{
-			Close(hostWindow);
-			Close(clientWindow);
-		}
+		});
 	}
 
 	[Fact]
@@ -138,13 +148,8 @@ public class NetworkTests
 	[Fact]
 	public void TheHostLeavingFromItsStatusMenuEndsBothRoundsAndBringsBothMenusBack()
 	{
-		AppState.Port = FreePort();
-		MainWindow hostWindow = NewWindow();
-		MainWindow clientWindow = NewWindow();
-		try
+		HostAndClient((hostWindow, host, clientWindow, client) =>
 		{
-			BattleControl host = hostWindow.StartNetworkRace();
-			BattleControl client = clientWindow.StartNetworkRace();
 			host.OnKeyDown(Keys.Enter);
 			client.OnKeyDown(Keys.Enter);
 			int clock = AppSettings.Clock.Now();
@@ -161,12 +166,7 @@ public class NetworkTests
 			TestSupport.Run(() => clientWindow.Screen == null, 10, client);
 			Assert.Null(clientWindow.Screen);
 			Assert.True(clientWindow.Menu.Visible, "client's menu");
-		}
-		finally
-		{
-			Close(hostWindow);
-			Close(clientWindow);
-		}
+		});
 	}
 
 	[Fact]

@@ -334,10 +334,10 @@ public sealed partial class Route
 	public void Stop()
 	{
 		Brake();
-		startDelay = StopTicks;
+		Delay(StopTicks);
 	}
 
-	public const int StopTicks = 200;
+	private const int StopTicks = 200;
 
 	/// <summary>
 	/// Its waits are over: a stop or start wait, and a hold.
