@@ -209,4 +209,21 @@ public class CourseTests
 		Assert.Equal(0, empty.cip().Lane);
 		Assert.Equal(0, held.cip().Lane);
 	}
+
+	[Fact]
+	public void ACourseLoadedIntoABoardThatDrewAnotherIsLaidOutAfresh()
+	{
+		System.Drawing.Rectangle area = new System.Drawing.Rectangle(0, 0, 800, 600);
+		TrackBoard fresh = TestSupport.Load(999, 3);
+		fresh.ViewMode = 100;
+		fresh.RenderTrack(area);
+		TrackBoard board = TestSupport.Load(999, 2);
+		board.ViewMode = 100;
+		board.RenderTrack(area);
+		CourseCatalog.Current.Select(999, 3);
+		board.LoadLayout(CourseCatalog.Current.Layout());
+		board.RenderTrack(area);
+		Assert.NotEqual(System.Drawing.Point.Empty, board.GetCellCentre(0, 0, 0));
+		Assert.Equal(fresh.GetCellCentre(0, 0, 0), board.GetCellCentre(0, 0, 0));
+	}
 }

@@ -291,7 +291,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// <summary>
     /// Expands level points into segments by stepping one grid unit at a time, diagonals included,
     /// toward each next point. The last point closes the loop back to point 0 unless LapCount is 0, in
-    /// which case the final segment is tiled as the line.
+    /// which case the final segment is tiled as the line. The course is then laid out afresh.
     /// </summary>
     public void LoadLayout(LevelData level)
     {
@@ -301,6 +301,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         int pointIndex;
         List<SegmentInfo> points = level.ats;
         Segments.Clear();
+        LastLayoutMode = -1; lastLaidOutIndex = -1; layoutAngle = 0;
         for (pointIndex = 0; pointIndex < points.Count; pointIndex++)
         {
 
