@@ -20,16 +20,22 @@ public class DialogTests
 		AppState.WindowBridge = new Config();
 		AppState.WindowBridge.SetConfig(Path.Combine(dir, "config.xml"));
 		AppState.WindowBridge.ReadConfigFile();
+		AppState.WindowBridge.yourTripKey = "trip";
 
 		OptionsDialog dialog = new OptionsDialog();
 		dialog.Show();
 		dialog.Controls["textName"].Text = "racer";
+		((ComboBox)dialog.Controls["comboUseSound"]).SelectedIndex = 3;
+		((ComboBox)dialog.Controls["comboDetailPosition"]).SelectedIndex = 2;
 		Click(dialog, "buttonOK");
 		Assert.Equal(DialogResult.OK, dialog.DialogResult);
 		Config saved = new Config();
 		saved.SetConfig(Path.Combine(dir, "config.xml"));
 		saved.ReadConfigFile();
 		Assert.Equal("racer", saved.yourName);
+		Assert.Equal("trip", saved.yourTripKey);
+		Assert.Equal("3", saved.yourUserSound);
+		Assert.Equal(StringTable.GetString(-1990984104), saved.DetailPosition);
 		Assert.Contains("5,11,", File.ReadAllText(AppState.LogPath + ".log"));
 
 		dialog = new OptionsDialog();

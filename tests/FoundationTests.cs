@@ -201,5 +201,9 @@ public class FoundationTests
 		tracker.SetPendingAction(new PendingAction());
 		Assert.NotNull(tracker.TakePendingAction());
 		Assert.Null(tracker.TakePendingAction());
+		// The tick count past int.MaxValue since the last sound: time is up, and then not again at once.
+		tracker.LastTickMs = unchecked(Environment.TickCount + int.MinValue);
+		Assert.True(tracker.ThrottleElapsed());
+		Assert.False(tracker.ThrottleElapsed());
 	}
 }

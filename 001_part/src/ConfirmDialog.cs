@@ -150,9 +150,9 @@ public sealed class ConfirmDialog : Form
 		this.ClientSize = new Size(611, 335);
 		this.Controls.Add(this.SimpleButton2);
 		this.Controls.Add(this.SimpleButton1);
-		this.Controls.Add(this.LabelLabel);
 		this.Controls.Add(this.CheckBox2);
 		this.Controls.Add(this.CheckBox1);
+		this.Controls.Add(this.LabelLabel);
 		this.Name = StringTable.GetString(-1990989307);
 		this.Text = StringTable.GetString(-1990989292);
 		this.Load += new EventHandler(this.ConfirmDialog_Load);

@@ -120,7 +120,7 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		comboDetailPosition.Items.Add(StringTable.GetString(-1990984121));
 		comboDetailPosition.Items.Add(StringTable.GetString(-1990984104));
 
-        if (AppState.WindowBridge.yourTripKey == string.Empty)
+        if (AppState.WindowBridge.yourTripKey != string.Empty)
         {
             textTrip.Text = AppState.WindowBridge.yourTripKey;
         }
@@ -157,6 +157,8 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		AppState.WindowBridge.yourName = textName.Text;
 		// With DropDownList style, Text is the selected item's text.
 		AppState.WindowBridge.yourLanguage = comboLanguage.Text;
+		AppState.WindowBridge.yourUserSound = comboUseSound.Text;
+		AppState.WindowBridge.DetailPosition = comboDetailPosition.Text;
         AppState.WindowBridge.yourTripKey = textTrip.Text;
         AppState.WindowBridge.yourAvailabelIPAddress = textIPAddress.Text;
         AppState.WindowBridge.URL = textWebURL.Text;

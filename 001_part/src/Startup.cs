@@ -111,6 +111,7 @@ public sealed class Startup
                 {
                     AppState.SelectedRoomNo = plsRoomNo.name;
                 }
+                plsRoomNo.Dispose();
             }
         }
 

@@ -250,9 +250,8 @@ public sealed class RemoteApi
     {
         string url = AppendClientInfo(reportUrl);
         url += "&hiscore_id=" + hiscoreId.ToString();
-        // name and mode are appended without encoding.
-        url += "&name=" + name;
-        url += "&mode=" + mode;
+        url += "&name=" + EncodeValue(name);
+        url += "&mode=" + EncodeValue(mode);
         if (AccountEmail != String.Empty)
         {
             url += "&name1=" + EncodeValue(AccountEmail);
@@ -286,12 +285,12 @@ public sealed class RemoteApi
         url += "&eob=" + eob.ToString();
         url += "&dop=" + dop.ToString();
         url += "&dwt=" + dwt.ToString();
-        url += "&name=" + name;
-        url += "&car=" + car;
-        url += "&cycle=" + cycle;
-        url += "&nit=" + nit;
-        url += "&tea=" + tea;
-        url += "&mode=" + mode;
+        url += "&name=" + EncodeValue(name);
+        url += "&car=" + EncodeValue(car);
+        url += "&cycle=" + EncodeValue(cycle);
+        url += "&nit=" + EncodeValue(nit);
+        url += "&tea=" + EncodeValue(tea);
+        url += "&mode=" + EncodeValue(mode);
         if (AccountEmail != String.Empty)
         {
             url += "&name1=" + EncodeValue(AccountEmail);

@@ -43,8 +43,8 @@ public class StructBytes
 			else
 			{
 				byte[] array = new byte[first.Length + second.Length];
-				second.CopyTo(array, 0);
-				first.CopyTo(array, second.Length);
+				first.CopyTo(array, 0);
+				second.CopyTo(array, first.Length);
 				result = array;
 			}
 		}
@@ -57,7 +57,7 @@ public class StructBytes
 	public byte[] AppendStruct<TStruct>(TStruct value, byte[] data) where TStruct : struct
 	{
 		byte[] structBytes = this.StructToBytes<TStruct>(value);
-		return this.Concat(structBytes, data);
+		return this.Concat(data, structBytes);
 	}
 	public byte[] StructToBytes<TStruct>(TStruct value) where TStruct : struct
 	{

@@ -357,7 +357,7 @@ public sealed partial class StateTracker
     {
         int nowTime = System.Environment.TickCount;
 
-        if ((nowTime - this.LastTickMs) < 500)
+        if ((uint)(nowTime - this.LastTickMs) < 500)
         {
             return false;
         }
