@@ -75,7 +75,52 @@ public class FoundationTests
 		Assert.Equal(100, AppSettings.bvj.aet[1]);
 		TestSupport.Press(panel, Keys.Left);
 		Assert.Equal(95, AppSettings.bvj.aet[1]);
+		// A choice with no action: moving off row 1 still plays the move sound.
+		panel.AddChoice(new List<Card> { new Card { Text = "c", bie = 2 } }, "s", "p", null, 0);
+		string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound.log");
+		File.Delete(log);
+		TestSupport.Press(panel, Keys.Up);
+		Assert.Contains(StringTable.GetString(96632303), File.Exists(log) ? File.ReadAllText(log) : string.Empty);
 		form.Close();
+	}
+
+	[Fact]
+	public void MenuPlaysTheLabelsOfItsOwnPageAfterAReset()
+	{
+		Form form = new Form();
+		SelectionPanel panel = new SelectionPanel();
+		form.Controls.Add(panel);
+		form.Show();
+		panel.AddIndexChanged(value => { });
+		panel.AddLabeledColumn(new List<Card> { new Card { Text = "a0", bie = 0 } }, "la0");
+		panel.AddLabeledColumn(new List<Card> { new Card { Text = "a1", bie = 1 } }, "la1");
+		panel.ResetState();
+		panel.SetConfirmMode();
+		panel.AddLabeledColumn(new List<Card> { new Card { Text = "b0", bie = 0 } }, "lb0");
+		panel.AddLabeledColumn(new List<Card> { new Card { Text = "b1", bie = 1 } }, "lb1");
+		string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound.log");
+		File.Delete(log);
+		TestSupport.Press(panel, Keys.Down);
+		for (DateTime end = DateTime.Now.AddSeconds(2); DateTime.Now < end; Thread.Sleep(20))
+		{
+			Application.DoEvents();
+		}
+		Assert.Contains(" lb1 ", File.ReadAllText(log));
+		form.Close();
+	}
+
+	[Fact]
+	public void MenuTreeKeepsASelectionWhenItsSelectedLastEntryGoes()
+	{
+		MenuNode root = new MenuNode();
+		root.AddEntry(1, new List<Card> { new Card { Text = "a" } });
+		root.AddEntry(2, new List<Card> { new Card { Text = "b" } });
+		root.MoveSelection(1, -1);
+		Assert.True(root.RemoveEntryByKey(2));
+		root.SetBounds(new System.Drawing.Rectangle(0, 0, 300, 210));
+		Assert.Equal(0, root.GetSelectedIndex());
+		Assert.Equal("a", CardFormatter.bxl(root.GetSelectedTags()));
+		Assert.NotNull(root.GetSelectedChild());
 	}
 
 	[Fact]

@@ -178,10 +178,9 @@ public sealed partial class SelectionPanel : UserControl
 		選択数 = 0;
 		cardwidth.Clear();
 		columnOffsets.Clear();
-		// Reallocated at 100 slots, fewer than the 1000 made on load, so more than 100 AddColumn
-		// calls after a reset overflow the array.
-		columns = new List<Card>[100];
+		columns = new List<Card>[1000];
 		情報sangyou = new List<Card>();
+		columnLabels.Clear();
 		isActive = false;
 		inputBlocked = false;
 		mode = SelectionMode.Idle;
@@ -574,12 +573,13 @@ public sealed partial class SelectionPanel : UserControl
 			{
 				if (前回 != selectedIndex)
 				{
-					// Unlike the confirm path, this loop has no null check, so every choice
-					// reaching Select mode with a row change needs an action; otherwise the catch
-					// below ends the key handling.
+					// As in the confirm path, a choice added without an action is skipped.
 					for (int indi = 0; indi < choices.Count; indi++)
 					{
-						choices[indi].set効果音.brk();
+						if (choices[indi].set効果音 != null)
+						{
+							choices[indi].set効果音.brk();
+						}
 					}
 				}
 
@@ -928,6 +928,14 @@ public sealed partial class SelectionPanel : UserControl
 			if (components != null)
 			{
 				components.Dispose();
+			}
+			// Made on Load, so a panel never loaded has none to release.
+			if (surface != null)
+			{
+				surface.Dispose();
+				fontsize.Dispose();
+				brush.Dispose();
+				stockbrush.Dispose();
 			}
 		}
 		base.Dispose(disposing);

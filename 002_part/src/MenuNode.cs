@@ -281,7 +281,7 @@ public sealed partial class MenuNode
         int current = selectedIndex;
         if (children.Count == 0) return 0;
         if (children[current] == null) return 0;
-        return children[current].GetSelectedDepth();
+        return 1 + children[current].GetSelectedDepth();
     }
 
     /// <summary>
@@ -325,6 +325,7 @@ public sealed partial class MenuNode
             {
                 entries.RemoveAt(i);
                 children.RemoveAt(i);
+                if (selectedIndex > 0 && selectedIndex >= entries.Count) selectedIndex--;
                 return true;
             }
             if (children[i].RemoveEntryByKey(key))
