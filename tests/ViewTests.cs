@@ -199,4 +199,19 @@ public class ViewTests
 		Assert.True(Count(scene, Color.LightGray) > 1000);
 		Assert.Equal(0, Count(scene, Color.Yellow) + Count(scene, Color.Green));
 	}
+
+	[Fact]
+	public void SceneIsScaledWhenTheWindowIsResizedAlongOneAxis()
+	{
+		List<Route> cars;
+		BoardView view = Race(null, out cars);
+		foreach (Size size in new[] { new Size(303, 475), new Size(606, 238) })
+		{
+			view.ApplyLayout(size);
+			Assert.True(view.IsReady());
+			Assert.True(view.IsReady());
+			Bitmap scene = Scene(view);
+			Assert.Equal(Color.Red.ToArgb(), scene.GetPixel(view.ScaledMain.Width / 2, view.ScaledMain.Height / 2).ToArgb());
+		}
+	}
 }

@@ -770,7 +770,7 @@ internal sealed class BoardView : CardBoardView
 											{
 												// The corners are changed in place, so later items
 												// of this piece use the shifted corners.
-												corners[j].Offset(20, 20);
+												corners[j].Offset(-20, -20);
 											}
 										}
 										this.DrawPictureWarped(image, corners);
@@ -818,17 +818,17 @@ internal sealed class BoardView : CardBoardView
 			Cell cell = this.board.GetSegment(selected.Position.Column).bwy[selected.Position.Depth, selected.Position.Lane];
 			this.currentLayer = selected.Position.Column;
 			int targetAngle = cell.rf + selected.Angle;
-			// The view angle moves 2 degrees per frame toward the target instead of jumping.
+			// The view angle moves up to 2 degrees per frame toward the target instead of jumping.
 			// Turning from 0 to 90 takes 45 frames.
 			if (targetAngle > this.FrameCounter)
 			{
-				this.FrameCounter += 2;
+				this.FrameCounter += System.Math.Min(2, targetAngle - this.FrameCounter);
 			}
 			else
 			{
 				if (targetAngle < this.FrameCounter)
 				{
-					this.FrameCounter -= 2;
+					this.FrameCounter -= System.Math.Min(2, this.FrameCounter - targetAngle);
 				}
 			}
 			this.ReferencePoint.X = centre.X;
@@ -1346,51 +1346,51 @@ internal sealed class BoardView : CardBoardView
 		int halfHeight = this.ScaledMain.Height / 2;
 		if (slot == StatusCodes.Idle)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + tenthWidth, this.ScaledMain.Top + tenthHeight, this.ScaledMain.Width - tenthWidth * 2, this.ScaledMain.Bottom - tenthHeight * 2);
+			rect = new Rectangle(this.ScaledMain.Left + tenthWidth, this.ScaledMain.Top + tenthHeight, this.ScaledMain.Width - tenthWidth * 2, this.ScaledMain.Height - tenthHeight * 2);
 		}
 		if (slot == StatusCodes.Running)
 		{
-			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top, this.ScaledMain.Width - halfWidth, this.ScaledMain.Bottom - halfHeight);
+			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top, this.ScaledMain.Width - halfWidth, this.ScaledMain.Height - halfHeight);
 		}
 		if (slot == StatusCodes.Paused)
 		{
-			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top + halfHeight, this.ScaledMain.Width - halfWidth, this.ScaledMain.Bottom - halfHeight);
+			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top + halfHeight, this.ScaledMain.Width - halfWidth, this.ScaledMain.Height - halfHeight);
 		}
 		if (slot == StatusCodes.Stopped)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + halfWidth, this.ScaledMain.Top, this.ScaledMain.Width - halfWidth, this.ScaledMain.Bottom - halfHeight);
+			rect = new Rectangle(this.ScaledMain.Left + halfWidth, this.ScaledMain.Top, this.ScaledMain.Width - halfWidth, this.ScaledMain.Height - halfHeight);
 		}
 		if (slot == StatusCodes.Failed)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + halfWidth, this.ScaledMain.Top + halfHeight, this.ScaledMain.Width - halfWidth, this.ScaledMain.Bottom - halfHeight);
+			rect = new Rectangle(this.ScaledMain.Left + halfWidth, this.ScaledMain.Top + halfHeight, this.ScaledMain.Width - halfWidth, this.ScaledMain.Height - halfHeight);
 		}
 		if (slot == StatusCodes.Cancelled)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + halfWidth / 2, this.ScaledMain.Top + halfHeight / 2, this.ScaledMain.Width - halfWidth, this.ScaledMain.Bottom - halfHeight);
+			rect = new Rectangle(this.ScaledMain.Left + halfWidth / 2, this.ScaledMain.Top + halfHeight / 2, this.ScaledMain.Width - halfWidth, this.ScaledMain.Height - halfHeight);
 		}
 		if (slot == StatusCodes.Pending)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + thirdWidth, this.ScaledMain.Top + thirdHeight, this.ScaledMain.Width - thirdWidth * 2, this.ScaledMain.Bottom - thirdHeight * 2);
+			rect = new Rectangle(this.ScaledMain.Left + thirdWidth, this.ScaledMain.Top + thirdHeight, this.ScaledMain.Width - thirdWidth * 2, this.ScaledMain.Height - thirdHeight * 2);
 		}
 		if (slot == StatusCodes.Queued)
 		{
-			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Bottom - thirdHeight);
+			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Height - thirdHeight);
 		}
 		if (slot == StatusCodes.Retrying)
 		{
-			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top + thirdHeight, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Bottom - thirdHeight);
+			rect = new Rectangle(this.ScaledMain.Left, this.ScaledMain.Top + thirdHeight, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Height - thirdHeight);
 		}
 		if (slot == StatusCodes.Waiting)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + thirdWidth, this.ScaledMain.Top, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Bottom - thirdHeight);
+			rect = new Rectangle(this.ScaledMain.Left + thirdWidth, this.ScaledMain.Top, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Height - thirdHeight);
 		}
 		if (slot == StatusCodes.Blocked)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + thirdWidth, this.ScaledMain.Top + halfHeight, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Bottom - thirdHeight);
+			rect = new Rectangle(this.ScaledMain.Left + thirdWidth, this.ScaledMain.Top + thirdHeight, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Height - thirdHeight);
 		}
 		if (slot == StatusCodes.Skipped)
 		{
-			rect = new Rectangle(this.ScaledMain.Left + thirdWidth / 2, this.ScaledMain.Top + thirdHeight / 2, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Bottom - thirdHeight);
+			rect = new Rectangle(this.ScaledMain.Left + thirdWidth / 2, this.ScaledMain.Top + thirdHeight / 2, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Height - thirdHeight);
 		}
 		this.ShowImageOverlay(slot, this.GetIconImage(kind), rect, effect);
 	}
@@ -1433,7 +1433,7 @@ internal sealed class BoardView : CardBoardView
 		{
 			color = 1;
 			left = this.ScaledMain.Left + 10;
-			top = this.ScaledMain.Top + this.ScaledMain.Bottom - this.ScaledMain.Height / 10;
+			top = this.ScaledMain.Bottom - this.ScaledMain.Height / 10;
 			size = 20;
 		}
 		this.ShowTextAtPointSized(slot, text, color, left, top, size, style);

@@ -301,12 +301,18 @@ class CardBoardView {
 			//順序がおかしくなると、うまくいかない。
 			if(fade != 0) {
 				//フェード処理
-				bi = ApplyFade(bi, fade);
+				Image plain = bi;
+				bi = ApplyFade(plain, fade);
+				plain.Dispose();
 			}
 			// A zero or negative width means the image is kept at its file size.
 			if(rc.Width > 0) {
 				//拡大 or 縮小する
+				Image unsized = bi;
 				bi = ResizeImage(bi, rc);
+				if(bi != unsized) {
+					unsized.Dispose();
+				}
 			}
 		} catch {
 			//うまくいかないとき、停止
@@ -326,6 +332,9 @@ class CardBoardView {
 		//順序がおかしくなると、うまくいかない。
 		//ビットマッピング
 		r = LoadImage(path, rc, 0);
+		if(r == null) {
+			return null;
+		}
 
 		r = ReplaceColor(r, oldColor, newColor);//カラー変更
 		if(fade != 0) {
@@ -371,8 +380,10 @@ class CardBoardView {
 		cm[0].NewColor = newColor;
 		System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes();
 		ia.SetRemapTable(cm);
-		// The plain draw comes first and the remapped draw is painted over it on the same bitmap.
+		// The plain draw comes first and the remapped draw replaces it on the same bitmap, so a
+		// (semi-)transparent newColor is not blended over oldColor.
 		g.DrawImage(img, 0, 0);
+		g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
 		g.DrawImage(img,
 				new Rectangle(0, 0, img.Width, img.Height),
 				0, 0, img.Width, img.Height,
@@ -579,8 +590,8 @@ class CardBoardView {
 			//位置を戻す
 			SceneBuffer.Graphics.TranslateTransform(cnt.X, cnt.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
 
-			// Scaling is appended only when both axes differ from 1 and both are positive.
-			if(ScaleX != 1 && ScaleY != 1 && ScaleX > 0 && ScaleY > 0) {
+			// Scaling is appended when either axis differs from 1 and both are positive.
+			if((ScaleX != 1 || ScaleY != 1) && ScaleX > 0 && ScaleY > 0) {
 				SceneBuffer.Graphics.ScaleTransform(ScaleX, ScaleY, System.Drawing.Drawing2D.MatrixOrder.Append);
 			}
 		}
