@@ -40,6 +40,16 @@ public class CourseTests
 		Assert.Equal(CellState.Hazard, cells[7, 0].re);
 		Assert.Equal(CellState.None, cells[12, 0].re);
 		Assert.Equal(CellState.Blocked, cells[24, 0].re);
+
+		CourseCatalog.Current.Select(1, 1);
+		LevelData single = CourseCatalog.Current.Layout();
+		single.ats[1].bve = 1;
+		TrackBoard lane = new TrackBoard();
+		lane.LoadLayout(single);
+		cells = lane.GetCellGrid(4);
+		Assert.NotEqual(CellState.Blocked, cells[12, 0].re);
+		Assert.Equal(CellState.Blocked, cells[11, 0].re);
+		Assert.Equal(CellState.Blocked, cells[13, 0].re);
 	}
 
 	[Theory]
@@ -113,6 +123,48 @@ public class CourseTests
 		Assert.Equal(19, right.cip().Depth);
 		Assert.Equal(2, right.awm.bku);
 		Assert.Equal(19, right.ayd());
+	}
+
+	[Fact]
+	public void DistancesCountTheSegmentsBetweenTheCarsWhereverThePlayerIs()
+	{
+		TrackBoard board = TestSupport.Load(1, 1);
+		TrafficSimulation sim = TestSupport.Field(board, 2);
+		Route behind = Place(sim, 0, 1, 5, 0);
+		Route ahead = Place(sim, 1, 2, 5, 0);
+		sim.SortAll();
+		Location from = new Location { Column = 1, Depth = 5 }, to = new Location { Column = 2, Depth = 5 };
+		// Segment 8 is a right turn, whose row 5 is longer than a straight's.
+		Assert.Equal(InputKind.Right, board.GetSegmentState(8));
+		board.SetCursor(7, 0);
+		Assert.Equal(3, board.MeasureSignedDistance(behind, ahead));
+		Assert.Equal(18, board.ComputeOffset(from, to).Lane);
+	}
+
+	[Fact]
+	public void EachCarOfTheLineupTakesItsTurnAndStopsOnlyForWhatItsStepReaches()
+	{
+		TrafficSimulation sim = TestSupport.Field(TestSupport.Load(1, 1), 4);
+		sim.SortAll();
+		for (int cycle = 0; cycle < 2; cycle++)
+		{
+			List<Route> turns = new List<Route>();
+			for (Route car = sim.AdvanceLineup(); car != null; car = sim.AdvanceLineup())
+			{
+				Assert.Same(car, sim.CurrentLineup());
+				turns.Add(car);
+			}
+			Assert.Equal(sim.SortedVehicleList(), turns);
+		}
+
+		// Row 12 of a straight is open up to cell 17.
+		Route open = Place(sim, 0, 2, 12, 10);
+		open.cjq(5);
+		Assert.Equal(TrafficSimulation.MoveResult.None, sim.ScanAhead(open));
+		Assert.Equal(15, open.cip().Lane);
+		Route end = Place(sim, 1, 2, 12, 15);
+		end.cjq(3);
+		Assert.Equal(TrafficSimulation.MoveResult.Stopped, sim.ScanAhead(end));
 	}
 
 	[Fact]

@@ -250,7 +250,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             // rows as they are.
             for (int row = 0; row < rowCount; row++)
             {
-                if (Segments[segmentIndex].bwx.bve != 1 || row == rowCount / 2)
+                if (Segments[segmentIndex].bwx.bve != 1 || row != rowCount / 2)
                 {
                     if (Segments[segmentIndex].bwx.bve != 3 || row == 0 || row == rowCount - 1)
                     {
@@ -719,9 +719,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (i = 0; i <= arIdx1; i++)
         {
             int segmentIndex = OffsetIndex(to.Column, i);
-            // The segment is fetched relative to the cursor, so the walked segments are shifted by
-            // CursorIndex.
-            ItemRecord segment = GetSegmentAhead(segmentIndex);
+            ItemRecord segment = GetSegment(segmentIndex);
             int start = 0;
             if (i == 0)
             {
@@ -741,7 +739,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     public int NormalizeIndex(int index)
     {
         int result = index;
-        while (result > GetSegmentLength())
+        while (result >= GetSegmentLength())
         {
             result -= GetSegmentLength();
         }
@@ -814,7 +812,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (i = 0; i <= span; i++)
         {
             int segmentIndex = OffsetIndex(to.Column, i);
-            ItemRecord segment = GetSegmentAhead(segmentIndex);
+            ItemRecord segment = GetSegment(segmentIndex);
             for (column = 0; column < Dimensions.Large; column++)
             {
                 if (i != 0 || column >= to.Lane)
@@ -837,7 +835,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             for (i = 0; i <= span; i++)
             {
                 int segmentIndex = OffsetIndex(from.Column, i);
-                ItemRecord segment = GetSegmentAhead(segmentIndex);
+                ItemRecord segment = GetSegment(segmentIndex);
                 for (column = 0; column < Dimensions.Large; column++)
                 {
                     if (i != 0 || column >= from.Lane)

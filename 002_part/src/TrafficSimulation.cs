@@ -669,12 +669,12 @@ public sealed partial class TrafficSimulation
 
 
     public Route CurrentLineup(){ 
-        return SortedVehicles[lineupCursor];    
+        return SortedVehicles[lineupCursor-1];    
     }
 
     //NO LOOP - for update only and obtaining subsequent cars
      public Route AdvanceLineup() { lineupCursor++;
-         if (lineupCursor >= SortedVehicles.Count) { lineupCursor = 0;
+         if (lineupCursor > SortedVehicles.Count) { lineupCursor = 0;
              return null;    
         }   
         return SortedVehicles[lineupCursor-1];
@@ -731,7 +731,7 @@ public sealed partial class TrafficSimulation
                  pks++;
                  // Looks pt cells ahead in the car's lane. The path counts as blocked at the grid
                  // edge (Large) or at a Blocked cell. Each Hazard cell passed calls cjd(1).
-                 if (pks + pt >= Dimensions.Large) { filtered = true; } else {  if (matrix[pg, pks + pt].re==CellState.Blocked) { filtered = true; } if (matrix[pg, pks + pt].re==CellState.Hazard) { pxn.cjd(1); }   } 
+                 if (pks >= Dimensions.Large) { filtered = true; } else {  if (matrix[pg, pks].re==CellState.Blocked) { filtered = true; } if (matrix[pg, pks].re==CellState.Hazard) { pxn.cjd(1); }   } 
                  if (filtered == true)
                  {
                     break;
@@ -976,7 +976,7 @@ public sealed partial class TrafficSimulation
                  if (cc.cnq().GetRow() < snk) { steer = InputKind.Right; }
                     if(cc.cnq().GetRow() > snk) { steer = InputKind.Left; }
              }
-             steer = Track.GetLookaheadState(cc.blc.Column, 1);
+             else { steer = Track.GetLookaheadState(cc.blc.Column, 1); }
              
          }
  if (da.ajw == g.Erratic) { if (choice < 30)
