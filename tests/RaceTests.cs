@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -30,6 +32,38 @@ public class RaceTests
 	{
 		string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound.log");
 		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+	}
+
+	/// <summary>
+	/// How many of the sound's plays the race has queued.
+	/// </summary>
+	private static int Queued(BattleControl race, SoundEffect effect)
+	{
+		int count = 0;
+		foreach (object scheduled in (IList)typeof(GameScreenBase).GetField("events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race))
+		{
+			if ((GameScreenBase.Layout)scheduled.GetType().GetField("Kind").GetValue(scheduled) == GameScreenBase.Layout.Sound && (int)scheduled.GetType().GetField("Value1").GetValue(scheduled) == (int)effect)
+			{
+				count++;
+			}
+		}
+		return count;
+	}
+
+	/// <summary>
+	/// Where the race's view draws the car.
+	/// </summary>
+	private static Location Drawn(BattleControl race, Route vehicle)
+	{
+		object view = typeof(BattleControl).GetField("ui", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race);
+		foreach (object piece in (IList)view.GetType().GetField("Pieces").GetValue(view))
+		{
+			if ((int)piece.GetType().GetField("Id").GetValue(piece) == vehicle.awm.bio)
+			{
+				return (Location)piece.GetType().GetField("Position").GetValue(piece);
+			}
+		}
+		return null;
 	}
 
 	[Fact]
@@ -176,5 +210,65 @@ public class RaceTests
 		race.ResolveTarget(player, 0);
 		Assert.Equal(0, race.Effects.Count());
 		Assert.Equal(health - 1, player.awm.bkt);
+	}
+
+	[Fact]
+	public void ARivalsItemUseIsSaidUnderItsName()
+	{
+		BattleControl race = TestSupport.NewRace(StageKind.Free2, RuleKind.ItemHunt);
+		Countdown(race);
+		Route rival = race.Battlefield.VehicleAt(1);
+		Assert.NotSame(race.Battlefield.CurrentVehicle(), rival);
+		AppSettings.bwc.vc = string.Empty;
+		rival.awt[0].Kind = ItemKind.Shield;
+		rival.awt[0].xp = 2;
+		race.UseItem(rival, 0);
+		TestSupport.Tick(race, 2);
+		Assert.Contains("Blue Comet raised a shield", AppSettings.bwc.vc);
+	}
+
+	[Fact]
+	public void AShockwaveCrashesOnlyTheCarsNearItAndTurnBasedPlayDrawsThem()
+	{
+		BattleControl race = TestSupport.NewRace(StageKind.Free2, RuleKind.ItemHunt);
+		Route player = race.Battlefield.CurrentVehicle();
+		Route rival = race.Battlefield.VehicleAt(1);
+		int health = rival.awm.bkt;
+		// A lap ahead and half a lap round the course: far off.
+		rival.awm.bjn = player.awm.bjn + 1;
+		rival.awm.blc.Column = (player.awm.blc.Column + race.Battlefield.Track.GetSegmentCount() / 2) % race.Battlefield.Track.GetSegmentCount();
+		player.awt[0].Kind = ItemKind.Shockwave;
+		player.awt[0].xp = 2;
+		race.UseItem(player, 0);
+		Assert.Equal(health, rival.awm.bkt);
+		race.Mode = GameScreenBase.PlayMode.TurnBased;
+		rival.awm.bjn = player.awm.bjn;
+		rival.awm.blc.CopyFrom(player.awm.blc);
+		Assert.False(Drawn(race, rival).EqualsPosition(rival.awm.blc));
+		race.UseItem(player, 0);
+		Assert.Equal(health - 3, rival.awm.bkt);
+		race.ProcessEvents();
+		Assert.True(Drawn(race, rival).EqualsPosition(rival.awm.blc), "drawn where it is");
+	}
+
+	[Fact]
+	public void DigitKeysScanTheLaneToTheLeftAheadOrToTheRight()
+	{
+		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
+		Route player = race.Battlefield.CurrentVehicle();
+		race.Effects.Clear();
+		Location head = player.Head();
+		Assert.True(head.GetRow() > 0);
+		// A spike a few cells ahead in the lane to the left of the car: its cells get a second tone.
+		race.Effects.Place(ItemKind.Spike, head.Column, head.GetRow() - 1, head.Lane + 3, 3);
+		int tones = Queued(race, SoundEffect.Mine);
+		race.HandleDigitKey(Keys.D2);
+		Assert.Equal(tones + 9, Queued(race, SoundEffect.Mine));
+		tones = Queued(race, SoundEffect.Mine);
+		race.HandleDigitKey(Keys.D3);
+		Assert.Equal(tones + 9, Queued(race, SoundEffect.Mine));
+		tones = Queued(race, SoundEffect.Mine);
+		race.HandleDigitKey(Keys.D1);
+		Assert.True(Queued(race, SoundEffect.Mine) > tones + 9, "left lane's spike");
 	}
 }

@@ -1048,6 +1048,7 @@ public sealed partial class BattleControl : GameScreenBase
                         continue;
                         }
                     message = (StateMessage)CloneMessage(payload);
+                    ui.SyncPiece(message.Status);
                     }
                 if(value1 == 2)
                     {
@@ -2149,10 +2150,10 @@ public sealed partial class BattleControl : GameScreenBase
                         ShowMenuPage(2);
                         return;
                         }
-                    UseItem(player, Selection[0] - 1);
                     // Menu ids are one-based, and item slots and vehicle ids are zero-based, hence
                     // the minus one.
                     Battlefield.CurrentVehicle().awt[Selection[0] - 1].Target = Battlefield.FindVehicleById(selected - 1);
+                    UseItem(player, Selection[0] - 1);
                     メニューEvent = InputMode.Main;
                     ShowMenuPage(0);
                     return;
@@ -3913,7 +3914,7 @@ public sealed partial class BattleControl : GameScreenBase
         for(; index < Battlefield.VehicleCount(); index++)
             {
             Route vehicle = Battlefield.VehicleAt(index);
-            if(vehicle != source && City1.MeasureSignedDistance(source, vehicle) <= 10)
+            if(vehicle != source && Math.Abs(City1.MeasureSignedDistance(source, vehicle)) <= 10)
                 {
                 CrashVehicle(vehicle, 0);
                 }
@@ -3925,7 +3926,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(City1.MeasureRouteDistance(source, target) <= 10)
                 {
                 Effects.Remove(target);
-                StopSound(target.SoundHandle);
+                ReleaseSound(target.SoundHandle);
                 }
             }
         }
@@ -4507,7 +4508,7 @@ public sealed partial class BattleControl : GameScreenBase
             AddLog(lines);
             delay += 500;
             Queue(Layout.Draw, 4, target.Id, 0, 0, delay);
-            StopSound(target.SoundHandle);
+            ReleaseSound(target.SoundHandle);
             Effects.Consume(target);
             }
         return delay;
@@ -4770,6 +4771,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             number = pending.cix();
             snapshot.Order[index] = number;
+            index++;
             if(snapshot.Index - 1 == number)
                 {
                 snapshot.Previous = number;
@@ -4857,7 +4859,7 @@ public sealed partial class BattleControl : GameScreenBase
         // tone.
         for(int step = 1; step < 10; step++)
             {
-            SegmentInfo info = City1.ComputeSegmentAt(head.Column, head.Depth, head.Lane, 0, step);
+            SegmentInfo info = City1.ComputeSegmentAt(head.Column, head.Depth, head.Lane, lane * Dimensions.Unit, step);
             Location position = City1.ToPosition(info);
             Post(Layout.Sound, SoundEffect.Mine, delay);
             delay += 1000;
@@ -4986,7 +4988,7 @@ public sealed partial class BattleControl : GameScreenBase
         TakeSnapshot(player);
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            action = player.Progress.TakePendingAction();
+            action = vehicle.Progress.TakePendingAction();
             if(vehicle != Battlefield.CurrentVehicle() && action != null)
                 {
                 messageIndex = ItemMessageIndex(action.Kind);
@@ -5022,7 +5024,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(firstLines.Count > 0)
             {
-            Queue(Layout.Say, firstLines, now);
+            Queue(Layout.Say, firstLines, 0);
             }
         }
 
