@@ -221,7 +221,7 @@ public class RaceTests
 		Assert.NotSame(race.Battlefield.CurrentVehicle(), rival);
 		AppSettings.bwc.vc = string.Empty;
 		rival.awt[0].Kind = ItemKind.Shield;
-		rival.awt[0].xp = 2;
+		rival.awt[0].xp = 1;
 		race.UseItem(rival, 0);
 		TestSupport.Tick(race, 2);
 		Assert.Contains("Blue Comet raised a shield", AppSettings.bwc.vc);

@@ -3964,7 +3964,7 @@ public sealed partial class BattleControl : GameScreenBase
                 current.awm.Heading = 0;
                 item = current.awt[index].Kind;
                 current.Ranking.SetPendingAction(current.awt[index]);
-                current.Progress.SetPendingAction(current.awt[index]);
+                current.Progress.SetPendingAction(new PendingAction { Kind = item, Target = target });
                 current.awt[index].Consume();
                 break;
                 }
