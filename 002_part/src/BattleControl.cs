@@ -4938,7 +4938,6 @@ public sealed partial class BattleControl : GameScreenBase
         int standing;
         PendingAction action;
         int messageIndex;
-        int now = Environment.TickCount;
         firstLines = new List<Card>();
         lines = null;
         player = Battlefield.CurrentVehicle();
