@@ -17,10 +17,10 @@ public class DialogTests
 		string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 		Directory.CreateDirectory(dir);
 		AppState.LogPath = Path.Combine(dir, "log");
-		AppState.WindowBridge = new Config();
-		AppState.WindowBridge.SetConfig(Path.Combine(dir, "config.xml"));
-		AppState.WindowBridge.ReadConfigFile();
-		AppState.WindowBridge.yourTripKey = "trip";
+		AppState.Config = new Config();
+		AppState.Config.SetConfig(Path.Combine(dir, "config.xml"));
+		AppState.Config.ReadConfigFile();
+		AppState.Config.yourTripKey = "trip";
 
 		OptionsDialog dialog = new OptionsDialog();
 		dialog.Show();
@@ -41,9 +41,9 @@ public class DialogTests
 		dialog = new OptionsDialog();
 		dialog.Show();
 		dialog.Controls["textName"].Text = "other";
-		Click(dialog, "button1");
+		Click(dialog, "buttonCancel");
 		Assert.Equal(DialogResult.Cancel, dialog.DialogResult);
-		Assert.Equal("racer", AppState.WindowBridge.yourName);
+		Assert.Equal("racer", AppState.Config.yourName);
 		saved.ReadConfigFile();
 		Assert.Equal("racer", saved.yourName);
 	}

@@ -30,10 +30,10 @@ public class JobQueueTests
 
 	static void Hold(string lobby, int from, int count)
 	{
-		DatabaseStore store = new DatabaseStore { Filename = lobby };
+		DatabaseStore store = new DatabaseStore { LobbyName = lobby };
 		for (int id = from; id < from + count; id++)
 		{
-			Assert.True(store.会談Pair(from, id, 60, "g"));
+			Assert.True(store.AddPrimary(from, id, 60, "g"));
 		}
 	}
 

@@ -34,7 +34,7 @@ internal static class AppState
 	public static string TripKeyString;
 	public static string LocalIPAddress;
 
-	public static Config WindowBridge;
+	public static Config Config;
 	public static Registry AppRegistry;
 	public static ResultExporter PublicLog;
 	public static Playlist ActionList;

@@ -91,7 +91,7 @@ public sealed class Registry
 {
 	private List<string> values = new List<string>();
 
-	public void AppendZLayoutConfigFile(string path)
+	public void Load(string path)
 	{
 		string file = Path.Combine(path, "registry.txt");
 		if (File.Exists(file))
@@ -103,7 +103,7 @@ public sealed class Registry
 	/// <summary>
 	/// Value n (1 is the first line), or an empty string when there is none.
 	/// </summary>
-	public string AppendZLayoutConfigFile(int n)
+	public string GetValue(int n)
 	{
 		return n >= 1 && n <= this.values.Count ? this.values[n - 1] : string.Empty;
 	}

@@ -6,16 +6,16 @@ public sealed partial class DatabaseStore
 	/// <summary>
 	/// Where the lobby database is: MariaDB on this machine by default. The database is one fixed
 	/// database (named here) that every lobby shares, so that an id is held by one lobby at a time;
-	/// Filename, the lobby name, goes into each row's name column and tells the lobbies apart.
+	/// LobbyName goes into each row's name column and tells the lobbies apart.
 	/// </summary>
 	public static string LobbyConnection = "Server=127.0.0.1;Port=3306;Database=lobby;User ID=lobby;Password=lobby;Connection Timeout=5";
 
 	/// <summary>
-	/// The kind of the rows that 他国会談Pair adds (会談Pair's kind is the one JobQueue compares).
+	/// The kind of the rows that AddSecondary adds (AddPrimary's kind is the one JobQueue compares).
 	/// </summary>
 	const string SecondaryKind = "secondary";
 
-	public string Filename;
+	public string LobbyName;
 
 	/// <summary>
 	/// The lobby-table method: the unexpired rows of every lobby, so that ids held anywhere are
@@ -42,22 +42,22 @@ public sealed partial class DatabaseStore
 		return table;
 	}
 
-	public bool 会談Pair(int code, int id, int seconds, string group)
+	public bool AddPrimary(int code, int id, int seconds, string group)
 	{
 		return this.Run(AddSql, StringTable.GetString(-1990991212), code, id, seconds, group);
 	}
 
-	public bool 他国会談Pair(int code, int id, int seconds, string group)
+	public bool AddSecondary(int code, int id, int seconds, string group)
 	{
 		return this.Run(AddSql, SecondaryKind, code, id, seconds, group);
 	}
 
-	public bool 会談Pair(int id)
+	public bool RemovePrimary(int id)
 	{
 		return this.Run(RemoveSql, StringTable.GetString(-1990991212), 0, id, 0, null);
 	}
 
-	public bool 他国会談Pair(int id)
+	public bool RemoveSecondary(int id)
 	{
 		return this.Run(RemoveSql, SecondaryKind, 0, id, 0, null);
 	}
@@ -65,7 +65,7 @@ public sealed partial class DatabaseStore
 	/// <summary>
 	/// True when the database cannot be reached.
 	/// </summary>
-	public bool IsEmpty()
+	public bool IsUnreachable()
 	{
 		try
 		{
@@ -96,7 +96,7 @@ public sealed partial class DatabaseStore
 			using (MySqlCommand command = new MySqlCommand(sql, connection))
 			{
 				command.Parameters.AddWithValue("@id", id);
-				command.Parameters.AddWithValue("@name", this.Filename);
+				command.Parameters.AddWithValue("@name", this.LobbyName);
 				command.Parameters.AddWithValue("@kind", kind);
 				command.Parameters.AddWithValue("@group", group);
 				command.Parameters.AddWithValue("@code", code);

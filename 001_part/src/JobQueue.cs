@@ -16,14 +16,14 @@ public sealed class JobQueue
 	public List<string> categories;
 
 	/// <summary>
-	/// Parallel to タイプ: numbers this instance reserved, released again by the finalizer.
+	/// Parallel to reservedTypes: numbers this instance reserved, released again by the finalizer.
 	/// </summary>
-	List<int> スレッドID;
-	List<int> タイプ;
+	List<int> reservedIds;
+	List<int> reservedTypes;
 
 	public int secondaryMode;
 
-	bool Hit;
+	bool exhausted;
 
 	string BariBariNetLobbyname;
 	string GroupName;
@@ -37,35 +37,35 @@ public sealed class JobQueue
 		this.kinds = new List<string>();
 		this.categories = new List<string>();
 
-		this.スレッドID = new List<int>();
-		this.タイプ = new List<int>();
+		this.reservedIds = new List<int>();
+		this.reservedTypes = new List<int>();
 
 		this.BDLlayer = new DatabaseStore();
 
-		this.Hit = false;
+		this.exhausted = false;
 	}
 	/// <summary>
-	/// Every type other than primaryMode is released through 他国会談Pair.
+	/// Every type other than primaryMode is released through RemoveSecondary.
 	/// </summary>
 	~JobQueue()
 	{
 		int i;
 
-		for (i = 0; i < this.スレッドID.Count; i++)
+		for (i = 0; i < this.reservedIds.Count; i++)
 		{
-			if (this.タイプ[i] == this.primaryMode)
+			if (this.reservedTypes[i] == this.primaryMode)
 			{
-				this.BDLlayer.会談Pair(this.スレッドID[i]);
+				this.BDLlayer.RemovePrimary(this.reservedIds[i]);
 			}
 			else
 			{
-				this.BDLlayer.他国会談Pair(this.スレッドID[i]);
+				this.BDLlayer.RemoveSecondary(this.reservedIds[i]);
 			}
 		}
 	}
 	public void SetFilter(string sBariBariNetLobbyname, string sGroupName)
 	{
-		this.BDLlayer.Filename = sBariBariNetLobbyname;
+		this.BDLlayer.LobbyName = sBariBariNetLobbyname;
 
 		this.BariBariNetLobbyname = sBariBariNetLobbyname;
 		this.GroupName = sGroupName;
@@ -90,11 +90,11 @@ public sealed class JobQueue
 
 		for (ii = 0; ii < sBariBariNetLobby.Rows.Count; ii++)
 		{
-			DataRow dx = sBariBariNetLobby.Rows[ii];
-			this.ids.Add((int)dx[StringTable.GetString(-1990991308)]);
-			this.names.Add((string)dx[StringTable.GetString(-1990991294)]);
-			this.kinds.Add((string)dx[StringTable.GetString(-1990991254)]);
-			this.categories.Add((string)dx[StringTable.GetString(-1990991244)]);
+			DataRow row = sBariBariNetLobby.Rows[ii];
+			this.ids.Add((int)row[StringTable.GetString(-1990991308)]);
+			this.names.Add((string)row[StringTable.GetString(-1990991294)]);
+			this.kinds.Add((string)row[StringTable.GetString(-1990991254)]);
+			this.categories.Add((string)row[StringTable.GetString(-1990991244)]);
 		}
 	}
 
@@ -116,11 +116,11 @@ public sealed class JobQueue
 			{
 				if (this.kinds[j] == StringTable.GetString(-1990991212))
 				{
-					this.BDLlayer.会談Pair(this.ids[j]);
+					this.BDLlayer.RemovePrimary(this.ids[j]);
 				}
 				else
 				{
-					this.BDLlayer.他国会談Pair(this.ids[j]);
+					this.BDLlayer.RemoveSecondary(this.ids[j]);
 				}
 				this.ids.RemoveAt(j);
 				this.names.RemoveAt(j);
@@ -132,16 +132,16 @@ public sealed class JobQueue
 
 	public bool IsUnavailable()
 	{
-		return this.BDLlayer.IsEmpty();
+		return this.BDLlayer.IsUnreachable();
 	}
 
 	public int ReserveId(int sマッチングコードdata, int sType)
 	{
 		int j;
-		int スレッドID;
+		int candidate;
 
-		// Once Hit is set, every later call returns -1 without trying.
-		if (this.Hit == true)
+		// Once exhausted is set, every later call returns -1 without trying.
+		if (this.exhausted == true)
 		{
 			return -1;
 		}
@@ -151,40 +151,40 @@ public sealed class JobQueue
 			return -1;
 		}
 
-		スレッドID = sマッチングコードdata;
-		int sBiki = 0;
-		bool 一にも二にもスレッドIDが被っていないかbool;
+		candidate = sマッチングコードdata;
+		int attempt = 0;
+		bool taken;
 		int 失敗回数 = 0;
 
 		// Tries up to 100 consecutive numbers from the given code, e.g. 500 covers 500 to 599.
-		for (sBiki = 0; sBiki < 100; sBiki++)
+		for (attempt = 0; attempt < 100; attempt++)
 		{
-			一にも二にもスレッドIDが被っていないかbool = false;
+			taken = false;
 			for (j = 0; j < this.ids.Count; j++)
 			{
-				if (this.ids[j] == スレッドID)
+				if (this.ids[j] == candidate)
 				{
-					一にも二にもスレッドIDが被っていないかbool = true;
+					taken = true;
 					break;
 				}
 			}
-			if (一にも二にもスレッドIDが被っていないかbool == false)
+			if (taken == false)
 			{
-				bool 戻り値 = false;
-				// A type matching neither mode leaves 戻り値 false and counts as a failure.
+				bool added = false;
+				// A type matching neither mode leaves added false and counts as a failure.
 				if (sType == this.primaryMode)
 				{
-					戻り値 = this.BDLlayer.会談Pair(sマッチングコードdata, スレッドID, 86400, this.GroupName);
+					added = this.BDLlayer.AddPrimary(sマッチングコードdata, candidate, 86400, this.GroupName);
 				}
 				if (sType == this.secondaryMode)
 				{
-					戻り値 = this.BDLlayer.他国会談Pair(sマッチングコードdata, スレッドID, 86400, this.GroupName);
+					added = this.BDLlayer.AddSecondary(sマッチングコードdata, candidate, 86400, this.GroupName);
 				}
-				if (戻り値 == true)
+				if (added == true)
 				{
-					this.スレッドID.Add(スレッドID);
-					this.タイプ.Add(sType);
-					return スレッドID;
+					this.reservedIds.Add(candidate);
+					this.reservedTypes.Add(sType);
+					return candidate;
 				}
 				// Gives up after the 21st failed store call, even with candidates left.
 				失敗回数++;
@@ -193,16 +193,16 @@ public sealed class JobQueue
 					break;
 				}
 			}
-			スレッドID++;
+			candidate++;
 		}
 
 		// Reached by either limit; the flag stays set for this instance.
-		this.Hit = true;
+		this.exhausted = true;
 		return -1;
 	}
 
 	public bool IsExhausted()
 	{
-		return this.Hit;
+		return this.exhausted;
 	}
 }

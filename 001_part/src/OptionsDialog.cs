@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 /// <summary>
-/// Options dialog over AppState.WindowBridge: Load copies the profile into the controls, OK copies
+/// Options dialog over AppState.Config: Load copies the profile into the controls, OK copies
 /// edits back and saves, Cancel changes nothing.
 /// </summary>
 public sealed class OptionsDialog : System.Windows.Forms.Form
@@ -20,29 +20,29 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 
 	private System.Windows.Forms.ComboBox comboLanguage;
 
-	private System.Windows.Forms.Label label3;
+	private System.Windows.Forms.Label labelDetailPosition;
 
-	private System.Windows.Forms.Label label4;
+	private System.Windows.Forms.Label labelTrip;
 
-	private System.Windows.Forms.Label label5;
+	private System.Windows.Forms.Label labelName;
 
 	private System.Windows.Forms.TextBox textIPAddress;
 
-	private System.Windows.Forms.Label label1;
+	private System.Windows.Forms.Label labelLanguage;
 
 	private System.Windows.Forms.ComboBox comboUseSound;
 
-	private System.Windows.Forms.Label label7;
+	private System.Windows.Forms.Label labelIPAddress;
 
 	private System.Windows.Forms.ComboBox comboDetailPosition;
 
-	private System.Windows.Forms.Label label2;
+	private System.Windows.Forms.Label labelUseSound;
 
 	private System.Windows.Forms.TextBox textTrip;
 
-	private System.Windows.Forms.Label label8;
+	private System.Windows.Forms.Label labelWebURL;
 
-	private System.Windows.Forms.Button button1;
+	private System.Windows.Forms.Button buttonCancel;
 
 	private System.Windows.Forms.TextBox textWebURL;
 
@@ -55,28 +55,28 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 	/// The lists are filled first, then the captions are replaced by AppState.GetMessage(5, n,
 	/// default) for n 1 to 10, with each default used as the fallback text.
 	/// </summary>
-	private void Form1_Load(object sender, System.EventArgs e)
+	private void OptionsDialog_Load(object sender, System.EventArgs e)
 	{
-		CreateProfile();
+		ShowProfile();
         Text = AppState.GetMessage(5, 1, StringTable.GetString(-1990989217));
         buttonOK.Text = AppState.GetMessage(5, 2, StringTable.GetString(-1990989208));
-        button1.Text = AppState.GetMessage(5, 3, "C a n c e l");
-        label5.Text = AppState.GetMessage(5, 4, StringTable.GetString(-1990989187));
-        label1.Text = AppState.GetMessage(5, 5, StringTable.GetString(-1990989194));
-        label4.Text = AppState.GetMessage(5, 6, StringTable.GetString(-1990989175));
-        label8.Text = AppState.GetMessage(5, 7, StringTable.GetString(-1990989182));
-        label2.Text = AppState.GetMessage(5, 8, StringTable.GetString(-1990989143));
-        label3.Text = AppState.GetMessage(5, 9, StringTable.GetString(-1990989150));
-        label7.Text = AppState.GetMessage(5, 10, StringTable.GetString(-1990989129));
+        buttonCancel.Text = AppState.GetMessage(5, 3, "C a n c e l");
+        labelName.Text = AppState.GetMessage(5, 4, StringTable.GetString(-1990989187));
+        labelLanguage.Text = AppState.GetMessage(5, 5, StringTable.GetString(-1990989194));
+        labelTrip.Text = AppState.GetMessage(5, 6, StringTable.GetString(-1990989175));
+        labelWebURL.Text = AppState.GetMessage(5, 7, StringTable.GetString(-1990989182));
+        labelUseSound.Text = AppState.GetMessage(5, 8, StringTable.GetString(-1990989143));
+        labelDetailPosition.Text = AppState.GetMessage(5, 9, StringTable.GetString(-1990989150));
+        labelIPAddress.Text = AppState.GetMessage(5, 10, StringTable.GetString(-1990989129));
 	}
 
 	/// <summary>
 	/// Items must be added before the stored values are selected, since selection looks values up
 	/// among the items already present.
 	/// </summary>
-	private void CreateProfile()
+	private void ShowProfile()
 	{
-		textName.Text = AppState.WindowBridge.yourName;
+		textName.Text = AppState.Config.yourName;
 
 		int[] languageIds = new int[]
 		{
@@ -120,9 +120,9 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		comboDetailPosition.Items.Add(StringTable.GetString(-1990984121));
 		comboDetailPosition.Items.Add(StringTable.GetString(-1990984104));
 
-        if (AppState.WindowBridge.yourTripKey != string.Empty)
+        if (AppState.Config.yourTripKey != string.Empty)
         {
-            textTrip.Text = AppState.WindowBridge.yourTripKey;
+            textTrip.Text = AppState.Config.yourTripKey;
         }
         else
         {
@@ -135,12 +135,12 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		comboUseSound.SelectedIndex = 0;
         comboDetailPosition.SelectedIndex = 0;
 
-        ListHelper.ComboBoxSelectString(comboLanguage, AppState.WindowBridge.yourLanguage);
-		ListHelper.ComboBoxSelectString(comboUseSound, AppState.WindowBridge.yourUserSound);
-        ListHelper.ComboBoxSelectString(comboDetailPosition, AppState.WindowBridge.DetailPosition);
+        ListHelper.ComboBoxSelectString(comboLanguage, AppState.Config.yourLanguage);
+		ListHelper.ComboBoxSelectString(comboUseSound, AppState.Config.yourUserSound);
+        ListHelper.ComboBoxSelectString(comboDetailPosition, AppState.Config.DetailPosition);
         // Plain text copies, with no format check on either value.
-        textIPAddress.Text = AppState.WindowBridge.yourAvailabelIPAddress;
-        textWebURL.Text = AppState.WindowBridge.URL;
+        textIPAddress.Text = AppState.Config.yourAvailabelIPAddress;
+        textWebURL.Text = AppState.Config.URL;
         // An empty stored URL shows the same decoded text as the first list entries.
         if (textWebURL.Text == string.Empty)
         {
@@ -149,27 +149,27 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
     }
 
 	/// <summary>
-	/// All edited values are assigned to WindowBridge before SaveProfile is called, and the message
+	/// All edited values are assigned to Config before SaveProfile is called, and the message
 	/// is logged only after the call returns.
 	/// </summary>
 	private void buttonOK_Click(object sender, System.EventArgs e)
 	{
-		AppState.WindowBridge.yourName = textName.Text;
+		AppState.Config.yourName = textName.Text;
 		// With DropDownList style, Text is the selected item's text.
-		AppState.WindowBridge.yourLanguage = comboLanguage.Text;
-		AppState.WindowBridge.yourUserSound = comboUseSound.Text;
-		AppState.WindowBridge.DetailPosition = comboDetailPosition.Text;
-        AppState.WindowBridge.yourTripKey = textTrip.Text;
-        AppState.WindowBridge.yourAvailabelIPAddress = textIPAddress.Text;
-        AppState.WindowBridge.URL = textWebURL.Text;
-        AppState.WindowBridge.SaveProfile();
+		AppState.Config.yourLanguage = comboLanguage.Text;
+		AppState.Config.yourUserSound = comboUseSound.Text;
+		AppState.Config.DetailPosition = comboDetailPosition.Text;
+        AppState.Config.yourTripKey = textTrip.Text;
+        AppState.Config.yourAvailabelIPAddress = textIPAddress.Text;
+        AppState.Config.URL = textWebURL.Text;
+        AppState.Config.SaveProfile();
         AppState.AppendText(5, 11 , "プロファイルを保存しました。" );
         // DialogResult set before Close lets a ShowDialog caller see OK.
         DialogResult = DialogResult.OK;
 		Close();
 	}
 
-	private void button1_Click(object sender, System.EventArgs e)
+	private void buttonCancel_Click(object sender, System.EventArgs e)
 	{
 		DialogResult = DialogResult.Cancel;
 		Close();
@@ -195,18 +195,18 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.textName = new System.Windows.Forms.TextBox();
 		this.buttonOK = new System.Windows.Forms.Button();
 		this.comboLanguage = new System.Windows.Forms.ComboBox();
-		this.label5 = new System.Windows.Forms.Label();
-		this.label1 = new System.Windows.Forms.Label();
-		this.label8 = new System.Windows.Forms.Label();
+		this.labelName = new System.Windows.Forms.Label();
+		this.labelLanguage = new System.Windows.Forms.Label();
+		this.labelWebURL = new System.Windows.Forms.Label();
 		this.textWebURL = new System.Windows.Forms.TextBox();
-		this.label2 = new System.Windows.Forms.Label();
+		this.labelUseSound = new System.Windows.Forms.Label();
 		this.comboUseSound = new System.Windows.Forms.ComboBox();
-		this.label3 = new System.Windows.Forms.Label();
+		this.labelDetailPosition = new System.Windows.Forms.Label();
 		this.comboDetailPosition = new System.Windows.Forms.ComboBox();
-		this.label7 = new System.Windows.Forms.Label();
+		this.labelIPAddress = new System.Windows.Forms.Label();
 		this.textIPAddress = new System.Windows.Forms.TextBox();
-		this.label4 = new System.Windows.Forms.Label();
-		this.button1 = new System.Windows.Forms.Button();
+		this.labelTrip = new System.Windows.Forms.Label();
+		this.buttonCancel = new System.Windows.Forms.Button();
 		this.textTrip = new System.Windows.Forms.TextBox();
 		this.SuspendLayout();
 		this.textName.BackColor = System.Drawing.Color.Black;
@@ -235,30 +235,30 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.comboLanguage.Name = "comboLanguage";
 		this.comboLanguage.Size = new System.Drawing.Size(296, 35);
 		this.comboLanguage.TabIndex = 3;
-		this.label5.AutoSize = true;
-		this.label5.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label5.ForeColor = System.Drawing.Color.White;
-		this.label5.Location = new System.Drawing.Point(25, 27);
-		this.label5.Name = "label5";
-		this.label5.Size = new System.Drawing.Size(76, 27);
-		this.label5.TabIndex = 0;
-		this.label5.Text = "Name";
-		this.label1.AutoSize = true;
-		this.label1.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label1.ForeColor = System.Drawing.Color.White;
-		this.label1.Location = new System.Drawing.Point(25, 88);
-		this.label1.Name = "label1";
-		this.label1.Size = new System.Drawing.Size(89, 27);
-		this.label1.TabIndex = 2;
-		this.label1.Text = "Language";
-		this.label8.AutoSize = true;
-		this.label8.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label8.ForeColor = System.Drawing.Color.White;
-		this.label8.Location = new System.Drawing.Point(25, 198);
-		this.label8.Name = "label8";
-		this.label8.Size = new System.Drawing.Size(109, 27);
-		this.label8.TabIndex = 6;
-		this.label8.Text = "Web URL";
+		this.labelName.AutoSize = true;
+		this.labelName.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelName.ForeColor = System.Drawing.Color.White;
+		this.labelName.Location = new System.Drawing.Point(25, 27);
+		this.labelName.Name = "labelName";
+		this.labelName.Size = new System.Drawing.Size(76, 27);
+		this.labelName.TabIndex = 0;
+		this.labelName.Text = "Name";
+		this.labelLanguage.AutoSize = true;
+		this.labelLanguage.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelLanguage.ForeColor = System.Drawing.Color.White;
+		this.labelLanguage.Location = new System.Drawing.Point(25, 88);
+		this.labelLanguage.Name = "labelLanguage";
+		this.labelLanguage.Size = new System.Drawing.Size(89, 27);
+		this.labelLanguage.TabIndex = 2;
+		this.labelLanguage.Text = "Language";
+		this.labelWebURL.AutoSize = true;
+		this.labelWebURL.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelWebURL.ForeColor = System.Drawing.Color.White;
+		this.labelWebURL.Location = new System.Drawing.Point(25, 198);
+		this.labelWebURL.Name = "labelWebURL";
+		this.labelWebURL.Size = new System.Drawing.Size(109, 27);
+		this.labelWebURL.TabIndex = 6;
+		this.labelWebURL.Text = "Web URL";
 		this.textWebURL.BackColor = System.Drawing.Color.Black;
 		this.textWebURL.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
 		this.textWebURL.ForeColor = System.Drawing.Color.White;
@@ -266,14 +266,14 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.textWebURL.Name = "textWebURL";
 		this.textWebURL.Size = new System.Drawing.Size(400, 34);
 		this.textWebURL.TabIndex = 7;
-		this.label2.AutoSize = true;
-		this.label2.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label2.ForeColor = System.Drawing.Color.White;
-		this.label2.Location = new System.Drawing.Point(25, 260);
-		this.label2.Name = "label2";
-		this.label2.Size = new System.Drawing.Size(55, 27);
-		this.label2.TabIndex = 8;
-		this.label2.Text = "Sound";
+		this.labelUseSound.AutoSize = true;
+		this.labelUseSound.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelUseSound.ForeColor = System.Drawing.Color.White;
+		this.labelUseSound.Location = new System.Drawing.Point(25, 260);
+		this.labelUseSound.Name = "labelUseSound";
+		this.labelUseSound.Size = new System.Drawing.Size(55, 27);
+		this.labelUseSound.TabIndex = 8;
+		this.labelUseSound.Text = "Sound";
 		this.comboUseSound.BackColor = System.Drawing.Color.Black;
 		this.comboUseSound.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 		this.comboUseSound.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
@@ -283,14 +283,14 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.comboUseSound.Name = "comboUseSound";
 		this.comboUseSound.Size = new System.Drawing.Size(296, 35);
 		this.comboUseSound.TabIndex = 9;
-		this.label3.AutoSize = true;
-		this.label3.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label3.ForeColor = System.Drawing.Color.White;
-		this.label3.Location = new System.Drawing.Point(25, 315);
-		this.label3.Name = "label3";
-		this.label3.Size = new System.Drawing.Size(54, 27);
-		this.label3.TabIndex = 10;
-		this.label3.Text = "Type";
+		this.labelDetailPosition.AutoSize = true;
+		this.labelDetailPosition.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelDetailPosition.ForeColor = System.Drawing.Color.White;
+		this.labelDetailPosition.Location = new System.Drawing.Point(25, 315);
+		this.labelDetailPosition.Name = "labelDetailPosition";
+		this.labelDetailPosition.Size = new System.Drawing.Size(54, 27);
+		this.labelDetailPosition.TabIndex = 10;
+		this.labelDetailPosition.Text = "Type";
 		this.comboDetailPosition.BackColor = System.Drawing.Color.Black;
 		this.comboDetailPosition.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 		this.comboDetailPosition.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
@@ -300,14 +300,14 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.comboDetailPosition.Name = "comboDetailPosition";
 		this.comboDetailPosition.Size = new System.Drawing.Size(296, 35);
 		this.comboDetailPosition.TabIndex = 11;
-		this.label7.AutoSize = true;
-		this.label7.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label7.ForeColor = System.Drawing.Color.White;
-		this.label7.Location = new System.Drawing.Point(25, 368);
-		this.label7.Name = "label7";
-		this.label7.Size = new System.Drawing.Size(121, 27);
-		this.label7.TabIndex = 12;
-		this.label7.Text = "IP-addr";
+		this.labelIPAddress.AutoSize = true;
+		this.labelIPAddress.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelIPAddress.ForeColor = System.Drawing.Color.White;
+		this.labelIPAddress.Location = new System.Drawing.Point(25, 368);
+		this.labelIPAddress.Name = "labelIPAddress";
+		this.labelIPAddress.Size = new System.Drawing.Size(121, 27);
+		this.labelIPAddress.TabIndex = 12;
+		this.labelIPAddress.Text = "IP-addr";
 		this.textIPAddress.BackColor = System.Drawing.Color.Black;
 		this.textIPAddress.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
 		this.textIPAddress.ForeColor = System.Drawing.Color.White;
@@ -315,24 +315,24 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.textIPAddress.Name = "textIPAddress";
 		this.textIPAddress.Size = new System.Drawing.Size(400, 34);
 		this.textIPAddress.TabIndex = 13;
-		this.label4.AutoSize = true;
-		this.label4.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.label4.ForeColor = System.Drawing.Color.White;
-		this.label4.Location = new System.Drawing.Point(25, 141);
-		this.label4.Name = "label4";
-		this.label4.Size = new System.Drawing.Size(54, 27);
-		this.label4.TabIndex = 4;
-		this.label4.Text = "TRIP";
-		this.button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-		this.button1.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
-		this.button1.ForeColor = System.Drawing.Color.White;
-		this.button1.Location = new System.Drawing.Point(344, 444);
-		this.button1.Name = "button1";
-		this.button1.Size = new System.Drawing.Size(226, 51);
-		this.button1.TabIndex = 15;
-		this.button1.Text = "C a n c e l";
-		this.button1.UseVisualStyleBackColor = true;
-		this.button1.Click += new System.EventHandler(this.button1_Click);
+		this.labelTrip.AutoSize = true;
+		this.labelTrip.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.labelTrip.ForeColor = System.Drawing.Color.White;
+		this.labelTrip.Location = new System.Drawing.Point(25, 141);
+		this.labelTrip.Name = "labelTrip";
+		this.labelTrip.Size = new System.Drawing.Size(54, 27);
+		this.labelTrip.TabIndex = 4;
+		this.labelTrip.Text = "TRIP";
+		this.buttonCancel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+		this.buttonCancel.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
+		this.buttonCancel.ForeColor = System.Drawing.Color.White;
+		this.buttonCancel.Location = new System.Drawing.Point(344, 444);
+		this.buttonCancel.Name = "buttonCancel";
+		this.buttonCancel.Size = new System.Drawing.Size(226, 51);
+		this.buttonCancel.TabIndex = 15;
+		this.buttonCancel.Text = "C a n c e l";
+		this.buttonCancel.UseVisualStyleBackColor = true;
+		this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
 		this.textTrip.BackColor = System.Drawing.Color.Black;
 		this.textTrip.Font = new System.Drawing.Font("MS UI Gothic", 20f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 128);
 		this.textTrip.ForeColor = System.Drawing.Color.White;
@@ -344,26 +344,26 @@ public sealed class OptionsDialog : System.Windows.Forms.Form
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		this.BackColor = System.Drawing.Color.Black;
 		this.ClientSize = new System.Drawing.Size(686, 507);
-		this.Controls.Add(this.label4);
+		this.Controls.Add(this.labelTrip);
 		this.Controls.Add(this.textTrip);
-		this.Controls.Add(this.label7);
+		this.Controls.Add(this.labelIPAddress);
 		this.Controls.Add(this.textIPAddress);
-		this.Controls.Add(this.label3);
+		this.Controls.Add(this.labelDetailPosition);
 		this.Controls.Add(this.comboDetailPosition);
-		this.Controls.Add(this.label2);
+		this.Controls.Add(this.labelUseSound);
 		this.Controls.Add(this.comboUseSound);
-		this.Controls.Add(this.label8);
+		this.Controls.Add(this.labelWebURL);
 		this.Controls.Add(this.textWebURL);
-		this.Controls.Add(this.label1);
+		this.Controls.Add(this.labelLanguage);
 		this.Controls.Add(this.comboLanguage);
-		this.Controls.Add(this.label5);
+		this.Controls.Add(this.labelName);
 		this.Controls.Add(this.textName);
 		this.Controls.Add(this.buttonOK);
-		this.Controls.Add(this.button1);
+		this.Controls.Add(this.buttonCancel);
 		this.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
-		this.Name = "Form1";
+		this.Name = "OptionsDialog";
 		this.Text = "Form1";
-		this.Load += new System.EventHandler(this.Form1_Load);
+		this.Load += new System.EventHandler(this.OptionsDialog_Load);
 		this.ResumeLayout(false);
 		this.PerformLayout();
 	}

@@ -5,11 +5,11 @@ using System.Windows.Forms;
 
 internal sealed class ResultExporter : ExportBase
 {
-	List<PageItem> MyConfigItems;
+	List<PageItem> entries;
 
 	public ResultExporter()
 	{
-		this.MyConfigItems = new List<PageItem>();
+		this.entries = new List<PageItem>();
 	}
 
 	/// <summary>
@@ -18,12 +18,12 @@ internal sealed class ResultExporter : ExportBase
 	public bool AppendRecord(string sFilename)
 	{
 		// The filename gets a decoded suffix before the append.
-		this.ファイル追加処理(sFilename + StringTable.GetString(-1990998551), ref this.MyConfigItems);
+		this.ファイル追加処理(sFilename + StringTable.GetString(-1990998551), ref this.entries);
 
 		return true;
 	}
 	public string BuildText(int sec, int key)
 	{
-		return this.文字列取得(this.MyConfigItems, sec, key);
+		return this.文字列取得(this.entries, sec, key);
 	}
 }

@@ -19,7 +19,7 @@ public sealed class Startup
     /// A non-empty txt replaces the process arguments. The method stops with false if another
     /// instance runs or Port is 0.
     /// </summary>
-    public bool Initialize(int nPos , string txt )
+    public bool Initialize(int nPos , string commandLine )
     {
         // 既に起動している場合は抜け出す
         if (System.Diagnostics.Process.GetProcessesByName(System.Diagnostics.Process.GetCurrentProcess().ProcessName).Length > 1)
@@ -30,11 +30,11 @@ public sealed class Startup
         }
 
         string[] args = System.Environment.GetCommandLineArgs();
-        if( txt != string.Empty )
+        if( commandLine != string.Empty )
         {
             // Split on single spaces, so the executable path that GetCommandLineArgs puts first is
             // absent here.
-            args = txt.Split(' ');
+            args = commandLine.Split(' ');
         }
 
         // Every token is tested against every option, and a later token with the same prefix
@@ -78,18 +78,18 @@ public sealed class Startup
         AppState.LogPath = Application.StartupPath + StringTable.GetString(-1990998657);
         AppState.WorkPath = Application.StartupPath + StringTable.GetString(-1990998669);
 
-        AppState.WindowBridge = new Config();
-        AppState.WindowBridge.SetConfig(AppState.ConfigFile);
-        AppState.WindowBridge.ReadConfigFile();
+        AppState.Config = new Config();
+        AppState.Config.SetConfig(AppState.ConfigFile);
+        AppState.Config.ReadConfigFile();
 
         AppState.AppRegistry = new Registry();
-        AppState.AppRegistry.AppendZLayoutConfigFile(AppState.CurrentPath);
+        AppState.AppRegistry.Load(AppState.CurrentPath);
 
         // The work folder is emptied on every start, so nothing in it survives a restart.
         DeleteDirectory(AppState.WorkPath);
         CreateDirectory(AppState.WorkPath);
 
-        AppState.WindowBridge.SetMachineID();
+        AppState.Config.SetMachineID();
 
         // One log folder is used directly and several are offered for choice. With none, or a
         // cancelled choice, SelectedRoomNo keeps its value.
@@ -104,14 +104,14 @@ public sealed class Startup
             }
             else if(listRoomNo.Count > 0)
             {
-                SelectionDialog plsRoomNo = new SelectionDialog();
-                plsRoomNo.cells.AddRange(listRoomNo);
-                plsRoomNo.ShowDialog();
-                if (plsRoomNo.DialogResult == DialogResult.OK)
+                SelectionDialog roomDialog = new SelectionDialog();
+                roomDialog.cells.AddRange(listRoomNo);
+                roomDialog.ShowDialog();
+                if (roomDialog.DialogResult == DialogResult.OK)
                 {
-                    AppState.SelectedRoomNo = plsRoomNo.name;
+                    AppState.SelectedRoomNo = roomDialog.name;
                 }
-                plsRoomNo.Dispose();
+                roomDialog.Dispose();
             }
         }
 
@@ -123,12 +123,12 @@ public sealed class Startup
 
         AppState.ActionList = new Playlist();
 
-        string strValue = AppState.AppRegistry.AppendZLayoutConfigFile(1);
-        if (strValue == string.Empty)
+        string tripKey = AppState.AppRegistry.GetValue(1);
+        if (tripKey == string.Empty)
         {
-            strValue = StringTable.GetString(-1990998633);
+            tripKey = StringTable.GetString(-1990998633);
         }
-        AppState.TripKeyString = AppState.GetMessage(strValue);
+        AppState.TripKeyString = AppState.GetMessage(tripKey);
 
         // Fixed values, set on every start whatever options were parsed.
         AppState.MaxPacketLength = 50005;
@@ -186,35 +186,35 @@ public sealed class Startup
     }
 
     // ポート番号を取得する
-    private int GetValue(string str, string target, int port)
+    private int GetValue(string token, string prefix, int current)
     {
         // A token must start with target and contain "/"; the text after the first "/" is parsed,
         // so "<target>/8080" gives ListHelper.ParseInt("8080").
-        if (str.StartsWith(target) == false)
+        if (token.StartsWith(prefix) == false)
         {
-            return port;
+            return current;
         }
-        int num = str.IndexOf("/");
-        if (num < 0)
+        int slash = token.IndexOf("/");
+        if (slash < 0)
         {
-            return port;
+            return current;
         }
-        return ListHelper.ParseInt(str.Substring(num + 1));
+        return ListHelper.ParseInt(token.Substring(slash + 1));
     }
 
-    private string GetValue(string str, string target, string port)
+    private string GetValue(string token, string prefix, string current)
     {
-        if (str.StartsWith(target) == false)
+        if (token.StartsWith(prefix) == false)
         {
-            return port;
+            return current;
         }
-        int num = str.IndexOf("/");
-        if (num < 0)
+        int slash = token.IndexOf("/");
+        if (slash < 0)
         {
-            return port;
+            return current;
         }
         // "_slash_" in the value becomes "/", so "<target>/a_slash_b" gives "a/b".
-        return str.Substring(num + 1).Replace("_slash_", "/");
+        return token.Substring(slash + 1).Replace("_slash_", "/");
     }
 
     /// <summary>
