@@ -7,7 +7,6 @@ public sealed class IdPair
 	public string Name;
 	public IdPair()
 	{
-		return;
 	}
 	public bool TryParse(string sStringValue)
 	{

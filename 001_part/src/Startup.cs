@@ -158,7 +158,6 @@ public sealed class Startup
     /// </summary>
     public static string DeleteDirectory(string path)
     {
-        string str = string.Empty;
         try
         {
             Directory.Delete(path, true);
@@ -166,7 +165,7 @@ public sealed class Startup
         catch
         {
         }
-        return str;
+        return string.Empty;
     }
 
     /// <summary>
@@ -174,7 +173,6 @@ public sealed class Startup
     /// </summary>
     public static string CreateDirectory(string path)
     {
-        string str = string.Empty;
         try
         {
             Directory.CreateDirectory(path);
@@ -182,7 +180,7 @@ public sealed class Startup
         catch
         {
         }
-        return str;
+        return string.Empty;
     }
 
     // ポート番号を取得する
