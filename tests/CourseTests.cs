@@ -8,12 +8,12 @@ public class CourseTests
 	private static Route Place(TrafficSimulation sim, int index, int segment, int row, int cell)
 	{
 		Route car = sim.VehicleAt(index);
-		car.awm.blc.Column = segment;
-		car.awm.blc.Depth = row;
-		car.awm.blc.Lane = cell;
-		car.awm.bjd = row / Dimensions.Unit;
-		car.cjs();
-		car.cjq(1);
+		car.State.Position.Column = segment;
+		car.State.Position.Depth = row;
+		car.State.Position.Lane = cell;
+		car.State.TargetBand = row / Dimensions.Unit;
+		car.SavePosition();
+		car.SetStep(1);
 		return car;
 	}
 
@@ -22,34 +22,34 @@ public class CourseTests
 	{
 		TrackBoard board = TestSupport.Load(1, 1);
 		Assert.Equal(32, board.GetSegmentCount());
-		Assert.Equal(6, board.Segments.Count(s => s.bwx.buw == InputKind.Right));
-		Assert.Equal(26, board.Segments.Count(s => s.bwx.buw == InputKind.Straight));
-		Cell[,] straight = board.GetCellGrid(board.Segments.First(s => s.bwx.buw == InputKind.Straight).bwx.bvd);
-		Assert.Equal(CellState.Hazard, straight[2, 0].re);
-		Assert.Equal(CellState.None, straight[12, 17].re);
-		Assert.Equal(CellState.Blocked, straight[12, 18].re);
-		Assert.Equal(CellState.Hazard, straight[22, 0].re);
-		Cell[,] turn = board.GetCellGrid(board.Segments.First(s => s.bwx.buw == InputKind.Right).bwx.bvd);
-		Assert.Equal(CellState.Hazard, turn[0, 29].re);
-		Assert.Equal(CellState.Hazard, turn[24, 5].re);
-		Assert.Equal(CellState.Blocked, turn[24, 6].re);
+		Assert.Equal(6, board.Segments.Count(s => s.Info.Turn == InputKind.Right));
+		Assert.Equal(26, board.Segments.Count(s => s.Info.Turn == InputKind.Straight));
+		Cell[,] straight = board.GetCellGrid(board.Segments.First(s => s.Info.Turn == InputKind.Straight).Info.Index);
+		Assert.Equal(CellState.Hazard, straight[2, 0].State);
+		Assert.Equal(CellState.None, straight[12, 17].State);
+		Assert.Equal(CellState.Blocked, straight[12, 18].State);
+		Assert.Equal(CellState.Hazard, straight[22, 0].State);
+		Cell[,] turn = board.GetCellGrid(board.Segments.First(s => s.Info.Turn == InputKind.Right).Info.Index);
+		Assert.Equal(CellState.Hazard, turn[0, 29].State);
+		Assert.Equal(CellState.Hazard, turn[24, 5].State);
+		Assert.Equal(CellState.Blocked, turn[24, 6].State);
 
 		TrackBoard narrow = TestSupport.Load(4, 4);
-		Cell[,] cells = narrow.GetCellGrid(narrow.Segments.First(s => s.bwx.bve == 3).bwx.bvd);
-		Assert.Equal(CellState.Blocked, cells[2, 0].re);
-		Assert.Equal(CellState.Hazard, cells[7, 0].re);
-		Assert.Equal(CellState.None, cells[12, 0].re);
-		Assert.Equal(CellState.Blocked, cells[24, 0].re);
+		Cell[,] cells = narrow.GetCellGrid(narrow.Segments.First(s => s.Info.BandCount == 3).Info.Index);
+		Assert.Equal(CellState.Blocked, cells[2, 0].State);
+		Assert.Equal(CellState.Hazard, cells[7, 0].State);
+		Assert.Equal(CellState.None, cells[12, 0].State);
+		Assert.Equal(CellState.Blocked, cells[24, 0].State);
 
 		CourseCatalog.Current.Select(1, 1);
 		LevelData single = CourseCatalog.Current.Layout();
-		single.ats[1].bve = 1;
+		single.Points[1].BandCount = 1;
 		TrackBoard lane = new TrackBoard();
 		lane.LoadLayout(single);
 		cells = lane.GetCellGrid(4);
-		Assert.NotEqual(CellState.Blocked, cells[12, 0].re);
-		Assert.Equal(CellState.Blocked, cells[11, 0].re);
-		Assert.Equal(CellState.Blocked, cells[13, 0].re);
+		Assert.NotEqual(CellState.Blocked, cells[12, 0].State);
+		Assert.Equal(CellState.Blocked, cells[11, 0].State);
+		Assert.Equal(CellState.Blocked, cells[13, 0].State);
 	}
 
 	[Theory]
@@ -61,13 +61,13 @@ public class CourseTests
 		TrafficSimulation sim = TestSupport.Field(board, 10);
 		HashSet<int> bands = new HashSet<int>();
 		bool sorted = false;
-		for (int tick = 0; tick < 5000 && !sim.Vehicles.All(v => v.ciw() || v.cit()); tick++)
+		for (int tick = 0; tick < 5000 && !sim.Vehicles.All(v => v.IsFinished() || v.IsDisabled()); tick++)
 		{
 			sim.SortBy(0);
 			sim.LinkBlockers();
 			foreach (Route car in sim.SortedVehicleList().ToList())
 			{
-				if (car.cin() || car.cit())
+				if (car.IsParked() || car.IsDisabled())
 				{
 					continue;
 				}
@@ -76,7 +76,7 @@ public class CourseTests
 				{
 					sim.AddToReserve(car);
 				}
-				bands.Add(car.cix() * 10 + car.axv());
+				bands.Add(car.GetId() * 10 + car.GetBand());
 			}
 			sim.SortBy(1);
 			if (tick == 100)
@@ -84,7 +84,7 @@ public class CourseTests
 				List<Route> running = sim.GetPendingVehicles();
 				for (int index = 0; index < running.Count; index++)
 				{
-					Assert.Equal(index + 1, running[index].cja());
+					Assert.Equal(index + 1, running[index].GetPlace());
 					Assert.True(index == 0 || sim.LaneOrderOf(running[index - 1]) >= sim.LaneOrderOf(running[index]));
 				}
 				sorted = true;
@@ -97,32 +97,32 @@ public class CourseTests
 		for (int place = 1; place <= finished.Count; place++)
 		{
 			Route car = finished[place - 1];
-			Assert.Equal(place, car.cjh());
-			Assert.Equal(place, car.cjj());
+			Assert.Equal(place, car.GetFinishPlace());
+			Assert.Equal(place, car.GetStanding());
 			// On an open course the step that finishes on the goal may carry the car past the end.
-			Assert.True(car.aya() == board.Settings.LapCount || (board.Settings.LapCount == 0 && car.aya() == 1));
+			Assert.True(car.GetLaps() == board.Settings.LapCount || (board.Settings.LapCount == 0 && car.GetLaps() == 1));
 		}
-		Assert.All(sim.Vehicles.Except(finished), car => Assert.True(car.cit()));
+		Assert.All(sim.Vehicles.Except(finished), car => Assert.True(car.IsDisabled()));
 	}
 
 	[Fact]
 	public void ACarAtTheRoadsEdgeIsHeldInsideAndHurt()
 	{
 		TrackBoard board = TestSupport.Load(4, 4);
-		int segment = board.Segments.First(s => s.bwx.bve == 3).bwx.bvd;
+		int segment = board.Segments.First(s => s.Info.BandCount == 3).Info.Index;
 		TrafficSimulation sim = TestSupport.Field(board, 2);
 		Route left = Place(sim, 0, segment, 0, 0);
 		Route right = Place(sim, 1, segment, 24, 0);
-		left.awm.bjd = 1;
-		right.awm.bjd = 3;
+		left.State.TargetBand = 1;
+		right.State.TargetBand = 3;
 		sim.ScanAhead(left);
 		sim.ScanAhead(right);
-		Assert.Equal(5, left.cip().Depth);
-		Assert.Equal(3, left.awm.bku);
-		Assert.Equal(19, left.ayd());
-		Assert.Equal(19, right.cip().Depth);
-		Assert.Equal(2, right.awm.bku);
-		Assert.Equal(19, right.ayd());
+		Assert.Equal(5, left.GetPosition().Depth);
+		Assert.Equal(3, left.State.WallContact);
+		Assert.Equal(19, left.GetDurability());
+		Assert.Equal(19, right.GetPosition().Depth);
+		Assert.Equal(2, right.State.WallContact);
+		Assert.Equal(19, right.GetDurability());
 	}
 
 	[Fact]
@@ -159,11 +159,11 @@ public class CourseTests
 
 		// Row 12 of a straight is open up to cell 17.
 		Route open = Place(sim, 0, 2, 12, 10);
-		open.cjq(5);
+		open.SetStep(5);
 		Assert.Equal(TrafficSimulation.MoveResult.None, sim.ScanAhead(open));
-		Assert.Equal(15, open.cip().Lane);
+		Assert.Equal(15, open.GetPosition().Lane);
 		Route end = Place(sim, 1, 2, 12, 15);
-		end.cjq(3);
+		end.SetStep(3);
 		Assert.Equal(TrafficSimulation.MoveResult.Stopped, sim.ScanAhead(end));
 	}
 
@@ -174,12 +174,12 @@ public class CourseTests
 		Route winner = Place(sim, 0, 3, 12, 8);
 		Route loser = Place(sim, 1, 3, 13, 9);
 		sim.SnapToGrid(winner, loser);
-		Assert.Equal(17, loser.cip().Depth);
-		Assert.Equal(3, loser.cip().Column);
-		Assert.Equal(9, loser.cip().Lane);
+		Assert.Equal(17, loser.GetPosition().Depth);
+		Assert.Equal(3, loser.GetPosition().Column);
+		Assert.Equal(9, loser.GetPosition().Lane);
 		Route other = Place(sim, 2, 3, 11, 9);
 		sim.SnapToGrid(winner, other);
-		Assert.Equal(7, other.cip().Depth);
+		Assert.Equal(7, other.GetPosition().Depth);
 	}
 
 	[Fact]
@@ -196,26 +196,26 @@ public class CourseTests
 			Assert.True(CourseCatalog.Current.Exists(course[0], course[1]));
 			CourseCatalog.Current.Select(course[0], course[1]);
 			LevelData data = CourseCatalog.Current.Layout();
-			List<SegmentInfo> points = data.ats;
-			for (int index = 0; index < points.Count - (data.atr.LapCount == 0 ? 1 : 0); index++)
+			List<SegmentInfo> points = data.Points;
+			for (int index = 0; index < points.Count - (data.Settings.LapCount == 0 ? 1 : 0); index++)
 			{
 				SegmentInfo next = points[(index + 1) % points.Count];
-				int dx = Math.Abs(next.buy - points[index].buy), dy = Math.Abs(next.bva - points[index].bva);
+				int dx = Math.Abs(next.X - points[index].X), dy = Math.Abs(next.Y - points[index].Y);
 				Assert.True(dx + dy > 0);
 				Assert.True(dx == 0 || dy == 0 || dx == dy);
-				Assert.Contains(points[index].bve, new[] { 3, 5 });
-				Assert.NotEqual(7, points[index].bvb);
+				Assert.Contains(points[index].BandCount, new[] { 3, 5 });
+				Assert.NotEqual(7, points[index].TileCode);
 			}
 			TrackBoard board = new TrackBoard();
 			board.LoadLayout(data);
 			Assert.InRange(board.GetSegmentCount(), 5, board.TileLimit);
-			int goals = board.Segments.Count(s => s.bwx.bvc == Session.Goal);
-			Assert.Equal(data.atr.LapCount == 0 ? 1 : 0, goals);
-			Assert.True(data.atr.LapCount > 0 || board.GetSegmentTile(board.GetSegmentCount() - 1) == Session.Goal);
+			int goals = board.Segments.Count(s => s.Info.Tile == Session.Goal);
+			Assert.Equal(data.Settings.LapCount == 0 ? 1 : 0, goals);
+			Assert.True(data.Settings.LapCount > 0 || board.GetSegmentTile(board.GetSegmentCount() - 1) == Session.Goal);
 		}
 		CourseCatalog.Current.Select(1, 1);
-		CourseCatalog.Current.Layout().atr.LapCount = 100;
-		Assert.Equal(3, CourseCatalog.Current.Layout().atr.LapCount);
+		CourseCatalog.Current.Layout().Settings.LapCount = 100;
+		Assert.Equal(3, CourseCatalog.Current.Layout().Settings.LapCount);
 	}
 
 	[Fact]
@@ -226,40 +226,40 @@ public class CourseTests
 		Route behind = Place(sim, 0, 1, 12, 0);
 		Route ahead = Place(sim, 1, 4, 12, 0);
 		sim.LinkBlockers();
-		Assert.True(behind.awm.bjl);
-		Assert.Same(ahead, behind.awv);
-		Assert.False(ahead.awm.bjl);
-		int fuel = behind.ayb();
+		Assert.True(behind.State.InSlipstream);
+		Assert.Same(ahead, behind.SlipstreamLeader);
+		Assert.False(ahead.State.InSlipstream);
+		int fuel = behind.GetFuel();
 		sim.ScanAhead(behind);
 		sim.ScanAhead(ahead);
-		Assert.Equal(fuel, behind.ayb());
-		Assert.Equal(fuel - 1, ahead.ayb());
+		Assert.Equal(fuel, behind.GetFuel());
+		Assert.Equal(fuel - 1, ahead.GetFuel());
 
-		Assert.Equal(ZoneKind.Front, board.ClassifyPosition(behind.awm));
-		behind.awm.bjn = 1;
-		Assert.Equal(ZoneKind.Clear, board.ClassifyPosition(behind.awm));
-		behind.awm.bjn = 2;
-		behind.awm.blc.Column = 30;
-		Assert.Equal(ZoneKind.Back, board.ClassifyPosition(behind.awm));
+		Assert.Equal(ZoneKind.Front, board.ClassifyPosition(behind.State));
+		behind.State.Laps = 1;
+		Assert.Equal(ZoneKind.Middle, board.ClassifyPosition(behind.State));
+		behind.State.Laps = 2;
+		behind.State.Position.Column = 30;
+		Assert.Equal(ZoneKind.Back, board.ClassifyPosition(behind.State));
 	}
 
 	[Fact]
 	public void BrokenCoursesUnknownCoursesAndStoppedCarsFail()
 	{
 		LevelData single = new LevelData();
-		single.ats.Add(new SegmentInfo { bve = 5 });
+		single.Points.Add(new SegmentInfo { BandCount = 5 });
 		Assert.Throws<ArgumentOutOfRangeException>(() => new TrackBoard().LoadLayout(single));
 		Assert.Throws<KeyNotFoundException>(() => CourseCatalog.Current.Select(5, 1));
 
 		TrafficSimulation sim = TestSupport.Field(TestSupport.Load(1, 1), 2);
 		Route empty = Place(sim, 0, 2, 12, 0);
 		Route held = Place(sim, 1, 2, 17, 0);
-		empty.awm.bkr = 0;
-		held.awm.Effects[CodeValues.CodeSix].Expires = int.MaxValue;
+		empty.State.Fuel = 0;
+		held.State.Effects[CodeValues.Held].Expires = int.MaxValue;
 		sim.ScanAhead(empty);
 		sim.ScanAhead(held);
-		Assert.Equal(0, empty.cip().Lane);
-		Assert.Equal(0, held.cip().Lane);
+		Assert.Equal(0, empty.GetPosition().Lane);
+		Assert.Equal(0, held.GetPosition().Lane);
 	}
 
 	[Fact]

@@ -195,12 +195,12 @@ public class FoundationTests
 		Assert.True(resolver.Resolve(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "texts")));
 		Assert.Equal("Cancel", resolver.Resolve(11, 3));
 
-		List<Page> pages = new List<Page> { new Page { avd = 105, ave = 0 }, new Page { avd = 310, ave = 1 }, new Page { avd = 207, ave = 2 } };
+		List<Page> pages = new List<Page> { new Page { SortKey = 105, VehicleIndex = 0 }, new Page { SortKey = 310, VehicleIndex = 1 }, new Page { SortKey = 207, VehicleIndex = 2 } };
 		ListSorter sorter = new ListSorter();
 		Assert.Same(pages, sorter.SortDescending(pages));
-		Assert.Equal(new[] { 1, 2, 0 }, pages.ConvertAll(p => p.ave));
+		Assert.Equal(new[] { 1, 2, 0 }, pages.ConvertAll(p => p.VehicleIndex));
 		sorter.SortAscending(pages);
-		Assert.Equal(new[] { 0, 2, 1 }, pages.ConvertAll(p => p.ave));
+		Assert.Equal(new[] { 0, 2, 1 }, pages.ConvertAll(p => p.VehicleIndex));
 
 		StructBytes bytes = new StructBytes();
 		StructBytes.Margins margins = bytes.FromBytes(bytes.ToBytes(1, -2, 3, 400));
@@ -225,20 +225,20 @@ public class FoundationTests
 	{
 		StateTracker tracker = new StateTracker { Source = new Status() };
 		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectLoadChange());
-		tracker.Source.bjl = true;
+		tracker.Source.InSlipstream = true;
 		Assert.Equal(StateTracker.ChangeKind.On, tracker.DetectLoadChange());
 		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectLoadChange());
-		tracker.Source.bku = 2;
-		Assert.Equal(StateTracker.ChangeKind.ModeTwo, tracker.DetectModeChange());
-		tracker.Source.bku = 1;
+		tracker.Source.WallContact = 2;
+		Assert.Equal(StateTracker.ChangeKind.Right, tracker.DetectModeChange());
+		tracker.Source.WallContact = 1;
 		Assert.Equal(StateTracker.ChangeKind.Off, tracker.DetectModeChange());
-		tracker.Source.bku = 2;
+		tracker.Source.WallContact = 2;
 		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectModeChange());
-		ItemRecord record = new ItemRecord { bwx = new SegmentInfo { bvd = 4, buw = InputKind.Left } };
-		Assert.Equal(StateTracker.ChangeKind.ModeThree, tracker.GetItemChange(record, true));
+		ItemRecord record = new ItemRecord { Info = new SegmentInfo { Index = 4, Turn = InputKind.Left } };
+		Assert.Equal(StateTracker.ChangeKind.Left, tracker.GetItemChange(record, true));
 		Assert.Equal(StateTracker.ChangeKind.None, tracker.GetItemChange(record, true));
-		tracker.Source.bja = 11;
-		tracker.Source.bjb = 2;
+		tracker.Source.StepsWithoutSteering = 11;
+		tracker.Source.StepsWithSteering = 2;
 		int tier = 0;
 		Assert.True(tracker.ClampToTier(ref tier));
 		Assert.Equal(2, tier);

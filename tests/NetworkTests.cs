@@ -81,24 +81,24 @@ public class NetworkTests
 			Assert.NotEqual(clock, AppSettings.Clock.Now());
 			// The client's key uses the item in its car's slot on the host, and the host's state
 			// comes back to the client.
-			remote.awt[1].Kind = ItemKind.Shield;
-			remote.awt[1].xp = 1;
+			remote.ItemSlots[1].Kind = ItemKind.Shield;
+			remote.ItemSlots[1].Count = 1;
 			client.OnKeyDown(Keys.X);
 			Route mirror = client.Battlefield.FindVehicleById(2);
-			TestSupport.Run(() => remote.awt[1].Kind == ItemKind.None, 10, host, client);
-			Assert.Equal(ItemKind.None, remote.awt[1].Kind);
-			Assert.True(remote.awm.cnu(CodeValues.CodeNine), "host's car");
-			TestSupport.Run(() => mirror.awm.cnu(CodeValues.CodeNine), 10, host, client);
-			Assert.True(mirror.awm.cnu(CodeValues.CodeNine), "client's car");
+			TestSupport.Run(() => remote.ItemSlots[1].Kind == ItemKind.None, 10, host, client);
+			Assert.Equal(ItemKind.None, remote.ItemSlots[1].Kind);
+			Assert.True(remote.State.HasEffect(CodeValues.Shield), "host's car");
+			TestSupport.Run(() => mirror.State.HasEffect(CodeValues.Shield), 10, host, client);
+			Assert.True(mirror.State.HasEffect(CodeValues.Shield), "client's car");
 			Assert.True(mirror.IsPlayer() && !client.Battlefield.FindVehicleById(1).IsPlayer());
 			// Hazards follow the host's.
 			Assert.Equal(host.Effects.Count(), client.Effects.Count());
 			// To the finish: the computer drives the client's car on the host, the host's car waits.
 			// With fewer than two cars running, the host ends the race.
-			remote.awo = 0;
+			remote.ControlMode = 0;
 			// Fuel and durability to spare, so the computer cannot wreck it on the way.
-			remote.awm.bkr = 1000000;
-			remote.awm.bkt = 1000000;
+			remote.State.Fuel = 1000000;
+			remote.State.Durability = 1000000;
 			host.Battlefield.FindVehicleById(1).Delay(1000000);
 			TestSupport.Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 300, host, client);
 			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
@@ -115,10 +115,10 @@ public class NetworkTests
 			Assert.True(header.Contains("won") || header.Contains("place"), header);
 			foreach (Route car in host.Battlefield.VehicleList())
 			{
-				Location at = client.Battlefield.FindVehicleById(car.cix()).awm.blc;
-				Assert.True(at.Column == car.awm.blc.Column && at.Lane == car.awm.blc.Lane, "car " + car.cix());
+				Location at = client.Battlefield.FindVehicleById(car.GetId()).State.Position;
+				Assert.True(at.Column == car.State.Position.Column && at.Lane == car.State.Position.Lane, "car " + car.GetId());
 			}
-			Assert.True(mirror.ciw() && mirror.cja() == 1, "finished first on the client");
+			Assert.True(mirror.IsFinished() && mirror.GetPlace() == 1, "finished first on the client");
 		});
 	}
 
@@ -190,11 +190,11 @@ public class NetworkTests
 			peer.Close();
 			int clock = AppSettings.Clock.Now();
 			TestSupport.Run(() => AppSettings.Clock.Now() > clock, 30, host);
-			Assert.Equal(0, remote.awo);
+			Assert.Equal(0, remote.ControlMode);
 			Assert.Equal(-1, remote.ClientId());
 			// Durability to spare, so that neither car wrecks at a corner and ends the race early.
-			remote.awm.bkt = 1000000;
-			host.Battlefield.CurrentVehicle().awm.bkt = 1000000;
+			remote.State.Durability = 1000000;
+			host.Battlefield.CurrentVehicle().State.Durability = 1000000;
 			// A frame shorter than its head drops the next client too; the host runs on.
 			peer = new TcpClient("127.0.0.1", AppState.Port);
 			peer.GetStream().Write(new byte[] { 3, 0, 0, 0, 1, 2, 3 }, 0, 7);
@@ -202,9 +202,9 @@ public class NetworkTests
 			Assert.Equal(16, peer.GetStream().Read(hello, 0, 16));
 			Assert.Equal(0, peer.GetStream().Read(hello, 0, 16));
 			peer.Close();
-			int column = host.Battlefield.CurrentVehicle().awm.blc.Column;
-			TestSupport.Run(() => host.Battlefield.CurrentVehicle().awm.blc.Column != column, 10, host);
-			Assert.NotEqual(column, host.Battlefield.CurrentVehicle().awm.blc.Column);
+			int column = host.Battlefield.CurrentVehicle().State.Position.Column;
+			TestSupport.Run(() => host.Battlefield.CurrentVehicle().State.Position.Column != column, 10, host);
+			Assert.NotEqual(column, host.Battlefield.CurrentVehicle().State.Position.Column);
 		}
 		finally
 		{

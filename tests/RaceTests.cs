@@ -58,7 +58,7 @@ public class RaceTests
 		object view = typeof(BattleControl).GetField("ui", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race);
 		foreach (object piece in (IList)view.GetType().GetField("Pieces").GetValue(view))
 		{
-			if ((int)piece.GetType().GetField("Id").GetValue(piece) == vehicle.awm.bio)
+			if ((int)piece.GetType().GetField("Id").GetValue(piece) == vehicle.State.Id)
 			{
 				return (Location)piece.GetType().GetField("Position").GetValue(piece);
 			}
@@ -83,17 +83,17 @@ public class RaceTests
 			Assert.Contains("96625302", SoundLog());
 			Route player = race.Battlefield.CurrentVehicle();
 			// Fuel and durability to spare, so the computer cannot wreck the car on the way.
-			player.awm.bkr = 1000000;
-			player.awm.bkt = 1000000;
-			TestSupport.Run(() => player.ciw(), 180, race);
-			Assert.True(player.ciw(), "finished");
+			player.State.Fuel = 1000000;
+			player.State.Durability = 1000000;
+			TestSupport.Run(() => player.IsFinished(), 180, race);
+			Assert.True(player.IsFinished(), "finished");
 			TestSupport.Tick(race, 1);
 			race.OnKeyDown(Keys.Enter);
 			string header = AppSettings.bwc.vc;
 			Assert.True(header.Contains("won") || header.Contains("place"), header);
 			Assert.Equal(99, result);
 			race.OnKeyDown(Keys.Enter);
-			Assert.Equal(player.cja() == 1 ? 1 : -1, result);
+			Assert.Equal(player.GetPlace() == 1 ? 1 : -1, result);
 			Assert.Null(window.Screen);
 			Assert.True(window.Menu.Visible, "menu");
 		}
@@ -114,13 +114,13 @@ public class RaceTests
 		race.OnKeyDown(Keys.Enter);
 		TestSupport.Tick(race, 1);
 		int clock = AppSettings.Clock.Now();
-		int lane = player.awm.blc.Lane;
-		int segment = player.awm.blc.Column;
+		int lane = player.State.Position.Lane;
+		int segment = player.State.Position.Column;
 		Thread.Sleep(200);
 		TestSupport.Tick(race, 20);
 		Assert.Equal(clock, AppSettings.Clock.Now());
-		Assert.Equal(segment, player.awm.blc.Column);
-		Assert.Equal(lane, player.awm.blc.Lane);
+		Assert.Equal(segment, player.State.Position.Column);
+		Assert.Equal(lane, player.State.Position.Lane);
 		AppSettings.bwc.vc = string.Empty;
 		race.OnKeyDown(Keys.Down);
 		TestSupport.Tick(race, 1);
@@ -129,7 +129,7 @@ public class RaceTests
 		Thread.Sleep(100);
 		TestSupport.Tick(race, 20);
 		Assert.True(AppSettings.Clock.Now() > clock, "clock runs again");
-		Assert.True(player.awm.blc.Column != segment || player.awm.blc.Lane != lane, "car moves again");
+		Assert.True(player.State.Position.Column != segment || player.State.Position.Lane != lane, "car moves again");
 	}
 
 	[Fact]
@@ -137,23 +137,23 @@ public class RaceTests
 	{
 		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
-		player.awt[0].Kind = ItemKind.Boost;
-		player.awt[0].xp = 1;
-		player.awt[1].Kind = ItemKind.Shield;
-		player.awt[1].xp = 1;
+		player.ItemSlots[0].Kind = ItemKind.Boost;
+		player.ItemSlots[0].Count = 1;
+		player.ItemSlots[1].Kind = ItemKind.Shield;
+		player.ItemSlots[1].Count = 1;
 		int speed = player.Speed();
 		race.HandleVehicleKey(player, Keys.X);
-		Assert.True(player.awm.cnu(CodeValues.CodeNine));
-		Assert.Equal(ItemKind.None, player.awt[1].Kind);
-		Assert.Equal(ItemKind.Boost, player.awt[0].Kind);
+		Assert.True(player.State.HasEffect(CodeValues.Shield));
+		Assert.Equal(ItemKind.None, player.ItemSlots[1].Kind);
+		Assert.Equal(ItemKind.Boost, player.ItemSlots[0].Kind);
 		Assert.Equal(speed, player.Speed());
-		race.Battlefield.Track.Segments[player.axw()].bwx.bvc = Session.Ice;
+		race.Battlefield.Track.Segments[player.GetSegment()].Info.Tile = Session.Ice;
 		race.HandleVehicleKey(player, Keys.Z);
-		Assert.Equal(ItemKind.Boost, player.awt[0].Kind);
-		Assert.True(player.awm.cnu(CodeValues.CodeTwelve));
-		race.Battlefield.Track.Segments[player.axw()].bwx.bvc = Session.Bump;
+		Assert.Equal(ItemKind.Boost, player.ItemSlots[0].Kind);
+		Assert.True(player.State.HasEffect(CodeValues.Blocked));
+		race.Battlefield.Track.Segments[player.GetSegment()].Info.Tile = Session.Bump;
 		race.HandleVehicleKey(player, Keys.Z);
-		Assert.Equal(ItemKind.None, player.awt[0].Kind);
+		Assert.Equal(ItemKind.None, player.ItemSlots[0].Kind);
 		Assert.Equal(speed + 2, player.Speed());
 		race.HandleVehicleKey(player, Keys.Z);
 		Assert.Equal(speed + 2, player.Speed());
@@ -165,14 +165,14 @@ public class RaceTests
 		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
 		AppSettings.Clock.Set(10000);
-		race.ApplyEffect(player, CodeValues.CodeSeven, SoundEffect.Heavy, 5);
-		int loop = player.awm.Effects[CodeValues.CodeSeven].Sound;
+		race.ApplyEffect(player, CodeValues.Heavy, SoundEffect.Heavy, 5);
+		int loop = player.State.Effects[CodeValues.Heavy].Sound;
 		Assert.True(loop > 0);
-		Assert.True(race.CheckEffect(player, CodeValues.CodeSeven));
+		Assert.True(race.CheckEffect(player, CodeValues.Heavy));
 		AppSettings.Clock.Set(15001);
 		race.ExpireEffects(player);
-		Assert.False(player.awm.cnu(CodeValues.CodeSeven));
-		Assert.Equal(0, player.awm.Effects[CodeValues.CodeSeven].Sound);
+		Assert.False(player.State.HasEffect(CodeValues.Heavy));
+		Assert.Equal(0, player.State.Effects[CodeValues.Heavy].Sound);
 	}
 
 	[Fact]
@@ -181,15 +181,15 @@ public class RaceTests
 		BattleControl race = TestSupport.NewRace(StageKind.Free2, RuleKind.ItemHunt);
 		Route first = race.Battlefield.VehicleAt(0);
 		Route second = race.Battlefield.VehicleAt(1);
-		second.awm.blc.CopyFrom(first.awm.blc);
-		race.ApplyEffect(first, CodeValues.CodeSeven, SoundEffect.None, 5);
-		int health = first.awm.bkt + second.awm.bkt;
+		second.State.Position.CopyFrom(first.State.Position);
+		race.ApplyEffect(first, CodeValues.Heavy, SoundEffect.None, 5);
+		int health = first.State.Durability + second.State.Durability;
 		race.ResolveCollision(first, 0);
-		Assert.Equal(health - 1, first.awm.bkt + second.awm.bkt);
+		Assert.Equal(health - 1, first.State.Durability + second.State.Durability);
 		Assert.True(first.Rival == second && second.Rival == first);
-		first.awm.Invincible = 5;
+		first.State.Invincible = 5;
 		race.ResolveCollision(first, 0);
-		Assert.Equal(health - 1, first.awm.bkt + second.awm.bkt);
+		Assert.Equal(health - 1, first.State.Durability + second.State.Durability);
 	}
 
 	[Fact]
@@ -198,18 +198,18 @@ public class RaceTests
 		BattleControl race = TestSupport.NewRace(StageKind.Free1, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
 		race.Effects.Clear();
-		Location at = player.awm.blc;
-		int health = player.awm.bkt;
+		Location at = player.State.Position;
+		int health = player.State.Durability;
 		race.Effects.Place(ItemKind.Spike, at.Column, at.GetRow(), at.Lane, 3);
 		race.ResolveTarget(player, 0);
 		Assert.Equal(1, race.Effects.Count());
-		Assert.True(player.awm.cnu(CodeValues.CodeThirteen));
-		Assert.Equal(health, player.awm.bkt);
+		Assert.True(player.State.HasEffect(CodeValues.Guard));
+		Assert.Equal(health, player.State.Durability);
 		race.Effects.Clear();
 		race.Effects.Drop(race.Battlefield.VehicleAt(0), ItemKind.Mine, at);
 		race.ResolveTarget(player, 0);
 		Assert.Equal(0, race.Effects.Count());
-		Assert.Equal(health - 1, player.awm.bkt);
+		Assert.Equal(health - 1, player.State.Durability);
 	}
 
 	[Fact]
@@ -220,8 +220,8 @@ public class RaceTests
 		Route rival = race.Battlefield.VehicleAt(1);
 		Assert.NotSame(race.Battlefield.CurrentVehicle(), rival);
 		AppSettings.bwc.vc = string.Empty;
-		rival.awt[0].Kind = ItemKind.Shield;
-		rival.awt[0].xp = 1;
+		rival.ItemSlots[0].Kind = ItemKind.Shield;
+		rival.ItemSlots[0].Count = 1;
 		race.UseItem(rival, 0);
 		TestSupport.Tick(race, 2);
 		Assert.Contains("Blue Comet raised a shield", AppSettings.bwc.vc);
@@ -233,22 +233,22 @@ public class RaceTests
 		BattleControl race = TestSupport.NewRace(StageKind.Free2, RuleKind.ItemHunt);
 		Route player = race.Battlefield.CurrentVehicle();
 		Route rival = race.Battlefield.VehicleAt(1);
-		int health = rival.awm.bkt;
+		int health = rival.State.Durability;
 		// A lap ahead and half a lap round the course: far off.
-		rival.awm.bjn = player.awm.bjn + 1;
-		rival.awm.blc.Column = (player.awm.blc.Column + race.Battlefield.Track.GetSegmentCount() / 2) % race.Battlefield.Track.GetSegmentCount();
-		player.awt[0].Kind = ItemKind.Shockwave;
-		player.awt[0].xp = 2;
+		rival.State.Laps = player.State.Laps + 1;
+		rival.State.Position.Column = (player.State.Position.Column + race.Battlefield.Track.GetSegmentCount() / 2) % race.Battlefield.Track.GetSegmentCount();
+		player.ItemSlots[0].Kind = ItemKind.Shockwave;
+		player.ItemSlots[0].Count = 2;
 		race.UseItem(player, 0);
-		Assert.Equal(health, rival.awm.bkt);
+		Assert.Equal(health, rival.State.Durability);
 		race.Mode = GameScreenBase.PlayMode.TurnBased;
-		rival.awm.bjn = player.awm.bjn;
-		rival.awm.blc.CopyFrom(player.awm.blc);
-		Assert.False(Drawn(race, rival).EqualsPosition(rival.awm.blc));
+		rival.State.Laps = player.State.Laps;
+		rival.State.Position.CopyFrom(player.State.Position);
+		Assert.False(Drawn(race, rival).EqualsPosition(rival.State.Position));
 		race.UseItem(player, 0);
-		Assert.Equal(health - 3, rival.awm.bkt);
+		Assert.Equal(health - 3, rival.State.Durability);
 		race.ProcessEvents();
-		Assert.True(Drawn(race, rival).EqualsPosition(rival.awm.blc), "drawn where it is");
+		Assert.True(Drawn(race, rival).EqualsPosition(rival.State.Position), "drawn where it is");
 	}
 
 	[Fact]

@@ -67,7 +67,7 @@ public class TutorialTests
 	/// </summary>
 	private static int Place(Route car)
 	{
-		return car.cii().blc.Column * 1000 + car.cii().blc.Lane;
+		return car.GetState().Position.Column * 1000 + car.GetState().Position.Lane;
 	}
 
 	[Fact]

@@ -107,8 +107,8 @@ public class ViewTests
 		cars = sim.VehicleList();
 		for (int i = 0; i < cars.Count; i++)
 		{
-			cars[i].awm.ColorIndex = i + 2;
-			cars[i].awm.Icon = (IconKind)(i + 1);
+			cars[i].State.ColorIndex = i + 2;
+			cars[i].State.Icon = (IconKind)(i + 1);
 		}
 		BoardView view = LaidOut(new BoardView());
 		view.basePath = basePath;
@@ -116,7 +116,7 @@ public class ViewTests
 		view.AddLabelsFromList(cars);
 		view.OnInitialize();
 		view.AddLabelsFromList(cars);
-		view.selectedId = cars[0].awm.bio;
+		view.selectedId = cars[0].State.Id;
 		return view;
 	}
 
@@ -156,21 +156,21 @@ public class ViewTests
 	{
 		List<Route> cars;
 		BoardView view = Race(null, out cars);
-		Status status = cars[1].awm;
+		Status status = cars[1].State;
 		status.Health = -25;
 		status.BoostCount = 1;
-		status.Effects[CodeValues.CodeOne].Expires = int.MaxValue;
-		status.Effects[CodeValues.CodeThirteen].Expires = int.MaxValue;
+		status.Effects[CodeValues.Oil].Expires = int.MaxValue;
+		status.Effects[CodeValues.Guard].Expires = int.MaxValue;
 		view.SyncPiece(status);
 		List<BoardView.DrawItem> items = view.Pieces[1].Items;
 		Assert.Equal(6, items.Count);
 		Assert.Same(view.MediumBluePen, items[4].Pen);
 		Assert.Same(view.MediumBlackPen, items[5].Pen);
-		status.Effects[CodeValues.CodeThree].Expires = int.MaxValue;
+		status.Effects[CodeValues.Anchor].Expires = int.MaxValue;
 		view.SyncPiece(status);
 		Assert.True(view.Pieces[1].Hidden);
-		cars[2].awm.IsGhost = true;
-		view.SyncPiece(cars[2].awm);
+		cars[2].State.IsGhost = true;
+		view.SyncPiece(cars[2].State);
 		Assert.Equal(Color.FromArgb(100, 228, 100).ToArgb(), ((Bitmap)view.Pieces[2].Items[0].Image).GetPixel(8, 8).ToArgb());
 
 		Target item = new Target { Id = 7, Icon = (IconKind)11 };
@@ -179,7 +179,7 @@ public class ViewTests
 		Assert.Single(view.secondaryPieces);
 		view.RemovePiece(1, 7);
 		Assert.Empty(view.secondaryPieces);
-		view.RemovePiece(0, cars[1].awm.bio);
+		view.RemovePiece(0, cars[1].State.Id);
 		Assert.Equal(2, view.Pieces.Count);
 		Assert.True(view.IsReady());
 	}

@@ -103,7 +103,7 @@ public sealed partial class BattleControl : GameScreenBase
         // The menu mode ends up as Main. The None assignment just before it is overwritten.
         this.メニューEvent = InputMode.Main;
         this.Mode = GameScreenBase.PlayMode.Realtime;
-        this.OnlyFirstCarColor = Direction.Forward;
+        this.OnlyFirstCarColor = Direction.Black;
         this.ClientCommNetwork = new PacketCodec();
         this.Volume = 100;
         this.City1 = new TrackBoard();
@@ -126,22 +126,22 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     public Direction ColorForIndex(int index)
         {
-        Direction result = Direction.Forward;
+        Direction result = Direction.Black;
 
         if(index == 1)
-            result = Direction.Forward;
+            result = Direction.Black;
         if(index == 2)
-            result = Direction.Straight;
+            result = Direction.Silver;
         if(index == 3)
-            result = Direction.Left;
+            result = Direction.White;
         if(index == 4)
-            result = Direction.Right;
+            result = Direction.Purple;
         if(index == 5)
-            result = Direction.BackLeft;
+            result = Direction.Red;
         if(index == 6)
-            result = Direction.BackRight;
+            result = Direction.Yellow;
         if(index == 7)
-            result = Direction.Back;
+            result = Direction.Blue;
 
         return result;
         }
@@ -190,7 +190,7 @@ public sealed partial class BattleControl : GameScreenBase
             colors.Add(this.OnlyFirstCarColor);
             codes.Add(2);
             controls.Add(3);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
             level = 999;
             size = 1;
             }
@@ -201,7 +201,7 @@ public sealed partial class BattleControl : GameScreenBase
             colors.Add(this.OnlyFirstCarColor);
             codes.Add(2);
             controls.Add(3);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
             level = 999;
             size = 2;
             }
@@ -212,7 +212,7 @@ public sealed partial class BattleControl : GameScreenBase
             colors.Add(this.OnlyFirstCarColor);
             codes.Add(2);
             controls.Add(3);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
             level = 999;
             size = 3;
             }
@@ -220,7 +220,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
             level = 999;
             TutorialStage = TutorialStep.Intro;
             }
@@ -228,7 +228,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
             level = 999;
             TutorialStage = TutorialStep.Steer;
             }
@@ -236,7 +236,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
             level = 999;
             TutorialStage = TutorialStep.Colors;
             }
@@ -246,8 +246,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Forward);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
+            colors.Add(Direction.Black);
             TutorialStage = TutorialStep.Pass;
             level = 999;
             }
@@ -257,8 +257,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Forward);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
+            colors.Add(Direction.Black);
             TutorialStage = TutorialStep.Tiles;
             level = 999;
             }
@@ -268,8 +268,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Forward);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
+            colors.Add(Direction.Black);
             level = 999;
             TutorialStage = TutorialStep.Paint;
             }
@@ -279,8 +279,8 @@ public sealed partial class BattleControl : GameScreenBase
             controls.Add(1);
             codes.Add(2);
             controls.Add(0);
-            colors.Add(Direction.Forward);
-            colors.Add(Direction.Forward);
+            colors.Add(Direction.Black);
+            colors.Add(Direction.Black);
             TutorialStage = TutorialStep.Free;
             level = 999;
             }
@@ -394,7 +394,7 @@ public sealed partial class BattleControl : GameScreenBase
             index = 1;
             for(; index < colors.Count; index++)
                 {
-                colors[index] = Direction.Forward;
+                colors[index] = Direction.Black;
                 }
             }
         else if(TurnRule != RuleKind.Plain)
@@ -418,7 +418,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(TurnRule == RuleKind.Solid)
                         {
-                        colors[index] = Direction.Forward;
+                        colors[index] = Direction.Black;
                         }
                     codes[index] = index + 1;
                     }
@@ -443,7 +443,7 @@ public sealed partial class BattleControl : GameScreenBase
                     kind = Battlefield.RandomKind();
                     if(TurnRule == RuleKind.Solid)
                         {
-                        kind = Direction.Forward;
+                        kind = Direction.Black;
                         }
                     colors.Add(kind);
                     }
@@ -475,12 +475,12 @@ public sealed partial class BattleControl : GameScreenBase
                 route.SetThrottle(30);
                 route.Brake();
                 }
-            route.awo = controls[index];
+            route.ControlMode = controls[index];
             route.Level = LevelNumber;
             route.RefreshColor();
             route.Reset();
             route.Configure(City1.ViewMode, City1.GetSegmentCount(), OpponentCount);
-            ui.SyncPiece(route.cii());
+            ui.SyncPiece(route.GetState());
             // Spawn delays rise in steps of three cars, because the integer division runs before
             // the multiply. Indexes 0 to 2 get 0, 3 to 5 get 20, 6 to 8 get 40, and index 9 gets
             // 60.
@@ -491,7 +491,7 @@ public sealed partial class BattleControl : GameScreenBase
         for(; index < codes.Count; index++)
             {
             vehicle = Battlefield.VehicleAt(index);
-            if(vehicle.cil() == Direction.BackRight)
+            if(vehicle.GetColor() == Direction.Yellow)
                 {
                 vehicle.Appearance.Style = VehicleStyle.Striped;
                 }
@@ -509,12 +509,12 @@ public sealed partial class BattleControl : GameScreenBase
             {
             // Auto-pilot hands the player's own car to the computer, but only when there are
             // rivals.
-            Battlefield.CurrentVehicle().awo = 0;
+            Battlefield.CurrentVehicle().ControlMode = 0;
             }
         ui.selectedId = CurrentIndex;
         foreach(Route listed in Battlefield.VehicleList())
             {
-            ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.cix()), listed.cii().Brush);
+            ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.GetId()), listed.GetState().Brush);
             }
         ui.LayoutDone = true;
         ui.AddLabelsFrom(Battlefield.Vehicles);
@@ -555,10 +555,10 @@ public sealed partial class BattleControl : GameScreenBase
             Route vehicle = Battlefield.VehicleAt(index);
             if(Battlefield.VehicleAt(index) == Battlefield.CurrentVehicle())
                 {
-                ReleaseSound(vehicle.cii().EngineSound);
-                ReleaseSound(vehicle.cii().SkidSound);
-                ReleaseSound(vehicle.cii().WindSound);
-                ReleaseSound(vehicle.cii().TireSound);
+                ReleaseSound(vehicle.GetState().EngineSound);
+                ReleaseSound(vehicle.GetState().SkidSound);
+                ReleaseSound(vehicle.GetState().WindSound);
+                ReleaseSound(vehicle.GetState().TireSound);
                 // Old handles are released before new ones are stored, so no loop is left running
                 // without an owner.
                 Battlefield.StateAt(index).EngineSound = PlayLooped(SoundEffect.Engine);
@@ -572,8 +572,8 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else
                 {
-                ReleaseSound(vehicle.cii().EngineSound);
-                ReleaseSound(vehicle.cii().WindSound);
+                ReleaseSound(vehicle.GetState().EngineSound);
+                ReleaseSound(vehicle.GetState().WindSound);
                 Battlefield.StateAt(index).EngineSound = PlayLooped(Battlefield.StateAt(index).EngineKind);
                 AppSettings.SoundPlayer.Loop(Battlefield.StateAt(index).EngineSound);
                 Battlefield.StateAt(index).WindSound = PlayLooped(SoundEffect.Wind, true);
@@ -634,7 +634,7 @@ public sealed partial class BattleControl : GameScreenBase
         Bailout2 = false;
         Route player = Battlefield.CurrentVehicle();
         Route current = vehicle;
-        Status state = vehicle.cii();
+        Status state = vehicle.GetState();
         int engine = state.EngineSound;
         int wind = state.WindSound;
         int speed = current.Speed();
@@ -656,8 +656,8 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f + distance) / 5f;
             }
         float pitch = distance;
-        int pan = Battlefield.CompareToLeader(current.cip());
-        if(current.cjj() > player.cjj())
+        int pan = Battlefield.CompareToLeader(current.GetPosition());
+        if(current.GetStanding() > player.GetStanding())
             {
             pitch = -pitch;
             }
@@ -667,7 +667,7 @@ public sealed partial class BattleControl : GameScreenBase
         StateTracker.ChangeKind change;
         if(current == player)
             {
-            AppSettings.SoundPlayer.Play(player.cii().EngineSound);
+            AppSettings.SoundPlayer.Play(player.GetState().EngineSound);
             AppSettings.SoundPlayer.SetPitch(engine, (float)speed);
             }
         else
@@ -717,9 +717,9 @@ public sealed partial class BattleControl : GameScreenBase
             AppSettings.SoundPlayer.SetPan(wind, (float)pan);
             AppSettings.SoundPlayer.SetPitch(wind, pitch);
             }
-        if(current.cii().Bumped)
+        if(current.GetState().Bumped)
             {
-            current.cii().Bumped = false;
+            current.GetState().Bumped = false;
             int bump = Play(SoundEffect.Bump);
             SetLevel(bump, level);
             AppSettings.SoundPlayer.SetPan(bump, (float)pan);
@@ -1236,13 +1236,13 @@ public sealed partial class BattleControl : GameScreenBase
             return;
             }
         ui.pageIndex = ElapsedTime;
-        ui.progressValue = Battlefield.CurrentVehicle().cii().bks;
-        ui.progressMax = Battlefield.CurrentVehicle().cii().bkr;
-        City1.SetCursor(Battlefield.CurrentVehicle().cii().cnq().Column, Battlefield.CurrentVehicle().cii().bjn);
+        ui.progressValue = Battlefield.CurrentVehicle().GetState().Energy;
+        ui.progressMax = Battlefield.CurrentVehicle().GetState().Fuel;
+        City1.SetCursor(Battlefield.CurrentVehicle().GetState().GetPosition().Column, Battlefield.CurrentVehicle().GetState().Laps);
         // The vehicle strip is redrawn only when the view needs to scroll.
         if(ui.ConsumeChanged())
             {
-            RefreshVehicles(Battlefield.CurrentVehicle().cii().cnq().Column);
+            RefreshVehicles(Battlefield.CurrentVehicle().GetState().GetPosition().Column);
             }
         ui.IsReady();
         }
@@ -1510,7 +1510,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else if(menu == MenuKind.Result)
                 {
-                if(player.cjj() == 1)
+                if(player.GetStanding() == 1)
                     {
                     if(StoveGameOver)
                         {
@@ -1523,27 +1523,27 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.cja()), NameLines(15, 3));
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetPlace()), NameLines(15, 3));
                     }
                 }
             else if(menu == MenuKind.Wreck)
                 {
-                if(player.cii().bkt < 1)
+                if(player.GetState().Durability < 1)
                     {
                     AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 4));
                     }
-                if(player.cii().bkr < 1)
+                if(player.GetState().Fuel < 1)
                     {
                     AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 5));
                     }
                 }
-            else if(City1.ViewMode > 0 && City1.ViewMode - player.aya() > 0)
+            else if(City1.ViewMode > 0 && City1.ViewMode - player.GetLaps() > 0)
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.cjj()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.ViewMode - player.aya()), NumberLines(City1.GetSegmentCount() - player.axw()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.ViewMode - player.GetLaps()), NumberLines(City1.GetSegmentCount() - player.GetSegment()));
                 }
             else
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.cjj()), TimeLines(AppSettings.Clock.Now()), NameLines(3, 2), NumberLines(City1.GetSegmentCount() - player.axw()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(3, 2), NumberLines(City1.GetSegmentCount() - player.GetSegment()));
                 }
             if(menu == MenuKind.Start)
                 {
@@ -1564,7 +1564,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 SetLayout(選択画面.選択1, LayoutSlot.Course, MenuNode.LayoutMode.Vertical);
                 }
-            targets = Effects.Ahead(player.cip());
+            targets = Effects.Ahead(player.GetPosition());
             if(targets.Count > 0)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Items, MenuLines(1, 7));
@@ -1575,7 +1575,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     target = targets[index];
                     Location position = target.Position;
-                    List<Card> whereLines = DescribePosition(position, player.aya());
+                    List<Card> whereLines = DescribePosition(position, player.GetLaps());
                     List<Card> nameLines = ItemNameLines(target.Kind);
                     AddMenuItem(選択画面.選択1, LayoutSlot.Items, LayoutSlot.Item, nameLines, whereLines);
                     }
@@ -1616,11 +1616,11 @@ public sealed partial class BattleControl : GameScreenBase
                 vehicle = listed[index];
                 // Player rows use consecutive layout slots starting at 21, one per listed car.
                 slot = (LayoutSlot)(21 + index);
-                Location position = vehicle.cip();
-                positionLines = DescribePosition(position, vehicle.aya());
+                Location position = vehicle.GetPosition();
+                positionLines = DescribePosition(position, vehicle.GetLaps());
                 // Retired cars show a retired label instead of a position, except on the result
                 // menu.
-                if(vehicle.cin() && menu != MenuKind.Result)
+                if(vehicle.IsParked() && menu != MenuKind.Result)
                     {
                     positionLines = NameLines(9, 8);
                     }
@@ -1635,71 +1635,71 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         role = 3;
                         }
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(1, vehicle.cix()), NameLines(8, role), positionLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(1, vehicle.GetId()), NameLines(8, role), positionLines);
                     }
                 else if(reserveCount > index)
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.cix()), TimeLines(vehicle.awm.bjs));
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.GetId()), TimeLines(vehicle.State.FinishTime));
                     }
-                else if(vehicle.ayd() < 1)
+                else if(vehicle.GetDurability() < 1)
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(12, 1), NameLines(1, vehicle.cix()), positionLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(12, 1), NameLines(1, vehicle.GetId()), positionLines);
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.cix()), positionLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.GetId()), positionLines);
                     }
-                if(vehicle.cil() == Direction.Forward)
+                if(vehicle.GetColor() == Direction.Black)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 1));
                     }
-                if(vehicle.cil() == Direction.Straight)
+                if(vehicle.GetColor() == Direction.Silver)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 2));
                     }
-                if(vehicle.cil() == Direction.Left)
+                if(vehicle.GetColor() == Direction.White)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 3));
                     }
-                if(vehicle.cil() == Direction.Right)
+                if(vehicle.GetColor() == Direction.Purple)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 4));
                     }
-                if(vehicle.cil() == Direction.BackLeft)
+                if(vehicle.GetColor() == Direction.Red)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 5));
                     }
-                if(vehicle.cil() == Direction.BackRight)
+                if(vehicle.GetColor() == Direction.Yellow)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 6));
                     }
-                if(vehicle.cil() == Direction.Back)
+                if(vehicle.GetColor() == Direction.Blue)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(5, 7));
                     }
-                if(vehicle.ayd() < 1)
+                if(vehicle.GetDurability() < 1)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NameLines(10, 2));
                     }
-                else if(vehicle.ayd() < 3)
+                else if(vehicle.GetDurability() < 3)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NameLines(10, 1));
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NumberLines(vehicle.ayd()));
+                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 1), NumberLines(vehicle.GetDurability()));
                     }
-                if(vehicle.ayb() < 1)
+                if(vehicle.GetFuel() < 1)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NameLines(11, 2));
                     }
-                else if(vehicle.ayb() < 30)
+                else if(vehicle.GetFuel() < 30)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NameLines(11, 1));
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NumberLines(vehicle.ayb()));
+                    AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 2), NumberLines(vehicle.GetFuel()));
                     }
                 if(vehicle.Score() < 0)
                     {
@@ -1709,38 +1709,38 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(6, 3), NumberLines(vehicle.Score()));
                     }
-                if(vehicle.cii().Flagged)
+                if(vehicle.GetState().Flagged)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 1));
                     }
-                if(vehicle.cii().Invincible > 0)
+                if(vehicle.GetState().Invincible > 0)
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 2));
                     }
-                if(vehicle.cii().cnu(CodeValues.CodeZero))
+                if(vehicle.GetState().HasEffect(CodeValues.Steal))
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 3));
                     }
-                if(vehicle.cii().cnu(CodeValues.CodeTwo))
+                if(vehicle.GetState().HasEffect(CodeValues.Warp))
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 4));
                     }
-                if(vehicle.cii().cnu(CodeValues.CodeThirteen))
+                if(vehicle.GetState().HasEffect(CodeValues.Guard))
                     {
                     AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, NameLines(13, 5));
                     }
-                foreach(PendingAction action in vehicle.awt)
+                foreach(PendingAction action in vehicle.ItemSlots)
                     {
                     if(action.Kind != ItemKind.None)
                         {
                         List<Card> itemLines = ItemNameLines(action.Kind);
-                        AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, itemLines, NumberLines(action.xp));
+                        AddMenuItem(選択画面.選択1, slot, LayoutSlot.Root, itemLines, NumberLines(action.Count));
                         }
                     }
                 }
             if(menu != MenuKind.Result)
                 {
-                index = player.cip().Column;
+                index = player.GetPosition().Column;
                 // The course list runs from the player's segment and includes the first goal tile,
                 // then stops.
                 for(; index < City1.GetSegmentCount(); index++)
@@ -1763,7 +1763,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     int tileIndex = (int)tile;
                     tileLines = NameLines(7, tileIndex);
-                    if(index == player.cip().Column)
+                    if(index == player.GetPosition().Column)
                         {
                         AddMenuItem(選択画面.選択1, LayoutSlot.Course, LayoutSlot.Root, MenuLines(11, 2), cueLines, tileLines);
                         }
@@ -1835,7 +1835,7 @@ public sealed partial class BattleControl : GameScreenBase
             Route vehicle = Battlefield.VehicleAt(index);
             if(vehicle != Battlefield.CurrentVehicle())
                 {
-                AddMenuItem(選択画面.選択1, parent, LayoutSlot.Players, NameLines(1, vehicle.cix()));
+                AddMenuItem(選択画面.選択1, parent, LayoutSlot.Players, NameLines(1, vehicle.GetId()));
                 }
             }
         }
@@ -2008,7 +2008,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(IsNetworkGame())
                         {
-                        if(Battlefield.CurrentVehicle().cja() == 1)
+                        if(Battlefield.CurrentVehicle().GetPlace() == 1)
                             {
                             EndRound(1);
                             return;
@@ -2040,8 +2040,8 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(IsState(ScreenState.Finished) || IsState(ScreenState.Retired))
                     {
-                    AppRandom = Battlefield.CurrentVehicle().awm.bjs;
-                    if(Battlefield.CurrentVehicle().cja() == 1)
+                    AppRandom = Battlefield.CurrentVehicle().State.FinishTime;
+                    if(Battlefield.CurrentVehicle().GetPlace() == 1)
                         {
                         EndRound(1);
                         return;
@@ -2110,7 +2110,7 @@ public sealed partial class BattleControl : GameScreenBase
                     else if(selected < 10)
                         {
                         Battlefield.CurrentVehicle().SelectItem(selected);
-                        Battlefield.CurrentVehicle().SetHeading(Battlefield.CurrentVehicle().awm.Heading);
+                        Battlefield.CurrentVehicle().SetHeading(Battlefield.CurrentVehicle().State.Heading);
                         SetState(ScreenState.Racing);
                         }
                     else
@@ -2152,7 +2152,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     // Menu ids are one-based, and item slots and vehicle ids are zero-based, hence
                     // the minus one.
-                    Battlefield.CurrentVehicle().awt[Selection[0] - 1].Target = Battlefield.FindVehicleById(selected - 1);
+                    Battlefield.CurrentVehicle().ItemSlots[Selection[0] - 1].Target = Battlefield.FindVehicleById(selected - 1);
                     UseItem(player, Selection[0] - 1);
                     メニューEvent = InputMode.Main;
                     ShowMenuPage(0);
@@ -2220,7 +2220,7 @@ public sealed partial class BattleControl : GameScreenBase
                     HandleExtraKey(key);
                     }
                 // A heading below 1 after a digit or extra key ends the turn, just as Enter does.
-                if((int)Battlefield.CurrentVehicle().awm.Heading < 1)
+                if((int)Battlefield.CurrentVehicle().State.Heading < 1)
                     {
                     finish = true;
                     }
@@ -2228,7 +2228,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(finish)
                 {
                 Log(StringTable.Get(96624997), 0, true);
-                ui.SyncPiece(Battlefield.CurrentVehicle().awm);
+                ui.SyncPiece(Battlefield.CurrentVehicle().State);
                 SetState(ScreenState.Busy);
                 // The turn ends by posting command 2/2 after the 500 ms delay. ProcessEvents then
                 // routes it to OnTurnEnd or NextTurn depending on the mode.
@@ -2299,7 +2299,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int code = action;
         Route player = Battlefield.CurrentVehicle();
-        int bands = City1.GetBandCount(player.axw());
+        int bands = City1.GetBandCount(player.GetSegment());
         if(code == 63)
             {
             player.Steer(Steer.Left, bands);
@@ -2318,19 +2318,19 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(code == 67)
             {
-            UseItemOfKind(player, player.awt[0].Kind);
+            UseItemOfKind(player, player.ItemSlots[0].Kind);
             }
         if(code == 68)
             {
-            UseItemOfKind(player, player.awt[1].Kind);
+            UseItemOfKind(player, player.ItemSlots[1].Kind);
             }
         if(code == 69)
             {
-            UseItemOfKind(player, player.awt[2].Kind);
+            UseItemOfKind(player, player.ItemSlots[2].Kind);
             }
         if(code == 70)
             {
-            UseItemOfKind(player, player.awt[3].Kind);
+            UseItemOfKind(player, player.ItemSlots[3].Kind);
             }
         if(code == 66)
             {
@@ -2463,7 +2463,7 @@ public sealed partial class BattleControl : GameScreenBase
                 champion = false;
                 if(StageMode == StageKind.Cup1 || StageMode == StageKind.Cup2 || StageMode == StageKind.Cup3 || StageMode == StageKind.Cup4)
                     {
-                    if(!StoveGameOver && player.cja() == 1)
+                    if(!StoveGameOver && player.GetPlace() == 1)
                         {
                         champion = true;
                         }
@@ -2483,7 +2483,7 @@ public sealed partial class BattleControl : GameScreenBase
             // Effects on the track are updated from the race clock only while the race has not
             // finished.
             Effects.Update(AppSettings.Clock.Now());
-            if(player.cii().bkt < 1 || player.cii().bkr < 1)
+            if(player.GetState().Durability < 1 || player.GetState().Fuel < 1)
                 {
                 // In a network game a wreck is logged once, while the flag is still 0, and the car
                 // keeps running instead of switching to the Wrecked state.
@@ -2491,12 +2491,12 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(逆走ジャミング群 == 0)
                         {
-                        if(player.cii().bkt < 1)
+                        if(player.GetState().Durability < 1)
                             {
                             lines = FillTextName(MessageLines(40, 2), player);
                             AddLog(lines);
                             }
-                        if(player.cii().bkr < 1)
+                        if(player.GetState().Fuel < 1)
                             {
                             lines = FillTextName(MessageLines(40, 3), player);
                             AddLog(lines);
@@ -2510,14 +2510,14 @@ public sealed partial class BattleControl : GameScreenBase
                     StopAllSounds();
                     Queue(Layout.Sound, SoundEffect.Lose, 0);
                     Queue(Layout.Music, MusicTrack.Lose, 2000);
-                    if(player.cii().bkt < 1)
+                    if(player.GetState().Durability < 1)
                         {
                         Queue(Layout.Speak, 70, 6, 1, 0);
                         Queue(Layout.Picture, Picture.Wrecked, 2000);
                         lines = FillTextName(MessageLines(40, 2), player);
                         AddLog(lines);
                         }
-                    if(player.cii().bkr < 1)
+                    if(player.GetState().Fuel < 1)
                         {
                         Queue(Layout.Speak, 70, 5, 1, 0);
                         Queue(Layout.Picture, Picture.NoFuel, 2000);
@@ -2537,64 +2537,64 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 ExpireEffects(vehicle);
                 UpdateVehicleSound(vehicle);
-                vehicle.cii().Update(clock);
+                vehicle.GetState().Update(clock);
                 // Each car's wreck or out-of-fuel line is logged once, and never after it has
                 // finished.
-                if(!vehicle.cii().Announced && !vehicle.cii().bjo)
+                if(!vehicle.GetState().Announced && !vehicle.GetState().Finished)
                     {
-                    if(vehicle.cii().bkt < 1)
+                    if(vehicle.GetState().Durability < 1)
                         {
                         lines = FillTextName(MessageLines(40, 2), vehicle);
                         AddLog(lines);
-                        vehicle.cii().Announced = true;
+                        vehicle.GetState().Announced = true;
                         }
-                    else if(vehicle.cii().bkr < 1)
+                    else if(vehicle.GetState().Fuel < 1)
                         {
                         lines = FillTextName(MessageLines(40, 3), vehicle);
                         AddLog(lines);
-                        vehicle.cii().Announced = true;
+                        vehicle.GetState().Announced = true;
                         }
                     else if(player == vehicle)
                         {
-                        state = vehicle.cii();
-                        City1.GetSegment(vehicle.axw());
+                        state = vehicle.GetState();
+                        City1.GetSegment(vehicle.GetSegment());
                         // A turn cue is played only when the player enters a new segment, based on
                         // the segment after it.
-                        if(player.Sounds.SetStep(player.axw()) == StateTracker.ChangeKind.On)
+                        if(player.Sounds.SetStep(player.GetSegment()) == StateTracker.ChangeKind.On)
                             {
-                            ItemRecord record = City1.GetSegmentWrapped(player.axw() + 1);
+                            ItemRecord record = City1.GetSegmentWrapped(player.GetSegment() + 1);
                             StateTracker.ChangeKind turn = player.Sounds.GetItemChange(record, false);
                             cue = InputKind.Straight;
-                            if(turn == StateTracker.ChangeKind.ModeTwo)
+                            if(turn == StateTracker.ChangeKind.Right)
                                 {
                                 cue = InputKind.Right;
                                 }
-                            if(turn == StateTracker.ChangeKind.ModeThree)
+                            if(turn == StateTracker.ChangeKind.Left)
                                 {
                                 cue = InputKind.Left;
                                 }
                             PlayCues(cue, InputKind.None, 0);
                             }
-                        target = Effects.FindNear(state.cnq(), 10);
+                        target = Effects.FindNear(state.GetPosition(), 10);
                         if(target != null)
                             {
                             direction = SortOrder.Equal;
-                            if(target.Position.GetRow() < state.blc.GetRow())
+                            if(target.Position.GetRow() < state.Position.GetRow())
                                 {
                                 direction = SortOrder.Less;
                                 }
-                            if(target.Position.GetRow() > state.blc.GetRow())
+                            if(target.Position.GetRow() > state.Position.GetRow())
                                 {
                                 direction = SortOrder.Greater;
                                 }
                             // A mine warns only when it is in the same segment and further along
                             // in rows. Missiles and traps are also rate-limited by the throttle
                             // check.
-                            if(target.Kind == ItemKind.Mine && target.Position.Column == state.blc.Column && target.Position.Lane > state.blc.Lane)
+                            if(target.Kind == ItemKind.Mine && target.Position.Column == state.Position.Column && target.Position.Lane > state.Position.Lane)
                                 {
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
-                            if(target.Kind == ItemKind.Missile && target.Owner == Battlefield.CurrentVehicle() && vehicle.Sounds.ThrottleElapsed())
+                            if(target.Kind == ItemKind.Missile && target.ChasedCar == Battlefield.CurrentVehicle() && vehicle.Sounds.ThrottleElapsed())
                                 {
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
@@ -2603,8 +2603,8 @@ public sealed partial class BattleControl : GameScreenBase
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
                             }
-                        tile = City1.GetSegmentTile(state.cnq().Column);
-                        cell = City1.GetCellStateDefault(state.cnq().Column, 0, state.cnq().GetRow());
+                        tile = City1.GetSegmentTile(state.GetPosition().Column);
+                        cell = City1.GetCellStateDefault(state.GetPosition().Column, 0, state.GetPosition().GetRow());
                         if(vehicle.Sounds.SetSession(tile))
                             {
                             effect = TileSound(tile);
@@ -2633,19 +2633,19 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             }
                         StateTracker.ChangeKind laneChange = vehicle.Sounds.DetectModeChange();
-                        if(laneChange == StateTracker.ChangeKind.ModeTwo)
+                        if(laneChange == StateTracker.ChangeKind.Right)
                             {
                             // Only the local player's car rumbles on a lane change. The sound
                             // plays for any car processed here.
-                            if(vehicle.cix() == CurrentIndex)
+                            if(vehicle.GetId() == CurrentIndex)
                                 {
                                 AppSettings.Rumble.Vibrate(0, 0, 200, 8000, 200);
                                 }
                             PlayPanned(SoundEffect.LaneChange, SortOrder.Greater);
                             }
-                        if(laneChange == StateTracker.ChangeKind.ModeThree)
+                        if(laneChange == StateTracker.ChangeKind.Left)
                             {
-                            if(vehicle.cix() == CurrentIndex)
+                            if(vehicle.GetId() == CurrentIndex)
                                 {
                                 AppSettings.Rumble.Vibrate(0, 8000, 200, 0, 200);
                                 }
@@ -2669,14 +2669,14 @@ public sealed partial class BattleControl : GameScreenBase
             {
             foreach(Route vehicle in Battlefield.SortedVehicleList())
                 {
-                if(vehicle.cii().bkz != vehicle.cii().bla)
+                if(vehicle.GetState().Color != vehicle.GetState().DrawnColor)
                     {
-                    Recolor(vehicle, vehicle.cii().bkz);
+                    Recolor(vehicle, vehicle.GetState().Color);
                     }
                 delay = DrawVehicle(vehicle, delay);
-                if(vehicle.ciw())
+                if(vehicle.IsFinished())
                     {
-                    Queue(Layout.Draw, 3, vehicle.cix(), 0, 0, delay);
+                    Queue(Layout.Draw, 3, vehicle.GetId(), 0, 0, delay);
                     }
                 }
             // Clients hold back the rest of the frame until the time stored at the end of the
@@ -2693,7 +2693,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(vehicle.IsDirty())
                     {
-                    ui.SyncPiece(vehicle.awm);
+                    ui.SyncPiece(vehicle.State);
                     }
                 }
             // Blockers are relinked before each pass, so ordering decisions use current positions.
@@ -2702,7 +2702,7 @@ public sealed partial class BattleControl : GameScreenBase
                 Battlefield.LinkBlockers();
                 foreach(Route vehicle in Battlefield.SortedVehicleList())
                     {
-                    if(!vehicle.ciz() && !vehicle.IsStopped())
+                    if(!vehicle.IsOutOfRace() && !vehicle.IsStopped())
                         {
                         if(vehicle.IsAutomatic())
                             {
@@ -2710,7 +2710,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 {
                                 if(!automatic)
                                     {
-                                    vehicle.cii().AiFlag = 1;
+                                    vehicle.GetState().AiFlag = 1;
                                     }
                                 // The player's car is driven by the computer only under
                                 // auto-pilot.
@@ -2718,7 +2718,7 @@ public sealed partial class BattleControl : GameScreenBase
                                     {
                                     Battlefield.DecideAction(vehicle);
                                     ApplySelectedItem(vehicle, 0);
-                                    if(vehicle.awu)
+                                    if(vehicle.WarpRequested)
                                         {
                                         TryWarp(vehicle, 0);
                                         }
@@ -2726,7 +2726,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             }
                         result = TrafficSimulation.MoveResult.None;
-                        if(vehicle.cii().cnu(CodeValues.CodeZero))
+                        if(vehicle.GetState().HasEffect(CodeValues.Steal))
                             {
                             // With the CodeZero effect a car moves on roughly one tick in three.
                             if(RandomInt(3) == 0)
@@ -2742,9 +2742,9 @@ public sealed partial class BattleControl : GameScreenBase
                         if(result == TrafficSimulation.MoveResult.Finished)
                             {
                             OnFinished(vehicle);
-                            if(vehicle.ciw())
+                            if(vehicle.IsFinished())
                                 {
-                                Queue(Layout.Draw, 3, vehicle.cix(), 0, 0, delay);
+                                Queue(Layout.Draw, 3, vehicle.GetId(), 0, 0, delay);
                                 }
                             }
                         // An automatic step that stops the player's car opens the menu.
@@ -2755,15 +2755,15 @@ public sealed partial class BattleControl : GameScreenBase
                                 Post(Layout.Menu, 1, 1, 0, delay);
                                 }
                             }
-                        if(vehicle.cii().ShakeRequest == 1)
+                        if(vehicle.GetState().ShakeRequest == 1)
                             {
                             ShakeVehicle(vehicle, 0, 1);
-                            vehicle.cii().ShakeRequest = 0;
+                            vehicle.GetState().ShakeRequest = 0;
                             }
-                        if(vehicle.cii().CrashRequest)
+                        if(vehicle.GetState().CrashRequest)
                             {
                             SpinVehicle(vehicle, delay);
-                            vehicle.cii().CrashRequest = false;
+                            vehicle.GetState().CrashRequest = false;
                             }
                         }
                     }
@@ -2776,7 +2776,7 @@ public sealed partial class BattleControl : GameScreenBase
                         first = pending[0];
                         // A moving target within 3 segments of the first pending car is halted
                         // before it is advanced.
-                        if(City1.GetShortestSpan(first.cip().Column, moving.Position.Column) < 3)
+                        if(City1.GetShortestSpan(first.GetPosition().Column, moving.Position.Column) < 3)
                             {
                             moving.Halt();
                             }
@@ -2785,18 +2785,18 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         destination = moving.Destination;
                         }
-                    if(moving.Owner != null)
+                    if(moving.ChasedCar != null)
                         {
-                        destination = moving.Owner.cii().cnq();
+                        destination = moving.ChasedCar.GetState().GetPosition();
                         }
                     // A homing target with no owner adopts the first-placed car as its owner, but
                     // only while it is still behind that car.
-                    if(moving.Mode == TargetMode.Homing && moving.Owner == null)
+                    if(moving.Mode == TargetMode.Homing && moving.ChasedCar == null)
                         {
                         runner = Battlefield.FindByPlace(1);
-                        if(runner != null && moving.Position.Column < runner.cip().Column)
+                        if(runner != null && moving.Position.Column < runner.GetPosition().Column)
                             {
-                            moving.Owner = runner;
+                            moving.ChasedCar = runner;
                             }
                         }
                     if(Effects.Advance(Battlefield, moving, destination))
@@ -2872,10 +2872,10 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        engine = player.cii().EngineSound;
+        engine = player.GetState().EngineSound;
         // Engine pan is centred on column 12 and spans twelve columns to each side. Column 18
         // gives 0.5, column 0 gives -1, and column 24 gives 1.
-        AppSettings.SoundPlayer.SetPan(engine, (float)((player.cip().Depth - 12) / 12f));
+        AppSettings.SoundPlayer.SetPan(engine, (float)((player.GetPosition().Depth - 12) / 12f));
         AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
         loadChange = player.Sounds.DetectLoadChange();
         tires = Battlefield.CurrentVehicleState().TireSound;
@@ -2893,11 +2893,11 @@ public sealed partial class BattleControl : GameScreenBase
         ui.AddLabel(FormatTime(AppSettings.Clock.Now()), Brushes.Black);
         foreach(Route finished in Battlefield.GetReserveVehicles())
             {
-            ui.AddLabel(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.awm.bjs), Brushes.Green);
+            ui.AddLabel(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.State.FinishTime), Brushes.Green);
             }
         foreach(Route running in Battlefield.GetPendingVehicles())
             {
-            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.cii().Brush);
+            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.GetState().Brush);
             }
         DrawHighlight();
         DrawExtras();
@@ -2929,7 +2929,7 @@ public sealed partial class BattleControl : GameScreenBase
             StopAllSounds();
             lines = FillTextName(MessageLines(16, 1), player);
             AddLog(lines);
-            place = player.cja();
+            place = player.GetPlace();
             if(place == 1)
                 {
                 Queue(Layout.Speak, 70, 3, 1, 0);
@@ -2952,10 +2952,10 @@ public sealed partial class BattleControl : GameScreenBase
                 lines = FillTextName(MessageLines(9, place), player);
                 AddLog(lines);
                 }
-            StopSound(Battlefield.CurrentVehicle().cii().EngineSound);
+            StopSound(Battlefield.CurrentVehicle().GetState().EngineSound);
             }
         // A Silenced value other than 0 mutes the per-frame commentary but not the event updates.
-        if(Battlefield.CurrentVehicle().cii().Silenced == 0)
+        if(Battlefield.CurrentVehicle().GetState().Silenced == 0)
             {
             Comment();
             }
@@ -3491,7 +3491,7 @@ public sealed partial class BattleControl : GameScreenBase
             FinishLineup(delay, false);
             return;
             }
-        int id = vehicle.awm.bio;
+        int id = vehicle.State.Id;
         bool blocked = false;
         blocked = Battlefield.IsBlocked(vehicle);
         Post(Layout.Music, MusicTrack.Stop, delay);
@@ -3529,13 +3529,13 @@ public sealed partial class BattleControl : GameScreenBase
         int index;
         int delay = start;
         Route vehicle = Battlefield.CurrentLineup();
-        Status state = vehicle.cii();
+        Status state = vehicle.GetState();
         // A flagged car is announced, and its flag is cleared before it moves.
-        if(vehicle.awm.Flagged)
+        if(vehicle.State.Flagged)
             {
             Post(Layout.Speak, 10, 1, 1, delay);
             delay += 2000;
-            vehicle.awm.Flagged = false;
+            vehicle.State.Flagged = false;
             }
         vehicle.Advance();
         Battlefield.DecideAction(vehicle);
@@ -3598,7 +3598,7 @@ public sealed partial class BattleControl : GameScreenBase
     public bool HandleVehicleKey(Route vehicle, Keys key)
         {
         Route current = vehicle;
-        int rows = City1.GetRowCount(current.axw());
+        int rows = City1.GetRowCount(current.GetSegment());
         if(KeyMap.IsLeft(key))
             {
             current.Steer(Steer.Left, rows);
@@ -3640,7 +3640,7 @@ public sealed partial class BattleControl : GameScreenBase
                 // is shown here.
                 if(vehicle != Battlefield.CurrentVehicle())
                     {
-                    BroadcastEvent(1, (byte)vehicle.cix(), vehicle.ClientId());
+                    BroadcastEvent(1, (byte)vehicle.GetId(), vehicle.ClientId());
                     }
                 else
                     {
@@ -3649,7 +3649,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else if(vehicle != Battlefield.CurrentVehicle())
                 {
-                BroadcastEvent(2, (byte)vehicle.cix(), vehicle.ClientId());
+                BroadcastEvent(2, (byte)vehicle.GetId(), vehicle.ClientId());
                 }
             else
                 {
@@ -3697,22 +3697,22 @@ public sealed partial class BattleControl : GameScreenBase
     public bool TryWarp(Route vehicle, int start)
         {
         // A car with the CodeFive effect cannot warp or pick up items.
-        if(vehicle.cii().cnu(CodeValues.CodeFive))
+        if(vehicle.GetState().HasEffect(CodeValues.Ghost))
             {
             return false;
             }
         List<Card> lines = null;
         int delay = start;
-        int segment = vehicle.axw();
-        City1.GetCellStateDefault(segment, 0, vehicle.cip().GetRow());
-        vehicle.awu = false;
+        int segment = vehicle.GetSegment();
+        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetRow());
+        vehicle.WarpRequested = false;
         if(City1.GetSegmentTile(segment) != Session.Warp)
             {
             return false;
             }
         // The warp message is queued only for the local player's car. The log line is added for
         // every car.
-        if(vehicle.cix() == CurrentIndex)
+        if(vehicle.GetId() == CurrentIndex)
             {
             Queue(Layout.Say, 122, 2, delay);
             MessageText(122, 2);
@@ -3720,7 +3720,7 @@ public sealed partial class BattleControl : GameScreenBase
         lines = FillTextName(MessageLines(40, 5), vehicle);
         AddLog(lines);
         PlayFor(vehicle, SoundEffect.Teleport, 0);
-        ApplyEffect(vehicle, CodeValues.CodeTwo, SoundEffect.None, 5);
+        ApplyEffect(vehicle, CodeValues.Warp, SoundEffect.None, 5);
         vehicle.Configure(City1.ViewMode, City1.GetSegmentCount(), OpponentCount);
         vehicle.ClearSteering();
         vehicle.ClearItems();
@@ -3731,7 +3731,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool TryPickup(Route vehicle, int start)
         {
-        if(vehicle.cii().cnu(CodeValues.CodeFive))
+        if(vehicle.GetState().HasEffect(CodeValues.Ghost))
             {
             return false;
             }
@@ -3739,8 +3739,8 @@ public sealed partial class BattleControl : GameScreenBase
         bool crashed, reset;
         int segment, roll, index;
         int delay = start;
-        segment = vehicle.axw();
-        City1.GetCellStateDefault(segment, 0, vehicle.cip().GetRow());
+        segment = vehicle.GetSegment();
+        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetRow());
         if(City1.GetSegmentTile(segment) != Session.Item)
             {
             return false;
@@ -3771,7 +3771,7 @@ public sealed partial class BattleControl : GameScreenBase
         else
             {
             PlayFor(vehicle, SoundEffect.Pickup, 0);
-            ApplyEffect(vehicle, CodeValues.CodeEleven, SoundEffect.None, 1);
+            ApplyEffect(vehicle, CodeValues.Pickup, SoundEffect.None, 1);
             }
         text = string.Empty;
         if(crashed)
@@ -3800,7 +3800,7 @@ public sealed partial class BattleControl : GameScreenBase
         int delay = 0;
         int result = vehicle.TryJump();
         // Result -2 means the jump failed, and only the local player hears about it.
-        if(vehicle.cix() == CurrentIndex && result == -2)
+        if(vehicle.GetId() == CurrentIndex && result == -2)
             {
             Post(Layout.Say, 20, 1, delay + 200);
             Post(Layout.Sound, SoundEffect.Fail, delay);
@@ -3810,13 +3810,13 @@ public sealed partial class BattleControl : GameScreenBase
     public bool UseItem(Route vehicle, int slot)
         {
         bool used = false;
-        int segment = vehicle.axw();
+        int segment = vehicle.GetSegment();
         // Items cannot be used on an ice tile. The car gets a CodeTwelve effect for one second
         // instead.
         if(City1.GetSegmentTile(segment) == Session.Ice)
             {
-            ApplyEffect(vehicle, CodeValues.CodeTwelve, SoundEffect.None, 1);
-            ui.SyncPiece(vehicle.awm);
+            ApplyEffect(vehicle, CodeValues.Blocked, SoundEffect.None, 1);
+            ui.SyncPiece(vehicle.State);
             PlayFor(vehicle, SoundEffect.Blocked, 0);
             return false;
             }
@@ -3888,9 +3888,9 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void ResetItems(Route vehicle)
         {
-        for(int index = 0; index < vehicle.awt.Length; index++)
+        for(int index = 0; index < vehicle.ItemSlots.Length; index++)
             {
-            vehicle.awt[index].Clear();
+            vehicle.ItemSlots[index].Clear();
             }
         }
 
@@ -3901,9 +3901,9 @@ public sealed partial class BattleControl : GameScreenBase
             {
             int index;
             Route vehicle = Battlefield.VehicleAt(vehicleIndex);
-            for(index = 0; index < vehicle.awt.Length; index++)
+            for(index = 0; index < vehicle.ItemSlots.Length; index++)
                 {
-                vehicle.awt[index].Clear();
+                vehicle.ItemSlots[index].Clear();
                 }
             }
         }
@@ -3936,7 +3936,7 @@ public sealed partial class BattleControl : GameScreenBase
         Route current;
         int delay = start;
         current = vehicle;
-        current.cix();
+        current.GetId();
         ItemKind item;
         int index;
         Route target, other;
@@ -3956,16 +3956,16 @@ public sealed partial class BattleControl : GameScreenBase
         // Only the first selected slot among the four is used and consumed.
         for(; index < 4; index++)
             {
-            if(current.awt[index].Selected)
+            if(current.ItemSlots[index].Selected)
                 {
-                target = current.awt[index].Target;
+                target = current.ItemSlots[index].Target;
                 // Using an item zeroes the heading, which in turn-based play makes the Heading
                 // check end the turn.
-                current.awm.Heading = 0;
-                item = current.awt[index].Kind;
-                current.Ranking.SetPendingAction(current.awt[index]);
+                current.State.Heading = 0;
+                item = current.ItemSlots[index].Kind;
+                current.Ranking.SetPendingAction(current.ItemSlots[index]);
                 current.Progress.SetPendingAction(new PendingAction { Kind = item, Target = target });
-                current.awt[index].Consume();
+                current.ItemSlots[index].Consume();
                 break;
                 }
             }
@@ -3980,23 +3980,23 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(item == ItemKind.Shield)
                 {
-                ApplyEffect(current, CodeValues.CodeNine, SoundEffect.Shield, 3);
+                ApplyEffect(current, CodeValues.Shield, SoundEffect.Shield, 3);
                 }
             if(item == ItemKind.Heavy)
                 {
-                ApplyEffect(current, CodeValues.CodeSeven, SoundEffect.Heavy, 5);
+                ApplyEffect(current, CodeValues.Heavy, SoundEffect.Heavy, 5);
                 }
             if(item == ItemKind.Ghost)
                 {
-                ApplyEffect(current, CodeValues.CodeFive, SoundEffect.Ghost, 5);
+                ApplyEffect(current, CodeValues.Ghost, SoundEffect.Ghost, 5);
                 }
             if(item == ItemKind.Magnet)
                 {
-                ApplyEffect(current, CodeValues.CodeFour, SoundEffect.Magnet, 5);
+                ApplyEffect(current, CodeValues.Magnet, SoundEffect.Magnet, 5);
                 }
             if(item == ItemKind.Anchor)
                 {
-                ApplyEffect(current, CodeValues.CodeThree, SoundEffect.Anchor, 5);
+                ApplyEffect(current, CodeValues.Anchor, SoundEffect.Anchor, 5);
                 }
             if(item == ItemKind.Curse)
                 {
@@ -4038,7 +4038,7 @@ public sealed partial class BattleControl : GameScreenBase
                     effect = SoundEffect.None;
                     }
                 current.Brake();
-                ApplyEffect(current, CodeValues.CodeOne, effect, 1);
+                ApplyEffect(current, CodeValues.Oil, effect, 1);
                 PlayFor(vehicle, SoundEffect.Oil, delay);
                 delay += 200;
                 }
@@ -4053,7 +4053,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     effect = SoundEffect.None;
                     }
-                ApplyEffect(target, CodeValues.CodeZero, effect, 5);
+                ApplyEffect(target, CodeValues.Steal, effect, 5);
                 PlayFor(vehicle, SoundEffect.Steal, delay);
                 delay += 200;
                 lines = FillTextName(MessageLines(100, 15), vehicle);
@@ -4069,8 +4069,8 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     // A warp moves the car 15 rows forward, one at a time, so segment and lane
                     // wrapping is applied on every step.
-                    current.awm.blc.Lane++;
-                    City1.AdvancePosition(ref current.awm.blc, ref current.awm.bjn);
+                    current.State.Position.Lane++;
+                    City1.AdvancePosition(ref current.State.Position, ref current.State.Laps);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
                 delay += 200;
@@ -4094,8 +4094,8 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     target = other;
                     }
-                Direction ownColor = current.cil();
-                Direction otherColor = other.cil();
+                Direction ownColor = current.GetColor();
+                Direction otherColor = other.GetColor();
                 Recolor(current, otherColor, false);
                 Recolor(other, ownColor, false);
                 current.RefreshColor();
@@ -4158,13 +4158,13 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 for(column = firstColumn + 1; column < firstColumn + Dimensions.Unit - 1; column++)
                     {
-                    City1.SetCellValues(info.bvd, column, row, tag, cellTag);
+                    City1.SetCellValues(info.Index, column, row, tag, cellTag);
                     // Only the host builds cell headers and sends them to clients.
                     if(IsHost())
                         {
                         NativeHeader header;
                         header = default(NativeHeader);
-                        header.Handle = info.bvd;
+                        header.Handle = info.Index;
                         header.Flag1 = (byte)column;
                         header.Flag2 = 0;
                         header.Flag3 = (byte)row;
@@ -4198,12 +4198,12 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines;
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            if(vehicle.cix() != source.cix())
+            if(vehicle.GetId() != source.GetId())
                 {
-                state = vehicle.awm;
-                cell = City1.GetSegment(state.blc.Column).bwy[state.blc.Depth, state.blc.Lane];
+                state = vehicle.State;
+                cell = City1.GetSegment(state.Position.Column).Cells[state.Position.Depth, state.Position.Lane];
                 // Tag 0 means unpainted, so a matching tag must also be nonzero.
-                if(cell.qz != 0 && cell.qz == tag)
+                if(cell.Marker != 0 && cell.Marker == tag)
                     {
                     shake = 0;
                     shake = ShakeVehicle(vehicle, shake, 2);
@@ -4226,7 +4226,7 @@ public sealed partial class BattleControl : GameScreenBase
         target = source;
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            if(vehicle.cix() != source.cix() && !vehicle.ciw())
+            if(vehicle.GetId() != source.GetId() && !vehicle.IsFinished())
                 {
                 candidates.Add(vehicle);
                 }
@@ -4242,9 +4242,9 @@ public sealed partial class BattleControl : GameScreenBase
         lines = FillTextName(MessageLines(100, 10), target);
         Queue(Layout.Say, lines, delay);
         delay += 1000;
-        ApplyEffect(target, CodeValues.CodeEight, SoundEffect.Stun, 2, 400);
+        ApplyEffect(target, CodeValues.Stun, SoundEffect.Stun, 2, 400);
         target.Damage(3);
-        AnnounceHitCode(target, CodeValues.CodeEight);
+        AnnounceHitCode(target, CodeValues.Stun);
         ShakeVehicle(target, delay, 1);
         return delay;
         }
@@ -4259,7 +4259,7 @@ public sealed partial class BattleControl : GameScreenBase
         AnnounceHit(vehicle, ItemKind.Shockwave);
         if(vehicle == Battlefield.CurrentVehicle())
             {
-            ApplyEffect(vehicle, CodeValues.CodeTen, SoundEffect.Shockwave, 2);
+            ApplyEffect(vehicle, CodeValues.Crash, SoundEffect.Shockwave, 2);
             }
         return delay;
         }
@@ -4267,11 +4267,11 @@ public sealed partial class BattleControl : GameScreenBase
     private int SpinVehicle(Route vehicle, int start)
         {
         int delay = start;
-        if(vehicle.cii().cnu(CodeValues.CodeFive))
+        if(vehicle.GetState().HasEffect(CodeValues.Ghost))
             {
             return delay;
             }
-        if(vehicle.cii().cnu(CodeValues.CodeThirteen))
+        if(vehicle.GetState().HasEffect(CodeValues.Guard))
             {
             return delay;
             }
@@ -4290,7 +4290,7 @@ public sealed partial class BattleControl : GameScreenBase
         AnnounceHit(vehicle, ItemKind.Crash);
         if(vehicle == Battlefield.CurrentVehicle())
             {
-            ApplyEffect(vehicle, CodeValues.CodeTen, SoundEffect.Spin, 1);
+            ApplyEffect(vehicle, CodeValues.Crash, SoundEffect.Spin, 1);
             }
         return delay;
         }
@@ -4321,7 +4321,7 @@ public sealed partial class BattleControl : GameScreenBase
         int delay = start;
         current = vehicle;
         List<Card> lines;
-        Status state = current.cii();
+        Status state = current.GetState();
         Status otherState;
         bool wins;
         ItemKind stolen;
@@ -4334,16 +4334,16 @@ public sealed partial class BattleControl : GameScreenBase
             return delay;
             }
         Battlefield.CurrentVehicle().ClientId();
-        if(vehicle.ciz())
+        if(vehicle.IsOutOfRace())
             {
             return delay;
             }
         int firstIndex, secondIndex;
         foreach(Route candidate in Battlefield.VehicleList())
             {
-            otherState = candidate.awm;
+            otherState = candidate.State;
             // The car never collides with itself, since ids must differ.
-            if(otherState.bio != state.bio && !candidate.ciz() && Collides(state, otherState))
+            if(otherState.Id != state.Id && !candidate.IsOutOfRace() && Collides(state, otherState))
                 {
                 wins = false;
                 other = candidate;
@@ -4354,11 +4354,11 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     Battlefield.ResolveVehicle(current).Rival = other;
                     Battlefield.ResolveVehicle(other).Rival = current;
-                    if(state.cnu(CodeValues.CodeSeven) && !otherState.cnu(CodeValues.CodeSeven))
+                    if(state.HasEffect(CodeValues.Heavy) && !otherState.HasEffect(CodeValues.Heavy))
                         {
                         wins = true;
                         }
-                    else if(!state.cnu(CodeValues.CodeSeven) && otherState.cnu(CodeValues.CodeSeven))
+                    else if(!state.HasEffect(CodeValues.Heavy) && otherState.HasEffect(CodeValues.Heavy))
                         {
                         wins = false;
                         }
@@ -4371,14 +4371,14 @@ public sealed partial class BattleControl : GameScreenBase
                         Battlefield.SnapToGrid(current, candidate);
                         other.Damage(1);
                         ShakeVehicle(other, delay, 1);
-                        other.awm.Flagged = false;
-                        other.awm.BoostTime = 0;
+                        other.State.Flagged = false;
+                        other.State.BoostTime = 0;
                         stealing = false;
                         stolen = ItemKind.None;
                         // Only a yellow car takes an item from the car it beats.
-                        if(current.cil() == Direction.BackRight)
+                        if(current.GetColor() == Direction.Yellow)
                             {
-                            stolen = current.Steal(ref other.awt);
+                            stolen = current.Steal(ref other.ItemSlots);
                             if(stolen != ItemKind.None)
                                 {
                                 PlayFor(current, SoundEffect.Grab, 0);
@@ -4427,23 +4427,23 @@ public sealed partial class BattleControl : GameScreenBase
             return false;
             }
         // Two cars collide only when both have the CodeFive effect or neither does.
-        if(first.cnu(CodeValues.CodeFive) && !second.cnu(CodeValues.CodeFive))
+        if(first.HasEffect(CodeValues.Ghost) && !second.HasEffect(CodeValues.Ghost))
             {
             return false;
             }
-        if(!first.cnu(CodeValues.CodeFive) && second.cnu(CodeValues.CodeFive))
+        if(!first.HasEffect(CodeValues.Ghost) && second.HasEffect(CodeValues.Ghost))
             {
             return false;
             }
-        if(first.cnu(CodeValues.CodeThirteen) || second.cnu(CodeValues.CodeThirteen))
+        if(first.HasEffect(CodeValues.Guard) || second.HasEffect(CodeValues.Guard))
             {
             return false;
             }
-        if(first.bkt < 1 || second.bkt < 1)
+        if(first.Durability < 1 || second.Durability < 1)
             {
             return false;
             }
-        if(first.bkr < 1 || second.bkr < 1)
+        if(first.Fuel < 1 || second.Fuel < 1)
             {
             return false;
             }
@@ -4454,7 +4454,7 @@ public sealed partial class BattleControl : GameScreenBase
                 return true;
                 }
             }
-        else if(first.blc.IsNear(second.blc))
+        else if(first.Position.IsNear(second.Position))
             {
             return true;
             }
@@ -4469,13 +4469,13 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines = null;
         int now = AppSettings.Clock.Now();
         current = vehicle;
-        Status state = current.cii();
+        Status state = current.GetState();
         // The CodeFour effect skips all target contact.
-        if(state.cnu(CodeValues.CodeFour))
+        if(state.HasEffect(CodeValues.Magnet))
             {
             return delay;
             }
-        target = Effects.FindAt(state.cnq());
+        target = Effects.FindAt(state.GetPosition());
         if(target != null)
             {
             // A target still on cooldown is ignored. A spike sets a cooldown of 20 rather than
@@ -4491,7 +4491,7 @@ public sealed partial class BattleControl : GameScreenBase
                 AddLog(lines);
                 AnnounceHit(vehicle, target.Kind);
                 delay += 500;
-                ApplyEffect(vehicle, CodeValues.CodeThirteen, SoundEffect.Guard, 5, 400);
+                ApplyEffect(vehicle, CodeValues.Guard, SoundEffect.Guard, 5, 400);
                 target.Cooldown = KeyMap.Deadline(20, now);
                 return delay;
                 }
@@ -4502,7 +4502,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             ShakeVehicle(current, delay, 2);
             AnnounceHit(vehicle, target.Kind);
-            vehicle.cii().Bumped = true;
+            vehicle.GetState().Bumped = true;
             lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), current);
             SayLinesFor(current, lines);
             AddLog(lines);
@@ -4517,8 +4517,8 @@ public sealed partial class BattleControl : GameScreenBase
     public int CheckCell(Route vehicle, int start)
         {
         int delay = start;
-        Status state = vehicle.cii();
-        City1.GetCellAt(state.blc);
+        Status state = vehicle.GetState();
+        City1.GetCellAt(state.Position);
         return delay;
         }
 
@@ -4551,7 +4551,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         foreach(Route vehicle in Battlefield.VehicleList())
             {
-            Status state = vehicle.cii();
+            Status state = vehicle.GetState();
             StopSound(state.TireSound);
             StopSound(state.EngineSound);
             StopSound(state.SkidSound);
@@ -4621,11 +4621,11 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     // Pitch shows relative depth: 0.8 when the player is deeper than the target,
                     // 1.2 when shallower, and 1 when level.
-                    if(player.cip().Depth > target.Position.Depth)
+                    if(player.GetPosition().Depth > target.Position.Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
                         }
-                    else if(player.cip().Depth < target.Position.Depth)
+                    else if(player.GetPosition().Depth < target.Position.Depth)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 1.2f);
                         }
@@ -4649,10 +4649,10 @@ public sealed partial class BattleControl : GameScreenBase
             }
         // The snapshot is only needed outside realtime mode, where the drawing is deferred through
         // a posted event.
-        object snapshot = SnapshotState(vehicle.awm);
+        object snapshot = SnapshotState(vehicle.State);
         if(Mode == GameScreenBase.PlayMode.Realtime)
             {
-            ui.SyncPiece(vehicle.awm);
+            ui.SyncPiece(vehicle.State);
             }
         else
             {
@@ -4755,21 +4755,21 @@ public sealed partial class BattleControl : GameScreenBase
         int number;
         int index = 0;
         snapshot = new RaceSnapshot();
-        state = vehicle.cii();
-        ItemRecord record = City1.GetSegment(state.blc.Column);
-        snapshot.Id = state.bio;
-        snapshot.Segment = state.blc.Column;
-        snapshot.Column = state.blc.Depth;
-        snapshot.Height = state.blc.Layer;
-        snapshot.Row = state.blc.Lane;
-        snapshot.Tile = record.bwx.bvc;
+        state = vehicle.GetState();
+        ItemRecord record = City1.GetSegment(state.Position.Column);
+        snapshot.Id = state.Id;
+        snapshot.Segment = state.Position.Column;
+        snapshot.Column = state.Position.Depth;
+        snapshot.Height = state.Position.Layer;
+        snapshot.Row = state.Position.Lane;
+        snapshot.Tile = record.Info.Tile;
         snapshot.Index = state.Index;
         snapshot.Total = state.Total;
         snapshot.Next = -1;
         snapshot.Previous = -1;
         foreach(Route pending in Battlefield.GetPendingVehicles())
             {
-            number = pending.cix();
+            number = pending.GetId();
             snapshot.Order[index] = number;
             index++;
             if(snapshot.Index - 1 == number)
@@ -4787,7 +4787,7 @@ public sealed partial class BattleControl : GameScreenBase
     private void OnFinished(Route vehicle)
         {
         Battlefield.AddToReserve(vehicle);
-        StopSound(vehicle.cii().EngineSound);
+        StopSound(vehicle.GetState().EngineSound);
         // A finish in a tutorial runs the Finished step instead of the results.
         if(vehicle.IsPlayer())
             {
@@ -4802,7 +4802,7 @@ public sealed partial class BattleControl : GameScreenBase
         // The host sends every finish to clients, and clients replay it through OnFinished.
         if(IsHost())
             {
-            byte[] data = ClientCommNetwork.EncodeScore(PacketCodec.Kind.Finish, vehicle.cix(), vehicle.cja(), vehicle.awm.bjs, 0);
+            byte[] data = ClientCommNetwork.EncodeScore(PacketCodec.Kind.Finish, vehicle.GetId(), vehicle.GetPlace(), vehicle.State.FinishTime, 0);
             if(data != null)
                 {
                 Send(COMM_DATA, COMM_DATA_FINISH, data);
@@ -4814,7 +4814,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int index;
         int delay = start;
-        if(vehicle.cix() == CurrentIndex)
+        if(vehicle.GetId() == CurrentIndex)
             {
             // Rumble duration scales with strength: strength 2 gives 5000 on each motor.
             AppSettings.Rumble.Vibrate(0, 20000, 2500 * strength, 20000, 2500 * strength);
@@ -4948,14 +4948,14 @@ public sealed partial class BattleControl : GameScreenBase
             {
             foreach(Route vehicle in Battlefield.GetPendingVehicles())
                 {
-                standing = vehicle.cjj();
+                standing = vehicle.GetStanding();
                 // A LastValue of 0 means the first report, which logs the standing and seeds the
                 // value.
                 if(vehicle.Ranking.LastValue == 0)
                     {
                     lines = FillTextName(MessageLines(9, standing), vehicle);
                     AddLog(lines);
-                    vehicle.Ranking.LastValue = vehicle.cjj();
+                    vehicle.Ranking.LastValue = vehicle.GetStanding();
                     }
                 else if(vehicle.Ranking.AdvanceValue())
                     {
@@ -4980,7 +4980,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 firstLines.AddRange(lines);
                 }
-            int place = leader.cja();
+            int place = leader.GetPlace();
             lines = FillTextName(MessageLines(9, place), leader);
             AddLog(lines);
             }
@@ -5002,7 +5002,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        if(Battlefield.RightLane.CheckGained(player))
+        if(Battlefield.RightLane.CheckNewLap(player))
             {
             lines = NameLines(16, Battlefield.DistanceToEnd(player));
             AddLog(lines);
@@ -5011,12 +5011,12 @@ public sealed partial class BattleControl : GameScreenBase
                 firstLines.AddRange(lines);
                 }
             }
-        if(Battlefield.RightLane.CheckFinished(player, ref gained) && gained == 5)
+        if(Battlefield.RightLane.CheckFuelUsed(player, ref gained) && gained == 5)
             {
             lines = FillTextName(MessageLines(40, 3), player);
             AddLog(lines);
             }
-        if(Battlefield.RightLane.CheckLost(player, ref lost) && lost == 3)
+        if(Battlefield.RightLane.CheckDamaged(player, ref lost) && lost == 3)
             {
             lines = FillTextName(MessageLines(40, 2), player);
             AddLog(lines);
@@ -5126,8 +5126,8 @@ public sealed partial class BattleControl : GameScreenBase
         LanePosition order, leftSide, rightSide;
         int delay = 0;
         value = 0;
-        area = City1.ClassifyPosition(player.cii());
-        rank = player.cjj();
+        area = City1.ClassifyPosition(player.GetState());
+        rank = player.GetStanding();
         phase = Battlefield.LeftLane.Phase();
         // The remaining checks run in priority order, and each runs only while no line has been
         // chosen yet. The first match is the one spoken.
@@ -5142,19 +5142,19 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(leader == player)
                     {
-                    lines = FillName(VoiceLines(71, 1, leader.cja()), leader);
+                    lines = FillName(VoiceLines(71, 1, leader.GetPlace()), leader);
                     }
-                else if(!player.ciw())
+                else if(!player.IsFinished())
                     {
-                    lines = FillName(MessageLines(9, leader.cja()), leader);
+                    lines = FillName(MessageLines(9, leader.GetPlace()), leader);
                     }
                 }
             }
-        if(lines == null && Battlefield.FirstStopPoint().bwx.bvd == 1 && Battlefield.CurrentVehicle().aya() > 0)
+        if(lines == null && Battlefield.FirstStopPoint().Info.Index == 1 && Battlefield.CurrentVehicle().GetLaps() > 0)
             {
             lines = VoiceLines(70, 2, Battlefield.RemainingCells());
             }
-        if(lines == null && Battlefield.LeftLane.CheckGained(player, ref value))
+        if(lines == null && Battlefield.LeftLane.CheckPlaceGained(player, ref value))
             {
             lines = VoiceLines(70, 3, value);
             }
@@ -5162,11 +5162,11 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines == null && Battlefield.VehicleCount() > 2 && lines == null && Battlefield.LeftLane.CheckEvent())
             {
             first = Battlefield.SortedVehicles[0];
-            if(first.awm.RightSide == LanePosition.Leader)
+            if(first.State.RightSide == LanePosition.Leader)
                 {
                 lines = FillName(VoiceLines(30, 9, 2), first);
                 }
-            else if(first.awm.RightSide == LanePosition.Blocked)
+            else if(first.State.RightSide == LanePosition.Blocked)
                 {
                 lines = FillName(VoiceLines(30, 9, 3), first);
                 }
@@ -5182,11 +5182,11 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines == null)
             {
             StateTracker.ChangeKind change = player.Progress.DetectModeChange();
-            if(change == StateTracker.ChangeKind.ModeTwo)
+            if(change == StateTracker.ChangeKind.Right)
                 {
                 lines = VoiceLines(30, 1, 7);
                 }
-            if(change == StateTracker.ChangeKind.ModeThree)
+            if(change == StateTracker.ChangeKind.Left)
                 {
                 lines = VoiceLines(30, 1, 6);
                 }
@@ -5195,7 +5195,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             if(player.Progress.DetectLoadChange() == StateTracker.ChangeKind.On)
                 {
-                lines = FillName(VoiceLines(30, 1, 1), player.awv);
+                lines = FillName(VoiceLines(30, 1, 1), player.SlipstreamLeader);
                 }
             if(player.Progress.DetectFirstPositive())
                 {
@@ -5227,17 +5227,17 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines == null && area != ZoneKind.Front)
             {
             value = 0;
-            if(Battlefield.LeftLane.CheckLost(player, ref value))
+            if(Battlefield.LeftLane.CheckDamaged(player, ref value))
                 {
                 lines = VoiceLines(80, 1, value);
                 }
             value = 0;
-            if(Battlefield.LeftLane.CheckFinished(player, ref value))
+            if(Battlefield.LeftLane.CheckFuelUsed(player, ref value))
                 {
                 lines = VoiceLines(80, 2, value);
                 }
             }
-        if(lines == null && City1.ViewMode > 1 && Battlefield.LeftLane.CheckLost(player))
+        if(lines == null && City1.ViewMode > 1 && Battlefield.LeftLane.CheckPlaceLost(player))
             {
             lines = VoiceLines(40, 2, Battlefield.LeftLane.LastGap);
             }
@@ -5249,7 +5249,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(phase == 2)
                 {
-                shownRank = player.cjj();
+                shownRank = player.GetStanding();
                 // Ranks above 3 share the third phrasing.
                 if(shownRank > 3)
                     {
@@ -5260,10 +5260,10 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null && Battlefield.VehicleCount() > 1)
             {
-            order = player.awm.Order;
-            zone = player.awm.Zone;
-            leftSide = player.awm.LeftSide;
-            rightSide = player.awm.RightSide;
+            order = player.State.Order;
+            zone = player.State.Zone;
+            leftSide = player.State.LeftSide;
+            rightSide = player.State.RightSide;
             standing = rank;
             if(area == ZoneKind.Back)
                 {
@@ -5367,7 +5367,7 @@ public sealed partial class BattleControl : GameScreenBase
                             }
                         if(kind != 0)
                             {
-                            lines = FillName(VoiceLines(21, standing, kind), player.awx);
+                            lines = FillName(VoiceLines(21, standing, kind), player.CarBehind);
                             }
                         if(lines == null)
                             {
@@ -5390,7 +5390,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             if(kind != 0)
                                 {
-                                lines = FillName(VoiceLines(21, standing, kind), player.aww);
+                                lines = FillName(VoiceLines(21, standing, kind), player.CarAhead);
                                 }
                             }
                         }
@@ -5477,16 +5477,16 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null)
             {
-            stop = Battlefield.FirstStopPoint().bwx;
-            if(Battlefield.LeftLane.CheckEvent(stop.bvi))
+            stop = Battlefield.FirstStopPoint().Info;
+            if(Battlefield.LeftLane.CheckEvent(stop.StopId))
                 {
                 if(Battlefield.RemainingCells() == 1)
                     {
-                    lines = VoiceLines(41, 2, stop.bvi);
+                    lines = VoiceLines(41, 2, stop.StopId);
                     }
                 else
                     {
-                    lines = VoiceLines(41, 1, stop.bvi);
+                    lines = VoiceLines(41, 1, stop.StopId);
                     }
                 }
             }
@@ -5494,13 +5494,13 @@ public sealed partial class BattleControl : GameScreenBase
             {
             cueIndex = 0;
             gap = 0;
-            turn = City1.GetSegmentAhead(record.bwx.bvd + 1).bwx.buw;
+            turn = City1.GetSegmentAhead(record.Info.Index + 1).Info.Turn;
             gap = 2;
             // The turn at +1 is compared with +2 and +3. If both match, the loop ends with gap at
             // 4 and the long-run cue is used.
             for(; gap < 4; gap++)
                 {
-                if(City1.GetSegmentAhead(record.bwx.bvd + gap).bwx.buw != turn)
+                if(City1.GetSegmentAhead(record.Info.Index + gap).Info.Turn != turn)
                     {
                     break;
                     }
@@ -5528,15 +5528,15 @@ public sealed partial class BattleControl : GameScreenBase
             if(lines == null)
                 {
                 cueIndex = 0;
-                if(record.bwx.buw == InputKind.Straight)
+                if(record.Info.Turn == InputKind.Straight)
                     {
                     cueIndex = 1;
                     }
-                if(record.bwx.buw == InputKind.Right)
+                if(record.Info.Turn == InputKind.Right)
                     {
                     cueIndex = 2;
                     }
-                if(record.bwx.buw == InputKind.Left)
+                if(record.Info.Turn == InputKind.Left)
                     {
                     cueIndex = 3;
                     }
@@ -5548,7 +5548,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(lines == null)
                 {
                 // Tile lines are offset by one from the tile's numeric value.
-                cueIndex = (int)record.bwx.bvc;
+                cueIndex = (int)record.Info.Tile;
                 lines = VoiceLines(45, 2, cueIndex + 1);
                 }
             }
@@ -5618,7 +5618,7 @@ public sealed partial class BattleControl : GameScreenBase
         int place = 0;
         int lead;
         int now = Environment.TickCount;
-        place = player.cja();
+        place = player.GetPlace();
         if(place == 1)
             {
             // A winner's margin chooses the line: under 2, under 5, under 10, or more.
@@ -5662,7 +5662,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private List<Card> FillName(List<Card> template, Route vehicle)
         {
-        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, vehicle.cix()));
+        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, vehicle.GetId()));
         }
 
     private List<Card> FillNames(List<Card> template, Route first, Route second)
@@ -5670,23 +5670,23 @@ public sealed partial class BattleControl : GameScreenBase
         // With no second car only one name is filled.
         if(second == null)
             {
-            return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.cix()));
+            return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.GetId()));
             }
-        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.cix()), VoiceNames(1, second.cix()));
+        return AppSettings.Voices.Formatter.Fill(template, VoiceNames(1, first.GetId()), VoiceNames(1, second.GetId()));
         }
 
     private List<Card> FillTextName(List<Card> template, Route vehicle)
         {
-        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, vehicle.cix()));
+        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, vehicle.GetId()));
         }
 
     private List<Card> FillTextNames(List<Card> template, Route first, Route second)
         {
         if(second == null)
             {
-            return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.cix()));
+            return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.GetId()));
             }
-        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.cix()), NameLines(1, second.cix()));
+        return AppSettings.Texts.Formatter.Fill(template, NameLines(1, first.GetId()), NameLines(1, second.GetId()));
         }
 
     private bool IsState(ScreenState state)
@@ -5805,7 +5805,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         for(int index = 0; index < City1.Segments.Count; index++)
             {
-            City1.Segments[index].bwx.bvc = Session.Item;
+            City1.Segments[index].Info.Tile = Session.Item;
             }
         ui.SetModel(City1);
         }
@@ -5825,7 +5825,7 @@ public sealed partial class BattleControl : GameScreenBase
         float level;
         bool audible = true;
         Route player = Battlefield.CurrentVehicle();
-        TimedEffect timed = vehicle.cii().Effects[code];
+        TimedEffect timed = vehicle.GetState().Effects[code];
         if(timed.Sound > 0)
             {
             ReleaseSound(timed.Sound);
@@ -5862,12 +5862,12 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         // Expiry is an absolute clock time. Five seconds applied at clock 12000 expires at 17000.
-        vehicle.cii().SetEffect(code, sound, AppSettings.Clock.Now() + seconds * 1000);
+        vehicle.GetState().SetEffect(code, sound, AppSettings.Clock.Now() + seconds * 1000);
         }
 
     public void ExpireEffects(Route vehicle)
         {
-        for(int index = 0; index < vehicle.cii().Effects.Length; index++)
+        for(int index = 0; index < vehicle.GetState().Effects.Length; index++)
             {
             CheckEffect(vehicle, index);
             }
@@ -5876,7 +5876,7 @@ public sealed partial class BattleControl : GameScreenBase
     public bool CheckEffect(Route vehicle, int code)
         {
         bool active = true;
-        TimedEffect timed = vehicle.cii().Effects[code];
+        TimedEffect timed = vehicle.GetState().Effects[code];
         // An expired effect is zeroed first, so the check below releases its sound on the same
         // call.
         if(timed.Expires <= AppSettings.Clock.Now())
@@ -5909,7 +5909,7 @@ public sealed partial class BattleControl : GameScreenBase
         player = Battlefield.CurrentVehicle();
         Battlefield.CurrentVehicleState();
         int index;
-        Location origin = Battlefield.CurrentVehicleState().blc;
+        Location origin = Battlefield.CurrentVehicleState().Position;
         TutorialLocked = true;
         player.Stop();
         if(Battlefield.VehicleCount() > 1)
@@ -6020,7 +6020,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Pass)
             {
             Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
-            Battlefield.StateAt(1).blc.Column = Battlefield.StateAt(0).blc.Column + 1;
+            Battlefield.StateAt(1).Position.Column = Battlefield.StateAt(0).Position.Column + 1;
             next = TutorialStep.Pass1;
             }
         if(step == TutorialStep.Pass2)
@@ -6049,8 +6049,8 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Paint)
             {
             next = TutorialStep.Paint1;
-            player.cij().Flag = ShapeFlag.Visible;
-            Recolor(player, Direction.Straight);
+            player.GetDriver().Flag = ShapeFlag.Visible;
+            Recolor(player, Direction.Silver);
             }
         // Paint2 through Paint23 all relayout before their own step runs.
         if(step >= TutorialStep.Paint2 && step <= TutorialStep.Paint23)
@@ -6065,12 +6065,12 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(step == TutorialStep.Paint3)
             {
-            Battlefield.VehicleAt(0).cii().Distance = 0;
+            Battlefield.VehicleAt(0).GetState().Distance = 0;
             }
         if(step == TutorialStep.Paint5)
             {
             StopAllSounds();
-            Recolor(player, Direction.Left);
+            Recolor(player, Direction.White);
             next = TutorialStep.Paint6;
             player.RefreshColor();
             }
@@ -6078,57 +6078,57 @@ public sealed partial class BattleControl : GameScreenBase
             {
             // Paint7 and Paint8 place the two cars on segment 0 at rows 0 and 20, swapping them
             // between the steps.
-            Battlefield.VehicleAt(1).cii().blc.Depth = origin.Depth;
-            Battlefield.VehicleAt(1).cii().Offset = Battlefield.VehicleAt(0).cii().Offset;
-            Battlefield.VehicleAt(1).cii().blc.Lane = 0;
-            Battlefield.VehicleAt(0).cii().blc.Column = 0;
-            Battlefield.VehicleAt(0).cii().blc.Lane = 20;
-            Battlefield.VehicleAt(0).cii().Start.Column = 0;
-            Battlefield.VehicleAt(0).cii().Start.Lane = 20;
+            Battlefield.VehicleAt(1).GetState().Position.Depth = origin.Depth;
+            Battlefield.VehicleAt(1).GetState().Offset = Battlefield.VehicleAt(0).GetState().Offset;
+            Battlefield.VehicleAt(1).GetState().Position.Lane = 0;
+            Battlefield.VehicleAt(0).GetState().Position.Column = 0;
+            Battlefield.VehicleAt(0).GetState().Position.Lane = 20;
+            Battlefield.VehicleAt(0).GetState().Start.Column = 0;
+            Battlefield.VehicleAt(0).GetState().Start.Lane = 20;
             }
         if(step == TutorialStep.Paint8)
             {
-            Battlefield.VehicleAt(1).cii().blc.Depth = origin.Depth;
-            Battlefield.VehicleAt(1).cii().Offset = Battlefield.VehicleAt(0).cii().Offset;
-            Battlefield.VehicleAt(1).cii().blc.Column = origin.Column;
-            Battlefield.VehicleAt(1).cii().blc.Lane = 20;
-            Battlefield.VehicleAt(0).cii().blc.Lane = 0;
-            Battlefield.VehicleAt(0).cii().blc.Column = 0;
-            Battlefield.VehicleAt(1).cii().blc.Column = 0;
+            Battlefield.VehicleAt(1).GetState().Position.Depth = origin.Depth;
+            Battlefield.VehicleAt(1).GetState().Offset = Battlefield.VehicleAt(0).GetState().Offset;
+            Battlefield.VehicleAt(1).GetState().Position.Column = origin.Column;
+            Battlefield.VehicleAt(1).GetState().Position.Lane = 20;
+            Battlefield.VehicleAt(0).GetState().Position.Lane = 0;
+            Battlefield.VehicleAt(0).GetState().Position.Column = 0;
+            Battlefield.VehicleAt(1).GetState().Position.Column = 0;
             }
         if(step == TutorialStep.Paint9)
             {
             StopAllSounds();
-            Recolor(player, Direction.Right);
+            Recolor(player, Direction.Purple);
             next = TutorialStep.Paint10;
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint13)
             {
             StopAllSounds();
-            Recolor(player, Direction.BackLeft);
-            Recolor(Battlefield.VehicleAt(1), Direction.Straight);
+            Recolor(player, Direction.Red);
+            Recolor(Battlefield.VehicleAt(1), Direction.Silver);
             next = TutorialStep.Paint14;
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint15)
             {
-            Recolor(player, Direction.BackLeft);
-            Recolor(Battlefield.VehicleAt(1), Direction.Forward);
+            Recolor(player, Direction.Red);
+            Recolor(Battlefield.VehicleAt(1), Direction.Black);
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint17)
             {
             StopAllSounds();
-            Recolor(player, Direction.Back);
+            Recolor(player, Direction.Blue);
             next = TutorialStep.Paint18;
             player.RefreshColor();
             }
         if(step == TutorialStep.Paint21)
             {
             StopAllSounds();
-            Recolor(player, Direction.BackRight);
-            Recolor(Battlefield.VehicleAt(1), Direction.Left);
+            Recolor(player, Direction.Yellow);
+            Recolor(Battlefield.VehicleAt(1), Direction.White);
             next = TutorialStep.Paint22;
             player.RefreshColor();
             }
@@ -6141,8 +6141,8 @@ public sealed partial class BattleControl : GameScreenBase
             {
             FillItemTiles(RuleKind.Finale);
             StopAllSounds();
-            Recolor(player, Direction.Forward);
-            Recolor(Battlefield.VehicleAt(1), Direction.Forward);
+            Recolor(player, Direction.Black);
+            Recolor(Battlefield.VehicleAt(1), Direction.Black);
             next = TutorialStep.PaintDone;
             player.RefreshColor();
             }
@@ -6200,7 +6200,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Tiles7)
             {
             City1.FillAllTiles(Session.Item);
-            Recolor(player, Direction.Straight);
+            Recolor(player, Direction.Silver);
             Battlefield.RelayoutAll();
             next = TutorialStep.TilesDone;
             wait = 20000;
@@ -6760,7 +6760,7 @@ public sealed partial class BattleControl : GameScreenBase
             // A freed seat's car is handed to the computer, and only the first match is changed.
             if(vehicle.IsHuman() && vehicle.Seat == seat)
                 {
-                vehicle.awo = 0;
+                vehicle.ControlMode = 0;
                 return;
                 }
             }

@@ -95,7 +95,7 @@ internal sealed class BoardView : CardBoardView
 	{
 		for (int i = 0; i < routes.Count; i++)
 		{
-			this.SyncPiece(routes[i].awm);
+			this.SyncPiece(routes[i].State);
 		}
 	}
 	/// <summary>
@@ -112,22 +112,22 @@ internal sealed class BoardView : CardBoardView
 		{
 			piece.History[i].CopyFrom(piece.History[i - 1]);
 		}
-		piece.Id = status.bio;
+		piece.Id = status.Id;
 		piece.ColorIndex = status.ColorIndex;
 		piece.Icon = status.Icon;
-		piece.History[0].CopyFrom(status.blc);
-		piece.History[0].Column = status.blc.Column;
-		piece.Position.CopyFrom(status.blc);
+		piece.History[0].CopyFrom(status.Position);
+		piece.History[0].Column = status.Position.Column;
+		piece.Position.CopyFrom(status.Position);
 		piece.Angle = status.Angle;
 		piece.AngleOffset = status.AngleOffset;
 		piece.Items.Clear();
 		piece.Hidden = status.Hidden;
 		// CodeThree hides the piece even when status.Hidden is false.
-		if (status.cnu(CodeValues.CodeThree))
+		if (status.HasEffect(CodeValues.Anchor))
 		{
 			piece.Hidden = true;
 		}
-		piece.Heading = status.bkz;
+		piece.Heading = status.Color;
 		// Only one base icon is added. Ghost is checked first and wins over CodeFive and CodeSix.
 		if (status.IsGhost)
 		{
@@ -135,14 +135,14 @@ internal sealed class BoardView : CardBoardView
 		}
 		else
 		{
-			if (status.cnu(CodeValues.CodeFive))
+			if (status.HasEffect(CodeValues.Ghost))
 			{
 				// Style 1 makes DrawLayer paint a faded shadow under the icon.
 				piece.Items.Add(this.CreateDrawItem(this.GetIconImage(status.Icon), null, 1));
 			}
 			else
 			{
-				if (status.cnu(CodeValues.CodeSix))
+				if (status.HasEffect(CodeValues.Held))
 				{
 					piece.Items.Add(this.CreateDrawItem(this.FadeImage(this.GetIconImage(status.Icon), 255)));
 				}
@@ -164,15 +164,15 @@ internal sealed class BoardView : CardBoardView
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)35)));
 		}
-		if (status.cnu(CodeValues.CodeTwelve))
+		if (status.HasEffect(CodeValues.Blocked))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)15)));
 		}
-		if (status.cnu(CodeValues.CodeSeven))
+		if (status.HasEffect(CodeValues.Heavy))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)14)));
 		}
-		if (status.cnu(CodeValues.CodeEight))
+		if (status.HasEffect(CodeValues.Stun))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)31)));
 		}
@@ -197,35 +197,35 @@ internal sealed class BoardView : CardBoardView
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)51)));
 		}
-		if (status.cnu(CodeValues.CodeNine))
+		if (status.HasEffect(CodeValues.Shield))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)33)));
 		}
-		if (status.cnu(CodeValues.CodeZero))
+		if (status.HasEffect(CodeValues.Steal))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)32)));
 		}
-		if (status.cnu(CodeValues.CodeOne))
+		if (status.HasEffect(CodeValues.Oil))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.MediumBluePen));
 		}
-		if (status.cnu(CodeValues.CodeTwo))
+		if (status.HasEffect(CodeValues.Warp))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.MediumRedPen));
 		}
-		if (status.cnu(CodeValues.CodeFour))
+		if (status.HasEffect(CodeValues.Magnet))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)29)));
 		}
-		if (status.cnu(CodeValues.CodeTen))
+		if (status.HasEffect(CodeValues.Crash))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)27)));
 		}
-		if (status.cnu(CodeValues.CodeEleven))
+		if (status.HasEffect(CodeValues.Pickup))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.GetIconImage((IconKind)24)));
 		}
-		if (status.cnu(CodeValues.CodeThirteen))
+		if (status.HasEffect(CodeValues.Guard))
 		{
 			piece.Items.Add(this.CreateDrawItem(this.MediumBlackPen));
 		}
@@ -259,14 +259,14 @@ internal sealed class BoardView : CardBoardView
 	{
 		for (int i = 0; i < this.Pieces.Count; i++)
 		{
-			if (this.Pieces[i].Id == status.bio)
+			if (this.Pieces[i].Id == status.Id)
 			{
 				return this.Pieces[i];
 			}
 		}
 		for (int i = 0; i < this.secondaryPieces.Count; i++)
 		{
-			if (this.secondaryPieces[i].Id == status.bio)
+			if (this.secondaryPieces[i].Id == status.Id)
 			{
 				return this.secondaryPieces[i];
 			}
@@ -277,7 +277,7 @@ internal sealed class BoardView : CardBoardView
 	{
 		for (int i = 0; i < routes.Count; i++)
 		{
-			this.SyncPiece(routes[i].awm);
+			this.SyncPiece(routes[i].State);
 		}
 	}
 	/// <summary>
@@ -289,7 +289,7 @@ internal sealed class BoardView : CardBoardView
 		for (int i = 0; i < this.Pieces.Count; i++)
 		{
 			BoardView.PieceState piece = this.Pieces[i];
-			if (status.bio == piece.Id)
+			if (status.Id == piece.Id)
 			{
 				this.UpdatePieceFromState(piece, status);
 				return;
@@ -394,27 +394,27 @@ internal sealed class BoardView : CardBoardView
 		{
 			IconKind icon = this.Pieces[i].Icon;
 			string text = StringTable.GetString(96625922);
-			if (this.Pieces[i].Heading == Direction.Left)
+			if (this.Pieces[i].Heading == Direction.White)
 			{
 				text = StringTable.GetString(96626470);
 			}
-			if (this.Pieces[i].Heading == Direction.Straight)
+			if (this.Pieces[i].Heading == Direction.Silver)
 			{
 				text = StringTable.GetString(96626486);
 			}
-			if (this.Pieces[i].Heading == Direction.BackLeft)
+			if (this.Pieces[i].Heading == Direction.Red)
 			{
 				text = StringTable.GetString(96625938);
 			}
-			if (this.Pieces[i].Heading == Direction.Right)
+			if (this.Pieces[i].Heading == Direction.Purple)
 			{
 				text = StringTable.GetString(96625948);
 			}
-			if (this.Pieces[i].Heading == Direction.Forward)
+			if (this.Pieces[i].Heading == Direction.Black)
 			{
 				text = StringTable.GetString(96625994);
 			}
-			if (this.Pieces[i].Heading == Direction.Back)
+			if (this.Pieces[i].Heading == Direction.Blue)
 			{
 				text = StringTable.GetString(96626043);
 			}
@@ -700,9 +700,9 @@ internal sealed class BoardView : CardBoardView
 					// is skipped.
 					if (centre.X != 0 && centre.Y != 0)
 					{
-						Cell cell = this.board.GetSegment(segmentIndex).bwy[piece.Position.Depth, piece.Position.Lane];
+						Cell cell = this.board.GetSegment(segmentIndex).Cells[piece.Position.Depth, piece.Position.Lane];
 						Rectangle rectangle = new Rectangle(centre.X - AppSettings.CellRadius, centre.Y - AppSettings.CellRadius, AppSettings.CellRadius * 2, AppSettings.CellRadius * 2);
-						int angle = cell.rf + piece.Angle + piece.AngleOffset;
+						int angle = cell.Angle + piece.Angle + piece.AngleOffset;
 						// The angle is in degrees; 57.2957... is degrees per radian, so 90 becomes
 						// about 1.5708.
 						double radians = (double)angle / 57.29577951308232;
@@ -815,9 +815,9 @@ internal sealed class BoardView : CardBoardView
 			{
 				return;
 			}
-			Cell cell = this.board.GetSegment(selected.Position.Column).bwy[selected.Position.Depth, selected.Position.Lane];
+			Cell cell = this.board.GetSegment(selected.Position.Column).Cells[selected.Position.Depth, selected.Position.Lane];
 			this.currentLayer = selected.Position.Column;
-			int targetAngle = cell.rf + selected.Angle;
+			int targetAngle = cell.Angle + selected.Angle;
 			// The view angle moves up to 2 degrees per frame toward the target instead of jumping.
 			// Turning from 0 to 90 takes 45 frames.
 			if (targetAngle > this.FrameCounter)
@@ -857,7 +857,7 @@ internal sealed class BoardView : CardBoardView
 			{
 				// A segment 5 ahead that is not loaded raises isChanged; ConsumeChanged reports it
 				// once.
-				if (!this.board.GetSegmentWrapped(this.currentLayer + 5).bxa)
+				if (!this.board.GetSegmentWrapped(this.currentLayer + 5).LaidOut)
 				{
 					this.isChanged = true;
 				}
@@ -866,23 +866,23 @@ internal sealed class BoardView : CardBoardView
 			{
 				ItemRecord segment = this.board.Segments[segmentIndex];
 				int rowCount = this.board.GetRowCount(segmentIndex);
-				Session surface = segment.bwx.bvc;
+				Session surface = segment.Info.Tile;
 				for (int row = 0; row < rowCount; row++)
 				{
 					// Lanes are filled from the last down to 0, so lower lanes paint over higher
 					// ones where the polygons overlap.
 					for (int lane = Dimensions.Large - 1; lane > -1; lane--)
 					{
-						CellState state = segment.bwy[row, lane].re;
+						CellState state = segment.Cells[row, lane].State;
 						if (state != CellState.Blocked)
 						{
-							int count = segment.bwy[row, lane].rc.Length;
+							int count = segment.Cells[row, lane].Corners.Length;
 							System.Drawing.Point[] array = new System.Drawing.Point[count];
 							for (int p = 0; p < count; p++)
 							{
 								array[p] = default(System.Drawing.Point);
-								array[p].X = segment.bwy[row, lane].rc[p].X;
-								array[p].Y = segment.bwy[row, lane].rc[p].Y + yOffset;
+								array[p].X = segment.Cells[row, lane].Corners[p].X;
+								array[p].Y = segment.Cells[row, lane].Corners[p].Y + yOffset;
 							}
 							if (state == CellState.Hazard)
 							{
@@ -965,7 +965,7 @@ internal sealed class BoardView : CardBoardView
 								}
 							}
 							// Marker 1 repaints the cell yellow over its surface colour.
-							if (segment.bwy[row, lane].qz == 1)
+							if (segment.Cells[row, lane].Marker == 1)
 							{
 								this.SceneBuffer.Graphics.FillPolygon(Brushes.Yellow, array);
 							}
@@ -1063,21 +1063,21 @@ internal sealed class BoardView : CardBoardView
 		for (int i = 0; i < this.board.GetSegmentInfos().Count; i++)
 		{
 			SegmentInfo info = this.board.GetSegmentInfos()[i];
-			if (minX > info.buy)
+			if (minX > info.X)
 			{
-				minX = info.buy;
+				minX = info.X;
 			}
-			if (maxX < info.buy)
+			if (maxX < info.X)
 			{
-				maxX = info.buy;
+				maxX = info.X;
 			}
-			if (minY > info.bva)
+			if (minY > info.Y)
 			{
-				minY = info.bva;
+				minY = info.Y;
 			}
-			if (maxY < info.bva)
+			if (maxY < info.Y)
 			{
-				maxY = info.bva;
+				maxY = info.Y;
 			}
 		}
 		// The +1 gives the last grid cell its own span and keeps a one-cell-wide course from
@@ -1109,10 +1109,10 @@ internal sealed class BoardView : CardBoardView
 		for (int j = 0; j < this.board.GetSegmentInfos().Count; j++)
 		{
 			SegmentInfo info2 = this.board.GetSegmentInfos()[j];
-			int offsetX = (info2.buy - minX) * scaleX;
-			int offsetY = (info2.bva - minY) * scaleY;
-			array[j].X = bounds.Left + (info2.buy - minX) * scaleX + 10;
-			array[j].Y = bounds.Top + (info2.bva - minY) * scaleY + 10;
+			int offsetX = (info2.X - minX) * scaleX;
+			int offsetY = (info2.Y - minY) * scaleY;
+			array[j].X = bounds.Left + (info2.X - minX) * scaleX + 10;
+			array[j].Y = bounds.Top + (info2.Y - minY) * scaleY + 10;
 			for (int k = 0; k < this.Pieces.Count; k++)
 			{
 				if (j == this.Pieces[k].Position.Column)

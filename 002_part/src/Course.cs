@@ -7,8 +7,8 @@ using System.IO;
 /// </summary>
 public sealed class LevelData
 {
-	public LevelSettings atr = new LevelSettings();
-	public List<SegmentInfo> ats = new List<SegmentInfo>();
+	public LevelSettings Settings = new LevelSettings();
+	public List<SegmentInfo> Points = new List<SegmentInfo>();
 }
 
 /// <summary>
@@ -63,11 +63,11 @@ public sealed partial class CourseCatalog
 	public LevelData Layout()
 	{
 		LevelData level = new LevelData();
-		level.atr.LapCount = int.Parse(selected[2]);
+		level.Settings.LapCount = int.Parse(selected[2]);
 		for (int index = 3; index < selected.Length; index++)
 		{
 			string[] values = selected[index].Split(',');
-			level.ats.Add(new SegmentInfo { buy = int.Parse(values[0]), bva = int.Parse(values[1]), bve = int.Parse(values[2]), bvb = int.Parse(values[3]), bvi = int.Parse(values[4]) });
+			level.Points.Add(new SegmentInfo { X = int.Parse(values[0]), Y = int.Parse(values[1]), BandCount = int.Parse(values[2]), TileCode = int.Parse(values[3]), StopId = int.Parse(values[4]) });
 		}
 		return level;
 	}

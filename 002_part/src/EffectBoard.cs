@@ -55,7 +55,7 @@ public sealed class EffectBoard
 		target.Position.CopyFrom(from);
 		target.Damage = 2;
 		target.Mode = TargetMode.Homing;
-		target.Owner = chased;
+		target.ChasedCar = chased;
 		target.Speed = MissileSpeed;
 		target.Range = MissileRange;
 	}

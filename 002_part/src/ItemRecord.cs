@@ -6,10 +6,10 @@ using System.Drawing;
 /// </summary>
 public sealed class ItemRecord
 {
-	public SegmentInfo bwx = new SegmentInfo();
-	public Cell[,] bwy = new Cell[Dimensions.Medium, Dimensions.Large];
-	public Point[,] bwz = new Point[Dimensions.Medium, 4];
-	public bool bxa;
+	public SegmentInfo Info = new SegmentInfo();
+	public Cell[,] Cells = new Cell[Dimensions.Medium, Dimensions.Large];
+	public Point[,] RowCorners = new Point[Dimensions.Medium, 4];
+	public bool LaidOut;
 
 	public ItemRecord()
 	{
@@ -17,14 +17,14 @@ public sealed class ItemRecord
 		{
 			for (int column = 0; column < Dimensions.Large; column++)
 			{
-				bwy[row, column] = new Cell();
+				Cells[row, column] = new Cell();
 			}
 		}
 	}
 
-	public void bxc()
+	public void ClearLaidOut()
 	{
-		bxa = false;
+		LaidOut = false;
 	}
 }
 
@@ -34,15 +34,15 @@ public sealed class ItemRecord
 /// </summary>
 public sealed class SegmentInfo
 {
-	public int buy;
-	public int bva;
-	public int buz;
-	public int bvd;
-	public int bve;
-	public int bvb;
-	public int bvi;
-	public Session bvc;
-	public InputKind buw;
+	public int X;
+	public int Y;
+	public int Height;
+	public int Index;
+	public int BandCount;
+	public int TileCode;
+	public int StopId;
+	public Session Tile;
+	public InputKind Turn;
 }
 
 /// <summary>
@@ -50,12 +50,12 @@ public sealed class SegmentInfo
 /// </summary>
 public sealed class Cell
 {
-	public int qz;
-	public int ra;
-	public Point[] rc = new Point[4];
-	public Point rd;
-	public CellState re;
-	public int rf;
+	public int Marker;
+	public int MarkerTag;
+	public Point[] Corners = new Point[4];
+	public Point Centre;
+	public CellState State;
+	public int Angle;
 }
 
 /// <summary>
@@ -84,17 +84,17 @@ public enum CellState
 /// </summary>
 public sealed partial class PendingAction
 {
-	public ad xo;
-	public int xp;
-	public bool xq;
+	public DriverItemKind DriverItem;
+	public int Count;
+	public bool Spent;
 	public bool Selected;
 
 	/// <summary>
 	/// Selects the slot for use when it still holds an item.
 	/// </summary>
-	public bool xt()
+	public bool TrySelect()
 	{
-		if (xp < 1 || xq)
+		if (Count < 1 || Spent)
 		{
 			return false;
 		}

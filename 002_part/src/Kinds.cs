@@ -43,8 +43,8 @@ public sealed partial class StateTracker
 		None,
 		On,
 		Off,
-		ModeTwo,
-		ModeThree,
+		Right,
+		Left,
 		Other
 	}
 }

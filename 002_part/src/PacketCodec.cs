@@ -58,9 +58,9 @@ public sealed class PacketCodec
 		writer.Write(simulation.VehicleCount());
 		foreach (Route vehicle in simulation.VehicleList())
 		{
-			writer.Write(vehicle.cix());
-			writer.Write(vehicle.awv == null ? 0 : vehicle.awv.cix());
-			WriteFields(writer, vehicle.awm);
+			writer.Write(vehicle.GetId());
+			writer.Write(vehicle.SlipstreamLeader == null ? 0 : vehicle.SlipstreamLeader.GetId());
+			WriteFields(writer, vehicle.State);
 		}
 		return stream.ToArray();
 	}
@@ -78,15 +78,15 @@ public sealed class PacketCodec
 			Route beside = simulation.FindVehicleById(reader.ReadInt32());
 			if (vehicle != null)
 			{
-				vehicle.awv = beside;
+				vehicle.SlipstreamLeader = beside;
 			}
-			Status state = vehicle == null ? new Status() : vehicle.awm;
-			dq[] marks = { state.bkk, state.bkl, state.bkm };
+			Status state = vehicle == null ? new Status() : vehicle.State;
+			ControllerKind[] marks = { state.Controller, state.SecondController, state.ThirdController };
 			int[] sounds = { state.EngineSound, state.SkidSound, state.WindSound, state.TireSound, state.HornSound };
 			ReadFields(reader, state);
-			state.bkk = marks[0];
-			state.bkl = marks[1];
-			state.bkm = marks[2];
+			state.Controller = marks[0];
+			state.SecondController = marks[1];
+			state.ThirdController = marks[2];
 			state.EngineSound = sounds[0];
 			state.SkidSound = sounds[1];
 			state.WindSound = sounds[2];
@@ -112,7 +112,7 @@ public sealed class PacketCodec
 			writer.Write(list.Count);
 			foreach (Route vehicle in list)
 			{
-				writer.Write(vehicle.cix());
+				writer.Write(vehicle.GetId());
 			}
 		}
 		return stream.ToArray();
@@ -192,7 +192,7 @@ public sealed class PacketCodec
 		foreach (Target target in effects.Targets())
 		{
 			writer.Write(target.Id);
-			writer.Write(target.Owner == null ? 0 : target.Owner.cix());
+			writer.Write(target.ChasedCar == null ? 0 : target.ChasedCar.GetId());
 			writer.Write(target.Destination != null);
 			WriteFields(writer, target.Destination ?? new Location());
 			WriteFields(writer, target);
@@ -216,7 +216,7 @@ public sealed class PacketCodec
 			int sound = target.SoundHandle;
 			ReadFields(reader, target);
 			target.SoundHandle = sound;
-			target.Owner = owner;
+			target.ChasedCar = owner;
 			target.Destination = headed ? destination : null;
 		}
 	}

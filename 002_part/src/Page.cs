@@ -3,8 +3,8 @@
 /// </summary>
 public sealed class Page
 {
-	public int avd;
-	public int ave;
+	public int SortKey;
+	public int VehicleIndex;
 }
 
 public sealed partial class ListSorter
@@ -13,12 +13,12 @@ public sealed partial class ListSorter
 	{
 		public int CompareAscending(Page a, Page b)
 		{
-			return a.avd.CompareTo(b.avd);
+			return a.SortKey.CompareTo(b.SortKey);
 		}
 
 		public int CompareDescending(Page a, Page b)
 		{
-			return b.avd.CompareTo(a.avd);
+			return b.SortKey.CompareTo(a.SortKey);
 		}
 	}
 }

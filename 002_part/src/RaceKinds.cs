@@ -3,13 +3,13 @@
 /// </summary>
 public enum Direction
 {
-	Forward,
-	Straight,
-	Left,
-	Right,
-	BackLeft,
-	BackRight,
-	Back
+	Black,
+	Silver,
+	White,
+	Purple,
+	Red,
+	Yellow,
+	Blue
 }
 
 /// <summary>
@@ -32,7 +32,7 @@ public enum Direction2
 /// </summary>
 public enum ZoneKind
 {
-	Clear,
+	Middle,
 	Front,
 	Back
 }
@@ -56,7 +56,7 @@ public enum TrackPattern
 /// <summary>
 /// An item kind.
 /// </summary>
-public enum ad
+public enum DriverItemKind
 {
 	None,
 	Boost,
@@ -77,7 +77,7 @@ public enum ad
 /// <summary>
 /// How often a driver uses items.
 /// </summary>
-public enum am
+public enum ItemUseStyle
 {
 	Never,
 	Rare,
@@ -88,7 +88,7 @@ public enum am
 /// <summary>
 /// A driver's pace.
 /// </summary>
-public enum bm
+public enum PaceStyle
 {
 	Normal,
 	Tactical,
@@ -100,7 +100,7 @@ public enum bm
 /// <summary>
 /// A driver's limits.
 /// </summary>
-public enum dc
+public enum DriverLimit
 {
 	None,
 	NoItems,
@@ -110,7 +110,7 @@ public enum dc
 /// <summary>
 /// Who controls a car.
 /// </summary>
-public enum dq
+public enum ControllerKind
 {
 	None,
 	Human,
@@ -120,7 +120,7 @@ public enum dq
 /// <summary>
 /// A sideways input.
 /// </summary>
-public enum dz
+public enum Side
 {
 	None,
 	Left,
@@ -130,7 +130,7 @@ public enum dz
 /// <summary>
 /// How a car stands to its neighbours: gap trend, gap class, place change.
 /// </summary>
-public enum eg
+public enum RelationKind
 {
 	None,
 	Diverging,
@@ -147,7 +147,7 @@ public enum eg
 /// <summary>
 /// A car's speed class.
 /// </summary>
-public enum ft
+public enum SpeedClassKind
 {
 	Class1,
 	Class2,
@@ -164,7 +164,7 @@ public enum ft
 /// <summary>
 /// A driver's route choice.
 /// </summary>
-public enum g
+public enum PathStyle
 {
 	Cautious,
 	Erratic,
@@ -175,7 +175,7 @@ public enum g
 /// <summary>
 /// A driver's attack.
 /// </summary>
-public enum gq
+public enum AttackStyle
 {
 	Passive,
 	Attacker,

@@ -32,17 +32,17 @@ public sealed partial class Route
 	/// </summary>
 	public StateTracker Sounds
 	{
-		get { return sounds ?? (sounds = new StateTracker { Source = awm }); }
+		get { return sounds ?? (sounds = new StateTracker { Source = State }); }
 	}
 
 	public StateTracker Progress
 	{
-		get { return progress ?? (progress = new StateTracker { Source = awm }); }
+		get { return progress ?? (progress = new StateTracker { Source = State }); }
 	}
 
 	public StateTracker Ranking
 	{
-		get { return ranking ?? (ranking = new StateTracker { Source = awm }); }
+		get { return ranking ?? (ranking = new StateTracker { Source = State }); }
 	}
 
 	public string DisplayName()
@@ -56,12 +56,12 @@ public sealed partial class Route
 	/// </summary>
 	public int ClientId()
 	{
-		return awo == 2 ? Seat : -1;
+		return ControlMode == 2 ? Seat : -1;
 	}
 
 	public bool IsHuman()
 	{
-		return awo == 1 || awo == 2;
+		return ControlMode == 1 || ControlMode == 2;
 	}
 
 	/// <summary>
@@ -70,7 +70,7 @@ public sealed partial class Route
 	/// </summary>
 	public bool IsPlayer()
 	{
-		return awm.bkk == dq.Human;
+		return State.Controller == ControllerKind.Human;
 	}
 
 	/// <summary>
@@ -78,7 +78,7 @@ public sealed partial class Route
 	/// </summary>
 	public bool IsAutomatic()
 	{
-		return awo == 0 || awo == 3 || AppSettings.AutoPilot;
+		return ControlMode == 0 || ControlMode == 3 || AppSettings.AutoPilot;
 	}
 
 	/// <summary>
@@ -91,12 +91,12 @@ public sealed partial class Route
 			startDelay--;
 			return true;
 		}
-		return frozen || awm.IsLocked();
+		return frozen || State.IsLocked();
 	}
 
 	public bool IsHidden()
 	{
-		return cij().Flag == ShapeFlag.Hidden;
+		return GetDriver().Flag == ShapeFlag.Hidden;
 	}
 
 	/// <summary>
@@ -114,7 +114,7 @@ public sealed partial class Route
 	/// </summary>
 	public int Speed()
 	{
-		return cir();
+		return GetStep();
 	}
 
 	/// <summary>
@@ -147,7 +147,7 @@ public sealed partial class Route
 	public void Steer(Steer direction, int rows)
 	{
 		steered = direction;
-		awm.bji = direction == global::Steer.Left || direction == global::Steer.LeftFast || direction == global::Steer.LeftDrift ? dz.Left : dz.Right;
+		State.SideInput = direction == global::Steer.Left || direction == global::Steer.LeftFast || direction == global::Steer.LeftDrift ? Side.Left : Side.Right;
 		drift = 1;
 		if (direction == global::Steer.LeftFast || direction == global::Steer.RightFast)
 		{
@@ -167,12 +167,12 @@ public sealed partial class Route
 	public int TryJump()
 	{
 		lastAction = 1;
-		if (cir() >= 5)
+		if (GetStep() >= 5)
 		{
 			return -2;
 		}
-		cio();
-		return cir();
+		IncreaseStep();
+		return GetStep();
 	}
 
 	/// <summary>
@@ -181,7 +181,7 @@ public sealed partial class Route
 	public void UseBrake()
 	{
 		lastAction = 2;
-		cjq(Math.Max(1, cir() - 1));
+		SetStep(Math.Max(1, GetStep() - 1));
 	}
 
 	/// <summary>
@@ -189,7 +189,7 @@ public sealed partial class Route
 	/// </summary>
 	public void Brake()
 	{
-		cjq(1);
+		SetStep(1);
 	}
 
 	/// <summary>
@@ -197,7 +197,7 @@ public sealed partial class Route
 	/// </summary>
 	public void Boost()
 	{
-		cjq(Math.Min(5, cir() + 2));
+		SetStep(Math.Min(5, GetStep() + 2));
 	}
 
 	/// <summary>
@@ -205,12 +205,12 @@ public sealed partial class Route
 	/// </summary>
 	public void SetThrottle(int percent)
 	{
-		cjq(Math.Max(1, percent / 10));
+		SetStep(Math.Max(1, percent / 10));
 	}
 
 	public void SetHeading(Direction heading)
 	{
-		awm.Heading = heading;
+		State.Heading = heading;
 	}
 
 	/// <summary>
@@ -218,9 +218,9 @@ public sealed partial class Route
 	/// </summary>
 	public void SelectItem(int slot)
 	{
-		if (slot >= 0 && slot < awt.Length)
+		if (slot >= 0 && slot < ItemSlots.Length)
 		{
-			awt[slot].xt();
+			ItemSlots[slot].TrySelect();
 		}
 	}
 
@@ -238,7 +238,7 @@ public sealed partial class Route
 	public void Reset()
 	{
 		FillMeters();
-		foreach (TimedEffect effect in awm.Effects)
+		foreach (TimedEffect effect in State.Effects)
 		{
 			effect.Expires = 0;
 		}
@@ -250,20 +250,20 @@ public sealed partial class Route
 	/// </summary>
 	public void Configure(int laps, int segments, int opponents)
 	{
-		axb = segments;
-		awm.Start.CopyFrom(awm.blc);
+		SegmentCount = segments;
+		State.Start.CopyFrom(State.Position);
 	}
 
 	public void ClearSteering()
 	{
-		awm.bji = dz.None;
-		awm.bjj = dz.None;
+		State.SideInput = Side.None;
+		State.LatchedSide = Side.None;
 		drift = -1;
 	}
 
 	public void ClearItems()
 	{
-		foreach (PendingAction action in awt)
+		foreach (PendingAction action in ItemSlots)
 		{
 			action.Clear();
 		}
@@ -276,15 +276,15 @@ public sealed partial class Route
 	/// </summary>
 	public void RefreshColor()
 	{
-		awm.bla = awm.bkz;
-		awm.ColorIndex = new int[] { 9, 7, 10, 5, 2, 3, 1 }[(int)awm.bkz];
-		awm.Icon = (IconKind)awm.bio;
+		State.DrawnColor = State.Color;
+		State.ColorIndex = new int[] { 9, 7, 10, 5, 2, 3, 1 }[(int)State.Color];
+		State.Icon = (IconKind)State.Id;
 		dirty = true;
 	}
 
 	public void Paint(Direction color)
 	{
-		awm.bkz = color;
+		State.Color = color;
 	}
 
 	/// <summary>
@@ -292,7 +292,7 @@ public sealed partial class Route
 	/// </summary>
 	public void Damage(int amount)
 	{
-		awm.bkt -= amount;
+		State.Durability -= amount;
 		hits++;
 		dirty = true;
 	}
@@ -307,10 +307,10 @@ public sealed partial class Route
 	/// </summary>
 	public void Shake(int frames, int strength)
 	{
-		awm.AngleOffset = frames == 0 ? 0 : (frames < 0 ? 1 : frames % 2 * 2 - 1) * strength * 10;
+		State.AngleOffset = frames == 0 ? 0 : (frames < 0 ? 1 : frames % 2 * 2 - 1) * strength * 10;
 		if (frames < 0)
 		{
-			awm.ShakeRequest = 0;
+			State.ShakeRequest = 0;
 		}
 		dirty = true;
 	}
@@ -364,13 +364,13 @@ public sealed partial class Route
 	/// </summary>
 	private void Store(ItemKind item)
 	{
-		foreach (PendingAction action in awt)
+		foreach (PendingAction action in ItemSlots)
 		{
-			if (action.Kind == item || action.xp < 1)
+			if (action.Kind == item || action.Count < 1)
 			{
 				action.Kind = item;
-				action.xp++;
-				action.xq = false;
+				action.Count++;
+				action.Spent = false;
 				break;
 			}
 		}
@@ -381,9 +381,9 @@ public sealed partial class Route
 	/// </summary>
 	public int FindItem(ItemKind item)
 	{
-		for (int slot = 0; slot < awt.Length; slot++)
+		for (int slot = 0; slot < ItemSlots.Length; slot++)
 		{
-			if (awt[slot].Kind == item && awt[slot].xp > 0)
+			if (ItemSlots[slot].Kind == item && ItemSlots[slot].Count > 0)
 			{
 				return slot;
 			}
@@ -398,7 +398,7 @@ public sealed partial class Route
 	{
 		foreach (PendingAction other in from)
 		{
-			if (other.Kind != ItemKind.None && other.xp > 0)
+			if (other.Kind != ItemKind.None && other.Count > 0)
 			{
 				ItemKind item = other.Kind;
 				other.Clear();
@@ -428,7 +428,7 @@ public sealed partial class Route
 	public Location Offset(int back, int across)
 	{
 		Location place = new Location();
-		place.CopyFrom(awm.blc);
+		place.CopyFrom(State.Position);
 		place.Lane = Math.Max(0, Math.Min(Dimensions.Large - 1, place.Lane - back));
 		place.Depth = Math.Max(0, Math.Min(Dimensions.Medium - 1, place.Depth + across));
 		return place;
@@ -439,11 +439,11 @@ public sealed partial class Route
 	/// </summary>
 	public int Lead()
 	{
-		if (awx == null)
+		if (CarBehind == null)
 		{
 			return 0;
 		}
-		return (aya() - awx.aya()) * axb * Dimensions.Large + (awm.blc.Column - awx.awm.blc.Column) * Dimensions.Large + awm.blc.Lane - awx.awm.blc.Lane;
+		return (GetLaps() - CarBehind.GetLaps()) * SegmentCount * Dimensions.Large + (State.Position.Column - CarBehind.State.Position.Column) * Dimensions.Large + State.Position.Lane - CarBehind.State.Position.Lane;
 	}
 
 	/// <summary>
@@ -451,7 +451,7 @@ public sealed partial class Route
 	/// </summary>
 	public int Score()
 	{
-		return awm.bin - Math.Max(1, awm.bjt) - hits;
+		return State.StartPlace - Math.Max(1, State.Place) - hits;
 	}
 }
 
@@ -463,7 +463,7 @@ public sealed class RouteLook
 	public VehicleStyle Style;
 }
 
-public sealed partial class df
+public sealed partial class DriverProfile
 {
 	public ShapeFlag Flag;
 }
@@ -521,7 +521,7 @@ public sealed partial class Status
 	/// </summary>
 	public SoundEffect EngineKind
 	{
-		get { return SoundEffect.Ambient1 + (int)bkz; }
+		get { return SoundEffect.Ambient1 + (int)Color; }
 	}
 
 	/// <summary>
@@ -529,7 +529,7 @@ public sealed partial class Status
 	/// </summary>
 	public Brush Brush
 	{
-		get { return ColorBrushes[Math.Max(0, Math.Min(ColorBrushes.Length - 1, (int)bkz))]; }
+		get { return ColorBrushes[Math.Max(0, Math.Min(ColorBrushes.Length - 1, (int)Color))]; }
 	}
 
 	private static readonly Brush[] ColorBrushes = new Brush[] { Brushes.Black, Brushes.Silver, Brushes.White, Brushes.Purple, Brushes.Red, Brushes.Yellow, Brushes.Blue };
@@ -573,7 +573,7 @@ public sealed partial class Status
 	/// </summary>
 	public int StepCount()
 	{
-		return Math.Max(1, bks / 20);
+		return Math.Max(1, Energy / 20);
 	}
 
 	private static readonly System.Reflection.FieldInfo[] CopiedFields = typeof(Status).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
@@ -628,8 +628,8 @@ public sealed partial class PendingAction
 	public void Consume()
 	{
 		Selected = false;
-		xp--;
-		if (xp < 1)
+		Count--;
+		if (Count < 1)
 		{
 			Clear();
 		}
@@ -638,9 +638,9 @@ public sealed partial class PendingAction
 	public void Clear()
 	{
 		Kind = ItemKind.None;
-		xo = ad.None;
-		xp = 0;
-		xq = false;
+		DriverItem = DriverItemKind.None;
+		Count = 0;
+		Spent = false;
 		Selected = false;
 		Target = null;
 	}
@@ -680,9 +680,9 @@ public sealed partial class Lane
 	/// </summary>
 	public int Phase()
 	{
-		Route player = atb.CurrentVehicle();
+		Route player = Simulation.CurrentVehicle();
 		bool first = !seen.ContainsKey("phase");
-		if (Changed("phase", player.aya()) )
+		if (Changed("phase", player.GetLaps()) )
 		{
 			return 2;
 		}
@@ -694,8 +694,8 @@ public sealed partial class Lane
 	/// </summary>
 	public Route NewLeader()
 	{
-		Route leader = atb.FindByPlace(1);
-		if (leader != null && Changed("leader", leader.cix()))
+		Route leader = Simulation.FindByPlace(1);
+		if (leader != null && Changed("leader", leader.GetId()))
 		{
 			return leader;
 		}
@@ -707,47 +707,47 @@ public sealed partial class Lane
 	/// </summary>
 	public bool CheckFinished(Route vehicle)
 	{
-		return Changed("finished" + vehicle.cix(), vehicle.ciw() ? 1 : 0) && vehicle.ciw();
+		return Changed("finished" + vehicle.GetId(), vehicle.IsFinished() ? 1 : 0) && vehicle.IsFinished();
 	}
 
 	/// <summary>
 	/// The car has just burnt another hundred of its fuel; value is the hundreds left.
 	/// </summary>
-	public bool CheckFinished(Route vehicle, ref int value)
+	public bool CheckFuelUsed(Route vehicle, ref int value)
 	{
-		value = vehicle.awm.bkr / 100;
-		return Changed("fuel" + vehicle.cix(), value);
+		value = vehicle.State.Fuel / 100;
+		return Changed("fuel" + vehicle.GetId(), value);
 	}
 
 	/// <summary>
 	/// The car has just started a new lap.
 	/// </summary>
-	public bool CheckGained(Route vehicle)
+	public bool CheckNewLap(Route vehicle)
 	{
-		return Changed("lap" + vehicle.cix(), vehicle.aya()) && vehicle.aya() > 0;
+		return Changed("lap" + vehicle.GetId(), vehicle.GetLaps()) && vehicle.GetLaps() > 0;
 	}
 
 	/// <summary>
 	/// The car has just moved up a place; value is its place now.
 	/// </summary>
-	public bool CheckGained(Route vehicle, ref int value)
+	public bool CheckPlaceGained(Route vehicle, ref int value)
 	{
-		int place = vehicle.cja();
+		int place = vehicle.GetPlace();
 		int last;
 		value = place;
-		return Remember("up" + vehicle.cix(), place, out last) && place < last;
+		return Remember("up" + vehicle.GetId(), place, out last) && place < last;
 	}
 
 	/// <summary>
 	/// The car has just lost a place; LastGap is then the cells to the car ahead.
 	/// </summary>
-	public bool CheckLost(Route vehicle)
+	public bool CheckPlaceLost(Route vehicle)
 	{
-		int place = vehicle.cja();
+		int place = vehicle.GetPlace();
 		int last;
-		if (Remember("down" + vehicle.cix(), place, out last) && place > last)
+		if (Remember("down" + vehicle.GetId(), place, out last) && place > last)
 		{
-			LastGap = vehicle.aww == null ? 0 : vehicle.aww.Lead();
+			LastGap = vehicle.CarAhead == null ? 0 : vehicle.CarAhead.Lead();
 			return true;
 		}
 		return false;
@@ -756,10 +756,10 @@ public sealed partial class Lane
 	/// <summary>
 	/// The car has just taken damage; value is the durability left.
 	/// </summary>
-	public bool CheckLost(Route vehicle, ref int value)
+	public bool CheckDamaged(Route vehicle, ref int value)
 	{
-		value = vehicle.awm.bkt;
-		return Changed("durability" + vehicle.cix(), value);
+		value = vehicle.State.Durability;
+		return Changed("durability" + vehicle.GetId(), value);
 	}
 
 	public bool CheckGained(ref int value)

@@ -8,13 +8,13 @@ using System.Windows.Forms;
 
 public sealed class RemoteApi
 {
-    private string submitUrl = cl.ahd;
-    private string recordUrl = cl.ahe;
-    private string listUrl = cl.ahf;
-    private string dataUrl = cl.ahg;
-    private string queryUrl = cl.ahh;
-    private string extraUrl1 = fu.bls;
-    private string extraUrl2 = fu.blt;
+    private string submitUrl = ServerScripts.SubmitUrl;
+    private string recordUrl = ServerScripts.RecordUrl;
+    private string listUrl = ServerScripts.ListUrl;
+    private string dataUrl = ServerScripts.DataUrl;
+    private string queryUrl = ServerScripts.QueryUrl;
+    private string extraUrl1 = ExtraServerUrls.MainUrl;
+    private string extraUrl2 = ExtraServerUrls.BackupUrl;
     private string reportUrl = ResourceKeys.LogPath;
     private string pageUrl = ResourceKeys.ConfigPath;
 
@@ -57,9 +57,9 @@ public sealed class RemoteApi
     /// </summary>
     public void LoadConfig()
     {
-        ClientMajor = gw.buj;
-        ClientMinor = gw.buk;
-        ClientBuild = gw.bul;
+        ClientMajor = RankingBoard.Mode;
+        ClientMinor = RankingBoard.Course;
+        ClientBuild = RankingBoard.Reverse;
         LoginName = AppSettings.bvj.adv;
         AccountEmail = AppSettings.bvj.aea;
         SessionId = AppSettings.bvj.adx;
@@ -229,10 +229,10 @@ public sealed class RemoteApi
     /// </summary>
     public string AppendClientInfo(string url)
     {
-        url += "?mode=" + gw.buj.ToString();
-        url += "&course=" + gw.buk.ToString();
-        url += "&reverse=" + gw.bul.ToString();
-        url += "&cu=" + Suffix.vu;
+        url += "?mode=" + RankingBoard.Mode.ToString();
+        url += "&course=" + RankingBoard.Course.ToString();
+        url += "&reverse=" + RankingBoard.Reverse.ToString();
+        url += "&cu=" + Suffix.Culture;
         return url;
     }
     public string BuildRecordUrl(int hiscoreId, int randomNum)

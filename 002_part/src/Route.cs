@@ -4,28 +4,28 @@
 /// </summary>
 public sealed partial class Route
 {
-	public Status awm = new Status();
-	public df awn = new df();
-	public PendingAction[] awt = new PendingAction[] { new PendingAction(), new PendingAction(), new PendingAction(), new PendingAction() };
+	public Status State = new Status();
+	public DriverProfile Driver = new DriverProfile();
+	public PendingAction[] ItemSlots = new PendingAction[] { new PendingAction(), new PendingAction(), new PendingAction(), new PendingAction() };
 
 	/// <summary>
 	/// Control (1 human), bought item costs and counts, tempo, course length in segments.
 	/// </summary>
-	public int awo;
-	public int[] awq;
-	public int[] awr;
-	public int axd;
-	public int axb;
+	public int ControlMode;
+	public int[] ItemCosts;
+	public int[] ItemCounts;
+	public int Tempo;
+	public int SegmentCount;
 
 	/// <summary>
 	/// An item use was accepted; the driver asks for the warp; the car in whose slipstream it
 	/// runs; the cars one place ahead and behind.
 	/// </summary>
-	public bool aws;
-	public bool awu;
-	public Route awv;
-	public Route aww;
-	public Route awx;
+	public bool ItemRequested;
+	public bool WarpRequested;
+	public Route SlipstreamLeader;
+	public Route CarAhead;
+	public Route CarBehind;
 
 	public string Name;
 	private int step = 1;
@@ -34,12 +34,12 @@ public sealed partial class Route
 	/// <summary>
 	/// A new car: its number, name, full meters, and steering allowed.
 	/// </summary>
-	public void axk(int number, string name)
+	public void Initialize(int id, string name)
 	{
-		awm.bio = number;
+		State.Id = id;
 		Name = name;
 		FillMeters();
-		awm.bjh = 1;
+		State.SteeringGate = 1;
 	}
 
 	/// <summary>
@@ -47,147 +47,147 @@ public sealed partial class Route
 	/// </summary>
 	private void FillMeters()
 	{
-		awm.bkr = 5000;
-		awm.bks = 100;
-		awm.bkt = 20;
+		State.Fuel = 5000;
+		State.Energy = 100;
+		State.Durability = 20;
 	}
 
-	public void axk(int tempo)
+	public void SetTempo(int tempo)
 	{
-		axd = tempo;
+		Tempo = tempo;
 	}
 
-	public bool axk(Location location)
+	public bool IsNear(Location location)
 	{
-		return awm.blc.IsNear(location);
+		return State.Position.IsNear(location);
 	}
 
 	/// <summary>
 	/// True when the other car runs in this car's band.
 	/// </summary>
-	public bool axk(Status other)
+	public bool SharesBand(Status other)
 	{
-		return other.blc.GetRow() == awm.blc.GetRow();
+		return other.Position.GetRow() == State.Position.GetRow();
 	}
 
-	public Status cii()
+	public Status GetState()
 	{
-		return awm;
+		return State;
 	}
 
-	public df cij()
+	public DriverProfile GetDriver()
 	{
-		return awn;
+		return Driver;
 	}
 
-	public Direction cil()
+	public Direction GetColor()
 	{
-		return awm.bkz;
+		return State.Color;
 	}
 
-	public int cix()
+	public int GetId()
 	{
-		return awm.bio;
+		return State.Id;
 	}
 
-	public int cjh()
+	public int GetFinishPlace()
 	{
-		return awm.bjr;
+		return State.FinishPlace;
 	}
 
-	public int cja()
+	public int GetPlace()
 	{
-		return awm.bjt;
+		return State.Place;
 	}
 
-	public int cjj()
+	public int GetStanding()
 	{
-		return awm.Standing;
+		return State.Standing;
 	}
 
-	public bool ciw()
+	public bool IsFinished()
 	{
-		return awm.bjo;
+		return State.Finished;
 	}
 
-	public bool cin()
+	public bool IsParked()
 	{
-		return awm.bjp;
+		return State.Parked;
 	}
 
 	/// <summary>
 	/// Wrecked or out of fuel.
 	/// </summary>
-	public bool cit()
+	public bool IsDisabled()
 	{
-		return awm.bkt < 1 || awm.bkr < 1;
+		return State.Durability < 1 || State.Fuel < 1;
 	}
 
 	/// <summary>
 	/// Out of the race: left out of the relations and of targeting.
 	/// </summary>
-	public bool ciz()
+	public bool IsOutOfRace()
 	{
-		return cin() || cit();
+		return IsParked() || IsDisabled();
 	}
 
-	public bool cji()
+	public bool IsOut()
 	{
-		return ciz();
+		return IsOutOfRace();
 	}
 
-	public int ayb()
+	public int GetFuel()
 	{
-		return awm.bkr;
+		return State.Fuel;
 	}
 
-	public int ayd()
+	public int GetDurability()
 	{
-		return awm.bkt;
+		return State.Durability;
 	}
 
-	public int aya()
+	public int GetLaps()
 	{
-		return awm.bjn;
+		return State.Laps;
 	}
 
-	public int axw()
+	public int GetSegment()
 	{
-		return awm.blc.Column;
+		return State.Position.Column;
 	}
 
-	public int axv()
+	public int GetBand()
 	{
-		return awm.blc.GetRow();
+		return State.Position.GetRow();
 	}
 
-	public Location cip()
+	public Location GetPosition()
 	{
-		return awm.blc;
+		return State.Position;
 	}
 
-	public Location cis()
+	public Location GetPreviousPosition()
 	{
-		return awm.bld;
+		return State.PreviousPosition;
 	}
 
 	/// <summary>
 	/// A copy of the position whose segment counts on over the laps done.
 	/// </summary>
-	public Location cig()
+	public Location GetPositionOverLaps()
 	{
 		Location position = new Location();
-		position.CopyFrom(awm.blc);
-		position.Column += awm.bjn * axb;
+		position.CopyFrom(State.Position);
+		position.Column += State.Laps * SegmentCount;
 		return position;
 	}
 
-	public int cir()
+	public int GetStep()
 	{
 		return step;
 	}
 
-	public int cjq(int cells)
+	public int SetStep(int cells)
 	{
 		step = cells;
 		return step;
@@ -196,53 +196,53 @@ public sealed partial class Route
 	/// <summary>
 	/// Pushes on: one cell more this step.
 	/// </summary>
-	public void cio()
+	public void IncreaseStep()
 	{
 		step++;
 	}
 
-	public int cjd(int change)
+	public int AddHandling(int change)
 	{
 		handling += change;
 		return handling;
 	}
 
-	public void cjs()
+	public void SavePosition()
 	{
-		awm.bld.CopyFrom(awm.blc);
+		State.PreviousPosition.CopyFrom(State.Position);
 	}
 
 	/// <summary>
 	/// A step held in place: the car stands where it was.
 	/// </summary>
-	public void axu()
+	public void HoldPosition()
 	{
-		cjs();
+		SavePosition();
 	}
 
 	/// <summary>
 	/// A new turn drops the car's accepted item use and warp request.
 	/// </summary>
-	public void axr()
+	public void ClearRequests()
 	{
-		aws = false;
-		awu = false;
+		ItemRequested = false;
+		WarpRequested = false;
 	}
 
 	/// <summary>
 	/// A new turn drops the car's sideways input and its handling count.
 	/// </summary>
-	public void axt()
+	public void ClearSideInput()
 	{
-		awm.bji = dz.None;
+		State.SideInput = Side.None;
 		handling = 0;
 	}
 
-	public int cjf(ad kind)
+	public int FindDriverItemSlot(DriverItemKind kind)
 	{
-		for (int slot = 0; slot < awt.Length; slot++)
+		for (int slot = 0; slot < ItemSlots.Length; slot++)
 		{
-			if (awt[slot].xo == kind && awt[slot].xp > 0)
+			if (ItemSlots[slot].DriverItem == kind && ItemSlots[slot].Count > 0)
 			{
 				return slot;
 			}
@@ -254,13 +254,13 @@ public sealed partial class Route
 /// <summary>
 /// A driver's profile: limits, route choice, pace, attack and item use.
 /// </summary>
-public sealed partial class df
+public sealed partial class DriverProfile
 {
-	public dc ajv;
-	public g ajw;
-	public bm ajx;
-	public gq ajy;
-	public am ajz;
+	public DriverLimit Limit;
+	public PathStyle Path;
+	public PaceStyle Pace;
+	public AttackStyle Attack;
+	public ItemUseStyle ItemUse;
 }
 
 /// <summary>
@@ -268,8 +268,8 @@ public sealed partial class df
 /// </summary>
 public sealed partial class Lane
 {
-	public TrafficSimulation atb;
-	public TrackBoard atc;
+	public TrafficSimulation Simulation;
+	public TrackBoard Track;
 }
 
 /// <summary>
@@ -282,7 +282,7 @@ public sealed class Target
 	public ItemKind Kind;
 	public int Damage;
 	public TargetMode Mode;
-	public Route Owner;
+	public Route ChasedCar;
 	public Location Destination;
 
 	/// <summary>
@@ -308,7 +308,7 @@ public sealed class Target
 	public int AngleOffset;
 	public int Speed;
 
-	public Location cbz()
+	public Location GetPosition()
 	{
 		return Position;
 	}
@@ -340,7 +340,7 @@ public sealed class Target
 		AngleOffset = other.AngleOffset;
 		Damage = other.Damage;
 		Mode = other.Mode;
-		Owner = other.Owner;
+		ChasedCar = other.ChasedCar;
 		Destination = other.Destination;
 		Range = other.Range;
 		Expires = other.Expires;

@@ -3,9 +3,9 @@
 /// </summary>
 internal static class Strings
 {
-	public static string ays = "http://" + (string.IsNullOrEmpty(AppState.AccessServer) ? "127.0.0.1:8765" : AppState.AccessServer) + "/";
-	public static string ayo = ays;
-	public static string ayp = ays;
+	public static string BaseUrl = "http://" + (string.IsNullOrEmpty(AppState.AccessServer) ? "127.0.0.1:8765" : AppState.AccessServer) + "/";
+	public static string MainUrl = BaseUrl;
+	public static string BackupUrl = BaseUrl;
 }
 
 /// <summary>
@@ -13,34 +13,34 @@ internal static class Strings
 /// </summary>
 internal static class Suffix
 {
-	public static string vu = "en";
-	public static string vv = "en/";
+	public static string Culture = "en";
+	public static string CultureFolder = "en/";
 }
 
 /// <summary>
 /// The server's scripts: submit, record, list, data and query.
 /// </summary>
-internal static class cl
+internal static class ServerScripts
 {
-	public static string ahd = Strings.ays + "submit";
-	public static string ahe = Strings.ays + "record";
-	public static string ahf = Strings.ays + "list";
-	public static string ahg = Strings.ays + "data";
-	public static string ahh = Strings.ays + "query";
+	public static string SubmitUrl = Strings.BaseUrl + "submit";
+	public static string RecordUrl = Strings.BaseUrl + "record";
+	public static string ListUrl = Strings.BaseUrl + "list";
+	public static string DataUrl = Strings.BaseUrl + "data";
+	public static string QueryUrl = Strings.BaseUrl + "query";
 }
 
-internal static class fu
+internal static class ExtraServerUrls
 {
-	public static string bls = Strings.ayo;
-	public static string blt = Strings.ayp;
+	public static string MainUrl = Strings.MainUrl;
+	public static string BackupUrl = Strings.BackupUrl;
 }
 
 /// <summary>
 /// Which ranking board the client reports to: mode, course and reverse.
 /// </summary>
-internal static class gw
+internal static class RankingBoard
 {
-	public static int buj = 1;
-	public static int buk = 1;
-	public static int bul = 0;
+	public static int Mode = 1;
+	public static int Course = 1;
+	public static int Reverse = 0;
 }

@@ -3,72 +3,72 @@
 /// </summary>
 public sealed partial class Status
 {
-	public bool bjl;
-	public int biu;
-	public int biw;
-	public int bku;
-	public int bjg;
-	public int bkn;
-	public int bja;
-	public int bjb;
-	public int bjc;
-	public int bkt;
-	public bool bjo;
-	public int bjt;
+	public bool InSlipstream;
+	public int ItemCount;
+	public int ActivityCount;
+	public int WallContact;
+	public int EventCount;
+	public int WindActive;
+	public int StepsWithoutSteering;
+	public int StepsWithSteering;
+	public int LevelCount;
+	public int Durability;
+	public bool Finished;
+	public int Place;
 
 	/// <summary>
 	/// The position now and the one before the last move.
 	/// </summary>
-	public Location blc = new Location();
-	public Location bld = new Location();
+	public Location Position = new Location();
+	public Location PreviousPosition = new Location();
 
 	/// <summary>
 	/// Laps completed, the band steered for, the Mud countdown, the band last entered, and the
 	/// steering gate (below 1 a sideways input is dropped).
 	/// </summary>
-	public int bjn;
-	public int bjd;
-	public int bje;
-	public int bjf;
-	public int bjh;
-	public dz bji;
-	public dz bjj;
+	public int Laps;
+	public int TargetBand;
+	public int MudCountdown;
+	public int LastBand;
+	public int SteeringGate;
+	public Side SideInput;
+	public Side LatchedSide;
 
 	/// <summary>
 	/// Parked after the finish, moves since the finish, finish place and time, previous place,
 	/// the car the Shadow driver watches, and the standing.
 	/// </summary>
-	public bool bjp;
-	public int bjq;
-	public int bjr;
-	public int bjs;
-	public int bju;
-	public int bjy;
+	public bool Parked;
+	public int MovesSinceFinish;
+	public int FinishPlace;
+	public int FinishTime;
+	public int PreviousPlace;
+	public int WatchedCarIndex;
 	public int Standing;
 
-	public eg bkb;
-	public eg bkc;
-	public eg bkd;
-	public eg bke;
-	public dq bkk;
-	public dq bkl;
-	public dq bkm;
+	public RelationKind PlaceChange;
+	public RelationKind GapClass;
+	public RelationKind GapTrendAhead;
+	public RelationKind GapTrendBehind;
+	public ControllerKind Controller;
+	public ControllerKind SecondController;
+	public ControllerKind ThirdController;
 
 	/// <summary>
 	/// Fuel (one a move), energy (one a step on Sand) and the spin request of a Spring tile.
 	/// </summary>
-	public int bkr;
-	public int bks;
-	public bool bkv;
+	public int Fuel;
+	public int Energy;
+	public bool SpinRequest;
 
-	public Direction bkz;
-	public Direction bla;
-	public int bin;
-	public int bio;
-	public ft bip;
-	public int bir;
-	public int biy;
-	public bool blg;
+	public Direction Color;
+	public Direction DrawnColor;
+	public int StartPlace;
+	public int Id;
+	public SpeedClassKind SpeedClass;
+	public int DriverCode;
+	public int MoveCountdown;
+	public bool LateralLocked;
 
 	/// <summary>
 	/// How the board view draws the car: colour (1 to 10), picture, turn in degrees on the cell's,
@@ -89,7 +89,7 @@ public sealed partial class Status
 	/// <summary>
 	/// Timed effects by CodeValues code.
 	/// </summary>
-	public TimedEffect[] Effects = new TimedEffect[CodeValues.CodeThirteen + 1];
+	public TimedEffect[] Effects = new TimedEffect[CodeValues.Guard + 1];
 
 	public Status()
 	{
@@ -99,15 +99,15 @@ public sealed partial class Status
 		}
 	}
 
-	public Location cnq()
+	public Location GetPosition()
 	{
-		return blc;
+		return Position;
 	}
 
 	/// <summary>
 	/// True while the effect's expiry lies ahead on the race clock.
 	/// </summary>
-	public bool cnu(int code)
+	public bool HasEffect(int code)
 	{
 		return Effects[code].Expires > AppSettings.Clock.Now();
 	}
@@ -115,58 +115,58 @@ public sealed partial class Status
 	/// <summary>
 	/// Starts a relation pass: the place change is reported only by the pass that saw it.
 	/// </summary>
-	public void cns()
+	public void ClearPlaceChange()
 	{
-		bkb = eg.None;
+		PlaceChange = RelationKind.None;
 	}
 
 	/// <summary>
 	/// SortBy calls it before giving a running car its place; the place needs nothing prepared.
 	/// </summary>
-	public void cnr()
+	public void PreparePlace()
 	{
 	}
 
 	/// <summary>
 	/// A finished car's driver stops deciding.
 	/// </summary>
-	public bool cnt()
+	public bool CanDecide()
 	{
-		return !bjo;
+		return !Finished;
 	}
 
-	public void bli(int place)
+	public void SetPlace(int place)
 	{
-		bjt = place;
+		Place = place;
 	}
 
 	/// <summary>
 	/// Moves the band steered for one band that way within the road's bands. Steering past the
 	/// road's edge leaves the band and answers the side of the wall hit.
 	/// </summary>
-	public InputKind bli(dz side, int bands)
+	public InputKind MoveTargetBand(Side side, int bands)
 	{
 		int edge = (Dimensions.Medium / Dimensions.Unit - bands) / 2;
-		if (side == dz.Left)
+		if (side == Side.Left)
 		{
-			if (bjd <= edge)
+			if (TargetBand <= edge)
 			{
 				return InputKind.Left;
 			}
-			bjd--;
+			TargetBand--;
 		}
-		if (side == dz.Right)
+		if (side == Side.Right)
 		{
-			if (bjd >= Dimensions.Medium / Dimensions.Unit - 1 - edge)
+			if (TargetBand >= Dimensions.Medium / Dimensions.Unit - 1 - edge)
 			{
 				return InputKind.Right;
 			}
-			bjd++;
+			TargetBand++;
 		}
 		return InputKind.Straight;
 	}
 
-	public void blj(int standing)
+	public void SetStanding(int standing)
 	{
 		Standing = standing;
 	}

@@ -42,11 +42,11 @@ public sealed class TrackBoard//트랙 관련 클래스
             ItemRecord segment = Segments[index];
             if (index % 20 == 0)
             {
-                segment.bwx.bvc = Session.Item;
+                segment.Info.Tile = Session.Item;
             }
             else
             {
-                segment.bwx.bvc = Session.Bump;
+                segment.Info.Tile = Session.Bump;
                 if (KeyMap.Random(10) <= 4)
                 {
                     int pick = KeyMap.Random(6);
@@ -60,7 +60,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
                     for (int step = 0; step < 3; step++)
                     {
-                        Segments[index].bwx.bvc = tileType;
+                        Segments[index].Info.Tile = tileType;
                         // Moving the outer loop index here skips the painted segments. The outer
                         // increment then skips one more segment, which keeps its earlier tile.
                         index++;
@@ -79,23 +79,23 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (int index = 1; index < Segments.Count - 1; index++)
         {
             ItemRecord segment = Segments[index];
-            Segments[index].bwx.bvc = Session.Bump;
+            Segments[index].Info.Tile = Session.Bump;
 
         }
     }
     public void SetCellState(int segmentIndex, int row, int column, CellState state)//테트  셋 콜리젼
     {
-        Segments[segmentIndex].bwy[row, column].re = state;
+        Segments[segmentIndex].Cells[row, column].State = state;
     }
     public void SetCellValues(int segmentIndex, int row, int column, int value, int tag)//테트  셋 콜리젼
     {
-        Segments[segmentIndex].bwy[row, column].qz = value;
-        Segments[segmentIndex].bwy[row, column].ra = tag;
+        Segments[segmentIndex].Cells[row, column].Marker = value;
+        Segments[segmentIndex].Cells[row, column].MarkerTag = tag;
     }
     public int GetCellValue(int segmentIndex, int row, int column)
     {
 
-        return Segments[segmentIndex].bwy[row, column].qz;
+        return Segments[segmentIndex].Cells[row, column].Marker;
     }
     //방향 화살표 함수
     public void ClearCellsByTag(int tag)
@@ -106,9 +106,9 @@ public sealed class TrackBoard//트랙 관련 클래스
             {
                 for (int column = 0; column < Dimensions.Large; column++)
                 {
-                    if (Segments[segmentIndex].bwy[row, column].ra == tag)
+                    if (Segments[segmentIndex].Cells[row, column].MarkerTag == tag)
                     {
-                        Segments[segmentIndex].bwy[row, column].qz = 0;
+                        Segments[segmentIndex].Cells[row, column].Marker = 0;
                     }
                 }
             }
@@ -117,14 +117,14 @@ public sealed class TrackBoard//트랙 관련 클래스
     //
     public ZoneKind ClassifyPosition(Status status)
     {
-        ZoneKind state = ZoneKind.Clear;
+        ZoneKind state = ZoneKind.Middle;
         if (ViewMode == 1)
         {
-            if (status.blc.Column < GetSegmentCount() / 6)
+            if (status.Position.Column < GetSegmentCount() / 6)
             {
                 state = ZoneKind.Front;
             }
-            if (status.blc.Column > GetSegmentCount() / 6 * 5)
+            if (status.Position.Column > GetSegmentCount() / 6 * 5)
             {
                 state = ZoneKind.Back;
             }
@@ -134,7 +134,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
             // the segment. The first and last sixths of the total are classed as left or right
             // zones.
-            int slot = status.bjn * GetSegmentLength() + status.blc.Column;
+            int slot = status.Laps * GetSegmentLength() + status.Position.Column;
             if (slot < GetTotalSlots() / 6) { state = ZoneKind.Front; }
             if (slot > GetTotalSlots() / 6 * 5) { state = ZoneKind.Back; }
         }
@@ -158,7 +158,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (int segmentIndex = 0; segmentIndex < Segments.Count; segmentIndex++)
         {
             int rowCount = Dimensions.Medium;
-            int tileSize = Segments[segmentIndex].bwx.bve;
+            int tileSize = Segments[segmentIndex].Info.BandCount;
             // Counts the spare bands beside the road: total bands minus this segment's band count.
             // Zero means the road fills the grid.
             int sideSpace = Dimensions.Medium / Dimensions.Unit - tileSize;
@@ -208,7 +208,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             int direction = GetTurnDirection(segmentIndex);
             if (direction == 0)
             {
-                Segments[segmentIndex].bwx.buw = InputKind.Straight;
+                Segments[segmentIndex].Info.Turn = InputKind.Straight;
                 for (int row = 0; row < rowCount; row++)
                 {
                     // Straight segments block the last rowCount/2 columns, so the usable length is
@@ -221,7 +221,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             if (direction == 1)//좌회전
             {
-                Segments[segmentIndex].bwx.buw = InputKind.Left;
+                Segments[segmentIndex].Info.Turn = InputKind.Left;
                 for (int row = 0; row < rowCount; row++)
                 {
                     // A left turn blocks everything past column row+2. Lower rows keep fewer
@@ -234,7 +234,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             if (direction == -1)//우회전
             {
-                Segments[segmentIndex].bwx.buw = InputKind.Right;
+                Segments[segmentIndex].Info.Turn = InputKind.Right;
                 for (int row = 0; row < rowCount; row++)
                 {
                     // A right turn blocks the last `row` columns of each row, mirroring the left
@@ -250,11 +250,11 @@ public sealed class TrackBoard//트랙 관련 클래스
             // rows as they are.
             for (int row = 0; row < rowCount; row++)
             {
-                if (Segments[segmentIndex].bwx.bve != 1 || row != rowCount / 2)
+                if (Segments[segmentIndex].Info.BandCount != 1 || row != rowCount / 2)
                 {
-                    if (Segments[segmentIndex].bwx.bve != 3 || row == 0 || row == rowCount - 1)
+                    if (Segments[segmentIndex].Info.BandCount != 3 || row == 0 || row == rowCount - 1)
                     {
-                        if (Segments[segmentIndex].bwx.bve == 5) { break; }
+                        if (Segments[segmentIndex].Info.BandCount == 5) { break; }
                         for (int column = 0; column < Dimensions.Large; column++)
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Blocked);
@@ -284,7 +284,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (index = start; index < start + length; index++)
         {
             if (index >= Segments.Count) { break; }
-            Segments[index].bwx.bvc = type;
+            Segments[index].Info.Tile = type;
         }
     }
 
@@ -296,10 +296,10 @@ public sealed class TrackBoard//트랙 관련 클래스
     public void LoadLayout(LevelData level)
     {
 
-        Settings = level.atr;
+        Settings = level.Settings;
         ItemRecord record;
         int pointIndex;
-        List<SegmentInfo> points = level.ats;
+        List<SegmentInfo> points = level.Points;
         Segments.Clear();
         LastLayoutMode = -1; lastLaidOutIndex = -1; layoutAngle = 0;
         for (pointIndex = 0; pointIndex < points.Count; pointIndex++)
@@ -326,45 +326,45 @@ public sealed class TrackBoard//트랙 관련 클래스
                     // This throws when the level has one point and LapCount is 0, because no segment
                     // has been added yet.
                     ItemRecord last = Segments[Segments.Count - 1];
-                    last.bwx.bvc = Session.Goal;
+                    last.Info.Tile = Session.Goal;
                     Segments[Segments.Count - 1] = last;
                     break;
                 }
 
             }
-            row = current.buy; column = current.bva;
+            row = current.X; column = current.Y;
 
             // Stops once the next point is reached, so each point adds segments up to the
             // following one but never the following point itself. Two identical consecutive points
             // add nothing.
-            while ((next.buy != row || next.bva != column) || add)
+            while ((next.X != row || next.Y != column) || add)
             {
                 record = new ItemRecord();
 
-                record.bwx.buy = row;
-                record.bwx.bva = column;
-                record.bwx.bvd = Segments.Count;
-                record.bwx.bve = points[pointIndex].bve;
-                record.bwx.bvb = points[pointIndex].bvb;
-                record.bwx.bvi = points[pointIndex].bvi;
+                record.Info.X = row;
+                record.Info.Y = column;
+                record.Info.Index = Segments.Count;
+                record.Info.BandCount = points[pointIndex].BandCount;
+                record.Info.TileCode = points[pointIndex].TileCode;
+                record.Info.StopId = points[pointIndex].StopId;
                 // add is never set true in this method, so this branch and the break below never
                 // run.
-                if (add) { record.bwx.bvb = next.bvb; }
-                if (record.bwx.bvb == 0) { record.bwx.bvc = Session.Bump; }
-                if (record.bwx.bvb == 1) { record.bwx.bvc = Session.Spring; }
-                if (record.bwx.bvb == 2) { record.bwx.bvc = Session.Sand; }
-                if (record.bwx.bvb == 3) { record.bwx.bvc = Session.Water; }
-                if (record.bwx.bvb == 4) { record.bwx.bvc = Session.Mud; }
-                if (record.bwx.bvb == 5) { record.bwx.bvc = Session.Warp; }
-                if (record.bwx.bvb == 6) { record.bwx.bvc = Session.Item; }
-                if (record.bwx.bvb == 7) { record.bwx.bvc = Session.Goal; }
-                if (record.bwx.bvb == 8) { record.bwx.bvc = Session.Ice; }
+                if (add) { record.Info.TileCode = next.TileCode; }
+                if (record.Info.TileCode == 0) { record.Info.Tile = Session.Bump; }
+                if (record.Info.TileCode == 1) { record.Info.Tile = Session.Spring; }
+                if (record.Info.TileCode == 2) { record.Info.Tile = Session.Sand; }
+                if (record.Info.TileCode == 3) { record.Info.Tile = Session.Water; }
+                if (record.Info.TileCode == 4) { record.Info.Tile = Session.Mud; }
+                if (record.Info.TileCode == 5) { record.Info.Tile = Session.Warp; }
+                if (record.Info.TileCode == 6) { record.Info.Tile = Session.Item; }
+                if (record.Info.TileCode == 7) { record.Info.Tile = Session.Goal; }
+                if (record.Info.TileCode == 8) { record.Info.Tile = Session.Ice; }
 
                 Segments.Add(record);
-                if (next.buy > row) { row++; }
-                if (next.buy < row) { row--; }
-                if (next.bva > column) { column++; }
-                if (next.bva < column) { column--; }
+                if (next.X > row) { row++; }
+                if (next.X < row) { row--; }
+                if (next.Y > column) { column++; }
+                if (next.Y < column) { column--; }
                 if (add) { break; }
             }
         }
@@ -387,7 +387,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         List<SegmentInfo> list = new List<SegmentInfo>();
         for (int index = 0; index < Segments.Count; index++)
         {
-            list.Add(Segments[index].bwx);
+            list.Add(Segments[index].Info);
         }
         return list;
     }
@@ -474,14 +474,14 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public ItemRecord GetNeighbour(ItemRecord record, int offset)
     {
-        int index = record.bwx.bvd;
+        int index = record.Info.Index;
         index = OffsetIndex(index, offset);
         return Segments[index];
 
     }
     public Location ToPosition(SegmentInfo info)
     {
-        return new Location { Column = info.bvd, Depth = info.buy, Layer = info.buz, Lane = info.bva };
+        return new Location { Column = info.Index, Depth = info.X, Layer = info.Height, Lane = info.Y };
     }
     public SegmentInfo GetStepSegment(Location position, int rowOffset, int steps)
     {
@@ -518,7 +518,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             else
             {
-                if (cells[targetRow, targetColumn].re == CellState.Blocked)
+                if (cells[targetRow, targetColumn].State == CellState.Blocked)
                 {
                     segment = segment + 1;
                     targetColumn = 0;
@@ -526,10 +526,10 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             if (segment >= Segments.Count) { segment = 0; }
         }
-        result.bvd = segment;
-        result.buy = targetRow;
-        result.bva = targetColumn;
-        result.bvc = info.bvc;
+        result.Index = segment;
+        result.X = targetRow;
+        result.Y = targetColumn;
+        result.Tile = info.Tile;
         return result;
     }
     public SegmentInfo GetSegmentInfo(int index)
@@ -539,7 +539,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             return null;
         }
-        return record.bwx;
+        return record.Info;
     }
     public int GetRowCount(int index)
     {
@@ -553,7 +553,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             return Dimensions.Medium / Dimensions.Unit;
         }
-        return record.bwx.bve;
+        return record.Info.BandCount;
     }
     public SegmentInfo GetSegmentData(int index)
     {
@@ -562,7 +562,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             return null;
         }
-        return record.bwx;
+        return record.Info;
     }
     public Cell[,] GetCellGrid(int index)
     {
@@ -571,7 +571,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             return null;
         }
-        return record.bwy;
+        return record.Cells;
     }
     public Cell[,] GetCellGridAt(int index)
     {
@@ -580,7 +580,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             return null;
         }
-        return record.bwy;
+        return record.Cells;
     }
     public Cell GetCellAt(Location position)
     {
@@ -601,13 +601,13 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (step = 0; step < steps; step++)
         {
             record = GetSegmentAhead(current);
-            if (record.bwy[row, column].re == CellState.Blocked)
+            if (record.Cells[row, column].State == CellState.Blocked)
             {
                 current = OffsetIndex(current, 1);
                 column = 0;
                 record = GetSegmentAhead(current);
             }
-            found = record.bwy[row, column];
+            found = record.Cells[row, column];
             column = column + 1;
         }
         return found;
@@ -657,7 +657,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     public int MeasureRouteDistance(Route route, Target target)
     {
         Route targetRoute = new Route();
-        targetRoute.cip().CopyFrom(target.cbz());
+        targetRoute.GetPosition().CopyFrom(target.GetPosition());
         return this.MeasureSignedDistance(route, targetRoute);
     }
 
@@ -670,16 +670,16 @@ public sealed class TrackBoard//트랙 관련 클래스
     {
         int i;
         int sign = 1;
-        if (first.aya() == second.aya())
+        if (first.GetLaps() == second.GetLaps())
         {
             return CompareRoutes(first, second);
         }
-        Location from = first.cig();
-        Location to = second.cig();
-        if (second.aya() > first.aya())
+        Location from = first.GetPositionOverLaps();
+        Location to = second.GetPositionOverLaps();
+        if (second.GetLaps() > first.GetLaps())
         {
-            from = second.cig();
-            to = first.cig();
+            from = second.GetPositionOverLaps();
+            to = first.GetPositionOverLaps();
             sign = -1;
         }
         for (i = 0; i < 100; i++)
@@ -691,11 +691,11 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public int CompareRoutes(Route first, Route second)//차선거리를 리턴
     {
-        if (first.cja() > second.cja())
+        if (first.GetPlace() > second.GetPlace())
         {
-            return this.CountCellsBetween(second.cig(), first.cig());
+            return this.CountCellsBetween(second.GetPositionOverLaps(), first.GetPositionOverLaps());
         }
-        return this.CountCellsBetween(first.cig(), second.cig());
+        return this.CountCellsBetween(first.GetPositionOverLaps(), second.GetPositionOverLaps());
     }
     /// <summary>
     /// Counts the free cells along row to.Depth from the lower position to the higher one, stopping
@@ -727,7 +727,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             for (column = start; column < Dimensions.Large; column++)
             {
-                if ((i == arIdx1 && column >= arNodeIdx1) || segment.bwy[to.Depth, column].re == CellState.Blocked)
+                if ((i == arIdx1 && column >= arNodeIdx1) || segment.Cells[to.Depth, column].State == CellState.Blocked)
                 {
                     break;
                 }
@@ -821,7 +821,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                     {
                         break;
                     }
-                    else if (segment.bwy[from.Depth, column].re == CellState.Blocked)
+                    else if (segment.Cells[from.Depth, column].State == CellState.Blocked)
                     {
                         break;
                     }
@@ -844,7 +844,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                         {
                             break;
                         }
-                        else if (segment.bwy[to.Depth, column].re == CellState.Blocked)
+                        else if (segment.Cells[to.Depth, column].State == CellState.Blocked)
                         {
                             break;
                         }
@@ -880,9 +880,9 @@ public sealed class TrackBoard//트랙 관련 클래스
             if (neighbour < 0) { neighbour = Segments.Count - 1; }
             if (neighbour >= Segments.Count) { neighbour = 0; }
 
-            SegmentInfo ti = Segments[neighbour].bwx;
-            points[i].X = ti.buy;
-            points[i].Y = ti.bva;
+            SegmentInfo ti = Segments[neighbour].Info;
+            points[i].X = ti.X;
+            points[i].Y = ti.Y;
         }
 
         // The value is zero when the three points are collinear. For example, (0,0),(1,0),(2,0)
@@ -911,9 +911,9 @@ public sealed class TrackBoard//트랙 관련 클래스
         SegmentInfo ti3 = GetSegmentData(1);
         double baseAngle;
 
-        Point point = new Point(ti1.buy, ti1.bva);
-        Point point2 = new Point(ti2.buy, ti2.bva);
-        Point point3 = new Point(ti3.buy, ti3.bva);
+        Point point = new Point(ti1.X, ti1.Y);
+        Point point2 = new Point(ti2.X, ti2.Y);
+        Point point3 = new Point(ti3.X, ti3.Y);
         Point toPrevious = new Point(point.X - point2.X, point.Y - point2.Y);
         Point toNext = new Point(point3.X - point2.X, point3.Y - point2.Y);
         baseAngle = Math.Atan2((double)toPrevious.Y, (double)toPrevious.X);
@@ -957,7 +957,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             overLane = true;
         }
-        else if (aiwArr[row, column].re == CellState.Blocked)
+        else if (aiwArr[row, column].State == CellState.Blocked)
         {
             overLane = true;
         }
@@ -976,7 +976,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
     public InputKind GetSegmentState(int index)
     {
-        return GetSegment(index).bwx.buw;
+        return GetSegment(index).Info.Turn;
     }
     /// <summary>
     /// Returns the first non-default turn kind within distance segments ahead. Failing that, it
@@ -989,16 +989,16 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (i = 1; i < distance + 1; i++)
         {
             record = GetSegment(index + i);
-            if (record.bwx.buw != InputKind.Straight) { return record.bwx.buw; }
+            if (record.Info.Turn != InputKind.Straight) { return record.Info.Turn; }
         }
         record = GetSegment(index + i);
-        return record.bwx.buw;
+        return record.Info.Turn;
     }
 
 
     public Session GetSegmentTile(int index)
     {
-        return GetSegment(index).bwx.bvc;
+        return GetSegment(index).Info.Tile;
     }
     /// <summary>
     /// The loop returns on its first pass, so with distance of 1 or more this is always the next
@@ -1009,7 +1009,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         int i = 1;
         while (i < distance + 1)
         {
-            return GetSegment(index + i).bwx.bvc;
+            return GetSegment(index + i).Info.Tile;
         }
         return Session.Bump;
     }
@@ -1045,7 +1045,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             i = j / Dimensions.Unit - 1;
         }
         int row = (i * Dimensions.Unit) + (int)(Dimensions.Unit / 2);
-        return GetSegment(index + offset).bwy[row, 0].re;
+        return GetSegment(index + offset).Cells[row, 0].State;
     }
     private Direction2 RotateDirection(Direction2 direction, InputKind kind)
     {
@@ -1087,20 +1087,20 @@ public sealed class TrackBoard//트랙 관련 클래스
         cur = Segments[par1];
         prev = Segments[iPrev];
         int s = GetRowCount(par1);
-        if (cur.bwx.buw == InputKind.Right)
+        if (cur.Info.Turn == InputKind.Right)
         {
             res += 60;
         }
-        if (cur.bwx.buw == InputKind.Left)
+        if (cur.Info.Turn == InputKind.Left)
         {
             res -= 60;
         }
         for (i = 0; i < s; i++)
         {
-            for (j = 0; j < Dimensions.Large; j++) { Segments[par1].bwy[i, j].rf = res; }
-            if ((cur.bwx.buw == InputKind.Right) || (cur.bwx.buw == InputKind.Left))
+            for (j = 0; j < Dimensions.Large; j++) { Segments[par1].Cells[i, j].Angle = res; }
+            if ((cur.Info.Turn == InputKind.Right) || (cur.Info.Turn == InputKind.Left))
             {
-                Segments[par1].bwy[i, 0].rf = prev.bwy[4, 5].rf;
+                Segments[par1].Cells[i, 0].Angle = prev.Cells[4, 5].Angle;
             }
         }
         return res;
@@ -1109,14 +1109,14 @@ public sealed class TrackBoard//트랙 관련 클래스
     {
         foreach (ItemRecord record in Segments)
         {
-            record.bxc();
+            record.ClearLaidOut();
         }
     }
     public void ClearVisitedFlags()
     {
         foreach (ItemRecord record in Segments)
         {
-            record.bxa = false;
+            record.LaidOut = false;
         }
     }
 
@@ -1176,7 +1176,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
                 for (int q = 0; q < 4; q++)
                 {
-                    nd.bwy[k, r].rc[q] = pa[q];
+                    nd.Cells[k, r].Corners[q] = pa[q];
                 }
             }
         }
@@ -1223,19 +1223,19 @@ public sealed class TrackBoard//트랙 관련 클래스
                         {
                             if (k == 0)
                             {
-                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[0].X;
-                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[0].Y;
-                                pa[2].X = nd.bwy[k2, r + mean_size - 1].rc[3].X;
-                                pa[2].Y = nd.bwy[k2, r + mean_size - 1].rc[3].Y;
+                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[0].X;
+                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[0].Y;
+                                pa[2].X = nd.Cells[k2, r + mean_size - 1].Corners[3].X;
+                                pa[2].Y = nd.Cells[k2, r + mean_size - 1].Corners[3].Y;
                             }
                             else
                             {
-                                pa[3].X = nd.bwy[k2 + 1, r + mean_size + 1].rc[0].X;
-                                pa[3].Y = nd.bwy[k2 + 1, r + mean_size + 1].rc[0].Y;
-                                pa[2].X = nd.bwy[k2 + 1, r + mean_size + 1].rc[1].X;
-                                pa[2].Y = nd.bwy[k2 + 1, r + mean_size + 1].rc[1].Y;
-                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[0].X;
-                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[0].Y;
+                                pa[3].X = nd.Cells[k2 + 1, r + mean_size + 1].Corners[0].X;
+                                pa[3].Y = nd.Cells[k2 + 1, r + mean_size + 1].Corners[0].Y;
+                                pa[2].X = nd.Cells[k2 + 1, r + mean_size + 1].Corners[1].X;
+                                pa[2].Y = nd.Cells[k2 + 1, r + mean_size + 1].Corners[1].Y;
+                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[0].X;
+                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[0].Y;
                             }
                         }
                     }
@@ -1245,26 +1245,26 @@ public sealed class TrackBoard//트랙 관련 클래스
                         {
                             if (k2 == 0)
                             {
-                                pa[0].X = nd.bwy[k2, r + mean_size - 1].rc[3].X;
-                                pa[0].Y = nd.bwy[k2, r + mean_size - 1].rc[3].Y;
-                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[2].X;
-                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[2].Y;
+                                pa[0].X = nd.Cells[k2, r + mean_size - 1].Corners[3].X;
+                                pa[0].Y = nd.Cells[k2, r + mean_size - 1].Corners[3].Y;
+                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[2].X;
+                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[2].Y;
                             }
                             else
                             {
-                                pa[3].X = nd.bwy[k2 - 1, r + mean_size + 1].rc[2].X;
-                                pa[3].Y = nd.bwy[k2 - 1, r + mean_size + 1].rc[2].Y;
-                                pa[0].X = nd.bwy[k2 - 1, r + mean_size + 1].rc[1].X;
-                                pa[0].Y = nd.bwy[k2 - 1, r + mean_size + 1].rc[1].Y;
-                                pa[1].X = nd.bwy[k2, r + mean_size - 1].rc[2].X;
-                                pa[1].Y = nd.bwy[k2, r + mean_size - 1].rc[2].Y;
+                                pa[3].X = nd.Cells[k2 - 1, r + mean_size + 1].Corners[2].X;
+                                pa[3].Y = nd.Cells[k2 - 1, r + mean_size + 1].Corners[2].Y;
+                                pa[0].X = nd.Cells[k2 - 1, r + mean_size + 1].Corners[1].X;
+                                pa[0].Y = nd.Cells[k2 - 1, r + mean_size + 1].Corners[1].Y;
+                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[2].X;
+                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[2].Y;
                             }
                         }
                     }
 
                     for (int q = 0; q < 4; q++)
                     {
-                        nd.bwy[k2, r + mean_size].rc[q] = pa[q];
+                        nd.Cells[k2, r + mean_size].Corners[q] = pa[q];
                     }
 
                 }
@@ -1275,14 +1275,14 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             for (r = 0; r < Dimensions.Large; r++)
             {
-                if (nd.bwy[k, r].re != CellState.Blocked)
+                if (nd.Cells[k, r].State != CellState.Blocked)
                 {
-                    temp = nd.bwy[k, r].rc;
+                    temp = nd.Cells[k, r].Corners;
 
                     for (int q = 0; q < 4; q++)
                     {
-                        nd.bwz[k, q].X = temp[q].X;
-                        nd.bwz[k, q].Y = temp[q].Y;
+                        nd.RowCorners[k, q].X = temp[q].X;
+                        nd.RowCorners[k, q].Y = temp[q].Y;
                     }
 
                     // A nonzero angle rotates every corner about the segment origin. Corners that
@@ -1302,7 +1302,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                                 temp[q].Y = (int)p1_y;
                             }
                         }
-                        nd.bwy[k, r].rc = temp;
+                        nd.Cells[k, r].Corners = temp;
                     }
 
 
@@ -1313,9 +1313,9 @@ public sealed class TrackBoard//트랙 관련 클래스
                     int r2 = ((temp[3].X - temp[1].X) * (temp[1].Y - temp[2].Y) - (temp[3].Y - temp[1].Y) * (temp[1].X - temp[2].X)) / 2;
                     if (re != 0 && r2 != 0)
                     {
-                        nd.bwy[k, r].rd.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
-                        nd.bwy[k, r].rd.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
-                        if ((nd.bwy[k, r].rd.X == 0) && (nd.bwy[k, r].rd.Y == 0)) { nd.bwy[k, r].rd.Y = 0; }
+                        nd.Cells[k, r].Centre.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
+                        nd.Cells[k, r].Centre.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
+                        if ((nd.Cells[k, r].Centre.X == 0) && (nd.Cells[k, r].Centre.Y == 0)) { nd.Cells[k, r].Centre.Y = 0; }
                     }
                 }
             }
@@ -1327,15 +1327,15 @@ public sealed class TrackBoard//트랙 관련 클래스
         // straight column, or the end or start column of a turn.
         if (slant == InputKind.Straight)
         {
-            tep = nd.bwy[0, mean_size - 1].rc[3];
+            tep = nd.Cells[0, mean_size - 1].Corners[3];
         }
         else if (slant == InputKind.Right)
         {
-            tep = nd.bwy[0, Dimensions.Large - 1].rc[3];
+            tep = nd.Cells[0, Dimensions.Large - 1].Corners[3];
         }
         else if (slant == InputKind.Left)
         {
-            tep = nd.bwy[0, 0].rc[3];
+            tep = nd.Cells[0, 0].Corners[3];
         }
 
         return tep;
@@ -1366,8 +1366,8 @@ public sealed class TrackBoard//트랙 관련 클래스
             {
                 for (z = 0; z < 4; z++)
                 {
-                    basePoints[z].X = pnd.bwy[k, 0].rc[z].X;
-                    basePoints[z].Y = pnd.bwy[k, 0].rc[z].Y;
+                    basePoints[z].X = pnd.Cells[k, 0].Corners[z].X;
+                    basePoints[z].Y = pnd.Cells[k, 0].Corners[z].Y;
                 }
                 for (r = 0; r < Dimensions.Large; r++)
                 {
@@ -1390,7 +1390,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                     }
                     for (z = 0; z < 4; z++)
                     {
-                        nd.bwy[k, r].rc[z] = pa[z];
+                        nd.Cells[k, r].Corners[z] = pa[z];
                     }
                     for (z = 0; z < 4; z++)
                     {
@@ -1406,8 +1406,8 @@ public sealed class TrackBoard//트랙 관련 클래스
             {
                 for (z = 0; z < 4; z++)
                 {
-                    basePoints[z].X = pnd.bwy[k, 0].rc[z].X;
-                    basePoints[z].Y = pnd.bwy[k, 0].rc[z].Y;
+                    basePoints[z].X = pnd.Cells[k, 0].Corners[z].X;
+                    basePoints[z].Y = pnd.Cells[k, 0].Corners[z].Y;
                 }
                 for (r = Dimensions.Large / 2; r > -1; r--)
                 {
@@ -1425,7 +1425,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                     pa[1].Y = basePoints[1].Y + mTileHeight;
                     for (z = 0; z < 4; z++)
                     {
-                        nd.bwy[k, r].rc[z] = pa[z];
+                        nd.Cells[k, r].Corners[z] = pa[z];
                     }
                     for (z = 0; z < 4; z++)
                     {
@@ -1440,14 +1440,14 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             for (z = 0; z < 4; z++)
             {
-                basePoints[z].X = pnd.bwy[k, 0].rc[z].X;
-                basePoints[z].Y = pnd.bwy[k, 0].rc[z].Y;
+                basePoints[z].X = pnd.Cells[k, 0].Corners[z].X;
+                basePoints[z].Y = pnd.Cells[k, 0].Corners[z].Y;
             }
             for (r = 0; r < Dimensions.Large; r++)
             {
-                if (nd.bwy[k, r].re != CellState.Blocked)
+                if (nd.Cells[k, r].State != CellState.Blocked)
                 {
-                    temp = nd.bwy[k, r].rc;
+                    temp = nd.Cells[k, r].Corners;
                     if (rotAngle != 0)
                     {
                         for (z = 0; z < 4; z++)
@@ -1463,7 +1463,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                                 temp[z].Y = (int)p1_y;
                             }
                         }
-                        nd.bwy[k, r].rc = temp;
+                        nd.Cells[k, r].Corners = temp;
                     }
                     int re = ((temp[3].X - temp[1].X) * (temp[0].Y - temp[1].Y) - (temp[3].Y - temp[1].Y) * (temp[0].X - temp[1].X)) / 2;
                     int r2 = ((temp[3].X - temp[1].X) * (temp[1].Y - temp[2].Y) - (temp[3].Y - temp[1].Y) * (temp[1].X - temp[2].X)) / 2;
@@ -1471,9 +1471,9 @@ public sealed class TrackBoard//트랙 관련 클래스
                     // cannot fail on opposite signed areas.
                     if (re != 0 && r2 != 0 && re + r2 != 0)
                     {
-                        nd.bwy[k, r].rd.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
-                        nd.bwy[k, r].rd.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
-                        if ((nd.bwy[k, r].rd.X == 0) && (nd.bwy[k, r].rd.Y == 0)) { nd.bwy[k, r].rd.Y = 0; }
+                        nd.Cells[k, r].Centre.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
+                        nd.Cells[k, r].Centre.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
+                        if ((nd.Cells[k, r].Centre.X == 0) && (nd.Cells[k, r].Centre.Y == 0)) { nd.Cells[k, r].Centre.Y = 0; }
                     }
                 }
             }
@@ -1482,15 +1482,15 @@ public sealed class TrackBoard//트랙 관련 클래스
 
         if (mSlant == InputKind.Straight)
         {
-            tep = nd.bwy[0, Dimensions.Large / 2].rc[3];
+            tep = nd.Cells[0, Dimensions.Large / 2].Corners[3];
         }
         else if (mSlant == InputKind.Right)
         {
-            tep = nd.bwy[0, Dimensions.Large - 1].rc[1];
+            tep = nd.Cells[0, Dimensions.Large - 1].Corners[1];
         }
         else if (mSlant == InputKind.Left)
         {
-            tep = nd.bwy[0, 0].rc[3];
+            tep = nd.Cells[0, 0].Corners[3];
         }
 
         return tep;
@@ -1554,24 +1554,24 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             segmentIndex = OffsetIndex(startIndex, step);
             segment = Segments[segmentIndex];
-            segment.bxa = true;
+            segment.LaidOut = true;
             // The layout must run before ApplySegmentAngle, because the angle update reads the
             // previous segment's stored cell angle.
-            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, (float)cellWidth, (float)cellHeight, segment.bwx.buw, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
+            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, (float)cellWidth, (float)cellHeight, segment.Info.Turn, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
             lastLaidOutIndex = segmentIndex;
             // When passing segment 0 on a later phase, it is retiled: as a line on the last phase,
             // otherwise as two lanes.
-            if (this.Phase > 0 && segmentIndex == 0) { if (this.Phase == ViewMode - 1) { Segments[0].bwx.bvc = Session.Goal; } else { Segments[0].bwx.bvc = Session.Item; } }
+            if (this.Phase > 0 && segmentIndex == 0) { if (this.Phase == ViewMode - 1) { Segments[0].Info.Tile = Session.Goal; } else { Segments[0].Info.Tile = Session.Item; } }
         }
     } //
 
     public Point[] GetCellCorners(int segmentIndex, int row, int column)
     {
-        return Segments[segmentIndex].bwy[row, column].rc;
+        return Segments[segmentIndex].Cells[row, column].Corners;
     }
     public Point GetCellCentre(int segmentIndex, int row, int column)
     {
-        return Segments[segmentIndex].bwy[row, column].rd;
+        return Segments[segmentIndex].Cells[row, column].Centre;
     }
     public int GetSegmentLength()
     {
@@ -1588,7 +1588,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public bool IsSegmentVisited(int index)
     {
-        return Segments[index].bxa;
+        return Segments[index].LaidOut;
     }
     /// <summary>
     /// True when par1 is the cursor or one of the next 3 segments, wrapping around the loop.
@@ -1614,7 +1614,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         // Only columns 5 down to 0 are searched; a row blocked through all of them returns 0.
         for (column = 5; column > -1; column--)
         {
-            if (record.bwy[row, column].re != CellState.Blocked) { return column; }
+            if (record.Cells[row, column].State != CellState.Blocked) { return column; }
         }
         return 0;
     }

@@ -8,14 +8,14 @@ using System.Speech.Synthesis;
 /// </summary>
 internal sealed class ResourceKeys
 {
-    public static string BasePath = Strings.ayo + StringTable.lt(96630126);
-    public static string ConfigPath = Strings.ays + Suffix.vv + StringTable.lt(96630142);
-    public static string LogPath = Strings.ays + StringTable.lt(96629492);
+    public static string BasePath = Strings.MainUrl + StringTable.lt(96630126);
+    public static string ConfigPath = Strings.BaseUrl + Suffix.CultureFolder + StringTable.lt(96630142);
+    public static string LogPath = Strings.BaseUrl + StringTable.lt(96629492);
     /// <summary>
     /// BackupPath uses the same StringTable entry as BasePath, so the two can differ only by their
     /// Strings prefix.
     /// </summary>
-    public static string BackupPath = Strings.ayp + StringTable.lt(96630126);
+    public static string BackupPath = Strings.BackupUrl + StringTable.lt(96630126);
 }
 
 public sealed partial class StateTracker
@@ -55,7 +55,7 @@ public sealed partial class StateTracker
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
         bool isLoaded = false;
 
-        if (this.Source.bjl == true) isLoaded = true;
+        if (this.Source.InSlipstream == true) isLoaded = true;
 
         if (isLoaded != this.LoadedPrev)
         {
@@ -72,7 +72,7 @@ public sealed partial class StateTracker
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
         bool hasItems = false;
 
-        if (this.Source.biu > 0) hasItems = true;
+        if (this.Source.ItemCount > 0) hasItems = true;
 
         if (hasItems != this.HasItemsPrev)
         {
@@ -108,7 +108,7 @@ public sealed partial class StateTracker
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
         bool isIdle = true;
 
-        if (this.Source.biw > 0) isIdle = false;
+        if (this.Source.ActivityCount > 0) isIdle = false;
 
         if (isIdle != this.IdleFlag)
         {
@@ -149,17 +149,17 @@ public sealed partial class StateTracker
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
         int mode = 0;
 
-        if (this.Source.bku == 1)
+        if (this.Source.WallContact == 1)
         {
             return StateTracker.ChangeKind.Off;
         }
-        mode = this.Source.bku;
+        mode = this.Source.WallContact;
 
         if (mode != this.LastMode)
         {
             // A change to any mode other than 2 or 3 still updates LastMode but reports None.
-            if (mode == 2)    ret = StateTracker.ChangeKind.ModeTwo;
-            if (mode == 3)    ret = StateTracker.ChangeKind.ModeThree;
+            if (mode == 2)    ret = StateTracker.ChangeKind.Right;
+            if (mode == 3)    ret = StateTracker.ChangeKind.Left;
         }
 
         this.LastMode = mode;
@@ -172,8 +172,8 @@ public sealed partial class StateTracker
     /// </summary>
     public int TakeCount()
     {
-        int count = Source.bjg;
-        Source.bjg = 0;
+        int count = Source.EventCount;
+        Source.EventCount = 0;
         return count;
     }
 
@@ -183,7 +183,7 @@ public sealed partial class StateTracker
     /// </summary>
     public StateTracker.ChangeKind GetItemChange(ItemRecord record, bool mode)
     {
-        int nowValue = record.bwx.bvd;
+        int nowValue = record.Info.Index;
 
         if (mode == true)
         {
@@ -194,14 +194,14 @@ public sealed partial class StateTracker
             else this.LastCountValue = nowValue;
         }
 
-        if (record.bwx.buw == InputKind.Right)   return StateTracker.ChangeKind.ModeTwo;
-        else if (record.bwx.buw == InputKind.Left)   return StateTracker.ChangeKind.ModeThree;
+        if (record.Info.Turn == InputKind.Right)   return StateTracker.ChangeKind.Right;
+        else if (record.Info.Turn == InputKind.Left)   return StateTracker.ChangeKind.Left;
         else return StateTracker.ChangeKind.Other;
     }
 
     public StateTracker.ChangeKind DetectActiveChange()
     {
-        if (this.Source.bkn == 0)
+        if (this.Source.WindActive == 0)
         {
             if (this.ActiveFlag == true)
             {
@@ -233,7 +233,7 @@ public sealed partial class StateTracker
     /// </summary>
     public bool DetectFirstPositive()
     {
-        if (this.Source.biu == 0)
+        if (this.Source.ItemCount == 0)
         {
             this.WasZeroFlag = false;
             return false;
@@ -250,11 +250,11 @@ public sealed partial class StateTracker
     /// </summary>
     public bool ClampToTier(ref int newNum)
     {
-        if (this.Source.bja > 10)
+        if (this.Source.StepsWithoutSteering > 10)
         {
             newNum = 1;
         }
-        if (this.Source.bjb > 1)
+        if (this.Source.StepsWithSteering > 1)
         {
             newNum = 2;
         }
@@ -272,7 +272,7 @@ public sealed partial class StateTracker
     /// </summary>
     public bool ClampToLevel(ref int newNum2)
     {
-        if (this.Source.bjc > 20)
+        if (this.Source.LevelCount > 20)
         {
             newNum2 = 1;
         }
@@ -289,7 +289,7 @@ public sealed partial class StateTracker
     /// </summary>
     public bool DetectLowChange()
     {
-        if (this.Source.bkt > 5)
+        if (this.Source.Durability > 5)
         {
             this.WasLowFlag = false;
             return false;
@@ -303,12 +303,12 @@ public sealed partial class StateTracker
 
     public bool ToggleChanged()
     {
-        if (this.Source.bjo == this.LastToggle)
+        if (this.Source.Finished == this.LastToggle)
         {
             return false;
         }
 
-        this.LastToggle = this.Source.bjo;
+        this.LastToggle = this.Source.Finished;
         return true;
     }
 
@@ -329,12 +329,12 @@ public sealed partial class StateTracker
     /// </summary>
     public bool AdvanceValue()
     {
-        if (this.Source.bjt == this.LastValue)
+        if (this.Source.Place == this.LastValue)
         {
             return false;
         }
         this.PreviousValue = this.LastValue;
-        this.LastValue = this.Source.bjt;
+        this.LastValue = this.Source.Place;
         return true;
     }
 
