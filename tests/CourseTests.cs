@@ -8,9 +8,9 @@ public class CourseTests
 	private static Route Place(TrafficSimulation sim, int index, int segment, int row, int cell)
 	{
 		Route car = sim.VehicleAt(index);
-		car.State.Position.Column = segment;
-		car.State.Position.Depth = row;
-		car.State.Position.Lane = cell;
+		car.State.Position.Segment = segment;
+		car.State.Position.Across = row;
+		car.State.Position.Along = cell;
 		car.State.TargetBand = row / Dimensions.Unit;
 		car.SavePosition();
 		car.SetStep(1);
@@ -117,10 +117,10 @@ public class CourseTests
 		right.State.TargetBand = 3;
 		sim.ScanAhead(left);
 		sim.ScanAhead(right);
-		Assert.Equal(5, left.GetPosition().Depth);
+		Assert.Equal(5, left.GetPosition().Across);
 		Assert.Equal(3, left.State.WallContact);
 		Assert.Equal(19, left.GetDurability());
-		Assert.Equal(19, right.GetPosition().Depth);
+		Assert.Equal(19, right.GetPosition().Across);
 		Assert.Equal(2, right.State.WallContact);
 		Assert.Equal(19, right.GetDurability());
 	}
@@ -133,12 +133,12 @@ public class CourseTests
 		Route behind = Place(sim, 0, 1, 5, 0);
 		Route ahead = Place(sim, 1, 2, 5, 0);
 		sim.SortAll();
-		Location from = new Location { Column = 1, Depth = 5 }, to = new Location { Column = 2, Depth = 5 };
+		Location from = new Location { Segment = 1, Across = 5 }, to = new Location { Segment = 2, Across = 5 };
 		// Segment 8 is a right turn, whose row 5 is longer than a straight's.
 		Assert.Equal(InputKind.Right, board.GetSegmentState(8));
 		board.SetCursor(7, 0);
 		Assert.Equal(3, board.MeasureSignedDistance(behind, ahead));
-		Assert.Equal(18, board.ComputeOffset(from, to).Lane);
+		Assert.Equal(18, board.ComputeOffset(from, to).Along);
 	}
 
 	[Fact]
@@ -161,7 +161,7 @@ public class CourseTests
 		Route open = Place(sim, 0, 2, 12, 10);
 		open.SetStep(5);
 		Assert.Equal(TrafficSimulation.MoveResult.None, sim.ScanAhead(open));
-		Assert.Equal(15, open.GetPosition().Lane);
+		Assert.Equal(15, open.GetPosition().Along);
 		Route end = Place(sim, 1, 2, 12, 15);
 		end.SetStep(3);
 		Assert.Equal(TrafficSimulation.MoveResult.Stopped, sim.ScanAhead(end));
@@ -174,12 +174,12 @@ public class CourseTests
 		Route winner = Place(sim, 0, 3, 12, 8);
 		Route loser = Place(sim, 1, 3, 13, 9);
 		sim.SnapToGrid(winner, loser);
-		Assert.Equal(17, loser.GetPosition().Depth);
-		Assert.Equal(3, loser.GetPosition().Column);
-		Assert.Equal(9, loser.GetPosition().Lane);
+		Assert.Equal(17, loser.GetPosition().Across);
+		Assert.Equal(3, loser.GetPosition().Segment);
+		Assert.Equal(9, loser.GetPosition().Along);
 		Route other = Place(sim, 2, 3, 11, 9);
 		sim.SnapToGrid(winner, other);
-		Assert.Equal(7, other.GetPosition().Depth);
+		Assert.Equal(7, other.GetPosition().Across);
 	}
 
 	[Fact]
@@ -239,7 +239,7 @@ public class CourseTests
 		behind.State.Laps = 1;
 		Assert.Equal(ZoneKind.Middle, board.ClassifyPosition(behind.State));
 		behind.State.Laps = 2;
-		behind.State.Position.Column = 30;
+		behind.State.Position.Segment = 30;
 		Assert.Equal(ZoneKind.Back, board.ClassifyPosition(behind.State));
 	}
 
@@ -258,8 +258,8 @@ public class CourseTests
 		held.State.Effects[CodeValues.Held].Expires = int.MaxValue;
 		sim.ScanAhead(empty);
 		sim.ScanAhead(held);
-		Assert.Equal(0, empty.GetPosition().Lane);
-		Assert.Equal(0, held.GetPosition().Lane);
+		Assert.Equal(0, empty.GetPosition().Along);
+		Assert.Equal(0, held.GetPosition().Along);
 	}
 
 	[Fact]

@@ -192,7 +192,7 @@ public class FoundationTests
 		Assert.Equal("OK", AppSettings.GetMessage(11, 2));
 		Assert.Equal(string.Empty, AppSettings.GetMessage(99, 9));
 		ResolverService resolver = new ResolverService();
-		Assert.True(resolver.Resolve(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "texts")));
+		Assert.True(resolver.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "texts")));
 		Assert.Equal("Cancel", resolver.Resolve(11, 3));
 
 		List<Page> pages = new List<Page> { new Page { SortKey = 105, VehicleIndex = 0 }, new Page { SortKey = 310, VehicleIndex = 1 }, new Page { SortKey = 207, VehicleIndex = 2 } };
@@ -208,15 +208,15 @@ public class FoundationTests
 		Assert.Equal(new[] { 7, -1 }, KeyMap.ToInts(KeyMap.ToBytes(new[] { 7, -1 })));
 		Assert.Equal(0, KeyMap.cms("x"));
 
-		Location a = new Location { Column = 2, Depth = 7, Lane = 3 };
+		Location a = new Location { Segment = 2, Across = 7, Along = 3 };
 		Location b = new Location();
 		b.CopyFrom(a);
 		Assert.True(a.EqualsPosition(b));
 		Assert.Equal(2 * Dimensions.Large + 3, a.GetIndex());
-		Assert.Equal(1, a.GetRow());
-		b.Lane = 5;
+		Assert.Equal(1, a.GetLane());
+		b.Along = 5;
 		Assert.True(a.IsNear(b));
-		b.Column = 3;
+		b.Segment = 3;
 		Assert.False(a.IsNear(b));
 	}
 
@@ -224,25 +224,25 @@ public class FoundationTests
 	public void StateTrackerReportsEachChangeOnce()
 	{
 		StateTracker tracker = new StateTracker { Source = new Status() };
-		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectLoadChange());
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectBlockedChange());
 		tracker.Source.InSlipstream = true;
-		Assert.Equal(StateTracker.ChangeKind.On, tracker.DetectLoadChange());
-		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectLoadChange());
+		Assert.Equal(StateTracker.ChangeKind.On, tracker.DetectBlockedChange());
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectBlockedChange());
 		tracker.Source.WallContact = 2;
-		Assert.Equal(StateTracker.ChangeKind.Right, tracker.DetectModeChange());
+		Assert.Equal(StateTracker.ChangeKind.Right, tracker.DetectWallSideChange());
 		tracker.Source.WallContact = 1;
-		Assert.Equal(StateTracker.ChangeKind.Off, tracker.DetectModeChange());
+		Assert.Equal(StateTracker.ChangeKind.Off, tracker.DetectWallSideChange());
 		tracker.Source.WallContact = 2;
-		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectModeChange());
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectWallSideChange());
 		ItemRecord record = new ItemRecord { Info = new SegmentInfo { Index = 4, Turn = InputKind.Left } };
-		Assert.Equal(StateTracker.ChangeKind.Left, tracker.GetItemChange(record, true));
-		Assert.Equal(StateTracker.ChangeKind.None, tracker.GetItemChange(record, true));
+		Assert.Equal(StateTracker.ChangeKind.Left, tracker.DetectTurn(record, true));
+		Assert.Equal(StateTracker.ChangeKind.None, tracker.DetectTurn(record, true));
 		tracker.Source.StepsWithoutSteering = 11;
 		tracker.Source.StepsWithSteering = 2;
 		int tier = 0;
-		Assert.True(tracker.ClampToTier(ref tier));
+		Assert.True(tracker.DetectSteeringTier(ref tier));
 		Assert.Equal(2, tier);
-		Assert.False(tracker.ClampToTier(ref tier));
+		Assert.False(tracker.DetectSteeringTier(ref tier));
 		tracker.SetPendingAction(new PendingAction());
 		Assert.NotNull(tracker.TakePendingAction());
 		Assert.Null(tracker.TakePendingAction());

@@ -116,7 +116,7 @@ public class NetworkTests
 			foreach (Route car in host.Battlefield.VehicleList())
 			{
 				Location at = client.Battlefield.FindVehicleById(car.GetId()).State.Position;
-				Assert.True(at.Column == car.State.Position.Column && at.Lane == car.State.Position.Lane, "car " + car.GetId());
+				Assert.True(at.Segment == car.State.Position.Segment && at.Along == car.State.Position.Along, "car " + car.GetId());
 			}
 			Assert.True(mirror.IsFinished() && mirror.GetPlace() == 1, "finished first on the client");
 		});
@@ -134,7 +134,7 @@ public class NetworkTests
 		Target mirror = clientEffects.TargetAt(0);
 		mirror.SoundHandle = 9;
 		codec.DecodeTargets(new TrafficSimulation(), codec.EncodeTargets(hostEffects), clientEffects);
-		Assert.Equal(3, mirror.Position.Lane);
+		Assert.Equal(3, mirror.Position.Along);
 		Assert.Equal(9, mirror.SoundHandle);
 		// The host takes the target away: the client's hum of it stops.
 		mirror.SoundHandle = AppSettings.SoundPlayer.Load("hum", true);
@@ -202,9 +202,9 @@ public class NetworkTests
 			Assert.Equal(16, peer.GetStream().Read(hello, 0, 16));
 			Assert.Equal(0, peer.GetStream().Read(hello, 0, 16));
 			peer.Close();
-			int column = host.Battlefield.CurrentVehicle().State.Position.Column;
-			TestSupport.Run(() => host.Battlefield.CurrentVehicle().State.Position.Column != column, 10, host);
-			Assert.NotEqual(column, host.Battlefield.CurrentVehicle().State.Position.Column);
+			int column = host.Battlefield.CurrentVehicle().State.Position.Segment;
+			TestSupport.Run(() => host.Battlefield.CurrentVehicle().State.Position.Segment != column, 10, host);
+			Assert.NotEqual(column, host.Battlefield.CurrentVehicle().State.Position.Segment);
 		}
 		finally
 		{

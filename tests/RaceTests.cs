@@ -114,13 +114,13 @@ public class RaceTests
 		race.OnKeyDown(Keys.Enter);
 		TestSupport.Tick(race, 1);
 		int clock = AppSettings.Clock.Now();
-		int lane = player.State.Position.Lane;
-		int segment = player.State.Position.Column;
+		int lane = player.State.Position.Along;
+		int segment = player.State.Position.Segment;
 		Thread.Sleep(200);
 		TestSupport.Tick(race, 20);
 		Assert.Equal(clock, AppSettings.Clock.Now());
-		Assert.Equal(segment, player.State.Position.Column);
-		Assert.Equal(lane, player.State.Position.Lane);
+		Assert.Equal(segment, player.State.Position.Segment);
+		Assert.Equal(lane, player.State.Position.Along);
 		AppSettings.bwc.vc = string.Empty;
 		race.OnKeyDown(Keys.Down);
 		TestSupport.Tick(race, 1);
@@ -129,7 +129,7 @@ public class RaceTests
 		Thread.Sleep(100);
 		TestSupport.Tick(race, 20);
 		Assert.True(AppSettings.Clock.Now() > clock, "clock runs again");
-		Assert.True(player.State.Position.Column != segment || player.State.Position.Lane != lane, "car moves again");
+		Assert.True(player.State.Position.Segment != segment || player.State.Position.Along != lane, "car moves again");
 	}
 
 	[Fact]
@@ -200,7 +200,7 @@ public class RaceTests
 		race.Effects.Clear();
 		Location at = player.State.Position;
 		int health = player.State.Durability;
-		race.Effects.Place(ItemKind.Spike, at.Column, at.GetRow(), at.Lane, 3);
+		race.Effects.Place(ItemKind.Spike, at.Segment, at.GetLane(), at.Along, 3);
 		race.ResolveTarget(player, 0);
 		Assert.Equal(1, race.Effects.Count());
 		Assert.True(player.State.HasEffect(CodeValues.Guard));
@@ -236,7 +236,7 @@ public class RaceTests
 		int health = rival.State.Durability;
 		// A lap ahead and half a lap round the course: far off.
 		rival.State.Laps = player.State.Laps + 1;
-		rival.State.Position.Column = (player.State.Position.Column + race.Battlefield.Track.GetSegmentCount() / 2) % race.Battlefield.Track.GetSegmentCount();
+		rival.State.Position.Segment = (player.State.Position.Segment + race.Battlefield.Track.GetSegmentCount() / 2) % race.Battlefield.Track.GetSegmentCount();
 		player.ItemSlots[0].Kind = ItemKind.Shockwave;
 		player.ItemSlots[0].Count = 2;
 		race.UseItem(player, 0);
@@ -258,9 +258,9 @@ public class RaceTests
 		Route player = race.Battlefield.CurrentVehicle();
 		race.Effects.Clear();
 		Location head = player.Head();
-		Assert.True(head.GetRow() > 0);
+		Assert.True(head.GetLane() > 0);
 		// A spike a few cells ahead in the lane to the left of the car: its cells get a second tone.
-		race.Effects.Place(ItemKind.Spike, head.Column, head.GetRow() - 1, head.Lane + 3, 3);
+		race.Effects.Place(ItemKind.Spike, head.Segment, head.GetLane() - 1, head.Along + 3, 3);
 		int tones = Queued(race, SoundEffect.Mine);
 		race.HandleDigitKey(Keys.D2);
 		Assert.Equal(tones + 9, Queued(race, SoundEffect.Mine));

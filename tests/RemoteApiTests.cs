@@ -51,9 +51,9 @@ public class RemoteApiTests
 		{
 			RemoteApi racer = LoggedIn("racer");
 			RemoteApi rival = LoggedIn("rival");
-			Assert.Equal(1, racer.SessionId);
-			Assert.Equal(2, rival.SessionId);
-			Assert.True(racer.ValidateSession());
+			Assert.Equal(1, racer.RecordId);
+			Assert.Equal(2, rival.RecordId);
+			Assert.True(racer.ConfirmRecord());
 			Assert.Equal("1,racer,entered", racer.FetchStatus());
 			Assert.Equal("2,rival,new", racer.RequestItem(2));
 
@@ -64,7 +64,7 @@ public class RemoteApiTests
 			Assert.Equal(0, racer.Cursor);
 
 			int[] values = { 1, -2, 300000, 62 };
-			Assert.Equal("1", rival.BuildEncodedUrl(7, 1, values));
+			Assert.Equal("1", rival.SendValues(7, 1, values));
 			Assert.True(racer.LoadQueue());
 			int x = 0, y = 0;
 			int[] z = null;
@@ -91,11 +91,11 @@ public class RemoteApiTests
 		System.Windows.Forms.Timer closer = Closer();
 		try
 		{
-			Assert.Equal(-1, LoggedIn(string.Empty).SessionId);
+			Assert.Equal(-1, LoggedIn(string.Empty).RecordId);
 			Assert.Equal(1, shown);
 			LoggedIn("racer");
 			RemoteApi same = LoggedIn("racer");
-			Assert.Equal(-1, same.SessionId);
+			Assert.Equal(-1, same.RecordId);
 			Assert.Equal(2, shown);
 			Assert.False(same.SubmitReport(5, "nobody", "1"));
 			Assert.Equal(3, shown);

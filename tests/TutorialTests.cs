@@ -67,7 +67,7 @@ public class TutorialTests
 	/// </summary>
 	private static int Place(Route car)
 	{
-		return car.GetState().Position.Column * 1000 + car.GetState().Position.Lane;
+		return car.GetState().Position.Segment * 1000 + car.GetState().Position.Along;
 	}
 
 	[Fact]

@@ -191,8 +191,8 @@ public sealed class MainWindow : Form
 		ShowScreen(race);
 		race.Initialize();
 		int seat = race.Connect(AppState.Port);
-		race.KakutokuNiteiList.Add(new TripleInt { X = 0, Y = 1, Z = 1 });
-		race.KakutokuNiteiList.Add(new TripleInt { X = 1, Y = 2, Z = 2 });
+		race.KakutokuNiteiList.Add(new TripleInt { ClientId = 0, ColorIndex = 1, VehicleId = 1 });
+		race.KakutokuNiteiList.Add(new TripleInt { ClientId = 1, ColorIndex = 2, VehicleId = 2 });
 		CourseCatalog.Current.Select(999, 1);
 		CourseCatalog.Current.SetRule(race.TurnRule);
 		race.StartRace(seat);

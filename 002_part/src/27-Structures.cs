@@ -62,20 +62,20 @@ internal struct DisplayInfo
 
 public struct RangeInfo
 {
-    public int Min;
-    public int Max;
-    public int Start;
-    public int End;
-    public int Step;
+    public int Kind;
+    public int Segment;
+    public int Lane;
+    public int Along;
+    public int Damage;
 }
 
 public struct ScoreRecord
 {
-    public int Lives;
-    public int Coins;
-    public int Points;
-    public int Bonus;
-    public int Penalty;
+    public int Kind;
+    public int VehicleId;
+    public int Place;
+    public int Time;
+    public int Extra;
 }
 
 internal struct MetricsBlock
@@ -123,9 +123,9 @@ public struct ConfigRecord
 
 public struct TripleInt
 {
-    public int X;
-    public int Y;
-    public int Z;
+    public int ClientId;
+    public int ColorIndex;
+    public int VehicleId;
 }
 
 internal struct NativeInfo
@@ -163,10 +163,10 @@ internal struct NativeInfo
 
 public struct NativeHeader
 {
-    public int Handle;
-    public byte Flag1;
-    public byte Flag2;
-    public byte Flag3;
-    public byte Flag4;
-    public int Length;
+    public int Segment;
+    public byte Across;
+    public byte Reserved;
+    public byte Along;
+    public byte Value;
+    public int Tag;
 }

@@ -369,7 +369,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 seats.Add(index);
                 // A network car's colour comes from its entry's Y value.
-                colors.Add(ColorForIndex(entry.Y));
+                colors.Add(ColorForIndex(entry.ColorIndex));
                 }
             index = 0;
             for(; index < CarsGetItemPosList.Count; index++)
@@ -377,7 +377,7 @@ public sealed partial class BattleControl : GameScreenBase
                 range = CarsGetItemPosList[index];
                 // Items sent from the host are placed before the course loads, using the received
                 // fields.
-                Effects.Place((ItemKind)range.Min, range.Max, range.Start, range.End, range.Step);
+                Effects.Place((ItemKind)range.Kind, range.Segment, range.Lane, range.Along, range.Damage);
                 }
             }
         // Network games keep the host's course choice, so the catalog is only reselected offline.
@@ -672,7 +672,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         else
             {
-            StateTracker.ChangeKind flag = current.Sounds.UpdateFlagFromValue(distance);
+            StateTracker.ChangeKind flag = current.Sounds.DetectFarChange(distance);
             // When this change begins, both loops are stopped and true is returned early, so the
             // bump and wind handling below is skipped for this car on this pass.
             if(flag == StateTracker.ChangeKind.On)
@@ -1238,11 +1238,11 @@ public sealed partial class BattleControl : GameScreenBase
         ui.pageIndex = ElapsedTime;
         ui.progressValue = Battlefield.CurrentVehicle().GetState().Energy;
         ui.progressMax = Battlefield.CurrentVehicle().GetState().Fuel;
-        City1.SetCursor(Battlefield.CurrentVehicle().GetState().GetPosition().Column, Battlefield.CurrentVehicle().GetState().Laps);
+        City1.SetCursor(Battlefield.CurrentVehicle().GetState().GetPosition().Segment, Battlefield.CurrentVehicle().GetState().Laps);
         // The vehicle strip is redrawn only when the view needs to scroll.
         if(ui.ConsumeChanged())
             {
-            RefreshVehicles(Battlefield.CurrentVehicle().GetState().GetPosition().Column);
+            RefreshVehicles(Battlefield.CurrentVehicle().GetState().GetPosition().Segment);
             }
         ui.IsReady();
         }
@@ -1331,10 +1331,10 @@ public sealed partial class BattleControl : GameScreenBase
     private List<Card> DescribePosition(Location position, int laps)
         {
         List<Card> lines = new List<Card>();
-        int lane = position.GetRow();
+        int lane = position.GetLane();
         lines.AddRange(NameLines(3, 3));
         lines.AddRange(NumberLines(Battlefield.ComputeOffset(position, laps)));
-        lines.AddRange(NumberLines(position.Lane));
+        lines.AddRange(NumberLines(position.Along));
         if(lane == 0)
             {
             lines.AddRange(NameLines(400, 1));
@@ -1740,7 +1740,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(menu != MenuKind.Result)
                 {
-                index = player.GetPosition().Column;
+                index = player.GetPosition().Segment;
                 // The course list runs from the player's segment and includes the first goal tile,
                 // then stops.
                 for(; index < City1.GetSegmentCount(); index++)
@@ -1763,7 +1763,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     int tileIndex = (int)tile;
                     tileLines = NameLines(7, tileIndex);
-                    if(index == player.GetPosition().Column)
+                    if(index == player.GetPosition().Segment)
                         {
                         AddMenuItem(選択画面.選択1, LayoutSlot.Course, LayoutSlot.Root, MenuLines(11, 2), cueLines, tileLines);
                         }
@@ -2344,12 +2344,12 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     private void SetListener(Location position)
         {
-        AppSettings.SoundPlayer.SetListenerPosition(position.Depth * 10, position.Layer * 10, position.Lane * 10);
+        AppSettings.SoundPlayer.SetListenerPosition(position.Across * 10, position.Layer * 10, position.Along * 10);
         }
 
     private void SetSoundPosition(int sound, Location position)
         {
-        AppSettings.SoundPlayer.SetPosition(sound, position.Depth * 10, position.Layer * 10, position.Lane * 10);
+        AppSettings.SoundPlayer.SetPosition(sound, position.Across * 10, position.Layer * 10, position.Along * 10);
         }
 
     private int Step(bool redraw)
@@ -2397,8 +2397,8 @@ public sealed partial class BattleControl : GameScreenBase
         if(!IsState(ScreenState.Racing) && !IsState(ScreenState.Finished))
             {
             StopVehicleSounds();
-            ReleaseSound(player.Sounds.SecondIndex);
-            ReleaseSound(player.Sounds.FirstIndex);
+            ReleaseSound(player.Sounds.CellSoundHandle);
+            ReleaseSound(player.Sounds.TileSoundHandle);
             if(redraw)
                 {
                 Render();
@@ -2430,8 +2430,8 @@ public sealed partial class BattleControl : GameScreenBase
         if(IsState(ScreenState.Wrecked) && !AppSettings.Network.IsOnline())
             {
             StopVehicleSounds();
-            ReleaseSound(player.Sounds.SecondIndex);
-            ReleaseSound(player.Sounds.FirstIndex);
+            ReleaseSound(player.Sounds.CellSoundHandle);
+            ReleaseSound(player.Sounds.TileSoundHandle);
             if(redraw)
                 {
                 Render();
@@ -2443,8 +2443,8 @@ public sealed partial class BattleControl : GameScreenBase
             {
             AppSettings.Clock.Stop();
             StopVehicleSounds();
-            ReleaseSound(player.Sounds.SecondIndex);
-            ReleaseSound(player.Sounds.FirstIndex);
+            ReleaseSound(player.Sounds.CellSoundHandle);
+            ReleaseSound(player.Sounds.TileSoundHandle);
             }
         int engine;
         StateTracker.ChangeKind loadChange;
@@ -2560,10 +2560,10 @@ public sealed partial class BattleControl : GameScreenBase
                         City1.GetSegment(vehicle.GetSegment());
                         // A turn cue is played only when the player enters a new segment, based on
                         // the segment after it.
-                        if(player.Sounds.SetStep(player.GetSegment()) == StateTracker.ChangeKind.On)
+                        if(player.Sounds.SetSegment(player.GetSegment()) == StateTracker.ChangeKind.On)
                             {
                             ItemRecord record = City1.GetSegmentWrapped(player.GetSegment() + 1);
-                            StateTracker.ChangeKind turn = player.Sounds.GetItemChange(record, false);
+                            StateTracker.ChangeKind turn = player.Sounds.DetectTurn(record, false);
                             cue = InputKind.Straight;
                             if(turn == StateTracker.ChangeKind.Right)
                                 {
@@ -2579,18 +2579,18 @@ public sealed partial class BattleControl : GameScreenBase
                         if(target != null)
                             {
                             direction = SortOrder.Equal;
-                            if(target.Position.GetRow() < state.Position.GetRow())
+                            if(target.Position.GetLane() < state.Position.GetLane())
                                 {
                                 direction = SortOrder.Less;
                                 }
-                            if(target.Position.GetRow() > state.Position.GetRow())
+                            if(target.Position.GetLane() > state.Position.GetLane())
                                 {
                                 direction = SortOrder.Greater;
                                 }
                             // A mine warns only when it is in the same segment and further along
                             // in rows. Missiles and traps are also rate-limited by the throttle
                             // check.
-                            if(target.Kind == ItemKind.Mine && target.Position.Column == state.Position.Column && target.Position.Lane > state.Position.Lane)
+                            if(target.Kind == ItemKind.Mine && target.Position.Segment == state.Position.Segment && target.Position.Along > state.Position.Along)
                                 {
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
@@ -2603,36 +2603,36 @@ public sealed partial class BattleControl : GameScreenBase
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
                             }
-                        tile = City1.GetSegmentTile(state.GetPosition().Column);
-                        cell = City1.GetCellStateDefault(state.GetPosition().Column, 0, state.GetPosition().GetRow());
+                        tile = City1.GetSegmentTile(state.GetPosition().Segment);
+                        cell = City1.GetCellStateDefault(state.GetPosition().Segment, 0, state.GetPosition().GetLane());
                         if(vehicle.Sounds.SetSession(tile))
                             {
                             effect = TileSound(tile);
                             // A bump tile only releases the old loop and starts no new one.
                             if(effect == SoundEffect.TileBump)
                                 {
-                                ReleaseSound(vehicle.Sounds.FirstIndex);
+                                ReleaseSound(vehicle.Sounds.TileSoundHandle);
                                 }
                             else if(effect != SoundEffect.None)
                                 {
-                                ReleaseSound(vehicle.Sounds.FirstIndex);
-                                vehicle.Sounds.FirstIndex = PlayLooped(effect);
-                                SetVolume(vehicle.Sounds.FirstIndex, 20);
+                                ReleaseSound(vehicle.Sounds.TileSoundHandle);
+                                vehicle.Sounds.TileSoundHandle = PlayLooped(effect);
+                                SetVolume(vehicle.Sounds.TileSoundHandle, 20);
                                 }
                             }
-                        if(vehicle.Sounds.SetProfile(cell))
+                        if(vehicle.Sounds.SetCellState(cell))
                             {
-                            if(vehicle.Sounds.SecondIndex > -1)
+                            if(vehicle.Sounds.CellSoundHandle > -1)
                                 {
-                                ReleaseSound(vehicle.Sounds.SecondIndex);
+                                ReleaseSound(vehicle.Sounds.CellSoundHandle);
                                 }
                             cellEffect = CellSound(cell);
                             if(cellEffect != SoundEffect.None)
                                 {
-                                vehicle.Sounds.SecondIndex = PlayLooped(cellEffect, true);
+                                vehicle.Sounds.CellSoundHandle = PlayLooped(cellEffect, true);
                                 }
                             }
-                        StateTracker.ChangeKind laneChange = vehicle.Sounds.DetectModeChange();
+                        StateTracker.ChangeKind laneChange = vehicle.Sounds.DetectWallSideChange();
                         if(laneChange == StateTracker.ChangeKind.Right)
                             {
                             // Only the local player's car rumbles on a lane change. The sound
@@ -2776,12 +2776,12 @@ public sealed partial class BattleControl : GameScreenBase
                         first = pending[0];
                         // A moving target within 3 segments of the first pending car is halted
                         // before it is advanced.
-                        if(City1.GetShortestSpan(first.GetPosition().Column, moving.Position.Column) < 3)
+                        if(City1.GetShortestSpan(first.GetPosition().Segment, moving.Position.Segment) < 3)
                             {
                             moving.Halt();
                             }
                         }
-                    if(moving.Destination != null && moving.Destination.Column > -1)
+                    if(moving.Destination != null && moving.Destination.Segment > -1)
                         {
                         destination = moving.Destination;
                         }
@@ -2794,7 +2794,7 @@ public sealed partial class BattleControl : GameScreenBase
                     if(moving.Mode == TargetMode.Homing && moving.ChasedCar == null)
                         {
                         runner = Battlefield.FindByPlace(1);
-                        if(runner != null && moving.Position.Column < runner.GetPosition().Column)
+                        if(runner != null && moving.Position.Segment < runner.GetPosition().Segment)
                             {
                             moving.ChasedCar = runner;
                             }
@@ -2875,9 +2875,9 @@ public sealed partial class BattleControl : GameScreenBase
         engine = player.GetState().EngineSound;
         // Engine pan is centred on column 12 and spans twelve columns to each side. Column 18
         // gives 0.5, column 0 gives -1, and column 24 gives 1.
-        AppSettings.SoundPlayer.SetPan(engine, (float)((player.GetPosition().Depth - 12) / 12f));
+        AppSettings.SoundPlayer.SetPan(engine, (float)((player.GetPosition().Across - 12) / 12f));
         AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
-        loadChange = player.Sounds.DetectLoadChange();
+        loadChange = player.Sounds.DetectBlockedChange();
         tires = Battlefield.CurrentVehicleState().TireSound;
         if(loadChange == StateTracker.ChangeKind.On)
             {
@@ -3704,7 +3704,7 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines = null;
         int delay = start;
         int segment = vehicle.GetSegment();
-        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetRow());
+        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         vehicle.WarpRequested = false;
         if(City1.GetSegmentTile(segment) != Session.Warp)
             {
@@ -3740,7 +3740,7 @@ public sealed partial class BattleControl : GameScreenBase
         int segment, roll, index;
         int delay = start;
         segment = vehicle.GetSegment();
-        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetRow());
+        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         if(City1.GetSegmentTile(segment) != Session.Item)
             {
             return false;
@@ -4069,7 +4069,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     // A warp moves the car 15 rows forward, one at a time, so segment and lane
                     // wrapping is applied on every step.
-                    current.State.Position.Lane++;
+                    current.State.Position.Along++;
                     City1.AdvancePosition(ref current.State.Position, ref current.State.Laps);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
@@ -4139,7 +4139,7 @@ public sealed partial class BattleControl : GameScreenBase
         int segmentIndex, row, column, cellTag;
         // A lane is Dimensions.Unit columns wide. The paint skips the first and last column of the
         // lane and only covers the ones in between.
-        int firstColumn = position.GetRow() * Dimensions.Unit;
+        int firstColumn = position.GetLane() * Dimensions.Unit;
         for(segmentIndex = 0; segmentIndex < segments; segmentIndex++)
             {
             int firstRow = 0;
@@ -4147,10 +4147,10 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 // Only the first segment starts at the car's row. Later segments are painted from
                 // row 0.
-                firstRow = position.Lane;
+                firstRow = position.Along;
                 }
-            City1.GetCellGrid(position.Column + segmentIndex);
-            SegmentInfo info = City1.GetSegmentInfo(position.Column + segmentIndex);
+            City1.GetCellGrid(position.Segment + segmentIndex);
+            SegmentInfo info = City1.GetSegmentInfo(position.Segment + segmentIndex);
             List<NativeHeader> headers = new List<NativeHeader>();
             cellTag = Effects.NextTag();
             byte[] data;
@@ -4164,12 +4164,12 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         NativeHeader header;
                         header = default(NativeHeader);
-                        header.Handle = info.Index;
-                        header.Flag1 = (byte)column;
-                        header.Flag2 = 0;
-                        header.Flag3 = (byte)row;
-                        header.Flag4 = (byte)tag;
-                        header.Length = cellTag;
+                        header.Segment = info.Index;
+                        header.Across = (byte)column;
+                        header.Reserved = 0;
+                        header.Along = (byte)row;
+                        header.Value = (byte)tag;
+                        header.Tag = cellTag;
                         headers.Add(header);
                         }
                     }
@@ -4201,7 +4201,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(vehicle.GetId() != source.GetId())
                 {
                 state = vehicle.State;
-                cell = City1.GetSegment(state.Position.Column).Cells[state.Position.Depth, state.Position.Lane];
+                cell = City1.GetSegment(state.Position.Segment).Cells[state.Position.Across, state.Position.Along];
                 // Tag 0 means unpainted, so a matching tag must also be nonzero.
                 if(cell.Marker != 0 && cell.Marker == tag)
                     {
@@ -4298,15 +4298,15 @@ public sealed partial class BattleControl : GameScreenBase
     public bool MoveTarget(Target target, int rows, int columns)
         {
         Target moving = target;
-        int segment = moving.Position.Column;
-        int column = moving.Position.Depth + columns;
-        int row = moving.Position.Lane + rows;
+        int segment = moving.Position.Segment;
+        int column = moving.Position.Across + columns;
+        int row = moving.Position.Along + rows;
         int lane = 0;
         City1.AdvanceCellPosition(ref segment, ref column, ref row, ref lane);
         moving.Touch();
-        moving.Position.Column = segment;
-        moving.Position.Lane = row;
-        moving.Position.Depth = column;
+        moving.Position.Segment = segment;
+        moving.Position.Along = row;
+        moving.Position.Across = column;
         // Range drops only on forward row moves.
         if(rows > 0)
             {
@@ -4583,7 +4583,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             sound = target.SoundHandle;
             level = (5f - distance) / 5f;
-            flag = player.Sounds.UpdateFlagFromValue(distance);
+            flag = player.Sounds.DetectFarChange(distance);
             // A target's hum is released when it is out of range, on cooldown, or when the
             // player's flag change begins.
             if(level < 0f || target.Cooldown > 0 || flag == StateTracker.ChangeKind.On)
@@ -4621,11 +4621,11 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     // Pitch shows relative depth: 0.8 when the player is deeper than the target,
                     // 1.2 when shallower, and 1 when level.
-                    if(player.GetPosition().Depth > target.Position.Depth)
+                    if(player.GetPosition().Across > target.Position.Across)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
                         }
-                    else if(player.GetPosition().Depth < target.Position.Depth)
+                    else if(player.GetPosition().Across < target.Position.Across)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 1.2f);
                         }
@@ -4756,12 +4756,12 @@ public sealed partial class BattleControl : GameScreenBase
         int index = 0;
         snapshot = new RaceSnapshot();
         state = vehicle.GetState();
-        ItemRecord record = City1.GetSegment(state.Position.Column);
+        ItemRecord record = City1.GetSegment(state.Position.Segment);
         snapshot.Id = state.Id;
-        snapshot.Segment = state.Position.Column;
-        snapshot.Column = state.Position.Depth;
+        snapshot.Segment = state.Position.Segment;
+        snapshot.Column = state.Position.Across;
         snapshot.Height = state.Position.Layer;
-        snapshot.Row = state.Position.Lane;
+        snapshot.Row = state.Position.Along;
         snapshot.Tile = record.Info.Tile;
         snapshot.Index = state.Index;
         snapshot.Total = state.Total;
@@ -4859,7 +4859,7 @@ public sealed partial class BattleControl : GameScreenBase
         // tone.
         for(int step = 1; step < 10; step++)
             {
-            SegmentInfo info = City1.ComputeSegmentAt(head.Column, head.Depth, head.Lane, lane * Dimensions.Unit, step);
+            SegmentInfo info = City1.ComputeSegmentAt(head.Segment, head.Across, head.Along, lane * Dimensions.Unit, step);
             Location position = City1.ToPosition(info);
             Post(Layout.Sound, SoundEffect.Mine, delay);
             delay += 1000;
@@ -4951,15 +4951,15 @@ public sealed partial class BattleControl : GameScreenBase
                 standing = vehicle.GetStanding();
                 // A LastValue of 0 means the first report, which logs the standing and seeds the
                 // value.
-                if(vehicle.Ranking.LastValue == 0)
+                if(vehicle.Ranking.LastPlace == 0)
                     {
                     lines = FillTextName(MessageLines(9, standing), vehicle);
                     AddLog(lines);
-                    vehicle.Ranking.LastValue = vehicle.GetStanding();
+                    vehicle.Ranking.LastPlace = vehicle.GetStanding();
                     }
-                else if(vehicle.Ranking.AdvanceValue())
+                else if(vehicle.Ranking.DetectPlaceChange())
                     {
-                    if(vehicle.Ranking.LastValue < vehicle.Ranking.PreviousValue)
+                    if(vehicle.Ranking.LastPlace < vehicle.Ranking.PreviousPlace)
                         {
                         lines = FillTextName(MessageLines(12, standing), vehicle);
                         }
@@ -5181,7 +5181,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null)
             {
-            StateTracker.ChangeKind change = player.Progress.DetectModeChange();
+            StateTracker.ChangeKind change = player.Progress.DetectWallSideChange();
             if(change == StateTracker.ChangeKind.Right)
                 {
                 lines = VoiceLines(30, 1, 7);
@@ -5193,7 +5193,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null)
             {
-            if(player.Progress.DetectLoadChange() == StateTracker.ChangeKind.On)
+            if(player.Progress.DetectBlockedChange() == StateTracker.ChangeKind.On)
                 {
                 lines = FillName(VoiceLines(30, 1, 1), player.SlipstreamLeader);
                 }
@@ -5219,7 +5219,7 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = FillName(VoiceLines(30, 1, 4), player);
                     }
                 }
-            if(player.Progress.DetectLowChange())
+            if(player.Progress.DetectLowHealth())
                 {
                 lines = FillName(VoiceLines(30, 1, 5), player);
                 }
@@ -5295,7 +5295,7 @@ public sealed partial class BattleControl : GameScreenBase
                     slot = 5;
                     }
                 // Slot 0 never speaks, even when the selected index changes.
-                if(player.Progress.SetSelectedIndex(slot) && slot > 0)
+                if(player.Progress.SetCommentSlot(slot) && slot > 0)
                     {
                     lines = VoiceLines(25, slot, 1);
                     }
@@ -5440,18 +5440,18 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = FillName(VoiceLines(30, 7, value), other);
                     }
                 value = 0;
-                if(lines == null && player.Progress.ClampToTier(ref value))
+                if(lines == null && player.Progress.DetectSteeringTier(ref value))
                     {
                     lines = VoiceLines(30, 10, value);
                     }
                 value = 0;
-                if(lines == null && player.Progress.ClampToLevel(ref value))
+                if(lines == null && player.Progress.DetectLevel(ref value))
                     {
                     lines = VoiceLines(30, 11, 1);
                     }
-                if(lines == null && player.Progress.AdvanceValue())
+                if(lines == null && player.Progress.DetectPlaceChange())
                     {
-                    lines = VoiceLines(30, 8, player.Progress.LastValue);
+                    lines = VoiceLines(30, 8, player.Progress.LastPlace);
                     }
                 }
             if(Chance10() && lines == null && Battlefield.GetReserveVehicles().Count == 0)
@@ -5926,7 +5926,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 Battlefield.ShapeAt(index).Flag = ShapeFlag.Hidden;
                 }
-            AppSettings.SoundPlayer.Stop(Battlefield.VehicleAt(index).Sounds.FirstIndex);
+            AppSettings.SoundPlayer.Stop(Battlefield.VehicleAt(index).Sounds.TileSoundHandle);
             AppSettings.SoundPlayer.Stop(Battlefield.StateAt(index).EngineSound);
             AppSettings.SoundPlayer.Stop(Battlefield.StateAt(index).SkidSound);
             AppSettings.SoundPlayer.Stop(Battlefield.StateAt(index).WindSound);
@@ -6020,7 +6020,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Pass)
             {
             Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
-            Battlefield.StateAt(1).Position.Column = Battlefield.StateAt(0).Position.Column + 1;
+            Battlefield.StateAt(1).Position.Segment = Battlefield.StateAt(0).Position.Segment + 1;
             next = TutorialStep.Pass1;
             }
         if(step == TutorialStep.Pass2)
@@ -6078,23 +6078,23 @@ public sealed partial class BattleControl : GameScreenBase
             {
             // Paint7 and Paint8 place the two cars on segment 0 at rows 0 and 20, swapping them
             // between the steps.
-            Battlefield.VehicleAt(1).GetState().Position.Depth = origin.Depth;
+            Battlefield.VehicleAt(1).GetState().Position.Across = origin.Across;
             Battlefield.VehicleAt(1).GetState().Offset = Battlefield.VehicleAt(0).GetState().Offset;
-            Battlefield.VehicleAt(1).GetState().Position.Lane = 0;
-            Battlefield.VehicleAt(0).GetState().Position.Column = 0;
-            Battlefield.VehicleAt(0).GetState().Position.Lane = 20;
-            Battlefield.VehicleAt(0).GetState().Start.Column = 0;
-            Battlefield.VehicleAt(0).GetState().Start.Lane = 20;
+            Battlefield.VehicleAt(1).GetState().Position.Along = 0;
+            Battlefield.VehicleAt(0).GetState().Position.Segment = 0;
+            Battlefield.VehicleAt(0).GetState().Position.Along = 20;
+            Battlefield.VehicleAt(0).GetState().Start.Segment = 0;
+            Battlefield.VehicleAt(0).GetState().Start.Along = 20;
             }
         if(step == TutorialStep.Paint8)
             {
-            Battlefield.VehicleAt(1).GetState().Position.Depth = origin.Depth;
+            Battlefield.VehicleAt(1).GetState().Position.Across = origin.Across;
             Battlefield.VehicleAt(1).GetState().Offset = Battlefield.VehicleAt(0).GetState().Offset;
-            Battlefield.VehicleAt(1).GetState().Position.Column = origin.Column;
-            Battlefield.VehicleAt(1).GetState().Position.Lane = 20;
-            Battlefield.VehicleAt(0).GetState().Position.Lane = 0;
-            Battlefield.VehicleAt(0).GetState().Position.Column = 0;
-            Battlefield.VehicleAt(1).GetState().Position.Column = 0;
+            Battlefield.VehicleAt(1).GetState().Position.Segment = origin.Segment;
+            Battlefield.VehicleAt(1).GetState().Position.Along = 20;
+            Battlefield.VehicleAt(0).GetState().Position.Along = 0;
+            Battlefield.VehicleAt(0).GetState().Position.Segment = 0;
+            Battlefield.VehicleAt(1).GetState().Position.Segment = 0;
             }
         if(step == TutorialStep.Paint9)
             {
@@ -6535,9 +6535,9 @@ public sealed partial class BattleControl : GameScreenBase
         for(index = 0; index < KakutokuNiteiList.Count; index++)
             {
             TripleInt entry = KakutokuNiteiList[index];
-            if(entry.X == clientId)
+            if(entry.ClientId == clientId)
                 {
-                vehicle = Battlefield.FindVehicleById(entry.Z);
+                vehicle = Battlefield.FindVehicleById(entry.VehicleId);
                 break;
                 }
             }
@@ -6593,9 +6593,9 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     ScoreRecord score = ClientCommNetwork.DecodeScore(data);
                     // Lives equal to 1 marks a finish, and Coins carries the vehicle id.
-                    if(score.Lives == 1)
+                    if(score.Kind == 1)
                         {
-                        Route vehicle = Battlefield.FindVehicleById(score.Coins);
+                        Route vehicle = Battlefield.FindVehicleById(score.VehicleId);
                         OnFinished(vehicle);
                         }
                     }

@@ -116,7 +116,7 @@ internal sealed class BoardView : CardBoardView
 		piece.ColorIndex = status.ColorIndex;
 		piece.Icon = status.Icon;
 		piece.History[0].CopyFrom(status.Position);
-		piece.History[0].Column = status.Position.Column;
+		piece.History[0].Segment = status.Position.Segment;
 		piece.Position.CopyFrom(status.Position);
 		piece.Angle = status.Angle;
 		piece.AngleOffset = status.AngleOffset;
@@ -692,15 +692,15 @@ internal sealed class BoardView : CardBoardView
 			BoardView.PieceState piece = list[i];
 			if (!piece.Hidden)
 			{
-				int segmentIndex = this.board.NormalizeIndex(piece.Position.Column);
+				int segmentIndex = this.board.NormalizeIndex(piece.Position.Segment);
 				if (this.board.GetShortestSpan(this.currentLayer, segmentIndex) <= 5)
 				{
-					System.Drawing.Point centre = this.board.GetCellCentre(segmentIndex, piece.Position.Depth, piece.Position.Lane);
+					System.Drawing.Point centre = this.board.GetCellCentre(segmentIndex, piece.Position.Across, piece.Position.Along);
 					// A centre with a zero X or a zero Y is treated as "no position" and the piece
 					// is skipped.
 					if (centre.X != 0 && centre.Y != 0)
 					{
-						Cell cell = this.board.GetSegment(segmentIndex).Cells[piece.Position.Depth, piece.Position.Lane];
+						Cell cell = this.board.GetSegment(segmentIndex).Cells[piece.Position.Across, piece.Position.Along];
 						Rectangle rectangle = new Rectangle(centre.X - AppSettings.CellRadius, centre.Y - AppSettings.CellRadius, AppSettings.CellRadius * 2, AppSettings.CellRadius * 2);
 						int angle = cell.Angle + piece.Angle + piece.AngleOffset;
 						// The angle is in degrees; 57.2957... is degrees per radian, so 90 becomes
@@ -806,17 +806,17 @@ internal sealed class BoardView : CardBoardView
 				// this frame.
 				return;
 			}
-			if (selected.Position.Column < 0)
+			if (selected.Position.Segment < 0)
 			{
 				return;
 			}
-			System.Drawing.Point centre = this.board.GetCellCentre(selected.Position.Column, selected.Position.Depth, selected.Position.Lane);
+			System.Drawing.Point centre = this.board.GetCellCentre(selected.Position.Segment, selected.Position.Across, selected.Position.Along);
 			if (centre.X == 0 && centre.Y == 0)
 			{
 				return;
 			}
-			Cell cell = this.board.GetSegment(selected.Position.Column).Cells[selected.Position.Depth, selected.Position.Lane];
-			this.currentLayer = selected.Position.Column;
+			Cell cell = this.board.GetSegment(selected.Position.Segment).Cells[selected.Position.Across, selected.Position.Along];
+			this.currentLayer = selected.Position.Segment;
 			int targetAngle = cell.Angle + selected.Angle;
 			// The view angle moves up to 2 degrees per frame toward the target instead of jumping.
 			// Turning from 0 to 90 takes 45 frames.
@@ -1115,7 +1115,7 @@ internal sealed class BoardView : CardBoardView
 			array[j].Y = bounds.Top + (info2.Y - minY) * scaleY + 10;
 			for (int k = 0; k < this.Pieces.Count; k++)
 			{
-				if (j == this.Pieces[k].Position.Column)
+				if (j == this.Pieces[k].Position.Segment)
 				{
 					// Piece k is offset by k*2 px so racers on the same segment do not cover each
 					// other. A piece whose column matches no minimap entry keeps offset 0,0.

@@ -29,9 +29,9 @@ public sealed class EffectBoard
 	public void Place(ItemKind kind, int segment, int lane, int row, int damage)
 	{
 		Target target = Make(kind);
-		target.Position.Column = segment;
-		target.Position.Depth = lane * Dimensions.Unit;
-		target.Position.Lane = row;
+		target.Position.Segment = segment;
+		target.Position.Across = lane * Dimensions.Unit;
+		target.Position.Along = row;
 		target.Damage = damage;
 	}
 
@@ -130,11 +130,11 @@ public sealed class EffectBoard
 		int lap = 0;
 		for (int step = 0; step < target.Speed; step++)
 		{
-			target.Position.Lane++;
+			target.Position.Along++;
 			track.AdvancePosition(ref target.Position, ref lap);
-			if (destination != null && destination.Column == target.Position.Column)
+			if (destination != null && destination.Segment == target.Position.Segment)
 			{
-				target.Position.Depth += Math.Sign(destination.Depth - target.Position.Depth);
+				target.Position.Across += Math.Sign(destination.Across - target.Position.Across);
 			}
 		}
 		target.Range--;
@@ -262,7 +262,7 @@ public sealed class EffectBoard
 
 	private static int CellsAhead(Location from, Location to)
 	{
-		return (to.Column - from.Column) * Dimensions.Large + to.Lane - from.Lane;
+		return (to.Segment - from.Segment) * Dimensions.Large + to.Along - from.Along;
 	}
 
 	/// <summary>

@@ -103,7 +103,7 @@ public class GameScreenBase : UserControl
 	{
 	}
 
-	public virtual void OnScheduled(Layout kind, int value1, int value2, int value3, int value4, int value5, object payload, int delay)
+	public virtual void OnScheduled(Layout kind, int value1, int value2, int value3, int extra1, int extra2, object payload, int delay)
 	{
 	}
 
@@ -161,9 +161,9 @@ public class GameScreenBase : UserControl
 	/// <summary>
 	/// Writes to the program's log file: level as its section, flag as its key.
 	/// </summary>
-	protected void Log(string text, int level, bool flag)
+	protected void Log(string text, int section, bool flag)
 	{
-		AppState.AppendText(level, flag ? 1 : 0, text);
+		AppState.AppendText(section, flag ? 1 : 0, text);
 	}
 
 	// The timed event queue: each event falls due delay ms after it is posted; events due at the

@@ -5,10 +5,10 @@ using System;
 /// </summary>
 public sealed class Location
 {
-    public int Column;
-    public int Depth;
+    public int Segment;
+    public int Across;
     public int Layer;
-    public int Lane;
+    public int Along;
     public int Flags;
     public int Tag;
     public int Extra;
@@ -21,13 +21,13 @@ public sealed class Location
     {
         // If Dimensions.Large were 100, Column 3 with Lane 7 gives 307. The index is unique only
         // while Lane stays within 0 to Large-1.
-        return this.Column * Dimensions.Large + this.Lane;
+        return this.Segment * Dimensions.Large + this.Along;
     }
 
-    public int GetRow()
+    public int GetLane()
     {
         // Integer division truncates toward zero, so depths within one Unit share a row.
-        return this.Depth / Dimensions.Unit;
+        return this.Across / Dimensions.Unit;
     }
 
     /// <summary>
@@ -35,12 +35,12 @@ public sealed class Location
     /// </summary>
     public bool EqualsPosition(Location other)
     {
-        if (Column != other.Column)
+        if (Segment != other.Segment)
         {
             return false;
         }
 
-        if (Depth != other.Depth)
+        if (Across != other.Across)
         {
             return false;
         }
@@ -50,7 +50,7 @@ public sealed class Location
             return false;
         }
 
-        if (Lane != other.Lane)
+        if (Along != other.Along)
         {
             return false;
         }
@@ -59,7 +59,7 @@ public sealed class Location
 
     public bool IsNear(Location other)
     {
-        if (other.Column != Column)
+        if (other.Segment != Segment)
         {
             return false;
         }
@@ -67,7 +67,7 @@ public sealed class Location
         int tolerance = Dimensions.Unit / 2;
 
         // Lanes may differ by at most Unit/2 inclusive, while row and layer must match exactly.
-        if (GetRow() == other.GetRow() && Layer == other.Layer && System.Math.Abs(Lane - other.Lane) <= tolerance)
+        if (GetLane() == other.GetLane() && Layer == other.Layer && System.Math.Abs(Along - other.Along) <= tolerance)
         {
             return true;
         }
@@ -86,10 +86,10 @@ public sealed class Location
         for (i = -offset; i < offset * 2; i++)
         {
             candidate.CopyFrom(other);
-            candidate.Depth = other.Depth + i;
+            candidate.Across = other.Across + i;
             for (j = -offset; j < offset + 1; j++)
             {
-                if (Depth == candidate.Depth)
+                if (Across == candidate.Across)
                 {
                     return true;
                 }
@@ -100,10 +100,10 @@ public sealed class Location
 
     public void CopyFrom(Location other)
     {
-        Column = other.Column;
-        Depth = other.Depth;
+        Segment = other.Segment;
+        Across = other.Across;
         Layer = other.Layer;
-        Lane = other.Lane;
+        Along = other.Along;
         Flags = other.Flags;
         Tag = other.Tag;
         Extra = other.Extra;

@@ -227,11 +227,11 @@ public sealed class PacketCodec
 	public byte[] EncodeScore(Kind kind, int number, int place, int time, int extra)
 	{
 		ScoreRecord score = new ScoreRecord();
-		score.Lives = (int)kind;
-		score.Coins = number;
-		score.Points = place;
-		score.Bonus = time;
-		score.Penalty = extra;
+		score.Kind = (int)kind;
+		score.VehicleId = number;
+		score.Place = place;
+		score.Time = time;
+		score.Extra = extra;
 		return structs.StructToBytes(score);
 	}
 
@@ -264,7 +264,7 @@ public sealed class PacketCodec
 		for (int offset = 0; offset + size <= data.Length; offset += size)
 		{
 			NativeHeader header = structs.BytesToStructAt<NativeHeader>(data, offset);
-			track.SetCellValues(header.Handle, header.Flag1, header.Flag3, header.Flag4, header.Length);
+			track.SetCellValues(header.Segment, header.Across, header.Along, header.Value, header.Tag);
 		}
 	}
 

@@ -429,8 +429,8 @@ public sealed partial class Route
 	{
 		Location place = new Location();
 		place.CopyFrom(State.Position);
-		place.Lane = Math.Max(0, Math.Min(Dimensions.Large - 1, place.Lane - back));
-		place.Depth = Math.Max(0, Math.Min(Dimensions.Medium - 1, place.Depth + across));
+		place.Along = Math.Max(0, Math.Min(Dimensions.Large - 1, place.Along - back));
+		place.Across = Math.Max(0, Math.Min(Dimensions.Medium - 1, place.Across + across));
 		return place;
 	}
 
@@ -443,7 +443,7 @@ public sealed partial class Route
 		{
 			return 0;
 		}
-		return (GetLaps() - CarBehind.GetLaps()) * SegmentCount * Dimensions.Large + (State.Position.Column - CarBehind.State.Position.Column) * Dimensions.Large + State.Position.Lane - CarBehind.State.Position.Lane;
+		return (GetLaps() - CarBehind.GetLaps()) * SegmentCount * Dimensions.Large + (State.Position.Segment - CarBehind.State.Position.Segment) * Dimensions.Large + State.Position.Along - CarBehind.State.Position.Along;
 	}
 
 	/// <summary>

@@ -15,8 +15,8 @@ public sealed class RemoteApi
     private string queryUrl = ServerScripts.QueryUrl;
     private string extraUrl1 = ExtraServerUrls.MainUrl;
     private string extraUrl2 = ExtraServerUrls.BackupUrl;
-    private string reportUrl = ResourceKeys.LogPath;
-    private string pageUrl = ResourceKeys.ConfigPath;
+    private string reportUrl = ResourceKeys.ReportUrl;
+    private string recordPageUrl = ResourceKeys.RecordPageUrl;
 
     /// <summary>
     /// LoadQueue fills this and DequeueItem drains it.
@@ -25,11 +25,11 @@ public sealed class RemoteApi
 
     public int[] keyParts = new int[2];
 
-    public int ClientMajor;
-    public int ClientMinor;
-    public int ClientBuild;
+    public int BoardMode;
+    public int BoardCourse;
+    public int BoardReverse;
 
-    public int ModuleId;
+    public int MessageGroup;
 
     public int SequenceNumber;
 
@@ -37,15 +37,15 @@ public sealed class RemoteApi
     /// At -1 no max_num is sent until a reply sets Cursor above zero.
     /// </summary>
     public int Cursor = -1;
-    public string LoginName = string.Empty;
-    public string AccountEmail = string.Empty;
-    public string DeviceToken = string.Empty;
-    public string ClientSecret = string.Empty;
-    public int SessionId;
-    public string Country = string.Empty;
-    public string Language = string.Empty;
-    public string Region = string.Empty;
-    public string Referrer = string.Empty;
+    public string PlayerName = string.Empty;
+    public string Name1 = string.Empty;
+    public string Car = string.Empty;
+    public string Cycle = string.Empty;
+    public int RecordId;
+    public string End = string.Empty;
+    public string Name0 = string.Empty;
+    public string Name3 = string.Empty;
+    public string CustomerCode = string.Empty;
 
     public RemoteApi()
     {
@@ -57,97 +57,97 @@ public sealed class RemoteApi
     /// </summary>
     public void LoadConfig()
     {
-        ClientMajor = RankingBoard.Mode;
-        ClientMinor = RankingBoard.Course;
-        ClientBuild = RankingBoard.Reverse;
-        LoginName = AppSettings.bvj.adv;
-        AccountEmail = AppSettings.bvj.aea;
-        SessionId = AppSettings.bvj.adx;
-        Country = AppSettings.bvj.aed;
-        Language = AppSettings.bvj.aee;
-        Region = AppSettings.bvj.aec;
-        DeviceToken = AppSettings.bvj.ady;
-        ClientSecret = AppSettings.bvj.adz;
-        Referrer = AppSettings.bvj.aeb;
+        BoardMode = RankingBoard.Mode;
+        BoardCourse = RankingBoard.Course;
+        BoardReverse = RankingBoard.Reverse;
+        PlayerName = AppSettings.bvj.adv;
+        Name1 = AppSettings.bvj.aea;
+        RecordId = AppSettings.bvj.adx;
+        End = AppSettings.bvj.aed;
+        Name0 = AppSettings.bvj.aee;
+        Name3 = AppSettings.bvj.aec;
+        Car = AppSettings.bvj.ady;
+        Cycle = AppSettings.bvj.adz;
+        CustomerCode = AppSettings.bvj.aeb;
     }
 
     public bool Login()
     {
-        string str = String.Empty;
+        string reply = String.Empty;
 
-        string id = submitUrl;
-        id += "?mode=" + ClientMajor.ToString();
-        id += "&course=" + ClientMinor.ToString();
-        id += "&reverse=" + ClientBuild.ToString();
-        if (AccountEmail != String.Empty)
+        string url = submitUrl;
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        if (Name1 != String.Empty)
         {
-            id += "&name1=" + EncodeValue(AccountEmail);
+            url += "&name1=" + EncodeValue(Name1);
         }
-        if (DeviceToken != String.Empty)
+        if (Car != String.Empty)
         {
-            id += "&car=" + EncodeValue(DeviceToken);
+            url += "&car=" + EncodeValue(Car);
         }
-        if (ClientSecret != String.Empty)
+        if (Cycle != String.Empty)
         {
-            id += "&cycle=" + EncodeValue(ClientSecret);
+            url += "&cycle=" + EncodeValue(Cycle);
         }
-        if (LoginName != String.Empty)
+        if (PlayerName != String.Empty)
         {
-            id += "&name2=" + EncodeValue(LoginName);
+            url += "&name2=" + EncodeValue(PlayerName);
         }
-        if (SessionId > 0)
+        if (RecordId > 0)
         {
-            id += "&time=" + SessionId.ToString();
+            url += "&time=" + RecordId.ToString();
         }
-        id += "&start=";
+        url += "&start=";
         // Country and Language are appended without encoding, unlike the optional fields.
-        id += "&end=" + Country;
-        id += "&name0=" + Language;
-        if (Region != String.Empty)
+        url += "&end=" + End;
+        url += "&name0=" + Name0;
+        if (Name3 != String.Empty)
         {
-            id += "&name3=" + EncodeValue(Region);
+            url += "&name3=" + EncodeValue(Name3);
         }
-        if (Referrer != String.Empty)
+        if (CustomerCode != String.Empty)
         {
-            id += "&customer_code=" + EncodeValue(Referrer);
+            url += "&customer_code=" + EncodeValue(CustomerCode);
         }
 
-        str = FetchWithRetry(id);
+        reply = FetchWithRetry(url);
         // The session is cleared before the reply is checked, so every failed login leaves
         // SessionId at -1 and later calls send hiscore_id=-1.
-        SessionId = -1;
+        RecordId = -1;
 
-        if (str == "90")
+        if (reply == "90")
         {
             MessageBox.Show(AppSettings.GetMessage(12, 3));
             return false;
         }
-        if (str == "91")
+        if (reply == "91")
         {
             MessageBox.Show(AppSettings.GetMessage(12, 2));
             return false;
         }
-        if (str == String.Empty)
+        if (reply == String.Empty)
         {
             return false;
         }
         // A reply other than "90", "91" or empty must be an integer, or int.Parse throws
         // FormatException.
-        SessionId = int.Parse(str);
+        RecordId = int.Parse(reply);
         return true;
     }
 
-    public bool ValidateSession()
+    public bool ConfirmRecord()
     {
-        return SendHeartbeat(String.Empty);
+        return ConfirmRecord(String.Empty);
     }
-    public bool SendHeartbeat(string customerCode)
+    public bool ConfirmRecord(string customerCode)
     {
         string url = recordUrl;
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         url += "&Create=";
         if (customerCode != String.Empty)
         {
@@ -167,10 +167,10 @@ public sealed class RemoteApi
     public string FetchStatusFor(string customerCode)
     {
         string url = recordUrl;
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         if (customerCode != String.Empty)
         {
             url += "&customer_code=" + EncodeValue(customerCode);
@@ -182,29 +182,29 @@ public sealed class RemoteApi
     public string FetchNotice()
     {
         string url = recordUrl;
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         url += "&exec=0";
         return FetchWithRetry(url);
     }
 
     public string RequestItem(int groupId)
     {
-        return RequestItemWithTag(groupId, String.Empty);
+        return RequestItem(groupId, String.Empty);
     }
-    public string RequestItemByName(string customerCode)
+    public string RequestItemFor(string customerCode)
     {
-        return RequestItemWithTag(-1, customerCode);
+        return RequestItem(-1, customerCode);
     }
-    public string RequestItemWithTag(int groupId, string customerCode)
+    public string RequestItem(int groupId, string customerCode)
     {
         string url = recordUrl;
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         url += "&Create=";
         if (customerCode != String.Empty)
         {
@@ -218,16 +218,16 @@ public sealed class RemoteApi
         return FetchWithRetry(url);
     }
 
-    public string BuildHandshake()
+    public string QueryBoard()
     {
-        string url = AppendClientInfo(queryUrl);
+        string url = AppendBoardInfo(queryUrl);
         return FetchWithRetry(url);
     }
     /// <summary>
     /// This reads the gw values directly, not the Client fields, so it works before LoadConfig. The
     /// given url must not already hold a query, since "?" is appended.
     /// </summary>
-    public string AppendClientInfo(string url)
+    public string AppendBoardInfo(string url)
     {
         url += "?mode=" + RankingBoard.Mode.ToString();
         url += "&course=" + RankingBoard.Course.ToString();
@@ -237,7 +237,7 @@ public sealed class RemoteApi
     }
     public string BuildRecordUrl(int hiscoreId, int randomNum)
     {
-        string url = AppendClientInfo(pageUrl);
+        string url = AppendBoardInfo(recordPageUrl);
         // A randomNum of zero or less is left out. This only builds the URL and fetches nothing.
         if (randomNum > 0)
         {
@@ -248,21 +248,21 @@ public sealed class RemoteApi
     }
     public bool SubmitReport(int hiscoreId, string name, string mode)
     {
-        string url = AppendClientInfo(reportUrl);
+        string url = AppendBoardInfo(reportUrl);
         url += "&hiscore_id=" + hiscoreId.ToString();
         url += "&name=" + EncodeValue(name);
         url += "&mode=" + EncodeValue(mode);
-        if (AccountEmail != String.Empty)
+        if (Name1 != String.Empty)
         {
-            url += "&name1=" + EncodeValue(AccountEmail);
+            url += "&name1=" + EncodeValue(Name1);
         }
-        if (DeviceToken != String.Empty)
+        if (Car != String.Empty)
         {
-            url += "&car=" + EncodeValue(DeviceToken);
+            url += "&car=" + EncodeValue(Car);
         }
-        if (ClientSecret != String.Empty)
+        if (Cycle != String.Empty)
         {
-            url += "&cycle=" + EncodeValue(ClientSecret);
+            url += "&cycle=" + EncodeValue(Cycle);
         }
         // Only an exact reply of "1" counts as success, and a message is shown either way.
         if (FetchWithRetry(url) != "1")
@@ -275,7 +275,7 @@ public sealed class RemoteApi
     }
     public bool SubmitDetailedReport(int hiscoreId, int ers, int eas, int elr, int ela, int eld, int eob, int dop, int dwt, string name, string car, string cycle, string nit, string tea, string mode)
     {
-        string url = AppendClientInfo(reportUrl);
+        string url = AppendBoardInfo(reportUrl);
         url += "&hiscore_id=" + hiscoreId.ToString();
         url += "&ers=" + ers.ToString();
         url += "&eas=" + eas.ToString();
@@ -291,21 +291,21 @@ public sealed class RemoteApi
         url += "&nit=" + EncodeValue(nit);
         url += "&tea=" + EncodeValue(tea);
         url += "&mode=" + EncodeValue(mode);
-        if (AccountEmail != String.Empty)
+        if (Name1 != String.Empty)
         {
-            url += "&name1=" + EncodeValue(AccountEmail);
+            url += "&name1=" + EncodeValue(Name1);
         }
-        if (DeviceToken != String.Empty)
+        if (Car != String.Empty)
         {
-            url += "&car=" + EncodeValue(DeviceToken);
+            url += "&car=" + EncodeValue(Car);
         }
-        if (ClientSecret != String.Empty)
+        if (Cycle != String.Empty)
         {
-            url += "&cycle=" + EncodeValue(ClientSecret);
+            url += "&cycle=" + EncodeValue(Cycle);
         }
-        if (SessionId > 0)
+        if (RecordId > 0)
         {
-            url += "&hiscore_id=" + SessionId.ToString();
+            url += "&hiscore_id=" + RecordId.ToString();
         }
         if (FetchWithRetry(url) != "1")
         {
@@ -325,12 +325,12 @@ public sealed class RemoteApi
     {
         int i;
         string url = listUrl;
-        string[] str = new string[0];
+        string[] items = new string[0];
 
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         if (Cursor > 0)
         {
             url += "&max_num=" + Cursor.ToString();
@@ -340,35 +340,35 @@ public sealed class RemoteApi
         Cursor = KeyMap.cms(parts[0]);
         if (parts.Length < 2)
         {
-            return str;
+            return items;
         }
 
-        str = new string[parts.Length - 1];
+        items = new string[parts.Length - 1];
         for (i = 0; i < parts.Length - 1; i++)
         {
-            str[i] = parts[i + 1];
+            items[i] = parts[i + 1];
         }
-        return str;
+        return items;
     }
 
-    public string BuildPageUrl(string customerCode, int maxNum)
+    public string FetchPageWindow(string customerCode, int maxNum)
     {
-        return BuildPageUrlWithOffset(customerCode, maxNum, 0);
+        return FetchPageWindow(customerCode, maxNum, 0);
     }
-    public string BuildPageUrlFor(int maxNum, int frontNum)
+    public string FetchPageWindow(int maxNum, int frontNum)
     {
-        return BuildPageUrlWithOffset(String.Empty, maxNum, frontNum);
+        return FetchPageWindow(String.Empty, maxNum, frontNum);
     }
     /// <summary>
     /// This returns the server reply, not the URL.
     /// </summary>
-    public string BuildPageUrlWithOffset(string customerCode, int maxNum, int frontNum)
+    public string FetchPageWindow(string customerCode, int maxNum, int frontNum)
     {
         string url = listUrl;
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         if (customerCode != String.Empty)
         {
             url += "&customer_code=" + EncodeValue(customerCode);
@@ -381,27 +381,27 @@ public sealed class RemoteApi
     /// <summary>
     /// An empty values array sends an empty data field.
     /// </summary>
-    public string BuildEncodedUrl(int maxNum, int hiscoreId, int[] values)
+    public string SendValues(int kind, int hiscoreId, int[] values)
     {
-        string str = String.Empty;
+        string encoded = String.Empty;
         if (values.Length != 0)
         {
-            str = Convert.ToBase64String(KeyMap.ToBytes(values));
-            str = EncodeValue(str);
+            encoded = Convert.ToBase64String(KeyMap.ToBytes(values));
+            encoded = EncodeValue(encoded);
         }
-        return BuildEncodedUrlWithData(maxNum, hiscoreId, str);
+        return SendData(kind, hiscoreId, encoded);
     }
-    public string BuildEncodedUrlWithData(int maxNum, int hiscoreId, string data)
+    public string SendData(int kind, int hiscoreId, string data)
     {
         string url = dataUrl;
         data = EncodeValue(data);
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&random_num=" + ModuleId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&random_num=" + MessageGroup.ToString();
         url += "&hiscore_id=" + hiscoreId.ToString();
-        url += "&max_num=" + maxNum.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "&max_num=" + kind.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         url += "&Create=";
         url += "&data=" + data;
         return FetchWithRetry(url);
@@ -413,29 +413,29 @@ public sealed class RemoteApi
     public bool LoadQueue()
     {
         string url;
-        string str = String.Empty;
+        string reply = String.Empty;
         url = dataUrl;
-        url += "?mode=" + ClientMajor.ToString();
-        url += "&course=" + ClientMinor.ToString();
-        url += "&reverse=" + ClientBuild.ToString();
-        url += "&random_num=" + ModuleId.ToString();
-        url += "&hiscore_id=" + SessionId.ToString();
+        url += "?mode=" + BoardMode.ToString();
+        url += "&course=" + BoardCourse.ToString();
+        url += "&reverse=" + BoardReverse.ToString();
+        url += "&random_num=" + MessageGroup.ToString();
+        url += "&hiscore_id=" + RecordId.ToString();
         url += "&max_num=" + SequenceNumber.ToString();
 
         url += "&Create=";
-        str = FetchWithRetry(url);
-        if (str == String.Empty)
+        reply = FetchWithRetry(url);
+        if (reply == String.Empty)
         {
             return false;
         }
 
-        int index = str.IndexOf(',');
-        SequenceNumber = KeyMap.cms(str.Substring(0, index));
-        str = str.Substring(index + 1);
-        string[] data = str.Split('\\');
+        int index = reply.IndexOf(',');
+        SequenceNumber = KeyMap.cms(reply.Substring(0, index));
+        reply = reply.Substring(index + 1);
+        string[] items = reply.Split('\\');
         // Empty items are skipped, and items are appended to the queue, so repeated calls build on
         // what is not yet dequeued.
-        foreach (string item in data)
+        foreach (string item in items)
         {
             if (item.Length > 0)
             {
@@ -448,29 +448,29 @@ public sealed class RemoteApi
     /// Items are taken front first. A malformed item is still removed, and the method returns false
     /// for it.
     /// </summary>
-    public bool DequeueItem(ref int x, ref int y, ref int[] z)
+    public bool DequeueItem(ref int senderId, ref int kind, ref int[] values)
     {
         if (queue.Count < 1)
         {
             return false;
         }
-        string str = queue[0];
+        string item = queue[0];
         queue.RemoveAt(0);
 
-        string[] parts = str.Split(',');
+        string[] parts = item.Split(',');
         if (parts.Length < 2)
         {
             return false;
         }
 
-        x = KeyMap.cms(parts[0]);
-        y = KeyMap.cms(parts[1]);
+        senderId = KeyMap.cms(parts[0]);
+        kind = KeyMap.cms(parts[1]);
         // z is left unchanged when the third field is missing or empty. Otherwise it is
         // URL-decoded, then Base64-decoded, then passed to KeyMap.ToInts.
         if (parts.Length > 2 && parts[2].Length > 0)
         {
             byte[] bytes = Convert.FromBase64String(DecodeValue(parts[2]));
-            z = KeyMap.ToInts(bytes);
+            values = KeyMap.ToInts(bytes);
         }
         return true;
     }
@@ -485,8 +485,8 @@ public sealed class RemoteApi
     }
     private string DecodeValue(string text)
     {
-        System.Text.Encoding en = System.Text.Encoding.GetEncoding("utf-8");
-        return System.Web.HttpUtility.UrlDecode(en.GetBytes(text), en);
+        System.Text.Encoding encoding = System.Text.Encoding.GetEncoding("utf-8");
+        return System.Web.HttpUtility.UrlDecode(encoding.GetBytes(text), encoding);
     }
 
     /// <summary>
@@ -510,13 +510,13 @@ public sealed class RemoteApi
                 break;
             }
 
-            int a = result.IndexOf(',');
+            int comma = result.IndexOf(',');
             // A reply with no comma, or one starting with a comma, counts as incomplete, so the
             // request is sent again.
-            if (a > 0)
+            if (comma > 0)
             {
-                int length = KeyMap.cms(result.Substring(0, a));
-                result = result.Substring(a + 1);
+                int length = KeyMap.cms(result.Substring(0, comma));
+                result = result.Substring(comma + 1);
                 if (length == result.Length)
                 {
                     break;
@@ -548,11 +548,11 @@ public sealed class RemoteApi
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.UserAgent = "Mozilla/4.0 (MSIE 6.0; Windows; yv9p";
             WebResponse response = request.GetResponse();
-            Stream st = response.GetResponseStream();
-            if (st != null)
+            Stream stream = response.GetResponseStream();
+            if (stream != null)
             {
-                data = new StreamReader(st, Encoding.GetEncoding("utf-8")).ReadToEnd();
-                st.Close();
+                data = new StreamReader(stream, Encoding.GetEncoding("utf-8")).ReadToEnd();
+                stream.Close();
             }
             response.Close();
             // Surrounding whitespace is trimmed, which the length check in FetchWithRetry depends

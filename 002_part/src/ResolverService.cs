@@ -5,15 +5,15 @@ internal sealed class ResolverService : CardFormatter
 	{
 		this.lookup = new ResultExporter();
 	}
-	public bool Resolve(string path)
+	public bool Load(string path)
 	{
 		// The path gets a fixed suffix; the result is always true.
 		this.lookup = this.bxl(path + StringTable.GetString(96632196));
 		return true;
 	}
-	public string Resolve(int first, int second)
+	public string Resolve(int group, int index)
 	{
 		this.bxj = this.lookup;
-		return this.bxl(first, second);
+		return this.bxl(group, index);
 	}
 }

@@ -67,7 +67,7 @@ public sealed partial class Route
 	/// </summary>
 	public bool SharesBand(Status other)
 	{
-		return other.Position.GetRow() == State.Position.GetRow();
+		return other.Position.GetLane() == State.Position.GetLane();
 	}
 
 	public Status GetState()
@@ -153,12 +153,12 @@ public sealed partial class Route
 
 	public int GetSegment()
 	{
-		return State.Position.Column;
+		return State.Position.Segment;
 	}
 
 	public int GetBand()
 	{
-		return State.Position.GetRow();
+		return State.Position.GetLane();
 	}
 
 	public Location GetPosition()
@@ -178,7 +178,7 @@ public sealed partial class Route
 	{
 		Location position = new Location();
 		position.CopyFrom(State.Position);
-		position.Column += State.Laps * SegmentCount;
+		position.Segment += State.Laps * SegmentCount;
 		return position;
 	}
 

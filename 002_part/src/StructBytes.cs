@@ -62,23 +62,23 @@ public class StructBytes
 	public byte[] StructToBytes<TStruct>(TStruct value) where TStruct : struct
 	{
 		int size = Marshal.SizeOf(typeof(TStruct));
-		byte[] array = new byte[size];
-		IntPtr intPtr = IntPtr.Zero;
+		byte[] bytes = new byte[size];
+		IntPtr buffer = IntPtr.Zero;
 		try
 		{
-			intPtr = Marshal.AllocHGlobal(size);
+			buffer = Marshal.AllocHGlobal(size);
 			// The buffer is fresh, so there is no old content to release first.
-			Marshal.StructureToPtr(value, intPtr, false);
-			Marshal.Copy(intPtr, array, 0, size);
+			Marshal.StructureToPtr(value, buffer, false);
+			Marshal.Copy(buffer, bytes, 0, size);
 		}
 		finally
 		{
-			if (intPtr != IntPtr.Zero)
+			if (buffer != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(intPtr);
+				Marshal.FreeHGlobal(buffer);
 			}
 		}
-		return array;
+		return bytes;
 	}
 	public TStruct BytesToStruct<TStruct>(byte[] data) where TStruct : struct
 	{
@@ -89,21 +89,21 @@ public class StructBytes
 	/// </summary>
 	public TStruct BytesToStructAt<TStruct>(byte[] data, int offset) where TStruct : struct
 	{
-		int num = Marshal.SizeOf(typeof(TStruct));
-		IntPtr intPtr = IntPtr.Zero;
+		int size = Marshal.SizeOf(typeof(TStruct));
+		IntPtr buffer = IntPtr.Zero;
 		TStruct result;
 		try
 		{
-			intPtr = Marshal.AllocHGlobal(num);
-			Marshal.Copy(data, offset, intPtr, num);
-			result = (TStruct)((object)Marshal.PtrToStructure(intPtr, typeof(TStruct)));
+			buffer = Marshal.AllocHGlobal(size);
+			Marshal.Copy(data, offset, buffer, size);
+			result = (TStruct)((object)Marshal.PtrToStructure(buffer, typeof(TStruct)));
 		}
 		finally
 		{
 			// Frees the unmanaged buffer even when copying or conversion throws.
-			if (intPtr != IntPtr.Zero)
+			if (buffer != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(intPtr);
+				Marshal.FreeHGlobal(buffer);
 			}
 		}
 		return result;

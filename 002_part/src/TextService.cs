@@ -150,7 +150,7 @@ public sealed class TextGroup
 		if (lookup == null)
 		{
 			lookup = new ResolverService();
-			lookup.Resolve(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name));
+			lookup.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name));
 		}
 		return lookup.Resolve(group, index);
 	}

@@ -120,11 +120,11 @@ public sealed class TrackBoard//트랙 관련 클래스
         ZoneKind state = ZoneKind.Middle;
         if (ViewMode == 1)
         {
-            if (status.Position.Column < GetSegmentCount() / 6)
+            if (status.Position.Segment < GetSegmentCount() / 6)
             {
                 state = ZoneKind.Front;
             }
-            if (status.Position.Column > GetSegmentCount() / 6 * 5)
+            if (status.Position.Segment > GetSegmentCount() / 6 * 5)
             {
                 state = ZoneKind.Back;
             }
@@ -134,7 +134,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
             // the segment. The first and last sixths of the total are classed as left or right
             // zones.
-            int slot = status.Laps * GetSegmentLength() + status.Position.Column;
+            int slot = status.Laps * GetSegmentLength() + status.Position.Segment;
             if (slot < GetTotalSlots() / 6) { state = ZoneKind.Front; }
             if (slot > GetTotalSlots() / 6 * 5) { state = ZoneKind.Back; }
         }
@@ -481,11 +481,11 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public Location ToPosition(SegmentInfo info)
     {
-        return new Location { Column = info.Index, Depth = info.X, Layer = info.Height, Lane = info.Y };
+        return new Location { Segment = info.Index, Across = info.X, Layer = info.Height, Along = info.Y };
     }
     public SegmentInfo GetStepSegment(Location position, int rowOffset, int steps)
     {
-        return ComputeSegmentAt(position.Column, position.Depth, position.Lane, rowOffset, steps);
+        return ComputeSegmentAt(position.Segment, position.Across, position.Along, rowOffset, steps);
     }
     /// <summary>
     /// Walks steps cells forward along a row clamped to the grid, moving to column 0 of the next
@@ -584,7 +584,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public Cell GetCellAt(Location position)
     {
-        return FindCell(position.Column, position.Depth, position.Lane);
+        return FindCell(position.Segment, position.Across, position.Along);
     }
     /// <summary>
     /// Walks steps cells along row, starting at the cursor-relative segment, and moves on when it
@@ -684,8 +684,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         for (i = 0; i < 100; i++)
         {
-            if (from.Column - to.Column < Segments.Count) { break; }
-            from.Column -= Segments.Count;
+            if (from.Segment - to.Segment < Segments.Count) { break; }
+            from.Segment -= Segments.Count;
         }
         return this.CountCellsBetween(from, to) * sign;
     }
@@ -706,19 +706,19 @@ public sealed class TrackBoard//트랙 관련 클래스
         int i, column;
         int count = 0;
         new Cell();
-        int arIdx1 = to.Column;
-        arIdx1 = GetShortestSpan(to.Column, from.Column);
-        int arNodeIdx1 = from.Lane;
-        int arNodeIdx2 = to.Lane;
+        int arIdx1 = to.Segment;
+        arIdx1 = GetShortestSpan(to.Segment, from.Segment);
+        int arNodeIdx1 = from.Along;
+        int arNodeIdx2 = to.Along;
         // Segments are ordered by Column*100 + Lane, which assumes Lane stays below 100.
-        if (to.Column * 100 + to.Lane > from.Column * 100 + from.Lane)
+        if (to.Segment * 100 + to.Along > from.Segment * 100 + from.Along)
         {
-            arNodeIdx1 = to.Lane;
-            arNodeIdx2 = from.Lane;
+            arNodeIdx1 = to.Along;
+            arNodeIdx2 = from.Along;
         }
         for (i = 0; i <= arIdx1; i++)
         {
-            int segmentIndex = OffsetIndex(to.Column, i);
+            int segmentIndex = OffsetIndex(to.Segment, i);
             ItemRecord segment = GetSegment(segmentIndex);
             int start = 0;
             if (i == 0)
@@ -727,7 +727,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             for (column = start; column < Dimensions.Large; column++)
             {
-                if ((i == arIdx1 && column >= arNodeIdx1) || segment.Cells[to.Depth, column].State == CellState.Blocked)
+                if ((i == arIdx1 && column >= arNodeIdx1) || segment.Cells[to.Across, column].State == CellState.Blocked)
                 {
                     break;
                 }
@@ -761,18 +761,18 @@ public sealed class TrackBoard//트랙 관련 클래스
         Location lower, upper, end;
         Location start = new Location();
         end = new Location();
-        end.Column = GetSegmentCount();
+        end.Segment = GetSegmentCount();
         new Cell();
-        result.Depth = to.Depth - from.Depth;
-        if (from.Column == to.Column)
+        result.Across = to.Across - from.Across;
+        if (from.Segment == to.Segment)
         {
-            result.Lane = to.Lane - from.Lane;
+            result.Along = to.Along - from.Along;
         }
         else
         {
             lower = new Location();
             upper = new Location();
-            if (to.Column > from.Column)
+            if (to.Segment > from.Segment)
             {
                 lower.CopyFrom(from);
                 upper.CopyFrom(to);
@@ -784,18 +784,18 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             // For positions less than half a lap apart the path is counted directly; otherwise the
             // count runs through the end of the loop and back from segment 0.
-            if (upper.Column - lower.Column < GetSegmentCount() / 2)
+            if (upper.Segment - lower.Segment < GetSegmentCount() / 2)
             {
-                result.Lane = CountPathCells(upper, lower);
+                result.Along = CountPathCells(upper, lower);
             }
             else
             {
-                result.Lane = CountPathCells(end, upper);
-                result.Lane = result.Lane + CountPathCells(lower, start);
+                result.Along = CountPathCells(end, upper);
+                result.Along = result.Along + CountPathCells(lower, start);
             }
-            if (result.Lane < 0)
+            if (result.Along < 0)
             {
-                result.Lane = -result.Lane;
+                result.Along = -result.Along;
             }
         }
         return result;
@@ -808,20 +808,20 @@ public sealed class TrackBoard//트랙 관련 클래스
     {
         int i, column;
         int count = -1;
-        int span = from.Column - to.Column;
+        int span = from.Segment - to.Segment;
         for (i = 0; i <= span; i++)
         {
-            int segmentIndex = OffsetIndex(to.Column, i);
+            int segmentIndex = OffsetIndex(to.Segment, i);
             ItemRecord segment = GetSegment(segmentIndex);
             for (column = 0; column < Dimensions.Large; column++)
             {
-                if (i != 0 || column >= to.Lane)
+                if (i != 0 || column >= to.Along)
                 {
-                    if ((i == span) && (column > from.Lane))
+                    if ((i == span) && (column > from.Along))
                     {
                         break;
                     }
-                    else if (segment.Cells[from.Depth, column].State == CellState.Blocked)
+                    else if (segment.Cells[from.Across, column].State == CellState.Blocked)
                     {
                         break;
                     }
@@ -831,20 +831,20 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         if (count < 0)
         {
-            span = to.Column - from.Column;
+            span = to.Segment - from.Segment;
             for (i = 0; i <= span; i++)
             {
-                int segmentIndex = OffsetIndex(from.Column, i);
+                int segmentIndex = OffsetIndex(from.Segment, i);
                 ItemRecord segment = GetSegment(segmentIndex);
                 for (column = 0; column < Dimensions.Large; column++)
                 {
-                    if (i != 0 || column >= from.Lane)
+                    if (i != 0 || column >= from.Along)
                     {
-                        if ((i == span) && (column > to.Lane))
+                        if ((i == span) && (column > to.Along))
                         {
                             break;
                         }
-                        else if (segment.Cells[to.Depth, column].State == CellState.Blocked)
+                        else if (segment.Cells[to.Across, column].State == CellState.Blocked)
                         {
                             break;
                         }
@@ -932,7 +932,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public int AdvancePosition(ref Location position, ref int lap)
     {
-        return this.AdvanceCellPosition(ref position.Column, ref position.Depth, ref position.Lane, ref lap);
+        return this.AdvanceCellPosition(ref position.Segment, ref position.Across, ref position.Along, ref lap);
     }
     /// <summary>
     /// Clamps the row into the road band, returning -1 or 1 when it had to be pushed in. It moves

@@ -47,17 +47,17 @@ public sealed partial class TrafficSimulation
     /// Linear race progress: band times segment count plus current row. For example, band 2 with 40
     /// segments at row 7 gives 87. Gap and ordering checks compare these values.
     /// </summary>
-    public int LaneOrderOf(Route ay) { return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().Position.Column; }
-    public int ComputeOffset(Location ay, int pid) { return pid * Track.GetSegmentCount() + ay.Column; }
-    public int PixelPosition(Route ay) { return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().PreviousPosition.Column; }
+    public int LaneOrderOf(Route ay) { return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().Position.Segment; }
+    public int ComputeOffset(Location ay, int pid) { return pid * Track.GetSegmentCount() + ay.Segment; }
+    public int PixelPosition(Route ay) { return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().PreviousPosition.Segment; }
     public void ApplyToAll(int pid) { foreach (Route di in Vehicles) { di.SetTempo(pid);  } }
-    public int PositionOfIndex(int pid) { Route ay = FindVehicleById(pid); return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().Position.Column; }
+    public int PositionOfIndex(int pid) { Route ay = FindVehicleById(pid); return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().Position.Segment; }
     public Status StateAtIndex(int pid) { Route ay = FindVehicleById(pid); if (ay == null) { return null; }  return ay.State;  }
     public int DistanceToEnd(Route ay) { return Track.ViewMode - ay.GetState().Laps; }
     /// <summary>
     /// Uses segment length here, not segment count as in LaneOrderOf.
     /// </summary>
-    public int PositionWithOffset(Route ay) { return ay.GetState().Laps * Track.GetSegmentLength() + ay.GetState().Position.Column; }
+    public int PositionWithOffset(Route ay) { return ay.GetState().Laps * Track.GetSegmentLength() + ay.GetState().Position.Segment; }
     public int RowStart(Route ay) { return ay.GetState().Laps * Track.ViewMode; }
     public SpeedClassKind SpeedClass(int pid)
     {
@@ -80,7 +80,7 @@ public sealed partial class TrafficSimulation
         ay.Initialize(pid3, st);
         Status cc = ay.State;
         int pz, pz2, pz3, acp;
-        int mpd = Track.GetBandCount(cc.GetPosition().Column);
+        int mpd = Track.GetBandCount(cc.GetPosition().Segment);
         ay.Tempo = Tempo;
         ay.SegmentCount = Track.GetSegmentLength();
         cc.SpeedClass = SpeedClass(cc.Id);
@@ -175,12 +175,12 @@ public sealed partial class TrafficSimulation
         return ay;
     }
 
-        public void AssignColumn(Route ay, int mp) { ay.GetState().Position.Depth = mp * Dimensions.Unit; ay.GetState().TargetBand = mp; }
+        public void AssignColumn(Route ay, int mp) { ay.GetState().Position.Across = mp * Dimensions.Unit; ay.GetState().TargetBand = mp; }
 
     //Fix lanes for car positions
     public void RelayoutAll()
     {
-        int mpd = Track.GetBandCount(CurrentVehicleState().GetPosition().Column);
+        int mpd = Track.GetBandCount(CurrentVehicleState().GetPosition().Segment);
         foreach (Route ay in Vehicles)
         {
             PlaceInSlot(mpd, Vehicles.Count, ay.GetId(), ay.GetState());
@@ -215,10 +215,10 @@ public sealed partial class TrafficSimulation
             else if (seq < 10) { row = 1; }
             else { row = 0; }
         }
-        cc.Position.Column = 0;
+        cc.Position.Segment = 0;
         // Lateral position is centred in the column: column times Unit plus half a Unit.
-        cc.Position.Depth = cc.TargetBand * Dimensions.Unit + Dimensions.Unit / 2;
-        cc.Position.Lane = row * Dimensions.Unit;
+        cc.Position.Across = cc.TargetBand * Dimensions.Unit + Dimensions.Unit / 2;
+        cc.Position.Along = row * Dimensions.Unit;
     }
 
     public int SelectVehicle(int pid)
@@ -243,16 +243,16 @@ public sealed partial class TrafficSimulation
         if (cc.Durability < 1) { return; }
         // Changing column uses one unit of the bkr reserve, except while the car is flagged as
         // blocked side by side (bjl).
-        if (cc.Position.Lane != column && !cc.InSlipstream) { cc.Fuel--; }
+        if (cc.Position.Along != column && !cc.InSlipstream) { cc.Fuel--; }
         ay.SavePosition();
         cc.Laps = band;
-        cc.Position.Column = row;
-        cc.Position.Lane = column;
-        if (!cc.LateralLocked) { cc.Position.Depth = lane; }
+        cc.Position.Segment = row;
+        cc.Position.Along = column;
+        if (!cc.LateralLocked) { cc.Position.Across = lane; }
         // Lateral position is clamped so the car's centre stays half a Unit inside both edges of
         // the Medium width.
-        if (cc.Position.Depth < Dimensions.Unit / 2) { cc.Position.Depth = Dimensions.Unit / 2; }
-        if (cc.Position.Depth > Dimensions.Medium - Dimensions.Unit / 2) { cc.Position.Depth = Dimensions.Medium - Dimensions.Unit / 2; }
+        if (cc.Position.Across < Dimensions.Unit / 2) { cc.Position.Across = Dimensions.Unit / 2; }
+        if (cc.Position.Across > Dimensions.Medium - Dimensions.Unit / 2) { cc.Position.Across = Dimensions.Medium - Dimensions.Unit / 2; }
         // After finishing, the car keeps moving for 10 more steps. On the 11th it is marked
         // retired (bjp), which moves it to the shared last place in SortBy.
         if (cc.Finished && !cc.Parked)
@@ -261,7 +261,7 @@ public sealed partial class TrafficSimulation
             if (cc.MovesSinceFinish > 10) { cc.Parked = true; }
         }
         cc.MoveCountdown--;
-        if (cc.Position.GetRow() != cc.PreviousPosition.GetRow()) { cc.LastBand = cc.Position.GetRow(); }
+        if (cc.Position.GetLane() != cc.PreviousPosition.GetLane()) { cc.LastBand = cc.Position.GetLane(); }
     }
 
     public int CountActive()
@@ -365,16 +365,16 @@ public sealed partial class TrafficSimulation
             // Only cars on the same band (GetRow) are considered. The first car in list order within
             // dist is returned, and it need not be the nearest. A negative difference also passes,
             // so a car on the opposite side matches too.
-            if (mp.GetId() != cc2.Id && cc.Position.GetRow() == cc2.Position.GetRow())
+            if (mp.GetId() != cc2.Id && cc.Position.GetLane() == cc2.Position.GetLane())
             {
                 int df = 0;
                 if (dir == 1)
                 {
-                    df = cc2.Position.Depth - cc.Position.Depth;
+                    df = cc2.Position.Across - cc.Position.Across;
                 }
                 else
                 {
-                    df = cc.Position.Depth - cc2.Position.Depth;
+                    df = cc.Position.Across - cc2.Position.Across;
                 }
                 if (df <= dist)
                 {
@@ -404,7 +404,7 @@ public sealed partial class TrafficSimulation
                 Page model1 = new Page();
                 // Sort key is progress times 100 plus column. For example, progress 87 at column
                 // 12 gives 8712. Columns of 100 or more would spill into the next progress step.
-                model1.SortKey = LaneOrderOf(Vehicles[pz]) * 100 + Vehicles[pz].GetPosition().Lane;
+                model1.SortKey = LaneOrderOf(Vehicles[pz]) * 100 + Vehicles[pz].GetPosition().Along;
                 model1.VehicleIndex = pz;
                 xss.Add(model1);
             }
@@ -464,7 +464,7 @@ public sealed partial class TrafficSimulation
     /// Picks the eligible car with the lowest cja. Returns null if that car's axw is below mp.Column.
     /// </summary>
     public Route FindFrontRunner(Location mp) { int pz; Route cc = null; for (pz = 0; pz < Vehicles.Count; pz++) { Route car = Vehicles[pz]; if (!car.GetState().HasEffect(CodeValues.Guard) && !car.IsOut()) { if (cc == null) { cc = car; } else { if (car.GetPlace() < cc.GetPlace()) { cc = car; } } } }
-        if (cc == null) { return cc; } if (cc.GetSegment() < mp.Column) { cc = null; } return cc; }
+        if (cc == null) { return cc; } if (cc.GetSegment() < mp.Segment) { cc = null; } return cc; }
     public Route FindByPlace(int pid) { for (int pz = 0; pz < Vehicles.Count; pz++)
         { if (Vehicles[pz].GetPlace() == pid) { return Vehicles[pz]; }  } return null; }
     public Route FindByRank(int pid) { for (int pz = 0; pz < Vehicles.Count; pz++)
@@ -472,8 +472,8 @@ public sealed partial class TrafficSimulation
     /// <summary>
     /// Band offset starts at band 1, so band 1 adds nothing.
     /// </summary>
-    public int ScreenXOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.GetState().Laps - 1); int finalpos = ay.GetPosition().Column + rsp;  return finalpos; }
-    public int ScreenXEndOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.GetState().Laps - 1); int finalpos = ay.GetPreviousPosition().Column + rsp;  return finalpos; }
+    public int ScreenXOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.GetState().Laps - 1); int finalpos = ay.GetPosition().Segment + rsp;  return finalpos; }
+    public int ScreenXEndOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.GetState().Laps - 1); int finalpos = ay.GetPreviousPosition().Segment + rsp;  return finalpos; }
     public void RefreshBounds() { for (int pid = 0; pid < Vehicles.Count; pid++) { Vehicles[pid].State.ClearPlaceChange(); }
     }
     /// <summary>
@@ -563,7 +563,7 @@ public sealed partial class TrafficSimulation
         if (ka.GetId() == kn.GetId()) { return true; }
         Status cc = ka.GetState(); Status cc2 = kn.GetState();
         // True for the same car, or when the other car is exactly one row ahead.
-        if (cc2.Position.Column - cc.Position.Column < 2 && cc2.Position.Column - cc.Position.Column > 0) { return true; }
+        if (cc2.Position.Segment - cc.Position.Segment < 2 && cc2.Position.Segment - cc.Position.Segment > 0) { return true; }
         return false;
     }
 
@@ -571,8 +571,8 @@ public sealed partial class TrafficSimulation
     {
         // Result is relative to the selected car: -1 when mp is on a lower band, 1 when higher, 0
         // when level.
-        int base_y = CurrentVehicle().State.Position.GetRow();
-        int pz = mp.GetRow();
+        int base_y = CurrentVehicle().State.Position.GetLane();
+        int pz = mp.GetLane();
         int pres = base_y - pz;
         if (pres > 0) { return -1; }
         if (pres < 0) { return 1; }
@@ -648,16 +648,16 @@ public sealed partial class TrafficSimulation
     
     private int CheckSideBySide(Status kn, Status ac, int pxn)
     {
-        int po = kn.Position.Column; int pm = ac.Position.Column;
+        int po = kn.Position.Segment; int pm = ac.Position.Segment;
         // In multi-band mode, a car whose row is lower than ours is treated as one lap ahead by
         // adding the segment count.
         if (Track.ViewMode > 1 && pm > po) { po += Track.GetSegmentCount(); }
         if (po == pm)
         {
-            if (kn.Position.Lane < ac.Position.Lane) { return -1; }
+            if (kn.Position.Along < ac.Position.Along) { return -1; }
             // On the same row, the other car counts as alongside only when it is more than 10
             // columns ahead.
-            if (kn.Position.Lane - 10 > ac.Position.Lane) { return 1; }
+            if (kn.Position.Along - 10 > ac.Position.Along) { return 1; }
             return -1;
         }
         if (po - pm <= pxn && po - pm > 0)
@@ -717,12 +717,12 @@ public sealed partial class TrafficSimulation
          Status cc = pxn.State;
          MoveResult pab = MoveResult.None;
          pt = pxn.GetStep();
-         int pg = cc.Position.Depth;
-         int pks = cc.Position.Lane;
+         int pg = cc.Position.Across;
+         int pks = cc.Position.Along;
          Side wepdata;
          wepdata = pxn.State.SideInput;
          bool filtered = false;
-         Cell[,] matrix = Track.GetCellGrid(cc.Position.Column);
+         Cell[,] matrix = Track.GetCellGrid(cc.Position.Segment);
          // A pending sideways input is dropped when bjh is below 1.
          if (wepdata != Side.None && pxn.State.SteeringGate < 1) { wepdata = Side.None; }
                 
@@ -763,22 +763,22 @@ public sealed partial class TrafficSimulation
          InputKind srr3;
          Side srr2;
          InputKind srr;
-         int row = cc.Position.Column;
+         int row = cc.Position.Segment;
          int lane = 0;
-         int column = cc.Position.Lane + cr;
+         int column = cc.Position.Along + cr;
          int band = cc.Laps;
          srr = InputKind.Straight;
-         kn.State.Position.GetRow();
+         kn.State.Position.GetLane();
          wda3 = Track.GetSegmentData(row);
          int xm = Track.GetBandCount(row);
          srr2 = Side.None;
          // A Drain tile takes 1 from bks on every step unless code Five is set.
          if (!cc.HasEffect(CodeValues.Ghost) && wda3.Tile == Session.Sand) { kn.State.Energy -= 1; }
          //Exchange then we are on a road workzone, not intersection
-         if (cc.Position.Column != cc.PreviousPosition.Column)
+         if (cc.Position.Segment != cc.PreviousPosition.Segment)
          {
-             srr3 = Track.GetSegmentState(cc.Position.Column);
-             InputKind last = Track.GetSegmentState(cc.PreviousPosition.Column);
+             srr3 = Track.GetSegmentState(cc.Position.Segment);
+             InputKind last = Track.GetSegmentState(cc.PreviousPosition.Segment);
              if (srr3 != InputKind.Straight)
              {
                  if (last == InputKind.Straight)
@@ -802,7 +802,7 @@ public sealed partial class TrafficSimulation
              {
                  if (KeyMap.Random(100) > 40)
                  {
-                     kn.State.TargetBand = kn.State.Position.GetRow();
+                     kn.State.TargetBand = kn.State.Position.GetLane();
                  }
              }
              else if (wepdata != Side.None) {   srr = cc.MoveTargetBand(wepdata, xm); } 
@@ -831,15 +831,15 @@ public sealed partial class TrafficSimulation
          // The lane moves at most 1 toward the centre of the target column per step. For example,
          // with a Unit of 10 and target column 2, the target is 25.
          int target = cc.TargetBand * Dimensions.Unit + (Dimensions.Unit / 2);
-         if (cc.Position.Depth == target) { lane = cc.Position.Depth; }
+         if (cc.Position.Across == target) { lane = cc.Position.Across; }
          else
-         if (cc.Position.Depth < target)
+         if (cc.Position.Across < target)
          {
-             lane = cc.Position.Depth + 1;
+             lane = cc.Position.Across + 1;
          }
          else
          {
-             lane = cc.Position.Depth - 1;
+             lane = cc.Position.Across - 1;
          }
 
          //High speed turbulence at high speeds
@@ -853,12 +853,12 @@ public sealed partial class TrafficSimulation
                  if (cc.SideInput == Side.Left) { cc.LatchedSide = Side.Left; }
                  if (cc.LatchedSide == Side.Right)
                  {
-                     lane = cc.Position.Depth + 1;
+                     lane = cc.Position.Across + 1;
 
                  }
                  if (cc.LatchedSide == Side.Left)
                  {
-                     lane = cc.Position.Depth - 1;
+                     lane = cc.Position.Across - 1;
                  }
                  if (lane < 0) { lane = 0; }
                  if (lane >= Dimensions.Medium) { lane = Dimensions.Medium; }
@@ -952,14 +952,14 @@ public sealed partial class TrafficSimulation
          Route caro;
          Route target;
          int wda, wda2b;
-         int wap4 = Track.GetRowCount(cc.GetPosition().Column);
-         Session wda2 = Track.GetSegmentTile(cc.Position.Column);
+         int wap4 = Track.GetRowCount(cc.GetPosition().Segment);
+         Session wda2 = Track.GetSegmentTile(cc.Position.Segment);
 
          ChooseStep(pxn);
          // snk is the middle column index: rows divided by Unit, halved.
          int snk = wap4 / Dimensions.Unit / 2;
-         Track.GetSegmentInfo(cc.Position.Column);
-         Track.GetSegmentInfo(cc.Position.Column + 1);
+         Track.GetSegmentInfo(cc.Position.Segment);
+         Track.GetSegmentInfo(cc.Position.Segment + 1);
         
          // wap is this car's place minus the reserve count. It indexes PendingVehicles as wap - 1.
          wap = cc.Place - ReserveVehicles.Count;
@@ -968,15 +968,15 @@ public sealed partial class TrafficSimulation
          if (cc.CanDecide() == false) { return false; }
          steer = InputKind.Straight;
 
-         if (da.Path == PathStyle.Planner) { steer = Track.GetSegmentState (cc.Position.Column);
-             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.Position.Column, 2); } }
-         if (da.Path == PathStyle.Follower) { steer = Track.GetSegmentState(cc.Position.Column);
-             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.Position.Column, 1); } }
+         if (da.Path == PathStyle.Planner) { steer = Track.GetSegmentState (cc.Position.Segment);
+             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.Position.Segment, 2); } }
+         if (da.Path == PathStyle.Follower) { steer = Track.GetSegmentState(cc.Position.Segment);
+             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.Position.Segment, 1); } }
          if (da.Path == PathStyle.Cautious) { if (choice < 30) {
-                 if (cc.GetPosition().GetRow() < snk) { steer = InputKind.Right; }
-                    if(cc.GetPosition().GetRow() > snk) { steer = InputKind.Left; }
+                 if (cc.GetPosition().GetLane() < snk) { steer = InputKind.Right; }
+                    if(cc.GetPosition().GetLane() > snk) { steer = InputKind.Left; }
              }
-             else { steer = Track.GetLookaheadState(cc.Position.Column, 1); }
+             else { steer = Track.GetLookaheadState(cc.Position.Segment, 1); }
              
          }
  if (da.Path == PathStyle.Erratic) { if (choice < 30)
@@ -998,7 +998,7 @@ if (da.Attack == AttackStyle.Attacker) {
          {
             foreach (Route cc2 in Vehicles)
             {
-                if (cc2 != pxn && cc2.GetSegment() == pxn.GetSegment() && cc.Position.Lane > cc2.GetPosition().Lane - 2 && cc.Position.Lane < cc2.GetPosition().Lane + 2)
+                if (cc2 != pxn && cc2.GetSegment() == pxn.GetSegment() && cc.Position.Along > cc2.GetPosition().Along - 2 && cc.Position.Along < cc2.GetPosition().Along + 2)
                  {
                     vbk = ActionAtCell(pxn, cc2.GetPosition());
                     if (vbk != InputKind.Straight) { steer=vbk; }
@@ -1054,7 +1054,7 @@ if (da.Attack == AttackStyle.Attacker) {
              if (da.ItemUse == ItemUseStyle.Occasional && choice > 96) { useItems = true; }
              // Late users fire only in the last quarter of the segments in single-band mode, for
              // example rows above 30 of 40, or only on the final band otherwise.
-             if (da.ItemUse == ItemUseStyle.Late && choice > 90) { if (Track.ViewMode < 2) { if (cc.Position.Column > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (cc.Laps == Track.ViewMode) { useItems = true; } } }
+             if (da.ItemUse == ItemUseStyle.Late && choice > 90) { if (Track.ViewMode < 2) { if (cc.Position.Segment > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (cc.Laps == Track.ViewMode) { useItems = true; } } }
              if (da.Limit == DriverLimit.NoItems) { useItems = false; }
              if (useItems)
              {
@@ -1131,7 +1131,7 @@ if (da.Attack == AttackStyle.Attacker) {
         // The reserve counts as low when the remaining rows times 25 exceed bkr. For example, 10
         // rows left need 250. When low, forward is cancelled and the car follows the segment
         // state.
-        if ((Track.GetSegmentCount() - cc.GetPosition().Column) * 25 > cc.Fuel) { lowReserve = true; }
+        if ((Track.GetSegmentCount() - cc.GetPosition().Segment) * 25 > cc.Fuel) { lowReserve = true; }
         if (!cc.InSlipstream)
         {
             if(da.Pace==PaceStyle.Aggressive && choice > 91){forward = true;}
@@ -1158,7 +1158,7 @@ if (da.Attack == AttackStyle.Attacker) {
         if (steer == InputKind.Left) { volatile1 -= 1; }
         // If the column it would steer into is a Hazard, the car goes straight, or turns inward
         // when already on an edge column.
-        if (Track.GetCellStateDefault(cc.Position.Column, 0, volatile1)==CellState.Hazard) { steer = InputKind.Straight; if (pxn.GetState().GetPosition().GetRow() == 0) { steer = InputKind.Right; } if (pxn.GetState().GetPosition().GetRow() >= wap4 / Dimensions.Unit - 1) { steer = InputKind.Left; } }
+        if (Track.GetCellStateDefault(cc.Position.Segment, 0, volatile1)==CellState.Hazard) { steer = InputKind.Straight; if (pxn.GetState().GetPosition().GetLane() == 0) { steer = InputKind.Right; } if (pxn.GetState().GetPosition().GetLane() >= wap4 / Dimensions.Unit - 1) { steer = InputKind.Left; } }
 if (wda2 == Session.Warp && !pxn.GetState().HasEffect(CodeValues.Ghost) && zone != ZoneKind.Back)
         {
             
@@ -1175,7 +1175,7 @@ if (wda2 == Session.Warp && !pxn.GetState().HasEffect(CodeValues.Ghost) && zone 
         // it always wins.
         if (forward) { ay.IncreaseStep(); }
 
-        if (lowReserve) { steer = Track.GetSegmentState(cc.Position.Column); }
+        if (lowReserve) { steer = Track.GetSegmentState(cc.Position.Segment); }
         if (da.Limit == DriverLimit.NoSteering) { steer = InputKind.Straight; }
         if (steer == InputKind.Right) { pxn.State.SideInput = Side.Right; }
         if (steer == InputKind.Left) { pxn.State.SideInput = Side.Left; }
@@ -1188,10 +1188,10 @@ if (wda2 == Session.Warp && !pxn.GetState().HasEffect(CodeValues.Ghost) && zone 
         Location cc2 = ay.GetPosition();
         // Only reacts to a car on the same row within one lateral unit. It steers Left when our
         // lateral position is smaller.
-        if (cc2.Column == mp.Column && cc2.Depth > mp.Depth - 2 && cc2.Depth < mp.Depth + 2)
+        if (cc2.Segment == mp.Segment && cc2.Across > mp.Across - 2 && cc2.Across < mp.Across + 2)
         {
-            if (cc2.Depth < mp.Depth) { ft = InputKind.Left; }
-            if (cc2.Depth > mp.Depth) { ft = InputKind.Right; }
+            if (cc2.Across < mp.Across) { ft = InputKind.Left; }
+            if (cc2.Across > mp.Across) { ft = InputKind.Right; }
         }
         return ft;
     }
@@ -1199,17 +1199,17 @@ if (wda2 == Session.Warp && !pxn.GetState().HasEffect(CodeValues.Ghost) && zone 
     {
         SegmentInfo me;
         Status cc = ay.GetState(); Status cc2 = by.GetState();
-        Track.GetRowCount(cc2.GetPosition().Column);
+        Track.GetRowCount(cc2.GetPosition().Segment);
         int pxn = 0;
-        if (cc.Position.Depth < cc2.Position.Depth) { pxn = Dimensions.Unit; }
-        if (cc.Position.Depth > cc2.Position.Depth) { pxn = -Dimensions.Unit; }
+        if (cc.Position.Across < cc2.Position.Across) { pxn = Dimensions.Unit; }
+        if (cc.Position.Across > cc2.Position.Across) { pxn = -Dimensions.Unit; }
         //Now calc it for cell types
-        pxn = (cc2.Position.Depth + pxn) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
-        pxn -= cc2.Position.Depth;
+        pxn = (cc2.Position.Across + pxn) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
+        pxn -= cc2.Position.Across;
         me = Track.GetStepSegment(cc2.Position, pxn, 0);
-        cc2.Position.Depth = me.X;
-        cc2.Position.Lane = me.Y;
-        cc2.Position.Column = me.Index;
+        cc2.Position.Across = me.X;
+        cc2.Position.Along = me.Y;
+        cc2.Position.Segment = me.Index;
         return true;
     }
     
@@ -1238,7 +1238,7 @@ if (wda2 == Session.Warp && !pxn.GetState().HasEffect(CodeValues.Ghost) && zone 
         }
         return false;
     }
-    public bool IsOnSpecial(Route kn) { Location p = kn.GetState().GetPosition(); if (Track.GetCellGrid(p.Column)[p.Depth, p.Lane].State == CellState.Hazard) { return true; } return false; }
+    public bool IsOnSpecial(Route kn) { Location p = kn.GetState().GetPosition(); if (Track.GetCellGrid(p.Segment)[p.Across, p.Along].State == CellState.Hazard) { return true; } return false; }
 
     //Check if fewer than two cars are still racing - used to end race
     public bool FewActiveRemain() { int pid = 0;

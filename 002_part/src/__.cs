@@ -8,62 +8,62 @@ using System.Speech.Synthesis;
 /// </summary>
 internal sealed class ResourceKeys
 {
-    public static string BasePath = Strings.MainUrl + StringTable.lt(96630126);
-    public static string ConfigPath = Strings.BaseUrl + Suffix.CultureFolder + StringTable.lt(96630142);
-    public static string LogPath = Strings.BaseUrl + StringTable.lt(96629492);
+    public static string BaseUrl = Strings.MainUrl + StringTable.lt(96630126);
+    public static string RecordPageUrl = Strings.BaseUrl + Suffix.CultureFolder + StringTable.lt(96630142);
+    public static string ReportUrl = Strings.BaseUrl + StringTable.lt(96629492);
     /// <summary>
     /// BackupPath uses the same StringTable entry as BasePath, so the two can differ only by their
     /// Strings prefix.
     /// </summary>
-    public static string BackupPath = Strings.BackupUrl + StringTable.lt(96630126);
+    public static string BackupUrl = Strings.BackupUrl + StringTable.lt(96630126);
 }
 
 public sealed partial class StateTracker
 {
     public Status Source;
-    public bool LoadedPrev;
+    public bool WasBlocked;
     public bool HasItemsPrev;
-    public bool LargeCountFlag;
+    public bool WasFar;
     public int ChangeCount;
     public bool ActiveFlag;
-    public int LastMode;
-    public bool LastToggle;
-    public bool WasZeroFlag;
-    public bool WasLowFlag;
-    public int SelectedIndex;
-    public int LastValue;
-    public int PreviousValue;
-    public int ClampedTier;
-    public int ClampedLevel;
+    public int LastWallSide;
+    public bool WasFinished;
+    public bool WasPositive;
+    public bool WasLowHealth;
+    public int CommentSlot;
+    public int LastPlace;
+    public int PreviousPlace;
+    public int LastSteeringTier;
+    public int LastLevel;
     public int LastTickMs;
-    public int LastCountValue;
+    public int LastTurnSegment;
     public PendingAction PendingAction;
-    private int lastStep;
+    private int lastSegment;
     public Session CurrentSession;
-    public CellState CurrentProfile;
+    public CellState CurrentCellState;
     public bool Started;
     public bool IdleFlag = true;
-    public int FirstIndex = -1;
-    public int SecondIndex = -1;
+    public int TileSoundHandle = -1;
+    public int CellSoundHandle = -1;
 
     /// <summary>
     /// Reports On on the call where Source.bjl turns true and Off where it turns false, otherwise
     /// None; the first call reports only if bjl differs from false.
     /// </summary>
-    public StateTracker.ChangeKind DetectLoadChange()
+    public StateTracker.ChangeKind DetectBlockedChange()
     {
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
-        bool isLoaded = false;
+        bool isBlocked = false;
 
-        if (this.Source.InSlipstream == true) isLoaded = true;
+        if (this.Source.InSlipstream == true) isBlocked = true;
 
-        if (isLoaded != this.LoadedPrev)
+        if (isBlocked != this.WasBlocked)
         {
-            if (isLoaded == true)     ret = StateTracker.ChangeKind.On;
+            if (isBlocked == true)     ret = StateTracker.ChangeKind.On;
             else ret = StateTracker.ChangeKind.Off;
         }
 
-        this.LoadedPrev = isLoaded;
+        this.WasBlocked = isBlocked;
         return ret;
     }
 
@@ -88,13 +88,13 @@ public sealed partial class StateTracker
     /// Only ever reports On or None, so a step change is reported without saying which way it
     /// moved.
     /// </summary>
-    public StateTracker.ChangeKind SetStep(int nowStep)
+    public StateTracker.ChangeKind SetSegment(int segment)
     {
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
-        if(this.lastStep != nowStep)
+        if(this.lastSegment != segment)
         {
             ret = StateTracker.ChangeKind.On;
-            this.lastStep = nowStep;
+            this.lastSegment = segment;
         }
         return ret;
     }
@@ -123,20 +123,20 @@ public sealed partial class StateTracker
     /// <summary>
     /// Threshold is strictly greater than 2: a value of 2 counts as not large, 3 as large.
     /// </summary>
-    public StateTracker.ChangeKind UpdateFlagFromValue(int value)
+    public StateTracker.ChangeKind DetectFarChange(int distance)
     {
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
-        bool isLarge = false;
+        bool isFar = false;
 
-        if (value > 2) isLarge = true;
+        if (distance > 2) isFar = true;
 
-        if (isLarge != this.LargeCountFlag)
+        if (isFar != this.WasFar)
         {
-            if (isLarge == true)     ret = StateTracker.ChangeKind.On;
+            if (isFar == true)     ret = StateTracker.ChangeKind.On;
             else ret = StateTracker.ChangeKind.Off;
         }
 
-        this.LargeCountFlag = isLarge;
+        this.WasFar = isFar;
         return ret;
     }
 
@@ -144,25 +144,25 @@ public sealed partial class StateTracker
     /// A bku of 1 returns Off on every call without updating LastMode, so a later 2 or 3 is
     /// compared with the mode seen before the 1.
     /// </summary>
-    public StateTracker.ChangeKind DetectModeChange()
+    public StateTracker.ChangeKind DetectWallSideChange()
     {
         StateTracker.ChangeKind ret = StateTracker.ChangeKind.None;
-        int mode = 0;
+        int side = 0;
 
         if (this.Source.WallContact == 1)
         {
             return StateTracker.ChangeKind.Off;
         }
-        mode = this.Source.WallContact;
+        side = this.Source.WallContact;
 
-        if (mode != this.LastMode)
+        if (side != this.LastWallSide)
         {
             // A change to any mode other than 2 or 3 still updates LastMode but reports None.
-            if (mode == 2)    ret = StateTracker.ChangeKind.Right;
-            if (mode == 3)    ret = StateTracker.ChangeKind.Left;
+            if (side == 2)    ret = StateTracker.ChangeKind.Right;
+            if (side == 3)    ret = StateTracker.ChangeKind.Left;
         }
 
-        this.LastMode = mode;
+        this.LastWallSide = side;
         return ret;
     }
 
@@ -181,17 +181,17 @@ public sealed partial class StateTracker
     /// When mode is true, an unchanged bvd returns None and skips the kind check; when false, the
     /// kind is always reported.
     /// </summary>
-    public StateTracker.ChangeKind GetItemChange(ItemRecord record, bool mode)
+    public StateTracker.ChangeKind DetectTurn(ItemRecord record, bool onlyNewSegment)
     {
-        int nowValue = record.Info.Index;
+        int segment = record.Info.Index;
 
-        if (mode == true)
+        if (onlyNewSegment == true)
         {
-            if (this.LastCountValue == nowValue)
+            if (this.LastTurnSegment == segment)
             {
                 return StateTracker.ChangeKind.None;
             }
-            else this.LastCountValue = nowValue;
+            else this.LastTurnSegment = segment;
         }
 
         if (record.Info.Turn == InputKind.Right)   return StateTracker.ChangeKind.Right;
@@ -235,80 +235,80 @@ public sealed partial class StateTracker
     {
         if (this.Source.ItemCount == 0)
         {
-            this.WasZeroFlag = false;
+            this.WasPositive = false;
             return false;
         }
-        if (this.WasZeroFlag == true) return false;
+        if (this.WasPositive == true) return false;
 
-        this.WasZeroFlag = true;
-        return this.WasZeroFlag;
+        this.WasPositive = true;
+        return this.WasPositive;
     }
 
     /// <summary>
     /// newNum keeps its incoming value unless a threshold overrides it; the bjb check runs last, so
     /// tier 2 wins when both bja &gt; 10 and bjb &gt; 1.
     /// </summary>
-    public bool ClampToTier(ref int newNum)
+    public bool DetectSteeringTier(ref int tier)
     {
         if (this.Source.StepsWithoutSteering > 10)
         {
-            newNum = 1;
+            tier = 1;
         }
         if (this.Source.StepsWithSteering > 1)
         {
-            newNum = 2;
+            tier = 2;
         }
         // Zero means no tier and is never stored, so ClampedTier keeps its last nonzero value.
-        if (newNum == 0) return false;
-        if (this.ClampedTier == newNum) return false;
+        if (tier == 0) return false;
+        if (this.LastSteeringTier == tier) return false;
 
-        this.ClampedTier = newNum;
-        if (newNum > 0) return true;
+        this.LastSteeringTier = tier;
+        if (tier > 0) return true;
         return false;
     }
 
     /// <summary>
     /// Same pattern as ClampToTier with a single threshold: bjc above 20 forces level 1.
     /// </summary>
-    public bool ClampToLevel(ref int newNum2)
+    public bool DetectLevel(ref int level)
     {
         if (this.Source.LevelCount > 20)
         {
-            newNum2 = 1;
+            level = 1;
         }
-        if (newNum2 == 0) return false;
-        if (this.ClampedLevel == newNum2) return false;
+        if (level == 0) return false;
+        if (this.LastLevel == level) return false;
 
-        this.ClampedLevel = newNum2;
-        if (newNum2 > 0) return true;
+        this.LastLevel = level;
+        if (level > 0) return true;
         return false;
     }
 
     /// <summary>
     /// Fires once when bkt falls to 5 or below and re-arms only after it rises above 5 again.
     /// </summary>
-    public bool DetectLowChange()
+    public bool DetectLowHealth()
     {
         if (this.Source.Durability > 5)
         {
-            this.WasLowFlag = false;
+            this.WasLowHealth = false;
             return false;
         }
 
-        if (this.WasLowFlag == true) return false;
+        if (this.WasLowHealth == true) return false;
 
-        this.WasLowFlag = true;
-        return this.WasLowFlag;
+        this.WasLowHealth = true;
+        return this.WasLowHealth;
     }
 
-    public bool ToggleChanged()
+    public bool FinishedChanged()
     {
-        if (this.Source.Finished == this.LastToggle)
+        if (this.Source.Finished == this.WasFinished)
         {
             return false;
         }
 
-        this.LastToggle = this.Source.Finished;
+        this.WasFinished = this.Source.Finished;
         return true;
     }
 
@@ -327,25 +327,25 @@ public sealed partial class StateTracker
     /// PreviousValue keeps the value held before the latest change, so both are available to a
     /// caller after a true return.
     /// </summary>
-    public bool AdvanceValue()
+    public bool DetectPlaceChange()
     {
-        if (this.Source.Place == this.LastValue)
+        if (this.Source.Place == this.LastPlace)
         {
             return false;
         }
-        this.PreviousValue = this.LastValue;
-        this.LastValue = this.Source.Place;
+        this.PreviousPlace = this.LastPlace;
+        this.LastPlace = this.Source.Place;
         return true;
     }
 
-    public bool SetSelectedIndex(int nowNum)
+    public bool SetCommentSlot(int slot)
     {
-        if (this.SelectedIndex == nowNum)
+        if (this.CommentSlot == slot)
         {
             return false;
         }
 
-        this.SelectedIndex = nowNum;
+        this.CommentSlot = slot;
         return true;
     }
 
@@ -392,10 +392,10 @@ public sealed partial class StateTracker
         return true;
     }
 
-    public bool SetProfile(CellState profile)
+    public bool SetCellState(CellState cell)
     {
-        if (profile == CurrentProfile) return false;
-        CurrentProfile = profile;
+        if (cell == CurrentCellState) return false;
+        CurrentCellState = cell;
         return true;
     }
 }
