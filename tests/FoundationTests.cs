@@ -23,17 +23,17 @@ public class FoundationTests
 	[Fact]
 	public void MainMenuHandsTheChosenEntryOnAndQuits()
 	{
-		AppSettings.bvj.aeg = false;
+		AppSettings.PlayerProfile.MouseEnabled = false;
 		MainWindow window = new MainWindow();
 		List<int> chosen = new List<int>();
 		window.Menu.AddIndexChanged(value => chosen.Add(value));
 		window.Show();
-		Assert.Equal(Enum.GetValues(typeof(StageKind)).Length + 2, window.Menu.ColumnCount());
+		Assert.Equal(Enum.GetValues(typeof(StageKind)).Length + 2, window.Menu.EntryCount());
 		// The pointer on the second column's second-to-last row, inside the window, is on Options.
 		window.Menu.Refresh();
-		AppSettings.bvj.aeg = true;
+		AppSettings.PlayerProfile.MouseEnabled = true;
 		typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.Menu, new object[] { new MouseEventArgs(MouseButtons.None, 0, 500, 600, 0) });
-		AppSettings.bvj.aeg = false;
+		AppSettings.PlayerProfile.MouseEnabled = false;
 		Assert.Equal(MainWindow.OptionsEntry, window.Menu.GetSelectedValue());
 		TestSupport.Press(window.Menu, Keys.Down);
 		TestSupport.Press(window.Menu, Keys.Down);
@@ -64,19 +64,19 @@ public class FoundationTests
 		form.Show();
 		panel.AddIndexChanged(value => { });
 		panel.SetSelectMode();
-		panel.AddChoice(new List<Card> { new Card { Text = "a", bie = 0 } }, "s", "p", new ChoiceAction(ActionKind.bpr), 0);
-		panel.AddChoice(new List<Card> { new Card { Text = "b", bie = 1 } }, "s", "p", new ChoiceAction(ActionKind.bpr), 0);
+		panel.AddChoice(new List<Card> { new Card { Text = "a", Value = 0 } }, "s", "p", new ChoiceAction(ActionKind.Effect), 0);
+		panel.AddChoice(new List<Card> { new Card { Text = "b", Value = 1 } }, "s", "p", new ChoiceAction(ActionKind.Effect), 0);
 		TestSupport.Press(panel, Keys.Up);
 		Assert.Equal(0, panel.GetSelectedIndex());
 		TestSupport.Press(panel, Keys.PageDown);
 		Assert.Equal(1, panel.GetSelectedIndex());
-		AppSettings.bvj.aet[1] = 98;
+		AppSettings.PlayerProfile.ChannelLevels[1] = 98;
 		TestSupport.Press(panel, Keys.Right);
-		Assert.Equal(100, AppSettings.bvj.aet[1]);
+		Assert.Equal(100, AppSettings.PlayerProfile.ChannelLevels[1]);
 		TestSupport.Press(panel, Keys.Left);
-		Assert.Equal(95, AppSettings.bvj.aet[1]);
+		Assert.Equal(95, AppSettings.PlayerProfile.ChannelLevels[1]);
 		// A choice with no action: moving off row 1 still plays the move sound.
-		panel.AddChoice(new List<Card> { new Card { Text = "c", bie = 2 } }, "s", "p", null, 0);
+		panel.AddChoice(new List<Card> { new Card { Text = "c", Value = 2 } }, "s", "p", null, 0);
 		string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound.log");
 		File.Delete(log);
 		TestSupport.Press(panel, Keys.Up);
@@ -92,12 +92,12 @@ public class FoundationTests
 		form.Controls.Add(panel);
 		form.Show();
 		panel.AddIndexChanged(value => { });
-		panel.AddLabeledColumn(new List<Card> { new Card { Text = "a0", bie = 0 } }, "la0");
-		panel.AddLabeledColumn(new List<Card> { new Card { Text = "a1", bie = 1 } }, "la1");
+		panel.AddLabeledEntry(new List<Card> { new Card { Text = "a0", Value = 0 } }, "la0");
+		panel.AddLabeledEntry(new List<Card> { new Card { Text = "a1", Value = 1 } }, "la1");
 		panel.ResetState();
 		panel.SetConfirmMode();
-		panel.AddLabeledColumn(new List<Card> { new Card { Text = "b0", bie = 0 } }, "lb0");
-		panel.AddLabeledColumn(new List<Card> { new Card { Text = "b1", bie = 1 } }, "lb1");
+		panel.AddLabeledEntry(new List<Card> { new Card { Text = "b0", Value = 0 } }, "lb0");
+		panel.AddLabeledEntry(new List<Card> { new Card { Text = "b1", Value = 1 } }, "lb1");
 		string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound.log");
 		File.Delete(log);
 		TestSupport.Press(panel, Keys.Down);
@@ -119,7 +119,7 @@ public class FoundationTests
 		Assert.True(root.RemoveEntryByKey(2));
 		root.SetBounds(new System.Drawing.Rectangle(0, 0, 300, 210));
 		Assert.Equal(0, root.GetSelectedIndex());
-		Assert.Equal("a", CardFormatter.bxl(root.GetSelectedTags()));
+		Assert.Equal("a", CardFormatter.ToText(root.GetSelectedCards()));
 		Assert.NotNull(root.GetSelectedChild());
 	}
 
@@ -163,23 +163,23 @@ public class FoundationTests
 		worker.Start();
 		foreach (string line in new[] { "one", "two" })
 		{
-			source.cqf(new List<Card> { new Card { Text = line } });
-			for (int i = 0; i < 100 && source.vc != string.Empty; i++)
+			source.Say(new List<Card> { new Card { Text = line } });
+			for (int i = 0; i < 100 && source.PendingText != string.Empty; i++)
 			{
 				Thread.Sleep(20);
 			}
 		}
-		lock (AppSettings.bwr)
+		lock (AppSettings.SpeechLock)
 		{
-			source.un.Add("list");
-			source.cdf("voiceB");
+			source.VoiceList.Add("list");
+			source.SelectVoice("voiceB");
 		}
 		Thread.Sleep(300);
-		source.cqf(new List<Card> { new Card { Text = "three" } });
+		source.Say(new List<Card> { new Card { Text = "three" } });
 		Thread.Sleep(400);
-		lock (AppSettings.bwr)
+		lock (AppSettings.SpeechLock)
 		{
-			source.ve = true;
+			source.ExitRequested = true;
 		}
 		Assert.True(worker.Join(2000));
 		string[] lines = File.ReadAllLines(log);
@@ -206,7 +206,7 @@ public class FoundationTests
 		StructBytes.Margins margins = bytes.FromBytes(bytes.ToBytes(1, -2, 3, 400));
 		Assert.Equal(new[] { 1, -2, 3, 400 }, new[] { margins.Left, margins.Top, margins.Right, margins.Bottom });
 		Assert.Equal(new[] { 7, -1 }, KeyMap.ToInts(KeyMap.ToBytes(new[] { 7, -1 })));
-		Assert.Equal(0, KeyMap.cms("x"));
+		Assert.Equal(0, KeyMap.ParseInt("x"));
 
 		Location a = new Location { Segment = 2, Across = 7, Along = 3 };
 		Location b = new Location();

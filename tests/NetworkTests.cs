@@ -107,9 +107,9 @@ public class NetworkTests
 			string header = string.Empty;
 			TestSupport.Run(() =>
 			{
-				AppSettings.bwc.vc = string.Empty;
+				AppSettings.Speech.PendingText = string.Empty;
 				client.OnKeyDown(Keys.Enter);
-				header = AppSettings.bwc.vc;
+				header = AppSettings.Speech.PendingText;
 				return header.Length > 0;
 			}, 60, host, client);
 			Assert.True(header.Contains("won") || header.Contains("place"), header);

@@ -89,7 +89,7 @@ public class RaceTests
 			Assert.True(player.IsFinished(), "finished");
 			TestSupport.Tick(race, 1);
 			race.OnKeyDown(Keys.Enter);
-			string header = AppSettings.bwc.vc;
+			string header = AppSettings.Speech.PendingText;
 			Assert.True(header.Contains("won") || header.Contains("place"), header);
 			Assert.Equal(99, result);
 			race.OnKeyDown(Keys.Enter);
@@ -121,10 +121,10 @@ public class RaceTests
 		Assert.Equal(clock, AppSettings.Clock.Now());
 		Assert.Equal(segment, player.State.Position.Segment);
 		Assert.Equal(lane, player.State.Position.Along);
-		AppSettings.bwc.vc = string.Empty;
+		AppSettings.Speech.PendingText = string.Empty;
 		race.OnKeyDown(Keys.Down);
 		TestSupport.Tick(race, 1);
-		Assert.NotEqual(string.Empty, AppSettings.bwc.vc);
+		Assert.NotEqual(string.Empty, AppSettings.Speech.PendingText);
 		race.OnKeyDown(Keys.Enter);
 		Thread.Sleep(100);
 		TestSupport.Tick(race, 20);
@@ -219,12 +219,12 @@ public class RaceTests
 		Countdown(race);
 		Route rival = race.Battlefield.VehicleAt(1);
 		Assert.NotSame(race.Battlefield.CurrentVehicle(), rival);
-		AppSettings.bwc.vc = string.Empty;
+		AppSettings.Speech.PendingText = string.Empty;
 		rival.ItemSlots[0].Kind = ItemKind.Shield;
 		rival.ItemSlots[0].Count = 1;
 		race.UseItem(rival, 0);
 		TestSupport.Tick(race, 2);
-		Assert.Contains("Blue Comet raised a shield", AppSettings.bwc.vc);
+		Assert.Contains("Blue Comet raised a shield", AppSettings.Speech.PendingText);
 	}
 
 	[Fact]

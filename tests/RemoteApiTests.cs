@@ -34,7 +34,7 @@ public class RemoteApiTests
 
 	private static RemoteApi LoggedIn(string name)
 	{
-		AppSettings.bvj.adv = name;
+		AppSettings.PlayerProfile.PlayerName = name;
 		RemoteApi api = new RemoteApi();
 		api.LoadConfig();
 		api.Login();

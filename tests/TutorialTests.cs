@@ -74,7 +74,7 @@ public class TutorialTests
 	public void SteerLessonFromTheMenuRunsOnItsKeysToItsEndAndBack()
 	{
 		// The keys choose the entry: the pointer, wherever it rests on the display, must not.
-		AppSettings.bvj.aeg = false;
+		AppSettings.PlayerProfile.MouseEnabled = false;
 		MainWindow window = new MainWindow();
 		window.Show();
 		int result = 99;
@@ -96,7 +96,7 @@ public class TutorialTests
 			Assert.True(race.TutorialLocked);
 			Wait(race);
 			Assert.Equal(GameScreenBase.PlayMode.Silent, race.Mode);
-			Assert.Equal("Steering. Wait for the countdown.", AppSettings.bwc.vc);
+			Assert.Equal("Steering. Wait for the countdown.", AppSettings.Speech.PendingText);
 			Route player = race.Battlefield.CurrentVehicle();
 			int[] steps = { TutorialStep.Steer1, TutorialStep.Steer2, TutorialStep.Steer3, TutorialStep.Steer5, TutorialStep.Steer6 };
 			Keys[] keys = { Keys.Right, Keys.Right, Keys.Right, Keys.Down, Keys.Up };
@@ -111,13 +111,13 @@ public class TutorialTests
 				Assert.Equal(actions[index], player.LastAction());
 			}
 			ReadStep(race, TutorialStep.SteerDone);
-			Assert.Equal("Well done. Drive on for a while.", AppSettings.bwc.vc);
+			Assert.Equal("Well done. Drive on for a while.", AppSettings.Speech.PendingText);
 			int place = Place(player);
 			TestSupport.Tick(race, 5);
 			Assert.NotEqual(place, Place(player));
 			Wait(race);
 			Assert.Equal(TutorialStep.Finished, race.TutorialStage);
-			Assert.Equal("The lesson is over. Press any key.", AppSettings.bwc.vc);
+			Assert.Equal("The lesson is over. Press any key.", AppSettings.Speech.PendingText);
 			Assert.Equal(99, result);
 			race.OnKeyDown(Keys.Space);
 			Assert.Equal(0, result);
@@ -149,7 +149,7 @@ public class TutorialTests
 		Assert.Equal(TutorialStep.Pass1, race.TutorialStage);
 		Assert.Equal(-1, player.LastAction());
 		Pass(race, 3000);
-		Assert.Equal("That is not the key for this step.", AppSettings.bwc.vc);
+		Assert.Equal("That is not the key for this step.", AppSettings.Speech.PendingText);
 		race.OnKeyDown(Keys.Right);
 		Assert.Equal(TutorialStep.Waiting, race.TutorialStage);
 		Assert.Equal(0, player.LastAction());
@@ -161,7 +161,7 @@ public class TutorialTests
 			Wait(race);
 		}
 		TestSupport.Tick(race, 1);
-		Assert.Equal("You passed it.", AppSettings.bwc.vc);
+		Assert.Equal("You passed it.", AppSettings.Speech.PendingText);
 		Assert.True(Place(player) > Place(race.Battlefield.VehicleAt(1)), "ahead");
 	}
 

@@ -13,7 +13,7 @@ public class ViewTests
 
 	private static string Text(List<Card> cards)
 	{
-		return cards == null ? null : CardFormatter.bxl(cards);
+		return cards == null ? null : CardFormatter.ToText(cards);
 	}
 
 	/// <summary>

@@ -16,7 +16,7 @@ public static class Program
 		{
 			return;
 		}
-		Thread speech = new Thread(new PollWorker(AppSettings.bwc).Poll);
+		Thread speech = new Thread(new PollWorker(AppSettings.Speech).Poll);
 		speech.IsBackground = true;
 		speech.Start();
 		Application.Run(new MainWindow());
@@ -63,16 +63,16 @@ public sealed class MainWindow : Form
 		this.Menu.AddHeaderCards(Line(Text, -1));
 		foreach (StageKind kind in Enum.GetValues(typeof(StageKind)))
 		{
-			this.Menu.AddColumn(Line(kind.ToString(), (int)kind));
+			this.Menu.AddEntry(Line(kind.ToString(), (int)kind));
 		}
-		this.Menu.AddColumn(Line("Options", OptionsEntry));
-		this.Menu.AddColumn(Line("Quit", QuitEntry));
-		this.Menu.BeginScroll();
+		this.Menu.AddEntry(Line("Options", OptionsEntry));
+		this.Menu.AddEntry(Line("Quit", QuitEntry));
+		this.Menu.Start();
 	}
 
 	private static List<Card> Line(string text, int value)
 	{
-		return new List<Card> { new Card { Text = text, bie = value } };
+		return new List<Card> { new Card { Text = text, Value = value } };
 	}
 
 	/// <summary>
@@ -123,7 +123,7 @@ public sealed class MainWindow : Form
 		screen.OnDeactivate();
 		screen.OnClose();
 		AppSettings.SoundPlayer.StopAll();
-		AppSettings.bwa.brd();
+		AppSettings.MusicChannel.StopAll();
 		this.Controls.Remove(screen);
 		screen.Dispose();
 		this.Menu.Visible = true;

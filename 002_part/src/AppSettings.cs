@@ -4,17 +4,17 @@
 /// </summary>
 public static partial class AppSettings
 {
-	public static readonly object bwr = new object();
-	public static readonly object bws = new object();
+	public static readonly object SpeechLock = new object();
+	public static readonly object SpeakingLock = new object();
 
-	public static Profile bvj = new Profile();
+	public static Profile PlayerProfile = new Profile();
 
 	/// <summary>
 	/// Music, sound effects and speech.
 	/// </summary>
-	public static ChoiceAction bwa = new ChoiceAction(ActionKind.bps);
-	public static ChoiceAction bwb = new ChoiceAction(ActionKind.bpr);
-	public static SpeechEngine bwc = new SpeechEngine();
+	public static ChoiceAction MusicChannel = new ChoiceAction(ActionKind.Music);
+	public static ChoiceAction EffectChannel = new ChoiceAction(ActionKind.Effect);
+	public static SpeechEngine Speech = new SpeechEngine();
 
 	private static TextGroup messages = new TextGroup("texts");
 
@@ -33,16 +33,16 @@ public static partial class AppSettings
 /// </summary>
 public sealed class Profile
 {
-	public string adv = string.Empty;
-	public int adx;
-	public string ady = string.Empty;
-	public string adz = string.Empty;
-	public string aea = string.Empty;
-	public string aeb = string.Empty;
-	public string aec = string.Empty;
-	public string aed = string.Empty;
-	public string aee = string.Empty;
-	public bool aeg = true;
-	public bool aeh;
-	public int[] aet = new int[] { 100, 100, 100, 100, 100, 100, 100, 100, 100, 100 };
+	public string PlayerName = string.Empty;
+	public int RecordId;
+	public string Car = string.Empty;
+	public string Cycle = string.Empty;
+	public string Name1 = string.Empty;
+	public string CustomerCode = string.Empty;
+	public string Name3 = string.Empty;
+	public string End = string.Empty;
+	public string Name0 = string.Empty;
+	public bool MouseEnabled = true;
+	public bool Monochrome;
+	public int[] ChannelLevels = new int[] { 100, 100, 100, 100, 100, 100, 100, 100, 100, 100 };
 }

@@ -1008,7 +1008,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(kind == Layout.Music)
                 {
                 // Music is stopped even for a skipped event, so the old track never keeps playing.
-                AppSettings.bwa.brd();
+                AppSettings.MusicChannel.StopAll();
                 if(skip)
                     {
                     continue;
@@ -3859,7 +3859,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(track == MusicTrack.Stop)
             {
-            AppSettings.bwa.brd();
+            AppSettings.MusicChannel.StopAll();
             }
         効果音再生キャラ = track;
         // The track is recorded even when playback is suppressed, so the same request later is
@@ -3882,7 +3882,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(key != string.Empty)
             {
-            AppSettings.bwa.brd(key);
+            AppSettings.MusicChannel.PlayLoop(key);
             }
         }
 

@@ -8,12 +8,12 @@ using System.Text;
 public sealed class Card
 {
 	public string Text = string.Empty;
-	public int bhz = -1;
-	public int bia = -1;
-	public int bib = -1;
-	public int bic = -1;
-	public int bid = -1;
-	public int bie = -1;
+	public int Value6 = -1;
+	public int Value5 = -1;
+	public int Value4 = -1;
+	public int Value3 = -1;
+	public int Value2 = -1;
+	public int Value = -1;
 }
 
 /// <summary>
@@ -25,39 +25,39 @@ public sealed class CardLabel
 	private List<Card> cards = new List<Card>();
 	private Rectangle bounds;
 
-	public void aih(int newKey)
+	public void SetKey(int newKey)
 	{
 		key = newKey;
 	}
 
-	public void aih(List<Card> newCards)
+	public void SetCards(List<Card> newCards)
 	{
 		cards = newCards;
 	}
 
-	public void aih(Rectangle newBounds)
+	public void SetBounds(Rectangle newBounds)
 	{
 		bounds = newBounds;
 	}
 
-	public Rectangle aih()
+	public Rectangle GetBounds()
 	{
 		return bounds;
 	}
 
-	public int cez()
+	public int GetKey()
 	{
 		return key;
 	}
 
-	public List<Card> cfa()
+	public List<Card> GetCards()
 	{
 		return cards;
 	}
 
-	public string cfb()
+	public string GetText()
 	{
-		return CardFormatter.bxl(cards);
+		return CardFormatter.ToText(cards);
 	}
 }
 
@@ -66,13 +66,13 @@ public sealed class CardLabel
 /// </summary>
 internal class CardFormatter
 {
-	public ResultExporter bxj;
+	public ResultExporter Table;
 
 	/// <summary>
 	/// The cards' texts one after the other, a space between two that would otherwise run
 	/// together (not before punctuation).
 	/// </summary>
-	public static string bxl(List<Card> cards)
+	public static string ToText(List<Card> cards)
 	{
 		StringBuilder text = new StringBuilder();
 		foreach (Card card in cards)
@@ -86,15 +86,15 @@ internal class CardFormatter
 		return text.ToString();
 	}
 
-	public ResultExporter bxl(string path)
+	public ResultExporter LoadTable(string path)
 	{
 		ResultExporter table = new ResultExporter();
 		table.AppendRecord(path);
 		return table;
 	}
 
-	public string bxl(int first, int second)
+	public string GetText(int group, int index)
 	{
-		return bxj.BuildText(first, second);
+		return Table.BuildText(group, index);
 	}
 }

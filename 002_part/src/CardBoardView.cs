@@ -109,7 +109,7 @@ class CardBoardView {
 		#region blush
 		// When this setting is on, the view is monochrome: white text on black fills, and images
 		// load through ToGrayscale in LoadImage.
-		if(AppSettings.bvj.aeh) {
+		if(AppSettings.PlayerProfile.Monochrome) {
 			TextBrush = new SolidBrush(Color.White);
 			SecondaryBrush = new SolidBrush(Color.White);
 			TertiaryBrush = new SolidBrush(Color.White);
@@ -293,7 +293,7 @@ class CardBoardView {
 		Image bi = null;//イメージ
 		#endregion
 		try {
-			if(AppSettings.bvj.aeh) {
+			if(AppSettings.PlayerProfile.Monochrome) {
 				bi = ToGrayscale(path);
 			} else {
 				bi = Image.FromFile(path);
@@ -760,7 +760,7 @@ class CardBoardView {
 
 	#region 描画関係二次的な段
 	public void SetTextLines(List<Card> er) {
-		string se = CardFormatter.bxl(er);
+		string se = CardFormatter.ToText(er);
 		ShowMainText(se);
 	}
 	public void ShowMainText(string text) {
@@ -930,8 +930,8 @@ class CardBoardView {
 				for(x = 0; x < sps.GetEntryCount(); x++) {
 
 					CardLabel ctg = sps.GetEntry(x);
-					ss = ctg.cfb();
-					Rectangle rcp = ctg.aih();
+					ss = ctg.GetText();
+					Rectangle rcp = ctg.GetBounds();
 					//描画エリアを指定して描画
 					if(sps.IsSelectedIndex(x)) {
 
@@ -940,7 +940,7 @@ class CardBoardView {
 						b = TextBrush;
 					}
 					if(sps.HasChildren(x)) {
-						ss += StringTable.lt(96626366);
+						ss += StringTable.Lookup(96626366);
 					}
 					// An entry with no width is counted but not drawn.
 					if(rcp.Width > 0) {
@@ -959,8 +959,8 @@ class CardBoardView {
 		List<Card> ret = null;
 		if(screens[CurrentScreenIndex()] != null) {
 			screens[CurrentScreenIndex()].Focus().MoveSelection(x, y);
-			ret = screens[CurrentScreenIndex()].Focus().GetSelectedTags();
-			ShowMainText(screens[CurrentScreenIndex()].cgs());
+			ret = screens[CurrentScreenIndex()].Focus().GetSelectedCards();
+			ShowMainText(screens[CurrentScreenIndex()].GetSelectedText());
 		}
 		IsReady();
 		return ret;
@@ -968,9 +968,9 @@ class CardBoardView {
 	public List<Card> TakeCards(int i) {
 		List<Card> ret = null;
 		if(screens[CurrentScreenIndex()] != null) {
-			if(screens[CurrentScreenIndex()].cgu(i)) {
-				ret = screens[CurrentScreenIndex()].Focus().GetSelectedTags();
-				ShowMainText(screens[CurrentScreenIndex()].cgs());
+			if(screens[CurrentScreenIndex()].ChangeLevel(i)) {
+				ret = screens[CurrentScreenIndex()].Focus().GetSelectedCards();
+				ShowMainText(screens[CurrentScreenIndex()].GetSelectedText());
 			}
 		}
 		IsReady();
@@ -998,13 +998,13 @@ class CardBoardView {
 		return new PointF(p.X, p.Y);
 	}
 	public string CardsToText(List<Card> er) {
-		return CardFormatter.bxl(er);
+		return CardFormatter.ToText(er);
 	}
 	public int GetSelectedIndex() {
 		if(screens[CurrentScreenIndex()] == null) {
 			return -1;
 		}
-		return screens[CurrentScreenIndex()].avb();
+		return screens[CurrentScreenIndex()].GetSelectedKey();
 	}
 	public bool HasSelection() {
 		if(screens[CurrentScreenIndex()] == null) {
@@ -1016,7 +1016,7 @@ class CardBoardView {
 		if(screens[CurrentScreenIndex()] == null) {
 			return false;
 		}
-		return screens[CurrentScreenIndex()].ava();
+		return screens[CurrentScreenIndex()].IsLeafSelected();
 	}
 	public bool IsCardMode() {
 		if(screens[CurrentScreenIndex()] == null) {
@@ -1032,14 +1032,14 @@ class CardBoardView {
 	/// </summary>
 	public void ReleaseScreen() {
 		if(screens[CurrentScreenIndex()] != null) {
-			screens[CurrentScreenIndex()].cgo();
+			screens[CurrentScreenIndex()].Clear();
 			screens[CurrentScreenIndex()] = null;
 			PopScreen();
 		}
 	}
 	public void ClearScreen(選択画面 screen) {
 		int intIndex = EnsureScreen(screen);
-		screens[intIndex].cgo();
+		screens[intIndex].Clear();
 	}
 	public void SetCardMode(選択画面 screen, int i, MenuNode.LayoutMode d) {
 		int intIndex = EnsureScreen(screen);
@@ -1062,7 +1062,7 @@ class CardBoardView {
 	}
 	public void SetScreenItemsWithSixth(選択画面 screen, int mx, int my, List<Card> r, List<Card> r2, List<Card> r3, List<Card> r4, List<Card> r5, List<Card> r6) {
 		int intIndex = EnsureScreen(screen);
-		screens[intIndex].auz(mx, my, r, r2, r3, r4, r5, r6);
+		screens[intIndex].AddEntry(mx, my, r, r2, r3, r4, r5, r6);
 		PushScreen(screen);
 	}
 	private int EnsureScreen(選択画面 screen) {
@@ -1108,7 +1108,7 @@ class CardBoardView {
 		if(screens[intIndex] == null) {
 			return null;
 		}
-		return screens[intIndex].Focus().GetSelectedTags();
+		return screens[intIndex].Focus().GetSelectedCards();
 
 	}
 	#endregion

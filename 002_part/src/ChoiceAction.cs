@@ -5,8 +5,8 @@ using System.Collections.Generic;
 /// </summary>
 public enum ActionKind
 {
-	bpr,
-	bps
+	Effect,
+	Music
 }
 
 /// <summary>
@@ -15,20 +15,20 @@ public enum ActionKind
 /// </summary>
 public sealed class ChoiceAction
 {
-	public ActionKind bqv;
+	public ActionKind Kind;
 
 	private int level = 100;
 	private readonly List<int> handles = new List<int>();
 
 	public ChoiceAction(ActionKind kind)
 	{
-		bqv = kind;
+		Kind = kind;
 	}
 
 	/// <summary>
 	/// Plays the sound once and gives its handle.
 	/// </summary>
-	public int brc(string name)
+	public int Play(string name)
 	{
 		int handle = SoundDevice.Play(name, false, level);
 		handles.Add(handle);
@@ -38,21 +38,21 @@ public sealed class ChoiceAction
 	/// <summary>
 	/// Plays the music in a loop, in place of what the channel played.
 	/// </summary>
-	public void brd(string name)
+	public void PlayLoop(string name)
 	{
-		brd();
+		StopAll();
 		handles.Add(SoundDevice.Play(name, true, level));
 	}
 
-	public void cpz(string name)
+	public void PlayMusic(string name)
 	{
-		brd(name);
+		PlayLoop(name);
 	}
 
 	/// <summary>
 	/// Stops what the channel plays.
 	/// </summary>
-	public void brd()
+	public void StopAll()
 	{
 		foreach (int handle in handles)
 		{
@@ -61,15 +61,15 @@ public sealed class ChoiceAction
 		handles.Clear();
 	}
 
-	public void brk()
+	public void Stop()
 	{
-		brd();
+		StopAll();
 	}
 
 	/// <summary>
 	/// Sets the level (0 to 100) of the channel and of what it plays.
 	/// </summary>
-	public void brc(int newLevel)
+	public void SetLevel(int newLevel)
 	{
 		level = newLevel;
 		foreach (int handle in handles)

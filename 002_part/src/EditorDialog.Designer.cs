@@ -22,47 +22,47 @@ partial class EditorDialog {
     /// コード エディターで変更しないでください。
     /// </summary>
     private void InitializeComponent() {
-        this.button3 = new System.Windows.Forms.Button();
-        this.button6 = new System.Windows.Forms.Button();
-        this.textBox3 = new System.Windows.Forms.TextBox();
+        this.discardButton = new System.Windows.Forms.Button();
+        this.confirmButton = new System.Windows.Forms.Button();
+        this.textBox = new System.Windows.Forms.TextBox();
         this.SuspendLayout();
         // 
         // button3
         // 
-        this.button3.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-        this.button3.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-        this.button3.ForeColor = System.Drawing.Color.White;
-        this.button3.Location = new System.Drawing.Point(372, 485);
-        this.button3.Name = "button3";
-        this.button3.Size = new System.Drawing.Size(181, 48);
-        this.button3.TabIndex = 2;
-        this.button3.Text = "中止";
-        this.button3.UseVisualStyleBackColor = true;
-        this.button3.Click += new System.EventHandler(this.OnQuitCansel);
+        this.discardButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+        this.discardButton.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+        this.discardButton.ForeColor = System.Drawing.Color.White;
+        this.discardButton.Location = new System.Drawing.Point(372, 485);
+        this.discardButton.Name = "button3";
+        this.discardButton.Size = new System.Drawing.Size(181, 48);
+        this.discardButton.TabIndex = 2;
+        this.discardButton.Text = "中止";
+        this.discardButton.UseVisualStyleBackColor = true;
+        this.discardButton.Click += new System.EventHandler(this.OnQuitCansel);
         // 
         // button6
         // 
-        this.button6.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-        this.button6.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-        this.button6.ForeColor = System.Drawing.Color.White;
-        this.button6.Location = new System.Drawing.Point(41, 485);
-        this.button6.Name = "button6";
-        this.button6.Size = new System.Drawing.Size(181, 48);
-        this.button6.TabIndex = 1;
-        this.button6.Text = "決定";
-        this.button6.UseVisualStyleBackColor = true;
-        this.button6.Click += new System.EventHandler(this.SendQuit);
+        this.confirmButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+        this.confirmButton.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+        this.confirmButton.ForeColor = System.Drawing.Color.White;
+        this.confirmButton.Location = new System.Drawing.Point(41, 485);
+        this.confirmButton.Name = "button6";
+        this.confirmButton.Size = new System.Drawing.Size(181, 48);
+        this.confirmButton.TabIndex = 1;
+        this.confirmButton.Text = "決定";
+        this.confirmButton.UseVisualStyleBackColor = true;
+        this.confirmButton.Click += new System.EventHandler(this.SendQuit);
         // 
         // textBox3
         // 
-        this.textBox3.BackColor = System.Drawing.Color.Black;
-        this.textBox3.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-        this.textBox3.ForeColor = System.Drawing.Color.White;
-        this.textBox3.Location = new System.Drawing.Point(12, 12);
-        this.textBox3.Multiline = true;
-        this.textBox3.Name = "textBox3";
-        this.textBox3.Size = new System.Drawing.Size(628, 465);
-        this.textBox3.TabIndex = 0;
+        this.textBox.BackColor = System.Drawing.Color.Black;
+        this.textBox.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+        this.textBox.ForeColor = System.Drawing.Color.White;
+        this.textBox.Location = new System.Drawing.Point(12, 12);
+        this.textBox.Multiline = true;
+        this.textBox.Name = "textBox3";
+        this.textBox.Size = new System.Drawing.Size(628, 465);
+        this.textBox.TabIndex = 0;
         // 
         // Form12
         // 
@@ -70,12 +70,12 @@ partial class EditorDialog {
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
         this.BackColor = System.Drawing.Color.Black;
         this.ClientSize = new System.Drawing.Size(653, 545);
-        this.Controls.Add(this.textBox3);
-        this.Controls.Add(this.button3);
-        this.Controls.Add(this.button6);
+        this.Controls.Add(this.textBox);
+        this.Controls.Add(this.discardButton);
+        this.Controls.Add(this.confirmButton);
         this.Name = "Form12";
         this.Text = "補足";
-        this.Load += new System.EventHandler(this.ItemSelecting);
+        this.Load += new System.EventHandler(this.EditorDialog_Load);
         this.ResumeLayout(false);
         this.PerformLayout();
 
@@ -83,7 +83,7 @@ partial class EditorDialog {
 
     #endregion
 
-    private System.Windows.Forms.Button button3;
-    private System.Windows.Forms.Button button6;
-    private System.Windows.Forms.TextBox textBox3;
+    private System.Windows.Forms.Button discardButton;
+    private System.Windows.Forms.Button confirmButton;
+    private System.Windows.Forms.TextBox textBox;
 }

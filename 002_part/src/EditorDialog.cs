@@ -16,20 +16,20 @@ public sealed partial class EditorDialog : FormBase
     /// Runs on Load, so Mode and ResultText must be set before the dialog is shown. In Controller
     /// mode the cancel button is hidden, leaving only confirm.
     /// </summary>
-    private void ItemSelecting(object seneder, EventArgs e)
+    private void EditorDialog_Load(object sender, EventArgs e)
     {
 		if (Mode == EditorDialog.DialogMode.Item) {
 			this.Text = AppSettings.GetMessage(11, 1);
-			button6.Text = AppSettings.GetMessage(11, 2);
-			button3.Text = AppSettings.GetMessage(11, 3);
+			confirmButton.Text = AppSettings.GetMessage(11, 2);
+			discardButton.Text = AppSettings.GetMessage(11, 3);
 		}
 		if (Mode == EditorDialog.DialogMode.Controller) {
 			this.Text = AppSettings.GetMessage(30, 0);
-			button6.Text = AppSettings.GetMessage(11, 2);
-			button3.Visible = false;
+			confirmButton.Text = AppSettings.GetMessage(11, 2);
+			discardButton.Visible = false;
 		}
-        textBox3.Text = ResultText;
-        xm();
+        textBox.Text = ResultText;
+        CenterAndAnnounce();
     }
 
 	/**
@@ -39,7 +39,7 @@ public sealed partial class EditorDialog : FormBase
 	{
 		// Copies the text back only on confirm; closing through cancel leaves ResultText as it was
 		// given.
-		ResultText	= textBox3.Text;
+		ResultText	= textBox.Text;
 		this.DialogResult = DialogResult.OK;
 	}
 

@@ -5,10 +5,10 @@ using System.Windows.Forms;
 /// </summary>
 public class FormBase : Form
 {
-	protected void xm()
+	protected void CenterAndAnnounce()
 	{
 		CenterToScreen();
 		Activate();
-		AppSettings.bwc.cqf(new System.Collections.Generic.List<Card> { new Card { Text = Text } });
+		AppSettings.Speech.Say(new System.Collections.Generic.List<Card> { new Card { Text = Text } });
 	}
 }

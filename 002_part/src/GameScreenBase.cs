@@ -555,12 +555,12 @@ public class GameScreenBase : UserControl
 		foreach (Card card in lines)
 		{
 			writer.Write(card.Text);
-			writer.Write(card.bhz);
-			writer.Write(card.bia);
-			writer.Write(card.bib);
-			writer.Write(card.bic);
-			writer.Write(card.bid);
-			writer.Write(card.bie);
+			writer.Write(card.Value6);
+			writer.Write(card.Value5);
+			writer.Write(card.Value4);
+			writer.Write(card.Value3);
+			writer.Write(card.Value2);
+			writer.Write(card.Value);
 		}
 		writer.Flush();
 		return stream.ToArray();
@@ -574,12 +574,12 @@ public class GameScreenBase : UserControl
 		{
 			Card card = new Card();
 			card.Text = reader.ReadString();
-			card.bhz = reader.ReadInt32();
-			card.bia = reader.ReadInt32();
-			card.bib = reader.ReadInt32();
-			card.bic = reader.ReadInt32();
-			card.bid = reader.ReadInt32();
-			card.bie = reader.ReadInt32();
+			card.Value6 = reader.ReadInt32();
+			card.Value5 = reader.ReadInt32();
+			card.Value4 = reader.ReadInt32();
+			card.Value3 = reader.ReadInt32();
+			card.Value2 = reader.ReadInt32();
+			card.Value = reader.ReadInt32();
 			lines.Add(card);
 		}
 		return lines;

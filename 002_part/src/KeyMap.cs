@@ -173,7 +173,7 @@ public static class KeyMap
 	/// <summary>
 	/// The number in text, or 0 when it is not one.
 	/// </summary>
-	public static int cms(string text)
+	public static int ParseInt(string text)
 	{
 		return ListHelper.ParseInt(text);
 	}

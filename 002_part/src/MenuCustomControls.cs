@@ -23,34 +23,34 @@ public sealed partial class SelectionPanel : UserControl
 	/// Lock-free add: retries Delegate.Combine until CompareExchange sees the field unchanged, so
 	/// concurrent adds and removes never lose a handler.
 	/// </summary>
-	public void AddIndexChanged(IndexChangedHandler 単一値を引数とする戻り値のないデリゲート)
+	public void AddIndexChanged(IndexChangedHandler handler)
 	{
-		IndexChangedHandler 画面選択 = indexChanged;
-		IndexChangedHandler 比較用 = default(IndexChangedHandler);
+		IndexChangedHandler current = indexChanged;
+		IndexChangedHandler expected = default(IndexChangedHandler);
 		do
 		{
-			比較用 = 画面選択;
-			IndexChangedHandler 選択画面 = (IndexChangedHandler)System.Delegate.Combine(比較用, 単一値を引数とする戻り値のないデリゲート);
-			画面選択 = System.Threading.Interlocked.CompareExchange(
-				ref indexChanged, 選択画面, 比較用);
-		} while ((object)画面選択 != (object)比較用);
+			expected = current;
+			IndexChangedHandler updated = (IndexChangedHandler)System.Delegate.Combine(expected, handler);
+			current = System.Threading.Interlocked.CompareExchange(
+				ref indexChanged, updated, expected);
+		} while ((object)current != (object)expected);
 	}
 
 	/// <summary>
 	/// Lock-free remove mirroring AddIndexChanged; removing a handler that was never added leaves
 	/// the list as it was.
 	/// </summary>
-	public void RemoveIndexChanged(IndexChangedHandler 単一値を引数とする戻り値のないデリゲート)
+	public void RemoveIndexChanged(IndexChangedHandler handler)
 	{
-		IndexChangedHandler 画面選択 = indexChanged;
-		IndexChangedHandler 比較用 = default(IndexChangedHandler);
+		IndexChangedHandler current = indexChanged;
+		IndexChangedHandler expected = default(IndexChangedHandler);
 		do
 		{
-			比較用 = 画面選択;
-			IndexChangedHandler 選択画面 = (IndexChangedHandler)System.Delegate.Remove(比較用, 単一値を引数とする戻り値のないデリゲート);
-			画面選択 = System.Threading.Interlocked.CompareExchange(
-				ref indexChanged, 選択画面, 比較用);
-		} while ((object)画面選択 != (object)比較用);
+			expected = current;
+			IndexChangedHandler updated = (IndexChangedHandler)System.Delegate.Remove(expected, handler);
+			current = System.Threading.Interlocked.CompareExchange(
+				ref indexChanged, updated, expected);
+		} while ((object)current != (object)expected);
 	}
 
 	private KeyPressHandler keyPressed;
@@ -59,90 +59,90 @@ public sealed partial class SelectionPanel : UserControl
 	/// Same compare-and-swap loop as AddIndexChanged, for the key handlers raised before any key is
 	/// interpreted.
 	/// </summary>
-	public void AddKeyPressed(KeyPressHandler 単一値を引数とする戻り値のないデリゲート2)
+	public void AddKeyPressed(KeyPressHandler handler)
 	{
-		KeyPressHandler 画面選択 = keyPressed;
-		KeyPressHandler 比較用 = default(KeyPressHandler);
+		KeyPressHandler current = keyPressed;
+		KeyPressHandler expected = default(KeyPressHandler);
 		do
 		{
-			比較用 = 画面選択;
-			KeyPressHandler 選択画面 = (KeyPressHandler)System.Delegate.Combine(比較用, 単一値を引数とする戻り値のないデリゲート2);
-			画面選択 = System.Threading.Interlocked.CompareExchange(
-				ref keyPressed, 選択画面, 比較用);
-		} while ((object)画面選択 != (object)比較用);
+			expected = current;
+			KeyPressHandler updated = (KeyPressHandler)System.Delegate.Combine(expected, handler);
+			current = System.Threading.Interlocked.CompareExchange(
+				ref keyPressed, updated, expected);
+		} while ((object)current != (object)expected);
 	}
 
-	public void RemoveKeyPressed(KeyPressHandler 単一値を引数とする戻り値のないデリゲート2)
+	public void RemoveKeyPressed(KeyPressHandler handler)
 	{
-		KeyPressHandler 画面選択 = keyPressed;
-		KeyPressHandler 比較用 = default(KeyPressHandler);
+		KeyPressHandler current = keyPressed;
+		KeyPressHandler expected = default(KeyPressHandler);
 		do
 		{
-			比較用 = 画面選択;
-			KeyPressHandler 選択画面 = (KeyPressHandler)System.Delegate.Remove(比較用, 単一値を引数とする戻り値のないデリゲート2);
-			画面選択 = System.Threading.Interlocked.CompareExchange(
-				ref keyPressed, 選択画面, 比較用);
-		} while ((object)画面選択 != (object)比較用);
+			expected = current;
+			KeyPressHandler updated = (KeyPressHandler)System.Delegate.Remove(expected, handler);
+			current = System.Threading.Interlocked.CompareExchange(
+				ref keyPressed, updated, expected);
+		} while ((object)current != (object)expected);
 	}
 
-	private System.Drawing.Font fontsize;
-	private SolidBrush brush;
-	private SolidBrush stockbrush;
+	private System.Drawing.Font textFont;
+	private SolidBrush textBrush;
+	private SolidBrush highlightBrush;
 	private List<int> cardwidth;
 	public int selectedIndex;
 	public int lastIndex;
 	private string 選択するBGM;
-	private int 見れる行数;
+	private int firstWrapIndex;
 	private List<int> columnOffsets;
 	/// <summary>
 	/// Set on KeyDown and cleared on KeyUp, so the confirm key only acts when its press was seen by
 	/// this control.
 	/// </summary>
-	private bool istaiki;
+	private bool keyPending;
 	public bool isActive;
 	public SelectionMode mode;
 	public bool inputBlocked;
-	private List<Card>[] columns;
-	private List<Card> 情報sangyou;
+	private List<Card>[] entries;
+	private List<Card> headerCards;
 	private int 選択数;
 	private int scrollOffset;
 	private int firstVisible;
 	private System.Drawing.Graphics surface;
 	private List<ChoiceItem> choices;
-	private List<string> columnLabels;
+	private List<string> entryLabels;
 	private System.ComponentModel.IContainer components;
-	private System.Windows.Forms.Timer タイマ1;
-	private System.Windows.Forms.Timer タイマ2;
-	private System.Windows.Forms.Timer タイマ3;
+	private System.Windows.Forms.Timer scrollTimer;
+	private System.Windows.Forms.Timer startTimer;
+	private System.Windows.Forms.Timer labelTimer;
 
 	private void InitializeComponent()
 	{
 		this.components = new System.ComponentModel.Container();
-		this.タイマ1 = new System.Windows.Forms.Timer(this.components);
-		this.タイマ2 = new System.Windows.Forms.Timer(this.components);
-		this.タイマ3 = new System.Windows.Forms.Timer(this.components);
+		this.scrollTimer = new System.Windows.Forms.Timer(this.components);
+		this.startTimer = new System.Windows.Forms.Timer(this.components);
+		this.labelTimer = new System.Windows.Forms.Timer(this.components);
 		this.SuspendLayout();
 		// 
 		// タイマ1
 		// 
-		this.タイマ1.Interval = 200;
-		this.タイマ1.Tick += new System.EventHandler(this.タイマ1_Tick);
+		this.scrollTimer.Interval = 200;
+		this.scrollTimer.Tick += new System.EventHandler(this.ScrollTimer_Tick);
 		// 
 		// タイマ2
 		// 
-		this.タイマ2.Interval = 500;
-		this.タイマ2.Tick += new System.EventHandler(this.タイマ2_Tick);
+		this.startTimer.Interval = 500;
+		this.startTimer.Tick += new System.EventHandler(this.StartTimer_Tick);
 		// 
 		// タイマ3
 		// 
-		this.タイマ3.Interval = 1500;
-		this.タイマ3.Tick += new System.EventHandler(this.タイマ3_tick);
+		this.labelTimer.Interval = 1500;
+		this.labelTimer.Tick += new System.EventHandler(this.LabelTimer_Tick);
 		// 
 		// SelectionPanel
 		// 
 		this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-		this.Name = StringTable.lt(96632281);
+		this.Name = StringTable.Lookup(96632281);
 		this.Size = new System.Drawing.Size(388, 385);
 		this.Load += new System.EventHandler(this.menu_Load);
 		this.Paint += new System.Windows.Forms.PaintEventHandler(this.SelectionPanel_Paint);
@@ -163,10 +163,10 @@ public sealed partial class SelectionPanel : UserControl
 		surface = this.CreateGraphics();
 		cardwidth = new List<int>();
 		columnOffsets = new List<int>();
-		columns = new List<Card>[1000];
-		情報sangyou = new List<Card>();
+		entries = new List<Card>[1000];
+		headerCards = new List<Card>();
 		choices = new List<ChoiceItem>();
-		columnLabels = new List<string>();
+		entryLabels = new List<string>();
 
 		this.SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
 		InitializeDrawing();
@@ -178,13 +178,13 @@ public sealed partial class SelectionPanel : UserControl
 		選択数 = 0;
 		cardwidth.Clear();
 		columnOffsets.Clear();
-		columns = new List<Card>[1000];
-		情報sangyou = new List<Card>();
-		columnLabels.Clear();
+		entries = new List<Card>[1000];
+		headerCards = new List<Card>();
+		entryLabels.Clear();
 		isActive = false;
 		inputBlocked = false;
 		mode = SelectionMode.Idle;
-		タイマ1.Stop();
+		scrollTimer.Stop();
 		選択するBGM = string.Empty;
 	}
 
@@ -219,21 +219,21 @@ public sealed partial class SelectionPanel : UserControl
 		choices.Clear();
 	}
 
-	public void AddChoice(List<Card> content, string 音ルーレット, string 移動, ChoiceAction wav, int 音説明開始時間)
+	public void AddChoice(List<Card> content, string musicName, string effectName, ChoiceAction channel, int startTime)
 	{
-		ChoiceItem 音ルール = new ChoiceItem();
-		音ルール.StartTime = 音説明開始時間;
-		音ルール.set効果音 = wav;
-		音ルール.State = 0;
-		音ルール.PrimaryArgument = 移動;
-		音ルール.SecondaryArgument = 音ルーレット;
-		this.AddColumn(content);
-		choices.Add(音ルール);
+		ChoiceItem choice = new ChoiceItem();
+		choice.StartTime = startTime;
+		choice.Channel = channel;
+		choice.State = 0;
+		choice.EffectName = effectName;
+		choice.MusicName = musicName;
+		this.AddEntry(content);
+		choices.Add(choice);
 	}
 
-	public void AddHeaderCards(List<Card> 利用可能な効果音たち)
+	public void AddHeaderCards(List<Card> cards)
 	{
-		情報sangyou.AddRange(利用可能な効果音たち);
+		headerCards.AddRange(cards);
 	}
 
 	public void SetSoundName(string BGM)
@@ -244,31 +244,31 @@ public sealed partial class SelectionPanel : UserControl
 	/// <summary>
 	/// 列を追加する
 	/// </summary>
-	public void AddColumn(List<Card> 利用可能な効果音たち)
+	public void AddEntry(List<Card> cards)
 	{
 		// No bounds check: the column count must stay below the length of columns.
-		columns[選択数] = new List<Card>();
-		columns[選択数].AddRange(利用可能な効果音たち);
+		entries[選択数] = new List<Card>();
+		entries[選択数].AddRange(cards);
 		選択数++;
 	}
 
-	public void AddLabeledColumn(List<Card> 利用可能な効果音たち, string 名前)
+	public void AddLabeledEntry(List<Card> cards, string 名前)
 	{
-		columns[選択数] = new List<Card>();
-		columns[選択数].AddRange(利用可能な効果音たち);
+		entries[選択数] = new List<Card>();
+		entries[選択数].AddRange(cards);
 		// Labels line up with columns by index only while every column is added through this
 		// method; the Confirm-mode label timer reads them by selectedIndex.
-		columnLabels.Add(名前);
+		entryLabels.Add(名前);
 		選択数++;
 	}
 
-	public int ColumnCount()
+	public int EntryCount()
 	{
 		return 選択数;
 
 	}
 
-	public List<Card> GetColumn(int 番号)
+	public List<Card> GetEntry(int 番号)
 	{
 		if (番号 >= 選択数)
 		{
@@ -280,10 +280,10 @@ public sealed partial class SelectionPanel : UserControl
 			return null;
 		}
 
-		return columns[番号];
+		return entries[番号];
 	}
 
-	public string GetColumnText(int 番号)
+	public string GetEntryText(int 番号)
 	{
 		if (番号 >= 選択数)
 		{
@@ -295,7 +295,7 @@ public sealed partial class SelectionPanel : UserControl
 			return string.Empty;
 		}
 
-		return JoinCardText(columns[番号]);
+		return JoinCardText(entries[番号]);
 	}
 
 
@@ -305,9 +305,9 @@ public sealed partial class SelectionPanel : UserControl
 	private void InitializeDrawing()
 	{
 		this.BackColor = Color.Black;
-		fontsize = new Font(StringTable.lt(96626347), 40);
-		brush = new SolidBrush(Color.White);
-		stockbrush = new SolidBrush(Color.Yellow);
+		textFont = new Font(StringTable.Lookup(96626347), 40);
+		textBrush = new SolidBrush(Color.White);
+		highlightBrush = new SolidBrush(Color.Yellow);
 
 	}
 
@@ -343,7 +343,7 @@ public sealed partial class SelectionPanel : UserControl
 
 		if (mode == SelectionMode.Scroll)
 		{
-			this.DrawScrollingColumns(e.Graphics);
+			this.DrawScrollingEntries(e.Graphics);
 		}
 
 
@@ -351,7 +351,7 @@ public sealed partial class SelectionPanel : UserControl
 
 	public string JoinCardText(List<Card> contentlist)
 	{
-		return CardFormatter.bxl(contentlist);
+		return CardFormatter.ToText(contentlist);
 	}
 
 
@@ -362,11 +362,11 @@ public sealed partial class SelectionPanel : UserControl
 
 		int y = 50;
 
-		graphic.DrawString(JoinCardText(情報sangyou), fontsize, stockbrush, 10, y); //タイトル
+		graphic.DrawString(JoinCardText(headerCards), textFont, highlightBrush, 10, y); //タイトル
 		y += 10;
 		columnOffsets.Clear();
 		columnOffsets.Add(0);
-		見れる行数 = 0;
+		firstWrapIndex = 0;
 
 		// Each row sits 70 pixels below the previous one; when the next row would fall within 140
 		// pixels of the bottom, drawing wraps to a new column 400 pixels to the right.
@@ -377,19 +377,19 @@ public sealed partial class SelectionPanel : UserControl
 
 			if (番号 == selectedIndex)
 			{
-				graphic.DrawString(JoinCardText(columns[番号]), fontsize, stockbrush, x, y);
+				graphic.DrawString(JoinCardText(entries[番号]), textFont, highlightBrush, x, y);
 			}
 			else
 			{
-				graphic.DrawString(JoinCardText(columns[番号]), fontsize, brush, x, y);
+				graphic.DrawString(JoinCardText(entries[番号]), textFont, textBrush, x, y);
 			}
 			if (y + 140 > this.Height)
 			{
 				// Records the index at which the first wrap happened; the mouse handler uses it to
 				// turn a column number back into a row index.
-				if (見れる行数 == 0)
+				if (firstWrapIndex == 0)
 				{
-					見れる行数 = 番号;
+					firstWrapIndex = 番号;
 				}
 				y = 0;
 				x += 400;
@@ -399,7 +399,7 @@ public sealed partial class SelectionPanel : UserControl
 	}
 
 
-	public void DrawScrollingColumns(System.Drawing.Graphics graphic)
+	public void DrawScrollingEntries(System.Drawing.Graphics graphic)
 	{
 		int x = 10;
 		int y = 0;
@@ -410,13 +410,13 @@ public sealed partial class SelectionPanel : UserControl
 			y = 番号 * 100 - scrollOffset;
 			if (y >= -100)
 			{
-				List<Card> 需要のある音たち = columns[番号];
-				if (需要のある音たち.Count == 0)
+				List<Card> cards = entries[番号];
+				if (cards.Count == 0)
 				{
 					continue;
 				}
 
-				graphic.DrawString(JoinCardText(需要のある音たち), fontsize, stockbrush, x, y);
+				graphic.DrawString(JoinCardText(cards), textFont, highlightBrush, x, y);
 				if (番号 < firstVisible)
 				{
 					firstVisible = 番号;
@@ -438,7 +438,7 @@ public sealed partial class SelectionPanel : UserControl
 			{
 				return;
 			}
-			タイマ3.Stop();
+			labelTimer.Stop();
 			if (keyPressed != null)
 			{
 				keyPressed(e);
@@ -457,11 +457,11 @@ public sealed partial class SelectionPanel : UserControl
 			// so both work even when inputBlocked is set.
 			if (KeyMap.IsEnter(e.KeyCode)) // 決定キー
 			{
-				if (!istaiki)
+				if (!keyPending)
 				{
 					return;
 				}
-				istaiki = false;
+				keyPending = false;
 				if (mode == SelectionMode.Idle)
 				{
 					Announce(1);
@@ -473,35 +473,35 @@ public sealed partial class SelectionPanel : UserControl
 
 					// Every choice's action gets brk before the selected one runs, so only that
 					// one stays active.
-					for (int indi = 0; indi < choices.Count; indi++)
+					for (int i = 0; i < choices.Count; i++)
 					{
-						ChoiceAction ちゃんす = choices[indi].set効果音;
-						if (ちゃんす != null)
+						ChoiceAction channel = choices[i].Channel;
+						if (channel != null)
 						{
-							ちゃんす.brk();
+							channel.Stop();
 						}
 					}
 
-					ChoiceAction 当選チャレンジ = null;
+					ChoiceAction chosenChannel = null;
 
 					if (selectedIndex < choices.Count)
 					{
-						当選チャレンジ = choices[selectedIndex].set効果音;
+						chosenChannel = choices[selectedIndex].Channel;
 					}
 
-					if (当選チャレンジ == null)
+					if (chosenChannel == null)
 					{
 						// 100 is reported when the selected row has no action attached.
 						indexChanged(100);
 						return;
 					}
-					if (当選チャレンジ.bqv == ActionKind.bpr)
+					if (chosenChannel.Kind == ActionKind.Effect)
 					{
-						当選チャレンジ.brc(choices[selectedIndex].PrimaryArgument);
+						chosenChannel.Play(choices[selectedIndex].EffectName);
 					}
-					else if (当選チャレンジ.bqv == ActionKind.bps)
+					else if (chosenChannel.Kind == ActionKind.Music)
 					{
-						当選チャレンジ.cpz(choices[selectedIndex].SecondaryArgument);
+						chosenChannel.PlayMusic(choices[selectedIndex].MusicName);
 					}
 				}
 				else
@@ -514,7 +514,7 @@ public sealed partial class SelectionPanel : UserControl
 
 
 
-			istaiki = false;
+			keyPending = false;
 			if (inputBlocked)
 			{
 				return;
@@ -550,7 +550,7 @@ public sealed partial class SelectionPanel : UserControl
 				selectedIndex = 選択数 - 1;
 			}
 
-			ChoiceAction 簡易サウンド = null;
+			ChoiceAction selectedChannel = null;
 
 
 
@@ -574,50 +574,50 @@ public sealed partial class SelectionPanel : UserControl
 				if (前回 != selectedIndex)
 				{
 					// As in the confirm path, a choice added without an action is skipped.
-					for (int indi = 0; indi < choices.Count; indi++)
+					for (int i = 0; i < choices.Count; i++)
 					{
-						if (choices[indi].set効果音 != null)
+						if (choices[i].Channel != null)
 						{
-							choices[indi].set効果音.brk();
+							choices[i].Channel.Stop();
 						}
 					}
 				}
 
 				if (selectedIndex < choices.Count)
 				{
-					簡易サウンド = choices[selectedIndex].set効果音;
+					selectedChannel = choices[selectedIndex].Channel;
 				}
-				if (簡易サウンド != null)
+				if (selectedChannel != null)
 				{
 					// The stored level is stepped by 5 and kept within 0 to 100; from 98, one step
 					// up gives 100, not 103.
-					int 当選配列 = AppSettings.bvj.aet[selectedIndex];
-					int インデックスだよ = 当選配列;
+					int oldLevel = AppSettings.PlayerProfile.ChannelLevels[selectedIndex];
+					int newLevel = oldLevel;
 					if (KeyMap.IsLeft(e.KeyCode) == true)
 					{
-						インデックスだよ -= 5;
+						newLevel -= 5;
 					}
 					if (KeyMap.IsRight(e.KeyCode) == true)
 					{
-						インデックスだよ += 5;
+						newLevel += 5;
 					}
 
-					if (インデックスだよ < 0)
+					if (newLevel < 0)
 					{
-						インデックスだよ = 0;
+						newLevel = 0;
 					}
 
-					if (インデックスだよ > 100)
+					if (newLevel > 100)
 					{
-						インデックスだよ = 100;
+						newLevel = 100;
 					}
 
 					// Saved and sent to the action only on an actual change, so pressing at a
 					// limit does nothing.
-					if (当選配列 != インデックスだよ)
+					if (oldLevel != newLevel)
 					{
-						AppSettings.bvj.aet[selectedIndex] = インデックスだよ;
-						簡易サウンド.brc(インデックスだよ);
+						AppSettings.PlayerProfile.ChannelLevels[selectedIndex] = newLevel;
+						selectedChannel.SetLevel(newLevel);
 					}
 
 				}
@@ -626,7 +626,7 @@ public sealed partial class SelectionPanel : UserControl
 
 			if (mode == SelectionMode.Confirm)
 			{
-				AppSettings.bwb.brd();
+				AppSettings.EffectChannel.StopAll();
 			}
 
 			if (mode == SelectionMode.Idle || mode == SelectionMode.Select || mode == SelectionMode.Confirm)
@@ -664,7 +664,7 @@ public sealed partial class SelectionPanel : UserControl
 
 	private void SelectionPanel_MouseMove(object sender, MouseEventArgs e)
 	{
-		if (!AppSettings.bvj.aeg)
+		if (!AppSettings.PlayerProfile.MouseEnabled)
 		{
 			return;
 		}
@@ -688,17 +688,17 @@ public sealed partial class SelectionPanel : UserControl
 						break;
 					}
 
-					int bunnrui = 0;
-					for (int hairetu = 0; hairetu < columnOffsets.Count; hairetu++)
+					int column = 0;
+					for (int offsetIndex = 0; offsetIndex < columnOffsets.Count; offsetIndex++)
 					{
-						if (e.X > columnOffsets[hairetu])
+						if (e.X > columnOffsets[offsetIndex])
 						{
-							bunnrui = hairetu;
+							column = offsetIndex;
 						}
 					}
 					// Adds one block of 見れる行数 + 1 rows per column to the left of the cursor; with
 					// 見れる行数 = 4 and the cursor in the second column, row 2 becomes index 7.
-					selectedIndex = selectedIndex + 見れる行数 * bunnrui + bunnrui;
+					selectedIndex = selectedIndex + firstWrapIndex * column + column;
 					break;
 				}
 			}
@@ -712,14 +712,14 @@ public sealed partial class SelectionPanel : UserControl
 
 	private void SelectionPanel_MouseClick(object sender, MouseEventArgs e)
 	{
-		if (!AppSettings.bvj.aeg)
+		if (!AppSettings.PlayerProfile.MouseEnabled)
 		{
 			return;
 		}
 
 		try
 		{
-			AppSettings.bwc.brj();
+			AppSettings.Speech.RequestStop();
 			Announce(1);
 			indexChanged(GetSelectedValue());
 		}
@@ -728,42 +728,42 @@ public sealed partial class SelectionPanel : UserControl
 		}
 	}
 
-	public void BeginScroll()
+	public void Start()
 	{
-		タイマ2.Start();
+		startTimer.Start();
 		lastIndex = -1;
 
 		if (mode == SelectionMode.Scroll)
 		{
 			// Starts half a panel height below zero so the first rows scroll in from the middle.
 			scrollOffset = -this.Height / 2;
-			タイマ1.Start();
+			scrollTimer.Start();
 		}
 	}
 
-	private void Announce(int 読み上げ)
+	private void Announce(int cue)
 	{
-		if (読み上げ == 0)
+		if (cue == 0)
 		{
-			PlaySound(StringTable.lt(96632303));
+			PlaySound(StringTable.Lookup(96632303));
 			if (selectedIndex > -1)
 			{
-				AppSettings.bwc.brj();
+				AppSettings.Speech.RequestStop();
 				// Index -1 is skipped, but no upper bound is checked before columns is read.
-				AppSettings.bwc.cqf(columns[selectedIndex]);
+				AppSettings.Speech.Say(entries[selectedIndex]);
 				if (mode == SelectionMode.Confirm)
 				{
-					タイマ3.Start();
+					labelTimer.Start();
 				}
 			}
 		}
-		if (読み上げ == 1)
+		if (cue == 1)
 		{
-			PlaySound(StringTable.lt(96632317));
+			PlaySound(StringTable.Lookup(96632317));
 		}
-		if (読み上げ == 2)
+		if (cue == 2)
 		{
-			PlaySound(StringTable.lt(96632271));
+			PlaySound(StringTable.Lookup(96632271));
 		}
 	}
 
@@ -771,7 +771,7 @@ public sealed partial class SelectionPanel : UserControl
 
 	public int PlaySound(string 音声)
 	{
-		int 結果 = AppSettings.bwb.brc(音声);
+		int 結果 = AppSettings.EffectChannel.Play(音声);
 		return 結果;
 	}
 
@@ -791,39 +791,39 @@ public sealed partial class SelectionPanel : UserControl
 	{
 		// Uses only the first card of the selected column; returns the first field, in this order,
 		// that is 0 or greater, else -1.
-		Card content = columns[selectedIndex][0];
-		if (content.bie >= 0)
+		Card content = entries[selectedIndex][0];
+		if (content.Value >= 0)
 		{
-			return content.bie;
+			return content.Value;
 		}
 
 
-		if (content.bid >= 0)
+		if (content.Value2 >= 0)
 		{
-			return content.bid;
+			return content.Value2;
 		}
 
-		if (content.bic >= 0)
+		if (content.Value3 >= 0)
 		{
-			return content.bic;
-		}
-
-
-		if (content.bib >= 0)
-		{
-			return content.bib;
+			return content.Value3;
 		}
 
 
-		if (content.bia >= 0)
+		if (content.Value4 >= 0)
 		{
-			return content.bia;
+			return content.Value4;
 		}
 
 
-		if (content.bhz >= 0)
+		if (content.Value5 >= 0)
 		{
-			return content.bhz;
+			return content.Value5;
+		}
+
+
+		if (content.Value6 >= 0)
+		{
+			return content.Value6;
 		}
 
 		return -1;
@@ -836,48 +836,48 @@ public sealed partial class SelectionPanel : UserControl
 
 	public void MarkKeyPending(object sender, KeyEventArgs e)
 	{
-		istaiki = true;
+		keyPending = true;
 	}
 
 
-	private void タイマ1_Tick(object sender, System.EventArgs e)
+	private void ScrollTimer_Tick(object sender, System.EventArgs e)
 	{
 		scrollOffset += 2;
 		this.Refresh();
 		// Every 50 pixels of scroll (25 ticks of 2 pixels), the current row is passed to bwc.cqf
 		// and the selection moves on.
-		if (scrollOffset % 50 == 0 && selectedIndex < columns.Length && columns[selectedIndex] != null)
+		if (scrollOffset % 50 == 0 && selectedIndex < entries.Length && entries[selectedIndex] != null)
 		{
 			List<Card> content = new List<Card>();
-			content.AddRange(columns[selectedIndex]);
-			AppSettings.bwc.cqf(content);
+			content.AddRange(entries[selectedIndex]);
+			AppSettings.Speech.Say(content);
 			selectedIndex++;
 		}
 	}
 
-	private void タイマ2_Tick(object sender, System.EventArgs e)
+	private void StartTimer_Tick(object sender, System.EventArgs e)
 	{
 		// One-shot: the 500 ms delay runs once per BeginScroll before the panel is shown and
 		// focused.
-		タイマ2.Stop();
+		startTimer.Stop();
 		selectedIndex = 0;
 		if (選択するBGM != string.Empty && 選択するBGM != null)
 		{
-			AppSettings.bwa.brd(選択するBGM);
+			AppSettings.MusicChannel.PlayLoop(選択するBGM);
 		}
 
 		List<Card> content = new List<Card>();
-		content.AddRange(情報sangyou);
-		if (columns.Length > selectedIndex && columns[selectedIndex] != null)
+		content.AddRange(headerCards);
+		if (entries.Length > selectedIndex && entries[selectedIndex] != null)
 		{
-			content.AddRange(columns[selectedIndex]);
+			content.AddRange(entries[selectedIndex]);
 		}
 
-		AppSettings.bwc.cqf(content);
+		AppSettings.Speech.Say(content);
 
 		if (mode == SelectionMode.Confirm)
 		{
-			タイマ3.Start();
+			labelTimer.Start();
 		}
 
 		this.Visible = true;
@@ -892,23 +892,23 @@ public sealed partial class SelectionPanel : UserControl
 	}
 
 
-	public void RefreshSelection()
+	public void RepeatSelection()
 	{
 		if (selectedIndex > -1)
 		{
-			AppSettings.bwc.brj();
-			if (columns[selectedIndex] != null)
+			AppSettings.Speech.RequestStop();
+			if (entries[selectedIndex] != null)
 			{
-				AppSettings.bwc.cqf(columns[selectedIndex]);
+				AppSettings.Speech.Say(entries[selectedIndex]);
 			}
 		}
 	}
 
-	private void タイマ3_tick(object sender, System.EventArgs e)
+	private void LabelTimer_Tick(object sender, System.EventArgs e)
 	{
-		タイマ3.Stop();
+		labelTimer.Stop();
 
-		if (selectedIndex >= columnLabels.Count)
+		if (selectedIndex >= entryLabels.Count)
 		{
 			return;
 		}
@@ -917,7 +917,7 @@ public sealed partial class SelectionPanel : UserControl
 			return;
 		}
 		// Plays the label of the selected column, so only columns added with a label get one.
-		AppSettings.bwb.brc(columnLabels[selectedIndex]);
+		AppSettings.EffectChannel.Play(entryLabels[selectedIndex]);
 
 	}
 
@@ -933,9 +933,9 @@ public sealed partial class SelectionPanel : UserControl
 			if (surface != null)
 			{
 				surface.Dispose();
-				fontsize.Dispose();
-				brush.Dispose();
-				stockbrush.Dispose();
+				textFont.Dispose();
+				textBrush.Dispose();
+				highlightBrush.Dispose();
 			}
 		}
 		base.Dispose(disposing);
@@ -947,10 +947,10 @@ public sealed partial class SelectionPanel : UserControl
 	private struct ChoiceItem
 	{
 		public int StartTime;
-		public ChoiceAction set効果音;
+		public ChoiceAction Channel;
 		public int State;
-		public string PrimaryArgument;
-		public string SecondaryArgument;
+		public string EffectName;
+		public string MusicName;
 	}
 }
 

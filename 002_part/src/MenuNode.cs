@@ -42,7 +42,7 @@ public sealed partial class MenuNode
         }
         for (int i = 0; i < entries.Count; i++)
         {
-            if (entries[i].cez() == key)
+            if (entries[i].GetKey() == key)
             {
                 return children[i];
             }
@@ -102,8 +102,8 @@ public sealed partial class MenuNode
     public void AddEntry(int key, List<Card> cards)
     {
         CardLabel label = new CardLabel();
-        label.aih(key);
-        label.aih(cards);
+        label.SetKey(key);
+        label.SetCards(cards);
         entries.Add(label);
 
         MenuNode child = new MenuNode();
@@ -112,11 +112,11 @@ public sealed partial class MenuNode
         children.Add(child);
     }
 
-    public List<Card> GetSelectedTags()
+    public List<Card> GetSelectedCards()
     {
         if (!HasEntries()) return null;
         if (selectedIndex >= GetEntryCount()) return null;
-        return entries[selectedIndex].cfa();
+        return entries[selectedIndex].GetCards();
     }
 
     public int GetEntryCount()
@@ -137,7 +137,7 @@ public sealed partial class MenuNode
     {
         if (targetLevel == GetLevel())
         {
-            return entries[selectedIndex].cez();
+            return entries[selectedIndex].GetKey();
         }
         return children[selectedIndex].GetKeyAtLevel(targetLevel);
     }
@@ -200,7 +200,7 @@ public sealed partial class MenuNode
 
         for (i = first; i < last; i++)
         {
-            entries[i].aih(new Rectangle(0, 0, 0, 0));
+            entries[i].SetBounds(new Rectangle(0, 0, 0, 0));
         }
 
         if (layoutMode == MenuNode.LayoutMode.Vertical || layoutMode == MenuNode.LayoutMode.VerticalNested)
@@ -218,7 +218,7 @@ public sealed partial class MenuNode
 
             for (i = first; i < last; i++)
             {
-                entries[i].aih(new Rectangle(bounds.Left, bounds.Top + row * 70, bounds.Width, 70));
+                entries[i].SetBounds(new Rectangle(bounds.Left, bounds.Top + row * 70, bounds.Width, 70));
                 // The selected child is laid out again for every visible row, not once.
                 if (children[selectedIndex] != null)
                 {
@@ -235,7 +235,7 @@ public sealed partial class MenuNode
             int width = bounds.Width / entries.Count;
             for (i = first; i < last; i++)
             {
-                entries[i].aih(new Rectangle(bounds.Left + i * width, bounds.Top, width, bounds.Height));
+                entries[i].SetBounds(new Rectangle(bounds.Left + i * width, bounds.Top, width, bounds.Height));
             }
         }
     }
@@ -248,7 +248,7 @@ public sealed partial class MenuNode
     {
         for (int i = 0; i < entries.Count; i++)
         {
-            if (entries[i].aih().Contains(x, y))
+            if (entries[i].GetBounds().Contains(x, y))
             {
                 selectedIndex = i;
                 return;
@@ -321,7 +321,7 @@ public sealed partial class MenuNode
     {
         for (int i = 0; i < entries.Count; i++)
         {
-            if (entries[i].cez() == key)
+            if (entries[i].GetKey() == key)
             {
                 entries.RemoveAt(i);
                 children.RemoveAt(i);
@@ -336,16 +336,16 @@ public sealed partial class MenuNode
         return false;
     }
 
-    public List<Card> GetSelectedTagsAtLevel(int targetLevel)
+    public List<Card> GetSelectedCardsAtLevel(int targetLevel)
     {
         if (children.Count == 0) return null;
         if (children.Count <= selectedIndex) return null;
         if (children[selectedIndex] == null) return null;
         if (targetLevel == GetLevel())
         {
-            return entries[selectedIndex].cfa();
+            return entries[selectedIndex].GetCards();
         }
-        return children[selectedIndex].GetSelectedTagsAtLevel(targetLevel);
+        return children[selectedIndex].GetSelectedCardsAtLevel(targetLevel);
     }
 
     public CardLabel GetSelectedEntryAtLevel(int targetLevel)
@@ -369,7 +369,7 @@ public sealed partial class MenuNode
     {
         for (int i = 0; i < entries.Count; i++)
         {
-            if (entries[i].cez() == key)
+            if (entries[i].GetKey() == key)
             {
                 children[i].layoutMode = mode;
             }

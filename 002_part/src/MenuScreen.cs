@@ -22,45 +22,45 @@ internal sealed class MenuScreen
 	/// Adds entry my under the entry with key mx (0 is the root). Its caption is the lists that are
 	/// not null, one after the other. With no entry mx there is nothing to add it to.
 	/// </summary>
-	public void auz(int mx, int my, List<Card> r, List<Card> r2, List<Card> r3, List<Card> r4, List<Card> r5, List<Card> r6)
+	public void AddEntry(int parentKey, int key, List<Card> part1, List<Card> part2, List<Card> part3, List<Card> part4, List<Card> part5, List<Card> part6)
 	{
-		MenuNode parent = Root.FindNodeByKey(mx);
+		MenuNode parent = Root.FindNodeByKey(parentKey);
 		if (parent == null)
 		{
 			return;
 		}
 		List<Card> cards = new List<Card>();
-		foreach (List<Card> part in new List<Card>[] { r, r2, r3, r4, r5, r6 })
+		foreach (List<Card> part in new List<Card>[] { part1, part2, part3, part4, part5, part6 })
 		{
 			if (part != null)
 			{
 				cards.AddRange(part);
 			}
 		}
-		parent.AddEntry(my, cards);
+		parent.AddEntry(key, cards);
 	}
 
 	/// <summary>
 	/// The text of the cursor's entry; empty when its level has no entries.
 	/// </summary>
-	public string cgs()
+	public string GetSelectedText()
 	{
-		List<Card> cards = Focus().GetSelectedTags();
+		List<Card> cards = Focus().GetSelectedCards();
 		if (cards == null)
 		{
 			return string.Empty;
 		}
-		return CardFormatter.bxl(cards);
+		return CardFormatter.ToText(cards);
 	}
 
 	/// <summary>
 	/// 0 moves the cursor up a level, any other value into the sub-menu of its entry. False when
 	/// there is no such level.
 	/// </summary>
-	public bool cgu(int i)
+	public bool ChangeLevel(int direction)
 	{
 		MenuNode focus = Focus();
-		if (i == 0)
+		if (direction == 0)
 		{
 			if (Level == 0)
 			{
@@ -80,7 +80,7 @@ internal sealed class MenuScreen
 	/// <summary>
 	/// True when the cursor's entry has no sub-menu, so choosing it ends the selection.
 	/// </summary>
-	public bool ava()
+	public bool IsLeafSelected()
 	{
 		MenuNode focus = Focus();
 		return !focus.HasChildren(focus.GetSelectedIndex());
@@ -89,7 +89,7 @@ internal sealed class MenuScreen
 	/// <summary>
 	/// The key of the cursor's entry; -1 when its level has no entries.
 	/// </summary>
-	public int avb()
+	public int GetSelectedKey()
 	{
 		if (!Focus().HasEntries())
 		{
@@ -98,7 +98,7 @@ internal sealed class MenuScreen
 		return Root.GetKeyAtLevel(Level);
 	}
 
-	public void cgo()
+	public void Clear()
 	{
 		Root.ClearEntries();
 		Level = 0;

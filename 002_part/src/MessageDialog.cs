@@ -10,15 +10,15 @@ public sealed class MessageDialog : FormBase
     /// </summary>
     private void MessageDialog_Load(object sender, EventArgs e)
     {
-        this.Label1.Top = 0;
-        this.Label1.Left = 0;
-        this.Label1.Width = this.Width;
-        this.Label1.Height = this.Height - 200;
-        this.Button1.Top = this.Height - 180;
-        this.Button2.Top = this.Height - 180;
-        this.Button1.Text = AppSettings.GetMessage(11, 2); this.Button2.Text = AppSettings.GetMessage(11, 3);
+        this.MessageLabel.Top = 0;
+        this.MessageLabel.Left = 0;
+        this.MessageLabel.Width = this.Width;
+        this.MessageLabel.Height = this.Height - 200;
+        this.YesButton.Top = this.Height - 180;
+        this.NoButton.Top = this.Height - 180;
+        this.YesButton.Text = AppSettings.GetMessage(11, 2); this.NoButton.Text = AppSettings.GetMessage(11, 3);
 
-        this.xm();
+        this.CenterAndAnnounce();
     }
 
     public MessageDialog()
@@ -29,7 +29,7 @@ public sealed class MessageDialog : FormBase
 
 	public void ShowMessage(string message)
 	{
-	    this.Label1.Text = message;
+	    this.MessageLabel.Text = message;
         this.Text = message;
         this.ShowDialog();
 
@@ -37,10 +37,10 @@ public sealed class MessageDialog : FormBase
 
 	public bool Confirm(string message)
 	{
-	    this.Label1.Text = message;
+	    this.MessageLabel.Text = message;
          this.Text = message;
          // Button2 starts hidden, so only Confirm offers a second choice.
-         this.Button2.Visible = true;
+         this.NoButton.Visible = true;
          this.ShowDialog();
         // Any close other than the Yes button, including No, returns false.
         if (this.DialogResult == System.Windows.Forms.DialogResult.Yes)
@@ -54,11 +54,11 @@ public sealed class MessageDialog : FormBase
 	/// <summary>
 	/// Setting DialogResult on a modal form closes it and ends ShowDialog.
 	/// </summary>
-	private void Button1_Click(object sender, EventArgs e)
+	private void YesButton_Click(object sender, EventArgs e)
 	{
         this.DialogResult = System.Windows.Forms.DialogResult.Yes;
 	}
-	private void Button2_Click(object sender, EventArgs e)
+	private void NoButton_Click(object sender, EventArgs e)
 	{
         this.DialogResult = System.Windows.Forms.DialogResult.No;
         
@@ -74,56 +74,56 @@ public sealed class MessageDialog : FormBase
 
 
 	private IContainer components;
-	private Label Label1;
-    private Button Button1;
-    private Button Button2;
+	private Label MessageLabel;
+    private Button YesButton;
+    private Button NoButton;
 
 	private void InitializeComponent()
 	{
-        this.Label1 = new System.Windows.Forms.Label();
-        this.Button1 = new System.Windows.Forms.Button();
-        this.Button2 = new System.Windows.Forms.Button();
+        this.MessageLabel = new System.Windows.Forms.Label();
+        this.YesButton = new System.Windows.Forms.Button();
+        this.NoButton = new System.Windows.Forms.Button();
         this.SuspendLayout();
         // label1
-        this.Label1.BackColor = System.Drawing.Color.Black;
-        this.Label1.Font = new System.Drawing.Font(StringTable.GetString(96626347), 50F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-        this.Label1.ForeColor = System.Drawing.Color.White;
-        this.Label1.Location = new System.Drawing.Point(12, 20);
-        this.Label1.Name = StringTable.GetString(96631132);
-        this.Label1.Size = new System.Drawing.Size(190, 67);
-        this.Label1.TabIndex = 0;
-        this.Label1.Text = StringTable.GetString(96631208);
+        this.MessageLabel.BackColor = System.Drawing.Color.Black;
+        this.MessageLabel.Font = new System.Drawing.Font(StringTable.GetString(96626347), 50F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+        this.MessageLabel.ForeColor = System.Drawing.Color.White;
+        this.MessageLabel.Location = new System.Drawing.Point(12, 20);
+        this.MessageLabel.Name = StringTable.GetString(96631132);
+        this.MessageLabel.Size = new System.Drawing.Size(190, 67);
+        this.MessageLabel.TabIndex = 0;
+        this.MessageLabel.Text = StringTable.GetString(96631208);
         // button1
-        this.Button1.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
-        this.Button1.Font = new System.Drawing.Font(StringTable.GetString(96626347), 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-        this.Button1.ForeColor = System.Drawing.Color.White;
-        this.Button1.Location = new System.Drawing.Point(96, 347);
-        this.Button1.Name = StringTable.GetString(96631271);
-        this.Button1.Size = new System.Drawing.Size(214, 76);
-        this.Button1.TabIndex = 1;
-        this.Button1.Text = StringTable.GetString(96631283);
-        this.Button1.UseVisualStyleBackColor = false;
-        this.Button1.Click += new System.EventHandler(this.Button1_Click);
+        this.YesButton.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
+        this.YesButton.Font = new System.Drawing.Font(StringTable.GetString(96626347), 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+        this.YesButton.ForeColor = System.Drawing.Color.White;
+        this.YesButton.Location = new System.Drawing.Point(96, 347);
+        this.YesButton.Name = StringTable.GetString(96631271);
+        this.YesButton.Size = new System.Drawing.Size(214, 76);
+        this.YesButton.TabIndex = 1;
+        this.YesButton.Text = StringTable.GetString(96631283);
+        this.YesButton.UseVisualStyleBackColor = false;
+        this.YesButton.Click += new System.EventHandler(this.YesButton_Click);
         // button2
-        this.Button2.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
-        this.Button2.Font = new System.Drawing.Font(StringTable.GetString(96626347), 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-        this.Button2.ForeColor = System.Drawing.Color.White;
-        this.Button2.Location = new System.Drawing.Point(385, 347);
-        this.Button2.Name = StringTable.GetString(96631289);
-        this.Button2.Size = new System.Drawing.Size(214, 76);
-        this.Button2.TabIndex = 2;
-        this.Button2.Text = StringTable.GetString(96631236);
-        this.Button2.UseVisualStyleBackColor = false;
-        this.Button2.Visible = false;
-        this.Button2.Click += new System.EventHandler(this.Button2_Click);
+        this.NoButton.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
+        this.NoButton.Font = new System.Drawing.Font(StringTable.GetString(96626347), 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+        this.NoButton.ForeColor = System.Drawing.Color.White;
+        this.NoButton.Location = new System.Drawing.Point(385, 347);
+        this.NoButton.Name = StringTable.GetString(96631289);
+        this.NoButton.Size = new System.Drawing.Size(214, 76);
+        this.NoButton.TabIndex = 2;
+        this.NoButton.Text = StringTable.GetString(96631236);
+        this.NoButton.UseVisualStyleBackColor = false;
+        this.NoButton.Visible = false;
+        this.NoButton.Click += new System.EventHandler(this.NoButton_Click);
         this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
         this.BackColor = System.Drawing.Color.Black;
         this.ClientSize = new System.Drawing.Size(738, 435);
         this.ControlBox = false;
-        this.Controls.Add(this.Button2);
-        this.Controls.Add(this.Button1);
-        this.Controls.Add(this.Label1);
+        this.Controls.Add(this.NoButton);
+        this.Controls.Add(this.YesButton);
+        this.Controls.Add(this.MessageLabel);
         this.Name = StringTable.GetString(96631245);
         this.Text = StringTable.GetString(96630822);
         this.Load += new System.EventHandler(this.MessageDialog_Load);

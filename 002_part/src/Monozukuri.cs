@@ -25,6 +25,6 @@ public delegate void KeyPressHandler(KeyEventArgs e);
 /// <summary>
 /// The value reported when a choice is made; -1 comes from Escape.
 /// </summary>
-public delegate void IndexChangedHandler(int index);
+public delegate void IndexChangedHandler(int value);
 
 public delegate void IndexHandler(int index);

@@ -15,50 +15,50 @@ public sealed class PollWorker
 	/// </summary>
 	public void Poll()
 	{
-		string lastText = string.Empty;
-		string currentText = string.Empty;
+		string lastVoice = string.Empty;
+		string currentVoice = string.Empty;
 		string message = string.Empty;
 		int rate = 100;
 		while (true)
 		{
 			Thread.Sleep(50);
-			object firstLock = AppSettings.bwr;
+			object firstLock = AppSettings.SpeechLock;
 			lock (firstLock)
 			{
-				if (this.source.ve)
+				if (this.source.ExitRequested)
 				{
 					break;
 				}
-				if (this.source.vd)
+				if (this.source.StopRequested)
 				{
-					this.source.vd = false;
-					this.engine.cds();
+					this.source.StopRequested = false;
+					this.engine.StopSpeaking();
 					continue;
 				}
-				currentText = this.source.cdo();
-				if (lastText != currentText && currentText != null && this.source.un.Count > 0)
+				currentVoice = this.source.GetVoice();
+				if (lastVoice != currentVoice && currentVoice != null && this.source.VoiceList.Count > 0)
 				{
-					this.engine.un.Clear();
-					this.engine.un = this.source.un;
-					lastText = this.source.cdo();
-					this.engine.cdf(this.source.cdo());
+					this.engine.VoiceList.Clear();
+					this.engine.VoiceList = this.source.VoiceList;
+					lastVoice = this.source.GetVoice();
+					this.engine.SelectVoice(this.source.GetVoice());
 					continue;
 				}
-				if (this.source.vc == string.Empty || this.source.vc == null)
+				if (this.source.PendingText == string.Empty || this.source.PendingText == null)
 				{
 					continue;
 				}
-				message = this.source.vc;
-				rate = this.source.vf;
+				message = this.source.PendingText;
+				rate = this.source.Rate;
 				// Clearing vc under the lock consumes each message once.
-				this.source.vc = string.Empty;
+				this.source.PendingText = string.Empty;
 			}
 			Thread.Sleep(50);
-			object secondLock = AppSettings.bws;
+			object secondLock = AppSettings.SpeakingLock;
 			// Speaking runs outside the first lock, so the source is not held while vi runs.
 			lock (secondLock)
 			{
-				this.engine.vi(message, rate, false);
+				this.engine.Speak(message, rate, false);
 			}
 		}
 	}

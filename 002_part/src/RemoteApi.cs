@@ -60,15 +60,15 @@ public sealed class RemoteApi
         BoardMode = RankingBoard.Mode;
         BoardCourse = RankingBoard.Course;
         BoardReverse = RankingBoard.Reverse;
-        PlayerName = AppSettings.bvj.adv;
-        Name1 = AppSettings.bvj.aea;
-        RecordId = AppSettings.bvj.adx;
-        End = AppSettings.bvj.aed;
-        Name0 = AppSettings.bvj.aee;
-        Name3 = AppSettings.bvj.aec;
-        Car = AppSettings.bvj.ady;
-        Cycle = AppSettings.bvj.adz;
-        CustomerCode = AppSettings.bvj.aeb;
+        PlayerName = AppSettings.PlayerProfile.PlayerName;
+        Name1 = AppSettings.PlayerProfile.Name1;
+        RecordId = AppSettings.PlayerProfile.RecordId;
+        End = AppSettings.PlayerProfile.End;
+        Name0 = AppSettings.PlayerProfile.Name0;
+        Name3 = AppSettings.PlayerProfile.Name3;
+        Car = AppSettings.PlayerProfile.Car;
+        Cycle = AppSettings.PlayerProfile.Cycle;
+        CustomerCode = AppSettings.PlayerProfile.CustomerCode;
     }
 
     public bool Login()
@@ -337,7 +337,7 @@ public sealed class RemoteApi
         }
         url += "&Create=";
         string[] parts = FetchWithRetry(url).Split('\\');
-        Cursor = KeyMap.cms(parts[0]);
+        Cursor = KeyMap.ParseInt(parts[0]);
         if (parts.Length < 2)
         {
             return items;
@@ -430,7 +430,7 @@ public sealed class RemoteApi
         }
 
         int index = reply.IndexOf(',');
-        SequenceNumber = KeyMap.cms(reply.Substring(0, index));
+        SequenceNumber = KeyMap.ParseInt(reply.Substring(0, index));
         reply = reply.Substring(index + 1);
         string[] items = reply.Split('\\');
         // Empty items are skipped, and items are appended to the queue, so repeated calls build on
@@ -463,8 +463,8 @@ public sealed class RemoteApi
             return false;
         }
 
-        senderId = KeyMap.cms(parts[0]);
-        kind = KeyMap.cms(parts[1]);
+        senderId = KeyMap.ParseInt(parts[0]);
+        kind = KeyMap.ParseInt(parts[1]);
         // z is left unchanged when the third field is missing or empty. Otherwise it is
         // URL-decoded, then Base64-decoded, then passed to KeyMap.ToInts.
         if (parts.Length > 2 && parts[2].Length > 0)
@@ -515,7 +515,7 @@ public sealed class RemoteApi
             // request is sent again.
             if (comma > 0)
             {
-                int length = KeyMap.cms(result.Substring(0, comma));
+                int length = KeyMap.ParseInt(result.Substring(0, comma));
                 result = result.Substring(comma + 1);
                 if (length == result.Length)
                 {

@@ -8,12 +8,12 @@ internal sealed class ResolverService : CardFormatter
 	public bool Load(string path)
 	{
 		// The path gets a fixed suffix; the result is always true.
-		this.lookup = this.bxl(path + StringTable.GetString(96632196));
+		this.lookup = this.LoadTable(path + StringTable.GetString(96632196));
 		return true;
 	}
 	public string Resolve(int group, int index)
 	{
-		this.bxj = this.lookup;
-		return this.bxl(group, index);
+		this.Table = this.lookup;
+		return this.GetText(group, index);
 	}
 }

@@ -8,11 +8,11 @@ using System.Speech.Synthesis;
 /// </summary>
 public sealed class SpeechEngine
 {
-	public bool ve;
-	public bool vd;
-	public string vc = string.Empty;
-	public int vf = 100;
-	public List<string> un = new List<string>();
+	public bool ExitRequested;
+	public bool StopRequested;
+	public string PendingText = string.Empty;
+	public int Rate = 100;
+	public List<string> VoiceList = new List<string>();
 
 	private string voice = string.Empty;
 	private SpeechSynthesizer synthesizer;
@@ -20,12 +20,12 @@ public sealed class SpeechEngine
 	/// <summary>
 	/// The name of the selected voice.
 	/// </summary>
-	public string cdo()
+	public string GetVoice()
 	{
 		return voice;
 	}
 
-	public void cdf(string name)
+	public void SelectVoice(string name)
 	{
 		voice = name;
 		if (synthesizer != null)
@@ -37,7 +37,7 @@ public sealed class SpeechEngine
 	/// <summary>
 	/// Cuts what is being spoken.
 	/// </summary>
-	public void cds()
+	public void StopSpeaking()
 	{
 		if (synthesizer != null)
 		{
@@ -48,7 +48,7 @@ public sealed class SpeechEngine
 	/// <summary>
 	/// Speaks text at rate percent of the normal speed; async returns at once.
 	/// </summary>
-	public void vi(string text, int rate, bool async)
+	public void Speak(string text, int rate, bool async)
 	{
 		if (synthesizer == null)
 		{
@@ -72,24 +72,24 @@ public sealed class SpeechEngine
 	/// <summary>
 	/// Drops the waiting line and asks the worker to cut the current one.
 	/// </summary>
-	public void brj()
+	public void RequestStop()
 	{
-		lock (AppSettings.bwr)
+		lock (AppSettings.SpeechLock)
 		{
-			vc = string.Empty;
-			vd = true;
+			PendingText = string.Empty;
+			StopRequested = true;
 		}
 	}
 
 	/// <summary>
 	/// Puts the cards' text up to be spoken, in place of a line not yet taken; the text.
 	/// </summary>
-	public string cqf(List<Card> cards)
+	public string Say(List<Card> cards)
 	{
-		string text = CardFormatter.bxl(cards);
-		lock (AppSettings.bwr)
+		string text = CardFormatter.ToText(cards);
+		lock (AppSettings.SpeechLock)
 		{
-			vc = text;
+			PendingText = text;
 		}
 		return text;
 	}

@@ -13,7 +13,7 @@ public static class StringTable
 		return GetString(id);
 	}
 
-	public static string lt(int id)
+	public static string Lookup(int id)
 	{
 		return GetString(id);
 	}

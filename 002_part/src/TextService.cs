@@ -59,7 +59,7 @@ public sealed class TextService
 	/// </summary>
 	public string Compose(List<Card> lines)
 	{
-		return AppSettings.bwc.cqf(lines);
+		return AppSettings.Speech.Say(lines);
 	}
 
 	/// <summary>
@@ -67,7 +67,7 @@ public sealed class TextService
 	/// </summary>
 	public string Format(List<Card> lines)
 	{
-		return CardFormatter.bxl(lines);
+		return CardFormatter.ToText(lines);
 	}
 
 	/// <summary>
@@ -75,7 +75,7 @@ public sealed class TextService
 	/// </summary>
 	public void Cancel()
 	{
-		AppSettings.bwc.brj();
+		AppSettings.Speech.RequestStop();
 	}
 }
 

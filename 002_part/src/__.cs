@@ -8,14 +8,14 @@ using System.Speech.Synthesis;
 /// </summary>
 internal sealed class ResourceKeys
 {
-    public static string BaseUrl = Strings.MainUrl + StringTable.lt(96630126);
-    public static string RecordPageUrl = Strings.BaseUrl + Suffix.CultureFolder + StringTable.lt(96630142);
-    public static string ReportUrl = Strings.BaseUrl + StringTable.lt(96629492);
+    public static string BaseUrl = Strings.MainUrl + StringTable.Lookup(96630126);
+    public static string RecordPageUrl = Strings.BaseUrl + Suffix.CultureFolder + StringTable.Lookup(96630142);
+    public static string ReportUrl = Strings.BaseUrl + StringTable.Lookup(96629492);
     /// <summary>
     /// BackupPath uses the same StringTable entry as BasePath, so the two can differ only by their
     /// Strings prefix.
     /// </summary>
-    public static string BackupUrl = Strings.BackupUrl + StringTable.lt(96630126);
+    public static string BackupUrl = Strings.BackupUrl + StringTable.Lookup(96630126);
 }
 
 public sealed partial class StateTracker
