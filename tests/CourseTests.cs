@@ -64,7 +64,7 @@ public class CourseTests
 		for (int tick = 0; tick < 5000 && !sim.Vehicles.All(v => v.IsFinished() || v.IsDisabled()); tick++)
 		{
 			sim.SortBy(0);
-			sim.LinkBlockers();
+			sim.LinkSlipstreams();
 			foreach (Route car in sim.SortedVehicleList().ToList())
 			{
 				if (car.IsParked() || car.IsDisabled())
@@ -74,25 +74,25 @@ public class CourseTests
 				sim.DecideAction(car);
 				if (sim.ScanAhead(car) == TrafficSimulation.MoveResult.Finished)
 				{
-					sim.AddToReserve(car);
+					sim.AddFinished(car);
 				}
 				bands.Add(car.GetId() * 10 + car.GetBand());
 			}
 			sim.SortBy(1);
 			if (tick == 100)
 			{
-				List<Route> running = sim.GetPendingVehicles();
+				List<Route> running = sim.GetRunningVehicles();
 				for (int index = 0; index < running.Count; index++)
 				{
 					Assert.Equal(index + 1, running[index].GetPlace());
-					Assert.True(index == 0 || sim.LaneOrderOf(running[index - 1]) >= sim.LaneOrderOf(running[index]));
+					Assert.True(index == 0 || sim.ProgressOf(running[index - 1]) >= sim.ProgressOf(running[index]));
 				}
 				sorted = true;
 			}
 		}
 		Assert.True(sorted);
 		Assert.True(bands.Count > sim.VehicleCount());
-		List<Route> finished = sim.GetReserveVehicles();
+		List<Route> finished = sim.GetFinishedVehicles();
 		Assert.True(finished.Count >= 8);
 		for (int place = 1; place <= finished.Count; place++)
 		{
@@ -135,7 +135,7 @@ public class CourseTests
 		sim.SortAll();
 		Location from = new Location { Segment = 1, Across = 5 }, to = new Location { Segment = 2, Across = 5 };
 		// Segment 8 is a right turn, whose row 5 is longer than a straight's.
-		Assert.Equal(InputKind.Right, board.GetSegmentState(8));
+		Assert.Equal(InputKind.Right, board.GetSegmentTurn(8));
 		board.SetCursor(7, 0);
 		Assert.Equal(3, board.MeasureSignedDistance(behind, ahead));
 		Assert.Equal(18, board.ComputeOffset(from, to).Along);
@@ -225,7 +225,7 @@ public class CourseTests
 		TrafficSimulation sim = TestSupport.Field(board, 2);
 		Route behind = Place(sim, 0, 1, 12, 0);
 		Route ahead = Place(sim, 1, 4, 12, 0);
-		sim.LinkBlockers();
+		sim.LinkSlipstreams();
 		Assert.True(behind.State.InSlipstream);
 		Assert.Same(ahead, behind.SlipstreamLeader);
 		Assert.False(ahead.State.InSlipstream);
@@ -267,10 +267,10 @@ public class CourseTests
 	{
 		System.Drawing.Rectangle area = new System.Drawing.Rectangle(0, 0, 800, 600);
 		TrackBoard fresh = TestSupport.Load(999, 3);
-		fresh.ViewMode = 100;
+		fresh.LapCount = 100;
 		fresh.RenderTrack(area);
 		TrackBoard board = TestSupport.Load(999, 2);
-		board.ViewMode = 100;
+		board.LapCount = 100;
 		board.RenderTrack(area);
 		CourseCatalog.Current.Select(999, 3);
 		board.LoadLayout(CourseCatalog.Current.Layout());

@@ -100,9 +100,9 @@ public class NetworkTests
 			remote.State.Fuel = 1000000;
 			remote.State.Durability = 1000000;
 			host.Battlefield.FindVehicleById(1).Delay(1000000);
-			TestSupport.Run(() => client.Battlefield.GetReserveVehicles().Count > 0, 300, host, client);
-			Assert.Same(mirror, client.Battlefield.GetReserveVehicles()[0]);
-			Assert.Same(remote, host.Battlefield.GetReserveVehicles()[0]);
+			TestSupport.Run(() => client.Battlefield.GetFinishedVehicles().Count > 0, 300, host, client);
+			Assert.Same(mirror, client.Battlefield.GetFinishedVehicles()[0]);
+			Assert.Same(remote, host.Battlefield.GetFinishedVehicles()[0]);
 			// The host ends the race and unlocks the client's results: until then Enter does nothing.
 			string header = string.Empty;
 			TestSupport.Run(() =>

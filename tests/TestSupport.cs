@@ -67,7 +67,7 @@ internal static class TestSupport
 		CourseCatalog.Current.Select(level, size);
 		TrackBoard board = new TrackBoard();
 		board.LoadLayout(CourseCatalog.Current.Layout());
-		board.ViewMode = board.Settings.LapCount;
+		board.LapCount = board.Settings.LapCount;
 		return board;
 	}
 
@@ -80,7 +80,7 @@ internal static class TestSupport
 		sim.AttachTrack(board);
 		for (int code = 1; code <= cars; code++)
 		{
-			sim.SpawnVehicle(cars, board.GetSegmentCount() * 5, code, "car", sim.KindForCode(code));
+			sim.SpawnVehicle(cars, board.GetSegmentCount() * 5, code, "car", sim.ColorForCode(code));
 		}
 		sim.SelectVehicle(0);
 		return sim;

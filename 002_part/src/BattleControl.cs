@@ -325,7 +325,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 codes.Add(OpponentCount + 1);
                 controls.Add(0);
-                Direction opponentColor = Battlefield.KindForCode(OpponentCount + 1);
+                Direction opponentColor = Battlefield.ColorForCode(OpponentCount + 1);
                 colors.Add(opponentColor);
                 }
             else
@@ -345,7 +345,7 @@ public sealed partial class BattleControl : GameScreenBase
                 index = 1;
                 for(; index < codes.Count; index++)
                     {
-                    Direction opponentColor = Battlefield.KindForCode(index + 1);
+                    Direction opponentColor = Battlefield.ColorForCode(index + 1);
                     colors.Add(opponentColor);
                     }
                 }
@@ -440,7 +440,7 @@ public sealed partial class BattleControl : GameScreenBase
                 index = 1;
                 for(; index < codes.Count; index++)
                     {
-                    kind = Battlefield.RandomKind();
+                    kind = Battlefield.RandomColor();
                     if(TurnRule == RuleKind.Solid)
                         {
                         kind = Direction.Black;
@@ -461,7 +461,7 @@ public sealed partial class BattleControl : GameScreenBase
         Effects.Attach(City1);
         ui.SetModel(City1);
         std1速度 = 0;
-        City1.ViewMode = City1.Settings.LapCount;
+        City1.LapCount = City1.Settings.LapCount;
         AppSettings.SoundPlayer.SetListener(0, 0, 1);
         // std1速度 carries the car count into every SpawnVehicle call.
         std1速度 = codes.Count;
@@ -479,7 +479,7 @@ public sealed partial class BattleControl : GameScreenBase
             route.Level = LevelNumber;
             route.RefreshColor();
             route.Reset();
-            route.Configure(City1.ViewMode, City1.GetSegmentCount(), OpponentCount);
+            route.Configure(City1.LapCount, City1.GetSegmentCount(), OpponentCount);
             ui.SyncPiece(route.GetState());
             // Spawn delays rise in steps of three cars, because the integer division runs before
             // the multiply. Indexes 0 to 2 get 0, 3 to 5 get 20, 6 to 8 get 40, and index 9 gets
@@ -656,7 +656,7 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f + distance) / 5f;
             }
         float pitch = distance;
-        int pan = Battlefield.CompareToLeader(current.GetPosition());
+        int pan = Battlefield.SideFromCurrentVehicle(current.GetPosition());
         if(current.GetStanding() > player.GetStanding())
             {
             pitch = -pitch;
@@ -806,9 +806,9 @@ public sealed partial class BattleControl : GameScreenBase
         lines = FillNumber(VoiceLines(9, 1, 1), City1.GetTotalSlots());
         Queue(Layout.Speak, lines, delay);
         delay += 3000;
-        if(City1.ViewMode > 1)
+        if(City1.LapCount > 1)
             {
-            lines = FillNumber(VoiceLines(9, 1, 2), City1.ViewMode);
+            lines = FillNumber(VoiceLines(9, 1, 2), City1.LapCount);
             Queue(Layout.Speak, lines, delay);
             delay += 2000;
             }
@@ -1333,7 +1333,7 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines = new List<Card>();
         int lane = position.GetLane();
         lines.AddRange(NameLines(3, 3));
-        lines.AddRange(NumberLines(Battlefield.ComputeOffset(position, laps)));
+        lines.AddRange(NumberLines(Battlefield.ProgressAt(position, laps)));
         lines.AddRange(NumberLines(position.Along));
         if(lane == 0)
             {
@@ -1483,9 +1483,9 @@ public sealed partial class BattleControl : GameScreenBase
         ui.ClearScreen(選択画面.選択1);
         ui.ClearMessages();
         Log(StringTable.Get(96624920), 0, false);
-        Battlefield.CurrentVehicleDirection();
-        List<Route> pending = Battlefield.GetPendingVehicles();
-        List<Route> reserve = Battlefield.GetReserveVehicles();
+        Battlefield.CurrentVehicleColor();
+        List<Route> pending = Battlefield.GetRunningVehicles();
+        List<Route> reserve = Battlefield.GetFinishedVehicles();
         Target target;
         Session tile;
         List<Route> all = Battlefield.VehicleList();
@@ -1495,9 +1495,9 @@ public sealed partial class BattleControl : GameScreenBase
             if(menu == MenuKind.Start)
                 {
                 lapLines = new List<Card>();
-                if(City1.ViewMode > 0)
+                if(City1.LapCount > 0)
                     {
-                    lapLines = NameLines(16, City1.ViewMode);
+                    lapLines = NameLines(16, City1.LapCount);
                     }
                 if(StoveGameOver)
                     {
@@ -1537,9 +1537,9 @@ public sealed partial class BattleControl : GameScreenBase
                     AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 5));
                     }
                 }
-            else if(City1.ViewMode > 0 && City1.ViewMode - player.GetLaps() > 0)
+            else if(City1.LapCount > 0 && City1.LapCount - player.GetLaps() > 0)
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.ViewMode - player.GetLaps()), NumberLines(City1.GetSegmentCount() - player.GetSegment()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.LapCount - player.GetLaps()), NumberLines(City1.GetSegmentCount() - player.GetSegment()));
                 }
             else
                 {
@@ -1747,7 +1747,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     cueLines = null;
                     tileLines = null;
-                    InputKind turn = City1.GetLookaheadState(index, 1);
+                    InputKind turn = City1.GetLookaheadTurn(index, 1);
                     tile = City1.GetLookaheadTile(index, 1);
                     if(turn == InputKind.Straight)
                         {
@@ -2376,7 +2376,7 @@ public sealed partial class BattleControl : GameScreenBase
         Location destination;
         Route runner;
         int place;
-        List<Route> pending = Battlefield.GetPendingVehicles();
+        List<Route> pending = Battlefield.GetRunningVehicles();
         lines = null;
         player = Battlefield.CurrentVehicle();
         if(IsClient() && MakeMessageFlag)
@@ -2699,7 +2699,7 @@ public sealed partial class BattleControl : GameScreenBase
             // Blockers are relinked before each pass, so ordering decisions use current positions.
             for(loop = 0; loop < loops; loop++)
                 {
-                Battlefield.LinkBlockers();
+                Battlefield.LinkSlipstreams();
                 foreach(Route vehicle in Battlefield.SortedVehicleList())
                     {
                     if(!vehicle.IsOutOfRace() && !vehicle.IsStopped())
@@ -2891,13 +2891,13 @@ public sealed partial class BattleControl : GameScreenBase
         Battlefield.SortBy(1);
         ui.ClearLabels();
         ui.AddLabel(FormatTime(AppSettings.Clock.Now()), Brushes.Black);
-        foreach(Route finished in Battlefield.GetReserveVehicles())
+        foreach(Route finished in Battlefield.GetFinishedVehicles())
             {
             ui.AddLabel(finished.DisplayName() + StringTable.Get(96625008) + FormatTime(finished.State.FinishTime), Brushes.Green);
             }
-        foreach(Route running in Battlefield.GetPendingVehicles())
+        foreach(Route running in Battlefield.GetRunningVehicles())
             {
-            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.LaneOrderOf(running).ToString(), running.GetState().Brush);
+            ui.AddLabel(running.DisplayName() + StringTable.Get(96625008) + Battlefield.ProgressOf(running).ToString(), running.GetState().Brush);
             }
         DrawHighlight();
         DrawExtras();
@@ -2923,7 +2923,7 @@ public sealed partial class BattleControl : GameScreenBase
         // The next-frame time is taken from this delay: 1000 ms when not redrawing, 100 ms on a
         // host redraw, and 200 ms on a client.
         次ループ判定時刻 = delay + now;
-        if(Battlefield.LeftLane.CheckFinished(player))
+        if(Battlefield.CommentWatcher.CheckFinished(player))
             {
             DownedCarAutoChange = false;
             StopAllSounds();
@@ -3471,7 +3471,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         SetState(ScreenState.Busy);
         Battlefield.ResetAll();
-        Battlefield.LinkBlockers();
+        Battlefield.LinkSlipstreams();
         Battlefield.SortAll();
         シーケンスキー移動退避時間 = 0;
         Post(Layout.Command, 2, 2, 0, 0);
@@ -3493,7 +3493,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         int id = vehicle.State.Id;
         bool blocked = false;
-        blocked = Battlefield.IsBlocked(vehicle);
+        blocked = Battlefield.IsInSlipstream(vehicle);
         Post(Layout.Music, MusicTrack.Stop, delay);
         Battlefield.ResetMatching(vehicle);
         List<Card> lines;
@@ -3721,7 +3721,7 @@ public sealed partial class BattleControl : GameScreenBase
         AddLog(lines);
         PlayFor(vehicle, SoundEffect.Teleport, 0);
         ApplyEffect(vehicle, CodeValues.Warp, SoundEffect.None, 5);
-        vehicle.Configure(City1.ViewMode, City1.GetSegmentCount(), OpponentCount);
+        vehicle.Configure(City1.LapCount, City1.GetSegmentCount(), OpponentCount);
         vehicle.ClearSteering();
         vehicle.ClearItems();
         vehicle.Boost();
@@ -4575,7 +4575,7 @@ public sealed partial class BattleControl : GameScreenBase
         StateTracker.ChangeKind flag;
         foreach(Target target in Effects.Targets())
             {
-            Battlefield.CompareToLeader(target.Position);
+            Battlefield.SideFromCurrentVehicle(target.Position);
             distance = City1.MeasureRouteDistance(player, target);
             if(distance < 0)
                 {
@@ -4725,7 +4725,7 @@ public sealed partial class BattleControl : GameScreenBase
         delay = start;
         List<Card> lines = null;
         // The first two pending cars get a rank announcement before their own line.
-        foreach(Route vehicle in Battlefield.GetPendingVehicles())
+        foreach(Route vehicle in Battlefield.GetRunningVehicles())
             {
             if(count == 0 || count == 1)
                 {
@@ -4767,7 +4767,7 @@ public sealed partial class BattleControl : GameScreenBase
         snapshot.Total = state.Total;
         snapshot.Next = -1;
         snapshot.Previous = -1;
-        foreach(Route pending in Battlefield.GetPendingVehicles())
+        foreach(Route pending in Battlefield.GetRunningVehicles())
             {
             number = pending.GetId();
             snapshot.Order[index] = number;
@@ -4786,7 +4786,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void OnFinished(Route vehicle)
         {
-        Battlefield.AddToReserve(vehicle);
+        Battlefield.AddFinished(vehicle);
         StopSound(vehicle.GetState().EngineSound);
         // A finish in a tutorial runs the Finished step instead of the results.
         if(vehicle.IsPlayer())
@@ -4946,7 +4946,7 @@ public sealed partial class BattleControl : GameScreenBase
         // Rank change logs wait until the race clock passes 5000.
         if(AppSettings.Clock.Now() > 5000)
             {
-            foreach(Route vehicle in Battlefield.GetPendingVehicles())
+            foreach(Route vehicle in Battlefield.GetRunningVehicles())
                 {
                 standing = vehicle.GetStanding();
                 // A LastValue of 0 means the first report, which logs the standing and seeds the
@@ -4971,7 +4971,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        leader = Battlefield.RightLane.NewLeader();
+        leader = Battlefield.LogWatcher.NewLeader();
         if(leader != null && leader != player)
             {
             lines = FillTextName(MessageLines(16, 1), leader);
@@ -5002,21 +5002,21 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        if(Battlefield.RightLane.CheckNewLap(player))
+        if(Battlefield.LogWatcher.CheckNewLap(player))
             {
-            lines = NameLines(16, Battlefield.DistanceToEnd(player));
+            lines = NameLines(16, Battlefield.RemainingLapsOf(player));
             AddLog(lines);
             if(firstLines.Count == 0)
                 {
                 firstLines.AddRange(lines);
                 }
             }
-        if(Battlefield.RightLane.CheckFuelUsed(player, ref gained) && gained == 5)
+        if(Battlefield.LogWatcher.CheckFuelUsed(player, ref gained) && gained == 5)
             {
             lines = FillTextName(MessageLines(40, 3), player);
             AddLog(lines);
             }
-        if(Battlefield.RightLane.CheckDamaged(player, ref lost) && lost == 3)
+        if(Battlefield.LogWatcher.CheckDamaged(player, ref lost) && lost == 3)
             {
             lines = FillTextName(MessageLines(40, 2), player);
             AddLog(lines);
@@ -5122,13 +5122,13 @@ public sealed partial class BattleControl : GameScreenBase
         other = null;
         record = null;
         lines = null;
-        List<Route> pending = Battlefield.GetPendingVehicles();
+        List<Route> pending = Battlefield.GetRunningVehicles();
         LanePosition order, leftSide, rightSide;
         int delay = 0;
         value = 0;
         area = City1.ClassifyPosition(player.GetState());
         rank = player.GetStanding();
-        phase = Battlefield.LeftLane.Phase();
+        phase = Battlefield.CommentWatcher.Phase();
         // The remaining checks run in priority order, and each runs only while no line has been
         // chosen yet. The first match is the one spoken.
         if(phase == 0)
@@ -5137,7 +5137,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null)
             {
-            leader = Battlefield.LeftLane.NewLeader();
+            leader = Battlefield.CommentWatcher.NewLeader();
             if(leader != null)
                 {
                 if(leader == player)
@@ -5150,16 +5150,16 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        if(lines == null && Battlefield.FirstStopPoint().Info.Index == 1 && Battlefield.CurrentVehicle().GetLaps() > 0)
+        if(lines == null && Battlefield.CurrentSegment().Info.Index == 1 && Battlefield.CurrentVehicle().GetLaps() > 0)
             {
-            lines = VoiceLines(70, 2, Battlefield.RemainingCells());
+            lines = VoiceLines(70, 2, Battlefield.RemainingLaps());
             }
-        if(lines == null && Battlefield.LeftLane.CheckPlaceGained(player, ref value))
+        if(lines == null && Battlefield.CommentWatcher.CheckPlaceGained(player, ref value))
             {
             lines = VoiceLines(70, 3, value);
             }
         Battlefield.RecomputeLinks();
-        if(lines == null && Battlefield.VehicleCount() > 2 && lines == null && Battlefield.LeftLane.CheckEvent())
+        if(lines == null && Battlefield.VehicleCount() > 2 && lines == null && Battlefield.CommentWatcher.CheckEvent())
             {
             first = Battlefield.SortedVehicles[0];
             if(first.State.RightSide == LanePosition.Leader)
@@ -5227,19 +5227,19 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines == null && area != ZoneKind.Front)
             {
             value = 0;
-            if(Battlefield.LeftLane.CheckDamaged(player, ref value))
+            if(Battlefield.CommentWatcher.CheckDamaged(player, ref value))
                 {
                 lines = VoiceLines(80, 1, value);
                 }
             value = 0;
-            if(Battlefield.LeftLane.CheckFuelUsed(player, ref value))
+            if(Battlefield.CommentWatcher.CheckFuelUsed(player, ref value))
                 {
                 lines = VoiceLines(80, 2, value);
                 }
             }
-        if(lines == null && City1.ViewMode > 1 && Battlefield.LeftLane.CheckPlaceLost(player))
+        if(lines == null && City1.LapCount > 1 && Battlefield.CommentWatcher.CheckPlaceLost(player))
             {
-            lines = VoiceLines(40, 2, Battlefield.LeftLane.LastGap);
+            lines = VoiceLines(40, 2, Battlefield.CommentWatcher.LastGap);
             }
         if(lines == null)
             {
@@ -5307,7 +5307,7 @@ public sealed partial class BattleControl : GameScreenBase
                 span = 0;
                 if(zone == LanePosition.Leader && Battlefield.FindByPlace(standing) != null && Battlefield.FindByPlace(standing + 1) != null)
                     {
-                    span = City1.GetShortestSpan(Battlefield.LaneOrderOf(Battlefield.FindByPlace(standing)), Battlefield.LaneOrderOf(Battlefield.FindByPlace(standing + 1)));
+                    span = City1.GetShortestSpan(Battlefield.ProgressOf(Battlefield.FindByPlace(standing)), Battlefield.ProgressOf(Battlefield.FindByPlace(standing + 1)));
                     if(standing == 1)
                         {
                         pairKind = 1;
@@ -5319,7 +5319,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(zone == LanePosition.Last && Battlefield.FindByPlace(standing - 1) != null && Battlefield.FindByPlace(standing) != null)
                     {
-                    span = City1.GetShortestSpan(Battlefield.LaneOrderOf(Battlefield.FindByPlace(standing - 1)), Battlefield.LaneOrderOf(Battlefield.FindByPlace(standing)));
+                    span = City1.GetShortestSpan(Battlefield.ProgressOf(Battlefield.FindByPlace(standing - 1)), Battlefield.ProgressOf(Battlefield.FindByPlace(standing)));
                     if(standing - 1 == 1)
                         {
                         pairKind = 2;
@@ -5410,32 +5410,32 @@ public sealed partial class BattleControl : GameScreenBase
             if(Chance(5) && lines == null)
                 {
                 value = 0;
-                if(lines == null && Battlefield.LeftLane.CheckClose(player, ref other, ref value))
+                if(lines == null && Battlefield.CommentWatcher.CheckClose(player, ref other, ref value))
                     {
                     lines = FillName(VoiceLines(30, 3, value), other);
                     }
                 value = 0;
-                if(lines == null && Battlefield.LeftLane.CheckEvent(player, ref other, ref value))
+                if(lines == null && Battlefield.CommentWatcher.CheckEvent(player, ref other, ref value))
                     {
                     lines = FillName(VoiceLines(30, 2, value), other);
                     }
                 value = 0;
-                if(lines == null && Battlefield.LeftLane.CheckGained(player, ref other, ref value))
+                if(lines == null && Battlefield.CommentWatcher.CheckGained(player, ref other, ref value))
                     {
                     lines = FillName(VoiceLines(30, 4, value), other);
                     }
                 value = 0;
-                if(lines == null && Battlefield.LeftLane.CheckLost(player, ref other, ref value))
+                if(lines == null && Battlefield.CommentWatcher.CheckLost(player, ref other, ref value))
                     {
                     lines = FillName(VoiceLines(30, 5, value), other);
                     }
                 value = 0;
-                if(lines == null && Battlefield.LeftLane.CheckBehind(player, ref other, ref value))
+                if(lines == null && Battlefield.CommentWatcher.CheckBehind(player, ref other, ref value))
                     {
                     lines = FillName(VoiceLines(30, 6, value), other);
                     }
                 value = 0;
-                if(lines == null && Battlefield.LeftLane.CheckFinished(player, ref other, ref value))
+                if(lines == null && Battlefield.CommentWatcher.CheckFinished(player, ref other, ref value))
                     {
                     lines = FillName(VoiceLines(30, 7, value), other);
                     }
@@ -5454,7 +5454,7 @@ public sealed partial class BattleControl : GameScreenBase
                     lines = VoiceLines(30, 8, player.Progress.LastPlace);
                     }
                 }
-            if(Chance10() && lines == null && Battlefield.GetReserveVehicles().Count == 0)
+            if(Chance10() && lines == null && Battlefield.GetFinishedVehicles().Count == 0)
                 {
                 TrackPattern pattern = Battlefield.Pattern;
                 if(pattern == TrackPattern.LeaderAway)
@@ -5477,10 +5477,10 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines == null)
             {
-            stop = Battlefield.FirstStopPoint().Info;
-            if(Battlefield.LeftLane.CheckEvent(stop.StopId))
+            stop = Battlefield.CurrentSegment().Info;
+            if(Battlefield.CommentWatcher.CheckEvent(stop.StopId))
                 {
-                if(Battlefield.RemainingCells() == 1)
+                if(Battlefield.RemainingLaps() == 1)
                     {
                     lines = VoiceLines(41, 2, stop.StopId);
                     }
@@ -5490,7 +5490,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             }
-        if(Chance10() && lines == null && Battlefield.LeftLane.CheckEvent(ref record))
+        if(Chance10() && lines == null && Battlefield.CommentWatcher.CheckEvent(ref record))
             {
             cueIndex = 0;
             gap = 0;
@@ -5552,7 +5552,7 @@ public sealed partial class BattleControl : GameScreenBase
                 lines = VoiceLines(45, 2, cueIndex + 1);
                 }
             }
-        if(Chance10() && lines == null && Battlefield.LeftLane.CheckGained(ref value))
+        if(Chance10() && lines == null && Battlefield.CommentWatcher.CheckGained(ref value))
             {
             lines = VoiceLines(20, 7, value);
             }
@@ -5591,7 +5591,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(Chance10() && lines == null)
             {
-            int remaining = City1.GetTotalSlots() - Battlefield.LaneOrderOf(player);
+            int remaining = City1.GetTotalSlots() - Battlefield.ProgressOf(player);
             lines = FillNumber(VoiceLines(27, 1, 1), remaining);
             }
         if(Chance10() && lines == null)
@@ -5924,7 +5924,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             if(index > 0)
                 {
-                Battlefield.ShapeAt(index).Flag = ShapeFlag.Hidden;
+                Battlefield.ProfileAt(index).Flag = ShapeFlag.Hidden;
                 }
             AppSettings.SoundPlayer.Stop(Battlefield.VehicleAt(index).Sounds.TileSoundHandle);
             AppSettings.SoundPlayer.Stop(Battlefield.StateAt(index).EngineSound);
@@ -5962,7 +5962,7 @@ public sealed partial class BattleControl : GameScreenBase
             Battlefield.StateAt(0).SetFrozen(true);
             Battlefield.VehicleAt(0).Freeze();
             LoadCourse(999, 2);
-            City1.ViewMode = 100;
+            City1.LapCount = 100;
             next = TutorialStep.Colors1;
             wait = 20000;
             }
@@ -5970,7 +5970,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Battlefield.RelayoutAll();
             RefreshVehicles(0);
-            Battlefield.AssignColumn(player, 0);
+            Battlefield.AssignBand(player, 0);
             next = TutorialStep.Colors2;
             wait = 20000;
             }
@@ -5978,17 +5978,17 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Battlefield.RelayoutAll();
             RefreshVehicles(0);
-            Battlefield.AssignColumn(player, 4);
+            Battlefield.AssignBand(player, 4);
             next = TutorialStep.Colors3;
             wait = 20000;
             }
         if(step == TutorialStep.Colors3)
             {
             LoadCourse(999, 3);
-            City1.ViewMode = 100;
+            City1.LapCount = 100;
             Battlefield.RelayoutAll();
             RefreshVehicles(0);
-            Battlefield.AssignColumn(player, 4);
+            Battlefield.AssignBand(player, 4);
             next = TutorialStep.Colors4;
             wait = 20000;
             }
@@ -5996,7 +5996,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Battlefield.RelayoutAll();
             RefreshVehicles(0);
-            Battlefield.AssignColumn(player, 0);
+            Battlefield.AssignBand(player, 0);
             next = TutorialStep.Colors5;
             wait = 20000;
             }
@@ -6013,21 +6013,21 @@ public sealed partial class BattleControl : GameScreenBase
             Battlefield.StateAt(0).SetFrozen(false);
             Battlefield.RelayoutAll();
             RefreshVehicles(0);
-            Battlefield.AssignColumn(player, 0);
+            Battlefield.AssignBand(player, 0);
             wait = 20000;
             next = TutorialStep.Finished;
             }
         if(step == TutorialStep.Pass)
             {
-            Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
+            Battlefield.AssignBand(Battlefield.VehicleAt(1), 3);
             Battlefield.StateAt(1).Position.Segment = Battlefield.StateAt(0).Position.Segment + 1;
             next = TutorialStep.Pass1;
             }
         if(step == TutorialStep.Pass2)
             {
             Battlefield.RelayoutAll();
-            Battlefield.AssignColumn(Battlefield.VehicleAt(0), 2);
-            Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
+            Battlefield.AssignBand(Battlefield.VehicleAt(0), 2);
+            Battlefield.AssignBand(Battlefield.VehicleAt(1), 3);
             next = TutorialStep.Pass3;
             }
         if(step == TutorialStep.Pass3)
@@ -6041,8 +6041,8 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.PassDone)
             {
             Battlefield.RelayoutAll();
-            Battlefield.AssignColumn(Battlefield.VehicleAt(0), 2);
-            Battlefield.AssignColumn(Battlefield.VehicleAt(1), 3);
+            Battlefield.AssignBand(Battlefield.VehicleAt(0), 2);
+            Battlefield.AssignBand(Battlefield.VehicleAt(1), 3);
             next = TutorialStep.Finished;
             wait = 30000;
             }

@@ -107,7 +107,7 @@ public sealed class PacketCodec
 		}
 		MemoryStream stream = new MemoryStream();
 		BinaryWriter writer = new BinaryWriter(stream);
-		foreach (List<Route> list in new List<Route>[] { simulation.SortedVehicleList(), simulation.GetPendingVehicles(), simulation.GetReserveVehicles() })
+		foreach (List<Route> list in new List<Route>[] { simulation.SortedVehicleList(), simulation.GetRunningVehicles(), simulation.GetFinishedVehicles() })
 		{
 			writer.Write(list.Count);
 			foreach (Route vehicle in list)
@@ -121,7 +121,7 @@ public sealed class PacketCodec
 	public void DecodeOrder(byte[] data, ref TrafficSimulation simulation)
 	{
 		BinaryReader reader = new BinaryReader(new MemoryStream(data));
-		foreach (List<Route> list in new List<Route>[] { simulation.SortedVehicleList(), simulation.GetPendingVehicles(), simulation.GetReserveVehicles() })
+		foreach (List<Route> list in new List<Route>[] { simulation.SortedVehicleList(), simulation.GetRunningVehicles(), simulation.GetFinishedVehicles() })
 		{
 			list.Clear();
 			for (int count = reader.ReadInt32(); count > 0; count--)

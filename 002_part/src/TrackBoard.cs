@@ -20,8 +20,8 @@ public sealed class TrackBoard//트랙 관련 클래스
     public int PendingCount = 0;
     public int LastLayoutMode = -1;
     public TrackKind Kind = TrackKind._3차선;
-    public int ViewMode = 3;
-    public int Phase = 0;
+    public int LapCount = 3;
+    public int CursorLap = 0;
     private int lastLaidOutIndex = -1;
     private Point layoutOrigin;
     private int layoutAngle = 0;
@@ -117,16 +117,16 @@ public sealed class TrackBoard//트랙 관련 클래스
     //
     public ZoneKind ClassifyPosition(Status status)
     {
-        ZoneKind state = ZoneKind.Middle;
-        if (ViewMode == 1)
+        ZoneKind zone = ZoneKind.Middle;
+        if (LapCount == 1)
         {
             if (status.Position.Segment < GetSegmentCount() / 6)
             {
-                state = ZoneKind.Front;
+                zone = ZoneKind.Front;
             }
             if (status.Position.Segment > GetSegmentCount() / 6 * 5)
             {
-                state = ZoneKind.Back;
+                zone = ZoneKind.Back;
             }
         }
         else
@@ -134,15 +134,15 @@ public sealed class TrackBoard//트랙 관련 클래스
             // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
             // the segment. The first and last sixths of the total are classed as left or right
             // zones.
-            int slot = status.Laps * GetSegmentLength() + status.Position.Segment;
-            if (slot < GetTotalSlots() / 6) { state = ZoneKind.Front; }
-            if (slot > GetTotalSlots() / 6 * 5) { state = ZoneKind.Back; }
+            int progress = status.Laps * GetSegmentLength() + status.Position.Segment;
+            if (progress < GetTotalSlots() / 6) { zone = ZoneKind.Front; }
+            if (progress > GetTotalSlots() / 6 * 5) { zone = ZoneKind.Back; }
         }
-        return state;
+        return zone;
     }
-    private bool IsLaneAt(int lane, int row)
+    private bool IsRowInBand(int band, int row)
     {
-        if (lane == row / Dimensions.Unit)//view 화면 차선에 잡혔나.
+        if (band == row / Dimensions.Unit)//view 화면 차선에 잡혔나.
         {
             return true;
         }
@@ -158,10 +158,10 @@ public sealed class TrackBoard//트랙 관련 클래스
         for (int segmentIndex = 0; segmentIndex < Segments.Count; segmentIndex++)
         {
             int rowCount = Dimensions.Medium;
-            int tileSize = Segments[segmentIndex].Info.BandCount;
+            int bandCount = Segments[segmentIndex].Info.BandCount;
             // Counts the spare bands beside the road: total bands minus this segment's band count.
             // Zero means the road fills the grid.
-            int sideSpace = Dimensions.Medium / Dimensions.Unit - tileSize;
+            int sideSpace = Dimensions.Medium / Dimensions.Unit - bandCount;
 
             for (int row = 0; row < rowCount; row++)
             {
@@ -172,11 +172,11 @@ public sealed class TrackBoard//트랙 관련 클래스
                     this.SetCellState(segmentIndex, row, column, CellState.None);
                     if (sideSpace == 0)//1차선
                     {
-                        if (this.IsLaneAt(0, row))
+                        if (this.IsRowInBand(0, row))
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
-                        if (this.IsLaneAt(rowCount / Dimensions.Unit - 1, row))
+                        if (this.IsRowInBand(rowCount / Dimensions.Unit - 1, row))
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
@@ -186,19 +186,19 @@ public sealed class TrackBoard//트랙 관련 클래스
                         // Splits the spare bands evenly. The band just inside each side becomes
                         // the outer edge, and the bands outside it are blocked.
                         int halfSpace = sideSpace / 2;
-                        if (this.IsLaneAt(0, row))
+                        if (this.IsRowInBand(0, row))
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                         }
-                        if (this.IsLaneAt(rowCount / Dimensions.Unit - 1, row))
+                        if (this.IsRowInBand(rowCount / Dimensions.Unit - 1, row))
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Blocked);
                         }
-                        if (this.IsLaneAt(halfSpace, row))
+                        if (this.IsRowInBand(halfSpace, row))
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
-                        if (this.IsLaneAt(rowCount / Dimensions.Unit - 1 - halfSpace, row))
+                        if (this.IsRowInBand(rowCount / Dimensions.Unit - 1 - halfSpace, row))
                         {
                             this.SetCellState(segmentIndex, row, column, CellState.Hazard);
                         }
@@ -307,7 +307,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
             SegmentInfo next;
             SegmentInfo current = null;
-            int row, column;
+            int gridX, gridY;
             current = null;
             next = null;
 
@@ -332,17 +332,17 @@ public sealed class TrackBoard//트랙 관련 클래스
                 }
 
             }
-            row = current.X; column = current.Y;
+            gridX = current.X; gridY = current.Y;
 
             // Stops once the next point is reached, so each point adds segments up to the
             // following one but never the following point itself. Two identical consecutive points
             // add nothing.
-            while ((next.X != row || next.Y != column) || add)
+            while ((next.X != gridX || next.Y != gridY) || add)
             {
                 record = new ItemRecord();
 
-                record.Info.X = row;
-                record.Info.Y = column;
+                record.Info.X = gridX;
+                record.Info.Y = gridY;
                 record.Info.Index = Segments.Count;
                 record.Info.BandCount = points[pointIndex].BandCount;
                 record.Info.TileCode = points[pointIndex].TileCode;
@@ -361,10 +361,10 @@ public sealed class TrackBoard//트랙 관련 클래스
                 if (record.Info.TileCode == 8) { record.Info.Tile = Session.Ice; }
 
                 Segments.Add(record);
-                if (next.X > row) { row++; }
-                if (next.X < row) { row--; }
-                if (next.Y > column) { column++; }
-                if (next.Y < column) { column--; }
+                if (next.X > gridX) { gridX++; }
+                if (next.X < gridX) { gridX--; }
+                if (next.Y > gridY) { gridY++; }
+                if (next.Y < gridY) { gridY--; }
                 if (add) { break; }
             }
         }
@@ -406,10 +406,10 @@ public sealed class TrackBoard//트랙 관련 클래스
     {
         return CursorIndex;
     }
-    public void SetCursor(int index, int phase)
+    public void SetCursor(int index, int lap)
     {
         CursorIndex = index;
-        Phase = phase;
+        CursorLap = lap;
     }
     public bool StepBack()
     {
@@ -672,7 +672,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         int sign = 1;
         if (first.GetLaps() == second.GetLaps())
         {
-            return CompareRoutes(first, second);
+            return MeasureSameLapDistance(first, second);
         }
         Location from = first.GetPositionOverLaps();
         Location to = second.GetPositionOverLaps();
@@ -689,7 +689,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         return this.CountCellsBetween(from, to) * sign;
     }
-    public int CompareRoutes(Route first, Route second)//차선거리를 리턴
+    public int MeasureSameLapDistance(Route first, Route second)//차선거리를 리턴
     {
         if (first.GetPlace() > second.GetPlace())
         {
@@ -706,28 +706,28 @@ public sealed class TrackBoard//트랙 관련 클래스
         int i, column;
         int count = 0;
         new Cell();
-        int arIdx1 = to.Segment;
-        arIdx1 = GetShortestSpan(to.Segment, from.Segment);
-        int arNodeIdx1 = from.Along;
-        int arNodeIdx2 = to.Along;
+        int segmentSpan = to.Segment;
+        segmentSpan = GetShortestSpan(to.Segment, from.Segment);
+        int endColumn = from.Along;
+        int startColumn = to.Along;
         // Segments are ordered by Column*100 + Lane, which assumes Lane stays below 100.
         if (to.Segment * 100 + to.Along > from.Segment * 100 + from.Along)
         {
-            arNodeIdx1 = to.Along;
-            arNodeIdx2 = from.Along;
+            endColumn = to.Along;
+            startColumn = from.Along;
         }
-        for (i = 0; i <= arIdx1; i++)
+        for (i = 0; i <= segmentSpan; i++)
         {
             int segmentIndex = OffsetIndex(to.Segment, i);
             ItemRecord segment = GetSegment(segmentIndex);
             int start = 0;
             if (i == 0)
             {
-                start = arNodeIdx2;
+                start = startColumn;
             }
             for (column = start; column < Dimensions.Large; column++)
             {
-                if ((i == arIdx1 && column >= arNodeIdx1) || segment.Cells[to.Across, column].State == CellState.Blocked)
+                if ((i == segmentSpan && column >= endColumn) || segment.Cells[to.Across, column].State == CellState.Blocked)
                 {
                     break;
                 }
@@ -880,9 +880,9 @@ public sealed class TrackBoard//트랙 관련 클래스
             if (neighbour < 0) { neighbour = Segments.Count - 1; }
             if (neighbour >= Segments.Count) { neighbour = 0; }
 
-            SegmentInfo ti = Segments[neighbour].Info;
-            points[i].X = ti.X;
-            points[i].Y = ti.Y;
+            SegmentInfo info = Segments[neighbour].Info;
+            points[i].X = info.X;
+            points[i].Y = info.Y;
         }
 
         // The value is zero when the three points are collinear. For example, (0,0),(1,0),(2,0)
@@ -906,16 +906,16 @@ public sealed class TrackBoard//트랙 관련 클래스
     public int ComputeTurnAngle()//로드 경사에 의한 회전 각도값
     {
         double angle;
-        SegmentInfo ti1 = GetSegmentData(-1);
-        SegmentInfo ti2 = GetSegmentData(0);
-        SegmentInfo ti3 = GetSegmentData(1);
+        SegmentInfo previousInfo = GetSegmentData(-1);
+        SegmentInfo currentInfo = GetSegmentData(0);
+        SegmentInfo nextInfo = GetSegmentData(1);
         double baseAngle;
 
-        Point point = new Point(ti1.X, ti1.Y);
-        Point point2 = new Point(ti2.X, ti2.Y);
-        Point point3 = new Point(ti3.X, ti3.Y);
-        Point toPrevious = new Point(point.X - point2.X, point.Y - point2.Y);
-        Point toNext = new Point(point3.X - point2.X, point3.Y - point2.Y);
+        Point previousPoint = new Point(previousInfo.X, previousInfo.Y);
+        Point currentPoint = new Point(currentInfo.X, currentInfo.Y);
+        Point nextPoint = new Point(nextInfo.X, nextInfo.Y);
+        Point toPrevious = new Point(previousPoint.X - currentPoint.X, previousPoint.Y - currentPoint.Y);
+        Point toNext = new Point(nextPoint.X - currentPoint.X, nextPoint.Y - currentPoint.Y);
         baseAngle = Math.Atan2((double)toPrevious.Y, (double)toPrevious.X);
         angle = Math.Atan2((double)toNext.Y, (double)toNext.X) - baseAngle;
         if (angle > 3.141592653589793d)
@@ -941,27 +941,27 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// </summary>
     public int AdvanceCellPosition(ref int segment, ref int row, ref int column, ref int lap)//이동방향에 의하여 집입과 출입방향에 유용
     {
-        int retNodeDir = 0;
-        Cell[,] aiwArr;
-        int tile_size;
-        bool overLane;
-        aiwArr = GetCellGrid(segment);
+        int clampSide = 0;
+        Cell[,] cells;
+        int margin;
+        bool pastEnd;
+        cells = GetCellGrid(segment);
         // The margin is half the spare rows. For example, 2 spare bands of Unit rows each give a
         // margin of Unit rows per side.
-        tile_size = Dimensions.Medium - GetBandCount(segment) * Dimensions.Unit;
-        tile_size /= 2;
-        overLane = false;
-        if (row < tile_size) { row = tile_size; retNodeDir = -1; }
-        if (row > Dimensions.Medium - tile_size - 1) { row = Dimensions.Medium - tile_size - 1; retNodeDir = 1; }
+        margin = Dimensions.Medium - GetBandCount(segment) * Dimensions.Unit;
+        margin /= 2;
+        pastEnd = false;
+        if (row < margin) { row = margin; clampSide = -1; }
+        if (row > Dimensions.Medium - margin - 1) { row = Dimensions.Medium - margin - 1; clampSide = 1; }
         if (column > Dimensions.Large - 1)
         {
-            overLane = true;
+            pastEnd = true;
         }
-        else if (aiwArr[row, column].State == CellState.Blocked)
+        else if (cells[row, column].State == CellState.Blocked)
         {
-            overLane = true;
+            pastEnd = true;
         }
-        if (overLane)
+        if (pastEnd)
         {
             segment = segment + 1;
             if (segment >= GetSegmentCount())
@@ -971,10 +971,10 @@ public sealed class TrackBoard//트랙 관련 클래스
             }
             column = 0;
         }
-        return retNodeDir;
+        return clampSide;
     }
 
-    public InputKind GetSegmentState(int index)
+    public InputKind GetSegmentTurn(int index)
     {
         return GetSegment(index).Info.Turn;
     }
@@ -982,7 +982,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// Returns the first non-default turn kind within distance segments ahead. Failing that, it
     /// returns the kind of the segment just past the range.
     /// </summary>
-    public InputKind GetLookaheadState(int index, int distance)
+    public InputKind GetLookaheadTurn(int index, int distance)
     {
         int i;
         ItemRecord record;
@@ -1014,37 +1014,37 @@ public sealed class TrackBoard//트랙 관련 클래스
         return Session.Bump;
     }
     //
-    public CellState GetCellStateDefault(int index, int offset, int lane)
+    public CellState GetCellStateDefault(int index, int offset, int band)
     {
-        return this.GetCellStateForKind(index, offset, lane, InputKind.Straight);
+        return this.GetCellStateForKind(index, offset, band, InputKind.Straight);
     }
     /// <summary>
     /// Shifts the lane by one against the turn direction, clamps it to the band range, and reads
     /// the state at that band's middle row in column 0.
     /// </summary>
-    public CellState GetCellStateForKind(int index, int offset, int lane, InputKind kind)
+    public CellState GetCellStateForKind(int index, int offset, int band, InputKind kind)
     {
-        int i;
+        int shiftedBand;
 
-        i = lane;
-        int j = GetRowCount(index);
+        shiftedBand = band;
+        int rowCount = GetRowCount(index);
         if (kind == InputKind.Right)
         {
-            i++;
+            shiftedBand++;
         }
         if (kind == InputKind.Left)
         {
-            i--;
+            shiftedBand--;
         }
-        if (i < 0)
+        if (shiftedBand < 0)
         {
-            i = 0;
+            shiftedBand = 0;
         }
-        if (i >= j / Dimensions.Unit)
+        if (shiftedBand >= rowCount / Dimensions.Unit)
         {
-            i = j / Dimensions.Unit - 1;
+            shiftedBand = rowCount / Dimensions.Unit - 1;
         }
-        int row = (i * Dimensions.Unit) + (int)(Dimensions.Unit / 2);
+        int row = (shiftedBand * Dimensions.Unit) + (int)(Dimensions.Unit / 2);
         return GetSegment(index + offset).Cells[row, 0].State;
     }
     private Direction2 RotateDirection(Direction2 direction, InputKind kind)
@@ -1078,32 +1078,32 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// it in every cell. On turns, column 0 takes the angle from cell [4,5] of the previous segment
     /// so that the joint keeps the incoming angle.
     /// </summary>
-    private int ApplySegmentAngle(int par1, int par2)
+    private int ApplySegmentAngle(int segmentIndex, int angle)
     {
-        int res = par2;
+        int newAngle = angle;
         int i, j;
-        ItemRecord cur, prev;
-        int iPrev = OffsetIndex(par1, -1);
-        cur = Segments[par1];
-        prev = Segments[iPrev];
-        int s = GetRowCount(par1);
-        if (cur.Info.Turn == InputKind.Right)
+        ItemRecord current, previous;
+        int previousIndex = OffsetIndex(segmentIndex, -1);
+        current = Segments[segmentIndex];
+        previous = Segments[previousIndex];
+        int rowCount = GetRowCount(segmentIndex);
+        if (current.Info.Turn == InputKind.Right)
         {
-            res += 60;
+            newAngle += 60;
         }
-        if (cur.Info.Turn == InputKind.Left)
+        if (current.Info.Turn == InputKind.Left)
         {
-            res -= 60;
+            newAngle -= 60;
         }
-        for (i = 0; i < s; i++)
+        for (i = 0; i < rowCount; i++)
         {
-            for (j = 0; j < Dimensions.Large; j++) { Segments[par1].Cells[i, j].Angle = res; }
-            if ((cur.Info.Turn == InputKind.Right) || (cur.Info.Turn == InputKind.Left))
+            for (j = 0; j < Dimensions.Large; j++) { Segments[segmentIndex].Cells[i, j].Angle = newAngle; }
+            if ((current.Info.Turn == InputKind.Right) || (current.Info.Turn == InputKind.Left))
             {
-                Segments[par1].Cells[i, 0].Angle = prev.Cells[4, 5].Angle;
+                Segments[segmentIndex].Cells[i, 0].Angle = previous.Cells[4, 5].Angle;
             }
         }
-        return res;
+        return newAngle;
     }
     private void ResetAllSegments()
     {
@@ -1112,7 +1112,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             record.ClearLaidOut();
         }
     }
-    public void ClearVisitedFlags()
+    public void ClearLaidOutFlags()
     {
         foreach (ItemRecord record in Segments)
         {
@@ -1125,391 +1125,391 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// returns the point where the next segment begins. The straight part uses square cells; turn
     /// parts use slanted cells whose height is h*sqrt(3)/2.
     /// </summary>
-    public System.Drawing.Point LayoutHexRow(int par1, int sx, int zy, float tileW, float tileH, InputKind slant, int rotAngle)
+    public System.Drawing.Point LayoutHexRow(int segmentIndex, int originX, int originY, float cellWidth, float cellHeight, InputKind turn, int rotAngle)
     {
-        Point[] pa;
-        int k, r;
-        ItemRecord nd;
-        Point[] temp;
+        Point[] corners;
+        int row, column;
+        ItemRecord segment;
+        Point[] cellCorners;
 
-        float _tileWidth = tileW;
-        float _tileHeight = tileH;
+        float width = cellWidth;
+        float height = cellHeight;
         // Height of an equilateral triangle with side tileH; the slanted cells use it as their
         // vertical step.
-        float tileWid2 = (float)((_tileHeight / 2f) * Math.Sqrt(3d));
-        Point tep;
-        int mean_size;//기준로드
-        int firstTile = rotAngle;
+        float slantHeight = (float)((height / 2f) * Math.Sqrt(3d));
+        Point endPoint;
+        int straightColumns;//기준로드
+        int rotation = rotAngle;
 
-        tep = new Point();
+        endPoint = new Point();
 
-        nd = Segments[par1];
+        segment = Segments[segmentIndex];
 
-        int size = GetRowCount(par1);
+        int rowCount = GetRowCount(segmentIndex);
 
-        Point pa1;
-        Point[] arDashPos1 = new Point[] { new Point(sx, zy), new Point(sx, zy), new Point(sx, zy), new Point(sx, zy) };
-        pa = new Point[4];
+        Point zeroPoint;
+        Point[] startCorners = new Point[] { new Point(originX, originY), new Point(originX, originY), new Point(originX, originY), new Point(originX, originY) };
+        corners = new Point[4];
 
-        mean_size = 1;
-        if (slant == InputKind.Straight)
+        straightColumns = 1;
+        if (turn == InputKind.Straight)
         {
             // Number of columns drawn straight. For a turn it stays 1, so only the first column is
             // square and the rest are laid out by the slant loop.
-            mean_size = Dimensions.Large - size + (int)Math.Ceiling((float)(size / 2f));
+            straightColumns = Dimensions.Large - rowCount + (int)Math.Ceiling((float)(rowCount / 2f));
         }
 
-        for (k = 0; k < size; k++)
+        for (row = 0; row < rowCount; row++)
         {
-            for (r = 0; r < mean_size; r++)
+            for (column = 0; column < straightColumns; column++)
             {
-                pa1 = new Point(0, 0); pa[0] = pa1; pa[1] = pa1; pa[2] = pa1; pa[3] = pa1;
+                zeroPoint = new Point(0, 0); corners[0] = zeroPoint; corners[1] = zeroPoint; corners[2] = zeroPoint; corners[3] = zeroPoint;
 
-                pa[0].X = arDashPos1[0].X + (int)(_tileWidth * k);
-                pa[0].Y = arDashPos1[0].Y - (int)(_tileHeight * r);
-                pa[1].X = pa[0].X + (int)_tileWidth;
-                pa[1].Y = pa[0].Y;
-                pa[2].X = pa[1].X;
-                pa[2].Y = pa[1].Y - (int)_tileHeight;
-                pa[3].X = pa[0].X;
-                pa[3].Y = pa[0].Y - (int)_tileHeight;
+                corners[0].X = startCorners[0].X + (int)(width * row);
+                corners[0].Y = startCorners[0].Y - (int)(height * column);
+                corners[1].X = corners[0].X + (int)width;
+                corners[1].Y = corners[0].Y;
+                corners[2].X = corners[1].X;
+                corners[2].Y = corners[1].Y - (int)height;
+                corners[3].X = corners[0].X;
+                corners[3].Y = corners[0].Y - (int)height;
 
-                for (int q = 0; q < 4; q++)
+                for (int corner = 0; corner < 4; corner++)
                 {
-                    nd.Cells[k, r].Corners[q] = pa[q];
+                    segment.Cells[row, column].Corners[corner] = corners[corner];
                 }
             }
         }
 
-        if ((slant == InputKind.Right) || (slant == InputKind.Left))
+        if ((turn == InputKind.Right) || (turn == InputKind.Left))
         {
             int ty, tx;
-            tx = arDashPos1[0].X;
-            ty = arDashPos1[0].Y - ((int)(_tileHeight * mean_size));
+            tx = startCorners[0].X;
+            ty = startCorners[0].Y - ((int)(height * straightColumns));
 
-            for (k = 0; k < size; k++)
+            for (row = 0; row < rowCount; row++)
             {
-                for (r = 0; r < Dimensions.Large - 1 - k; r++)
+                for (column = 0; column < Dimensions.Large - 1 - row; column++)
                 {
 
-                    int k2 = k;
-                    for (int q = 0; q < 4; q++)
+                    int layoutRow = row;
+                    for (int corner = 0; corner < 4; corner++)
                     {
-                        pa[q] = new Point(0, 0);
+                        corners[corner] = new Point(0, 0);
                     }
-                    if (slant == InputKind.Left)
+                    if (turn == InputKind.Left)
                     {
-                        k2 = size - 1 - k;
+                        layoutRow = rowCount - 1 - row;
                     }
-                    pa[0].X = tx + (int)((_tileWidth * k2) + ((_tileWidth / 2d) * r));
-                    pa[0].Y = ty - (int)(tileWid2 * r);
-                    if (slant == InputKind.Left)
+                    corners[0].X = tx + (int)((width * layoutRow) + ((width / 2d) * column));
+                    corners[0].Y = ty - (int)(slantHeight * column);
+                    if (turn == InputKind.Left)
                     {
-                        pa[0].X -= (int)(_tileWidth * r);
+                        corners[0].X -= (int)(width * column);
                     }
-                    pa[1].X = pa[0].X + (int)(_tileWidth / 2f);
-                    pa[1].Y = pa[0].Y + (int)tileWid2;
-                    pa[2].X = pa[0].X + (int)_tileWidth;
-                    pa[2].Y = pa[0].Y;
-                    pa[3].X = pa[1].X;
-                    pa[3].Y = pa[0].Y - (int)tileWid2;
+                    corners[1].X = corners[0].X + (int)(width / 2f);
+                    corners[1].Y = corners[0].Y + (int)slantHeight;
+                    corners[2].X = corners[0].X + (int)width;
+                    corners[2].Y = corners[0].Y;
+                    corners[3].X = corners[1].X;
+                    corners[3].Y = corners[0].Y - (int)slantHeight;
 
                     // From the second slanted cell on, corners are copied from neighbouring cells
                     // already placed, so adjacent cells share edges without rounding gaps. The
                     // indices r+mean_size±1 depend on mean_size being 1 for turns.
-                    if (slant == InputKind.Left)
+                    if (turn == InputKind.Left)
                     {
-                        if (r > 0)
+                        if (column > 0)
                         {
-                            if (k == 0)
+                            if (row == 0)
                             {
-                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[0].X;
-                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[0].Y;
-                                pa[2].X = nd.Cells[k2, r + mean_size - 1].Corners[3].X;
-                                pa[2].Y = nd.Cells[k2, r + mean_size - 1].Corners[3].Y;
+                                corners[1].X = segment.Cells[layoutRow, column + straightColumns - 1].Corners[0].X;
+                                corners[1].Y = segment.Cells[layoutRow, column + straightColumns - 1].Corners[0].Y;
+                                corners[2].X = segment.Cells[layoutRow, column + straightColumns - 1].Corners[3].X;
+                                corners[2].Y = segment.Cells[layoutRow, column + straightColumns - 1].Corners[3].Y;
                             }
                             else
                             {
-                                pa[3].X = nd.Cells[k2 + 1, r + mean_size + 1].Corners[0].X;
-                                pa[3].Y = nd.Cells[k2 + 1, r + mean_size + 1].Corners[0].Y;
-                                pa[2].X = nd.Cells[k2 + 1, r + mean_size + 1].Corners[1].X;
-                                pa[2].Y = nd.Cells[k2 + 1, r + mean_size + 1].Corners[1].Y;
-                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[0].X;
-                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[0].Y;
+                                corners[3].X = segment.Cells[layoutRow + 1, column + straightColumns + 1].Corners[0].X;
+                                corners[3].Y = segment.Cells[layoutRow + 1, column + straightColumns + 1].Corners[0].Y;
+                                corners[2].X = segment.Cells[layoutRow + 1, column + straightColumns + 1].Corners[1].X;
+                                corners[2].Y = segment.Cells[layoutRow + 1, column + straightColumns + 1].Corners[1].Y;
+                                corners[1].X = segment.Cells[layoutRow, column + straightColumns - 1].Corners[0].X;
+                                corners[1].Y = segment.Cells[layoutRow, column + straightColumns - 1].Corners[0].Y;
                             }
                         }
                     }
                     else
                     {
-                        if (r > 0)
+                        if (column > 0)
                         {
-                            if (k2 == 0)
+                            if (layoutRow == 0)
                             {
-                                pa[0].X = nd.Cells[k2, r + mean_size - 1].Corners[3].X;
-                                pa[0].Y = nd.Cells[k2, r + mean_size - 1].Corners[3].Y;
-                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[2].X;
-                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[2].Y;
+                                corners[0].X = segment.Cells[layoutRow, column + straightColumns - 1].Corners[3].X;
+                                corners[0].Y = segment.Cells[layoutRow, column + straightColumns - 1].Corners[3].Y;
+                                corners[1].X = segment.Cells[layoutRow, column + straightColumns - 1].Corners[2].X;
+                                corners[1].Y = segment.Cells[layoutRow, column + straightColumns - 1].Corners[2].Y;
                             }
                             else
                             {
-                                pa[3].X = nd.Cells[k2 - 1, r + mean_size + 1].Corners[2].X;
-                                pa[3].Y = nd.Cells[k2 - 1, r + mean_size + 1].Corners[2].Y;
-                                pa[0].X = nd.Cells[k2 - 1, r + mean_size + 1].Corners[1].X;
-                                pa[0].Y = nd.Cells[k2 - 1, r + mean_size + 1].Corners[1].Y;
-                                pa[1].X = nd.Cells[k2, r + mean_size - 1].Corners[2].X;
-                                pa[1].Y = nd.Cells[k2, r + mean_size - 1].Corners[2].Y;
+                                corners[3].X = segment.Cells[layoutRow - 1, column + straightColumns + 1].Corners[2].X;
+                                corners[3].Y = segment.Cells[layoutRow - 1, column + straightColumns + 1].Corners[2].Y;
+                                corners[0].X = segment.Cells[layoutRow - 1, column + straightColumns + 1].Corners[1].X;
+                                corners[0].Y = segment.Cells[layoutRow - 1, column + straightColumns + 1].Corners[1].Y;
+                                corners[1].X = segment.Cells[layoutRow, column + straightColumns - 1].Corners[2].X;
+                                corners[1].Y = segment.Cells[layoutRow, column + straightColumns - 1].Corners[2].Y;
                             }
                         }
                     }
 
-                    for (int q = 0; q < 4; q++)
+                    for (int corner = 0; corner < 4; corner++)
                     {
-                        nd.Cells[k2, r + mean_size].Corners[q] = pa[q];
+                        segment.Cells[layoutRow, column + straightColumns].Corners[corner] = corners[corner];
                     }
 
                 }
             }
         }
 
-        for (k = 0; k < size; k++)
+        for (row = 0; row < rowCount; row++)
         {
-            for (r = 0; r < Dimensions.Large; r++)
+            for (column = 0; column < Dimensions.Large; column++)
             {
-                if (nd.Cells[k, r].State != CellState.Blocked)
+                if (segment.Cells[row, column].State != CellState.Blocked)
                 {
-                    temp = nd.Cells[k, r].Corners;
+                    cellCorners = segment.Cells[row, column].Corners;
 
-                    for (int q = 0; q < 4; q++)
+                    for (int corner = 0; corner < 4; corner++)
                     {
-                        nd.RowCorners[k, q].X = temp[q].X;
-                        nd.RowCorners[k, q].Y = temp[q].Y;
+                        segment.RowCorners[row, corner].X = cellCorners[corner].X;
+                        segment.RowCorners[row, corner].Y = cellCorners[corner].Y;
                     }
 
                     // A nonzero angle rotates every corner about the segment origin. Corners that
                     // already sit on the origin are skipped.
-                    if (firstTile != 0)
+                    if (rotation != 0)
                     {
-                        for (int q = 0; q < 4; q++)
+                        for (int corner = 0; corner < 4; corner++)
                         {
-                            if ((temp[q].X != arDashPos1[0].X) || (temp[q].Y != arDashPos1[0].Y))
+                            if ((cellCorners[corner].X != startCorners[0].X) || (cellCorners[corner].Y != startCorners[0].Y))
                             {
-                                float p1_x = temp[q].X;
-                                float p1_y = temp[q].Y;// 포인트를 회전합니다.
-                                float angle = (float)Math.PI * firstTile / 180.0f;
-                                this.RotatePoint(temp[q].X, temp[q].Y, arDashPos1[0].X, arDashPos1[0].Y, angle, out p1_x, out p1_y);
+                                float rotatedX = cellCorners[corner].X;
+                                float rotatedY = cellCorners[corner].Y;// 포인트를 회전합니다.
+                                float radians = (float)Math.PI * rotation / 180.0f;
+                                this.RotatePoint(cellCorners[corner].X, cellCorners[corner].Y, startCorners[0].X, startCorners[0].Y, radians, out rotatedX, out rotatedY);
 
-                                temp[q].X = (int)p1_x;
-                                temp[q].Y = (int)p1_y;
+                                cellCorners[corner].X = (int)rotatedX;
+                                cellCorners[corner].Y = (int)rotatedY;
                             }
                         }
-                        nd.Cells[k, r].Corners = temp;
+                        segment.Cells[row, column].Corners = cellCorners;
                     }
 
 
                     // The two signed area terms split the diagonal from corner 0 to corner 2 at
                     // the crossing of the two diagonals, which gives the cell centre. When either
                     // term is zero the cell is degenerate and the centre is left as it was.
-                    int re = ((temp[3].X - temp[1].X) * (temp[0].Y - temp[1].Y) - (temp[3].Y - temp[1].Y) * (temp[0].X - temp[1].X)) / 2;
-                    int r2 = ((temp[3].X - temp[1].X) * (temp[1].Y - temp[2].Y) - (temp[3].Y - temp[1].Y) * (temp[1].X - temp[2].X)) / 2;
-                    if (re != 0 && r2 != 0)
+                    int firstArea = ((cellCorners[3].X - cellCorners[1].X) * (cellCorners[0].Y - cellCorners[1].Y) - (cellCorners[3].Y - cellCorners[1].Y) * (cellCorners[0].X - cellCorners[1].X)) / 2;
+                    int secondArea = ((cellCorners[3].X - cellCorners[1].X) * (cellCorners[1].Y - cellCorners[2].Y) - (cellCorners[3].Y - cellCorners[1].Y) * (cellCorners[1].X - cellCorners[2].X)) / 2;
+                    if (firstArea != 0 && secondArea != 0)
                     {
-                        nd.Cells[k, r].Centre.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
-                        nd.Cells[k, r].Centre.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
-                        if ((nd.Cells[k, r].Centre.X == 0) && (nd.Cells[k, r].Centre.Y == 0)) { nd.Cells[k, r].Centre.Y = 0; }
+                        segment.Cells[row, column].Centre.X = (cellCorners[0].X + (cellCorners[2].X - cellCorners[0].X) * firstArea / (firstArea + secondArea));
+                        segment.Cells[row, column].Centre.Y = (cellCorners[0].Y + (cellCorners[2].Y - cellCorners[0].Y) * firstArea / (firstArea + secondArea));
+                        if ((segment.Cells[row, column].Centre.X == 0) && (segment.Cells[row, column].Centre.Y == 0)) { segment.Cells[row, column].Centre.Y = 0; }
                     }
                 }
             }
         }
 
-        Segments[par1] = nd;
+        Segments[segmentIndex] = segment;
 
         // The returned point is the corner where the next segment joins: the top-left of the last
         // straight column, or the end or start column of a turn.
-        if (slant == InputKind.Straight)
+        if (turn == InputKind.Straight)
         {
-            tep = nd.Cells[0, mean_size - 1].Corners[3];
+            endPoint = segment.Cells[0, straightColumns - 1].Corners[3];
         }
-        else if (slant == InputKind.Right)
+        else if (turn == InputKind.Right)
         {
-            tep = nd.Cells[0, Dimensions.Large - 1].Corners[3];
+            endPoint = segment.Cells[0, Dimensions.Large - 1].Corners[3];
         }
-        else if (slant == InputKind.Left)
+        else if (turn == InputKind.Left)
         {
-            tep = nd.Cells[0, 0].Corners[3];
+            endPoint = segment.Cells[0, 0].Corners[3];
         }
 
-        return tep;
+        return endPoint;
     }
 
     /// <summary>
     /// Lays out a segment by stacking cells onto the first column of segment prevIdx, then rotates
     /// them. Straight segments fill only columns Large/2 down to 0.
     /// </summary>
-    public Point LayoutRowPoints(int par1Idx, int prevIdx, int mTileWidth, int mTileHeight, InputKind mSlant, int par5)
+    public Point LayoutRowPoints(int segmentIndex, int previousIndex, int cellWidth, int cellHeight, InputKind turn, int rotAngle)
     {
-        int k, r, z;
-        Point[] temp;
+        int row, column, corner;
+        Point[] cellCorners;
         Point[] basePoints = new Point[4];
-        Point[] pa = new Point[4];
-        ItemRecord nd, pnd;
-        int tileWid2 = (int)(mTileHeight / 2 * Math.Sqrt(3d));
-        Point tep = new Point();
-        int rotAngle = par5;
+        Point[] corners = new Point[4];
+        ItemRecord segment, previous;
+        int slantHeight = (int)(cellHeight / 2 * Math.Sqrt(3d));
+        Point endPoint = new Point();
+        int rotation = rotAngle;
 
-        nd = Segments[par1Idx];
-        pnd = Segments[prevIdx];
-        int size = this.GetRowCount(par1Idx);
+        segment = Segments[segmentIndex];
+        previous = Segments[previousIndex];
+        int rowCount = this.GetRowCount(segmentIndex);
 
-        if ((mSlant == InputKind.Right) || (mSlant == InputKind.Left))
+        if ((turn == InputKind.Right) || (turn == InputKind.Left))
         {
-            for (k = 0; k < size; k++)
+            for (row = 0; row < rowCount; row++)
             {
-                for (z = 0; z < 4; z++)
+                for (corner = 0; corner < 4; corner++)
                 {
-                    basePoints[z].X = pnd.Cells[k, 0].Corners[z].X;
-                    basePoints[z].Y = pnd.Cells[k, 0].Corners[z].Y;
+                    basePoints[corner].X = previous.Cells[row, 0].Corners[corner].X;
+                    basePoints[corner].Y = previous.Cells[row, 0].Corners[corner].Y;
                 }
-                for (r = 0; r < Dimensions.Large; r++)
+                for (column = 0; column < Dimensions.Large; column++)
                 {
-                    for (z = 0; z < 4; z++)
+                    for (corner = 0; corner < 4; corner++)
                     {
-                        pa[z] = new Point(0, 0);
+                        corners[corner] = new Point(0, 0);
                     }
-                    pa[3].X = basePoints[0].X;
-                    pa[3].Y = basePoints[0].Y;
-                    pa[2].X = basePoints[1].X;
-                    pa[2].Y = basePoints[1].Y;
-                    pa[0].X = basePoints[0].X + mTileWidth / 2;
-                    pa[0].Y = basePoints[0].Y + tileWid2;
-                    pa[1].X = basePoints[1].X + mTileWidth / 2;
-                    pa[1].Y = basePoints[1].Y + tileWid2;
-                    if (mSlant == InputKind.Left)
+                    corners[3].X = basePoints[0].X;
+                    corners[3].Y = basePoints[0].Y;
+                    corners[2].X = basePoints[1].X;
+                    corners[2].Y = basePoints[1].Y;
+                    corners[0].X = basePoints[0].X + cellWidth / 2;
+                    corners[0].Y = basePoints[0].Y + slantHeight;
+                    corners[1].X = basePoints[1].X + cellWidth / 2;
+                    corners[1].Y = basePoints[1].Y + slantHeight;
+                    if (turn == InputKind.Left)
                     {
-                        pa[0].X = pa[0].X - mTileWidth;
-                        pa[1].X = pa[1].X - mTileWidth;
+                        corners[0].X = corners[0].X - cellWidth;
+                        corners[1].X = corners[1].X - cellWidth;
                     }
-                    for (z = 0; z < 4; z++)
+                    for (corner = 0; corner < 4; corner++)
                     {
-                        nd.Cells[k, r].Corners[z] = pa[z];
+                        segment.Cells[row, column].Corners[corner] = corners[corner];
                     }
-                    for (z = 0; z < 4; z++)
+                    for (corner = 0; corner < 4; corner++)
                     {
-                        basePoints[z].X = pa[z].X;
-                        basePoints[z].Y = pa[z].Y;
+                        basePoints[corner].X = corners[corner].X;
+                        basePoints[corner].Y = corners[corner].Y;
                     }
                 }
             }
         }
         else
         {
-            for (k = 0; k < size; k++)
+            for (row = 0; row < rowCount; row++)
             {
-                for (z = 0; z < 4; z++)
+                for (corner = 0; corner < 4; corner++)
                 {
-                    basePoints[z].X = pnd.Cells[k, 0].Corners[z].X;
-                    basePoints[z].Y = pnd.Cells[k, 0].Corners[z].Y;
+                    basePoints[corner].X = previous.Cells[row, 0].Corners[corner].X;
+                    basePoints[corner].Y = previous.Cells[row, 0].Corners[corner].Y;
                 }
-                for (r = Dimensions.Large / 2; r > -1; r--)
+                for (column = Dimensions.Large / 2; column > -1; column--)
                 {
-                    for (z = 0; z < 4; z++)
+                    for (corner = 0; corner < 4; corner++)
                     {
-                        pa[z] = new Point(0, 0);
+                        corners[corner] = new Point(0, 0);
                     }
-                    pa[3].X = basePoints[0].X;
-                    pa[3].Y = basePoints[0].Y;
-                    pa[2].X = basePoints[1].X;
-                    pa[2].Y = basePoints[1].Y;
-                    pa[0].X = basePoints[0].X;
-                    pa[0].Y = basePoints[0].Y + mTileHeight;
-                    pa[1].X = basePoints[1].X;
-                    pa[1].Y = basePoints[1].Y + mTileHeight;
-                    for (z = 0; z < 4; z++)
+                    corners[3].X = basePoints[0].X;
+                    corners[3].Y = basePoints[0].Y;
+                    corners[2].X = basePoints[1].X;
+                    corners[2].Y = basePoints[1].Y;
+                    corners[0].X = basePoints[0].X;
+                    corners[0].Y = basePoints[0].Y + cellHeight;
+                    corners[1].X = basePoints[1].X;
+                    corners[1].Y = basePoints[1].Y + cellHeight;
+                    for (corner = 0; corner < 4; corner++)
                     {
-                        nd.Cells[k, r].Corners[z] = pa[z];
+                        segment.Cells[row, column].Corners[corner] = corners[corner];
                     }
-                    for (z = 0; z < 4; z++)
+                    for (corner = 0; corner < 4; corner++)
                     {
-                        basePoints[z].X = pa[z].X;
-                        basePoints[z].Y = pa[z].Y;
+                        basePoints[corner].X = corners[corner].X;
+                        basePoints[corner].Y = corners[corner].Y;
                     }
                 }
             }
         }
 
-        for (k = 0; k < size; k++)
+        for (row = 0; row < rowCount; row++)
         {
-            for (z = 0; z < 4; z++)
+            for (corner = 0; corner < 4; corner++)
             {
-                basePoints[z].X = pnd.Cells[k, 0].Corners[z].X;
-                basePoints[z].Y = pnd.Cells[k, 0].Corners[z].Y;
+                basePoints[corner].X = previous.Cells[row, 0].Corners[corner].X;
+                basePoints[corner].Y = previous.Cells[row, 0].Corners[corner].Y;
             }
-            for (r = 0; r < Dimensions.Large; r++)
+            for (column = 0; column < Dimensions.Large; column++)
             {
-                if (nd.Cells[k, r].State != CellState.Blocked)
+                if (segment.Cells[row, column].State != CellState.Blocked)
                 {
-                    temp = nd.Cells[k, r].Corners;
-                    if (rotAngle != 0)
+                    cellCorners = segment.Cells[row, column].Corners;
+                    if (rotation != 0)
                     {
-                        for (z = 0; z < 4; z++)
+                        for (corner = 0; corner < 4; corner++)
                         {
-                            if ((temp[z].X != basePoints[z].X) || (temp[z].Y != basePoints[z].Y))
+                            if ((cellCorners[corner].X != basePoints[corner].X) || (cellCorners[corner].Y != basePoints[corner].Y))
                             {
-                                float p1_x = temp[z].X;
-                                float p1_y = temp[z].Y;// 포인트를 회전합니다.
-                                float angle = (float)Math.PI * rotAngle / 180.0f;
-                                this.RotatePoint(temp[z].X, temp[z].Y, basePoints[z].X, basePoints[z].Y, angle, out p1_x, out p1_y);
+                                float rotatedX = cellCorners[corner].X;
+                                float rotatedY = cellCorners[corner].Y;// 포인트를 회전합니다.
+                                float radians = (float)Math.PI * rotation / 180.0f;
+                                this.RotatePoint(cellCorners[corner].X, cellCorners[corner].Y, basePoints[corner].X, basePoints[corner].Y, radians, out rotatedX, out rotatedY);
 
-                                temp[z].X = (int)p1_x;
-                                temp[z].Y = (int)p1_y;
+                                cellCorners[corner].X = (int)rotatedX;
+                                cellCorners[corner].Y = (int)rotatedY;
                             }
                         }
-                        nd.Cells[k, r].Corners = temp;
+                        segment.Cells[row, column].Corners = cellCorners;
                     }
-                    int re = ((temp[3].X - temp[1].X) * (temp[0].Y - temp[1].Y) - (temp[3].Y - temp[1].Y) * (temp[0].X - temp[1].X)) / 2;
-                    int r2 = ((temp[3].X - temp[1].X) * (temp[1].Y - temp[2].Y) - (temp[3].Y - temp[1].Y) * (temp[1].X - temp[2].X)) / 2;
+                    int firstArea = ((cellCorners[3].X - cellCorners[1].X) * (cellCorners[0].Y - cellCorners[1].Y) - (cellCorners[3].Y - cellCorners[1].Y) * (cellCorners[0].X - cellCorners[1].X)) / 2;
+                    int secondArea = ((cellCorners[3].X - cellCorners[1].X) * (cellCorners[1].Y - cellCorners[2].Y) - (cellCorners[3].Y - cellCorners[1].Y) * (cellCorners[1].X - cellCorners[2].X)) / 2;
                     // Unlike LayoutHexRow, this also guards against a zero sum so the division
                     // cannot fail on opposite signed areas.
-                    if (re != 0 && r2 != 0 && re + r2 != 0)
+                    if (firstArea != 0 && secondArea != 0 && firstArea + secondArea != 0)
                     {
-                        nd.Cells[k, r].Centre.X = (temp[0].X + (temp[2].X - temp[0].X) * re / (re + r2));
-                        nd.Cells[k, r].Centre.Y = (temp[0].Y + (temp[2].Y - temp[0].Y) * re / (re + r2));
-                        if ((nd.Cells[k, r].Centre.X == 0) && (nd.Cells[k, r].Centre.Y == 0)) { nd.Cells[k, r].Centre.Y = 0; }
+                        segment.Cells[row, column].Centre.X = (cellCorners[0].X + (cellCorners[2].X - cellCorners[0].X) * firstArea / (firstArea + secondArea));
+                        segment.Cells[row, column].Centre.Y = (cellCorners[0].Y + (cellCorners[2].Y - cellCorners[0].Y) * firstArea / (firstArea + secondArea));
+                        if ((segment.Cells[row, column].Centre.X == 0) && (segment.Cells[row, column].Centre.Y == 0)) { segment.Cells[row, column].Centre.Y = 0; }
                     }
                 }
             }
         }
-        Segments[par1Idx] = nd;
+        Segments[segmentIndex] = segment;
 
-        if (mSlant == InputKind.Straight)
+        if (turn == InputKind.Straight)
         {
-            tep = nd.Cells[0, Dimensions.Large / 2].Corners[3];
+            endPoint = segment.Cells[0, Dimensions.Large / 2].Corners[3];
         }
-        else if (mSlant == InputKind.Right)
+        else if (turn == InputKind.Right)
         {
-            tep = nd.Cells[0, Dimensions.Large - 1].Corners[1];
+            endPoint = segment.Cells[0, Dimensions.Large - 1].Corners[1];
         }
-        else if (mSlant == InputKind.Left)
+        else if (turn == InputKind.Left)
         {
-            tep = nd.Cells[0, 0].Corners[3];
+            endPoint = segment.Cells[0, 0].Corners[3];
         }
 
-        return tep;
+        return endPoint;
     }
 
-    public void SwapPoints(ref Point po1, ref Point po2)
+    public void SwapPoints(ref Point first, ref Point second)
     {
-        Point temp = po2;
-        po2 = po1;
-        po1 = temp;
+        Point temp = second;
+        second = first;
+        first = temp;
     }
 
 
     /// <summary>
     /// The cell size assumes the track spans three grids of Medium rows across the width.
     /// </summary>
-    public int GetCellWidth(Rectangle re)
+    public int GetCellWidth(Rectangle bounds)
     {
-        return re.Width / (Dimensions.Medium * 3);
+        return bounds.Width / (Dimensions.Medium * 3);
     }
 
     /// <summary>
@@ -1517,11 +1517,11 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// laid out. Origin and angle carry across calls, so a second layout continues the path rather
     /// than redrawing it.
     /// </summary>
-    public void RenderTrack(Rectangle rs)
+    public void RenderTrack(Rectangle bounds)
     {
         int step;
         int mode = 0;
-        if (ViewMode == 0)
+        if (LapCount == 0)
         {
             if (this.LastLayoutMode == mode) { return; }
         }
@@ -1535,7 +1535,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         this.LastLayoutMode = mode;
         int segmentIndex;
-        int cellWidth = this.GetCellWidth(rs);
+        int cellWidth = this.GetCellWidth(bounds);
         int startIndex, drawCount;
         ItemRecord segment;
         int cellHeight = cellWidth;
@@ -1543,12 +1543,12 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             // The origin is set only before the first layout. After that, each segment's returned
             // endpoint becomes the next origin.
-            layoutOrigin = new Point(rs.Left + cellWidth, rs.Bottom - cellWidth * 2);
+            layoutOrigin = new Point(bounds.Left + cellWidth, bounds.Bottom - cellWidth * 2);
         }
         startIndex = lastLaidOutIndex;
         startIndex++;
         drawCount = Segments.Count / 2;
-        if (ViewMode == 0) { drawCount = Segments.Count; }
+        if (LapCount == 0) { drawCount = Segments.Count; }
         step = 0;
         for (; step < drawCount; step++)
         {
@@ -1561,7 +1561,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             lastLaidOutIndex = segmentIndex;
             // When passing segment 0 on a later phase, it is retiled: as a line on the last phase,
             // otherwise as two lanes.
-            if (this.Phase > 0 && segmentIndex == 0) { if (this.Phase == ViewMode - 1) { Segments[0].Info.Tile = Session.Goal; } else { Segments[0].Info.Tile = Session.Item; } }
+            if (this.CursorLap > 0 && segmentIndex == 0) { if (this.CursorLap == LapCount - 1) { Segments[0].Info.Tile = Session.Goal; } else { Segments[0].Info.Tile = Session.Item; } }
         }
     } //
 
@@ -1579,35 +1579,35 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
     public int GetTotalSlots()
     {
-        int ways = ViewMode;
-        if (ways == 0)
+        int laps = LapCount;
+        if (laps == 0)
         {
-            ways = 1;
+            laps = 1;
         }
-        return GetSegmentLength() * ways;
+        return GetSegmentLength() * laps;
     }
-    public bool IsSegmentVisited(int index)
+    public bool IsSegmentLaidOut(int index)
     {
         return Segments[index].LaidOut;
     }
     /// <summary>
     /// True when par1 is the cursor or one of the next 3 segments, wrapping around the loop.
     /// </summary>
-    public bool ContainsDirection(int par1)
+    public bool IsNearCursor(int index)
     {
         int i;
-        bool res = false;
+        bool found = false;
         for (i = 0; i < 4; i++)
         {
-            if (OffsetFromCursor(i) == par1)
+            if (OffsetFromCursor(i) == index)
             {
                 return true;
             }
         }
-        return res;
+        return found;
     }
     //
-    public int FindTopFilledRow(int segmentIndex, int row)
+    public int FindLastOpenColumn(int segmentIndex, int row)
     {
         int column;
         ItemRecord record = Segments[segmentIndex];
@@ -1625,10 +1625,10 @@ public sealed class TrackBoard//트랙 관련 클래스
     public int CompareSegmentOffsets(int lapA, int indexA, int lapB, int indexB)
     {
         int difference = 0;
-        ItemRecord node1 = Segments[indexA];
-        ItemRecord node2 = Segments[indexB];
-        int tls = Segments.Count;
-        difference = (lapA * tls + indexA) - (lapB * tls + indexB);
+        ItemRecord recordA = Segments[indexA];
+        ItemRecord recordB = Segments[indexB];
+        int segmentCount = Segments.Count;
+        difference = (lapA * segmentCount + indexA) - (lapB * segmentCount + indexB);
         return difference;
     }
 

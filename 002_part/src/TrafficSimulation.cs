@@ -4,382 +4,382 @@ using System.Collections.Generic;
 public sealed partial class TrafficSimulation
 {
     public TrackPattern Pattern;
-    public Lane MainLane;
-    public Lane LeftLane;
-    public Lane RightLane;
-    public List<Route> Vehicles, SortedVehicles, PendingVehicles, ReserveVehicles;
+    public Lane SpareWatcher;
+    public Lane CommentWatcher;
+    public Lane LogWatcher;
+    public List<Route> Vehicles, SortedVehicles, RunningVehicles, FinishedVehicles;
     public TrackBoard Track;
     int lineupCursor, selectedVehicleId;
     public int Tempo = 1;
     //Constructor - setup the traffic system
-    public TrafficSimulation() { Vehicles = new List<Route>(); SortedVehicles = new List<Route>(); PendingVehicles = new List<Route>(); ReserveVehicles = new List<Route>(); MainLane = new Lane(); LeftLane = new Lane(); LeftLane.Simulation = this; RightLane = new Lane(); RightLane.Simulation = this; MainLane.Simulation = this; Pattern = TrackPattern.None; }
+    public TrafficSimulation() { Vehicles = new List<Route>(); SortedVehicles = new List<Route>(); RunningVehicles = new List<Route>(); FinishedVehicles = new List<Route>(); SpareWatcher = new Lane(); CommentWatcher = new Lane(); CommentWatcher.Simulation = this; LogWatcher = new Lane(); LogWatcher.Simulation = this; SpareWatcher.Simulation = this; Pattern = TrackPattern.None; }
     //Attach map
-    public void AttachTrack(TrackBoard ap) { Track = ap; LeftLane.Track = Track; RightLane.Track = Track; MainLane.Track = Track; }
+    public void AttachTrack(TrackBoard track) { Track = track; CommentWatcher.Track = Track; LogWatcher.Track = Track; SpareWatcher.Track = Track; }
     //Get Current Selected Car
     public Route CurrentVehicle() { return FindVehicleById(selectedVehicleId); }
-    public int RemainingCells() { return Track.ViewMode - CurrentVehicleState().Laps; }
+    public int RemainingLaps() { return Track.LapCount - CurrentVehicleState().Laps; }
     //Get player car stats 
     public Status CurrentVehicleState() { return FindVehicleById(selectedVehicleId).GetState(); }
-    public Direction CurrentVehicleDirection() { return VehicleDirectionAt(selectedVehicleId); }
-    public Direction VehicleDirectionAt(int pid) { return FindVehicleById(pid).GetColor(); }
-    public ItemRecord FirstStopPoint() { return StopPointAt(0); }
-    public ItemRecord StopPointAt(int pid) { int y = Track.OffsetFromCursor(pid); return Track.GetSegment(y); }
+    public Direction CurrentVehicleColor() { return VehicleColorAt(selectedVehicleId); }
+    public Direction VehicleColorAt(int id) { return FindVehicleById(id).GetColor(); }
+    public ItemRecord CurrentSegment() { return SegmentAhead(0); }
+    public ItemRecord SegmentAhead(int offset) { int index = Track.OffsetFromCursor(offset); return Track.GetSegment(index); }
     public int VehicleCount() { return Vehicles.Count; }
     public List<Route> VehicleList() { return Vehicles; }
     public List<Route> SortedVehicleList() { return SortedVehicles; }
-    public Route VehicleAt(int pid) { return Vehicles[pid]; }
+    public Route VehicleAt(int index) { return Vehicles[index]; }
     //Get car by ID
-    public Route ResolveVehicle(Route ay) { return FindVehicleById(ay.GetId()); }
-    public Route SortedVehicleAt(int pid) { return SortedVehicles[pid]; }
-    public List<Route> GetPendingVehicles() { return PendingVehicles; }
-    public List<Route> GetReserveVehicles() { return ReserveVehicles; }
-    public Route ResolveSorted(Route ay) { return FindVehicleById(ay.GetId()); }
-    public Status StateAt(int pid) { return Vehicles[pid].State; }
+    public Route ResolveVehicle(Route vehicle) { return FindVehicleById(vehicle.GetId()); }
+    public Route SortedVehicleAt(int index) { return SortedVehicles[index]; }
+    public List<Route> GetRunningVehicles() { return RunningVehicles; }
+    public List<Route> GetFinishedVehicles() { return FinishedVehicles; }
+    public Route ResolveSorted(Route vehicle) { return FindVehicleById(vehicle.GetId()); }
+    public Status StateAt(int index) { return Vehicles[index].State; }
     //Get Car Type
-    public DriverProfile ShapeAt(int pid) { return Vehicles[pid].GetDriver(); }
+    public DriverProfile ProfileAt(int index) { return Vehicles[index].GetDriver(); }
     //Get ID
-    public int VehicleIdAt(int pid) { return Vehicles[pid].GetId(); }
+    public int VehicleIdAt(int index) { return Vehicles[index].GetId(); }
     //Get ID by car
-    public int VehicleIdOf(Route ay) { return ay.GetId(); }
-    public Route FindVehicleById(int pid) { foreach (Route di in Vehicles) { if (di.GetId() == pid) { return di; }  }
+    public int VehicleIdOf(Route vehicle) { return vehicle.GetId(); }
+    public Route FindVehicleById(int id) { foreach (Route vehicle in Vehicles) { if (vehicle.GetId() == id) { return vehicle; }  }
         return null; }
     /// <summary>
     /// Linear race progress: band times segment count plus current row. For example, band 2 with 40
     /// segments at row 7 gives 87. Gap and ordering checks compare these values.
     /// </summary>
-    public int LaneOrderOf(Route ay) { return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().Position.Segment; }
-    public int ComputeOffset(Location ay, int pid) { return pid * Track.GetSegmentCount() + ay.Segment; }
-    public int PixelPosition(Route ay) { return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().PreviousPosition.Segment; }
-    public void ApplyToAll(int pid) { foreach (Route di in Vehicles) { di.SetTempo(pid);  } }
-    public int PositionOfIndex(int pid) { Route ay = FindVehicleById(pid); return ay.GetState().Laps * Track.GetSegmentCount() + ay.GetState().Position.Segment; }
-    public Status StateAtIndex(int pid) { Route ay = FindVehicleById(pid); if (ay == null) { return null; }  return ay.State;  }
-    public int DistanceToEnd(Route ay) { return Track.ViewMode - ay.GetState().Laps; }
+    public int ProgressOf(Route vehicle) { return vehicle.GetState().Laps * Track.GetSegmentCount() + vehicle.GetState().Position.Segment; }
+    public int ProgressAt(Location position, int lap) { return lap * Track.GetSegmentCount() + position.Segment; }
+    public int PreviousProgressOf(Route vehicle) { return vehicle.GetState().Laps * Track.GetSegmentCount() + vehicle.GetState().PreviousPosition.Segment; }
+    public void SetTempoForAll(int tempo) { foreach (Route vehicle in Vehicles) { vehicle.SetTempo(tempo);  } }
+    public int ProgressById(int id) { Route vehicle = FindVehicleById(id); return vehicle.GetState().Laps * Track.GetSegmentCount() + vehicle.GetState().Position.Segment; }
+    public Status StateById(int id) { Route vehicle = FindVehicleById(id); if (vehicle == null) { return null; }  return vehicle.State;  }
+    public int RemainingLapsOf(Route vehicle) { return Track.LapCount - vehicle.GetState().Laps; }
     /// <summary>
     /// Uses segment length here, not segment count as in LaneOrderOf.
     /// </summary>
-    public int PositionWithOffset(Route ay) { return ay.GetState().Laps * Track.GetSegmentLength() + ay.GetState().Position.Segment; }
-    public int RowStart(Route ay) { return ay.GetState().Laps * Track.ViewMode; }
-    public SpeedClassKind SpeedClass(int pid)
+    public int PositionWithOffset(Route vehicle) { return vehicle.GetState().Laps * Track.GetSegmentLength() + vehicle.GetState().Position.Segment; }
+    public int RowStart(Route vehicle) { return vehicle.GetState().Laps * Track.LapCount; }
+    public SpeedClassKind SpeedClass(int number)
     {
         // Values outside 2 to 10 fall back to Class1.
-        SpeedClassKind dv = SpeedClassKind.Class1;
-        if (pid == 2) { dv = SpeedClassKind.Class2; }
-        if (pid == 3) { dv = SpeedClassKind.Class3; }
-        if (pid == 4) { dv = SpeedClassKind.Class4; }
-        if (pid == 5) { dv = SpeedClassKind.Class5; }
-        if (pid == 6) { dv = SpeedClassKind.Class6; }
-        if (pid == 7) { dv = SpeedClassKind.Class7; }
-        if (pid == 8) { dv = SpeedClassKind.Class8; }
-        if (pid == 9) { dv = SpeedClassKind.Class9; }
-        if (pid == 10) { dv = SpeedClassKind.Class10; }
-        return dv;
+        SpeedClassKind speedClass = SpeedClassKind.Class1;
+        if (number == 2) { speedClass = SpeedClassKind.Class2; }
+        if (number == 3) { speedClass = SpeedClassKind.Class3; }
+        if (number == 4) { speedClass = SpeedClassKind.Class4; }
+        if (number == 5) { speedClass = SpeedClassKind.Class5; }
+        if (number == 6) { speedClass = SpeedClassKind.Class6; }
+        if (number == 7) { speedClass = SpeedClassKind.Class7; }
+        if (number == 8) { speedClass = SpeedClassKind.Class8; }
+        if (number == 9) { speedClass = SpeedClassKind.Class9; }
+        if (number == 10) { speedClass = SpeedClassKind.Class10; }
+        return speedClass;
     }
-    public Route SpawnVehicle(int pid, int pid2, int pid3, string st, Direction mp)
+    public Route SpawnVehicle(int carCount, int budget, int code, string name, Direction color)
     {
-        Route ay = new Route();
-        ay.Initialize(pid3, st);
-        Status cc = ay.State;
-        int pz, pz2, pz3, acp;
-        int mpd = Track.GetBandCount(cc.GetPosition().Segment);
-        ay.Tempo = Tempo;
-        ay.SegmentCount = Track.GetSegmentLength();
-        cc.SpeedClass = SpeedClass(cc.Id);
-        cc.Color = mp;
-        cc.DrawnColor = mp;
-        pz3 = Vehicles.Count + 1;
-        cc.StartPlace = pz3;
-        cc.DriverCode = pid3;
+        Route vehicle = new Route();
+        vehicle.Initialize(code, name);
+        Status state = vehicle.State;
+        int pick, slot, sequence, spent;
+        int bandCount = Track.GetBandCount(state.GetPosition().Segment);
+        vehicle.Tempo = Tempo;
+        vehicle.SegmentCount = Track.GetSegmentLength();
+        state.SpeedClass = SpeedClass(state.Id);
+        state.Color = color;
+        state.DrawnColor = color;
+        sequence = Vehicles.Count + 1;
+        state.StartPlace = sequence;
+        state.DriverCode = code;
         // pid3 picks one of ten driving personalities. Any other value leaves awn as Route set it
         // up.
-        if (pid3 == 1) {
-            ay.Driver.Path = PathStyle.Cautious;
-            ay.Driver.Pace = PaceStyle.Normal;
-            ay.Driver.Attack = AttackStyle.Passive;
-            ay.Driver.ItemUse = ItemUseStyle.Occasional;
+        if (code == 1) {
+            vehicle.Driver.Path = PathStyle.Cautious;
+            vehicle.Driver.Pace = PaceStyle.Normal;
+            vehicle.Driver.Attack = AttackStyle.Passive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Occasional;
             }
-        if (pid3 == 2) {
-            ay.Driver.Path = PathStyle.Erratic;
-            ay.Driver.Pace = PaceStyle.Normal;
-            ay.Driver.Attack = AttackStyle.Passive;
-            ay.Driver.ItemUse = ItemUseStyle.Never;
+        if (code == 2) {
+            vehicle.Driver.Path = PathStyle.Erratic;
+            vehicle.Driver.Pace = PaceStyle.Normal;
+            vehicle.Driver.Attack = AttackStyle.Passive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Never;
             }
-        if (pid3 == 3) {
-            ay.Driver.Path = PathStyle.Erratic;
-            ay.Driver.Pace = PaceStyle.Tactical;
-            ay.Driver.Attack = AttackStyle.Passive;
-            ay.Driver.ItemUse = ItemUseStyle.Never;
+        if (code == 3) {
+            vehicle.Driver.Path = PathStyle.Erratic;
+            vehicle.Driver.Pace = PaceStyle.Tactical;
+            vehicle.Driver.Attack = AttackStyle.Passive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Never;
             }
-        if (pid3 == 4) {
-            ay.Driver.Path = PathStyle.Cautious;
-            ay.Driver.Pace = PaceStyle.Aggressive;
-            ay.Driver.Attack = AttackStyle.Attacker;
-            ay.Driver.ItemUse = ItemUseStyle.Occasional;
+        if (code == 4) {
+            vehicle.Driver.Path = PathStyle.Cautious;
+            vehicle.Driver.Pace = PaceStyle.Aggressive;
+            vehicle.Driver.Attack = AttackStyle.Attacker;
+            vehicle.Driver.ItemUse = ItemUseStyle.Occasional;
             }
-        if (pid3 == 5) {
-            ay.Driver.Path = PathStyle.Cautious;
-            ay.Driver.Pace = PaceStyle.Tactical;
-            ay.Driver.Attack = AttackStyle.Passive;
-            ay.Driver.ItemUse = ItemUseStyle.Late;
+        if (code == 5) {
+            vehicle.Driver.Path = PathStyle.Cautious;
+            vehicle.Driver.Pace = PaceStyle.Tactical;
+            vehicle.Driver.Attack = AttackStyle.Passive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Late;
             }
-        if (pid3 == 6) {
-            ay.Driver.Path = PathStyle.Cautious;
-            ay.Driver.Pace = PaceStyle.Steady;
-            ay.Driver.Attack = AttackStyle.Passive;
-            ay.Driver.ItemUse = ItemUseStyle.Never;
+        if (code == 6) {
+            vehicle.Driver.Path = PathStyle.Cautious;
+            vehicle.Driver.Pace = PaceStyle.Steady;
+            vehicle.Driver.Attack = AttackStyle.Passive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Never;
             }
-        if (pid3 == 7) {
-            ay.Driver.Path = PathStyle.Follower;
-            ay.Driver.Pace = PaceStyle.Tactical;
-            ay.Driver.Attack = AttackStyle.Passive;
-            ay.Driver.ItemUse = ItemUseStyle.Occasional;
+        if (code == 7) {
+            vehicle.Driver.Path = PathStyle.Follower;
+            vehicle.Driver.Pace = PaceStyle.Tactical;
+            vehicle.Driver.Attack = AttackStyle.Passive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Occasional;
             }
-        if (pid3 == 8) {
-            ay.Driver.Path = PathStyle.Follower;
-            ay.Driver.Pace = PaceStyle.Steady;
-            ay.Driver.Attack = AttackStyle.Evasive;
-            ay.Driver.ItemUse = ItemUseStyle.Rare;
+        if (code == 8) {
+            vehicle.Driver.Path = PathStyle.Follower;
+            vehicle.Driver.Pace = PaceStyle.Steady;
+            vehicle.Driver.Attack = AttackStyle.Evasive;
+            vehicle.Driver.ItemUse = ItemUseStyle.Rare;
             }
-        if (pid3 == 9) {
-            ay.Driver.Path = PathStyle.Planner; 
-            ay.Driver.Pace = PaceStyle.Shadow;
-            ay.Driver.Attack = AttackStyle.Attacker;
-            ay.Driver.ItemUse = ItemUseStyle.Occasional; 
+        if (code == 9) {
+            vehicle.Driver.Path = PathStyle.Planner; 
+            vehicle.Driver.Pace = PaceStyle.Shadow;
+            vehicle.Driver.Attack = AttackStyle.Attacker;
+            vehicle.Driver.ItemUse = ItemUseStyle.Occasional; 
             }
-        if (pid3 == 10) {
-            ay.Driver.Path = PathStyle.Planner;
-            ay.Driver.Pace = PaceStyle.Aggressive;
-            ay.Driver.Attack = AttackStyle.Rusher;
-            ay.Driver.ItemUse = ItemUseStyle.Late;
+        if (code == 10) {
+            vehicle.Driver.Path = PathStyle.Planner;
+            vehicle.Driver.Pace = PaceStyle.Aggressive;
+            vehicle.Driver.Attack = AttackStyle.Rusher;
+            vehicle.Driver.ItemUse = ItemUseStyle.Late;
         }
 
             // Ids start at 1 (Count + 1). PlaceInSlot uses that id as the grid sequence number, so
             // the spawn order fixes the grid slot.
-            PlaceInSlot(mpd, pid, pz3, cc);
-            ay.ItemCosts= new int[4];
-            ay.ItemCounts =new int[4]; acp = 0;
-            ay.ItemCosts[0]=2; ay.ItemCosts[1]=3; ay.ItemCosts[2]=4; ay.ItemCosts[3]=5;
+            PlaceInSlot(bandCount, carCount, sequence, state);
+            vehicle.ItemCosts= new int[4];
+            vehicle.ItemCounts =new int[4]; spent = 0;
+            vehicle.ItemCosts[0]=2; vehicle.ItemCosts[1]=3; vehicle.ItemCosts[2]=4; vehicle.ItemCosts[3]=5;
             // pid2 is a budget. Each pick adds its slot index plus 2, matching the costs 2 to 5 in
             // awq. The loop stops once the total passes pid2, and the pick that crossed it is
             // kept. For example, with a budget of 5, picks 1 and then 2 reach 7, and both are
             // kept.
-            for(pz=0;pz<pid2;pz++)
+            for(pick=0;pick<budget;pick++)
             {
-                pz2= KeyMap.Random(4);
-                ay.ItemCounts[pz2]++;
-                acp += pz2; acp += 2;
-                if(acp>pid2){break;}
+                slot= KeyMap.Random(4);
+                vehicle.ItemCounts[slot]++;
+                spent += slot; spent += 2;
+                if(spent>budget){break;}
             }
 
-            Vehicles.Add(ay);
+            Vehicles.Add(vehicle);
 
-        return ay;
+        return vehicle;
     }
 
-        public void AssignColumn(Route ay, int mp) { ay.GetState().Position.Across = mp * Dimensions.Unit; ay.GetState().TargetBand = mp; }
+        public void AssignBand(Route vehicle, int band) { vehicle.GetState().Position.Across = band * Dimensions.Unit; vehicle.GetState().TargetBand = band; }
 
     //Fix lanes for car positions
     public void RelayoutAll()
     {
-        int mpd = Track.GetBandCount(CurrentVehicleState().GetPosition().Segment);
-        foreach (Route ay in Vehicles)
+        int bandCount = Track.GetBandCount(CurrentVehicleState().GetPosition().Segment);
+        foreach (Route vehicle in Vehicles)
         {
-            PlaceInSlot(mpd, Vehicles.Count, ay.GetId(), ay.GetState());
+            PlaceInSlot(bandCount, Vehicles.Count, vehicle.GetId(), vehicle.GetState());
         }
     }
 
     //Starting grid slot for a car by its sequence number
-    public void PlaceInSlot(int bands, int total, int seq, Status cc)
+    public void PlaceInSlot(int bands, int total, int seq, Status state)
     {
-        int row = 0;
+        int gridRow = 0;
         // With 3 bands the column cycles 1, 2, 3 by id modulo 3. Band counts other than 3 or 5
         // keep the old column and use row 0.
         if (bands == 3)
         {
-            if (seq % 3 == 0) { cc.TargetBand = 1; }
-            if (seq % 3 == 1) { cc.TargetBand = 2; }
-            if (seq % 3 == 2) { cc.TargetBand = 3; }
+            if (seq % 3 == 0) { state.TargetBand = 1; }
+            if (seq % 3 == 1) { state.TargetBand = 2; }
+            if (seq % 3 == 2) { state.TargetBand = 3; }
         }
         if (bands == 5)
         {
-            if (seq % 3 == 0) { cc.TargetBand = 4; }
-            if (seq % 3 == 1) { cc.TargetBand = 2; }
-            if (seq % 3 == 2) { cc.TargetBand = 0; }
+            if (seq % 3 == 0) { state.TargetBand = 4; }
+            if (seq % 3 == 1) { state.TargetBand = 2; }
+            if (seq % 3 == 2) { state.TargetBand = 0; }
             // Rows fill from the back. For example, with 8 cars, ids 1 to 3 go to row 3, ids 4 to
             // 6 to row 2, and the rest to row 0. Id 5 has remainder 2, so it lands in column 0,
             // row 2.
-            if (total < 4) { row = 0; }
-            else if (total < 7) { if (seq < 4) { row = 2; } else { row = 0; } }
-            else if (total < 10) { if (seq < 4) { row = 3; } else if (seq < 7) { row = 2; } else { row = 0; } }
-            else if (seq < 4) { row = 3; }
-            else if (seq < 7) { row = 2; }
-            else if (seq < 10) { row = 1; }
-            else { row = 0; }
+            if (total < 4) { gridRow = 0; }
+            else if (total < 7) { if (seq < 4) { gridRow = 2; } else { gridRow = 0; } }
+            else if (total < 10) { if (seq < 4) { gridRow = 3; } else if (seq < 7) { gridRow = 2; } else { gridRow = 0; } }
+            else if (seq < 4) { gridRow = 3; }
+            else if (seq < 7) { gridRow = 2; }
+            else if (seq < 10) { gridRow = 1; }
+            else { gridRow = 0; }
         }
-        cc.Position.Segment = 0;
+        state.Position.Segment = 0;
         // Lateral position is centred in the column: column times Unit plus half a Unit.
-        cc.Position.Across = cc.TargetBand * Dimensions.Unit + Dimensions.Unit / 2;
-        cc.Position.Along = row * Dimensions.Unit;
+        state.Position.Across = state.TargetBand * Dimensions.Unit + Dimensions.Unit / 2;
+        state.Position.Along = gridRow * Dimensions.Unit;
     }
 
-    public int SelectVehicle(int pid)
+    public int SelectVehicle(int index)
     {
-        Route ay = VehicleAt(pid);
-        Status cc = ay.State;
+        Route vehicle = VehicleAt(index);
+        Status state = vehicle.State;
         // Marks the car as human controlled and remembers its id for CurrentVehicle.
-        ay.ControlMode = 1;
-        cc.Controller = ControllerKind.Human;
-        cc.SecondController = ControllerKind.Human;
-        cc.ThirdController = ControllerKind.All;
-        selectedVehicleId = ay.GetId();
-        return cc.Id;
+        vehicle.ControlMode = 1;
+        state.Controller = ControllerKind.Human;
+        state.SecondController = ControllerKind.Human;
+        state.ThirdController = ControllerKind.All;
+        selectedVehicleId = vehicle.GetId();
+        return state.Id;
     }
 
-    public void MoveVehicle(Route ay, int row, int lane, int column, int band)
+    public void MoveVehicle(Route vehicle, int segment, int row, int column, int lap)
     {
-        Status cc = ay.State;
+        Status state = vehicle.State;
         // A car under codes Six, Two or Thirteen only runs axu and does not move.
-        if (cc.HasEffect(CodeValues.Held) || cc.HasEffect(CodeValues.Warp) || cc.HasEffect(CodeValues.Guard)) { ay.HoldPosition(); return; }
-        if (cc.Fuel < 1) { return; }
-        if (cc.Durability < 1) { return; }
+        if (state.HasEffect(CodeValues.Held) || state.HasEffect(CodeValues.Warp) || state.HasEffect(CodeValues.Guard)) { vehicle.HoldPosition(); return; }
+        if (state.Fuel < 1) { return; }
+        if (state.Durability < 1) { return; }
         // Changing column uses one unit of the bkr reserve, except while the car is flagged as
         // blocked side by side (bjl).
-        if (cc.Position.Along != column && !cc.InSlipstream) { cc.Fuel--; }
-        ay.SavePosition();
-        cc.Laps = band;
-        cc.Position.Segment = row;
-        cc.Position.Along = column;
-        if (!cc.LateralLocked) { cc.Position.Across = lane; }
+        if (state.Position.Along != column && !state.InSlipstream) { state.Fuel--; }
+        vehicle.SavePosition();
+        state.Laps = lap;
+        state.Position.Segment = segment;
+        state.Position.Along = column;
+        if (!state.LateralLocked) { state.Position.Across = row; }
         // Lateral position is clamped so the car's centre stays half a Unit inside both edges of
         // the Medium width.
-        if (cc.Position.Across < Dimensions.Unit / 2) { cc.Position.Across = Dimensions.Unit / 2; }
-        if (cc.Position.Across > Dimensions.Medium - Dimensions.Unit / 2) { cc.Position.Across = Dimensions.Medium - Dimensions.Unit / 2; }
+        if (state.Position.Across < Dimensions.Unit / 2) { state.Position.Across = Dimensions.Unit / 2; }
+        if (state.Position.Across > Dimensions.Medium - Dimensions.Unit / 2) { state.Position.Across = Dimensions.Medium - Dimensions.Unit / 2; }
         // After finishing, the car keeps moving for 10 more steps. On the 11th it is marked
         // retired (bjp), which moves it to the shared last place in SortBy.
-        if (cc.Finished && !cc.Parked)
+        if (state.Finished && !state.Parked)
         {
-            cc.MovesSinceFinish++;
-            if (cc.MovesSinceFinish > 10) { cc.Parked = true; }
+            state.MovesSinceFinish++;
+            if (state.MovesSinceFinish > 10) { state.Parked = true; }
         }
-        cc.MoveCountdown--;
-        if (cc.Position.GetLane() != cc.PreviousPosition.GetLane()) { cc.LastBand = cc.Position.GetLane(); }
+        state.MoveCountdown--;
+        if (state.Position.GetLane() != state.PreviousPosition.GetLane()) { state.LastBand = state.Position.GetLane(); }
     }
 
     public int CountActive()
     {
-        int pz;
-        int pab = 0;
+        int index;
+        int count = 0;
         // With both lists empty, every car counts as active. Otherwise only pending cars with both
         // ayb and ayd positive are counted.
-        if (PendingVehicles.Count == 0 && ReserveVehicles.Count == 0) { return Vehicles.Count; }
-        for (pz = 0; pz < PendingVehicles.Count; pz++)
+        if (RunningVehicles.Count == 0 && FinishedVehicles.Count == 0) { return Vehicles.Count; }
+        for (index = 0; index < RunningVehicles.Count; index++)
         {
-            Route ay = PendingVehicles[pz];
-            if (ay.GetFuel() > 0 && ay.GetDurability() > 0) { pab++; }
+            Route vehicle = RunningVehicles[index];
+            if (vehicle.GetFuel() > 0 && vehicle.GetDurability() > 0) { count++; }
         }
-        return pab;
+        return count;
     }
 
-    public void MarkFinished(Route ay)
+    public void MarkFinished(Route vehicle)
     {
-        Status cc = ay.GetState();
+        Status state = vehicle.GetState();
         // The guard keeps the first finishing place. A car's own earlier finish never counts
         // against it.
-        if (cc.Finished) { return; }
+        if (state.Finished) { return; }
         // Place is 1 plus the number of other cars already finished. For example, two cars already
         // home gives place 3.
         int place = 1;
-        foreach (Route di in Vehicles)
+        foreach (Route other in Vehicles)
         {
-            if (di.GetId() != ay.GetId() && di.State.Finished) { place++; }
+            if (other.GetId() != vehicle.GetId() && other.State.Finished) { place++; }
         }
-        cc.Finished = true;
-        cc.FinishPlace = place;
-        if (cc.FinishTime == 0) { cc.FinishTime = AppSettings.Clock.Now(); }
+        state.Finished = true;
+        state.FinishPlace = place;
+        if (state.FinishTime == 0) { state.FinishTime = AppSettings.Clock.Now(); }
     }
 
-    public Direction KindForCode(int pid)
+    public Direction ColorForCode(int code)
     {
         // Codes outside 2 to 10 fall back to Straight.
-        Direction dv = Direction.Silver;
-        if (pid == 2) { dv = Direction.Black; }
-        if (pid == 3) { dv = Direction.Silver; }
-        if (pid == 4) { dv = Direction.Silver; }
-        if (pid == 5) { dv = Direction.White; }
-        if (pid == 6) { dv = Direction.White; }
-        if (pid == 7) { dv = Direction.Purple; }
-        if (pid == 8) { dv = Direction.Red; }
-        if (pid == 9) { dv = Direction.Yellow; }
-        if (pid == 10) { dv = Direction.Blue; }
-        return dv;
+        Direction color = Direction.Silver;
+        if (code == 2) { color = Direction.Black; }
+        if (code == 3) { color = Direction.Silver; }
+        if (code == 4) { color = Direction.Silver; }
+        if (code == 5) { color = Direction.White; }
+        if (code == 6) { color = Direction.White; }
+        if (code == 7) { color = Direction.Purple; }
+        if (code == 8) { color = Direction.Red; }
+        if (code == 9) { color = Direction.Yellow; }
+        if (code == 10) { color = Direction.Blue; }
+        return color;
     }
 
-    public Direction RandomKind()
+    public Direction RandomColor()
     {
-        Direction dv = Direction.Silver;
-        int pid = KeyMap.Random(7);
+        Direction color = Direction.Silver;
+        int pick = KeyMap.Random(7);
         // Values above 6 are clamped to 6, which maps to Back.
-        if (pid > 6) { pid = 6; }
-        if (pid == 0) { dv = Direction.Black; }
-        if (pid == 1) { dv = Direction.Silver; }
-        if (pid == 2) { dv = Direction.White; }
-        if (pid == 3) { dv = Direction.Purple; }
-        if (pid == 4) { dv = Direction.Red; }
-        if (pid == 5) { dv = Direction.Yellow; }
-        if (pid == 6) { dv = Direction.Blue; }
-        return dv;
+        if (pick > 6) { pick = 6; }
+        if (pick == 0) { color = Direction.Black; }
+        if (pick == 1) { color = Direction.Silver; }
+        if (pick == 2) { color = Direction.White; }
+        if (pick == 3) { color = Direction.Purple; }
+        if (pick == 4) { color = Direction.Red; }
+        if (pick == 5) { color = Direction.Yellow; }
+        if (pick == 6) { color = Direction.Blue; }
+        return color;
     }
 
     public void ResetAll() { ResetMatching(null); }
-    public void ResetMatching(Route ay)
+    public void ResetMatching(Route vehicle)
     {
-        foreach (Route di in Vehicles)
+        foreach (Route candidate in Vehicles)
         {
-            if (ay == null || di.GetId() == ay.GetId()) { di.ClearRequests(); di.ClearSideInput(); }
+            if (vehicle == null || candidate.GetId() == vehicle.GetId()) { candidate.ClearRequests(); candidate.ClearSideInput(); }
         }
     }
-    public void ReleaseMatching(Route ay)
+    public void ReleaseMatching(Route vehicle)
     {
-        foreach (Route di in Vehicles)
+        foreach (Route candidate in Vehicles)
         {
-            if (ay == null || di.GetId() == ay.GetId()) { di.ClearRequests(); }
+            if (vehicle == null || candidate.GetId() == vehicle.GetId()) { candidate.ClearRequests(); }
         }
     }
 
     //Return the car from a lane at given position
-    public Route FindCollider(Route mp, Location pl)
+    public Route FindCollider(Route vehicle, Location position)
     {
-        foreach (Route ay in Vehicles)
+        foreach (Route other in Vehicles)
         {
-            if (ay.GetId() != mp.GetId() && ay.IsNear(pl))
-            { return ay; }
+            if (other.GetId() != vehicle.GetId() && other.IsNear(position))
+            { return other; }
         }
         return null;
     }
 
-    public int ScanForBlocker(Route mp, int dir, int dist)
+    public int ScanForBlocker(Route vehicle, int dir, int distance)
     {
-        Status cc = mp.State; Status cc2;
-        foreach (Route ay in Vehicles)
+        Status state = vehicle.State; Status otherState;
+        foreach (Route other in Vehicles)
         {
-            cc2 = ay.State;
+            otherState = other.State;
             // Only cars on the same band (GetRow) are considered. The first car in list order within
             // dist is returned, and it need not be the nearest. A negative difference also passes,
             // so a car on the opposite side matches too.
-            if (mp.GetId() != cc2.Id && cc.Position.GetLane() == cc2.Position.GetLane())
+            if (vehicle.GetId() != otherState.Id && state.Position.GetLane() == otherState.Position.GetLane())
             {
-                int df = 0;
+                int gap = 0;
                 if (dir == 1)
                 {
-                    df = cc2.Position.Across - cc.Position.Across;
+                    gap = otherState.Position.Across - state.Position.Across;
                 }
                 else
                 {
-                    df = cc.Position.Across - cc2.Position.Across;
+                    gap = state.Position.Across - otherState.Position.Across;
                 }
-                if (df <= dist)
+                if (gap <= distance)
                 {
                     // Returns the car's bio number, or -1 when no car matches.
-                    return cc2.Id;
+                    return otherState.Id;
                 }
             }
         }
@@ -391,276 +391,276 @@ public sealed partial class TrafficSimulation
     /// PendingVehicles.
     /// </summary>
     public void SortAll() { SortBy(0); SortBy(1); }
-    public void SortBy(int pid)
+    public void SortBy(int pass)
     {
-        int pz;
-        List<Page> xss = new List<Page>();
-        for (pz = 0; pz < Vehicles.Count; pz++)
+        int index;
+        List<Page> keys = new List<Page>();
+        for (index = 0; index < Vehicles.Count; index++)
         {
             // Pass 1 leaves finished cars out of the list being sorted, so they keep the place
             // they already hold.
-            if (pid != 1 || !IsFinished(Vehicles[pz]))
+            if (pass != 1 || !IsFinished(Vehicles[index]))
             {
-                Page model1 = new Page();
+                Page key = new Page();
                 // Sort key is progress times 100 plus column. For example, progress 87 at column
                 // 12 gives 8712. Columns of 100 or more would spill into the next progress step.
-                model1.SortKey = LaneOrderOf(Vehicles[pz]) * 100 + Vehicles[pz].GetPosition().Along;
-                model1.VehicleIndex = pz;
-                xss.Add(model1);
+                key.SortKey = ProgressOf(Vehicles[index]) * 100 + Vehicles[index].GetPosition().Along;
+                key.VehicleIndex = index;
+                keys.Add(key);
             }
         }
-        ListSorter yy = new ListSorter(); xss = yy.SortDescending(xss);
-        if (pid == 1)
+        ListSorter sorter = new ListSorter(); keys = sorter.SortDescending(keys);
+        if (pass == 1)
         {
-            int pz3 = 0;
-            for (pz = 0; pz < Vehicles.Count; pz++)
+            int finishedCount = 0;
+            for (index = 0; index < Vehicles.Count; index++)
             {
-                Route cc = Vehicles[pz];
-                if (IsFinished(cc))
+                Route vehicle = Vehicles[index];
+                if (IsFinished(vehicle))
                 {
-                    pz3++;
-                    cc.State.SetStanding(cc.GetFinishPlace());
+                    finishedCount++;
+                    vehicle.State.SetStanding(vehicle.GetFinishPlace());
                 }
             }
-            PendingVehicles.Clear();
+            RunningVehicles.Clear();
 
             // Running cars are numbered after the finished cars. With 2 finished, the leading
             // running car gets place 3.
-            int gl = pz3;
-            for (pz = 0; pz < xss.Count; pz++)
+            int place = finishedCount;
+            for (index = 0; index < keys.Count; index++)
             {
-                Route cc = VehicleAt(xss[pz].VehicleIndex);
-                cc.GetState().PreparePlace();
-                if (IsFinished(cc) || (!cc.GetState().Parked && cc.GetState().Durability>=1))
+                Route vehicle = VehicleAt(keys[index].VehicleIndex);
+                vehicle.GetState().PreparePlace();
+                if (IsFinished(vehicle) || (!vehicle.GetState().Parked && vehicle.GetState().Durability>=1))
                 {
-                    gl++;
-                    cc.State.SetPlace(gl);
-                    cc.State.SetStanding(gl);
-                    PendingVehicles.Add(cc);
+                    place++;
+                    vehicle.State.SetPlace(place);
+                    vehicle.State.SetStanding(place);
+                    RunningVehicles.Add(vehicle);
                 }
             }
             // Every stalled or wrecked car (bjp set or bkt below 1) shares the one place after the
             // last running car, rather than getting a place each.
-            gl++;
-            for (pz = 0; pz < xss.Count; pz++)
+            place++;
+            for (index = 0; index < keys.Count; index++)
             {
-                Route cc = VehicleAt(xss[pz].VehicleIndex);
-                if (!IsFinished(cc))
+                Route vehicle = VehicleAt(keys[index].VehicleIndex);
+                if (!IsFinished(vehicle))
                 {
-                    if (cc.GetState().Parked || cc.GetState().Durability<1) { 
-                    cc.State.SetPlace(gl);
-                    cc.State.SetStanding(gl);
-                    PendingVehicles.Add(cc);
+                    if (vehicle.GetState().Parked || vehicle.GetState().Durability<1) { 
+                    vehicle.State.SetPlace(place);
+                    vehicle.State.SetStanding(place);
+                    RunningVehicles.Add(vehicle);
                     }
                 }
             }
             return;
         }
         SortedVehicles.Clear();
-        for (pz = 0; pz < xss.Count; pz++) { SortedVehicles.Add(VehicleAt(xss[pz].VehicleIndex)); }
+        for (index = 0; index < keys.Count; index++) { SortedVehicles.Add(VehicleAt(keys[index].VehicleIndex)); }
     }
-    public bool AllReady() { for (int pz = 0; pz < Vehicles.Count; pz++) { if (Vehicles[pz].GetFinishPlace() < 1) { return false; } }  return true; }
+    public bool AllFinished() { for (int index = 0; index < Vehicles.Count; index++) { if (Vehicles[index].GetFinishPlace() < 1) { return false; } }  return true; }
     /// <summary>
     /// Picks the eligible car with the lowest cja. Returns null if that car's axw is below mp.Column.
     /// </summary>
-    public Route FindFrontRunner(Location mp) { int pz; Route cc = null; for (pz = 0; pz < Vehicles.Count; pz++) { Route car = Vehicles[pz]; if (!car.GetState().HasEffect(CodeValues.Guard) && !car.IsOut()) { if (cc == null) { cc = car; } else { if (car.GetPlace() < cc.GetPlace()) { cc = car; } } } }
-        if (cc == null) { return cc; } if (cc.GetSegment() < mp.Segment) { cc = null; } return cc; }
-    public Route FindByPlace(int pid) { for (int pz = 0; pz < Vehicles.Count; pz++)
-        { if (Vehicles[pz].GetPlace() == pid) { return Vehicles[pz]; }  } return null; }
-    public Route FindByRank(int pid) { for (int pz = 0; pz < Vehicles.Count; pz++)
-        { if (Vehicles[pz].GetStanding() == pid) { return Vehicles[pz]; }  }  return null; }
+    public Route FindFrontRunner(Location position) { int index; Route leader = null; for (index = 0; index < Vehicles.Count; index++) { Route car = Vehicles[index]; if (!car.GetState().HasEffect(CodeValues.Guard) && !car.IsOut()) { if (leader == null) { leader = car; } else { if (car.GetPlace() < leader.GetPlace()) { leader = car; } } } }
+        if (leader == null) { return leader; } if (leader.GetSegment() < position.Segment) { leader = null; } return leader; }
+    public Route FindByPlace(int place) { for (int index = 0; index < Vehicles.Count; index++)
+        { if (Vehicles[index].GetPlace() == place) { return Vehicles[index]; }  } return null; }
+    public Route FindByRank(int rank) { for (int index = 0; index < Vehicles.Count; index++)
+        { if (Vehicles[index].GetStanding() == rank) { return Vehicles[index]; }  }  return null; }
     /// <summary>
     /// Band offset starts at band 1, so band 1 adds nothing.
     /// </summary>
-    public int ScreenXOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.GetState().Laps - 1); int finalpos = ay.GetPosition().Segment + rsp;  return finalpos; }
-    public int ScreenXEndOf(Route ay) { int rsp = Track.GetSegmentLength() * (ay.GetState().Laps - 1); int finalpos = ay.GetPreviousPosition().Segment + rsp;  return finalpos; }
-    public void RefreshBounds() { for (int pid = 0; pid < Vehicles.Count; pid++) { Vehicles[pid].State.ClearPlaceChange(); }
+    public int ProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); int progress = vehicle.GetPosition().Segment + lapOffset;  return progress; }
+    public int PreviousProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); int progress = vehicle.GetPreviousPosition().Segment + lapOffset;  return progress; }
+    public void ClearPlaceChanges() { for (int index = 0; index < Vehicles.Count; index++) { Vehicles[index].State.ClearPlaceChange(); }
     }
     /// <summary>
     /// Level when the two differences are equal. Otherwise the result depends on the shortest spans
     /// between the screen ends and starts.
     /// </summary>
-    public RelationKind RelativeMotion(Route ay, Route pg) { RelationKind ft = RelationKind.None; int pxn = PixelPosition(ay) - PixelPosition(pg); int pyn = LaneOrderOf(ay) - LaneOrderOf(pg);
-    int pxn2 = Track.GetShortestSpan(ScreenXEndOf(ay), ScreenXEndOf(pg));
-    int pyn2 = Track.GetShortestSpan(ScreenXOf(ay), ScreenXOf(pg));
-        if (pxn2 > pyn2) { ft = RelationKind.Diverging; } if (pxn2 < pyn2) { ft = RelationKind.Converging; } if (pxn == pyn) { ft = RelationKind.Level; }
-        return ft; 
+    public RelationKind RelativeMotion(Route vehicle, Route other) { RelationKind trend = RelationKind.None; int previousGap = PreviousProgressOf(vehicle) - PreviousProgressOf(other); int gap = ProgressOf(vehicle) - ProgressOf(other);
+    int previousSpan = Track.GetShortestSpan(PreviousProgressMinusLapOf(vehicle), PreviousProgressMinusLapOf(other));
+    int span = Track.GetShortestSpan(ProgressMinusLapOf(vehicle), ProgressMinusLapOf(other));
+        if (previousSpan > span) { trend = RelationKind.Diverging; } if (previousSpan < span) { trend = RelationKind.Converging; } if (previousGap == gap) { trend = RelationKind.Level; }
+        return trend; 
     }
-    public RelationKind ProgressOrder(Route ay, Route pg) { RelationKind ft = RelationKind.None; int pxn = PixelPosition(ay) - PixelPosition(pg); int pyn = LaneOrderOf(ay) - LaneOrderOf(pg);
+    public RelationKind GapTrend(Route vehicle, Route other) { RelationKind trend = RelationKind.None; int previousGap = PreviousProgressOf(vehicle) - PreviousProgressOf(other); int gap = ProgressOf(vehicle) - ProgressOf(other);
         // Compares the gap from PixelPosition (bld row) with the gap from LaneOrderOf (blc row).
-        if (pxn > pyn) { ft = RelationKind.Diverging; } if (pxn < pyn) { ft = RelationKind.Converging; } if (pxn == pyn) { ft = RelationKind.Level; }
-        return ft; 
+        if (previousGap > gap) { trend = RelationKind.Diverging; } if (previousGap < gap) { trend = RelationKind.Converging; } if (previousGap == gap) { trend = RelationKind.Level; }
+        return trend; 
     }
-    public RelationKind ClassifyPair(Route ka, Route kn, Route kb)
+    public RelationKind ClassifyPair(Route vehicle, Route ahead, Route behind)
     {
-        RelationKind ft = RelationKind.None;
-        if (kn != null)
+        RelationKind gapClass = RelationKind.None;
+        if (ahead != null)
         {
-            int gap = LaneOrderOf(kn) - LaneOrderOf(ka);
+            int gap = ProgressOf(ahead) - ProgressOf(vehicle);
             // A gap of exactly 2 ahead, or 2 to 3 behind, leaves the result as None.
-            if (gap > 2) { ft = RelationKind.FrontFar; }
-            if (gap < 2) { ft = RelationKind.FrontClose; }
+            if (gap > 2) { gapClass = RelationKind.FrontFar; }
+            if (gap < 2) { gapClass = RelationKind.FrontClose; }
         }
-        else if (kb != null)
+        else if (behind != null)
         {
-            int ac = LaneOrderOf(ka) - LaneOrderOf(kb);
-            if (ac > 3) { ft = RelationKind.BehindFar; }
-            if (ac < 2) { ft = RelationKind.BehindClose; }
+            int gapBehind = ProgressOf(vehicle) - ProgressOf(behind);
+            if (gapBehind > 3) { gapClass = RelationKind.BehindFar; }
+            if (gapBehind < 2) { gapClass = RelationKind.BehindClose; }
         }
-        return ft;
+        return gapClass;
     }
     //Update race course overview
     public void RecomputeLinks()
     {
-        RefreshBounds(); for (int pid = 0; pid < Vehicles.Count; pid++) { for (int pz = 0; pz < Vehicles.Count; pz++) { 
-        if (pid != pz) { 
-                    Route ka = Vehicles[pid]; Route ka2 = Vehicles[pz];
-                    if (!ka.IsOutOfRace() && !ka2.IsOutOfRace()) {
-                        ka.State.GapTrendAhead=RelationKind.None; ka.State.GapTrendBehind=RelationKind.None;
+        ClearPlaceChanges(); for (int index = 0; index < Vehicles.Count; index++) { for (int otherIndex = 0; otherIndex < Vehicles.Count; otherIndex++) { 
+        if (index != otherIndex) { 
+                    Route vehicle = Vehicles[index]; Route other = Vehicles[otherIndex];
+                    if (!vehicle.IsOutOfRace() && !other.IsOutOfRace()) {
+                        vehicle.State.GapTrendAhead=RelationKind.None; vehicle.State.GapTrendBehind=RelationKind.None;
                        
-                        Route kn2 = FindByPlace(ka.State.Place - 1);
-                        Route kb2 = FindByPlace(ka.State.Place + 1);
+                        Route ahead = FindByPlace(vehicle.State.Place - 1);
+                        Route behind = FindByPlace(vehicle.State.Place + 1);
 
-                        ka.CarAhead = kn2;
-                        ka.CarBehind = kb2;
+                        vehicle.CarAhead = ahead;
+                        vehicle.CarBehind = behind;
 
-                        if (kn2 != null) { ka.State.GapTrendAhead = ProgressOrder(ka, kn2); }
-                        if (kb2 != null) { ka.State.GapTrendBehind = ProgressOrder(ka, kb2); }
+                        if (ahead != null) { vehicle.State.GapTrendAhead = GapTrend(vehicle, ahead); }
+                        if (behind != null) { vehicle.State.GapTrendBehind = GapTrend(vehicle, behind); }
 
-                        ka.State.GapClass = ClassifyPair(ka, kn2, kb2);
+                        vehicle.State.GapClass = ClassifyPair(vehicle, ahead, behind);
                          // Gained when the place number dropped since the last update, and Lost
                          // when it rose. bju stores the place for the next comparison.
-                         if(ka.State.Place< ka.State.PreviousPlace){ka.State.PlaceChange=RelationKind.Gained;}
-                        if (ka.State.Place > ka.State.PreviousPlace) { ka.State.PlaceChange = RelationKind.Lost; }
-                         ka.State.PreviousPlace = ka.State.Place;
+                         if(vehicle.State.Place< vehicle.State.PreviousPlace){vehicle.State.PlaceChange=RelationKind.Gained;}
+                        if (vehicle.State.Place > vehicle.State.PreviousPlace) { vehicle.State.PlaceChange = RelationKind.Lost; }
+                         vehicle.State.PreviousPlace = vehicle.State.Place;
                     }
 } } }
-        Route cars1, cars2, cars3;
-        cars1 = FindByRank(1);
-        cars2 = FindByRank(2);
-        cars3 = FindByRank(3);
-        int pxn=0; int pyn=0;
-        if (cars2 != null && cars1!=null) { pxn = LaneOrderOf(cars1) - LaneOrderOf(cars2);
+        Route first, second, third;
+        first = FindByRank(1);
+        second = FindByRank(2);
+        third = FindByRank(3);
+        int leadGap=0; int secondGap=0;
+        if (second != null && first!=null) { leadGap = ProgressOf(first) - ProgressOf(second);
             
-            if (cars3 != null) { pyn = LaneOrderOf(cars2) - LaneOrderOf(cars3);
+            if (third != null) { secondGap = ProgressOf(second) - ProgressOf(third);
             }
         }
         // LeaderAway when first leads second by more than 2. Otherwise SecondAway when second
         // leads third by more than 2. Otherwise Pack.
         Pattern = TrackPattern.None;
-            if (pxn>2) { Pattern = TrackPattern.LeaderAway;
+            if (leadGap>2) { Pattern = TrackPattern.LeaderAway;
          return;
             }
-            if (pyn > 2) { Pattern = TrackPattern.SecondAway;
+            if (secondGap > 2) { Pattern = TrackPattern.SecondAway;
                 return; 
             }
        
         Pattern = TrackPattern.Pack;
         }
 
-    public bool SharesCell(Route ka, Route kn)
+    public bool IsOneSegmentAhead(Route vehicle, Route other)
     {
-        if (ka.GetId() == kn.GetId()) { return true; }
-        Status cc = ka.GetState(); Status cc2 = kn.GetState();
+        if (vehicle.GetId() == other.GetId()) { return true; }
+        Status state = vehicle.GetState(); Status otherState = other.GetState();
         // True for the same car, or when the other car is exactly one row ahead.
-        if (cc2.Position.Segment - cc.Position.Segment < 2 && cc2.Position.Segment - cc.Position.Segment > 0) { return true; }
+        if (otherState.Position.Segment - state.Position.Segment < 2 && otherState.Position.Segment - state.Position.Segment > 0) { return true; }
         return false;
     }
 
-    public int CompareToLeader(Location mp)
+    public int SideFromCurrentVehicle(Location position)
     {
         // Result is relative to the selected car: -1 when mp is on a lower band, 1 when higher, 0
         // when level.
-        int base_y = CurrentVehicle().State.Position.GetLane();
-        int pz = mp.GetLane();
-        int pres = base_y - pz;
-        if (pres > 0) { return -1; }
-        if (pres < 0) { return 1; }
+        int currentBand = CurrentVehicle().State.Position.GetLane();
+        int band = position.GetLane();
+        int difference = currentBand - band;
+        if (difference > 0) { return -1; }
+        if (difference < 0) { return 1; }
         return 0;
     }
 
-    public int TryApplyAction(Route ay, int cr)
+    public int TryApplyAction(Route vehicle, int slot)
     {
         // Returns -1 under codes Six or Two, and 0 when the slot's xt refuses. Otherwise it marks
         // the action pending (aws).
-        if (ay.GetState().HasEffect(CodeValues.Held) == true) { return -1; }
-        if (ay.GetState().HasEffect(CodeValues.Warp) == true) { return -1; }
-        Route ka = ay;
-        int pz = cr;
-        if (!ka.ItemSlots[pz].TrySelect()) { return 0; }
-        ka.ItemRequested = true;
+        if (vehicle.GetState().HasEffect(CodeValues.Held) == true) { return -1; }
+        if (vehicle.GetState().HasEffect(CodeValues.Warp) == true) { return -1; }
+        Route car = vehicle;
+        int slotIndex = slot;
+        if (!car.ItemSlots[slotIndex].TrySelect()) { return 0; }
+        car.ItemRequested = true;
            return 1;
     }
-    public int TryAction(Route ay, DriverItemKind mp)
+    public int TryAction(Route vehicle, DriverItemKind kind)
     {
-        Route ka = ay;
-        int pz = ka.FindDriverItemSlot(mp);
-        if (pz < 0) { return -1; }
-            return TryApplyAction(ka, pz);
+        Route car = vehicle;
+        int slot = car.FindDriverItemSlot(kind);
+        if (slot < 0) { return -1; }
+            return TryApplyAction(car, slot);
     }
-    public int CountAheadOf(Route ay, int mp)
+    public int CountWithin(Route vehicle, int distance)
     {
-        int pz;
-        int pab = 0;
-        for (pz = 0; pz < Vehicles.Count; pz++)
+        int index;
+        int count = 0;
+        for (index = 0; index < Vehicles.Count; index++)
         {
-            Route kn = Vehicles[pz];
-            if (Track.MeasureSignedDistance(ay, kn) <= mp) { pab++; }
+            Route other = Vehicles[index];
+            if (Track.MeasureSignedDistance(vehicle, other) <= distance) { count++; }
         }
-        return pab;
+        return count;
     }
-    public int FindActionSlot(Route ay, DriverItemKind mp)
+    public int FindActionSlot(Route vehicle, DriverItemKind kind)
     {
-        for (int pz = 0; pz < 4; pz++)
+        for (int slot = 0; slot < 4; slot++)
         {
-            PendingAction c = ay.ItemSlots[pz];
+            PendingAction action = vehicle.ItemSlots[slot];
             // A slot is usable only if it holds this action, has count above 0, and xq is not set.
-            if (c.DriverItem == mp && c.Count>0 && c.Spent == false) { return pz; }
+            if (action.DriverItem == kind && action.Count>0 && action.Spent == false) { return slot; }
         }
         return -1;
 }
     //Probe how many cars are left/right near each car, used as a gap fix
-    public void LinkBlockers()
+    public void LinkSlipstreams()
     {
-        for (int pz = 0; pz < Vehicles.Count; pz++)
+        for (int index = 0; index < Vehicles.Count; index++)
         {
-            Route ka = Vehicles[pz];
-            Status cc = ka.State;
-            if (cc.Parked) { continue; }
-            bool filtered = false;
-            cc.InSlipstream = false;
-            for (int pid = 0; pid < Vehicles.Count; pid++) {
-                if (pid != pz && filtered == false)
+            Route vehicle = Vehicles[index];
+            Status state = vehicle.State;
+            if (state.Parked) { continue; }
+            bool inSlipstream = false;
+            state.InSlipstream = false;
+            for (int otherIndex = 0; otherIndex < Vehicles.Count; otherIndex++) {
+                if (otherIndex != index && inSlipstream == false)
                 {
-                    Status cc2 = Vehicles[pid].State;
-                    if (!cc2.Parked && ka.SharesBand(cc2))
+                    Status otherState = Vehicles[otherIndex].State;
+                    if (!otherState.Parked && vehicle.SharesBand(otherState))
                     {
                         // Once a side-by-side partner is found, the remaining cars are not
                         // checked, unless code Five on either car cleared the flag.
-                        if (CheckSideBySide(cc2, cc, 10) == 1) { filtered = true; }
-                        if (cc2.HasEffect(CodeValues.Ghost) || cc.HasEffect(CodeValues.Ghost)) { filtered = false; }
-                        ka.State.InSlipstream = filtered; if (filtered) { ka.SlipstreamLeader = Vehicles[pid]; }
+                        if (CheckAheadWithin(otherState, state, 10) == 1) { inSlipstream = true; }
+                        if (otherState.HasEffect(CodeValues.Ghost) || state.HasEffect(CodeValues.Ghost)) { inSlipstream = false; }
+                        vehicle.State.InSlipstream = inSlipstream; if (inSlipstream) { vehicle.SlipstreamLeader = Vehicles[otherIndex]; }
                     }
                 }
             }
         }
     }
     
-    private int CheckSideBySide(Status kn, Status ac, int pxn)
+    private int CheckAheadWithin(Status otherState, Status state, int range)
     {
-        int po = kn.Position.Segment; int pm = ac.Position.Segment;
+        int otherSegment = otherState.Position.Segment; int segment = state.Position.Segment;
         // In multi-band mode, a car whose row is lower than ours is treated as one lap ahead by
         // adding the segment count.
-        if (Track.ViewMode > 1 && pm > po) { po += Track.GetSegmentCount(); }
-        if (po == pm)
+        if (Track.LapCount > 1 && segment > otherSegment) { otherSegment += Track.GetSegmentCount(); }
+        if (otherSegment == segment)
         {
-            if (kn.Position.Along < ac.Position.Along) { return -1; }
+            if (otherState.Position.Along < state.Position.Along) { return -1; }
             // On the same row, the other car counts as alongside only when it is more than 10
             // columns ahead.
-            if (kn.Position.Along - 10 > ac.Position.Along) { return 1; }
+            if (otherState.Position.Along - 10 > state.Position.Along) { return 1; }
             return -1;
         }
-        if (po - pm <= pxn && po - pm > 0)
+        if (otherSegment - segment <= range && otherSegment - segment > 0)
         {
             return 1;
         }
@@ -680,261 +680,261 @@ public sealed partial class TrafficSimulation
         return SortedVehicles[lineupCursor-1];
     }
 
-     public bool IsBlocked(Route kn)
+     public bool IsInSlipstream(Route vehicle)
      {
-         if (kn.GetState().InSlipstream)
+         if (vehicle.GetState().InSlipstream)
          {
              return true;
          }
          return false;
      }
 
-     public int ChooseStep(Route ay) {
-         Route pxn = ay;
+     public int ChooseStep(Route vehicle) {
+         Route car = vehicle;
         int move = 1;
 
-         DriverProfile da = pxn.Driver;
-         Status cc = pxn.State;
-         Status cc2 = null;
-         if (cc.WatchedCarIndex> -1)
+         DriverProfile profile = car.Driver;
+         Status state = car.State;
+         Status watchedState = null;
+         if (state.WatchedCarIndex> -1)
          {
-             cc2 = Vehicles[cc.WatchedCarIndex].State;
+             watchedState = Vehicles[state.WatchedCarIndex].State;
          }
         // The base step is a random value plus 2. Personality then overrides it: Aggressive 5,
         // Tactical 5 (2 when in first place), Steady 2, and Shadow 1 while its tracked car bjy is
         // placed behind it.
         move = KeyMap.Random(4)+2;
-        if (da.Pace == PaceStyle.Aggressive) { move= 5; }
-        if (da.Pace == PaceStyle.Tactical) { move = 5; if (cc.Place == 1) { move = 2; } }
-        if (da.Pace == PaceStyle.Steady) { move = 2; }
-        if (da.Pace == PaceStyle.Shadow) { if (cc2 != null) { if (cc2.Place > cc.Place) { move = 1; } } }
-        return pxn.SetStep(move);
+        if (profile.Pace == PaceStyle.Aggressive) { move= 5; }
+        if (profile.Pace == PaceStyle.Tactical) { move = 5; if (state.Place == 1) { move = 2; } }
+        if (profile.Pace == PaceStyle.Steady) { move = 2; }
+        if (profile.Pace == PaceStyle.Shadow) { if (watchedState != null) { if (watchedState.Place > state.Place) { move = 1; } } }
+        return car.SetStep(move);
      }
-     public MoveResult ScanAhead(Route kn)
+     public MoveResult ScanAhead(Route vehicle)
      {
-         Route pxn = kn;
-         int pz, pt;
-         Status cc = pxn.State;
-         MoveResult pab = MoveResult.None;
-         pt = pxn.GetStep();
-         int pg = cc.Position.Across;
-         int pks = cc.Position.Along;
-         Side wepdata;
-         wepdata = pxn.State.SideInput;
-         bool filtered = false;
-         Cell[,] matrix = Track.GetCellGrid(cc.Position.Segment);
+         Route car = vehicle;
+         int step, stepCount;
+         Status state = car.State;
+         MoveResult result = MoveResult.None;
+         stepCount = car.GetStep();
+         int row = state.Position.Across;
+         int column = state.Position.Along;
+         Side sideInput;
+         sideInput = car.State.SideInput;
+         bool blocked = false;
+         Cell[,] cells = Track.GetCellGrid(state.Position.Segment);
          // A pending sideways input is dropped when bjh is below 1.
-         if (wepdata != Side.None && pxn.State.SteeringGate < 1) { wepdata = Side.None; }
+         if (sideInput != Side.None && car.State.SteeringGate < 1) { sideInput = Side.None; }
                 
-             for (pz = 0; pz < pt; pz++)
+             for (step = 0; step < stepCount; step++)
              {
-                 pks++;
+                 column++;
                  // Looks pt cells ahead in the car's lane. The path counts as blocked at the grid
                  // edge (Large) or at a Blocked cell. Each Hazard cell passed calls cjd(1).
-                 if (pks >= Dimensions.Large) { filtered = true; } else {  if (matrix[pg, pks].State==CellState.Blocked) { filtered = true; } if (matrix[pg, pks].State==CellState.Hazard) { pxn.AddHandling(1); }   } 
-                 if (filtered == true)
+                 if (column >= Dimensions.Large) { blocked = true; } else {  if (cells[row, column].State==CellState.Blocked) { blocked = true; } if (cells[row, column].State==CellState.Hazard) { car.AddHandling(1); }   } 
+                 if (blocked == true)
                  {
                     break;
                 }
              }
-            if (filtered == true) { pab = MoveResult.Stopped; } 
+            if (blocked == true) { result = MoveResult.Stopped; } 
            //Calc Final DX
-             pxn.State.SideInput = wepdata;
+             car.State.SideInput = sideInput;
              // The car advances pt single steps. Forced means one of those steps ended the race
              // for it.
-             for (pz = 0; pz < pt; pz++)
+             for (step = 0; step < stepCount; step++)
              {
-                 if (StepVehicle(pxn, 1, pt, pxn.State.SideInput) == true) { pab = MoveResult.Finished; }
+                 if (StepVehicle(car, 1, stepCount, car.State.SideInput) == true) { result = MoveResult.Finished; }
              }
-             return pab;
+             return result;
      }
 
-     public bool TryMoveFlag(Route kn, int cr, int pxn, int pa)
+     public bool StepVehicleBySign(Route vehicle, int cells, int stepCount, int sign)
      {
-         Side wepdata = Side.None;
-         if (pa < 0) { wepdata =  Side.Left; }
-         if (pa > 0) { wepdata =  Side.Right; }
-         return StepVehicle(kn, cr, pxn, wepdata);
+         Side sideInput = Side.None;
+         if (sign < 0) { sideInput =  Side.Left; }
+         if (sign > 0) { sideInput =  Side.Right; }
+         return StepVehicle(vehicle, cells, stepCount, sideInput);
      }
-     public bool StepVehicle(Route kn, int cr, int pxn, Side wepdata)
+     public bool StepVehicle(Route vehicle, int cells, int stepCount, Side sideInput)
      {
-         Status cc = kn.GetState();
-         SegmentInfo wda3;
-         InputKind srr3;
-         Side srr2;
-         InputKind srr;
-         int row = cc.Position.Segment;
-         int lane = 0;
-         int column = cc.Position.Along + cr;
-         int band = cc.Laps;
-         srr = InputKind.Straight;
-         kn.State.Position.GetLane();
-         wda3 = Track.GetSegmentData(row);
-         int xm = Track.GetBandCount(row);
-         srr2 = Side.None;
+         Status state = vehicle.GetState();
+         SegmentInfo segmentInfo;
+         InputKind turn;
+         Side forcedSide;
+         InputKind wallSide;
+         int segment = state.Position.Segment;
+         int row = 0;
+         int column = state.Position.Along + cells;
+         int lap = state.Laps;
+         wallSide = InputKind.Straight;
+         vehicle.State.Position.GetLane();
+         segmentInfo = Track.GetSegmentData(segment);
+         int bandCount = Track.GetBandCount(segment);
+         forcedSide = Side.None;
          // A Drain tile takes 1 from bks on every step unless code Five is set.
-         if (!cc.HasEffect(CodeValues.Ghost) && wda3.Tile == Session.Sand) { kn.State.Energy -= 1; }
+         if (!state.HasEffect(CodeValues.Ghost) && segmentInfo.Tile == Session.Sand) { vehicle.State.Energy -= 1; }
          //Exchange then we are on a road workzone, not intersection
-         if (cc.Position.Segment != cc.PreviousPosition.Segment)
+         if (state.Position.Segment != state.PreviousPosition.Segment)
          {
-             srr3 = Track.GetSegmentState(cc.Position.Segment);
-             InputKind last = Track.GetSegmentState(cc.PreviousPosition.Segment);
-             if (srr3 != InputKind.Straight)
+             turn = Track.GetSegmentTurn(state.Position.Segment);
+             InputKind previousTurn = Track.GetSegmentTurn(state.PreviousPosition.Segment);
+             if (turn != InputKind.Straight)
              {
-                 if (last == InputKind.Straight)
+                 if (previousTurn == InputKind.Straight)
                  {
-                     if (srr3 == InputKind.Right) { srr2 = Side.Left; }
-                     if (srr3 == InputKind.Left) { srr2 = Side.Right; }
+                     if (turn == InputKind.Right) { forcedSide = Side.Left; }
+                     if (turn == InputKind.Left) { forcedSide = Side.Right; }
                  }
                  else
                  {
-                     if (srr3 == InputKind.Right) { srr2 = Side.Left; }
-                     if (srr3 == InputKind.Left) { srr2 = Side.Right; }
+                     if (turn == InputKind.Right) { forcedSide = Side.Left; }
+                     if (turn == InputKind.Left) { forcedSide = Side.Right; }
                  }
              }
          }
          //Override heap if force occured
-         if (srr2 == Side.None)
+         if (forcedSide == Side.None)
          {
              // With no forced steering, a negative cjd(0) can snap the target column to the
              // current band, and player input is ignored.
-             if (kn.AddHandling(0) < 0)
+             if (vehicle.AddHandling(0) < 0)
              {
                  if (KeyMap.Random(100) > 40)
                  {
-                     kn.State.TargetBand = kn.State.Position.GetLane();
+                     vehicle.State.TargetBand = vehicle.State.Position.GetLane();
                  }
              }
-             else if (wepdata != Side.None) {   srr = cc.MoveTargetBand(wepdata, xm); } 
+             else if (sideInput != Side.None) {   wallSide = state.MoveTargetBand(sideInput, bandCount); } 
          }
          else
         { 
-            srr = cc.MoveTargetBand(srr2, xm); }
+            wallSide = state.MoveTargetBand(forcedSide, bandCount); }
          
-         if (wda3.Tile == Session.Mud && !cc.HasEffect(CodeValues.Ghost))
+         if (segmentInfo.Tile == Session.Mud && !state.HasEffect(CodeValues.Ghost))
          {
              // On Drift tiles, every 10 steps the target column shifts one either way at random,
              // clamped to 0 to 4.
-             if (cc.MudCountdown <= 0)
+             if (state.MudCountdown <= 0)
              {
-                 cc.MudCountdown = 10;
-                 if (KeyMap.Random(100) > 50) {cc.TargetBand++;} else { cc.TargetBand--; }
-                   if(cc.TargetBand<0) { cc.TargetBand=0; }
-                   if (cc.TargetBand > 4) { cc.TargetBand = 4; }   
+                 state.MudCountdown = 10;
+                 if (KeyMap.Random(100) > 50) {state.TargetBand++;} else { state.TargetBand--; }
+                   if(state.TargetBand<0) { state.TargetBand=0; }
+                   if (state.TargetBand > 4) { state.TargetBand = 4; }   
              }
-             cc.MudCountdown--;
+             state.MudCountdown--;
          }
          else
          {
-             cc.MudCountdown = 0;
+             state.MudCountdown = 0;
          }
          // The lane moves at most 1 toward the centre of the target column per step. For example,
          // with a Unit of 10 and target column 2, the target is 25.
-         int target = cc.TargetBand * Dimensions.Unit + (Dimensions.Unit / 2);
-         if (cc.Position.Across == target) { lane = cc.Position.Across; }
+         int targetRow = state.TargetBand * Dimensions.Unit + (Dimensions.Unit / 2);
+         if (state.Position.Across == targetRow) { row = state.Position.Across; }
          else
-         if (cc.Position.Across < target)
+         if (state.Position.Across < targetRow)
          {
-             lane = cc.Position.Across + 1;
+             row = state.Position.Across + 1;
          }
          else
          {
-             lane = cc.Position.Across - 1;
+             row = state.Position.Across - 1;
          }
 
          //High speed turbulence at high speeds
-         if (!cc.HasEffect(CodeValues.Ghost))
+         if (!state.HasEffect(CodeValues.Ghost))
          {
-             if (wda3.Tile == Session.Water)
+             if (segmentInfo.Tile == Session.Water)
              {
                  // On Turbulent tiles, the last sideways input (bjj) keeps pushing the car one
                  // lane per step even without new input.
-                 if (cc.SideInput == Side.Right) { cc.LatchedSide = Side.Right; }
-                 if (cc.SideInput == Side.Left) { cc.LatchedSide = Side.Left; }
-                 if (cc.LatchedSide == Side.Right)
+                 if (state.SideInput == Side.Right) { state.LatchedSide = Side.Right; }
+                 if (state.SideInput == Side.Left) { state.LatchedSide = Side.Left; }
+                 if (state.LatchedSide == Side.Right)
                  {
-                     lane = cc.Position.Across + 1;
+                     row = state.Position.Across + 1;
 
                  }
-                 if (cc.LatchedSide == Side.Left)
+                 if (state.LatchedSide == Side.Left)
                  {
-                     lane = cc.Position.Across - 1;
+                     row = state.Position.Across - 1;
                  }
-                 if (lane < 0) { lane = 0; }
-                 if (lane >= Dimensions.Medium) { lane = Dimensions.Medium; }
+                 if (row < 0) { row = 0; }
+                 if (row >= Dimensions.Medium) { row = Dimensions.Medium; }
 
              }
-             else if (wda3.Tile != Session.Mud)
+             else if (segmentInfo.Tile != Session.Mud)
              {
-                 if (wda3.Tile == Session.Spring)
+                 if (segmentInfo.Tile == Session.Spring)
                  {
                      // Breakdown tiles set bkv when the random draw is above 97.
                      if (KeyMap.Random(100) > 97)
                      {
-                         cc.SpinRequest = true;
+                         state.SpinRequest = true;
                      }
                  }
                  else
                  {
-                     if (cc.SideInput == Side.None) { cc.LatchedSide = Side.None; }
-                     if (cc.SideInput == Side.Right) { cc.LatchedSide = Side.Right; }
-                     if (cc.SideInput == Side.Left) { cc.LatchedSide = Side.Left; }
+                     if (state.SideInput == Side.None) { state.LatchedSide = Side.None; }
+                     if (state.SideInput == Side.Right) { state.LatchedSide = Side.Right; }
+                     if (state.SideInput == Side.Left) { state.LatchedSide = Side.Left; }
                  }
              }
          }
          // Steering against the tile's curve costs an extra column of advance.
-         if (wda3.Turn == InputKind.Left && cc.LatchedSide == Side.Right) { column++; }
-         if (wda3.Turn == InputKind.Right && cc.LatchedSide == Side.Left) { column++; }
+         if (segmentInfo.Turn == InputKind.Left && state.LatchedSide == Side.Right) { column++; }
+         if (segmentInfo.Turn == InputKind.Right && state.LatchedSide == Side.Left) { column++; }
 
-         int pxn2 = Track.AdvanceCellPosition(ref row, ref lane, ref column, ref band);
+         int clampSide = Track.AdvanceCellPosition(ref segment, ref row, ref column, ref lap);
          // The sign returned by AdvanceCellPosition records a wall contact. That later sets bku to
          // 2 or 3, and either value costs 1 bkt.
-         if (pxn2 < 0) { srr = InputKind.Left; }
-         if (pxn2 > 0) { srr = InputKind.Right; }
+         if (clampSide < 0) { wallSide = InputKind.Left; }
+         if (clampSide > 0) { wallSide = InputKind.Right; }
 
-         MoveVehicle(kn, row, lane, column, band);
+         MoveVehicle(vehicle, segment, row, column, lap);
          // bja counts consecutive steps without sideways input, and bjb counts steps with it. Each
          // resets the other.
-         if (wepdata != Side.None)
+         if (sideInput != Side.None)
          {
-             kn.State.StepsWithoutSteering = 0;
-             kn.State.StepsWithSteering+=1;
+             vehicle.State.StepsWithoutSteering = 0;
+             vehicle.State.StepsWithSteering+=1;
 
          }
          else
          {
-             kn.State.StepsWithoutSteering += 1;
-             kn.State.StepsWithSteering = 0;
+             vehicle.State.StepsWithoutSteering += 1;
+             vehicle.State.StepsWithSteering = 0;
          }
-         kn.State.WallContact = 0;
-         if (srr == InputKind.Right) { kn.State.WallContact = 2; }
-         if (srr == InputKind.Left) { kn.State.WallContact = 3; }
+         vehicle.State.WallContact = 0;
+         if (wallSide == InputKind.Right) { vehicle.State.WallContact = 2; }
+         if (wallSide == InputKind.Left) { vehicle.State.WallContact = 3; }
 
-         if (kn.State.WallContact > 1) { kn.State.Durability -= 1; } //Damage Done!
-         if (kn.State.WallContact > 0) {
-             cc.LatchedSide = Side.None;
+         if (vehicle.State.WallContact > 1) { vehicle.State.Durability -= 1; } //Damage Done!
+         if (vehicle.State.WallContact > 0) {
+             state.LatchedSide = Side.None;
          } 
 
          // The car finishes when its band reaches ViewMode (only when ViewMode is positive) or
          // when it is on a Finish tile. bji is left as set on that step.
-         if ((Track.ViewMode > 0 && band >= Track.ViewMode) || wda3.Tile == Session.Goal)
+         if ((Track.LapCount > 0 && lap >= Track.LapCount) || segmentInfo.Tile == Session.Goal)
          {
-             MarkFinished(kn);
+             MarkFinished(vehicle);
               
              return true;
          }
-         cc.SideInput = Side.None;
+         state.SideInput = Side.None;
          return false; 
      }
      //AI steering and item use for one car
-     public bool DecideAction(Route ay)
+     public bool DecideAction(Route vehicle)
      {
-         Status cc;
-         Route pxn = ay;
-         DriverProfile da = pxn.Driver;
-            cc = pxn.State;
+         Status state;
+         Route car = vehicle;
+         DriverProfile profile = car.Driver;
+            state = car.State;
          
-         int pz;
+         int slot;
          InputKind steer;
          
          bool forward = false;
@@ -943,92 +943,92 @@ public sealed partial class TrafficSimulation
          bool useItems;
          bool crowded;
          bool lowReserve;
-         int wap;
-         int lane;
-         int volatile1;
+         int runningPlace;
+         int pickedSlot;
+         int targetBand;
          ZoneKind zone;
-         Route ig;
-         InputKind vbk;
-         Route caro;
+         Route ahead;
+         InputKind avoidSteer;
+         Route runningAhead;
          Route target;
-         int wda, wda2b;
-         int wap4 = Track.GetRowCount(cc.GetPosition().Segment);
-         Session wda2 = Track.GetSegmentTile(cc.Position.Segment);
+         int band, aheadBand;
+         int rowCount = Track.GetRowCount(state.GetPosition().Segment);
+         Session tile = Track.GetSegmentTile(state.Position.Segment);
 
-         ChooseStep(pxn);
+         ChooseStep(car);
          // snk is the middle column index: rows divided by Unit, halved.
-         int snk = wap4 / Dimensions.Unit / 2;
-         Track.GetSegmentInfo(cc.Position.Segment);
-         Track.GetSegmentInfo(cc.Position.Segment + 1);
+         int middleBand = rowCount / Dimensions.Unit / 2;
+         Track.GetSegmentInfo(state.Position.Segment);
+         Track.GetSegmentInfo(state.Position.Segment + 1);
         
          // wap is this car's place minus the reserve count. It indexes PendingVehicles as wap - 1.
-         wap = cc.Place - ReserveVehicles.Count;
-         cc.SideInput = Side.None;
+         runningPlace = state.Place - FinishedVehicles.Count;
+         state.SideInput = Side.None;
 
-         if (cc.CanDecide() == false) { return false; }
+         if (state.CanDecide() == false) { return false; }
          steer = InputKind.Straight;
 
-         if (da.Path == PathStyle.Planner) { steer = Track.GetSegmentState (cc.Position.Segment);
-             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.Position.Segment, 2); } }
-         if (da.Path == PathStyle.Follower) { steer = Track.GetSegmentState(cc.Position.Segment);
-             if (steer == InputKind.Straight) { steer = Track.GetLookaheadState(cc.Position.Segment, 1); } }
-         if (da.Path == PathStyle.Cautious) { if (choice < 30) {
-                 if (cc.GetPosition().GetLane() < snk) { steer = InputKind.Right; }
-                    if(cc.GetPosition().GetLane() > snk) { steer = InputKind.Left; }
+         if (profile.Path == PathStyle.Planner) { steer = Track.GetSegmentTurn (state.Position.Segment);
+             if (steer == InputKind.Straight) { steer = Track.GetLookaheadTurn(state.Position.Segment, 2); } }
+         if (profile.Path == PathStyle.Follower) { steer = Track.GetSegmentTurn(state.Position.Segment);
+             if (steer == InputKind.Straight) { steer = Track.GetLookaheadTurn(state.Position.Segment, 1); } }
+         if (profile.Path == PathStyle.Cautious) { if (choice < 30) {
+                 if (state.GetPosition().GetLane() < middleBand) { steer = InputKind.Right; }
+                    if(state.GetPosition().GetLane() > middleBand) { steer = InputKind.Left; }
              }
-             else { steer = Track.GetLookaheadState(cc.Position.Segment, 1); }
+             else { steer = Track.GetLookaheadTurn(state.Position.Segment, 1); }
              
          }
- if (da.Path == PathStyle.Erratic) { if (choice < 30)
+ if (profile.Path == PathStyle.Erratic) { if (choice < 30)
     {
         steer = InputKind.Right;
     }
     if (choice > 70) { steer = InputKind.Left; }
  }
 //Attack Ahead!
-if (da.Attack == AttackStyle.Attacker) {
-            ig = pxn.CarAhead;
-    if (ig != null) {
-                if (pxn.GetState().TargetBand > ig.GetState().TargetBand) { steer = InputKind.Left; }
-                if (pxn.GetState().TargetBand < ig.GetState().TargetBand) { steer = InputKind.Right; }
-                if (pxn.GetState().TargetBand == ig.GetState().TargetBand) { forward = true; }
+if (profile.Attack == AttackStyle.Attacker) {
+            ahead = car.CarAhead;
+    if (ahead != null) {
+                if (car.GetState().TargetBand > ahead.GetState().TargetBand) { steer = InputKind.Left; }
+                if (car.GetState().TargetBand < ahead.GetState().TargetBand) { steer = InputKind.Right; }
+                if (car.GetState().TargetBand == ahead.GetState().TargetBand) { forward = true; }
             }
  }
-         if (da.Attack == AttackStyle.Rusher || da.Attack == AttackStyle.Evasive)
+         if (profile.Attack == AttackStyle.Rusher || profile.Attack == AttackStyle.Evasive)
          {
-            foreach (Route cc2 in Vehicles)
+            foreach (Route other in Vehicles)
             {
-                if (cc2 != pxn && cc2.GetSegment() == pxn.GetSegment() && cc.Position.Along > cc2.GetPosition().Along - 2 && cc.Position.Along < cc2.GetPosition().Along + 2)
+                if (other != car && other.GetSegment() == car.GetSegment() && state.Position.Along > other.GetPosition().Along - 2 && state.Position.Along < other.GetPosition().Along + 2)
                  {
-                    vbk = ActionAtCell(pxn, cc2.GetPosition());
-                    if (vbk != InputKind.Straight) { steer=vbk; }
+                    avoidSteer = SteerAwayFrom(car, other.GetPosition());
+                    if (avoidSteer != InputKind.Straight) { steer=avoidSteer; }
                  }
             }
          }
 //Rush ahead and keep left
-        if (da.Attack == AttackStyle.Rusher && wap > 1)
+        if (profile.Attack == AttackStyle.Rusher && runningPlace > 1)
         {
-            caro = PendingVehicles[wap - 1];
-            wda = pxn.GetBand();
-            wda2b = caro.GetBand();
-            if (LaneOrderOf(caro) - LaneOrderOf(pxn) < 3)
+            runningAhead = RunningVehicles[runningPlace - 1];
+            band = car.GetBand();
+            aheadBand = runningAhead.GetBand();
+            if (ProgressOf(runningAhead) - ProgressOf(car) < 3)
             {
                 steer = InputKind.Left; 
-                if (wda > snk) {
+                if (band > middleBand) {
                     steer = InputKind.Left;
                 }
-                if (wda < snk) {
+                if (band < middleBand) {
                     steer = InputKind.Right;
                 }
             }
             else
             {
                 steer = InputKind.Straight;
-                 if (wda > wda2b)
+                 if (band > aheadBand)
                 {
                     steer = InputKind.Left;
                 }
-                if (wda < wda2b)
+                if (band < aheadBand)
                 {
                     steer = InputKind.Right;
                 }
@@ -1036,214 +1036,214 @@ if (da.Attack == AttackStyle.Attacker) {
         }
 
          // Near the start (progress below 5), steering is forced straight.
-         if (LaneOrderOf(ay) < 5) { steer = InputKind.Straight; }
+         if (ProgressOf(vehicle) < 5) { steer = InputKind.Straight; }
         
-        zone = Track.ClassifyPosition(cc);
+        zone = Track.ClassifyPosition(state);
         crowded = false;
          // Crowded means at least half the field is measured within 2 of this car by
          // MeasureSignedDistance.
-         if (CountAheadOf(pxn, 2) >= Vehicles.Count / 2) { crowded = true; }
-         caro = null;
+         if (CountWithin(car, 2) >= Vehicles.Count / 2) { crowded = true; }
+         runningAhead = null;
          // caro is only set when the pending list is long enough to hold index wap - 1.
-         if (wap > 1 && PendingVehicles.Count >= wap) { caro = PendingVehicles[wap - 1]; }
-         if (Track.GetSegmentTile(ay.GetSegment()) != Session.Ice)
+         if (runningPlace > 1 && RunningVehicles.Count >= runningPlace) { runningAhead = RunningVehicles[runningPlace - 1]; }
+         if (Track.GetSegmentTile(vehicle.GetSegment()) != Session.Ice)
          {
-             lane = -1;
+             pickedSlot = -1;
              useItems = false;
-             if (da.ItemUse == ItemUseStyle.Rare && choice > 98) { useItems = true; }
-             if (da.ItemUse == ItemUseStyle.Occasional && choice > 96) { useItems = true; }
+             if (profile.ItemUse == ItemUseStyle.Rare && choice > 98) { useItems = true; }
+             if (profile.ItemUse == ItemUseStyle.Occasional && choice > 96) { useItems = true; }
              // Late users fire only in the last quarter of the segments in single-band mode, for
              // example rows above 30 of 40, or only on the final band otherwise.
-             if (da.ItemUse == ItemUseStyle.Late && choice > 90) { if (Track.ViewMode < 2) { if (cc.Position.Segment > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (cc.Laps == Track.ViewMode) { useItems = true; } } }
-             if (da.Limit == DriverLimit.NoItems) { useItems = false; }
+             if (profile.ItemUse == ItemUseStyle.Late && choice > 90) { if (Track.LapCount < 2) { if (state.Position.Segment > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (state.Laps == Track.LapCount) { useItems = true; } } }
+             if (profile.Limit == DriverLimit.NoItems) { useItems = false; }
              if (useItems)
              {
-                 if (KeyMap.Random(10) > 7) { lane = 3; } else if (cc.Place == 1) { lane = 0; } else { lane = 2; }
-                 TryApplyAction(ay, lane);
+                 if (KeyMap.Random(10) > 7) { pickedSlot = 3; } else if (state.Place == 1) { pickedSlot = 0; } else { pickedSlot = 2; }
+                 TryApplyAction(vehicle, pickedSlot);
 
-                 pz = FindActionSlot(ay, DriverItemKind.Boost);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Boost);
+                 if (slot > -1)
                  {
-                     if (da.Pace == PaceStyle.Steady && zone == ZoneKind.Back) { TryApplyAction(ay, pz); }
-                     if (da.Pace == PaceStyle.Aggressive && zone == ZoneKind.Middle) { TryApplyAction(ay, pz); }
-                     if (da.Pace == PaceStyle.Tactical && cc.GapTrendAhead == RelationKind.FrontFar) { TryApplyAction(ay, pz); }
-                     if (da.Pace == PaceStyle.Shadow && zone == ZoneKind.Back) { TryApplyAction(ay, pz); }
+                     if (profile.Pace == PaceStyle.Steady && zone == ZoneKind.Back) { TryApplyAction(vehicle, slot); }
+                     if (profile.Pace == PaceStyle.Aggressive && zone == ZoneKind.Middle) { TryApplyAction(vehicle, slot); }
+                     if (profile.Pace == PaceStyle.Tactical && state.GapTrendAhead == RelationKind.FrontFar) { TryApplyAction(vehicle, slot); }
+                     if (profile.Pace == PaceStyle.Shadow && zone == ZoneKind.Back) { TryApplyAction(vehicle, slot); }
                  }
-                 pz = FindActionSlot(ay, DriverItemKind.Block);
-                 if (pz > -1 && (cc.GapTrendBehind == RelationKind.BehindClose || crowded)) { TryApplyAction(ay, pz); }
-                 pz = FindActionSlot(ay, DriverItemKind.Oil);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Block);
+                 if (slot > -1 && (state.GapTrendBehind == RelationKind.BehindClose || crowded)) { TryApplyAction(vehicle, slot); }
+                 slot = FindActionSlot(vehicle, DriverItemKind.Oil);
+                 if (slot > -1)
                  {
-                     if (cc.GapTrendBehind == RelationKind.BehindClose || cc.GapTrendBehind == RelationKind.Diverging) { TryApplyAction(ay, pz); }
+                     if (state.GapTrendBehind == RelationKind.BehindClose || state.GapTrendBehind == RelationKind.Diverging) { TryApplyAction(vehicle, slot); }
                  }
-                 if (wap > 1)
+                 if (runningPlace > 1)
                  {
-                     target = PendingVehicles[wap - 1];
-                     pz = FindActionSlot(ay, DriverItemKind.Bump);
-                     if (pz > -1)
+                     target = RunningVehicles[runningPlace - 1];
+                     slot = FindActionSlot(vehicle, DriverItemKind.Bump);
+                     if (slot > -1)
                      {
-                         if (cc.GapTrendAhead == RelationKind.FrontClose || cc.GapTrendAhead == RelationKind.Level || cc.GapTrendAhead == RelationKind.Converging || cc.GapTrendAhead == RelationKind.Diverging) { TryApplyAction(ay, pz); }
+                         if (state.GapTrendAhead == RelationKind.FrontClose || state.GapTrendAhead == RelationKind.Level || state.GapTrendAhead == RelationKind.Converging || state.GapTrendAhead == RelationKind.Diverging) { TryApplyAction(vehicle, slot); }
                      }
-                     pz = FindActionSlot(ay, DriverItemKind.Missile);
-                     if (pz > -1 && target.GetBand() == pxn.GetBand())
+                     slot = FindActionSlot(vehicle, DriverItemKind.Missile);
+                     if (slot > -1 && target.GetBand() == car.GetBand())
                      {
-                         if (cc.GapTrendAhead == RelationKind.FrontFar || cc.GapTrendAhead == RelationKind.Converging) { TryApplyAction(ay, pz); }
+                         if (state.GapTrendAhead == RelationKind.FrontFar || state.GapTrendAhead == RelationKind.Converging) { TryApplyAction(vehicle, slot); }
                      }
                  }
-                 pz = FindActionSlot(ay, DriverItemKind.Patch);
-                 if (pz > -1 && ay.GetState().Durability < 10) { TryApplyAction(ay, pz); }
-                 pz = FindActionSlot(ay, DriverItemKind.Patch);
-                 if (pz > -1 && (zone == ZoneKind.Back || crowded)) { TryApplyAction(ay, pz); }
-                 pz = FindActionSlot(ay, DriverItemKind.Shield);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Patch);
+                 if (slot > -1 && vehicle.GetState().Durability < 10) { TryApplyAction(vehicle, slot); }
+                 slot = FindActionSlot(vehicle, DriverItemKind.Patch);
+                 if (slot > -1 && (zone == ZoneKind.Back || crowded)) { TryApplyAction(vehicle, slot); }
+                 slot = FindActionSlot(vehicle, DriverItemKind.Shield);
+                 if (slot > -1)
                  {
-                     if (crowded || cc.GapTrendAhead == RelationKind.FrontClose) { TryApplyAction(ay, pz); }
+                     if (crowded || state.GapTrendAhead == RelationKind.FrontClose) { TryApplyAction(vehicle, slot); }
                  }
-                 pz = FindActionSlot(ay, DriverItemKind.Armor);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Armor);
+                 if (slot > -1)
                  {
-                     if (crowded || ay.GetState().Durability < 10) { TryApplyAction(ay, pz); }
+                     if (crowded || vehicle.GetState().Durability < 10) { TryApplyAction(vehicle, slot); }
                  }
-                 pz = FindActionSlot(ay, DriverItemKind.Smoke);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Smoke);
+                 if (slot > -1)
                  {
-                     if (crowded || ay.GetState().Durability < 10) { TryApplyAction(ay, pz); }
+                     if (crowded || vehicle.GetState().Durability < 10) { TryApplyAction(vehicle, slot); }
                  }
-                 pz = FindActionSlot(ay, DriverItemKind.Nitro);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Nitro);
+                 if (slot > -1)
                  {
-                     if (crowded || cc.GapTrendAhead == RelationKind.FrontClose || cc.GapTrendBehind == RelationKind.BehindClose) { TryApplyAction(ay, pz); }
+                     if (crowded || state.GapTrendAhead == RelationKind.FrontClose || state.GapTrendBehind == RelationKind.BehindClose) { TryApplyAction(vehicle, slot); }
                  }
-                 pz = FindActionSlot(ay, DriverItemKind.Jump);
-                 if (pz > -1)
+                 slot = FindActionSlot(vehicle, DriverItemKind.Jump);
+                 if (slot > -1)
                  {
-                     if (zone == ZoneKind.Back || cc.GapTrendAhead == RelationKind.FrontClose || cc.GapTrendAhead == RelationKind.Level) { TryApplyAction(ay, pz); }
+                     if (zone == ZoneKind.Back || state.GapTrendAhead == RelationKind.FrontClose || state.GapTrendAhead == RelationKind.Level) { TryApplyAction(vehicle, slot); }
                  }
              }
              // Fuel and Repair checks run even when useItems is false, but never on NoActions
              // tiles.
-             pz = FindActionSlot(ay, DriverItemKind.Fuel);
-             if (pz > -1 && ay.GetState().Energy < 1) { TryApplyAction(ay, pz); }
-             pz = FindActionSlot(ay, DriverItemKind.Repair);
-             if (pz > -1 && ay.GetState().Durability < 1) { TryApplyAction(ay, pz); }
+             slot = FindActionSlot(vehicle, DriverItemKind.Fuel);
+             if (slot > -1 && vehicle.GetState().Energy < 1) { TryApplyAction(vehicle, slot); }
+             slot = FindActionSlot(vehicle, DriverItemKind.Repair);
+             if (slot > -1 && vehicle.GetState().Durability < 1) { TryApplyAction(vehicle, slot); }
          }
         lowReserve = false;
         // The reserve counts as low when the remaining rows times 25 exceed bkr. For example, 10
         // rows left need 250. When low, forward is cancelled and the car follows the segment
         // state.
-        if ((Track.GetSegmentCount() - cc.GetPosition().Segment) * 25 > cc.Fuel) { lowReserve = true; }
-        if (!cc.InSlipstream)
+        if ((Track.GetSegmentCount() - state.GetPosition().Segment) * 25 > state.Fuel) { lowReserve = true; }
+        if (!state.InSlipstream)
         {
-            if(da.Pace==PaceStyle.Aggressive && choice > 91){forward = true;}
-            if(da.Pace==PaceStyle.Steady && cc.Laps==Track.ViewMode && choice > 91){forward = true;}
-            if(da.Pace==PaceStyle.Tactical && choice > 95 && cc.GapTrendAhead==RelationKind.FrontFar){forward = true;}
-            if (da.Pace == PaceStyle.Shadow && choice > 95 && cc.GapTrendAhead == RelationKind.FrontClose) { forward = true; }
+            if(profile.Pace==PaceStyle.Aggressive && choice > 91){forward = true;}
+            if(profile.Pace==PaceStyle.Steady && state.Laps==Track.LapCount && choice > 91){forward = true;}
+            if(profile.Pace==PaceStyle.Tactical && choice > 95 && state.GapTrendAhead==RelationKind.FrontFar){forward = true;}
+            if (profile.Pace == PaceStyle.Shadow && choice > 95 && state.GapTrendAhead == RelationKind.FrontClose) { forward = true; }
         }
         //Overtake (arcade sys overtake)
         if (zone == ZoneKind.Back)
         {
-            if (da.Pace == PaceStyle.Shadow || da.Pace == PaceStyle.Steady || da.Pace == PaceStyle.Tactical)
+            if (profile.Pace == PaceStyle.Shadow || profile.Pace == PaceStyle.Steady || profile.Pace == PaceStyle.Tactical)
             {
-                if (caro != null) { steer = ActionAtCell(pxn, caro.GetPosition()); }
+                if (runningAhead != null) { steer = SteerAwayFrom(car, runningAhead.GetPosition()); }
                 forward = true;
             }
         }
-        if (!cc.InSlipstream && da.Attack == AttackStyle.Rusher)
+        if (!state.InSlipstream && profile.Attack == AttackStyle.Rusher)
                     {
                         forward = true;
                     }
         if (lowReserve) { forward = false; }
-        volatile1 = pxn.GetState().TargetBand;
-        if (steer == InputKind.Right) { volatile1 += 1; }
-        if (steer == InputKind.Left) { volatile1 -= 1; }
+        targetBand = car.GetState().TargetBand;
+        if (steer == InputKind.Right) { targetBand += 1; }
+        if (steer == InputKind.Left) { targetBand -= 1; }
         // If the column it would steer into is a Hazard, the car goes straight, or turns inward
         // when already on an edge column.
-        if (Track.GetCellStateDefault(cc.Position.Segment, 0, volatile1)==CellState.Hazard) { steer = InputKind.Straight; if (pxn.GetState().GetPosition().GetLane() == 0) { steer = InputKind.Right; } if (pxn.GetState().GetPosition().GetLane() >= wap4 / Dimensions.Unit - 1) { steer = InputKind.Left; } }
-if (wda2 == Session.Warp && !pxn.GetState().HasEffect(CodeValues.Ghost) && zone != ZoneKind.Back)
+        if (Track.GetCellStateDefault(state.Position.Segment, 0, targetBand)==CellState.Hazard) { steer = InputKind.Straight; if (car.GetState().GetPosition().GetLane() == 0) { steer = InputKind.Right; } if (car.GetState().GetPosition().GetLane() >= rowCount / Dimensions.Unit - 1) { steer = InputKind.Left; } }
+if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone != ZoneKind.Back)
         {
             
             // On a pit lane outside contested zones, awu is set when damage, fuel or reserve is
             // low.
-            if (pxn.GetState().Durability < 5 || pxn.GetState().Energy < 5 || pxn.GetState().Fuel<20 )
+            if (car.GetState().Durability < 5 || car.GetState().Energy < 5 || car.GetState().Fuel<20 )
             {
-                pxn.WarpRequested = true;
+                car.WarpRequested = true;
             }
            
         }
 
         // forward is applied before the final steering overrides. NoSteering is checked last, so
         // it always wins.
-        if (forward) { ay.IncreaseStep(); }
+        if (forward) { vehicle.IncreaseStep(); }
 
-        if (lowReserve) { steer = Track.GetSegmentState(cc.Position.Segment); }
-        if (da.Limit == DriverLimit.NoSteering) { steer = InputKind.Straight; }
-        if (steer == InputKind.Right) { pxn.State.SideInput = Side.Right; }
-        if (steer == InputKind.Left) { pxn.State.SideInput = Side.Left; }
+        if (lowReserve) { steer = Track.GetSegmentTurn(state.Position.Segment); }
+        if (profile.Limit == DriverLimit.NoSteering) { steer = InputKind.Straight; }
+        if (steer == InputKind.Right) { car.State.SideInput = Side.Right; }
+        if (steer == InputKind.Left) { car.State.SideInput = Side.Left; }
          return false; 
     }
     //Calc dx vect
-    public InputKind ActionAtCell(Route ay, Location mp)
+    public InputKind SteerAwayFrom(Route vehicle, Location otherPosition)
     {
-        InputKind ft = InputKind.Straight;
-        Location cc2 = ay.GetPosition();
+        InputKind steer = InputKind.Straight;
+        Location position = vehicle.GetPosition();
         // Only reacts to a car on the same row within one lateral unit. It steers Left when our
         // lateral position is smaller.
-        if (cc2.Segment == mp.Segment && cc2.Across > mp.Across - 2 && cc2.Across < mp.Across + 2)
+        if (position.Segment == otherPosition.Segment && position.Across > otherPosition.Across - 2 && position.Across < otherPosition.Across + 2)
         {
-            if (cc2.Across < mp.Across) { ft = InputKind.Left; }
-            if (cc2.Across > mp.Across) { ft = InputKind.Right; }
+            if (position.Across < otherPosition.Across) { steer = InputKind.Left; }
+            if (position.Across > otherPosition.Across) { steer = InputKind.Right; }
         }
-        return ft;
+        return steer;
     }
-    public bool SnapToGrid(Route ay, Route by)
+    public bool SnapToGrid(Route winner, Route loser)
     {
-        SegmentInfo me;
-        Status cc = ay.GetState(); Status cc2 = by.GetState();
-        Track.GetRowCount(cc2.GetPosition().Segment);
-        int pxn = 0;
-        if (cc.Position.Across < cc2.Position.Across) { pxn = Dimensions.Unit; }
-        if (cc.Position.Across > cc2.Position.Across) { pxn = -Dimensions.Unit; }
+        SegmentInfo moved;
+        Status winnerState = winner.GetState(); Status loserState = loser.GetState();
+        Track.GetRowCount(loserState.GetPosition().Segment);
+        int rowShift = 0;
+        if (winnerState.Position.Across < loserState.Position.Across) { rowShift = Dimensions.Unit; }
+        if (winnerState.Position.Across > loserState.Position.Across) { rowShift = -Dimensions.Unit; }
         //Now calc it for cell types
-        pxn = (cc2.Position.Across + pxn) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
-        pxn -= cc2.Position.Across;
-        me = Track.GetStepSegment(cc2.Position, pxn, 0);
-        cc2.Position.Across = me.X;
-        cc2.Position.Along = me.Y;
-        cc2.Position.Segment = me.Index;
+        rowShift = (loserState.Position.Across + rowShift) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
+        rowShift -= loserState.Position.Across;
+        moved = Track.GetStepSegment(loserState.Position, rowShift, 0);
+        loserState.Position.Across = moved.X;
+        loserState.Position.Along = moved.Y;
+        loserState.Position.Segment = moved.Index;
         return true;
     }
     
-    public Route FindOtherReady(Route ay)
+    public Route FindOtherReady(Route vehicle)
     {
-        foreach (Route cc in SortedVehicles)
+        foreach (Route other in SortedVehicles)
         {
-            if (cc.GetId() != ay.GetId() && !cc.IsFinished() && !cc.IsOut()) { return cc; }
+            if (other.GetId() != vehicle.GetId() && !other.IsFinished() && !other.IsOut()) { return other; }
         }
         return null;
     }
 
-    public void AddToReserve(Route x)
+    public void AddFinished(Route vehicle)
     {
         // Ids are kept unique in the reserve list.
-        foreach (Route cc in ReserveVehicles)
+        foreach (Route finished in FinishedVehicles)
         {
-            if (cc.GetId() == x.GetId()) { return; }
+            if (finished.GetId() == vehicle.GetId()) { return; }
         }
-           ReserveVehicles.Add(x);
+           FinishedVehicles.Add(vehicle);
         }
 
-    public bool IsFinished(Route ay) { if (ay.GetState().Finished)
+    public bool IsFinished(Route vehicle) { if (vehicle.GetState().Finished)
         {
             return true;
         }
         return false;
     }
-    public bool IsOnSpecial(Route kn) { Location p = kn.GetState().GetPosition(); if (Track.GetCellGrid(p.Segment)[p.Across, p.Along].State == CellState.Hazard) { return true; } return false; }
+    public bool IsOnHazard(Route vehicle) { Location position = vehicle.GetState().GetPosition(); if (Track.GetCellGrid(position.Segment)[position.Across, position.Along].State == CellState.Hazard) { return true; } return false; }
 
     //Check if fewer than two cars are still racing - used to end race
-    public bool FewActiveRemain() { int pid = 0;
+    public bool FewActiveRemain() { int active = 0;
         // The race can end once fewer than 2 cars are still running.
-        foreach (Route ay in Vehicles){ if (!ay.IsParked() && !ay.IsDisabled() && !ay.IsFinished() && ay.GetFuel() >= 1 && ay.GetDurability() >= 1) { pid++; } }
-            if (pid < 2) { return true; }
+        foreach (Route vehicle in Vehicles){ if (!vehicle.IsParked() && !vehicle.IsDisabled() && !vehicle.IsFinished() && vehicle.GetFuel() >= 1 && vehicle.GetDurability() >= 1) { active++; } }
+            if (active < 2) { return true; }
         return false; }
 }
