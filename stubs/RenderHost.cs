@@ -5,7 +5,7 @@ using System;
 
 internal sealed class RenderHost
 {
-	public void avx(IntPtr handle)
+	public void Attach(IntPtr handle)
 	{
 	}
 

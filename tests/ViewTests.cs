@@ -42,39 +42,39 @@ public class ViewTests
 	public void SelectionScreenTakesAndMovesTheSelectionThroughItsLevels()
 	{
 		CardBoardView view = LaidOut(new CardBoardView());
-		Assert.Null(view.GetCards(1));
-		Assert.Equal(-1, view.GetSelectedIndex());
-		view.SetScreenItems(選択画面.選択1, 0, 10, Cards("a"));
-		view.SetScreenItems(選択画面.選択1, 0, 20, Cards("b"));
-		view.SetScreenItemsWithSecond(選択画面.選択1, 20, 21, Cards("b1"), Cards("!"));
-		view.SetScreenItems(選択画面.選択1, 20, 22, Cards("b2"));
-		view.SetScreenItems(選択画面.選択1, 99, 23, Cards("lost"));
-		Assert.Equal(10, view.GetSelectedIndex());
-		Assert.Null(view.TakeCards(1));
-		Assert.Equal("b", Text(view.GetCards(1)));
+		Assert.Null(view.MoveSelection(1));
+		Assert.Equal(-1, view.GetSelectedKey());
+		view.AddEntry(選択画面.選択1, 0, 10, Cards("a"));
+		view.AddEntry(選択画面.選択1, 0, 20, Cards("b"));
+		view.AddEntry(選択画面.選択1, 20, 21, Cards("b1"), Cards("!"));
+		view.AddEntry(選択画面.選択1, 20, 22, Cards("b2"));
+		view.AddEntry(選択画面.選択1, 99, 23, Cards("lost"));
+		Assert.Equal(10, view.GetSelectedKey());
+		Assert.Null(view.ChangeLevel(1));
+		Assert.Equal("b", Text(view.MoveSelection(1)));
 		Assert.Equal("b", view.GetMainText());
-		Assert.Equal("b", Text(view.GetCards(1)));
-		Assert.False(view.IsFinished());
-		Assert.Equal("b1!", Text(view.TakeCards(1)));
-		Assert.Equal(21, view.GetSelectedIndex());
-		Assert.Equal("b2", Text(view.DealCards(1, -1)));
-		Assert.Equal(22, view.GetSelectedIndex());
-		Assert.True(view.IsFinished());
-		Assert.Equal("b", Text(view.TakeCards(0)));
-		Assert.Null(view.TakeCards(0));
-		Assert.Equal("a", Text(view.DealCards(0, -1)));
+		Assert.Equal("b", Text(view.MoveSelection(1)));
+		Assert.False(view.IsLeafSelected());
+		Assert.Equal("b1!", Text(view.ChangeLevel(1)));
+		Assert.Equal(21, view.GetSelectedKey());
+		Assert.Equal("b2", Text(view.MoveSelection(1, -1)));
+		Assert.Equal(22, view.GetSelectedKey());
+		Assert.True(view.IsLeafSelected());
+		Assert.Equal("b", Text(view.ChangeLevel(0)));
+		Assert.Null(view.ChangeLevel(0));
+		Assert.Equal("a", Text(view.MoveSelection(0, -1)));
 
 		view.SceneBuffer.Graphics.Clear(Color.Black);
 		view.DrawFirstSelection();
 		Assert.NotEqual(Color.Black.ToArgb(), Scene(view).GetPixel(20, 100).ToArgb());
-		view.PlaceCard(20, 100);
-		Assert.Equal(20, view.GetSelectedIndex());
+		view.SelectEntryAt(20, 100);
+		Assert.Equal(20, view.GetSelectedKey());
 
 		view.ClearScreen(選択画面.選択1);
-		Assert.False(view.HasSelection());
-		Assert.Null(view.GetCards(1));
+		Assert.False(view.HasEntries());
+		Assert.Null(view.MoveSelection(1));
 		Assert.Equal(string.Empty, view.GetMainText());
-		Assert.Equal(-1, view.GetSelectedIndex());
+		Assert.Equal(-1, view.GetSelectedKey());
 		view.ReleaseScreen();
 		Assert.Null(view.GetCurrentCards());
 	}
@@ -83,14 +83,14 @@ public class ViewTests
 	public void CardScreenLaysItsEntriesSideBySide()
 	{
 		CardBoardView view = LaidOut(new CardBoardView());
-		view.SetScreenItems(選択画面.カード1, 0, 1, Cards("deck"));
-		view.SetCardMode(選択画面.カード1, 1, MenuNode.LayoutMode.Horizontal);
-		view.SetScreenItems(選択画面.カード1, 1, 2, Cards("x"));
-		view.SetScreenItems(選択画面.カード1, 1, 3, Cards("y"));
-		Assert.False(view.IsCardMode());
-		Assert.Equal("x", Text(view.TakeCards(1)));
-		Assert.True(view.IsCardMode());
-		Assert.Equal("y", Text(view.GetCards(1)));
+		view.AddEntry(選択画面.カード1, 0, 1, Cards("deck"));
+		view.SetLayoutByKey(選択画面.カード1, 1, MenuNode.LayoutMode.Horizontal);
+		view.AddEntry(選択画面.カード1, 1, 2, Cards("x"));
+		view.AddEntry(選択画面.カード1, 1, 3, Cards("y"));
+		Assert.False(view.IsHorizontalLayout());
+		Assert.Equal("x", Text(view.ChangeLevel(1)));
+		Assert.True(view.IsHorizontalLayout());
+		Assert.Equal("y", Text(view.MoveSelection(1)));
 		Assert.True(view.DrawScreen(view.HudBuffer, view.ScaledBottom, 選択画面.カード1));
 	}
 
@@ -112,10 +112,10 @@ public class ViewTests
 		}
 		BoardView view = LaidOut(new BoardView());
 		view.basePath = basePath;
-		view.SetModel(board);
-		view.AddLabelsFromList(cars);
+		view.SetBoard(board);
+		view.SyncPieces(cars);
 		view.OnInitialize();
-		view.AddLabelsFromList(cars);
+		view.SyncPieces(cars);
 		view.selectedId = cars[0].State.Id;
 		return view;
 	}
@@ -141,8 +141,8 @@ public class ViewTests
 	{
 		List<Route> cars;
 		BoardView view = Race(null, out cars);
-		Assert.True(view.IsReady());
-		Assert.True(view.IsReady());
+		Assert.True(view.RenderFrame());
+		Assert.True(view.RenderFrame());
 		Bitmap scene = Scene(view);
 		Assert.Equal(Color.Red.ToArgb(), scene.GetPixel(view.ScaledMain.Width / 2, view.ScaledMain.Height / 2).ToArgb());
 		Assert.True(Count(scene, Color.LightGray) > 1000);
@@ -181,7 +181,7 @@ public class ViewTests
 		Assert.Empty(view.secondaryPieces);
 		view.RemovePiece(0, cars[1].State.Id);
 		Assert.Equal(2, view.Pieces.Count);
-		Assert.True(view.IsReady());
+		Assert.True(view.RenderFrame());
 	}
 
 	[Fact]
@@ -191,9 +191,9 @@ public class ViewTests
 		BoardView view = Race("missing/", out cars);
 		Assert.Empty(view.Icons);
 		view.selectedId = -1;
-		view.ShowTextWithStyle(StatusCodes.Archived, "x", 0);
-		Assert.True(view.IsReady());
-		Assert.True(view.IsReady());
+		view.ShowText(StatusCodes.Archived, "x", 0);
+		Assert.True(view.RenderFrame());
+		Assert.True(view.RenderFrame());
 		Assert.Empty(view.TextItems);
 		Bitmap scene = Scene(view);
 		Assert.True(Count(scene, Color.LightGray) > 1000);
@@ -208,8 +208,8 @@ public class ViewTests
 		foreach (Size size in new[] { new Size(303, 475), new Size(606, 238) })
 		{
 			view.ApplyLayout(size);
-			Assert.True(view.IsReady());
-			Assert.True(view.IsReady());
+			Assert.True(view.RenderFrame());
+			Assert.True(view.RenderFrame());
 			Bitmap scene = Scene(view);
 			Assert.Equal(Color.Red.ToArgb(), scene.GetPixel(view.ScaledMain.Width / 2, view.ScaledMain.Height / 2).ToArgb());
 		}

@@ -459,7 +459,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         Battlefield.AttachTrack(City1);
         Effects.Attach(City1);
-        ui.SetModel(City1);
+        ui.SetBoard(City1);
         std1速度 = 0;
         City1.LapCount = City1.Settings.LapCount;
         AppSettings.SoundPlayer.SetListener(0, 0, 1);
@@ -517,7 +517,7 @@ public sealed partial class BattleControl : GameScreenBase
             ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.GetId()), listed.GetState().Brush);
             }
         ui.LayoutDone = true;
-        ui.AddLabelsFrom(Battlefield.Vehicles);
+        ui.SyncPiecesFrom(Battlefield.Vehicles);
         if(Mode == GameScreenBase.PlayMode.Realtime)
             {
             SetState(ScreenState.Racing);
@@ -930,7 +930,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     ui.ShowIconInRect(0, (IconKind)value1, Rectangle.Empty);
                     }
-                ui.IsReady();
+                ui.RenderFrame();
                 }
             if(kind == Layout.ClearScreen)
                 {
@@ -938,7 +938,7 @@ public sealed partial class BattleControl : GameScreenBase
                 ui.ClearMessages();
                 ui.ShowMainText(string.Empty);
                 DowndedCarIsMine = false;
-                ui.IsReady();
+                ui.RenderFrame();
                 }
             if(kind == Layout.Speak)
                 {
@@ -1182,7 +1182,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void RefreshVehicles(int segment)
         {
-        ui.AddLabelsFromList(Battlefield.Vehicles);
+        ui.SyncPieces(Battlefield.Vehicles);
         }
 
     private void ShowRetired(int value, int start)
@@ -1235,7 +1235,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return;
             }
-        ui.pageIndex = ElapsedTime;
+        ui.elapsedTime = ElapsedTime;
         ui.progressValue = Battlefield.CurrentVehicle().GetState().Energy;
         ui.progressMax = Battlefield.CurrentVehicle().GetState().Fuel;
         City1.SetCursor(Battlefield.CurrentVehicle().GetState().GetPosition().Segment, Battlefield.CurrentVehicle().GetState().Laps);
@@ -1244,7 +1244,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             RefreshVehicles(Battlefield.CurrentVehicle().GetState().GetPosition().Segment);
             }
-        ui.IsReady();
+        ui.RenderFrame();
         }
 
     public override void OnResized()
@@ -1805,27 +1805,27 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void SetLayout(選択画面 screen, LayoutSlot slot, MenuNode.LayoutMode mode)
         {
-        ui.SetCardMode(screen, (int)slot, mode);
+        ui.SetLayoutByKey(screen, (int)slot, mode);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first)
         {
-        ui.SetScreenItems(選択画面.選択1, (int)parent, (int)slot, first);
+        ui.AddEntry(選択画面.選択1, (int)parent, (int)slot, first);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first, List<Card> second)
         {
-        ui.SetScreenItemsWithSecond(選択画面.選択1, (int)parent, (int)slot, first, second);
+        ui.AddEntry(選択画面.選択1, (int)parent, (int)slot, first, second);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first, List<Card> second, List<Card> third)
         {
-        ui.SetScreenItemsWithThird(選択画面.選択1, (int)parent, (int)slot, first, second, third);
+        ui.AddEntry(選択画面.選択1, (int)parent, (int)slot, first, second, third);
         }
 
     private void AddMenuItem(選択画面 screen, LayoutSlot parent, LayoutSlot slot, List<Card> first, List<Card> second, List<Card> third, List<Card> fourth)
         {
-        ui.SetScreenItemsWithFourth(選択画面.選択1, (int)parent, (int)slot, first, second, third, fourth);
+        ui.AddEntry(選択画面.選択1, (int)parent, (int)slot, first, second, third, fourth);
         }
 
     private void AddOpponents(LayoutSlot parent)
@@ -1895,7 +1895,7 @@ public sealed partial class BattleControl : GameScreenBase
             CancelPending();
             if(KeyMap.IsHome(key))
                 {
-                lines = ui.DealCards(0, -1);
+                lines = ui.MoveSelection(0, -1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1908,7 +1908,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsEnd(key))
                 {
-                lines = ui.DealCards(1, -1);
+                lines = ui.MoveSelection(1, -1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1921,7 +1921,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsPageUp(key))
                 {
-                lines = ui.DealCards(0, 5);
+                lines = ui.MoveSelection(0, 5);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1934,7 +1934,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsPageDown(key))
                 {
-                lines = ui.DealCards(1, 5);
+                lines = ui.MoveSelection(1, 5);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1947,7 +1947,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsDown(key))
                 {
-                lines = ui.GetCards(1);
+                lines = ui.MoveSelection(1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1960,7 +1960,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsUp(key))
                 {
-                lines = ui.GetCards(0);
+                lines = ui.MoveSelection(0);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1973,7 +1973,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsLeft(key))
                 {
-                lines = ui.TakeCards(0);
+                lines = ui.ChangeLevel(0);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -1986,7 +1986,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(KeyMap.IsRight(key))
                 {
-                lines = ui.TakeCards(1);
+                lines = ui.ChangeLevel(1);
                 if(lines != null)
                     {
                     Queue(Layout.Say, lines, 0);
@@ -2000,7 +2000,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(KeyMap.IsEnter(key))
                 {
                 DowndedCarIsMine = false;
-                selected = ui.GetSelectedIndex();
+                selected = ui.GetSelectedKey();
                 ui.ReleaseScreen();
                 // Menu id 72 ends the round directly. In a network game a first-place car counts
                 // as a win, and anything else counts as a loss.
@@ -2024,7 +2024,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(KeyMap.IsCancel(key))
                 {
                 DowndedCarIsMine = false;
-                selected = ui.GetSelectedIndex();
+                selected = ui.GetSelectedKey();
                 ui.ReleaseScreen();
                 confirmed = true;
                 }
@@ -2079,12 +2079,12 @@ public sealed partial class BattleControl : GameScreenBase
             CancelPending();
             if(KeyMap.IsLeft(key) || KeyMap.IsUp(key))
                 {
-                ui.GetCards(0);
+                ui.MoveSelection(0);
                 return;
                 }
             if(KeyMap.IsRight(key) || KeyMap.IsDown(key))
                 {
-                ui.GetCards(1);
+                ui.MoveSelection(1);
                 return;
                 }
             digit = KeyMap.DigitOf(key);
@@ -2098,7 +2098,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(KeyMap.IsEnter(key))
                 {
                 DowndedCarIsMine = false;
-                selected = ui.GetSelectedIndex();
+                selected = ui.GetSelectedKey();
                 ui.ReleaseScreen();
                 if(メニューEvent == InputMode.Main)
                     {
@@ -3684,7 +3684,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(result == 2)
             {
             string text = MessageText(122, 1);
-            ui.ShowTextWithStyle(StatusCodes.Imported, text, 3);
+            ui.ShowText(StatusCodes.Imported, text, 3);
             Console.Beep();
             }
         }
@@ -3791,7 +3791,7 @@ public sealed partial class BattleControl : GameScreenBase
                 text = SayFor(vehicle, 120, index);
                 }
             }
-        ui.ShowTextWithStyle(StatusCodes.Imported, text, 3);
+        ui.ShowText(StatusCodes.Imported, text, 3);
         return true;
         }
 
@@ -4797,7 +4797,7 @@ public sealed partial class BattleControl : GameScreenBase
                 return;
                 }
             SetState(ScreenState.Finished);
-            ui.DrawMessages(Rectangle.Empty);
+            ui.ShowMessages(Rectangle.Empty);
             }
         // The host sends every finish to clients, and clients replay it through OnFinished.
         if(IsHost())
@@ -5779,7 +5779,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Battlefield.RelayoutAll();
             }
-        ui.AddLabelsFromList(Battlefield.Vehicles);
+        ui.SyncPieces(Battlefield.Vehicles);
         ui.OnInitialize();
         }
 
@@ -5795,7 +5795,7 @@ public sealed partial class BattleControl : GameScreenBase
         City1.LoadLayout(CourseCatalog.Current.Layout());
         Battlefield.AttachTrack(City1);
         Effects.Attach(City1);
-        ui.SetModel(City1);
+        ui.SetBoard(City1);
         }
 
     /// <summary>
@@ -5807,7 +5807,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             City1.Segments[index].Info.Tile = Session.Item;
             }
-        ui.SetModel(City1);
+        ui.SetBoard(City1);
         }
 
     public void ApplyEffect(Route vehicle, int code, SoundEffect effect, int seconds)

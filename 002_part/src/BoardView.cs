@@ -17,7 +17,7 @@ internal sealed class BoardView : CardBoardView
 	public List<BoardView.PieceState> secondaryPieces;
 	public List<CardBoardView.TextItem> Labels;
 	public Image backgroundImage;
-	public int pageIndex;
+	public int elapsedTime;
 	public int progressMax;
 	public int progressValue;
 	public List<string> Messages;
@@ -26,7 +26,7 @@ internal sealed class BoardView : CardBoardView
 	public string basePath;
 	public int selectedId;
 	public bool isChanged;
-	public int currentLayer;
+	public int currentSegment;
 	private bool isFrozen;
 	private Pen bluePen;
 	private Pen redPen;
@@ -71,9 +71,9 @@ internal sealed class BoardView : CardBoardView
 	{
 		this.needsRedraw = true;
 	}
-	public void SetModel(TrackBoard model)
+	public void SetBoard(TrackBoard track)
 	{
-		this.board = model;
+		this.board = track;
 	}
 	public void ClearLabels()
 	{
@@ -91,7 +91,7 @@ internal sealed class BoardView : CardBoardView
 	{
 		this.AddLabel(text, this.GetBrush(color));
 	}
-	public void AddLabelsFrom(List<Route> routes)
+	public void SyncPiecesFrom(List<Route> routes)
 	{
 		for (int i = 0; i < routes.Count; i++)
 		{
@@ -273,7 +273,7 @@ internal sealed class BoardView : CardBoardView
 		}
 		return null;
 	}
-	public void AddLabelsFromList(List<Route> routes)
+	public void SyncPieces(List<Route> routes)
 	{
 		for (int i = 0; i < routes.Count; i++)
 		{
@@ -393,32 +393,32 @@ internal sealed class BoardView : CardBoardView
 		for (int i = 0; i < this.Pieces.Count; i++)
 		{
 			IconKind icon = this.Pieces[i].Icon;
-			string text = StringTable.GetString(96625922);
+			string name = StringTable.GetString(96625922);
 			if (this.Pieces[i].Heading == Direction.White)
 			{
-				text = StringTable.GetString(96626470);
+				name = StringTable.GetString(96626470);
 			}
 			if (this.Pieces[i].Heading == Direction.Silver)
 			{
-				text = StringTable.GetString(96626486);
+				name = StringTable.GetString(96626486);
 			}
 			if (this.Pieces[i].Heading == Direction.Red)
 			{
-				text = StringTable.GetString(96625938);
+				name = StringTable.GetString(96625938);
 			}
 			if (this.Pieces[i].Heading == Direction.Purple)
 			{
-				text = StringTable.GetString(96625948);
+				name = StringTable.GetString(96625948);
 			}
 			if (this.Pieces[i].Heading == Direction.Black)
 			{
-				text = StringTable.GetString(96625994);
+				name = StringTable.GetString(96625994);
 			}
 			if (this.Pieces[i].Heading == Direction.Blue)
 			{
-				text = StringTable.GetString(96626043);
+				name = StringTable.GetString(96626043);
 			}
-			this.LoadIconRecolored(icon, text, System.Drawing.Color.Blue, this.GetColor(this.Pieces[i].ColorIndex));
+			this.LoadIconRecolored(icon, name, System.Drawing.Color.Blue, this.GetColor(this.Pieces[i].ColorIndex));
 		}
 		this.LoadIcon((IconKind)11, StringTable.GetString(96625834));
 		this.LoadIcon((IconKind)14, StringTable.GetString(96624671));
@@ -470,12 +470,12 @@ internal sealed class BoardView : CardBoardView
 	/// </summary>
 	private string ResolvePath(string name)
 	{
-		string text = this.basePath + StringTable.GetString(96626681) + name;
-		if (!File.Exists(text))
+		string path = this.basePath + StringTable.GetString(96626681) + name;
+		if (!File.Exists(path))
 		{
-			text = string.Empty;
+			path = string.Empty;
 		}
-		return text;
+		return path;
 	}
 	/// <summary>
 	/// Reads the flag and resets it, so each change is reported once.
@@ -502,8 +502,8 @@ internal sealed class BoardView : CardBoardView
 	/// </summary>
 	private void LoadIcon(IconKind kind, string name, Rectangle bounds)
 	{
-		string text = this.ResolvePath(StringTable.GetString(96626625) + name + StringTable.GetString(96626642));
-		if (text == string.Empty)
+		string path = this.ResolvePath(StringTable.GetString(96626625) + name + StringTable.GetString(96626642));
+		if (path == string.Empty)
 		{
 			return;
 		}
@@ -515,13 +515,13 @@ internal sealed class BoardView : CardBoardView
 		}
 		entry.Kind = kind;
 		entry.Source = IconSource.Bitmap;
-		entry.Image = this.LoadImage(text, bounds, 0);
+		entry.Image = this.LoadImage(path, bounds, 0);
 	}
 	private void LoadIconRecolored(IconKind kind, string name, Rectangle bounds, System.Drawing.Color oldColor, System.Drawing.Color newColor)
 	{
 		BoardView.IconEntry entry = this.FindIconEntry(kind);
-		string text = this.ResolvePath(StringTable.GetString(96626625) + name + StringTable.GetString(96626642));
-		if (text == string.Empty)
+		string path = this.ResolvePath(StringTable.GetString(96626625) + name + StringTable.GetString(96626642));
+		if (path == string.Empty)
 		{
 			return;
 		}
@@ -532,13 +532,13 @@ internal sealed class BoardView : CardBoardView
 		}
 		entry.Kind = kind;
 		entry.Source = IconSource.Bitmap;
-		entry.Image = this.LoadImageRecolored(text, bounds, 0, oldColor, newColor);
+		entry.Image = this.LoadImageRecolored(path, bounds, 0, oldColor, newColor);
 	}
-	public void DrawIconAt(IconKind kind, Rectangle bounds)
+	public void SetIconBounds(IconKind kind, Rectangle bounds)
 	{
 		this.SetSlotBounds((int)kind, bounds);
 	}
-	public void Redraw()
+	public void ClearPictures()
 	{
 		this.ResetSlots();
 	}
@@ -553,18 +553,18 @@ internal sealed class BoardView : CardBoardView
 		entry.Source = source;
 		if (source == IconSource.Mesh)
 		{
-			string text = this.ResolvePath(StringTable.GetString(96626649) + name + StringTable.GetString(96626217));
-			if (text != string.Empty)
+			string path = this.ResolvePath(StringTable.GetString(96626649) + name + StringTable.GetString(96626217));
+			if (path != string.Empty)
 			{
-				entry.ModelId = this.Host.LoadMesh(text);
+				entry.ModelId = this.Host.LoadMesh(path);
 			}
 		}
 		if (source == IconSource.Sprite)
 		{
-			string text = this.ResolvePath(StringTable.GetString(96626649) + name + StringTable.GetString(96626642));
-			if (text != string.Empty)
+			string path = this.ResolvePath(StringTable.GetString(96626649) + name + StringTable.GetString(96626642));
+			if (path != string.Empty)
 			{
-				entry.ModelId = this.Host.LoadSprite(text);
+				entry.ModelId = this.Host.LoadSprite(path);
 			}
 		}
 		this.Icons.Add(entry);
@@ -607,22 +607,22 @@ internal sealed class BoardView : CardBoardView
 	/// Draws a full frame. The scene is redrawn only when ClearBackground succeeds. Cells go first,
 	/// then secondary pieces, then Pieces on top. The side panel and overlays are drawn every time.
 	/// </summary>
-	public override bool IsReady()
+	public override bool RenderFrame()
 	{
 		if (!this.LayoutDone)
 		{
 			return false;
 		}
-		if (!base.IsReady())
+		if (!base.RenderFrame())
 		{
 			return false;
 		}
 		if (this.ClearBackground())
 		{
-			this.DrawBoardCells(this.ZeroOriginRect(this.MainPanel));
-			this.DrawSecondLayer(this.ZeroOriginRect(this.MainPanel));
-			this.DrawFirstLayer(this.ZeroOriginRect(this.MainPanel));
-			this.FollowSelected(this.ZeroOriginRect(this.MainPanel));
+			this.DrawBoardCells(this.ZeroOriginRect(this.MainRegion));
+			this.DrawSecondLayer(this.ZeroOriginRect(this.MainRegion));
+			this.DrawFirstLayer(this.ZeroOriginRect(this.MainRegion));
+			this.FollowSelected(this.ZeroOriginRect(this.MainRegion));
 		}
 		this.DrawPanels(this.ScaledSide);
 		this.DrawTextLines();
@@ -631,14 +631,14 @@ internal sealed class BoardView : CardBoardView
 		this.DrawCardSelection();
 		this.DrawFirstSelection();
 		this.PresentFrame();
-		this.RenderOverlay();
+		this.PresentHud();
 		this.needsRedraw = false;
 		return true;
 	}
 	/// <summary>
 	/// bounds is not used. A null or empty list leaves the previous text lines in place.
 	/// </summary>
-	public void DrawMessages(Rectangle bounds)
+	public void ShowMessages(Rectangle bounds)
 	{
 		if (this.Messages == null)
 		{
@@ -693,7 +693,7 @@ internal sealed class BoardView : CardBoardView
 			if (!piece.Hidden)
 			{
 				int segmentIndex = this.board.NormalizeIndex(piece.Position.Segment);
-				if (this.board.GetShortestSpan(this.currentLayer, segmentIndex) <= 5)
+				if (this.board.GetShortestSpan(this.currentSegment, segmentIndex) <= 5)
 				{
 					System.Drawing.Point centre = this.board.GetCellCentre(segmentIndex, piece.Position.Across, piece.Position.Along);
 					// A centre with a zero X or a zero Y is treated as "no position" and the piece
@@ -816,25 +816,25 @@ internal sealed class BoardView : CardBoardView
 				return;
 			}
 			Cell cell = this.board.GetSegment(selected.Position.Segment).Cells[selected.Position.Across, selected.Position.Along];
-			this.currentLayer = selected.Position.Segment;
+			this.currentSegment = selected.Position.Segment;
 			int targetAngle = cell.Angle + selected.Angle;
 			// The view angle moves up to 2 degrees per frame toward the target instead of jumping.
 			// Turning from 0 to 90 takes 45 frames.
-			if (targetAngle > this.FrameCounter)
+			if (targetAngle > this.ViewAngle)
 			{
-				this.FrameCounter += System.Math.Min(2, targetAngle - this.FrameCounter);
+				this.ViewAngle += System.Math.Min(2, targetAngle - this.ViewAngle);
 			}
 			else
 			{
-				if (targetAngle < this.FrameCounter)
+				if (targetAngle < this.ViewAngle)
 				{
-					this.FrameCounter -= System.Math.Min(2, this.FrameCounter - targetAngle);
+					this.ViewAngle -= System.Math.Min(2, this.ViewAngle - targetAngle);
 				}
 			}
 			this.ReferencePoint.X = centre.X;
 			this.ReferencePoint.Y = centre.Y;
 		}
-		this.DrawRotatedScene(bounds, this.ReferencePoint.X, this.ReferencePoint.Y, (double)this.FrameCounter, 1f);
+		this.DrawRotatedScene(bounds, this.ReferencePoint.X, this.ReferencePoint.Y, (double)this.ViewAngle, 1f);
 	}
 	/// <summary>
 	/// Fills every visible cell polygon with its segment's surface colour. Segments outside the
@@ -853,11 +853,11 @@ internal sealed class BoardView : CardBoardView
 			{
 				break;
 			}
-			if (!this.board.IsWithinRadius(segmentIndex, this.currentLayer, 5))
+			if (!this.board.IsWithinRadius(segmentIndex, this.currentSegment, 5))
 			{
 				// A segment 5 ahead that is not loaded raises isChanged; ConsumeChanged reports it
 				// once.
-				if (!this.board.GetSegmentWrapped(this.currentLayer + 5).LaidOut)
+				if (!this.board.GetSegmentWrapped(this.currentSegment + 5).LaidOut)
 				{
 					this.isChanged = true;
 				}
@@ -877,64 +877,64 @@ internal sealed class BoardView : CardBoardView
 						if (state != CellState.Blocked)
 						{
 							int count = segment.Cells[row, lane].Corners.Length;
-							System.Drawing.Point[] array = new System.Drawing.Point[count];
+							System.Drawing.Point[] polygon = new System.Drawing.Point[count];
 							for (int p = 0; p < count; p++)
 							{
-								array[p] = default(System.Drawing.Point);
-								array[p].X = segment.Cells[row, lane].Corners[p].X;
-								array[p].Y = segment.Cells[row, lane].Corners[p].Y + yOffset;
+								polygon[p] = default(System.Drawing.Point);
+								polygon[p].X = segment.Cells[row, lane].Corners[p].X;
+								polygon[p].Y = segment.Cells[row, lane].Corners[p].Y + yOffset;
 							}
 							if (state == CellState.Hazard)
 							{
-								this.SceneBuffer.Graphics.FillPolygon(Brushes.Gray, array);
+								this.SceneBuffer.Graphics.FillPolygon(Brushes.Gray, polygon);
 							}
 							else
 							{
 								if (surface == Session.Ice)
 								{
-									this.SceneBuffer.Graphics.FillPolygon(Brushes.Aqua, array);
+									this.SceneBuffer.Graphics.FillPolygon(Brushes.Aqua, polygon);
 								}
 								else
 								{
 									if (surface == Session.Sand)
 									{
-										this.SceneBuffer.Graphics.FillPolygon(Brushes.Brown, array);
+										this.SceneBuffer.Graphics.FillPolygon(Brushes.Brown, polygon);
 									}
 									else
 									{
 										if (surface == Session.Spring)
 										{
-											this.SceneBuffer.Graphics.FillPolygon(Brushes.LightBlue, array);
+											this.SceneBuffer.Graphics.FillPolygon(Brushes.LightBlue, polygon);
 										}
 										else
 										{
 											if (surface == Session.Water)
 											{
-												this.SceneBuffer.Graphics.FillPolygon(Brushes.Blue, array);
+												this.SceneBuffer.Graphics.FillPolygon(Brushes.Blue, polygon);
 											}
 											else
 											{
 												if (surface == Session.Item)
 												{
-													this.SceneBuffer.Graphics.FillPolygon(Brushes.YellowGreen, array);
+													this.SceneBuffer.Graphics.FillPolygon(Brushes.YellowGreen, polygon);
 												}
 												else
 												{
 													if (surface == Session.Mud)
 													{
-														this.SceneBuffer.Graphics.FillPolygon(Brushes.DarkViolet, array);
+														this.SceneBuffer.Graphics.FillPolygon(Brushes.DarkViolet, polygon);
 													}
 													else
 													{
 														if (surface == Session.Warp)
 														{
-															this.SceneBuffer.Graphics.FillPolygon(Brushes.Magenta, array);
+															this.SceneBuffer.Graphics.FillPolygon(Brushes.Magenta, polygon);
 														}
 														else
 														{
 															if (surface == Session.Bump)
 															{
-																this.SceneBuffer.Graphics.FillPolygon(Brushes.LightGray, array);
+																this.SceneBuffer.Graphics.FillPolygon(Brushes.LightGray, polygon);
 															}
 															else
 															{
@@ -944,16 +944,16 @@ internal sealed class BoardView : CardBoardView
 																	// lane: (0,0) is red and (0,1) is white.
 																	if ((row + lane) % 2 == 0)
 																	{
-																		this.SceneBuffer.Graphics.FillPolygon(Brushes.Red, array);
+																		this.SceneBuffer.Graphics.FillPolygon(Brushes.Red, polygon);
 																	}
 																	else
 																	{
-																		this.SceneBuffer.Graphics.FillPolygon(Brushes.White, array);
+																		this.SceneBuffer.Graphics.FillPolygon(Brushes.White, polygon);
 																	}
 																}
 																else
 																{
-																	this.SceneBuffer.Graphics.FillPolygon(Brushes.Snow, array);
+																	this.SceneBuffer.Graphics.FillPolygon(Brushes.Snow, polygon);
 																}
 															}
 														}
@@ -967,7 +967,7 @@ internal sealed class BoardView : CardBoardView
 							// Marker 1 repaints the cell yellow over its surface colour.
 							if (segment.Cells[row, lane].Marker == 1)
 							{
-								this.SceneBuffer.Graphics.FillPolygon(Brushes.Yellow, array);
+								this.SceneBuffer.Graphics.FillPolygon(Brushes.Yellow, polygon);
 							}
 							if (lane == 0)
 							{
@@ -978,7 +978,7 @@ internal sealed class BoardView : CardBoardView
 								{
 									pen = this.thickRedPen;
 								}
-								this.SceneBuffer.Graphics.DrawLine(pen, this.ToPointF(array[0]), this.ToPointF(array[1]));
+								this.SceneBuffer.Graphics.DrawLine(pen, this.ToPointF(polygon[0]), this.ToPointF(polygon[1]));
 							}
 						}
 					}
@@ -997,12 +997,12 @@ internal sealed class BoardView : CardBoardView
 		int top = bounds.Top;
 		this.HudBuffer.Graphics.FillRectangle(this.FillBrush, bounds);
 		this.DrawLabels(bounds);
-		Rectangle r = new Rectangle(bounds.Left, top + quarter, bounds.Width, quarter);
-		this.DrawBackground(r);
-		Rectangle r2 = new Rectangle(bounds.Left, top + quarter * 2, bounds.Width, quarter * 2 - 20);
-		this.DrawGraph(r2);
-		Rectangle r3 = new Rectangle(bounds.Left, top + quarter * 4 - 20, bounds.Width, 20);
-		this.DrawProgressBar(r3);
+		Rectangle backgroundBounds = new Rectangle(bounds.Left, top + quarter, bounds.Width, quarter);
+		this.DrawBackground(backgroundBounds);
+		Rectangle minimapBounds = new Rectangle(bounds.Left, top + quarter * 2, bounds.Width, quarter * 2 - 20);
+		this.DrawMinimap(minimapBounds);
+		Rectangle progressBounds = new Rectangle(bounds.Left, top + quarter * 4 - 20, bounds.Width, 20);
+		this.DrawProgressBar(progressBounds);
 	}
 	public void DrawLabels(Rectangle bounds)
 	{
@@ -1049,7 +1049,7 @@ internal sealed class BoardView : CardBoardView
 	/// Draws the course minimap. Grid coordinates are scaled uniformly into bounds with a 10 px
 	/// margin, and each visible piece becomes a 10 px dot.
 	/// </summary>
-	public void DrawGraph(Rectangle bounds)
+	public void DrawMinimap(Rectangle bounds)
 	{
 		int minX = 999999;
 		int maxX = 0;
@@ -1096,23 +1096,23 @@ internal sealed class BoardView : CardBoardView
 		{
 			scaleX = scaleY;
 		}
-		System.Drawing.Point[] array = null;
+		System.Drawing.Point[] points = null;
 		if (this.board.Settings.LapCount == 0)
 		{
-			array = new System.Drawing.Point[this.board.GetSegmentInfos().Count];
+			points = new System.Drawing.Point[this.board.GetSegmentInfos().Count];
 		}
 		else
 		{
 			// In a looping course, one extra point repeats the first so the polygon closes.
-			array = new System.Drawing.Point[this.board.GetSegmentInfos().Count + 1];
+			points = new System.Drawing.Point[this.board.GetSegmentInfos().Count + 1];
 		}
 		for (int j = 0; j < this.board.GetSegmentInfos().Count; j++)
 		{
-			SegmentInfo info2 = this.board.GetSegmentInfos()[j];
-			int offsetX = (info2.X - minX) * scaleX;
-			int offsetY = (info2.Y - minY) * scaleY;
-			array[j].X = bounds.Left + (info2.X - minX) * scaleX + 10;
-			array[j].Y = bounds.Top + (info2.Y - minY) * scaleY + 10;
+			SegmentInfo info = this.board.GetSegmentInfos()[j];
+			int offsetX = (info.X - minX) * scaleX;
+			int offsetY = (info.Y - minY) * scaleY;
+			points[j].X = bounds.Left + (info.X - minX) * scaleX + 10;
+			points[j].Y = bounds.Top + (info.Y - minY) * scaleY + 10;
 			for (int k = 0; k < this.Pieces.Count; k++)
 			{
 				if (j == this.Pieces[k].Position.Segment)
@@ -1127,19 +1127,19 @@ internal sealed class BoardView : CardBoardView
 		if (this.board.Settings.LapCount > 0)
 		{
 			int last = this.board.GetSegmentInfos().Count;
-			array[last].X = array[0].X;
-			array[last].Y = array[0].Y;
-			this.HudBuffer.Graphics.DrawPolygon(this.ThinPlumPen, array);
+			points[last].X = points[0].X;
+			points[last].Y = points[0].Y;
+			this.HudBuffer.Graphics.DrawPolygon(this.ThinPlumPen, points);
 		}
 		else
 		{
-			for (int l = 0; l < array.Length - 1; l++)
+			for (int l = 0; l < points.Length - 1; l++)
 			{
-				this.HudBuffer.Graphics.DrawLine(this.ThinPlumPen, array[l], array[l + 1]);
+				this.HudBuffer.Graphics.DrawLine(this.ThinPlumPen, points[l], points[l + 1]);
 			}
 		}
-		Rectangle rectangle = new Rectangle(array[0].X, array[0].Y, 2, 2);
-		this.HudBuffer.Graphics.DrawRectangle(this.MediumRedPen, rectangle);
+		Rectangle startBox = new Rectangle(points[0].X, points[0].Y, 2, 2);
+		this.HudBuffer.Graphics.DrawRectangle(this.MediumRedPen, startBox);
 		for (int m = 0; m < this.Pieces.Count; m++)
 		{
 			BoardView.PieceState piece = this.Pieces[m];
@@ -1156,16 +1156,16 @@ internal sealed class BoardView : CardBoardView
 	{
 		int marginX = 2;
 		int marginY = 2;
-		Rectangle r = new Rectangle(marginX + bounds.X, marginY + bounds.Y, bounds.Width - marginX * 2, bounds.Height - marginY * 2);
-		this.HudBuffer.Graphics.FillRectangle(this.MarkerBrushA, r);
+		Rectangle bar = new Rectangle(marginX + bounds.X, marginY + bounds.Y, bounds.Width - marginX * 2, bounds.Height - marginY * 2);
+		this.HudBuffer.Graphics.FillRectangle(this.MarkerBrushA, bar);
 		// With progressMax 0 only the empty bar is drawn, which avoids dividing by zero.
 		if (this.progressMax > 0)
 		{
 			// The fill width is Width * value / max minus margins. Multiplying first keeps integer
 			// precision: width 200, value 50, max 100 gives 100 - 8 - 10 = 82.
-			r = new Rectangle(marginX * 2 + bounds.X + 10, marginY * 2 + bounds.Y, bounds.Width * this.progressValue / this.progressMax - marginX * 4 - 10, bounds.Height - marginY * 4);
+			bar = new Rectangle(marginX * 2 + bounds.X + 10, marginY * 2 + bounds.Y, bounds.Width * this.progressValue / this.progressMax - marginX * 4 - 10, bounds.Height - marginY * 4);
 			this.HudBuffer.Graphics.DrawString(StringTable.GetString(96626203), this.FontSize10, this.MarkerBrushB, (float)bounds.Left + 2f, (float)(marginY * 2) + (float)bounds.Y);
-			this.HudBuffer.Graphics.FillRectangle(this.MarkerBrushB, r);
+			this.HudBuffer.Graphics.FillRectangle(this.MarkerBrushB, bar);
 		}
 	}
 	public void AddMessage(string message)
@@ -1183,7 +1183,7 @@ internal sealed class BoardView : CardBoardView
 	{
 		return first.IntersectsWith(second);
 	}
-	public bool AreIconsConnected(IconKind first, IconKind second)
+	public bool AreIconsColliding(IconKind first, IconKind second)
 	{
 		int firstId = this.GetModelId(first);
 		int secondId = this.GetModelId(second);
@@ -1329,13 +1329,13 @@ internal sealed class BoardView : CardBoardView
 	}
 	public void ShowIcon(int slot, IconKind kind)
 	{
-		this.ShowIconAt(slot, kind, 0);
+		this.ShowIcon(slot, kind, 0);
 	}
 	/// <summary>
 	/// Unknown slots leave rect as Rectangle.Empty. Running, Paused, Stopped and Failed take the
 	/// four quarters of ScaledMain, and Cancelled is a half-size box centred in it.
 	/// </summary>
-	public void ShowIconAt(int slot, IconKind kind, int effect)
+	public void ShowIcon(int slot, IconKind kind, int seconds)
 	{
 		Rectangle rect = Rectangle.Empty;
 		int tenthWidth = this.ScaledMain.Width / 10;
@@ -1392,21 +1392,21 @@ internal sealed class BoardView : CardBoardView
 		{
 			rect = new Rectangle(this.ScaledMain.Left + thirdWidth / 2, this.ScaledMain.Top + thirdHeight / 2, this.ScaledMain.Width - thirdWidth, this.ScaledMain.Height - thirdHeight);
 		}
-		this.ShowImageOverlay(slot, this.GetIconImage(kind), rect, effect);
+		this.ShowImageOverlay(slot, this.GetIconImage(kind), rect, seconds);
 	}
 	public void ShowIconInRect(int slot, IconKind kind, Rectangle bounds)
 	{
 		this.ShowImageOverlay(slot, this.GetIconImage(kind), bounds, 0);
 	}
-	public void ShowIconInBounds(int slot, IconKind kind, Rectangle bounds, int effect)
+	public void ShowIconInRect(int slot, IconKind kind, Rectangle bounds, int seconds)
 	{
-		this.ShowImageOverlay(slot, this.GetIconImage(kind), bounds, effect);
+		this.ShowImageOverlay(slot, this.GetIconImage(kind), bounds, seconds);
 	}
 	public void ShowText(int slot, string text)
 	{
-		this.ShowTextWithStyle(slot, text, 0);
+		this.ShowText(slot, text, 0);
 	}
-	public void ShowTextWithStyle(int slot, string text, int style)
+	public void ShowText(int slot, string text, int seconds)
 	{
 		// Red by default and blue for the corner slots. An unknown slot puts the text at 0,0 with
 		// size 0.
@@ -1436,15 +1436,15 @@ internal sealed class BoardView : CardBoardView
 			top = this.ScaledMain.Bottom - this.ScaledMain.Height / 10;
 			size = 20;
 		}
-		this.ShowTextAtPointSized(slot, text, color, left, top, size, style);
+		this.ShowTextAtPoint(slot, text, color, left, top, size, seconds);
 	}
 	public void ShowTextAtPoint(int slot, string text, int color, int left, int top, int size)
 	{
 		this.ShowTextOverlay(slot, text, this.GetBrush(color), left, top, size, 0);
 	}
-	public void ShowTextAtPointSized(int slot, string text, int color, int left, int top, int size, int style)
+	public void ShowTextAtPoint(int slot, string text, int color, int left, int top, int size, int seconds)
 	{
-		this.ShowTextOverlay(slot, text, this.GetBrush(color), left, top, size, style);
+		this.ShowTextOverlay(slot, text, this.GetBrush(color), left, top, size, seconds);
 	}
 	public sealed class IconEntry
 	{

@@ -65,18 +65,18 @@ class CardBoardView {
 	public Control ScreenPanel = null;
 	public Rectangle BottomRegion;
 	public Rectangle TopRegion;
-	public Rectangle MainPanel;
-	public Rectangle SidePanel;
+	public Rectangle MainRegion;
+	public Rectangle SideRegion;
 	public Rectangle CenterArea;
 	public Rectangle CardRegion;
-	public Rectangle CardRegionCopy;
+	public Rectangle TextLinesRegion;
 	public Rectangle ScaledBottom;
 	public Rectangle ScaledTop;
 	public Rectangle ScaledMain;
 	public Rectangle ScaledSide;
 	public Rectangle ScaledCenter;
 	public Rectangle ScaledCards;
-	public Rectangle ScaledCardsCopy;
+	public Rectangle ScaledTextLines;
 
 	#region 選択画面
 	public BufferedGraphics HudBuffer;
@@ -90,14 +90,14 @@ class CardBoardView {
 	public RenderHost Host;
 
 	//個別変数部
-	public Size ClientSize;
+	public Size LayoutSize;
 	public float ScaleX;
 	public float ScaleY;
 	public float WorldScale = 20f;
 
 	#region 動的パラメータ
 
-	public int FrameCounter;
+	public int ViewAngle;
 	//共通
 	public Point ReferencePoint;
 	public List<TextItem> TextItems = new List<TextItem>();//文字描画パラメータ
@@ -244,9 +244,9 @@ class CardBoardView {
 	/// Setting handleCreated switches ClearBackground, DrawRotatedScene and PresentFrame from the
 	/// GDI+ buffers to Host.
 	/// </summary>
-	virtual public void OnHandleReady(Control c) {
+	virtual public void OnHandleReady(Control control) {
 		handleCreated = true;
-		Host.avx(c.Handle);
+		Host.Attach(control.Handle);
 	}
 	#region 文字描画のインターフェース
 	public int RegisterSlot(int slot, string path, int fade) {
@@ -260,26 +260,26 @@ class CardBoardView {
 	/// ignored, so its image is not reloaded. The result is the entry's index when it is found, but
 	/// slots.Count, one past the new index, when an entry is added.
 	/// </summary>
-	public int UpsertSlot(int slot, string path, Rectangle roi, int fade //描画サイズ
+	public int UpsertSlot(int slot, string path, Rectangle bounds, int fade //描画サイズ
 		) {
 		int i = 0;
 		//選択される要素をサーチ
 		for(i = 0; i < slots.Count; i++) {
-			SlotEntry dr = slots[i];
-			if(dr.ajf == slot) {
-				dr.aje = roi;
-				slots[i] = dr;
+			SlotEntry entry = slots[i];
+			if(entry.Id == slot) {
+				entry.Bounds = bounds;
+				slots[i] = entry;
 				return i;
 			}
 		}
 		{
 			//要素を追加
-			SlotEntry dr = new SlotEntry();
-			dr.ajf = slot;
-			dr.ajg = LoadImage(path, roi, fade);
+			SlotEntry entry = new SlotEntry();
+			entry.Id = slot;
+			entry.Image = LoadImage(path, bounds, fade);
 
-			dr.aje = roi;
-			slots.Add(dr);
+			entry.Bounds = bounds;
+			slots.Add(entry);
 			return slots.Count;
 		}
 	}
@@ -287,75 +287,75 @@ class CardBoardView {
 	/// Any exception from loading, fading or resizing is swallowed. The result can then be null, or
 	/// an image that has been faded but not resized.
 	/// </summary>
-	public Image LoadImage(string path, Rectangle rc, int fade //描画サイズ
+	public Image LoadImage(string path, Rectangle bounds, int fade //描画サイズ
 		) {
 		#region 変数
-		Image bi = null;//イメージ
+		Image image = null;//イメージ
 		#endregion
 		try {
 			if(AppSettings.PlayerProfile.Monochrome) {
-				bi = ToGrayscale(path);
+				image = ToGrayscale(path);
 			} else {
-				bi = Image.FromFile(path);
+				image = Image.FromFile(path);
 			}
 			//順序がおかしくなると、うまくいかない。
 			if(fade != 0) {
 				//フェード処理
-				Image plain = bi;
-				bi = ApplyFade(plain, fade);
+				Image plain = image;
+				image = ApplyFade(plain, fade);
 				plain.Dispose();
 			}
 			// A zero or negative width means the image is kept at its file size.
-			if(rc.Width > 0) {
+			if(bounds.Width > 0) {
 				//拡大 or 縮小する
-				Image unsized = bi;
-				bi = ResizeImage(bi, rc);
-				if(bi != unsized) {
+				Image unsized = image;
+				image = ResizeImage(image, bounds);
+				if(image != unsized) {
 					unsized.Dispose();
 				}
 			}
 		} catch {
 			//うまくいかないとき、停止
 		}
-		return bi;
+		return image;
 	}
 	/// <summary>
 	/// The image is loaded without fade so the colour swap matches the file's exact pixels. The
 	/// fade is applied afterwards, because fading first would shift oldColor and stop it from
 	/// matching.
 	/// </summary>
-	public Image LoadImageRecolored(string path, Rectangle rc, int fade, System.Drawing.Color oldColor, System.Drawing.Color newColor) {
+	public Image LoadImageRecolored(string path, Rectangle bounds, int fade, System.Drawing.Color oldColor, System.Drawing.Color newColor) {
 		#region 変数
-		Image r = null;//イメージ
+		Image image = null;//イメージ
 		#endregion
 
 		//順序がおかしくなると、うまくいかない。
 		//ビットマッピング
-		r = LoadImage(path, rc, 0);
-		if(r == null) {
+		image = LoadImage(path, bounds, 0);
+		if(image == null) {
 			return null;
 		}
 
-		r = ReplaceColor(r, oldColor, newColor);//カラー変更
+		image = ReplaceColor(image, oldColor, newColor);//カラー変更
 		if(fade != 0) {
 			//フェード処理
-			r = ApplyFade(r, fade);
+			image = ApplyFade(image, fade);
 		}
-		return r;
+		return image;
 	}
-	public static Image ResizeImage(Image img, Rectangle r) {
+	public static Image ResizeImage(Image img, Rectangle bounds) {
 		// An image that already has the target size is returned as the same instance, not a copy.
-		if(img.Width == r.Width && img.Height == r.Height) {
+		if(img.Width == bounds.Width && img.Height == bounds.Height) {
 			return img;
 		}
 		Bitmap bmp = null;
 		Graphics g = null;
 		// Math.Max keeps the Bitmap at least 1x1, because a zero size would make the constructor
 		// throw.
-		bmp = new Bitmap(Math.Max(r.Width, 1), Math.Max(r.Height, 1));
+		bmp = new Bitmap(Math.Max(bounds.Width, 1), Math.Max(bounds.Height, 1));
 		g = Graphics.FromImage(bmp);
 		g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-		g.DrawImage(img, 0, 0, r.Width, r.Height);
+		g.DrawImage(img, 0, 0, bounds.Width, bounds.Height);
 		g.Dispose();
 		return bmp;
 	}
@@ -373,13 +373,13 @@ class CardBoardView {
 		bmp = new Bitmap(img.Width, img.Height);
 		g = Graphics.FromImage(bmp);
 		//色の一致判定を指定する
-		System.Drawing.Imaging.ColorMap[] cm = { new System.Drawing.Imaging.ColorMap(),
+		System.Drawing.Imaging.ColorMap[] colorMap = { new System.Drawing.Imaging.ColorMap(),
 													new System.Drawing.Imaging.ColorMap() };
 		//画素の色
-		cm[0].OldColor = oldColor;
-		cm[0].NewColor = newColor;
-		System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes();
-		ia.SetRemapTable(cm);
+		colorMap[0].OldColor = oldColor;
+		colorMap[0].NewColor = newColor;
+		System.Drawing.Imaging.ImageAttributes attributes = new System.Drawing.Imaging.ImageAttributes();
+		attributes.SetRemapTable(colorMap);
 		// The plain draw comes first and the remapped draw replaces it on the same bitmap, so a
 		// (semi-)transparent newColor is not blended over oldColor.
 		g.DrawImage(img, 0, 0);
@@ -387,7 +387,7 @@ class CardBoardView {
 		g.DrawImage(img,
 				new Rectangle(0, 0, img.Width, img.Height),
 				0, 0, img.Width, img.Height,
-				GraphicsUnit.Pixel, ia);
+				GraphicsUnit.Pixel, attributes);
 		g.Dispose();
 		return bmp;
 	}
@@ -397,59 +397,59 @@ class CardBoardView {
 	/// white. For example, pos 255 gives +1.0 and pure white, while pos 51 gives +0.2. A negative
 	/// pos darkens instead.
 	/// </summary>
-	public static Image ApplyFade(Image img , int pos ){
-        Bitmap img2 = null;
+	public static Image ApplyFade(Image img , int fade ){
+        Bitmap result = null;
         Graphics g = null;
-        float alp = 0;
-        img2= new Bitmap( img.Width , img.Height  );
-        g = Graphics.FromImage(  img2);
-        alp = pos /255f  ;
-         System.Drawing.Imaging.ImageAttributes ia = default( System.Drawing.Imaging.ImageAttributes) ;
-		System.Drawing.Imaging.ColorMatrix cm =new System.Drawing.Imaging.ColorMatrix(
+        float offset = 0;
+        result= new Bitmap( img.Width , img.Height  );
+        g = Graphics.FromImage(  result);
+        offset = fade /255f  ;
+         System.Drawing.Imaging.ImageAttributes attributes = default( System.Drawing.Imaging.ImageAttributes) ;
+		System.Drawing.Imaging.ColorMatrix matrix =new System.Drawing.Imaging.ColorMatrix(
 															new float[][] {
 														new float[] {1, 0, 0, 0, 0},
 														new float[] {0, 1, 0, 0, 0},
 														new float[] {0, 0, 1, 0, 0},
 														new float[] {0, 0, 0, 1, 0},
-														new float[] {alp, alp, alp, 0, 1}});
-		ia = new System.Drawing.Imaging.ImageAttributes();
-        ia.SetColorMatrix(cm);
+														new float[] {offset, offset, offset, 0, 1}});
+		attributes = new System.Drawing.Imaging.ImageAttributes();
+        attributes.SetColorMatrix(matrix);
         //描画する
         g.DrawImage(img,
                new Rectangle(0, 0, img.Width,img.Height),0,
                 0,img.Width, img.Height, 
-            GraphicsUnit.Pixel, ia );
+            GraphicsUnit.Pixel, attributes );
         g.Dispose();
-         return img2;
+         return result;
         
     }
 	/// <summary>
 	/// Same matrix as ApplyFade, but as an instance method.
 	/// </summary>
-	public Image FadeImage(Image img, int pos) {
-		Bitmap img2 = null;
+	public Image FadeImage(Image img, int fade) {
+		Bitmap result = null;
 		Graphics g = null;
-		float alp = 0;
-		img2 = new Bitmap(img.Width, img.Height);
-		g = Graphics.FromImage(img2);
-		alp = pos / 255f;
-		System.Drawing.Imaging.ImageAttributes ia = default(System.Drawing.Imaging.ImageAttributes);
-		System.Drawing.Imaging.ColorMatrix cm = new System.Drawing.Imaging.ColorMatrix(
+		float offset = 0;
+		result = new Bitmap(img.Width, img.Height);
+		g = Graphics.FromImage(result);
+		offset = fade / 255f;
+		System.Drawing.Imaging.ImageAttributes attributes = default(System.Drawing.Imaging.ImageAttributes);
+		System.Drawing.Imaging.ColorMatrix matrix = new System.Drawing.Imaging.ColorMatrix(
 															new float[][] {
 														new float[] {1, 0, 0, 0, 0},
 														new float[] {0, 1, 0, 0, 0},
 														new float[] {0, 0, 1, 0, 0},
 														new float[] {0, 0, 0, 1, 0},
-														new float[] {alp, alp, alp, 0, 1}});
-		ia = new System.Drawing.Imaging.ImageAttributes();
-		ia.SetColorMatrix(cm);
+														new float[] {offset, offset, offset, 0, 1}});
+		attributes = new System.Drawing.Imaging.ImageAttributes();
+		attributes.SetColorMatrix(matrix);
 		//描画する
 		g.DrawImage(img,
 			   new Rectangle(0, 0, img.Width, img.Height), 0,
 				0, img.Width, img.Height,
-			GraphicsUnit.Pixel, ia);
+			GraphicsUnit.Pixel, attributes);
 		g.Dispose();
-		return img2;
+		return result;
 	}
 	#endregion
 	#region 描画関係
@@ -461,23 +461,23 @@ class CardBoardView {
 	/// </summary>
 	public void InitializeLayout(UserControl form) {
 			if(!LayoutDone) {//まだ、未処理のとき
-				ClientSize = new Size(form.Size.Width, form.Size.Height);
-				TopRegion = new Rectangle(0, 0, form.Width, ClientSize.Height / 10);//サイズ
-				int id2 = ClientSize.Height - TopRegion.Height;
-				MainPanel = new Rectangle(0, 0, (ClientSize.Width / 5) * 4, (id2 / 3) * 2); //メイン
-				SidePanel = new Rectangle(MainPanel.Left + MainPanel.Width, TopRegion.Bottom, ClientSize.Width - (MainPanel.Left + MainPanel.Width), MainPanel.Height);
-				id2 = id2 / 3;
-				BottomRegion = new Rectangle(0, ClientSize.Height - id2, ClientSize.Width, id2);
-				CenterArea = new Rectangle((ClientSize.Width / 5), ClientSize.Height / 6, (ClientSize.Width / 5) * 3, (ClientSize.Height / 3) * 2);
-				CardRegion = new Rectangle(ClientSize.Width / 10, 0, (ClientSize.Width / 10) * 8, (ClientSize.Height / 3) * 2);
-				CardRegionCopy = new Rectangle(ClientSize.Width / 10, 0, (ClientSize.Width / 10) * 8, (ClientSize.Height / 3) * 2);
+				LayoutSize = new Size(form.Size.Width, form.Size.Height);
+				TopRegion = new Rectangle(0, 0, form.Width, LayoutSize.Height / 10);//サイズ
+				int remainingHeight = LayoutSize.Height - TopRegion.Height;
+				MainRegion = new Rectangle(0, 0, (LayoutSize.Width / 5) * 4, (remainingHeight / 3) * 2); //メイン
+				SideRegion = new Rectangle(MainRegion.Left + MainRegion.Width, TopRegion.Bottom, LayoutSize.Width - (MainRegion.Left + MainRegion.Width), MainRegion.Height);
+				remainingHeight = remainingHeight / 3;
+				BottomRegion = new Rectangle(0, LayoutSize.Height - remainingHeight, LayoutSize.Width, remainingHeight);
+				CenterArea = new Rectangle((LayoutSize.Width / 5), LayoutSize.Height / 6, (LayoutSize.Width / 5) * 3, (LayoutSize.Height / 3) * 2);
+				CardRegion = new Rectangle(LayoutSize.Width / 10, 0, (LayoutSize.Width / 10) * 8, (LayoutSize.Height / 3) * 2);
+				TextLinesRegion = new Rectangle(LayoutSize.Width / 10, 0, (LayoutSize.Width / 10) * 8, (LayoutSize.Height / 3) * 2);
 
 				#region バッファー生成
 				BufferContext = new BufferedGraphicsContext();
 
 
 				//スケール調整
-				ApplyLayout(ClientSize);
+				ApplyLayout(LayoutSize);
 
 
 				// If allocation throws, HudBuffer or SceneBuffer stays null. DrawMainText,
@@ -500,30 +500,30 @@ class CardBoardView {
 	/// top strip, over the main region.
 	/// </summary>
 	virtual public void ApplyLayout(Size size) {
-		float xx = ((float)size.Width / (float)this.ClientSize.Width);
-		float yy = ((float)size.Height / (float)this.ClientSize.Height);
-		ScaleX = xx;
-		ScaleY = yy;
-		ScaledTop = ScaleRect(TopRegion, xx, yy);
-		ScaledMain = ScaleRect(MainPanel, xx, yy);
-		ScaledSide = ScaleRect(SidePanel, xx, yy);
-		ScaledBottom = ScaleRect(BottomRegion, xx, yy);
-		ScaledCenter = ScaleRect(CenterArea, xx, yy);
-		ScaledCards = ScaleRect(CardRegion, xx, yy);
-		ScaledCardsCopy = ScaleRect(CardRegionCopy, xx, yy);
+		float scaleX = ((float)size.Width / (float)this.LayoutSize.Width);
+		float scaleY = ((float)size.Height / (float)this.LayoutSize.Height);
+		ScaleX = scaleX;
+		ScaleY = scaleY;
+		ScaledTop = ScaleRect(TopRegion, scaleX, scaleY);
+		ScaledMain = ScaleRect(MainRegion, scaleX, scaleY);
+		ScaledSide = ScaleRect(SideRegion, scaleX, scaleY);
+		ScaledBottom = ScaleRect(BottomRegion, scaleX, scaleY);
+		ScaledCenter = ScaleRect(CenterArea, scaleX, scaleY);
+		ScaledCards = ScaleRect(CardRegion, scaleX, scaleY);
+		ScaledTextLines = ScaleRect(TextLinesRegion, scaleX, scaleY);
 		ScreenPanel.Left = ScaledMain.Left;
 		ScreenPanel.Top = ScaledTop.Bottom;
 		ScreenPanel.Width = ScaledMain.Width;
 		ScreenPanel.Height = ScaledMain.Height;
 	}
 	//広げ率に応じて変更する
-	private System.Drawing.Rectangle ScaleRect(Rectangle arct, float hr, float yy) {
-		return new Rectangle((int)(arct.X * hr), (int)(arct.Y * yy), (int)(arct.Width * hr), (int)(arct.Height * yy));
+	private System.Drawing.Rectangle ScaleRect(Rectangle rect, float scaleX, float scaleY) {
+		return new Rectangle((int)(rect.X * scaleX), (int)(rect.Y * scaleY), (int)(rect.Width * scaleX), (int)(rect.Height * scaleY));
 	}
 	public bool IsHandleCreated() {
 		return handleCreated;
 	}
-	virtual public bool IsReady() {
+	virtual public bool RenderFrame() {
 		if(!LayoutDone) {
 			return false;
 		}
@@ -553,42 +553,42 @@ class CardBoardView {
 	/// 0, y). Everything is divided by WorldScale. For example, x=200, y=300 and rad=0 give an eye
 	/// at (10, 2, 10) looking at (10, 0, 15).
 	/// </summary>
-	public void DrawRotatedScene(Rectangle roiCenter, int x, int y, double rad, float s) {
-		var xx = 0;
-		var yy = 0;
-		xx = x;
-		yy = y;
+	public void DrawRotatedScene(Rectangle bounds, int x, int y, double angle, float scale) {
+		var targetX = 0;
+		var targetY = 0;
+		targetX = x;
+		targetY = y;
 
 		if(IsHandleCreated()) {
 			//3dの回転
-			Point pp = default(Point);
-			pp.X = xx + (int)(System.Math.Sin(rad) * (-100));
-			pp.Y = yy + (int)(System.Math.Cos(rad) * (-100));
-			this.Host.SetCamera(pp.X / WorldScale, 2, pp.Y / WorldScale, (xx / WorldScale), 0, yy / WorldScale);
+			Point eye = default(Point);
+			eye.X = targetX + (int)(System.Math.Sin(angle) * (-100));
+			eye.Y = targetY + (int)(System.Math.Cos(angle) * (-100));
+			this.Host.SetCamera(eye.X / WorldScale, 2, eye.Y / WorldScale, (targetX / WorldScale), 0, targetY / WorldScale);
 
 		} else {
-			PointF cnt = new PointF(roiCenter.Width / 2F, roiCenter.Height / 2F);
+			PointF centre = new PointF(bounds.Width / 2F, bounds.Height / 2F);
 
 
 			// The reset is needed because the transforms below are cumulative, and without it each
 			// frame would stack on the last.
 			SceneBuffer.Graphics.ResetTransform();
-			SceneBuffer.Graphics.TranslateTransform(cnt.X - xx, cnt.Y - yy);
+			SceneBuffer.Graphics.TranslateTransform(centre.X - targetX, centre.Y - targetY);
 
 			//最初に移動
-			SceneBuffer.Graphics.TranslateTransform(-cnt.X, -cnt.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
+			SceneBuffer.Graphics.TranslateTransform(-centre.X, -centre.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
 
 			//動的描画データを更新
 			DrawOverlays();
 			//文字を描画
-			this.DrawTextItems(xx, yy);
+			this.DrawTextItems(targetX, targetY);
 			//画像を描画
-			DrawImageItems(xx, yy);
+			DrawImageItems(targetX, targetY);
 			//回転
 
-			SceneBuffer.Graphics.RotateTransform((float)(-rad), System.Drawing.Drawing2D.MatrixOrder.Append);
+			SceneBuffer.Graphics.RotateTransform((float)(-angle), System.Drawing.Drawing2D.MatrixOrder.Append);
 			//位置を戻す
-			SceneBuffer.Graphics.TranslateTransform(cnt.X, cnt.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
+			SceneBuffer.Graphics.TranslateTransform(centre.X, centre.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
 
 			// Scaling is appended when either axis differs from 1 and both are positive.
 			if((ScaleX != 1 || ScaleY != 1) && ScaleX > 0 && ScaleY > 0) {
@@ -596,18 +596,18 @@ class CardBoardView {
 			}
 		}
 	}
-	public void DrawTextItems(int cx, int cy) {
+	public void DrawTextItems(int offsetX, int offsetY) {
 		for(var i = 0; i < this.TextItems.Count; i++) {
-			var xxp = this.TextItems[i];
-			SceneBuffer.Graphics.DrawString(xxp.Text, xxp.Font, xxp.Brush, xxp.X + cx, xxp.Y + cy);
+			var item = this.TextItems[i];
+			SceneBuffer.Graphics.DrawString(item.Text, item.Font, item.Brush, item.X + offsetX, item.Y + offsetY);
 		}
 	}
-	public void DrawImageItems(int cx, int cy) {
+	public void DrawImageItems(int offsetX, int offsetY) {
 		for(var i = 0; i < this.ImageItems.Count; i++) {
-			var xxq = this.ImageItems[i];
-			System.Drawing.Rectangle rc = new Rectangle(xxq.Bounds.X + cx, xxq.Bounds.Y + cy, xxq.Bounds.Width, xxq.Bounds.Height);
-			if(xxq.Picture != null) {
-				SceneBuffer.Graphics.DrawImage(xxq.Picture, rc);
+			var item = this.ImageItems[i];
+			System.Drawing.Rectangle bounds = new Rectangle(item.Bounds.X + offsetX, item.Bounds.Y + offsetY, item.Bounds.Width, item.Bounds.Height);
+			if(item.Picture != null) {
+				SceneBuffer.Graphics.DrawImage(item.Picture, bounds);
 			}
 		}
 	}
@@ -628,7 +628,7 @@ class CardBoardView {
 	/// <summary>
 	/// 画像バッファをコントロール上にコピー
 	/// </summary>
-	public void RenderOverlay() {
+	public void PresentHud() {
 		// 画像バッファを画面に描画
 		HudBuffer.Render();
 
@@ -680,37 +680,37 @@ class CardBoardView {
 			DrawTextAt(HudBuffer.Graphics, flashText, FontSize50, TextBrush, ScaledTop.X, ScaledTop.Y, ScaledTop.Width, ScaledTop.Height);
 		}
 	}
-	public void DrawTextAt(Graphics gra, string s, Font fn, Brush b, int x, int y, int w, int h) {
-		Rectangle rc = new Rectangle(x, y, w, h);
-		DrawWrappedText(gra, s, fn, b, rc);
+	public void DrawTextAt(Graphics graphics, string text, Font font, Brush brush, int x, int y, int w, int h) {
+		Rectangle bounds = new Rectangle(x, y, w, h);
+		DrawWrappedText(graphics, text, font, brush, bounds);
 	}
 	//文字列の幅はみ出し
-	public void DrawWrappedText(Graphics gra, string s, Font fn, Brush b, Rectangle rc) {
+	public void DrawWrappedText(Graphics graphics, string text, Font font, Brush brush, Rectangle bounds) {
 		int i;//カウンター
 
-		string s2 = string.Empty;
-		int my = 0;
+		string line = string.Empty;
+		int lineTop = 0;
 		//１文字ずつ、判定して、文字が幅を超えてると、
 		//改行する
-		for(i = 0; i < s.Length; i++) {
-			if(gra.MeasureString(s2 + s[i].ToString(), fn).Width > rc.Width) {
+		for(i = 0; i < text.Length; i++) {
+			if(graphics.MeasureString(line + text[i].ToString(), font).Width > bounds.Width) {
 				//改行する
 
-				gra.DrawString(s2, fn, b, rc.Left, rc.Top + my);
-				s2 = s[i].ToString();
+				graphics.DrawString(line, font, brush, bounds.Left, bounds.Top + lineTop);
+				line = text[i].ToString();
 				//縦に加算
-				my += (int)(gra.MeasureString(s2, fn).Height * 1.2f);
+				lineTop += (int)(graphics.MeasureString(line, font).Height * 1.2f);
 
 			} else {
-				s2 += s[i].ToString();
+				line += text[i].ToString();
 			}
 		}
-		if(s2 != string.Empty) {
-			gra.DrawString(s2, fn, b, rc.Left, rc.Top + my);
+		if(line != string.Empty) {
+			graphics.DrawString(line, font, brush, bounds.Left, bounds.Top + lineTop);
 		}
 	}
-	public void DrawTextLine(Graphics gra, string s, Font fn, Brush b, Rectangle rc) {
-		gra.DrawString(s, fn, b, rc.Left, rc.Top);
+	public void DrawTextLine(Graphics graphics, string text, Font font, Brush brush, Rectangle bounds) {
+		graphics.DrawString(text, font, brush, bounds.Left, bounds.Top);
 	}
 	#endregion
 	public int CountPickedIds() {
@@ -719,10 +719,10 @@ class CardBoardView {
 	public void SetStatus(string text) {
 		//ステータス表示メッセージ
 		statusText = text;
-		IsReady();
+		RenderFrame();
 	}
-	public void DrawPicture(Image c, Rectangle roi) {
-		if(c == null) {
+	public void DrawPicture(Image image, Rectangle bounds) {
+		if(image == null) {
 			return;
 		}
 		//ビットマップ座標系では、Transformに座標が対応していない
@@ -731,7 +731,7 @@ class CardBoardView {
 			return;
 		}
 
-		SceneBuffer.Graphics.DrawImage(c, roi);
+		SceneBuffer.Graphics.DrawImage(image, bounds);
 
 
 		#endregion
@@ -759,14 +759,14 @@ class CardBoardView {
 	}
 
 	#region 描画関係二次的な段
-	public void SetTextLines(List<Card> er) {
-		string se = CardFormatter.ToText(er);
-		ShowMainText(se);
+	public void ShowMainText(List<Card> cards) {
+		string text = CardFormatter.ToText(cards);
+		ShowMainText(text);
 	}
 	public void ShowMainText(string text) {
 		mainText = text;
 		DrawMainText();
-		RenderOverlay();
+		PresentHud();
 	}
 	public string GetMainText() {
 		return mainText;
@@ -780,7 +780,7 @@ class CardBoardView {
 		flashText = text;
 		flashExpire = seconds * 1000 + Environment.TickCount;
 		DrawFlashText();
-		RenderOverlay();
+		PresentHud();
 	}
 	#endregion
 
@@ -789,11 +789,11 @@ class CardBoardView {
 	/// <summary>
 	/// Ids that are already present are ignored, so the list holds no duplicates.
 	/// </summary>
-	public void AddPickedId(int i) {
-		if(pickedIds.IndexOf(i) > -1) {
+	public void AddPickedId(int id) {
+		if(pickedIds.IndexOf(id) > -1) {
 			return;
 		}
-		pickedIds.Add(i);
+		pickedIds.Add(id);
 	}
 	public void ClearPickedIds() {
 		pickedIds.Clear();
@@ -801,10 +801,10 @@ class CardBoardView {
 
 	public void SetSlotBounds(int slot, Rectangle bounds) {
 		for(int i = 0; i < slots.Count; i++) {
-			if(slot == slots[i].ajf) {
-				SlotEntry ix = slots[i];
-				ix.aje = bounds;
-				slots[i] = ix;
+			if(slot == slots[i].Id) {
+				SlotEntry entry = slots[i];
+				entry.Bounds = bounds;
+				slots[i] = entry;
 				return;
 			}
 		}
@@ -816,9 +816,9 @@ class CardBoardView {
 	public void ResetSlots() {
 		//表示をなくする
 		for(int i = 0; i < slots.Count; i++) {
-			SlotEntry ix = slots[i];
-			ix.aje = new Rectangle(0, 0, 0, 0);
-			slots[i] = ix;
+			SlotEntry entry = slots[i];
+			entry.Bounds = new Rectangle(0, 0, 0, 0);
+			slots[i] = entry;
 		}
 		ClearOverlay(-1);
 		ClearImageItems();
@@ -828,45 +828,45 @@ class CardBoardView {
 
 	//特殊フィルター処理
 	private Image ToGrayscale(string path) {
-		var im = Image.FromFile(path);
-		if(im == null) {
+		var image = Image.FromFile(path);
+		if(image == null) {
 			return null;
 		}
 		int width;
 		int height;
-		System.Drawing.Imaging.ImageAttributes ia = default(System.Drawing.Imaging.ImageAttributes);
+		System.Drawing.Imaging.ImageAttributes attributes = default(System.Drawing.Imaging.ImageAttributes);
 		//NTSC
-		System.Drawing.Imaging.ColorMatrix cm = new System.Drawing.Imaging.ColorMatrix(
+		System.Drawing.Imaging.ColorMatrix matrix = new System.Drawing.Imaging.ColorMatrix(
 															new float[][] {
 														new float[] {0.298912f,0.298912f, 0.298912f, 0, 0},
 														new float[] {0.586611f, 0.586611f, 0.586611f, 0, 0},
 														new float[] {0.114478f, 0.114478f, 0.114478f, 0, 0},
 														new float[] {0, 0, 0, 1, 0},
 														new float[] {0, 0, 0, 0, 1}});
-		ia = new System.Drawing.Imaging.ImageAttributes();
-		ia.SetColorMatrix(cm);
-		width = im.Width;
-		height = im.Height;
+		attributes = new System.Drawing.Imaging.ImageAttributes();
+		attributes.SetColorMatrix(matrix);
+		width = image.Width;
+		height = image.Height;
 		Bitmap bmp = new Bitmap(width, height);
-		Graphics gp = Graphics.FromImage(bmp);
-		gp.DrawImage(im,
+		Graphics g = Graphics.FromImage(bmp);
+		g.DrawImage(image,
 			   new Rectangle(0, 0, width, height), 0, 0,
 			   width, height,
-			GraphicsUnit.Pixel, ia);
-		gp.Dispose();
-		im.Dispose();
+			GraphicsUnit.Pixel, attributes);
+		g.Dispose();
+		image.Dispose();
 		return bmp;
 	}
 	#region 選択画面関連
 
-	public void SetSingleLine(string s) {
+	public void SetSingleLine(string line) {
 		textLines.Clear();
-		if(s.Length > 0) {
-			textLines.Add(s);
+		if(line.Length > 0) {
+			textLines.Add(line);
 		}
 	}
-	public void SetTextLines(List<string> st) {
-		textLines = st;
+	public void SetTextLines(List<string> lines) {
+		textLines = lines;
 	}
 	/// <summary>
 	/// Lines are drawn 70 pixels apart, whatever the font height, starting at the top of the card
@@ -876,11 +876,11 @@ class CardBoardView {
 		if(textLines.Count == 0) {
 			return;
 		}
-		HudBuffer.Graphics.FillRectangle(FillBrush, ScaledCardsCopy);
-		HudBuffer.Graphics.DrawRectangle(MediumPlumPen, ScaledCardsCopy.Left, ScaledCardsCopy.Top, ScaledCardsCopy.Width, ScaledCardsCopy.Height);
+		HudBuffer.Graphics.FillRectangle(FillBrush, ScaledTextLines);
+		HudBuffer.Graphics.DrawRectangle(MediumPlumPen, ScaledTextLines.Left, ScaledTextLines.Top, ScaledTextLines.Width, ScaledTextLines.Height);
 		for(int i = 0; i < textLines.Count; i++) {
 
-			HudBuffer.Graphics.DrawString(textLines[i], FontSize50, HighlightBrush, ScaledCardsCopy.Left, ScaledCardsCopy.Top + (i * 70));
+			HudBuffer.Graphics.DrawString(textLines[i], FontSize50, HighlightBrush, ScaledTextLines.Left, ScaledTextLines.Top + (i * 70));
 		}
 	}
 	#endregion
@@ -897,54 +897,54 @@ class CardBoardView {
 	/// example, level 2 starts at an offset of 100 and is 100 narrower and shorter. Returns true
 	/// only if at least one entry was drawn.
 	/// </summary>
-	public bool DrawScreen(BufferedGraphics g, Rectangle rc, 選択画面 screen) {
-		int x;
-		MenuScreen xl;
-		int j;
-		int sptx;
-		SolidBrush b;
-		string ss;
+	public bool DrawScreen(BufferedGraphics buffer, Rectangle bounds, 選択画面 screen) {
+		int index;
+		MenuScreen menu;
+		int indent;
+		int level;
+		SolidBrush brush;
+		string text;
 		bool ret = false;
-		int s1 = (int)screen;
-		if(g == null) {
+		int screenIndex = (int)screen;
+		if(buffer == null) {
 			return false;
 		}
 		if(!LayoutDone) {
 			return false;
 		}
-		xl = screens[s1];
-		if(xl == null) {
+		menu = screens[screenIndex];
+		if(menu == null) {
 			return false;
 		}
-		b = null;
+		brush = null;
 		//ここでリセットが必要
-		g.Graphics.ResetTransform();
-		for(sptx = 0; sptx < xl.Root.CountSelectedDepth() + 1; sptx++) {
-			MenuNode sps = xl.Root.FindSelectedChildByLevel(sptx);
-			if(sps.HasEntries()) {
-				j = sptx * 50;
-				Rectangle rp = new Rectangle(rc.Left + j, rc.Top + j, rc.Width - j, rc.Height - j);
-				sps.SetBounds(rp);
-				g.Graphics.FillRectangle(FillBrush, rp);
-				g.Graphics.DrawRectangle(MediumPlumPen, rp);
-				for(x = 0; x < sps.GetEntryCount(); x++) {
+		buffer.Graphics.ResetTransform();
+		for(level = 0; level < menu.Root.CountSelectedDepth() + 1; level++) {
+			MenuNode node = menu.Root.FindSelectedChildByLevel(level);
+			if(node.HasEntries()) {
+				indent = level * 50;
+				Rectangle nodeBounds = new Rectangle(bounds.Left + indent, bounds.Top + indent, bounds.Width - indent, bounds.Height - indent);
+				node.SetBounds(nodeBounds);
+				buffer.Graphics.FillRectangle(FillBrush, nodeBounds);
+				buffer.Graphics.DrawRectangle(MediumPlumPen, nodeBounds);
+				for(index = 0; index < node.GetEntryCount(); index++) {
 
-					CardLabel ctg = sps.GetEntry(x);
-					ss = ctg.GetText();
-					Rectangle rcp = ctg.GetBounds();
+					CardLabel label = node.GetEntry(index);
+					text = label.GetText();
+					Rectangle labelBounds = label.GetBounds();
 					//描画エリアを指定して描画
-					if(sps.IsSelectedIndex(x)) {
+					if(node.IsSelectedIndex(index)) {
 
-						b = HighlightBrush;
+						brush = HighlightBrush;
 					} else {
-						b = TextBrush;
+						brush = TextBrush;
 					}
-					if(sps.HasChildren(x)) {
-						ss += StringTable.Lookup(96626366);
+					if(node.HasChildren(index)) {
+						text += StringTable.Lookup(96626366);
 					}
 					// An entry with no width is counted but not drawn.
-					if(rcp.Width > 0) {
-						DrawTextLine(g.Graphics, ss, FontSize50, b, rcp);
+					if(labelBounds.Width > 0) {
+						DrawTextLine(buffer.Graphics, text, FontSize50, brush, labelBounds);
 					}
 					ret = true;
 				}
@@ -952,38 +952,38 @@ class CardBoardView {
 		}
 		return ret;
 	}
-	public List<Card> GetCards(int x) {
-		return DealCards(x, 1);
+	public List<Card> MoveSelection(int direction) {
+		return MoveSelection(direction, 1);
 	}
-	public List<Card> DealCards(int x, int y) {
+	public List<Card> MoveSelection(int direction, int step) {
 		List<Card> ret = null;
 		if(screens[CurrentScreenIndex()] != null) {
-			screens[CurrentScreenIndex()].Focus().MoveSelection(x, y);
+			screens[CurrentScreenIndex()].Focus().MoveSelection(direction, step);
 			ret = screens[CurrentScreenIndex()].Focus().GetSelectedCards();
 			ShowMainText(screens[CurrentScreenIndex()].GetSelectedText());
 		}
-		IsReady();
+		RenderFrame();
 		return ret;
 	}
-	public List<Card> TakeCards(int i) {
+	public List<Card> ChangeLevel(int direction) {
 		List<Card> ret = null;
 		if(screens[CurrentScreenIndex()] != null) {
-			if(screens[CurrentScreenIndex()].ChangeLevel(i)) {
+			if(screens[CurrentScreenIndex()].ChangeLevel(direction)) {
 				ret = screens[CurrentScreenIndex()].Focus().GetSelectedCards();
 				ShowMainText(screens[CurrentScreenIndex()].GetSelectedText());
 			}
 		}
-		IsReady();
+		RenderFrame();
 		return ret;
 	}
-	public void PlaceCard(int i, int j) {
+	public void SelectEntryAt(int x, int y) {
 		if(screens[CurrentScreenIndex()] != null) {
-			screens[CurrentScreenIndex()].Focus().SelectEntryAt(i, j);
+			screens[CurrentScreenIndex()].Focus().SelectEntryAt(x, y);
 		}
-		IsReady();
+		RenderFrame();
 	}
-	public void PlaceCardNow(int i, int j) {
-		PlaceCard(i, j);
+	public void SelectEntryAtPoint(int x, int y) {
+		SelectEntryAt(x, y);
 	}
 	#endregion
 
@@ -997,28 +997,28 @@ class CardBoardView {
 	public PointF ToPointF(Point p) {
 		return new PointF(p.X, p.Y);
 	}
-	public string CardsToText(List<Card> er) {
-		return CardFormatter.ToText(er);
+	public string CardsToText(List<Card> cards) {
+		return CardFormatter.ToText(cards);
 	}
-	public int GetSelectedIndex() {
+	public int GetSelectedKey() {
 		if(screens[CurrentScreenIndex()] == null) {
 			return -1;
 		}
 		return screens[CurrentScreenIndex()].GetSelectedKey();
 	}
-	public bool HasSelection() {
+	public bool HasEntries() {
 		if(screens[CurrentScreenIndex()] == null) {
 			return false;
 		}
 		return screens[CurrentScreenIndex()].Root.HasEntries();
 	}
-	public bool IsFinished() {
+	public bool IsLeafSelected() {
 		if(screens[CurrentScreenIndex()] == null) {
 			return false;
 		}
 		return screens[CurrentScreenIndex()].IsLeafSelected();
 	}
-	public bool IsCardMode() {
+	public bool IsHorizontalLayout() {
 		if(screens[CurrentScreenIndex()] == null) {
 			return false;
 		}
@@ -1038,31 +1038,31 @@ class CardBoardView {
 		}
 	}
 	public void ClearScreen(選択画面 screen) {
-		int intIndex = EnsureScreen(screen);
-		screens[intIndex].Clear();
+		int index = EnsureScreen(screen);
+		screens[index].Clear();
 	}
-	public void SetCardMode(選択画面 screen, int i, MenuNode.LayoutMode d) {
-		int intIndex = EnsureScreen(screen);
-		screens[intIndex].Root.SetLayoutByKey(i, d);
+	public void SetLayoutByKey(選択画面 screen, int key, MenuNode.LayoutMode mode) {
+		int index = EnsureScreen(screen);
+		screens[index].Root.SetLayoutByKey(key, mode);
 	}
-	public void SetScreenItems(選択画面 screen, int mx, int my, List<Card> r) {
-		SetScreenItemsWithSecond(screen, mx, my, r, null);
+	public void AddEntry(選択画面 screen, int parentKey, int key, List<Card> first) {
+		AddEntry(screen, parentKey, key, first, null);
 	}
-	public void SetScreenItemsWithSecond(選択画面 screen, int mx, int my, List<Card> r, List<Card> r2) {
-		SetScreenItemsWithThird(screen, mx, my, r, r2, null);
+	public void AddEntry(選択画面 screen, int parentKey, int key, List<Card> first, List<Card> second) {
+		AddEntry(screen, parentKey, key, first, second, null);
 	}
-	public void SetScreenItemsWithThird(選択画面 screen, int mx, int my, List<Card> r, List<Card> r2, List<Card> r3) {
-		SetScreenItemsWithFourth(screen, mx, my, r, r2, r3, null);
+	public void AddEntry(選択画面 screen, int parentKey, int key, List<Card> first, List<Card> second, List<Card> third) {
+		AddEntry(screen, parentKey, key, first, second, third, null);
 	}
-	public void SetScreenItemsWithFourth(選択画面 screen, int mx, int my, List<Card> r, List<Card> r2, List<Card> r3, List<Card> r4) {
-		SetScreenItemsWithFifth(screen, mx, my, r, r2, r3, r4, null);
+	public void AddEntry(選択画面 screen, int parentKey, int key, List<Card> first, List<Card> second, List<Card> third, List<Card> fourth) {
+		AddEntry(screen, parentKey, key, first, second, third, fourth, null);
 	}
-	public void SetScreenItemsWithFifth(選択画面 screen, int mx, int my, List<Card> r, List<Card> r2, List<Card> r3, List<Card> r4, List<Card> r5) {
-		SetScreenItemsWithSixth(screen, mx, my, r, r2, r3, r4, r5, null);
+	public void AddEntry(選択画面 screen, int parentKey, int key, List<Card> first, List<Card> second, List<Card> third, List<Card> fourth, List<Card> fifth) {
+		AddEntry(screen, parentKey, key, first, second, third, fourth, fifth, null);
 	}
-	public void SetScreenItemsWithSixth(選択画面 screen, int mx, int my, List<Card> r, List<Card> r2, List<Card> r3, List<Card> r4, List<Card> r5, List<Card> r6) {
-		int intIndex = EnsureScreen(screen);
-		screens[intIndex].AddEntry(mx, my, r, r2, r3, r4, r5, r6);
+	public void AddEntry(選択画面 screen, int parentKey, int key, List<Card> first, List<Card> second, List<Card> third, List<Card> fourth, List<Card> fifth, List<Card> sixth) {
+		int index = EnsureScreen(screen);
+		screens[index].AddEntry(parentKey, key, first, second, third, fourth, fifth, sixth);
 		PushScreen(screen);
 	}
 	private int EnsureScreen(選択画面 screen) {
@@ -1078,8 +1078,8 @@ class CardBoardView {
 	/// </summary>
 	private void PushScreen(選択画面 screen) {
 		//FILO方式で保存する
-		int cnt = screenStack.Count;
-		if(cnt > 0 && screenStack[cnt - 1] == (int)screen) {
+		int count = screenStack.Count;
+		if(count > 0 && screenStack[count - 1] == (int)screen) {
 			return;
 		}
 		screenStack.Add((int)screen);
@@ -1095,20 +1095,20 @@ class CardBoardView {
 		return ret;
 	}
 	private void PopScreen() {
-		int intIndex = CurrentScreenIndex();
+		int index = CurrentScreenIndex();
 		for(var i = screenStack.Count - 1; i > -1; i--) {
-			if(screenStack[i] == intIndex) {
+			if(screenStack[i] == index) {
 				screenStack.RemoveAt(i);
 			}
 		}
 	}
 
 	public List<Card> GetCurrentCards() {
-		int intIndex = CurrentScreenIndex();
-		if(screens[intIndex] == null) {
+		int index = CurrentScreenIndex();
+		if(screens[index] == null) {
 			return null;
 		}
-		return screens[intIndex].Focus().GetSelectedCards();
+		return screens[index].Focus().GetSelectedCards();
 
 	}
 	#endregion
@@ -1120,43 +1120,43 @@ class CardBoardView {
 	/// slot with a new one. When all 20 slots are full with other sizes, a fixed-size match is
 	/// kept; otherwise a new uncached font is made.
 	/// </summary>
-	public System.Drawing.Font GetFont(int i2) {
+	public System.Drawing.Font GetFont(int size) {
 		//フォントサイズを返す。
 		//必要なフォントサイズを作成する
 		int p;
 		Font ret = null;
-		if(i2 == 10) {
+		if(size == 10) {
 			ret = FontSize10;
 		}
-		if(i2 == 20) {
+		if(size == 20) {
 			ret = FontSize20;
 		}
-		if(i2 == 30) {
+		if(size == 30) {
 			ret = FontSize30;
 		}
-		if(i2 == 50) {
+		if(size == 50) {
 			ret = FontSize50;
 		}
-		if(i2 == 100) {
+		if(size == 100) {
 			ret = FontSize100;
 		}
-		if(i2 == 200) {
+		if(size == 200) {
 			ret = FontSize200;
 		}
 		for(p = 0; p < FontCache.Length; p++) {
 			if(FontCache[p] == null) {
-				ret = new Font("ＭＳ　ゴシック", i2);
+				ret = new Font("ＭＳ　ゴシック", size);
 				FontCache[p] = ret;
 				break;
 			} else {
-				if(FontCache[p].Size == i2) {
+				if(FontCache[p].Size == size) {
 					ret = FontCache[p];
 					break;
 				}
 			}
 		}
 		if(ret == null) {
-			ret = new Font("ＭＳ　ゴシック", i2);
+			ret = new Font("ＭＳ　ゴシック", size);
 		}
 		return ret;
 	}
@@ -1207,33 +1207,33 @@ class CardBoardView {
 	/// 600x480 gives (100, 80, 400, 320). When p is zero or less, the overlay stays until it is
 	/// cleared.
 	/// </summary>
-	public void ShowImageOverlay(int idx, Image b, Rectangle c, int p) {
-		if(c == Rectangle.Empty) {
-			c = new Rectangle(ScaledMain.Width / 6, ScaledMain.Height / 6, (ScaledMain.Width / 6) * 4, (ScaledMain.Height / 6) * 4);
+	public void ShowImageOverlay(int idx, Image image, Rectangle bounds, int seconds) {
+		if(bounds == Rectangle.Empty) {
+			bounds = new Rectangle(ScaledMain.Width / 6, ScaledMain.Height / 6, (ScaledMain.Width / 6) * 4, (ScaledMain.Height / 6) * 4);
 		}
 		if(TimedOverlays[idx] == null) {
 			TimedOverlays[idx] = new TimedOverlay();
 		}
-		TimedOverlays[idx].Picture = b;
-		TimedOverlays[idx].Bounds = c;
+		TimedOverlays[idx].Picture = image;
+		TimedOverlays[idx].Bounds = bounds;
 		TimedOverlays[idx].ExpireTick = 0;
-		if(p > 0) {
-			TimedOverlays[idx].ExpireTick = Environment.TickCount + (p * 1000);
+		if(seconds > 0) {
+			TimedOverlays[idx].ExpireTick = Environment.TickCount + (seconds * 1000);
 		}
 		TimedOverlays[idx].Mode = 0;
 	}
-	public void ShowTextOverlay(int idx, string st, Brush b, int x, int y, int sz, int p) {
+	public void ShowTextOverlay(int idx, string text, Brush brush, int x, int y, int size, int seconds) {
 		if(TimedOverlays[idx] == null) {
 			TimedOverlays[idx] = new TimedOverlay();
 		}
-		TimedOverlays[idx].Text = st;
-		TimedOverlays[idx].TextBrush = b;
+		TimedOverlays[idx].Text = text;
+		TimedOverlays[idx].TextBrush = brush;
 		TimedOverlays[idx].X = x;
 		TimedOverlays[idx].Y = y;
-		TimedOverlays[idx].FontSize = sz;
+		TimedOverlays[idx].FontSize = size;
 		TimedOverlays[idx].ExpireTick = 0;
-		if(p > 0) {
-			TimedOverlays[idx].ExpireTick = Environment.TickCount + (p * 1000);
+		if(seconds > 0) {
+			TimedOverlays[idx].ExpireTick = Environment.TickCount + (seconds * 1000);
 		}
 		TimedOverlays[idx].Mode = 1;
 
@@ -1248,38 +1248,38 @@ class CardBoardView {
 		ClearImageItems();
 		//コレクションの数分ループ
 		for(var i = 0; i < TimedOverlays.Length; i++) {
-			var rr = TimedOverlays[i];
-			if(rr != null) {
-				if(rr.ExpireTick > 0 && rr.ExpireTick < Environment.TickCount) {
+			var overlay = TimedOverlays[i];
+			if(overlay != null) {
+				if(overlay.ExpireTick > 0 && overlay.ExpireTick < Environment.TickCount) {
 					//指定時間がすぎたので、消す
 					ClearOverlay(i);
 				} else {
-					if(rr.Mode == 0) {
+					if(overlay.Mode == 0) {
 						//イメージ描画
-						AddImageItem(rr.Picture, rr.Bounds);
+						AddImageItem(overlay.Picture, overlay.Bounds);
 					}
-					if(rr.Mode == 1) {
+					if(overlay.Mode == 1) {
 						//テキストイメージ描画
-						AddTextItem(rr.Text, rr.TextBrush, rr.X, rr.Y, rr.FontSize);
+						AddTextItem(overlay.Text, overlay.TextBrush, overlay.X, overlay.Y, overlay.FontSize);
 					}
 				}
 			}
 		}
 	}
-	public void AddImageItem(Image im, Rectangle rc) {
-		ImageItem nn = new ImageItem();
-		nn.Picture = im;
-		nn.Bounds = new Rectangle(rc.X, rc.Y, rc.Width, rc.Height);
-		ImageItems.Add(nn);
+	public void AddImageItem(Image image, Rectangle bounds) {
+		ImageItem item = new ImageItem();
+		item.Picture = image;
+		item.Bounds = new Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height);
+		ImageItems.Add(item);
 	}
-	public void AddTextItem(string st, Brush b, int cx, int cy, int sz) {
-		TextItem zz = new TextItem();
-		zz.Text = st;
-		zz.Brush = b;
-		zz.X = cx;
-		zz.Y = cy;
-		zz.Font = GetFont(sz);
-		TextItems.Add(zz);
+	public void AddTextItem(string text, Brush brush, int x, int y, int size) {
+		TextItem item = new TextItem();
+		item.Text = text;
+		item.Brush = brush;
+		item.X = x;
+		item.Y = y;
+		item.Font = GetFont(size);
+		TextItems.Add(item);
 	}
 	public sealed class ImageItem {
 		public Image Picture;

@@ -24,9 +24,9 @@ internal static class IconSource
 /// </summary>
 internal struct SlotEntry
 {
-	public int ajf;
-	public Image ajg;
-	public Rectangle aje;
+	public int Id;
+	public Image Image;
+	public Rectangle Bounds;
 }
 
 /// <summary>
