@@ -25,7 +25,7 @@ internal static class TestSupport
 	{
 		BattleControl race = new BattleControl();
 		race.StageMode = stage;
-		race.TurnRule = rule;
+		race.RaceRule = rule;
 		race.Initialize();
 		race.StartRace(0);
 		return race;

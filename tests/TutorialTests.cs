@@ -91,7 +91,7 @@ public class TutorialTests
 			BattleControl race = (BattleControl)window.Screen;
 			Assert.Equal(StageKind.TutorialSteer, race.StageMode);
 			race.RoundEnded += value => result = value;
-			Assert.Equal(RuleKind.Tutorial, race.TurnRule);
+			Assert.Equal(RuleKind.Tutorial, race.RaceRule);
 			Assert.Equal(TutorialStep.Steer, race.TutorialStage);
 			Assert.True(race.TutorialLocked);
 			Wait(race);

@@ -170,7 +170,7 @@ public sealed class MainWindow : Form
 	{
 		BattleControl race = new BattleControl();
 		race.StageMode = stage;
-		race.TurnRule = stage >= StageKind.TutorialIntro ? RuleKind.Tutorial : RuleKind.ItemHunt;
+		race.RaceRule = stage >= StageKind.TutorialIntro ? RuleKind.Tutorial : RuleKind.ItemHunt;
 		ShowScreen(race);
 		race.Initialize();
 		race.StartRace(0);
@@ -187,14 +187,14 @@ public sealed class MainWindow : Form
 	{
 		BattleControl race = new BattleControl();
 		race.StageMode = StageKind.Network;
-		race.TurnRule = RuleKind.ItemHunt;
+		race.RaceRule = RuleKind.ItemHunt;
 		ShowScreen(race);
 		race.Initialize();
 		int seat = race.Connect(AppState.Port);
-		race.KakutokuNiteiList.Add(new TripleInt { ClientId = 0, ColorIndex = 1, VehicleId = 1 });
-		race.KakutokuNiteiList.Add(new TripleInt { ClientId = 1, ColorIndex = 2, VehicleId = 2 });
+		race.NetworkRoster.Add(new TripleInt { ClientId = 0, ColorIndex = 1, VehicleId = 1 });
+		race.NetworkRoster.Add(new TripleInt { ClientId = 1, ColorIndex = 2, VehicleId = 2 });
 		CourseCatalog.Current.Select(999, 1);
-		CourseCatalog.Current.SetRule(race.TurnRule);
+		CourseCatalog.Current.SetRule(race.RaceRule);
 		race.StartRace(seat);
 		StartLoop();
 		return race;

@@ -10,48 +10,48 @@ public sealed partial class BattleControl : GameScreenBase
 
     public TrafficSimulation Battlefield;
     public EffectBoard Effects;
-    private TrackBoard City1;
+    private TrackBoard Track;
     private BoardView ui;
     public StageKind StageMode;
-    public RuleKind TurnRule;
+    public RuleKind RaceRule;
     public int ElapsedTime;
-    public int CurrentIndex;
+    public int CurrentVehicleId;
     public int std0速度;
-    public int std1速度;
-    private bool Bailout2;
+    public int StartingVehicleCount;
+    private bool VehicleSoundsStopped;
     private int シーケンスキー移動退避時間;
-    public int AppRandom;
-    public int ModeCounter;
+    public int PlayerFinishTime;
+    public int RaceEndTime;
     private int LevelNumber = 1;
     private Location push_offset_location;
-    private TickCounter TouchRemainRecorder;
-    private ScreenState GachiAnimePattern;
-    private ScreenState LoopAnimePattern;
-    private InputMode メニューEvent;
-    public List<TripleInt> KakutokuNiteiList;
-    public List<RangeInfo> CarsGetItemPosList;
-    private PacketCodec ClientCommNetwork;
+    private TickCounter StepCounter;
+    private ScreenState CurrentState;
+    private ScreenState PreviousState;
+    private InputMode MenuMode;
+    public List<TripleInt> NetworkRoster;
+    public List<RangeInfo> ItemPlacements;
+    private PacketCodec NetworkCodec;
     private int 通信無視時刻;
     private int 次ループ判定時刻;
     private int[] プレーヤー順;
-    private bool DownedCarAutoChange;
+    private bool MusicSuppressed;
     private bool DowndedCarIsMine;
-    public int GetItemDrawTimeOut;
-    private MusicTrack 効果音再生キャラ;
-    public bool Debug_PublicSpin;
-    private int RankingMessageRank;
+    public int InitialElapsedTime;
+    private MusicTrack CurrentMusic;
+    public bool CollideByBounds;
+    private int LastSpeechTime;
     public int StartLevel = 1;
     public int OpponentCount = 1;
-    private bool StoveResult;
-    private bool StoveGameOver;
-    private int 逆走ジャミング群;
-    private HighlightKind IntervalBitmap;
-    private Direction OnlyFirstCarColor;
-    private List<List<Card>> 詠み上げ文章;
-    private List<int> 詠み上げ文章タイマー;
-    private int 文準備タイミング;
-    private bool MakeMessageFlag;
-    private System.ComponentModel.IContainer ContainerExt;
+    private bool CollisionsDisabled;
+    private bool FinalStage;
+    private int NetworkEndFlag;
+    private HighlightKind CountdownHighlight;
+    private Direction PlayerColor;
+    private List<List<Card>> LogEntries;
+    private List<int> LogTimes;
+    private int LastSyncTime;
+    private bool SkipNextClientStep;
+    private System.ComponentModel.IContainer components;
     private LayerPanel UILayer;
 
     #endregion
@@ -81,9 +81,9 @@ public sealed partial class BattleControl : GameScreenBase
         {
         InitializeComponent();
 
-        this.KakutokuNiteiList = new List<TripleInt>();
-        this.CarsGetItemPosList = new List<RangeInfo>();
-        this.TouchRemainRecorder = new TickCounter();
+        this.NetworkRoster = new List<TripleInt>();
+        this.ItemPlacements = new List<RangeInfo>();
+        this.StepCounter = new TickCounter();
         }
 
     private void BattleControl_Load(object sender, EventArgs e)
@@ -97,26 +97,26 @@ public sealed partial class BattleControl : GameScreenBase
         InitBase();
         this.ui = new BoardView();
         this.ui.basePath = AppSettings.Theme;
-        this.GachiAnimePattern = ScreenState.None;
-        this.LoopAnimePattern = ScreenState.None;
-        this.メニューEvent = InputMode.None;
+        this.CurrentState = ScreenState.None;
+        this.PreviousState = ScreenState.None;
+        this.MenuMode = InputMode.None;
         // The menu mode ends up as Main. The None assignment just before it is overwritten.
-        this.メニューEvent = InputMode.Main;
+        this.MenuMode = InputMode.Main;
         this.Mode = GameScreenBase.PlayMode.Realtime;
-        this.OnlyFirstCarColor = Direction.Black;
-        this.ClientCommNetwork = new PacketCodec();
+        this.PlayerColor = Direction.Black;
+        this.NetworkCodec = new PacketCodec();
         this.Volume = 100;
-        this.City1 = new TrackBoard();
+        this.Track = new TrackBoard();
         this.Effects = new EffectBoard();
         this.Battlefield = new TrafficSimulation();
-        this.効果音再生キャラ = MusicTrack.Stop;
-        this.DownedCarAutoChange = true;
+        this.CurrentMusic = MusicTrack.Stop;
+        this.MusicSuppressed = true;
         this.ui.ScreenPanel = UILayer;
         this.ui.InitializeLayout(this);
-        this.TouchRemainRecorder.Start();
+        this.StepCounter.Start();
         // The touch counter runs at a rate of 100.
-        this.TouchRemainRecorder.SetRate(100);
-        this.ModeCounter = 0;
+        this.StepCounter.SetRate(100);
+        this.RaceEndTime = 0;
         this.LevelNumber = 1;
         this.push_offset_location = new Location();
         }
@@ -148,7 +148,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     public void SelectColor(int index)
         {
-        this.OnlyFirstCarColor = ColorForIndex(index);
+        this.PlayerColor = ColorForIndex(index);
         }
 
     public void StartRace(int playerNumber)
@@ -165,21 +165,21 @@ public sealed partial class BattleControl : GameScreenBase
         colors = new List<Direction>();
         RangeInfo range;
         List<int> seats = new List<int>();
-        this.StoveGameOver = false;
-        this.詠み上げ文章 = new List<List<Card>>();
-        this.詠み上げ文章タイマー = new List<int>();
+        this.FinalStage = false;
+        this.LogEntries = new List<List<Card>>();
+        this.LogTimes = new List<int>();
         this.TutorialStage = TutorialStep.None;
         this.LevelNumber = 1;
         ResetElapsed();
-        this.CurrentIndex = playerNumber;
+        this.CurrentVehicleId = playerNumber;
         int carLimit;
-        Direction kind;
+        Direction color;
         Route vehicle;
         if(StageMode == StageKind.Free1)
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(this.OnlyFirstCarColor);
+            colors.Add(this.PlayerColor);
             level = 999;
             size = 1;
             }
@@ -187,7 +187,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(this.OnlyFirstCarColor);
+            colors.Add(this.PlayerColor);
             codes.Add(2);
             controls.Add(3);
             colors.Add(Direction.Black);
@@ -198,7 +198,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(this.OnlyFirstCarColor);
+            colors.Add(this.PlayerColor);
             codes.Add(2);
             controls.Add(3);
             colors.Add(Direction.Black);
@@ -209,7 +209,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(this.OnlyFirstCarColor);
+            colors.Add(this.PlayerColor);
             codes.Add(2);
             controls.Add(3);
             colors.Add(Direction.Black);
@@ -288,7 +288,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             codes.Add(1);
             controls.Add(1);
-            colors.Add(this.OnlyFirstCarColor);
+            colors.Add(this.PlayerColor);
             if(StageMode == StageKind.Cup1)
                 {
                 level = 1;
@@ -296,7 +296,7 @@ public sealed partial class BattleControl : GameScreenBase
                 // Ten or more opponents on Cup1 marks the game over.
                 if(OpponentCount >= 10)
                     {
-                    StoveGameOver = true;
+                    FinalStage = true;
                     }
                 }
             else
@@ -315,7 +315,7 @@ public sealed partial class BattleControl : GameScreenBase
                 // failing.
                 if(!CourseCatalog.Current.Exists(level, size + 1))
                     {
-                    StoveGameOver = true;
+                    FinalStage = true;
                     }
                 }
             LevelNumber = level;
@@ -331,7 +331,7 @@ public sealed partial class BattleControl : GameScreenBase
             else
                 {
                 carLimit = 10;
-                if(!StoveGameOver && OpponentCount < 10)
+                if(!FinalStage && OpponentCount < 10)
                     {
                     carLimit = OpponentCount;
                     }
@@ -355,9 +355,9 @@ public sealed partial class BattleControl : GameScreenBase
             index = 0;
             // At most 10 network entries become cars. The first is controlled locally (1) and the
             // rest remotely (2).
-            for(; index < KakutokuNiteiList.Count && index < 10; index++)
+            for(; index < NetworkRoster.Count && index < 10; index++)
                 {
-                TripleInt entry = KakutokuNiteiList[index];
+                TripleInt entry = NetworkRoster[index];
                 codes.Add(codes.Count + 1);
                 if(index == 0)
                     {
@@ -372,9 +372,9 @@ public sealed partial class BattleControl : GameScreenBase
                 colors.Add(ColorForIndex(entry.ColorIndex));
                 }
             index = 0;
-            for(; index < CarsGetItemPosList.Count; index++)
+            for(; index < ItemPlacements.Count; index++)
                 {
-                range = CarsGetItemPosList[index];
+                range = ItemPlacements[index];
                 // Items sent from the host are placed before the course loads, using the received
                 // fields.
                 Effects.Place((ItemKind)range.Kind, range.Segment, range.Lane, range.Along, range.Damage);
@@ -384,10 +384,10 @@ public sealed partial class BattleControl : GameScreenBase
         if(StageMode != StageKind.Network)
             {
             CourseCatalog.Current.Select(level, size);
-            CourseCatalog.Current.SetRule(TurnRule);
+            CourseCatalog.Current.SetRule(RaceRule);
             }
-        City1.LoadLayout(CourseCatalog.Current.Layout());
-        if(TurnRule == RuleKind.Monochrome)
+        Track.LoadLayout(CourseCatalog.Current.Layout());
+        if(RaceRule == RuleKind.Monochrome)
             {
             // Monochrome leaves index 0, the player, in its own colour and turns every rival
             // black.
@@ -397,26 +397,26 @@ public sealed partial class BattleControl : GameScreenBase
                 colors[index] = Direction.Black;
                 }
             }
-        else if(TurnRule != RuleKind.Plain)
+        else if(RaceRule != RuleKind.Plain)
             {
-            if(TurnRule == RuleKind.ItemHunt)
+            if(RaceRule == RuleKind.ItemHunt)
                 {
-                if(CarsGetItemPosList.Count == 0)
+                if(ItemPlacements.Count == 0)
                     {
                     PlaceDefaultEffects();
                     }
                 }
-            else if(TurnRule == RuleKind.Solid || TurnRule == RuleKind.Mixed || TurnRule == RuleKind.MixedItems)
+            else if(RaceRule == RuleKind.Solid || RaceRule == RuleKind.Mixed || RaceRule == RuleKind.MixedItems)
                 {
                 if(AppSettings.AutoPilot)
                     {
                     // Auto-pilot stretches the lap count to 100.
-                    City1.Settings.LapCount = 100;
+                    Track.Settings.LapCount = 100;
                     }
                 index = 1;
                 for(; index < codes.Count; index++)
                     {
-                    if(TurnRule == RuleKind.Solid)
+                    if(RaceRule == RuleKind.Solid)
                         {
                         colors[index] = Direction.Black;
                         }
@@ -440,37 +440,37 @@ public sealed partial class BattleControl : GameScreenBase
                 index = 1;
                 for(; index < codes.Count; index++)
                     {
-                    kind = Battlefield.RandomColor();
-                    if(TurnRule == RuleKind.Solid)
+                    color = Battlefield.RandomColor();
+                    if(RaceRule == RuleKind.Solid)
                         {
-                        kind = Direction.Black;
+                        color = Direction.Black;
                         }
-                    colors.Add(kind);
+                    colors.Add(color);
                     }
                 // Default items are placed only when none were received from the host.
-                if(CarsGetItemPosList.Count == 0)
+                if(ItemPlacements.Count == 0)
                     {
-                    if(TurnRule == RuleKind.ItemHunt || TurnRule == RuleKind.MixedItems)
+                    if(RaceRule == RuleKind.ItemHunt || RaceRule == RuleKind.MixedItems)
                         {
                         PlaceDefaultEffects();
                         }
                     }
                 }
             }
-        Battlefield.AttachTrack(City1);
-        Effects.Attach(City1);
-        ui.SetBoard(City1);
-        std1速度 = 0;
-        City1.LapCount = City1.Settings.LapCount;
+        Battlefield.AttachTrack(Track);
+        Effects.Attach(Track);
+        ui.SetBoard(Track);
+        StartingVehicleCount = 0;
+        Track.LapCount = Track.Settings.LapCount;
         AppSettings.SoundPlayer.SetListener(0, 0, 1);
         // std1速度 carries the car count into every SpawnVehicle call.
-        std1速度 = codes.Count;
+        StartingVehicleCount = codes.Count;
         index = 0;
-        for(; index < std1速度; index++)
+        for(; index < StartingVehicleCount; index++)
             {
             string name = AppSettings.Texts.Catalog().Names().Text(1, codes[index]);
-            route = Battlefield.SpawnVehicle(std1速度, City1.GetSegmentCount() * 5, codes[index], name, colors[index]);
-            if(TurnRule == RuleKind.ItemHunt || TurnRule == RuleKind.MixedItems)
+            route = Battlefield.SpawnVehicle(StartingVehicleCount, Track.GetSegmentCount() * 5, codes[index], name, colors[index]);
+            if(RaceRule == RuleKind.ItemHunt || RaceRule == RuleKind.MixedItems)
                 {
                 route.SetThrottle(30);
                 route.Brake();
@@ -479,7 +479,7 @@ public sealed partial class BattleControl : GameScreenBase
             route.Level = LevelNumber;
             route.RefreshColor();
             route.Reset();
-            route.Configure(City1.LapCount, City1.GetSegmentCount(), OpponentCount);
+            route.Configure(Track.LapCount, Track.GetSegmentCount(), OpponentCount);
             ui.SyncPiece(route.GetState());
             // Spawn delays rise in steps of three cars, because the integer division runs before
             // the multiply. Indexes 0 to 2 get 0, 3 to 5 get 20, 6 to 8 get 40, and index 9 gets
@@ -504,14 +504,14 @@ public sealed partial class BattleControl : GameScreenBase
         ui.OnInitialize();
         // CurrentIndex is replaced by whatever SelectVehicle returns, which may differ from
         // playerNumber.
-        CurrentIndex = Battlefield.SelectVehicle(playerNumber);
+        CurrentVehicleId = Battlefield.SelectVehicle(playerNumber);
         if(AppSettings.AutoPilot && Battlefield.VehicleCount() > 1)
             {
             // Auto-pilot hands the player's own car to the computer, but only when there are
             // rivals.
             Battlefield.CurrentVehicle().ControlMode = 0;
             }
-        ui.selectedId = CurrentIndex;
+        ui.selectedId = CurrentVehicleId;
         foreach(Route listed in Battlefield.VehicleList())
             {
             ui.AddLabel(AppSettings.Texts.Catalog().Names().Text(1, listed.GetId()), listed.GetState().Brush);
@@ -538,9 +538,9 @@ public sealed partial class BattleControl : GameScreenBase
         ShowMenu(MenuKind.Start);
         }
 
-    public bool IsCompleted()
+    public bool IsFinalStage()
         {
-        return StoveGameOver;
+        return FinalStage;
         }
 
     /// <summary>
@@ -581,7 +581,7 @@ public sealed partial class BattleControl : GameScreenBase
                 SetVolume(Battlefield.StateAt(index).EngineSound, 40);
                 }
             }
-        Bailout2 = false;
+        VehicleSoundsStopped = false;
         // Commit(1) applies the queued listener and volume changes together.
         AppSettings.SoundPlayer.Commit(1);
         }
@@ -591,16 +591,16 @@ public sealed partial class BattleControl : GameScreenBase
         // The segment is a percentage of the segment length, clamped to the range 2 to length
         // minus 5. For example, with a length of 40 a roll of 99 gives 39, which is clamped to 35,
         // and a roll of 3 gives 1, which is raised to 2.
-        int segment = City1.GetSegmentLength() * KeyMap.Random(100) / 100;
+        int segment = Track.GetSegmentLength() * KeyMap.Random(100) / 100;
         if(segment < 2)
             {
             segment = 2;
             }
         // The upper clamp runs last, so when the length is under 7 it wins and the result can fall
         // below 2.
-        if(segment > City1.GetSegmentLength() - 5)
+        if(segment > Track.GetSegmentLength() - 5)
             {
-            segment = City1.GetSegmentLength() - 5;
+            segment = Track.GetSegmentLength() - 5;
             }
         return segment;
         }
@@ -631,7 +631,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private bool UpdateVehicleSound(Route vehicle)
         {
-        Bailout2 = false;
+        VehicleSoundsStopped = false;
         Route player = Battlefield.CurrentVehicle();
         Route current = vehicle;
         Status state = vehicle.GetState();
@@ -646,7 +646,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             speed = 0;
             }
-        int distance = City1.MeasureSignedDistance(current, player);
+        int distance = Track.MeasureSignedDistance(current, player);
         // Loudness falls off linearly over five units on either side of the player. A distance of
         // 2 or -2 gives 0.6, 5 gives 0, and 6 gives -0.2, which the caller treats as out of
         // earshot.
@@ -798,17 +798,17 @@ public sealed partial class BattleControl : GameScreenBase
         int now = Environment.TickCount;
         List<Card> lines = null;
         // Clearing the flag lets PlayMusic actually start the start track that is queued next.
-        DownedCarAutoChange = false;
+        MusicSuppressed = false;
         Queue(Layout.Music, MusicTrack.Start, delay);
         // Start music is followed by the slot count at 3000 ms, then the lap count (only with more
         // than one lap), and then the countdown.
         delay += 3000;
-        lines = FillNumber(VoiceLines(9, 1, 1), City1.GetTotalSlots());
+        lines = FillNumber(VoiceLines(9, 1, 1), Track.GetTotalSlots());
         Queue(Layout.Speak, lines, delay);
         delay += 3000;
-        if(City1.LapCount > 1)
+        if(Track.LapCount > 1)
             {
-            lines = FillNumber(VoiceLines(9, 1, 2), City1.LapCount);
+            lines = FillNumber(VoiceLines(9, 1, 2), Track.LapCount);
             Queue(Layout.Speak, lines, delay);
             delay += 2000;
             }
@@ -818,8 +818,8 @@ public sealed partial class BattleControl : GameScreenBase
         Queue(Layout.Command, 8, 1, delay);
         // The time of the last spoken line is set to now, which holds commentary off for three
         // seconds.
-        RankingMessageRank = now;
-        return RankingMessageRank;
+        LastSpeechTime = now;
+        return LastSpeechTime;
         }
 
     /// <summary>
@@ -1125,7 +1125,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(value1 == 5 && value2 == 1)
                     {
-                    City1.ClearCellsByTag(value3);
+                    Track.ClearCellsByTag(value3);
                     }
                 if(value1 == 6)
                     {
@@ -1149,7 +1149,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(value1 == 9)
                     {
-                    逆走ジャミング群 = 2;
+                    NetworkEndFlag = 2;
                     }
                 if(value1 == 20)
                     {
@@ -1238,7 +1238,7 @@ public sealed partial class BattleControl : GameScreenBase
         ui.elapsedTime = ElapsedTime;
         ui.progressValue = Battlefield.CurrentVehicle().GetState().Energy;
         ui.progressMax = Battlefield.CurrentVehicle().GetState().Fuel;
-        City1.SetCursor(Battlefield.CurrentVehicle().GetState().GetPosition().Segment, Battlefield.CurrentVehicle().GetState().Laps);
+        Track.SetCursor(Battlefield.CurrentVehicle().GetState().GetPosition().Segment, Battlefield.CurrentVehicle().GetState().Laps);
         // The vehicle strip is redrawn only when the view needs to scroll.
         if(ui.ConsumeChanged())
             {
@@ -1471,7 +1471,7 @@ public sealed partial class BattleControl : GameScreenBase
         List<Route> listed;
         List<Card> cueLines, positionLines;
         List<Target> targets;
-        int reserveCount;
+        int finishedCount;
         List<Card> lapLines;
         int role;
         List<Card> tileLines;
@@ -1485,7 +1485,7 @@ public sealed partial class BattleControl : GameScreenBase
         Log(StringTable.Get(96624920), 0, false);
         Battlefield.CurrentVehicleColor();
         List<Route> pending = Battlefield.GetRunningVehicles();
-        List<Route> reserve = Battlefield.GetFinishedVehicles();
+        List<Route> finished = Battlefield.GetFinishedVehicles();
         Target target;
         Session tile;
         List<Route> all = Battlefield.VehicleList();
@@ -1495,24 +1495,24 @@ public sealed partial class BattleControl : GameScreenBase
             if(menu == MenuKind.Start)
                 {
                 lapLines = new List<Card>();
-                if(City1.LapCount > 0)
+                if(Track.LapCount > 0)
                     {
-                    lapLines = NameLines(16, City1.LapCount);
+                    lapLines = NameLines(16, Track.LapCount);
                     }
-                if(StoveGameOver)
+                if(FinalStage)
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(300, 1), NameLines(3, 1), NumberLines(City1.GetSegmentCount()), lapLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(300, 1), NameLines(3, 1), NumberLines(Track.GetSegmentCount()), lapLines);
                     }
                 else
                     {
-                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, MenuLines(1, 1), NameLines(3, 1), NumberLines(City1.GetSegmentCount()), lapLines);
+                    AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, MenuLines(1, 1), NameLines(3, 1), NumberLines(Track.GetSegmentCount()), lapLines);
                     }
                 }
             else if(menu == MenuKind.Result)
                 {
                 if(player.GetStanding() == 1)
                     {
-                    if(StoveGameOver)
+                    if(FinalStage)
                         {
                         AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 1));
                         }
@@ -1537,13 +1537,13 @@ public sealed partial class BattleControl : GameScreenBase
                     AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(15, 5));
                     }
                 }
-            else if(City1.LapCount > 0 && City1.LapCount - player.GetLaps() > 0)
+            else if(Track.LapCount > 0 && Track.LapCount - player.GetLaps() > 0)
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(16, City1.LapCount - player.GetLaps()), NumberLines(City1.GetSegmentCount() - player.GetSegment()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(16, Track.LapCount - player.GetLaps()), NumberLines(Track.GetSegmentCount() - player.GetSegment()));
                 }
             else
                 {
-                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(3, 2), NumberLines(City1.GetSegmentCount() - player.GetSegment()));
+                AddMenuItem(選択画面.選択1, LayoutSlot.Root, LayoutSlot.Header, NameLines(2, player.GetStanding()), TimeLines(AppSettings.Clock.Now()), NameLines(3, 2), NumberLines(Track.GetSegmentCount() - player.GetSegment()));
                 }
             if(menu == MenuKind.Start)
                 {
@@ -1591,7 +1591,7 @@ public sealed partial class BattleControl : GameScreenBase
                 SetLayout(選択画面.選択1, LayoutSlot.Options, MenuNode.LayoutMode.VerticalNested);
                 }
             listed = new List<Route>();
-            reserveCount = 0;
+            finishedCount = 0;
             if(menu == MenuKind.Start)
                 {
                 listed.AddRange(all);
@@ -1599,10 +1599,10 @@ public sealed partial class BattleControl : GameScreenBase
             else
                 {
                 index = 0;
-                for(; index < reserve.Count; index++)
+                for(; index < finished.Count; index++)
                     {
-                    listed.Add(reserve[index]);
-                    reserveCount++;
+                    listed.Add(finished[index]);
+                    finishedCount++;
                     }
                 index = 0;
                 for(; index < pending.Count; index++)
@@ -1637,7 +1637,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(1, vehicle.GetId()), NameLines(8, role), positionLines);
                     }
-                else if(reserveCount > index)
+                else if(finishedCount > index)
                     {
                     AddMenuItem(選択画面.選択1, LayoutSlot.Players, slot, NameLines(2, index + 1), NameLines(1, vehicle.GetId()), TimeLines(vehicle.State.FinishTime));
                     }
@@ -1743,12 +1743,12 @@ public sealed partial class BattleControl : GameScreenBase
                 index = player.GetPosition().Segment;
                 // The course list runs from the player's segment and includes the first goal tile,
                 // then stops.
-                for(; index < City1.GetSegmentCount(); index++)
+                for(; index < Track.GetSegmentCount(); index++)
                     {
                     cueLines = null;
                     tileLines = null;
-                    InputKind turn = City1.GetLookaheadTurn(index, 1);
-                    tile = City1.GetLookaheadTile(index, 1);
+                    InputKind turn = Track.GetLookaheadTurn(index, 1);
+                    tile = Track.GetLookaheadTile(index, 1);
                     if(turn == InputKind.Straight)
                         {
                         cueLines = NameLines(4, 1);
@@ -1778,15 +1778,15 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 }
             // The log is listed newest first.
-            index = 詠み上げ文章.Count - 1;
+            index = LogEntries.Count - 1;
             for(; index > -1; index--)
                 {
-                List<Card> logLines = 詠み上げ文章[index];
-                List<Card> timeLines = TimeLines(詠み上げ文章タイマー[index]);
+                List<Card> logLines = LogEntries[index];
+                List<Card> timeLines = TimeLines(LogTimes[index]);
                 AddMenuItem(選択画面.選択1, LayoutSlot.Log, LayoutSlot.Root, logLines, timeLines);
                 }
             AddMenuItem(選択画面.選択1, LayoutSlot.Options, LayoutSlot.Retry, MenuLines(8, 2));
-            if(TurnRule == RuleKind.Timed)
+            if(RaceRule == RuleKind.Timed)
                 {
                 AddMenuItem(選択画面.選択1, LayoutSlot.Options, LayoutSlot.Quit, MenuLines(8, 3));
                 }
@@ -1854,7 +1854,7 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines;
         int selected = -1;
         Route player;
-        bool confirmed, finish;
+        bool confirmed, endTurn;
         int digit;
         int delay = 500;
         player = Battlefield.CurrentVehicle();
@@ -1881,7 +1881,7 @@ public sealed partial class BattleControl : GameScreenBase
                 return;
                 }
             // A network game holds the result menu until the end flag is 2.
-            if(IsNetworkGame() && 逆走ジャミング群 != 2)
+            if(IsNetworkGame() && NetworkEndFlag != 2)
                 {
                 return;
                 }
@@ -2040,7 +2040,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(IsState(ScreenState.Finished) || IsState(ScreenState.Retired))
                     {
-                    AppRandom = Battlefield.CurrentVehicle().State.FinishTime;
+                    PlayerFinishTime = Battlefield.CurrentVehicle().State.FinishTime;
                     if(Battlefield.CurrentVehicle().GetPlace() == 1)
                         {
                         EndRound(1);
@@ -2090,7 +2090,7 @@ public sealed partial class BattleControl : GameScreenBase
             digit = KeyMap.DigitOf(key);
             // A digit in the main menu is taken as the selection and treated as Enter. The menu's
             // own selection then replaces it.
-            if(digit > -1 && メニューEvent == InputMode.Main)
+            if(digit > -1 && MenuMode == InputMode.Main)
                 {
                 selected = digit;
                 key = Keys.Return;
@@ -2100,12 +2100,12 @@ public sealed partial class BattleControl : GameScreenBase
                 DowndedCarIsMine = false;
                 selected = ui.GetSelectedKey();
                 ui.ReleaseScreen();
-                if(メニューEvent == InputMode.Main)
+                if(MenuMode == InputMode.Main)
                     {
                     if(selected == 20)
                         {
                         ShowMenuPage(3);
-                        メニューEvent = InputMode.System;
+                        MenuMode = InputMode.System;
                         }
                     else if(selected < 10)
                         {
@@ -2116,37 +2116,37 @@ public sealed partial class BattleControl : GameScreenBase
                     else
                         {
                         ShowMenuPage(2);
-                        メニューEvent = InputMode.ItemSelect;
+                        MenuMode = InputMode.ItemSelect;
                         }
                     Selection[0] = selected;
                     return;
                     }
-                if(メニューEvent == InputMode.ItemSelect)
+                if(MenuMode == InputMode.ItemSelect)
                     {
                     Selection[0] = selected;
                     if(selected == 100)
                         {
-                        メニューEvent = InputMode.Main;
+                        MenuMode = InputMode.Main;
                         ShowMenuPage(0);
                         return;
                         }
                     if(selected == 4)
                         {
-                        メニューEvent = InputMode.TargetSelect;
+                        MenuMode = InputMode.TargetSelect;
                         ShowMenuPage(3);
                         return;
                         }
                     UseItem(player, selected - 1);
-                    メニューEvent = InputMode.Main;
+                    MenuMode = InputMode.Main;
                     ShowMenuPage(0);
                     return;
                     }
-                if(メニューEvent == InputMode.TargetSelect)
+                if(MenuMode == InputMode.TargetSelect)
                     {
                     Selection[1] = selected;
                     if(selected == 100)
                         {
-                        メニューEvent = InputMode.ItemSelect;
+                        MenuMode = InputMode.ItemSelect;
                         ShowMenuPage(2);
                         return;
                         }
@@ -2154,17 +2154,17 @@ public sealed partial class BattleControl : GameScreenBase
                     // the minus one.
                     Battlefield.CurrentVehicle().ItemSlots[Selection[0] - 1].Target = Battlefield.FindVehicleById(selected - 1);
                     UseItem(player, Selection[0] - 1);
-                    メニューEvent = InputMode.Main;
+                    MenuMode = InputMode.Main;
                     ShowMenuPage(0);
                     return;
                     }
-                if(メニューEvent == InputMode.System)
+                if(MenuMode == InputMode.System)
                     {
                     if(selected == 42 && MessageBox.Show(AppSettings.GetMessage(4, 1), string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                         {
                         return;
                         }
-                    メニューEvent = InputMode.Main;
+                    MenuMode = InputMode.Main;
                     ShowMenuPage(0);
                     return;
                     }
@@ -2173,7 +2173,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(IsState(ScreenState.Racing))
             {
-            finish = false;
+            endTurn = false;
             if(KeyMap.IsHelp(key))
                 {
                 return;
@@ -2200,7 +2200,7 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     if(key == Keys.Return)
                         {
-                        Send(COMM_KEY, COMM_KEY_ENTER, (byte)CurrentIndex);
+                        Send(COMM_KEY, COMM_KEY_ENTER, (byte)CurrentVehicleId);
                         return;
                         }
                     ForwardKey(key);
@@ -2211,7 +2211,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(key == Keys.Return)
                 {
-                finish = true;
+                endTurn = true;
                 }
             else
                 {
@@ -2222,10 +2222,10 @@ public sealed partial class BattleControl : GameScreenBase
                 // A heading below 1 after a digit or extra key ends the turn, just as Enter does.
                 if((int)Battlefield.CurrentVehicle().State.Heading < 1)
                     {
-                    finish = true;
+                    endTurn = true;
                     }
                 }
-            if(finish)
+            if(endTurn)
                 {
                 Log(StringTable.Get(96624997), 0, true);
                 ui.SyncPiece(Battlefield.CurrentVehicle().State);
@@ -2299,7 +2299,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int code = action;
         Route player = Battlefield.CurrentVehicle();
-        int bands = City1.GetBandCount(player.GetSegment());
+        int bands = Track.GetBandCount(player.GetSegment());
         if(code == 63)
             {
             player.Steer(Steer.Left, bands);
@@ -2379,19 +2379,19 @@ public sealed partial class BattleControl : GameScreenBase
         List<Route> pending = Battlefield.GetRunningVehicles();
         lines = null;
         player = Battlefield.CurrentVehicle();
-        if(IsClient() && MakeMessageFlag)
+        if(IsClient() && SkipNextClientStep)
             {
-            MakeMessageFlag = false;
+            SkipNextClientStep = false;
             return 0;
             }
         // Host snapshots go out at most once per 50 ms, however often Step runs.
-        if(文準備タイミング + 50 < now)
+        if(LastSyncTime + 50 < now)
             {
             if(IsHost())
                 {
                 SyncClients();
                 }
-            文準備タイミング = now;
+            LastSyncTime = now;
             }
         // Outside racing and finished, engine loops are silenced and the frame is only drawn.
         if(!IsState(ScreenState.Racing) && !IsState(ScreenState.Finished))
@@ -2405,20 +2405,20 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             return -1;
             }
-        if(IsHost() || 逆走ジャミング群 == 2)
+        if(IsHost() || NetworkEndFlag == 2)
             {
             // The end deadline is set only once, while ModeCounter is still 0. The race is then
             // closed 3000 ms after ShouldEnd first reports true, which gives clients a final sync.
-            if(ModeCounter == 0 && ShouldEnd())
+            if(RaceEndTime == 0 && ShouldEnd())
                 {
-                ModeCounter = now + 3000;
+                RaceEndTime = now + 3000;
                 }
-            if(ModeCounter > 0 && ModeCounter <= now)
+            if(RaceEndTime > 0 && RaceEndTime <= now)
                 {
                 SyncClients();
                 // Setting this to 2 is what lets the Finished-state Enter key reach the result
                 // menu in a network game.
-                逆走ジャミング群 = 2;
+                NetworkEndFlag = 2;
                 SetState(ScreenState.Retired);
                 ShowMenu(MenuKind.Result);
                 // Command 9 makes clients set the same flag to 2, so their result menus unlock
@@ -2463,7 +2463,7 @@ public sealed partial class BattleControl : GameScreenBase
                 champion = false;
                 if(StageMode == StageKind.Cup1 || StageMode == StageKind.Cup2 || StageMode == StageKind.Cup3 || StageMode == StageKind.Cup4)
                     {
-                    if(!StoveGameOver && player.GetPlace() == 1)
+                    if(!FinalStage && player.GetPlace() == 1)
                         {
                         champion = true;
                         }
@@ -2489,7 +2489,7 @@ public sealed partial class BattleControl : GameScreenBase
                 // keeps running instead of switching to the Wrecked state.
                 if(IsNetworkGame())
                     {
-                    if(逆走ジャミング群 == 0)
+                    if(NetworkEndFlag == 0)
                         {
                         if(player.GetState().Durability < 1)
                             {
@@ -2502,7 +2502,7 @@ public sealed partial class BattleControl : GameScreenBase
                             AddLog(lines);
                             }
                         }
-                    逆走ジャミング群 = 1;
+                    NetworkEndFlag = 1;
                     }
                 else
                     {
@@ -2557,12 +2557,12 @@ public sealed partial class BattleControl : GameScreenBase
                     else if(player == vehicle)
                         {
                         state = vehicle.GetState();
-                        City1.GetSegment(vehicle.GetSegment());
+                        Track.GetSegment(vehicle.GetSegment());
                         // A turn cue is played only when the player enters a new segment, based on
                         // the segment after it.
                         if(player.Sounds.SetSegment(player.GetSegment()) == StateTracker.ChangeKind.On)
                             {
-                            ItemRecord record = City1.GetSegmentWrapped(player.GetSegment() + 1);
+                            ItemRecord record = Track.GetSegmentWrapped(player.GetSegment() + 1);
                             StateTracker.ChangeKind turn = player.Sounds.DetectTurn(record, false);
                             cue = InputKind.Straight;
                             if(turn == StateTracker.ChangeKind.Right)
@@ -2603,8 +2603,8 @@ public sealed partial class BattleControl : GameScreenBase
                                 PlayPanned(SoundEffect.Warning, direction);
                                 }
                             }
-                        tile = City1.GetSegmentTile(state.GetPosition().Segment);
-                        cell = City1.GetCellStateDefault(state.GetPosition().Segment, 0, state.GetPosition().GetLane());
+                        tile = Track.GetSegmentTile(state.GetPosition().Segment);
+                        cell = Track.GetCellStateDefault(state.GetPosition().Segment, 0, state.GetPosition().GetLane());
                         if(vehicle.Sounds.SetSession(tile))
                             {
                             effect = TileSound(tile);
@@ -2637,7 +2637,7 @@ public sealed partial class BattleControl : GameScreenBase
                             {
                             // Only the local player's car rumbles on a lane change. The sound
                             // plays for any car processed here.
-                            if(vehicle.GetId() == CurrentIndex)
+                            if(vehicle.GetId() == CurrentVehicleId)
                                 {
                                 AppSettings.Rumble.Vibrate(0, 0, 200, 8000, 200);
                                 }
@@ -2645,7 +2645,7 @@ public sealed partial class BattleControl : GameScreenBase
                             }
                         if(laneChange == StateTracker.ChangeKind.Left)
                             {
-                            if(vehicle.GetId() == CurrentIndex)
+                            if(vehicle.GetId() == CurrentVehicleId)
                                 {
                                 AppSettings.Rumble.Vibrate(0, 8000, 200, 0, 200);
                                 }
@@ -2776,7 +2776,7 @@ public sealed partial class BattleControl : GameScreenBase
                         first = pending[0];
                         // A moving target within 3 segments of the first pending car is halted
                         // before it is advanced.
-                        if(City1.GetShortestSpan(first.GetPosition().Segment, moving.Position.Segment) < 3)
+                        if(Track.GetShortestSpan(first.GetPosition().Segment, moving.Position.Segment) < 3)
                             {
                             moving.Halt();
                             }
@@ -2925,7 +2925,7 @@ public sealed partial class BattleControl : GameScreenBase
         次ループ判定時刻 = delay + now;
         if(Battlefield.CommentWatcher.CheckFinished(player))
             {
-            DownedCarAutoChange = false;
+            MusicSuppressed = false;
             StopAllSounds();
             lines = FillTextName(MessageLines(16, 1), player);
             AddLog(lines);
@@ -2936,7 +2936,7 @@ public sealed partial class BattleControl : GameScreenBase
                 Queue(Layout.Sound, SoundEffect.Win, 0);
                 Queue(Layout.Music, MusicTrack.Win, 2000);
                 Queue(Layout.Picture, Picture.Win, 2000);
-                if(StoveGameOver)
+                if(FinalStage)
                     {
                     Queue(Layout.Sound, SoundEffect.Champion, 4000);
                     }
@@ -3459,7 +3459,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void ResetElapsed()
         {
-        ElapsedTime = GetItemDrawTimeOut;
+        ElapsedTime = InitialElapsedTime;
         }
 
     private int RandomInt(int max)
@@ -3499,7 +3499,7 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines;
         // The player's own turn ends in command 2/3, which opens the menu. A computer turn ends in
         // 2/5, which runs its moves.
-        if(id == CurrentIndex)
+        if(id == CurrentVehicleId)
             {
             lines = FillTextName(MessageLines(10, 1), vehicle);
             Queue(Layout.Say, lines, delay);
@@ -3598,7 +3598,7 @@ public sealed partial class BattleControl : GameScreenBase
     public bool HandleVehicleKey(Route vehicle, Keys key)
         {
         Route current = vehicle;
-        int rows = City1.GetRowCount(current.GetSegment());
+        int rows = Track.GetRowCount(current.GetSegment());
         if(KeyMap.IsLeft(key))
             {
             current.Steer(Steer.Left, rows);
@@ -3640,20 +3640,20 @@ public sealed partial class BattleControl : GameScreenBase
                 // is shown here.
                 if(vehicle != Battlefield.CurrentVehicle())
                     {
-                    BroadcastEvent(1, (byte)vehicle.GetId(), vehicle.ClientId());
+                    SendWarpResult(1, (byte)vehicle.GetId(), vehicle.ClientId());
                     }
                 else
                     {
-                    ShowJumpResult(1);
+                    ShowWarpResult(1);
                     }
                 }
             else if(vehicle != Battlefield.CurrentVehicle())
                 {
-                BroadcastEvent(2, (byte)vehicle.GetId(), vehicle.ClientId());
+                SendWarpResult(2, (byte)vehicle.GetId(), vehicle.ClientId());
                 }
             else
                 {
-                ShowJumpResult(2);
+                ShowWarpResult(2);
                 }
             }
         // The menu key is handled only for the local player's car.
@@ -3665,21 +3665,21 @@ public sealed partial class BattleControl : GameScreenBase
             {
             if(IsHost())
                 {
-                Send(COMM_KEY, COMM_KEY_ENTER, (byte)CurrentIndex);
+                Send(COMM_KEY, COMM_KEY_ENTER, (byte)CurrentVehicleId);
                 }
             Post(Layout.Menu, 1, 1, 0, 0);
             }
         return true;
         }
 
-    private void ShowJumpResult(int result)
+    private void ShowWarpResult(int result)
         {
         List<Card> lines = null;
         if(result == 1)
             {
             lines = VoiceLines(102, 1, 1);
             Queue(Layout.Speak, lines, 0);
-            RankingMessageRank = Environment.TickCount;
+            LastSpeechTime = Environment.TickCount;
             }
         if(result == 2)
             {
@@ -3704,15 +3704,15 @@ public sealed partial class BattleControl : GameScreenBase
         List<Card> lines = null;
         int delay = start;
         int segment = vehicle.GetSegment();
-        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
+        Track.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         vehicle.WarpRequested = false;
-        if(City1.GetSegmentTile(segment) != Session.Warp)
+        if(Track.GetSegmentTile(segment) != Session.Warp)
             {
             return false;
             }
         // The warp message is queued only for the local player's car. The log line is added for
         // every car.
-        if(vehicle.GetId() == CurrentIndex)
+        if(vehicle.GetId() == CurrentVehicleId)
             {
             Queue(Layout.Say, 122, 2, delay);
             MessageText(122, 2);
@@ -3721,7 +3721,7 @@ public sealed partial class BattleControl : GameScreenBase
         AddLog(lines);
         PlayFor(vehicle, SoundEffect.Teleport, 0);
         ApplyEffect(vehicle, CodeValues.Warp, SoundEffect.None, 5);
-        vehicle.Configure(City1.LapCount, City1.GetSegmentCount(), OpponentCount);
+        vehicle.Configure(Track.LapCount, Track.GetSegmentCount(), OpponentCount);
         vehicle.ClearSteering();
         vehicle.ClearItems();
         vehicle.Boost();
@@ -3740,8 +3740,8 @@ public sealed partial class BattleControl : GameScreenBase
         int segment, roll, index;
         int delay = start;
         segment = vehicle.GetSegment();
-        City1.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
-        if(City1.GetSegmentTile(segment) != Session.Item)
+        Track.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
+        if(Track.GetSegmentTile(segment) != Session.Item)
             {
             return false;
             }
@@ -3800,7 +3800,7 @@ public sealed partial class BattleControl : GameScreenBase
         int delay = 0;
         int result = vehicle.TryJump();
         // Result -2 means the jump failed, and only the local player hears about it.
-        if(vehicle.GetId() == CurrentIndex && result == -2)
+        if(vehicle.GetId() == CurrentVehicleId && result == -2)
             {
             Post(Layout.Say, 20, 1, delay + 200);
             Post(Layout.Sound, SoundEffect.Fail, delay);
@@ -3813,7 +3813,7 @@ public sealed partial class BattleControl : GameScreenBase
         int segment = vehicle.GetSegment();
         // Items cannot be used on an ice tile. The car gets a CodeTwelve effect for one second
         // instead.
-        if(City1.GetSegmentTile(segment) == Session.Ice)
+        if(Track.GetSegmentTile(segment) == Session.Ice)
             {
             ApplyEffect(vehicle, CodeValues.Blocked, SoundEffect.None, 1);
             ui.SyncPiece(vehicle.State);
@@ -3853,7 +3853,7 @@ public sealed partial class BattleControl : GameScreenBase
         string key = string.Empty;
         // Asking for the track that is already current does nothing, even if playback was
         // suppressed for it.
-        if(効果音再生キャラ == track)
+        if(CurrentMusic == track)
             {
             return;
             }
@@ -3861,10 +3861,10 @@ public sealed partial class BattleControl : GameScreenBase
             {
             AppSettings.MusicChannel.StopAll();
             }
-        効果音再生キャラ = track;
+        CurrentMusic = track;
         // The track is recorded even when playback is suppressed, so the same request later is
         // ignored. StartCountdown clears this flag before queuing the start music.
-        if(DownedCarAutoChange)
+        if(MusicSuppressed)
             {
             return;
             }
@@ -3914,16 +3914,16 @@ public sealed partial class BattleControl : GameScreenBase
         for(; index < Battlefield.VehicleCount(); index++)
             {
             Route vehicle = Battlefield.VehicleAt(index);
-            if(vehicle != source && Math.Abs(City1.MeasureSignedDistance(source, vehicle)) <= 10)
+            if(vehicle != source && Math.Abs(Track.MeasureSignedDistance(source, vehicle)) <= 10)
                 {
-                CrashVehicle(vehicle, 0);
+                HitWithShockwave(vehicle, 0);
                 }
             }
         index = Effects.Count() - 1;
         for(; index > -1; index--)
             {
             Target target = Effects.TargetAt(index);
-            if(City1.MeasureRouteDistance(source, target) <= 10)
+            if(Track.MeasureRouteDistance(source, target) <= 10)
                 {
                 Effects.Remove(target);
                 ReleaseSound(target.SoundHandle);
@@ -4015,7 +4015,7 @@ public sealed partial class BattleControl : GameScreenBase
                 PaintArea(current.Head(), 5, 3, 1, delay);
                 PlayFor(vehicle, SoundEffect.Barrier, delay);
                 delay += 200;
-                delay = HitByTag(current, 1, ItemKind.Paint, delay);
+                delay = HitCarsOnMarker(current, 1, ItemKind.Paint, delay);
                 delay += 1000;
                 }
             if(item == ItemKind.Missile)
@@ -4070,7 +4070,7 @@ public sealed partial class BattleControl : GameScreenBase
                     // A warp moves the car 15 rows forward, one at a time, so segment and lane
                     // wrapping is applied on every step.
                     current.State.Position.Along++;
-                    City1.AdvancePosition(ref current.State.Position, ref current.State.Laps);
+                    Track.AdvancePosition(ref current.State.Position, ref current.State.Laps);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
                 delay += 200;
@@ -4134,7 +4134,7 @@ public sealed partial class BattleControl : GameScreenBase
         return delay;
         }
 
-    public void PaintArea(Location position, int unused, int segments, int tag, int start)
+    public void PaintArea(Location position, int unused, int segments, int marker, int start)
         {
         int segmentIndex, row, column, cellTag;
         // A lane is Dimensions.Unit columns wide. The paint skips the first and last column of the
@@ -4149,8 +4149,8 @@ public sealed partial class BattleControl : GameScreenBase
                 // row 0.
                 firstRow = position.Along;
                 }
-            City1.GetCellGrid(position.Segment + segmentIndex);
-            SegmentInfo info = City1.GetSegmentInfo(position.Segment + segmentIndex);
+            Track.GetCellGrid(position.Segment + segmentIndex);
+            SegmentInfo info = Track.GetSegmentInfo(position.Segment + segmentIndex);
             List<NativeHeader> headers = new List<NativeHeader>();
             cellTag = Effects.NextTag();
             byte[] data;
@@ -4158,7 +4158,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 for(column = firstColumn + 1; column < firstColumn + Dimensions.Unit - 1; column++)
                     {
-                    City1.SetCellValues(info.Index, column, row, tag, cellTag);
+                    Track.SetCellValues(info.Index, column, row, marker, cellTag);
                     // Only the host builds cell headers and sends them to clients.
                     if(IsHost())
                         {
@@ -4168,7 +4168,7 @@ public sealed partial class BattleControl : GameScreenBase
                         header.Across = (byte)column;
                         header.Reserved = 0;
                         header.Along = (byte)row;
-                        header.Value = (byte)tag;
+                        header.Value = (byte)marker;
                         header.Tag = cellTag;
                         headers.Add(header);
                         }
@@ -4179,7 +4179,7 @@ public sealed partial class BattleControl : GameScreenBase
             Queue(Layout.Command, 5, 1, cellTag, start + 2000);
             if(IsHost())
                 {
-                data = ClientCommNetwork.EncodeCells(headers);
+                data = NetworkCodec.EncodeCells(headers);
                 if(data != null)
                     {
                     Send(COMM_DATA, COMM_DATA_CELLS, data);
@@ -4189,7 +4189,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         }
 
-    public int HitByTag(Route source, int tag, ItemKind item, int start)
+    public int HitCarsOnMarker(Route source, int marker, ItemKind item, int start)
         {
         int delay = start;
         Status state;
@@ -4201,15 +4201,15 @@ public sealed partial class BattleControl : GameScreenBase
             if(vehicle.GetId() != source.GetId())
                 {
                 state = vehicle.State;
-                cell = City1.GetSegment(state.Position.Segment).Cells[state.Position.Across, state.Position.Along];
+                cell = Track.GetSegment(state.Position.Segment).Cells[state.Position.Across, state.Position.Along];
                 // Tag 0 means unpainted, so a matching tag must also be nonzero.
-                if(cell.Marker != 0 && cell.Marker == tag)
+                if(cell.Marker != 0 && cell.Marker == marker)
                     {
                     shake = 0;
                     shake = ShakeVehicle(vehicle, shake, 2);
                     vehicle.Damage(3);
                     AnnounceHit(vehicle, item);
-                    lines = FillTextName(MessageLines(42, tag), vehicle);
+                    lines = FillTextName(MessageLines(42, marker), vehicle);
                     AddLog(lines);
                     delay += 2000;
                     }
@@ -4249,7 +4249,7 @@ public sealed partial class BattleControl : GameScreenBase
         return delay;
         }
 
-    private int CrashVehicle(Route vehicle, int start)
+    private int HitWithShockwave(Route vehicle, int start)
         {
         int delay = start;
         List<Card> lines = FillTextName(MessageLines(100, 14), vehicle);
@@ -4301,8 +4301,8 @@ public sealed partial class BattleControl : GameScreenBase
         int segment = moving.Position.Segment;
         int column = moving.Position.Across + columns;
         int row = moving.Position.Along + rows;
-        int lane = 0;
-        City1.AdvanceCellPosition(ref segment, ref column, ref row, ref lane);
+        int lap = 0;
+        Track.AdvanceCellPosition(ref segment, ref column, ref row, ref lap);
         moving.Touch();
         moving.Position.Segment = segment;
         moving.Position.Along = row;
@@ -4405,7 +4405,7 @@ public sealed partial class BattleControl : GameScreenBase
                             }
                         PlayFor(current, SoundEffect.Crash, delay);
                         PlayFor(other, SoundEffect.Crash, delay);
-                        RankingMessageRank = now;
+                        LastSpeechTime = now;
                         // Only the first colliding car that is beaten is handled per call. The
                         // method returns straight after it.
                         return delay;
@@ -4418,7 +4418,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private bool Collides(Status first, Status second)
         {
-        if(StoveResult)
+        if(CollisionsDisabled)
             {
             return false;
             }
@@ -4447,7 +4447,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return false;
             }
-        if(Debug_PublicSpin)
+        if(CollideByBounds)
             {
             if(ui.Overlaps(first.Bounds, second.Bounds))
                 {
@@ -4518,7 +4518,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int delay = start;
         Status state = vehicle.GetState();
-        City1.GetCellAt(state.Position);
+        Track.GetCellAt(state.Position);
         return delay;
         }
 
@@ -4545,7 +4545,7 @@ public sealed partial class BattleControl : GameScreenBase
     private void StopVehicleSounds()
         {
         // This flag makes stopping happen once. SetupSounds and UpdateVehicleSound clear it again.
-        if(Bailout2)
+        if(VehicleSoundsStopped)
             {
             return;
             }
@@ -4564,7 +4564,7 @@ public sealed partial class BattleControl : GameScreenBase
             // target is next in range.
             target.SoundHandle = 0;
             }
-        Bailout2 = true;
+        VehicleSoundsStopped = true;
         }
 
     private void UpdateTargetSounds()
@@ -4572,21 +4572,21 @@ public sealed partial class BattleControl : GameScreenBase
         int sound, distance;
         Route player = Battlefield.CurrentVehicle();
         float level;
-        StateTracker.ChangeKind flag;
+        StateTracker.ChangeKind change;
         foreach(Target target in Effects.Targets())
             {
             Battlefield.SideFromCurrentVehicle(target.Position);
-            distance = City1.MeasureRouteDistance(player, target);
+            distance = Track.MeasureRouteDistance(player, target);
             if(distance < 0)
                 {
                 distance = -distance;
                 }
             sound = target.SoundHandle;
             level = (5f - distance) / 5f;
-            flag = player.Sounds.DetectFarChange(distance);
+            change = player.Sounds.DetectFarChange(distance);
             // A target's hum is released when it is out of range, on cooldown, or when the
             // player's flag change begins.
-            if(level < 0f || target.Cooldown > 0 || flag == StateTracker.ChangeKind.On)
+            if(level < 0f || target.Cooldown > 0 || change == StateTracker.ChangeKind.On)
                 {
                 if(sound > 0)
                     {
@@ -4615,7 +4615,7 @@ public sealed partial class BattleControl : GameScreenBase
                 if(sound > 0)
                     {
                     SetLevel(sound, level);
-                    if(flag == StateTracker.ChangeKind.Off)
+                    if(change == StateTracker.ChangeKind.Off)
                         {
                         AppSettings.SoundPlayer.Play(sound);
                         }
@@ -4756,7 +4756,7 @@ public sealed partial class BattleControl : GameScreenBase
         int index = 0;
         snapshot = new RaceSnapshot();
         state = vehicle.GetState();
-        ItemRecord record = City1.GetSegment(state.Position.Segment);
+        ItemRecord record = Track.GetSegment(state.Position.Segment);
         snapshot.Id = state.Id;
         snapshot.Segment = state.Position.Segment;
         snapshot.Column = state.Position.Across;
@@ -4802,7 +4802,7 @@ public sealed partial class BattleControl : GameScreenBase
         // The host sends every finish to clients, and clients replay it through OnFinished.
         if(IsHost())
             {
-            byte[] data = ClientCommNetwork.EncodeScore(PacketCodec.Kind.Finish, vehicle.GetId(), vehicle.GetPlace(), vehicle.State.FinishTime, 0);
+            byte[] data = NetworkCodec.EncodeScore(PacketCodec.Kind.Finish, vehicle.GetId(), vehicle.GetPlace(), vehicle.State.FinishTime, 0);
             if(data != null)
                 {
                 Send(COMM_DATA, COMM_DATA_FINISH, data);
@@ -4814,7 +4814,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int index;
         int delay = start;
-        if(vehicle.GetId() == CurrentIndex)
+        if(vehicle.GetId() == CurrentVehicleId)
             {
             // Rumble duration scales with strength: strength 2 gives 5000 on each motor.
             AppSettings.Rumble.Vibrate(0, 20000, 2500 * strength, 20000, 2500 * strength);
@@ -4838,12 +4838,12 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void ResetCounter()
         {
-        TouchRemainRecorder.Reset();
+        StepCounter.Reset();
         }
 
     private int CounterSteps()
         {
-        return TouchRemainRecorder.Steps();
+        return StepCounter.Steps();
         }
 
     private int ScanAhead(int lane, int start)
@@ -4859,8 +4859,8 @@ public sealed partial class BattleControl : GameScreenBase
         // tone.
         for(int step = 1; step < 10; step++)
             {
-            SegmentInfo info = City1.ComputeSegmentAt(head.Segment, head.Across, head.Along, lane * Dimensions.Unit, step);
-            Location position = City1.ToPosition(info);
+            SegmentInfo info = Track.ComputeSegmentAt(head.Segment, head.Across, head.Along, lane * Dimensions.Unit, step);
+            Location position = Track.ToPosition(info);
             Post(Layout.Sound, SoundEffect.Mine, delay);
             delay += 1000;
             if(Effects.FindAt(position) != null)
@@ -4941,8 +4941,8 @@ public sealed partial class BattleControl : GameScreenBase
         firstLines = new List<Card>();
         lines = null;
         player = Battlefield.CurrentVehicle();
-        int gained = 0;
-        int lost = 0;
+        int fuelHundredsLeft = 0;
+        int durabilityLeft = 0;
         // Rank change logs wait until the race clock passes 5000.
         if(AppSettings.Clock.Now() > 5000)
             {
@@ -5011,12 +5011,12 @@ public sealed partial class BattleControl : GameScreenBase
                 firstLines.AddRange(lines);
                 }
             }
-        if(Battlefield.LogWatcher.CheckFuelUsed(player, ref gained) && gained == 5)
+        if(Battlefield.LogWatcher.CheckFuelUsed(player, ref fuelHundredsLeft) && fuelHundredsLeft == 5)
             {
             lines = FillTextName(MessageLines(40, 3), player);
             AddLog(lines);
             }
-        if(Battlefield.LogWatcher.CheckDamaged(player, ref lost) && lost == 3)
+        if(Battlefield.LogWatcher.CheckDamaged(player, ref durabilityLeft) && durabilityLeft == 3)
             {
             lines = FillTextName(MessageLines(40, 2), player);
             AddLog(lines);
@@ -5036,8 +5036,8 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(lines.Count > 0)
             {
-            詠み上げ文章.Add(lines);
-            詠み上げ文章タイマー.Add(AppSettings.Clock.Now());
+            LogEntries.Add(lines);
+            LogTimes.Add(AppSettings.Clock.Now());
             if(IsHost())
                 {
                 // The host forwards each log line to all clients with its clock time.
@@ -5082,7 +5082,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(vehicle == Battlefield.CurrentVehicle())
                 {
                 Queue(Layout.Speak, lines, delay);
-                RankingMessageRank = Environment.TickCount;
+                LastSpeechTime = Environment.TickCount;
                 return;
                 }
             if(clientId > -1)
@@ -5114,7 +5114,7 @@ public sealed partial class BattleControl : GameScreenBase
             return;
             }
         // Commentary stays quiet for 3000 ms after anything was last spoken.
-        if(RankingMessageRank + 3000 > now)
+        if(LastSpeechTime + 3000 > now)
             {
             return;
             }
@@ -5126,7 +5126,7 @@ public sealed partial class BattleControl : GameScreenBase
         LanePosition order, leftSide, rightSide;
         int delay = 0;
         value = 0;
-        area = City1.ClassifyPosition(player.GetState());
+        area = Track.ClassifyPosition(player.GetState());
         rank = player.GetStanding();
         phase = Battlefield.CommentWatcher.Phase();
         // The remaining checks run in priority order, and each runs only while no line has been
@@ -5237,7 +5237,7 @@ public sealed partial class BattleControl : GameScreenBase
                 lines = VoiceLines(80, 2, value);
                 }
             }
-        if(lines == null && City1.LapCount > 1 && Battlefield.CommentWatcher.CheckPlaceLost(player))
+        if(lines == null && Track.LapCount > 1 && Battlefield.CommentWatcher.CheckPlaceLost(player))
             {
             lines = VoiceLines(40, 2, Battlefield.CommentWatcher.LastGap);
             }
@@ -5307,7 +5307,7 @@ public sealed partial class BattleControl : GameScreenBase
                 span = 0;
                 if(zone == LanePosition.Leader && Battlefield.FindByPlace(standing) != null && Battlefield.FindByPlace(standing + 1) != null)
                     {
-                    span = City1.GetShortestSpan(Battlefield.ProgressOf(Battlefield.FindByPlace(standing)), Battlefield.ProgressOf(Battlefield.FindByPlace(standing + 1)));
+                    span = Track.GetShortestSpan(Battlefield.ProgressOf(Battlefield.FindByPlace(standing)), Battlefield.ProgressOf(Battlefield.FindByPlace(standing + 1)));
                     if(standing == 1)
                         {
                         pairKind = 1;
@@ -5319,7 +5319,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(zone == LanePosition.Last && Battlefield.FindByPlace(standing - 1) != null && Battlefield.FindByPlace(standing) != null)
                     {
-                    span = City1.GetShortestSpan(Battlefield.ProgressOf(Battlefield.FindByPlace(standing - 1)), Battlefield.ProgressOf(Battlefield.FindByPlace(standing)));
+                    span = Track.GetShortestSpan(Battlefield.ProgressOf(Battlefield.FindByPlace(standing - 1)), Battlefield.ProgressOf(Battlefield.FindByPlace(standing)));
                     if(standing - 1 == 1)
                         {
                         pairKind = 2;
@@ -5494,13 +5494,13 @@ public sealed partial class BattleControl : GameScreenBase
             {
             cueIndex = 0;
             gap = 0;
-            turn = City1.GetSegmentAhead(record.Info.Index + 1).Info.Turn;
+            turn = Track.GetSegmentAhead(record.Info.Index + 1).Info.Turn;
             gap = 2;
             // The turn at +1 is compared with +2 and +3. If both match, the loop ends with gap at
             // 4 and the long-run cue is used.
             for(; gap < 4; gap++)
                 {
-                if(City1.GetSegmentAhead(record.Info.Index + gap).Info.Turn != turn)
+                if(Track.GetSegmentAhead(record.Info.Index + gap).Info.Turn != turn)
                     {
                     break;
                     }
@@ -5591,7 +5591,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(Chance10() && lines == null)
             {
-            int remaining = City1.GetTotalSlots() - Battlefield.ProgressOf(player);
+            int remaining = Track.GetTotalSlots() - Battlefield.ProgressOf(player);
             lines = FillNumber(VoiceLines(27, 1, 1), remaining);
             }
         if(Chance10() && lines == null)
@@ -5606,7 +5606,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines != null)
             {
             Queue(Layout.Speak, lines, delay);
-            RankingMessageRank = now;
+            LastSpeechTime = now;
             }
         }
 
@@ -5651,7 +5651,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(lines != null)
             {
             Queue(Layout.Speak, lines, 0);
-            RankingMessageRank = now;
+            LastSpeechTime = now;
             }
         }
 
@@ -5691,7 +5691,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private bool IsState(ScreenState state)
         {
-        if(state == GachiAnimePattern)
+        if(state == CurrentState)
             {
             return true;
             }
@@ -5701,10 +5701,10 @@ public sealed partial class BattleControl : GameScreenBase
     private void SetState(ScreenState state)
         {
         // Only one previous state is kept, so RestoreState can go back a single step.
-        LoopAnimePattern = GachiAnimePattern;
-        GachiAnimePattern = state;
+        PreviousState = CurrentState;
+        CurrentState = state;
         // Leaving the Menu state for any other state always closes the menu.
-        if(LoopAnimePattern == ScreenState.Menu && LoopAnimePattern != GachiAnimePattern)
+        if(PreviousState == ScreenState.Menu && PreviousState != CurrentState)
             {
             DowndedCarIsMine = false;
             ui.ReleaseScreen();
@@ -5713,7 +5713,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void RestoreState()
         {
-        GachiAnimePattern = LoopAnimePattern;
+        CurrentState = PreviousState;
         }
 
     private string FormatTime(int milliseconds)
@@ -5744,19 +5744,19 @@ public sealed partial class BattleControl : GameScreenBase
     private void DrawHighlight()
         {
         Picture picture = Picture.None;
-        if(IntervalBitmap == HighlightKind.None)
+        if(CountdownHighlight == HighlightKind.None)
             {
             return;
             }
-        if(IntervalBitmap == HighlightKind.Three)
+        if(CountdownHighlight == HighlightKind.Three)
             {
             picture = Picture.Three;
             }
-        if(IntervalBitmap == HighlightKind.Two)
+        if(CountdownHighlight == HighlightKind.Two)
             {
             picture = Picture.Two;
             }
-        if(IntervalBitmap == HighlightKind.One)
+        if(CountdownHighlight == HighlightKind.One)
             {
             picture = Picture.One;
             }
@@ -5792,10 +5792,10 @@ public sealed partial class BattleControl : GameScreenBase
         {
         CourseCatalog.Current.Select(level, size);
         CourseCatalog.Current.SetRule(rule);
-        City1.LoadLayout(CourseCatalog.Current.Layout());
-        Battlefield.AttachTrack(City1);
-        Effects.Attach(City1);
-        ui.SetBoard(City1);
+        Track.LoadLayout(CourseCatalog.Current.Layout());
+        Battlefield.AttachTrack(Track);
+        Effects.Attach(Track);
+        ui.SetBoard(Track);
         }
 
     /// <summary>
@@ -5803,11 +5803,11 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     private void FillItemTiles(RuleKind rule)
         {
-        for(int index = 0; index < City1.Segments.Count; index++)
+        for(int index = 0; index < Track.Segments.Count; index++)
             {
-            City1.Segments[index].Info.Tile = Session.Item;
+            Track.Segments[index].Info.Tile = Session.Item;
             }
-        ui.SetBoard(City1);
+        ui.SetBoard(Track);
         }
 
     public void ApplyEffect(Route vehicle, int code, SoundEffect effect, int seconds)
@@ -5840,7 +5840,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             else
                 {
-                distance = City1.MeasureSignedDistance(player, vehicle);
+                distance = Track.MeasureSignedDistance(player, vehicle);
                 level = (5f - distance) / 5f;
                 if(distance < 0)
                     {
@@ -5962,7 +5962,7 @@ public sealed partial class BattleControl : GameScreenBase
             Battlefield.StateAt(0).SetFrozen(true);
             Battlefield.VehicleAt(0).Freeze();
             LoadCourse(999, 2);
-            City1.LapCount = 100;
+            Track.LapCount = 100;
             next = TutorialStep.Colors1;
             wait = 20000;
             }
@@ -5985,7 +5985,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(step == TutorialStep.Colors3)
             {
             LoadCourse(999, 3);
-            City1.LapCount = 100;
+            Track.LapCount = 100;
             Battlefield.RelayoutAll();
             RefreshVehicles(0);
             Battlefield.AssignBand(player, 4);
@@ -6157,49 +6157,49 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(step == TutorialStep.Tiles1)
             {
-            City1.FillAllTiles(Session.Bump);
+            Track.FillAllTiles(Session.Bump);
             Battlefield.RelayoutAll();
             next = TutorialStep.Tiles2;
             wait = 20000;
             }
         if(step == TutorialStep.Tiles2)
             {
-            City1.FillAllTiles(Session.Spring);
+            Track.FillAllTiles(Session.Spring);
             Battlefield.RelayoutAll();
             next = TutorialStep.Tiles3;
             wait = 20000;
             }
         if(step == TutorialStep.Tiles3)
             {
-            City1.FillAllTiles(Session.Sand);
+            Track.FillAllTiles(Session.Sand);
             Battlefield.RelayoutAll();
             next = TutorialStep.Tiles4;
             wait = 20000;
             }
         if(step == TutorialStep.Tiles4)
             {
-            City1.FillAllTiles(Session.Water);
+            Track.FillAllTiles(Session.Water);
             Battlefield.RelayoutAll();
             next = TutorialStep.Tiles5;
             wait = 20000;
             }
         if(step == TutorialStep.Tiles5)
             {
-            City1.FillAllTiles(Session.Mud);
+            Track.FillAllTiles(Session.Mud);
             Battlefield.RelayoutAll();
             next = TutorialStep.Tiles6;
             wait = 20000;
             }
         if(step == TutorialStep.Tiles6)
             {
-            City1.FillAllTiles(Session.Warp);
+            Track.FillAllTiles(Session.Warp);
             Battlefield.RelayoutAll();
             next = TutorialStep.Tiles7;
             wait = 20000;
             }
         if(step == TutorialStep.Tiles7)
             {
-            City1.FillAllTiles(Session.Item);
+            Track.FillAllTiles(Session.Item);
             Recolor(player, Direction.Silver);
             Battlefield.RelayoutAll();
             next = TutorialStep.TilesDone;
@@ -6207,7 +6207,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(step == TutorialStep.TilesDone)
             {
-            City1.FillAllTiles(Session.Ice);
+            Track.FillAllTiles(Session.Ice);
             Battlefield.RelayoutAll();
             next = TutorialStep.Finished;
             wait = 20000;
@@ -6532,9 +6532,9 @@ public sealed partial class BattleControl : GameScreenBase
         Route vehicle = null;
         // Remote keys map from the client id in X to the vehicle id in Z. Unknown clients are
         // ignored.
-        for(index = 0; index < KakutokuNiteiList.Count; index++)
+        for(index = 0; index < NetworkRoster.Count; index++)
             {
-            TripleInt entry = KakutokuNiteiList[index];
+            TripleInt entry = NetworkRoster[index];
             if(entry.ClientId == clientId)
                 {
                 vehicle = Battlefield.FindVehicleById(entry.VehicleId);
@@ -6573,25 +6573,25 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(code == COMM_DATA_VEHICLES)
                     {
-                    ClientCommNetwork.DecodeVehicles(data, ref Battlefield);
+                    NetworkCodec.DecodeVehicles(data, ref Battlefield);
                     }
                 if(code == COMM_DATA_ORDER)
                     {
-                    ClientCommNetwork.DecodeOrder(data, ref Battlefield);
+                    NetworkCodec.DecodeOrder(data, ref Battlefield);
                     }
                 if(code == COMM_DATA_EFFECTS)
                     {
-                    ClientCommNetwork.DecodeEffects(Effects, data);
+                    NetworkCodec.DecodeEffects(Effects, data);
                     RedrawTargets();
                     }
                 if(code == COMM_DATA_TARGETS)
                     {
-                    ClientCommNetwork.DecodeTargets(Battlefield, data, Effects);
+                    NetworkCodec.DecodeTargets(Battlefield, data, Effects);
                     RedrawTargets();
                     }
                 if(code == COMM_DATA_FINISH)
                     {
-                    ScoreRecord score = ClientCommNetwork.DecodeScore(data);
+                    ScoreRecord score = NetworkCodec.DecodeScore(data);
                     // Lives equal to 1 marks a finish, and Coins carries the vehicle id.
                     if(score.Kind == 1)
                         {
@@ -6608,7 +6608,7 @@ public sealed partial class BattleControl : GameScreenBase
                     }
                 if(code == COMM_DATA_CELLS)
                     {
-                    ClientCommNetwork.DecodeCells(data, ref City1);
+                    NetworkCodec.DecodeCells(data, ref Track);
                     }
                 }
             if(channel == COMM_KEY && code == COMM_KEY_ENTER)
@@ -6617,7 +6617,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(channel == COMM_EVENT)
                 {
-                ShowJumpResult(code);
+                ShowWarpResult(code);
                 }
             if(channel == COMM_SOUND)
                 {
@@ -6628,13 +6628,13 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 List<Card> spoken = DecodeLines(data);
                 Queue(Layout.Speak, spoken, 0);
-                RankingMessageRank = Environment.TickCount;
+                LastSpeechTime = Environment.TickCount;
                 }
             if(channel == COMM_MESSAGE)
                 {
                 List<Card> said = DecodeLines(data);
                 Queue(Layout.Say, said, 0);
-                RankingMessageRank = Environment.TickCount;
+                LastSpeechTime = Environment.TickCount;
                 }
             if(channel == COMM_COMMAND)
                 {
@@ -6645,15 +6645,15 @@ public sealed partial class BattleControl : GameScreenBase
             if(channel == COMM_LOG)
                 {
                 List<Card> logged = DecodeLines(data);
-                詠み上げ文章.Add(logged);
+                LogEntries.Add(logged);
                 // For log packets the code field carries the clock time.
-                詠み上げ文章タイマー.Add(code);
+                LogTimes.Add(code);
                 }
             }
         // The host answers any key packet by echoing Enter and opening its own menu.
         if(IsHost() && channel == COMM_KEY)
             {
-            Send(COMM_KEY, COMM_KEY_ENTER, (byte)CurrentIndex);
+            Send(COMM_KEY, COMM_KEY_ENTER, (byte)CurrentVehicleId);
             Post(Layout.Menu, 1, 1, 0, 0);
             }
         }
@@ -6679,7 +6679,7 @@ public sealed partial class BattleControl : GameScreenBase
             if(vehicle == Battlefield.CurrentVehicle())
                 {
                 Queue(Layout.Speak, lines, 0);
-                RankingMessageRank = now;
+                LastSpeechTime = now;
                 return;
                 }
             // Speech for remote cars is sent only when they have a client id.
@@ -6772,11 +6772,11 @@ public sealed partial class BattleControl : GameScreenBase
         Send(COMM_COMMAND, 0, data, -1);
         }
 
-    public void BroadcastEvent(int code, byte number, int clientId)
+    public void SendWarpResult(int result, byte number, int clientId)
         {
         if(IsHost())
             {
-            Send(COMM_EVENT, code, number, clientId);
+            Send(COMM_EVENT, result, number, clientId);
             }
         }
 
@@ -6788,28 +6788,28 @@ public sealed partial class BattleControl : GameScreenBase
         {
         if(IsHost())
             {
-            byte[] data = ClientCommNetwork.EncodeVehicles(Battlefield);
+            byte[] data = NetworkCodec.EncodeVehicles(Battlefield);
             if(data != null)
                 {
                 Send(COMM_DATA, COMM_DATA_VEHICLES, data);
                 }
-            data = ClientCommNetwork.EncodeOrder(Battlefield);
+            data = NetworkCodec.EncodeOrder(Battlefield);
             if(data != null)
                 {
                 Send(COMM_DATA, COMM_DATA_ORDER, data);
                 }
-            data = ClientCommNetwork.EncodeEffects(Effects);
+            data = NetworkCodec.EncodeEffects(Effects);
             if(data.Length != 0)
                 {
                 Send(COMM_DATA, COMM_DATA_EFFECTS, data);
                 }
-            data = ClientCommNetwork.EncodeTargets(Effects);
+            data = NetworkCodec.EncodeTargets(Effects);
             if(data != null)
                 {
                 Send(COMM_DATA, COMM_DATA_TARGETS, data);
                 }
             data = BitConverter.GetBytes(AppSettings.Clock.Now());
-            if(ClientCommNetwork.Changed(0, data))
+            if(NetworkCodec.Changed(0, data))
                 {
                 Send(COMM_DATA, COMM_DATA_TIME, data);
                 }
@@ -6818,9 +6818,9 @@ public sealed partial class BattleControl : GameScreenBase
 
     protected override void Dispose(bool disposing)
         {
-        if(disposing && ContainerExt != null)
+        if(disposing && components != null)
             {
-            ContainerExt.Dispose();
+            components.Dispose();
             }
         base.Dispose(disposing);
         }
