@@ -29,7 +29,7 @@ public sealed class ItemRecord
 }
 
 /// <summary>
-/// A segment's header, or a course's control point: grid position (buy, bva), height, index,
+/// A segment's header, or a course's control point: grid position (X, Y), height, index,
 /// width in bands, tile code and tile, stop id, and turn.
 /// </summary>
 public sealed class SegmentInfo

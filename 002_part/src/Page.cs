@@ -1,5 +1,5 @@
 /// <summary>
-/// A car's place key: avd is its progress times 100 plus its column, ave the car's index.
+/// A car's place key: SortKey is its progress times 100 plus its Along, VehicleIndex the car's index.
 /// </summary>
 public sealed class Page
 {

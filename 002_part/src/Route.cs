@@ -32,7 +32,7 @@ public sealed partial class Route
 	private int handling;
 
 	/// <summary>
-	/// A new car: its number, name, full meters, and steering allowed.
+	/// A new car: its id, name, full meters, and steering allowed.
 	/// </summary>
 	public void Initialize(int id, string name)
 	{
@@ -273,7 +273,7 @@ public sealed partial class Lane
 }
 
 /// <summary>
-/// Something placed on the course: a hazard lying on it, or a missile flying after a car (Owner,
+/// Something placed on the course: a hazard lying on it, or a missile flying after a car (ChasedCar,
 /// or Destination when it has no car) at Speed cells a step.
 /// </summary>
 public sealed class Target
