@@ -1,7 +1,7 @@
 internal sealed class CodeValues
 {
     /// <summary>
-    /// Fixed numeric codes from 0 to 13; they are static fields rather than constants, so each can
+    /// Timed-effect codes from 0 to 13; they are static fields rather than constants, so each can
     /// be reassigned at run time.
     /// </summary>
     public static int Steal = 0;
