@@ -100,7 +100,7 @@ public sealed class RemoteApi
             url += "&time=" + RecordId.ToString();
         }
         url += "&start=";
-        // Country and Language are appended without encoding, unlike the optional fields.
+        // End and Name0 are appended without encoding, unlike the optional fields.
         url += "&end=" + End;
         url += "&name0=" + Name0;
         if (Name3 != String.Empty)
@@ -113,8 +113,8 @@ public sealed class RemoteApi
         }
 
         reply = FetchWithRetry(url);
-        // The session is cleared before the reply is checked, so every failed login leaves
-        // SessionId at -1 and later calls send hiscore_id=-1.
+        // The record id is cleared before the reply is checked, so every failed login leaves
+        // RecordId at -1 and later calls send hiscore_id=-1.
         RecordId = -1;
 
         if (reply == "90")
@@ -210,7 +210,7 @@ public sealed class RemoteApi
         {
             url += "&customer_code=" + EncodeValue(customerCode);
         }
-        // Pass -1 to leave out the group, as RequestItemByName does.
+        // Pass -1 to leave out the group, as RequestItemFor does.
         if (groupId > -1)
         {
             url += "&hiscore_group_id=" + groupId.ToString();
@@ -224,7 +224,7 @@ public sealed class RemoteApi
         return FetchWithRetry(url);
     }
     /// <summary>
-    /// This reads the gw values directly, not the Client fields, so it works before LoadConfig. The
+    /// This reads the RankingBoard values directly, not the Board fields, so it works before LoadConfig. The
     /// given url must not already hold a query, since "?" is appended.
     /// </summary>
     public string AppendBoardInfo(string url)
@@ -465,7 +465,7 @@ public sealed class RemoteApi
 
         senderId = KeyMap.ParseInt(parts[0]);
         kind = KeyMap.ParseInt(parts[1]);
-        // z is left unchanged when the third field is missing or empty. Otherwise it is
+        // values is left unchanged when the third field is missing or empty. Otherwise it is
         // URL-decoded, then Base64-decoded, then passed to KeyMap.ToInts.
         if (parts.Length > 2 && parts[2].Length > 0)
         {
@@ -491,7 +491,7 @@ public sealed class RemoteApi
 
     /// <summary>
     /// Each reply must be "length,payload". If the text before the first comma reads through
-    /// KeyMap.cms as 5, then "5,hello" returns "hello", while a payload of any other length returns
+    /// KeyMap.ParseInt as 5, then "5,hello" returns "hello", while a payload of any other length returns
     /// empty at once without retrying.
     /// </summary>
     public string FetchWithRetry(string url)
