@@ -3,8 +3,8 @@ using System.Windows.Forms;
 using System.Speech.Synthesis;
 
 /// <summary>
-/// Each path joins a prefix from Strings with a string fetched by number from StringTable, and
-/// ConfigPath also adds Suffix.vv between them.
+/// Each URL joins a prefix from Strings with a string fetched by number from StringTable, and
+/// RecordPageUrl also adds Suffix.CultureFolder between them.
 /// </summary>
 internal sealed class ResourceKeys
 {
@@ -12,7 +12,7 @@ internal sealed class ResourceKeys
     public static string RecordPageUrl = Strings.BaseUrl + Suffix.CultureFolder + StringTable.Lookup(96630142);
     public static string ReportUrl = Strings.BaseUrl + StringTable.Lookup(96629492);
     /// <summary>
-    /// BackupPath uses the same StringTable entry as BasePath, so the two can differ only by their
+    /// BackupUrl uses the same StringTable entry as BaseUrl, so the two can differ only by their
     /// Strings prefix.
     /// </summary>
     public static string BackupUrl = Strings.BackupUrl + StringTable.Lookup(96630126);
@@ -47,8 +47,8 @@ public sealed partial class StateTracker
     public int CellSoundHandle = -1;
 
     /// <summary>
-    /// Reports On on the call where Source.bjl turns true and Off where it turns false, otherwise
-    /// None; the first call reports only if bjl differs from false.
+    /// Reports On on the call where Source.InSlipstream turns true and Off where it turns false, otherwise
+    /// None; the first call reports only if InSlipstream differs from false.
     /// </summary>
     public StateTracker.ChangeKind DetectBlockedChange()
     {
@@ -85,7 +85,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// Only ever reports On or None, so a step change is reported without saying which way it
+    /// Only ever reports On or None, so a segment change is reported without saying which way it
     /// moved.
     /// </summary>
     public StateTracker.ChangeKind SetSegment(int segment)
@@ -100,7 +100,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// IdleFlag starts true, so the first poll with biw &gt; 0 reports Off even though no earlier
+    /// IdleFlag starts true, so the first poll with ActivityCount &gt; 0 reports Off even though no earlier
     /// idle reading was taken.
     /// </summary>
     public StateTracker.ChangeKind DetectIdleChange()
@@ -141,8 +141,8 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// A bku of 1 returns Off on every call without updating LastMode, so a later 2 or 3 is
-    /// compared with the mode seen before the 1.
+    /// A WallContact of 1 returns Off on every call without updating LastWallSide, so a later 2 or 3 is
+    /// compared with the side seen before the 1.
     /// </summary>
     public StateTracker.ChangeKind DetectWallSideChange()
     {
@@ -157,7 +157,7 @@ public sealed partial class StateTracker
 
         if (side != this.LastWallSide)
         {
-            // A change to any mode other than 2 or 3 still updates LastMode but reports None.
+            // A change to any side other than 2 or 3 still updates LastWallSide but reports None.
             if (side == 2)    ret = StateTracker.ChangeKind.Right;
             if (side == 3)    ret = StateTracker.ChangeKind.Left;
         }
@@ -167,7 +167,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// Read-and-reset: the count is cleared in Source, so a second call returns 0 until bjg is
+    /// Read-and-reset: the count is cleared in Source, so a second call returns 0 until EventCount is
     /// incremented again.
     /// </summary>
     public int TakeCount()
@@ -178,8 +178,8 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// When mode is true, an unchanged bvd returns None and skips the kind check; when false, the
-    /// kind is always reported.
+    /// When onlyNewSegment is true, an unchanged Info.Index returns None and skips the turn check; when false, the
+    /// turn is always reported.
     /// </summary>
     public StateTracker.ChangeKind DetectTurn(ItemRecord record, bool onlyNewSegment)
     {
@@ -228,8 +228,8 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// Returns true once when biu becomes positive and then false until biu drops back to 0;
-    /// despite its name, WasZeroFlag is true while biu is positive.
+    /// Returns true once when ItemCount becomes positive and then false until ItemCount drops back to 0;
+    /// WasPositive is true while ItemCount is positive.
     /// </summary>
     public bool DetectFirstPositive()
     {
@@ -245,8 +245,8 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// newNum keeps its incoming value unless a threshold overrides it; the bjb check runs last, so
-    /// tier 2 wins when both bja &gt; 10 and bjb &gt; 1.
+    /// tier keeps its incoming value unless a threshold overrides it; the StepsWithSteering check runs last, so
+    /// tier 2 wins when both StepsWithoutSteering &gt; 10 and StepsWithSteering &gt; 1.
     /// </summary>
     public bool DetectSteeringTier(ref int tier)
     {
@@ -258,7 +258,7 @@ public sealed partial class StateTracker
         {
             tier = 2;
         }
-        // Zero means no tier and is never stored, so ClampedTier keeps its last nonzero value.
+        // Zero means no tier and is never stored, so LastSteeringTier keeps its last nonzero value.
         if (tier == 0) return false;
         if (this.LastSteeringTier == tier) return false;
 
@@ -268,7 +268,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// Same pattern as ClampToTier with a single threshold: bjc above 20 forces level 1.
+    /// Same pattern as DetectSteeringTier with a single threshold: LevelCount above 20 forces level 1.
     /// </summary>
     public bool DetectLevel(ref int level)
     {
@@ -285,7 +285,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// Fires once when bkt falls to 5 or below and re-arms only after it rises above 5 again.
+    /// Fires once when Durability falls to 5 or below and re-arms only after it rises above 5 again.
     /// </summary>
     public bool DetectLowHealth()
     {
@@ -324,7 +324,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// PreviousValue keeps the value held before the latest change, so both are available to a
+    /// PreviousPlace keeps the place held before the latest change, so both are available to a
     /// caller after a true return.
     /// </summary>
     public bool DetectPlaceChange()
@@ -383,7 +383,7 @@ public sealed partial class StateTracker
     }
 
     /// <summary>
-    /// Compares by reference, as shown for Session; passing the same instance again returns false.
+    /// Compares by value, as Session is an enum; passing the same session again returns false.
     /// </summary>
     public bool SetSession(Session session)
     {
