@@ -19,14 +19,14 @@ public sealed class Location
 
     public int GetIndex()
     {
-        // If Dimensions.Large were 100, Column 3 with Lane 7 gives 307. The index is unique only
-        // while Lane stays within 0 to Large-1.
+        // If Dimensions.Large were 100, Segment 3 with Along 7 gives 307. The index is unique only
+        // while Along stays within 0 to Large-1.
         return this.Segment * Dimensions.Large + this.Along;
     }
 
     public int GetLane()
     {
-        // Integer division truncates toward zero, so depths within one Unit share a row.
+        // Integer division truncates toward zero, so Across positions within one Unit share a lane.
         return this.Across / Dimensions.Unit;
     }
 
@@ -66,7 +66,7 @@ public sealed class Location
 
         int tolerance = Dimensions.Unit / 2;
 
-        // Lanes may differ by at most Unit/2 inclusive, while row and layer must match exactly.
+        // Along may differ by at most Unit/2 inclusive, while lane and layer must match exactly.
         if (GetLane() == other.GetLane() && Layer == other.Layer && System.Math.Abs(Along - other.Along) <= tolerance)
         {
             return true;
@@ -81,8 +81,8 @@ public sealed class Location
         int j;
         int offset = Dimensions.Unit / 2;
         Location candidate = new Location();
-        // Depth matches when Depth minus other.Depth lies from -Unit/2 to Unit-1. For a Unit of 4,
-        // that is -2 to 3.
+        // Across matches when Across minus other.Across lies from -Unit/2 to 2*(Unit/2)-1. For a Unit of 4
+        // or 5, that is -2 to 3.
         for (i = -offset; i < offset * 2; i++)
         {
             candidate.CopyFrom(other);
