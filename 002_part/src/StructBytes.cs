@@ -96,7 +96,7 @@ public class StructBytes
 		{
 			buffer = Marshal.AllocHGlobal(size);
 			Marshal.Copy(data, offset, buffer, size);
-			result = (TStruct)((object)Marshal.PtrToStructure(buffer, typeof(TStruct)));
+			result = (TStruct)Marshal.PtrToStructure(buffer, typeof(TStruct));
 		}
 		finally
 		{
