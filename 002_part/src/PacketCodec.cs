@@ -44,7 +44,7 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Every car's number, the number of the car last side by side with it (0 none), and its
+	/// Every car's number, the number of the car it last slipstreamed behind (0 none), and its
 	/// state; null with no cars.
 	/// </summary>
 	public byte[] EncodeVehicles(TrafficSimulation simulation)
@@ -241,8 +241,8 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Painted cells: segment (Handle), column across (Flag1), row along (Flag3), value (Flag4) and
-	/// tag (Length) of each; null with none.
+	/// Painted cells: segment (Segment), column across (Across), row along (Along), value (Value) and
+	/// tag (Tag) of each; null with none.
 	/// </summary>
 	public byte[] EncodeCells(List<NativeHeader> headers)
 	{
