@@ -75,10 +75,10 @@ public sealed class PacketCodec
 		for (int count = reader.ReadInt32(); count > 0; count--)
 		{
 			Route vehicle = simulation.FindVehicleById(reader.ReadInt32());
-			Route beside = simulation.FindVehicleById(reader.ReadInt32());
+			Route leader = simulation.FindVehicleById(reader.ReadInt32());
 			if (vehicle != null)
 			{
-				vehicle.SlipstreamLeader = beside;
+				vehicle.SlipstreamLeader = leader;
 			}
 			Status state = vehicle == null ? new Status() : vehicle.State;
 			ControllerKind[] marks = { state.Controller, state.SecondController, state.ThirdController };
@@ -209,14 +209,14 @@ public sealed class PacketCodec
 		while (reader.BaseStream.Position < data.Length)
 		{
 			Target target = effects.FindById(reader.ReadInt32()) ?? new Target();
-			Route owner = simulation.FindVehicleById(reader.ReadInt32());
+			Route chasedCar = simulation.FindVehicleById(reader.ReadInt32());
 			bool headed = reader.ReadBoolean();
 			Location destination = new Location();
 			ReadFields(reader, destination);
 			int sound = target.SoundHandle;
 			ReadFields(reader, target);
 			target.SoundHandle = sound;
-			target.ChasedCar = owner;
+			target.ChasedCar = chasedCar;
 			target.Destination = headed ? destination : null;
 		}
 	}
