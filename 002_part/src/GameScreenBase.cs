@@ -159,7 +159,7 @@ public class GameScreenBase : UserControl
 	}
 
 	/// <summary>
-	/// Writes to the program's log file: level as its section, flag as its key.
+	/// Writes to the program's log file: section as the line's section, flag as its key.
 	/// </summary>
 	protected void Log(string text, int section, bool flag)
 	{
