@@ -44,7 +44,7 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Every car's number, the number of the car last side by side with it (0 none), and its
+	/// Every car's number, the number of the car it last slipstreamed behind (0 none), and its
 	/// state; null with no cars.
 	/// </summary>
 	public byte[] EncodeVehicles(TrafficSimulation simulation)
@@ -75,10 +75,10 @@ public sealed class PacketCodec
 		for (int count = reader.ReadInt32(); count > 0; count--)
 		{
 			Route vehicle = simulation.FindVehicleById(reader.ReadInt32());
-			Route beside = simulation.FindVehicleById(reader.ReadInt32());
+			Route leader = simulation.FindVehicleById(reader.ReadInt32());
 			if (vehicle != null)
 			{
-				vehicle.SlipstreamLeader = beside;
+				vehicle.SlipstreamLeader = leader;
 			}
 			Status state = vehicle == null ? new Status() : vehicle.State;
 			ControllerKind[] marks = { state.Controller, state.SecondController, state.ThirdController };
@@ -209,14 +209,14 @@ public sealed class PacketCodec
 		while (reader.BaseStream.Position < data.Length)
 		{
 			Target target = effects.FindById(reader.ReadInt32()) ?? new Target();
-			Route owner = simulation.FindVehicleById(reader.ReadInt32());
+			Route chasedCar = simulation.FindVehicleById(reader.ReadInt32());
 			bool headed = reader.ReadBoolean();
 			Location destination = new Location();
 			ReadFields(reader, destination);
 			int sound = target.SoundHandle;
 			ReadFields(reader, target);
 			target.SoundHandle = sound;
-			target.ChasedCar = owner;
+			target.ChasedCar = chasedCar;
 			target.Destination = headed ? destination : null;
 		}
 	}
@@ -241,8 +241,8 @@ public sealed class PacketCodec
 	}
 
 	/// <summary>
-	/// Painted cells: segment (Handle), column across (Flag1), row along (Flag3), value (Flag4) and
-	/// tag (Length) of each; null with none.
+	/// Painted cells: segment (Segment), column across (Across), row along (Along), value (Value) and
+	/// tag (Tag) of each; null with none.
 	/// </summary>
 	public byte[] EncodeCells(List<NativeHeader> headers)
 	{
