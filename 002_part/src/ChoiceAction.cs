@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// What a sound channel plays: effects (bpr) or music (bps).
+/// What a sound channel plays: effects (Effect) or music (Music).
 /// </summary>
 public enum ActionKind
 {

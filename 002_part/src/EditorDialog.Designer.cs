@@ -27,7 +27,7 @@ partial class EditorDialog {
         this.textBox = new System.Windows.Forms.TextBox();
         this.SuspendLayout();
         // 
-        // button3
+        // discardButton
         // 
         this.discardButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
         this.discardButton.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
@@ -40,7 +40,7 @@ partial class EditorDialog {
         this.discardButton.UseVisualStyleBackColor = true;
         this.discardButton.Click += new System.EventHandler(this.OnQuitCansel);
         // 
-        // button6
+        // confirmButton
         // 
         this.confirmButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
         this.confirmButton.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
@@ -53,7 +53,7 @@ partial class EditorDialog {
         this.confirmButton.UseVisualStyleBackColor = true;
         this.confirmButton.Click += new System.EventHandler(this.SendQuit);
         // 
-        // textBox3
+        // textBox
         // 
         this.textBox.BackColor = System.Drawing.Color.Black;
         this.textBox.Font = new System.Drawing.Font("メイリオ", 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 
 /// <summary>
-/// The dialogs' base: once a dialog has set its texts, xm shows it in front and speaks its title.
+/// The dialogs' base: once a dialog has set its texts, CenterAndAnnounce shows it in front and speaks its title.
 /// </summary>
 public class FormBase : Form
 {

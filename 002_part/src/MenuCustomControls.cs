@@ -123,17 +123,17 @@ public sealed partial class SelectionPanel : UserControl
 		this.labelTimer = new System.Windows.Forms.Timer(this.components);
 		this.SuspendLayout();
 		// 
-		// タイマ1
+		// scrollTimer
 		// 
 		this.scrollTimer.Interval = 200;
 		this.scrollTimer.Tick += new System.EventHandler(this.ScrollTimer_Tick);
 		// 
-		// タイマ2
+		// startTimer
 		// 
 		this.startTimer.Interval = 500;
 		this.startTimer.Tick += new System.EventHandler(this.StartTimer_Tick);
 		// 
-		// タイマ3
+		// labelTimer
 		// 
 		this.labelTimer.Interval = 1500;
 		this.labelTimer.Tick += new System.EventHandler(this.LabelTimer_Tick);
@@ -242,11 +242,11 @@ public sealed partial class SelectionPanel : UserControl
 	}
 
 	/// <summary>
-	/// 列を追加する
+	/// 項目を追加する
 	/// </summary>
 	public void AddEntry(List<Card> cards)
 	{
-		// No bounds check: the column count must stay below the length of columns.
+		// No bounds check: the entry count must stay below the length of entries.
 		entries[選択数] = new List<Card>();
 		entries[選択数].AddRange(cards);
 		選択数++;
@@ -256,7 +256,7 @@ public sealed partial class SelectionPanel : UserControl
 	{
 		entries[選択数] = new List<Card>();
 		entries[選択数].AddRange(cards);
-		// Labels line up with columns by index only while every column is added through this
+		// Labels line up with entries by index only while every entry is added through this
 		// method; the Confirm-mode label timer reads them by selectedIndex.
 		entryLabels.Add(名前);
 		選択数++;
@@ -471,7 +471,7 @@ public sealed partial class SelectionPanel : UserControl
 				{
 
 
-					// Every choice's action gets brk before the selected one runs, so only that
+					// Every choice's action gets Stop before the selected one runs, so only that
 					// one stays active.
 					for (int i = 0; i < choices.Count; i++)
 					{
@@ -556,7 +556,7 @@ public sealed partial class SelectionPanel : UserControl
 
 
 
-			// Clamping to 選択数 - 1 leaves -1 when no columns exist, and GetSelectedValue would then
+			// Clamping to 選択数 - 1 leaves -1 when no entries exist, and GetSelectedValue would then
 			// index out of range.
 			if (selectedIndex < 0)
 			{
@@ -696,8 +696,8 @@ public sealed partial class SelectionPanel : UserControl
 							column = offsetIndex;
 						}
 					}
-					// Adds one block of 見れる行数 + 1 rows per column to the left of the cursor; with
-					// 見れる行数 = 4 and the cursor in the second column, row 2 becomes index 7.
+					// Adds one block of firstWrapIndex + 1 rows per column to the left of the cursor; with
+					// firstWrapIndex = 4 and the cursor in the second column, row 2 becomes index 7.
 					selectedIndex = selectedIndex + firstWrapIndex * column + column;
 					break;
 				}
@@ -749,7 +749,7 @@ public sealed partial class SelectionPanel : UserControl
 			if (selectedIndex > -1)
 			{
 				AppSettings.Speech.RequestStop();
-				// Index -1 is skipped, but no upper bound is checked before columns is read.
+				// Index -1 is skipped, but no upper bound is checked before entries is read.
 				AppSettings.Speech.Say(entries[selectedIndex]);
 				if (mode == SelectionMode.Confirm)
 				{
@@ -789,7 +789,7 @@ public sealed partial class SelectionPanel : UserControl
 
 	public int GetSelectedValue()
 	{
-		// Uses only the first card of the selected column; returns the first field, in this order,
+		// Uses only the first card of the selected entry; returns the first field, in this order,
 		// that is 0 or greater, else -1.
 		Card content = entries[selectedIndex][0];
 		if (content.Value >= 0)
@@ -844,7 +844,7 @@ public sealed partial class SelectionPanel : UserControl
 	{
 		scrollOffset += 2;
 		this.Refresh();
-		// Every 50 pixels of scroll (25 ticks of 2 pixels), the current row is passed to bwc.cqf
+		// Every 50 pixels of scroll (25 ticks of 2 pixels), the current row is passed to Speech.Say
 		// and the selection moves on.
 		if (scrollOffset % 50 == 0 && selectedIndex < entries.Length && entries[selectedIndex] != null)
 		{
@@ -857,7 +857,7 @@ public sealed partial class SelectionPanel : UserControl
 
 	private void StartTimer_Tick(object sender, System.EventArgs e)
 	{
-		// One-shot: the 500 ms delay runs once per BeginScroll before the panel is shown and
+		// One-shot: the 500 ms delay runs once per Start before the panel is shown and
 		// focused.
 		startTimer.Stop();
 		selectedIndex = 0;
@@ -916,7 +916,7 @@ public sealed partial class SelectionPanel : UserControl
 		{
 			return;
 		}
-		// Plays the label of the selected column, so only columns added with a label get one.
+		// Plays the label of the selected entry, so only entries added with a label get one.
 		AppSettings.EffectChannel.Play(entryLabels[selectedIndex]);
 
 	}

@@ -19,8 +19,8 @@ internal sealed class MenuScreen
 	}
 
 	/// <summary>
-	/// Adds entry my under the entry with key mx (0 is the root). Its caption is the lists that are
-	/// not null, one after the other. With no entry mx there is nothing to add it to.
+	/// Adds entry key under the entry with key parentKey (0 is the root). Its caption is the lists that are
+	/// not null, one after the other. With no entry parentKey there is nothing to add it to.
 	/// </summary>
 	public void AddEntry(int parentKey, int key, List<Card> part1, List<Card> part2, List<Card> part3, List<Card> part4, List<Card> part5, List<Card> part6)
 	{

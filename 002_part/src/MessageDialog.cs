@@ -39,7 +39,7 @@ public sealed class MessageDialog : FormBase
 	{
 	    this.MessageLabel.Text = message;
          this.Text = message;
-         // Button2 starts hidden, so only Confirm offers a second choice.
+         // NoButton starts hidden, so only Confirm offers a second choice.
          this.NoButton.Visible = true;
          this.ShowDialog();
         // Any close other than the Yes button, including No, returns false.
@@ -84,7 +84,7 @@ public sealed class MessageDialog : FormBase
         this.YesButton = new System.Windows.Forms.Button();
         this.NoButton = new System.Windows.Forms.Button();
         this.SuspendLayout();
-        // label1
+        // MessageLabel
         this.MessageLabel.BackColor = System.Drawing.Color.Black;
         this.MessageLabel.Font = new System.Drawing.Font(StringTable.GetString(96626347), 50F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
         this.MessageLabel.ForeColor = System.Drawing.Color.White;
@@ -93,7 +93,7 @@ public sealed class MessageDialog : FormBase
         this.MessageLabel.Size = new System.Drawing.Size(190, 67);
         this.MessageLabel.TabIndex = 0;
         this.MessageLabel.Text = StringTable.GetString(96631208);
-        // button1
+        // YesButton
         this.YesButton.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
         this.YesButton.Font = new System.Drawing.Font(StringTable.GetString(96626347), 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
         this.YesButton.ForeColor = System.Drawing.Color.White;
@@ -104,7 +104,7 @@ public sealed class MessageDialog : FormBase
         this.YesButton.Text = StringTable.GetString(96631283);
         this.YesButton.UseVisualStyleBackColor = false;
         this.YesButton.Click += new System.EventHandler(this.YesButton_Click);
-        // button2
+        // NoButton
         this.NoButton.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
         this.NoButton.Font = new System.Drawing.Font(StringTable.GetString(96626347), 30F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
         this.NoButton.ForeColor = System.Drawing.Color.White;

@@ -11,7 +11,7 @@ public sealed class PollWorker
 		this.source = sourceEngine;
 	}
 	/// <summary>
-	/// Checks the source every 50 ms until its ve flag ends the loop.
+	/// Checks the source every 50 ms until its ExitRequested flag ends the loop.
 	/// </summary>
 	public void Poll()
 	{
@@ -50,12 +50,12 @@ public sealed class PollWorker
 				}
 				message = this.source.PendingText;
 				rate = this.source.Rate;
-				// Clearing vc under the lock consumes each message once.
+				// Clearing PendingText under the lock consumes each message once.
 				this.source.PendingText = string.Empty;
 			}
 			Thread.Sleep(50);
 			object secondLock = AppSettings.SpeakingLock;
-			// Speaking runs outside the first lock, so the source is not held while vi runs.
+			// Speaking runs outside the first lock, so the source is not held while Speak runs.
 			lock (secondLock)
 			{
 				this.engine.Speak(message, rate, false);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Speech.Synthesis;
 
 /// <summary>
-/// Speech output. The program's engine (AppSettings.bwc) holds the line waiting to be spoken;
+/// Speech output. The program's engine (AppSettings.Speech) holds the line waiting to be spoken;
 /// PollWorker's own engine speaks it through the synthesizer.
 /// </summary>
 public sealed class SpeechEngine
