@@ -368,7 +368,7 @@ public sealed partial class SelectionPanel : UserControl
 		columnOffsets.Add(0);
 		firstWrapIndex = 0;
 
-		// Each row sits 70 pixels below the previous one; when the next row would fall within 140
+		// Each row sits 70 pixels below the previous one; when the row just drawn lies within 140
 		// pixels of the bottom, drawing wraps to a new column 400 pixels to the right.
 		for (int 番号 = 0; 番号 < 選択数; 番号++)
 		{
@@ -676,7 +676,7 @@ public sealed partial class SelectionPanel : UserControl
 				return;
 			}
 
-			// Rows start at topMargin and are 70 pixels tall; the first boundary above the cursor
+			// Rows start at topMargin and are 70 pixels tall; the first boundary below the cursor
 			// picks row i - 1.
 			for (int i = 0; i < 選択数 + 1; i++)
 			{
