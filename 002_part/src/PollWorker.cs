@@ -22,8 +22,7 @@ public sealed class PollWorker
 		while (true)
 		{
 			Thread.Sleep(50);
-			object firstLock = AppSettings.SpeechLock;
-			lock (firstLock)
+			lock (AppSettings.SpeechLock)
 			{
 				if (this.source.ExitRequested)
 				{
@@ -54,9 +53,8 @@ public sealed class PollWorker
 				this.source.PendingText = string.Empty;
 			}
 			Thread.Sleep(50);
-			object secondLock = AppSettings.SpeakingLock;
-			// Speaking runs outside the first lock, so the source is not held while Speak runs.
-			lock (secondLock)
+			// Speaking runs outside SpeechLock, so the source is not held while Speak runs.
+			lock (AppSettings.SpeakingLock)
 			{
 				this.engine.Speak(message, rate, false);
 			}
