@@ -771,8 +771,7 @@ public sealed partial class SelectionPanel : UserControl
 
 	public int PlaySound(string 音声)
 	{
-		int 結果 = AppSettings.EffectChannel.Play(音声);
-		return 結果;
+		return AppSettings.EffectChannel.Play(音声);
 	}
 
 	public int GetSelectedIndex()

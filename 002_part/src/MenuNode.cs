@@ -278,10 +278,9 @@ public sealed partial class MenuNode
 
     public int GetSelectedDepth()
     {
-        int current = selectedIndex;
         if (children.Count == 0) return 0;
-        if (children[current] == null) return 0;
-        return 1 + children[current].GetSelectedDepth();
+        if (children[selectedIndex] == null) return 0;
+        return 1 + children[selectedIndex].GetSelectedDepth();
     }
 
     /// <summary>
@@ -301,14 +300,13 @@ public sealed partial class MenuNode
         {
             return this;
         }
-        int current = selectedIndex;
-        if (children[current] != null)
+        if (children[selectedIndex] != null)
         {
-            if (children[current].GetLevel() != targetLevel)
+            if (children[selectedIndex].GetLevel() != targetLevel)
             {
-                return children[current].FindSelectedChildByLevel(targetLevel);
+                return children[selectedIndex].FindSelectedChildByLevel(targetLevel);
             }
-            return children[current];
+            return children[selectedIndex];
         }
         return null;
     }
