@@ -393,9 +393,9 @@ class CardBoardView {
 	}
 
 	/// <summary>
-	/// Adds pos/255 to each of R, G and B and leaves alpha alone, so the image brightens towards
-	/// white. For example, pos 255 gives +1.0 and pure white, while pos 51 gives +0.2. A negative
-	/// pos darkens instead.
+	/// Adds fade/255 to each of R, G and B and leaves alpha alone, so the image brightens towards
+	/// white. For example, fade 255 gives +1.0 and pure white, while fade 51 gives +0.2. A negative
+	/// fade darkens instead.
 	/// </summary>
 	public static Image ApplyFade(Image img , int fade ){
         Bitmap result = null;
@@ -456,8 +456,8 @@ class CardBoardView {
 	/// <summary>
 	/// Runs only once, because LayoutDone is set even if buffer allocation fails. ScreenPanel must
 	/// be assigned before the call, since ApplyLayout moves it. Worked example for a 1000x800
-	/// control: Top is 1000x80, id2 starts at 720, Main is 800x480, Side is at (800,80) with size
-	/// 200x480, id2 becomes 240, and Bottom is at y 560 with height 240.
+	/// control: Top is 1000x80, remainingHeight starts at 720, Main is 800x480, Side is at (800,80) with size
+	/// 200x480, remainingHeight becomes 240, and Bottom is at y 560 with height 240.
 	/// </summary>
 	public void InitializeLayout(UserControl form) {
 			if(!LayoutDone) {//まだ、未処理のとき
@@ -550,7 +550,7 @@ class CardBoardView {
 	}
 	/// <summary>
 	/// In 3D mode the eye sits 100 units behind (x, y) along the angle, at height 2, looking at (x,
-	/// 0, y). Everything is divided by WorldScale. For example, x=200, y=300 and rad=0 give an eye
+	/// 0, y). Everything is divided by WorldScale. For example, x=200, y=300 and angle=0 give an eye
 	/// at (10, 2, 10) looking at (10, 0, 15).
 	/// </summary>
 	public void DrawRotatedScene(Rectangle bounds, int x, int y, double angle, float scale) {
@@ -869,8 +869,8 @@ class CardBoardView {
 		textLines = lines;
 	}
 	/// <summary>
-	/// Lines are drawn 70 pixels apart, whatever the font height, starting at the top of the card
-	/// region copy.
+	/// Lines are drawn 70 pixels apart, whatever the font height, starting at the top of
+	/// ScaledTextLines.
 	/// </summary>
 	public void DrawTextLines() {
 		if(textLines.Count == 0) {
@@ -893,7 +893,7 @@ class CardBoardView {
 		DrawScreen(HudBuffer, ScaledBottom, 選択画面.カード1);
 	}
 	/// <summary>
-	/// Each menu level from 0 to avc() is drawn 50 pixels further in and down than the last. For
+	/// Each menu level from 0 to CountSelectedDepth() is drawn 50 pixels further in and down than the last. For
 	/// example, level 2 starts at an offset of 100 and is 100 narrower and shorter. Returns true
 	/// only if at least one entry was drawn.
 	/// </summary>
@@ -1028,7 +1028,7 @@ class CardBoardView {
 		return false;
 	}
 	/// <summary>
-	/// Releasing calls cgo, empties the slot, and then removes every stack entry for this screen.
+	/// Releasing calls Clear, empties the slot, and then removes every stack entry for this screen.
 	/// </summary>
 	public void ReleaseScreen() {
 		if(screens[CurrentScreenIndex()] != null) {
@@ -1179,8 +1179,8 @@ class CardBoardView {
 		public int Mode;//0:画像 1:文字
 		public string Text;//文字描画用変数
 		public Brush TextBrush;
-		public int X;//cx
-		public int Y;//cy
+		public int X;//left of the text
+		public int Y;//top of the text
 		public int FontSize;//フォントサイズ
 		public Image Picture;
 		public Rectangle Bounds;
@@ -1204,7 +1204,7 @@ class CardBoardView {
 	}
 	/// <summary>
 	/// An empty rectangle is replaced by the middle four sixths of the main region. For example,
-	/// 600x480 gives (100, 80, 400, 320). When p is zero or less, the overlay stays until it is
+	/// 600x480 gives (100, 80, 400, 320). When seconds is zero or less, the overlay stays until it is
 	/// cleared.
 	/// </summary>
 	public void ShowImageOverlay(int idx, Image image, Rectangle bounds, int seconds) {
