@@ -122,13 +122,13 @@ internal sealed class BoardView : CardBoardView
 		piece.AngleOffset = status.AngleOffset;
 		piece.Items.Clear();
 		piece.Hidden = status.Hidden;
-		// CodeThree hides the piece even when status.Hidden is false.
+		// Anchor hides the piece even when status.Hidden is false.
 		if (status.HasEffect(CodeValues.Anchor))
 		{
 			piece.Hidden = true;
 		}
 		piece.Heading = status.Color;
-		// Only one base icon is added. Ghost is checked first and wins over CodeFive and CodeSix.
+		// Only one base icon is added. IsGhost is checked first and wins over Ghost and Held.
 		if (status.IsGhost)
 		{
 			piece.Items.Add(this.CreateDrawItem(this.FadeImage(this.GetIconImage(status.Icon), 100)));
@@ -252,7 +252,7 @@ internal sealed class BoardView : CardBoardView
 		};
 	}
 	/// <summary>
-	/// Looks up by status.bio only and ignores piece. Pieces is searched before secondaryPieces, so
+	/// Looks up by status.Id only and ignores piece. Pieces is searched before secondaryPieces, so
 	/// an id found in both returns the primary one.
 	/// </summary>
 	public BoardView.PieceState FindPieceState(BoardView.PieceState piece, Status status)
@@ -458,7 +458,7 @@ internal sealed class BoardView : CardBoardView
 		this.LoadIcon((IconKind)36, StringTable.GetString(96626669));
 		int cellWidth = this.board.GetCellWidth(this.ScaledMain);
 		// CellRadius is global and set only while it is 0, so the first board's cell width decides
-		// it. With cellWidth 21 and Unit 4: 20 * 4 / 2 = 40.
+		// it. With cellWidth 21 and Unit 5: 20 * 5 / 2 = 50.
 		if (AppSettings.CellRadius == 0)
 		{
 			AppSettings.CellRadius = (cellWidth - 1) * Dimensions.Unit / 2;
@@ -605,7 +605,7 @@ internal sealed class BoardView : CardBoardView
 	}
 	/// <summary>
 	/// Draws a full frame. The scene is redrawn only when ClearBackground succeeds. Cells go first,
-	/// then secondary pieces, then Pieces on top. The side panel and overlays are drawn every time.
+	/// then secondary pieces, then Pieces on top. The side panel, text boxes and menus are drawn every time.
 	/// </summary>
 	public override bool RenderFrame()
 	{
@@ -676,7 +676,7 @@ internal sealed class BoardView : CardBoardView
 	}
 	/// <summary>
 	/// Draws one piece list: layer 1 is secondaryPieces and any other value is Pieces. Only pieces
-	/// within 5 segments of currentLayer are drawn. currentLayer is set by FollowSelected after the
+	/// within 5 segments of currentSegment are drawn. currentSegment is set by FollowSelected after the
 	/// layers are drawn, so this window follows the previous frame's selected segment.
 	/// </summary>
 	public void DrawLayer(int layer, Rectangle bounds)
@@ -1081,7 +1081,7 @@ internal sealed class BoardView : CardBoardView
 			}
 		}
 		// The +1 gives the last grid cell its own span and keeps a one-cell-wide course from
-		// dividing by zero. For GridX 0..3 in a 200 px width, the span is 4, giving 50 px per
+		// dividing by zero. For X 0..3 in a 200 px width, the span is 4, giving 50 px per
 		// cell.
 		maxX++;
 		maxY++;
@@ -1118,7 +1118,7 @@ internal sealed class BoardView : CardBoardView
 				if (j == this.Pieces[k].Position.Segment)
 				{
 					// Piece k is offset by k*2 px so racers on the same segment do not cover each
-					// other. A piece whose column matches no minimap entry keeps offset 0,0.
+					// other. A piece whose segment matches no minimap entry keeps offset 0,0.
 					pieceX[k] = offsetX + k * 2;
 					pieceY[k] = offsetY + k * 2;
 				}
