@@ -722,10 +722,10 @@ internal sealed class BoardView : CardBoardView
 							System.Drawing.Point[] corners = null;
 							if (angle != 0)
 							{
-								float halfWidth = (float)(rectangle.Width / 2);
-								float halfHeight = (float)(rectangle.Height / 2);
-								float centreX = (float)(rectangle.Left + rectangle.Width / 2);
-								float centreY = (float)(rectangle.Top + rectangle.Height / 2);
+								float halfWidth = rectangle.Width / 2;
+								float halfHeight = rectangle.Height / 2;
+								float centreX = rectangle.Left + rectangle.Width / 2;
+								float centreY = rectangle.Top + rectangle.Height / 2;
 								float cos = (float)System.Math.Cos(radians);
 								float sin = (float)System.Math.Sin(radians);
 								// The square's top-left, top-right and bottom-left corners,
@@ -834,7 +834,7 @@ internal sealed class BoardView : CardBoardView
 			this.ReferencePoint.X = centre.X;
 			this.ReferencePoint.Y = centre.Y;
 		}
-		this.DrawRotatedScene(bounds, this.ReferencePoint.X, this.ReferencePoint.Y, (double)this.ViewAngle, 1f);
+		this.DrawRotatedScene(bounds, this.ReferencePoint.X, this.ReferencePoint.Y, this.ViewAngle, 1f);
 	}
 	/// <summary>
 	/// Fills every visible cell polygon with its segment's surface colour. Segments outside the
@@ -1017,7 +1017,7 @@ internal sealed class BoardView : CardBoardView
 			{
 				brush = Brushes.Gray;
 			}
-			this.HudBuffer.Graphics.DrawString(item.Text, item.Font, brush, (float)(bounds.Left + 5), (float)y);
+			this.HudBuffer.Graphics.DrawString(item.Text, item.Font, brush, bounds.Left + 5, y);
 			// One line per label, 40 px apart, written in FontSize30.
 			y += 40;
 		}
@@ -1164,7 +1164,7 @@ internal sealed class BoardView : CardBoardView
 			// The fill width is Width * value / max minus margins. Multiplying first keeps integer
 			// precision: width 200, value 50, max 100 gives 100 - 8 - 10 = 82.
 			bar = new Rectangle(marginX * 2 + bounds.X + 10, marginY * 2 + bounds.Y, bounds.Width * this.progressValue / this.progressMax - marginX * 4 - 10, bounds.Height - marginY * 4);
-			this.HudBuffer.Graphics.DrawString(StringTable.GetString(96626203), this.FontSize10, this.MarkerBrushB, (float)bounds.Left + 2f, (float)(marginY * 2) + (float)bounds.Y);
+			this.HudBuffer.Graphics.DrawString(StringTable.GetString(96626203), this.FontSize10, this.MarkerBrushB, bounds.Left + 2f, (float)(marginY * 2) + bounds.Y);
 			this.HudBuffer.Graphics.FillRectangle(this.MarkerBrushB, bar);
 		}
 	}

@@ -500,8 +500,8 @@ class CardBoardView {
 	/// top strip, over the main region.
 	/// </summary>
 	virtual public void ApplyLayout(Size size) {
-		float scaleX = ((float)size.Width / (float)this.LayoutSize.Width);
-		float scaleY = ((float)size.Height / (float)this.LayoutSize.Height);
+		float scaleX = ((float)size.Width / this.LayoutSize.Width);
+		float scaleY = ((float)size.Height / this.LayoutSize.Height);
 		ScaleX = scaleX;
 		ScaleY = scaleY;
 		ScaledTop = ScaleRect(TopRegion, scaleX, scaleY);
