@@ -789,15 +789,14 @@ internal sealed class BoardView : CardBoardView
 	/// </summary>
 	public void FollowSelected(Rectangle bounds)
 	{
-		List<BoardView.PieceState> list = this.Pieces;
 		BoardView.PieceState selected = null;
 		if (!this.isFrozen)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < this.Pieces.Count; i++)
 			{
-				if (list[i].Id == this.selectedId)
+				if (this.Pieces[i].Id == this.selectedId)
 				{
-					selected = list[i];
+					selected = this.Pieces[i];
 				}
 			}
 			if (selected == null)

@@ -554,17 +554,12 @@ class CardBoardView {
 	/// at (10, 2, 10) looking at (10, 0, 15).
 	/// </summary>
 	public void DrawRotatedScene(Rectangle bounds, int x, int y, double angle, float scale) {
-		var targetX = 0;
-		var targetY = 0;
-		targetX = x;
-		targetY = y;
-
 		if(IsHandleCreated()) {
 			//3dの回転
 			Point eye = default(Point);
-			eye.X = targetX + (int)(System.Math.Sin(angle) * (-100));
-			eye.Y = targetY + (int)(System.Math.Cos(angle) * (-100));
-			this.Host.SetCamera(eye.X / WorldScale, 2, eye.Y / WorldScale, (targetX / WorldScale), 0, targetY / WorldScale);
+			eye.X = x + (int)(System.Math.Sin(angle) * (-100));
+			eye.Y = y + (int)(System.Math.Cos(angle) * (-100));
+			this.Host.SetCamera(eye.X / WorldScale, 2, eye.Y / WorldScale, (x / WorldScale), 0, y / WorldScale);
 
 		} else {
 			PointF centre = new PointF(bounds.Width / 2F, bounds.Height / 2F);
@@ -573,7 +568,7 @@ class CardBoardView {
 			// The reset is needed because the transforms below are cumulative, and without it each
 			// frame would stack on the last.
 			SceneBuffer.Graphics.ResetTransform();
-			SceneBuffer.Graphics.TranslateTransform(centre.X - targetX, centre.Y - targetY);
+			SceneBuffer.Graphics.TranslateTransform(centre.X - x, centre.Y - y);
 
 			//最初に移動
 			SceneBuffer.Graphics.TranslateTransform(-centre.X, -centre.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
@@ -581,9 +576,9 @@ class CardBoardView {
 			//動的描画データを更新
 			DrawOverlays();
 			//文字を描画
-			this.DrawTextItems(targetX, targetY);
+			this.DrawTextItems(x, y);
 			//画像を描画
-			DrawImageItems(targetX, targetY);
+			DrawImageItems(x, y);
 			//回転
 
 			SceneBuffer.Graphics.RotateTransform((float)(-angle), System.Drawing.Drawing2D.MatrixOrder.Append);
