@@ -711,7 +711,7 @@ internal sealed class BoardView : CardBoardView
 							// The 3D renderer uses the opposite rotation sense, turned half a
 							// turn. Height comes from the oldest History entry (index Unit - 1),
 							// not the newest.
-							radians = -radians + 3.1415926535897931;
+							radians = -radians + System.Math.PI;
 							int modelId = this.GetModelId(piece.Icon);
 							this.Host.SetModelPosition(modelId, centre.X / this.WorldScale, piece.History[lastIndex].Layer / this.WorldScale, centre.Y / this.WorldScale);
 							this.Host.SetModelRotation(modelId, (float)radians);
