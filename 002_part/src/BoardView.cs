@@ -705,7 +705,7 @@ internal sealed class BoardView : CardBoardView
 						int angle = cell.Angle + piece.Angle + piece.AngleOffset;
 						// The angle is in degrees; 57.2957... is degrees per radian, so 90 becomes
 						// about 1.5708.
-						double radians = (double)angle / 57.29577951308232;
+						double radians = angle / 57.29577951308232;
 						if (this.IsHandleCreated())
 						{
 							// The 3D renderer uses the opposite rotation sense, turned half a
