@@ -122,13 +122,13 @@ internal sealed class BoardView : CardBoardView
 		piece.AngleOffset = status.AngleOffset;
 		piece.Items.Clear();
 		piece.Hidden = status.Hidden;
-		// CodeThree hides the piece even when status.Hidden is false.
+		// Anchor hides the piece even when status.Hidden is false.
 		if (status.HasEffect(CodeValues.Anchor))
 		{
 			piece.Hidden = true;
 		}
 		piece.Heading = status.Color;
-		// Only one base icon is added. Ghost is checked first and wins over CodeFive and CodeSix.
+		// Only one base icon is added. IsGhost is checked first and wins over Ghost and Held.
 		if (status.IsGhost)
 		{
 			piece.Items.Add(this.CreateDrawItem(this.FadeImage(this.GetIconImage(status.Icon), 100)));
@@ -252,7 +252,7 @@ internal sealed class BoardView : CardBoardView
 		};
 	}
 	/// <summary>
-	/// Looks up by status.bio only and ignores piece. Pieces is searched before secondaryPieces, so
+	/// Looks up by status.Id only and ignores piece. Pieces is searched before secondaryPieces, so
 	/// an id found in both returns the primary one.
 	/// </summary>
 	public BoardView.PieceState FindPieceState(BoardView.PieceState piece, Status status)
@@ -458,7 +458,7 @@ internal sealed class BoardView : CardBoardView
 		this.LoadIcon((IconKind)36, StringTable.GetString(96626669));
 		int cellWidth = this.board.GetCellWidth(this.ScaledMain);
 		// CellRadius is global and set only while it is 0, so the first board's cell width decides
-		// it. With cellWidth 21 and Unit 4: 20 * 4 / 2 = 40.
+		// it. With cellWidth 21 and Unit 5: 20 * 5 / 2 = 50.
 		if (AppSettings.CellRadius == 0)
 		{
 			AppSettings.CellRadius = (cellWidth - 1) * Dimensions.Unit / 2;
@@ -605,7 +605,7 @@ internal sealed class BoardView : CardBoardView
 	}
 	/// <summary>
 	/// Draws a full frame. The scene is redrawn only when ClearBackground succeeds. Cells go first,
-	/// then secondary pieces, then Pieces on top. The side panel and overlays are drawn every time.
+	/// then secondary pieces, then Pieces on top. The side panel, text boxes and menus are drawn every time.
 	/// </summary>
 	public override bool RenderFrame()
 	{
@@ -676,7 +676,7 @@ internal sealed class BoardView : CardBoardView
 	}
 	/// <summary>
 	/// Draws one piece list: layer 1 is secondaryPieces and any other value is Pieces. Only pieces
-	/// within 5 segments of currentLayer are drawn. currentLayer is set by FollowSelected after the
+	/// within 5 segments of currentSegment are drawn. currentSegment is set by FollowSelected after the
 	/// layers are drawn, so this window follows the previous frame's selected segment.
 	/// </summary>
 	public void DrawLayer(int layer, Rectangle bounds)
@@ -705,13 +705,13 @@ internal sealed class BoardView : CardBoardView
 						int angle = cell.Angle + piece.Angle + piece.AngleOffset;
 						// The angle is in degrees; 57.2957... is degrees per radian, so 90 becomes
 						// about 1.5708.
-						double radians = (double)angle / 57.29577951308232;
+						double radians = angle / 57.29577951308232;
 						if (this.IsHandleCreated())
 						{
 							// The 3D renderer uses the opposite rotation sense, turned half a
 							// turn. Height comes from the oldest History entry (index Unit - 1),
 							// not the newest.
-							radians = -radians + 3.1415926535897931;
+							radians = -radians + System.Math.PI;
 							int modelId = this.GetModelId(piece.Icon);
 							this.Host.SetModelPosition(modelId, centre.X / this.WorldScale, piece.History[lastIndex].Layer / this.WorldScale, centre.Y / this.WorldScale);
 							this.Host.SetModelRotation(modelId, (float)radians);
@@ -722,10 +722,10 @@ internal sealed class BoardView : CardBoardView
 							System.Drawing.Point[] corners = null;
 							if (angle != 0)
 							{
-								float halfWidth = (float)(rectangle.Width / 2);
-								float halfHeight = (float)(rectangle.Height / 2);
-								float centreX = (float)(rectangle.Left + rectangle.Width / 2);
-								float centreY = (float)(rectangle.Top + rectangle.Height / 2);
+								float halfWidth = rectangle.Width / 2;
+								float halfHeight = rectangle.Height / 2;
+								float centreX = rectangle.Left + rectangle.Width / 2;
+								float centreY = rectangle.Top + rectangle.Height / 2;
 								float cos = (float)System.Math.Cos(radians);
 								float sin = (float)System.Math.Sin(radians);
 								// The square's top-left, top-right and bottom-left corners,
@@ -789,15 +789,14 @@ internal sealed class BoardView : CardBoardView
 	/// </summary>
 	public void FollowSelected(Rectangle bounds)
 	{
-		List<BoardView.PieceState> list = this.Pieces;
 		BoardView.PieceState selected = null;
 		if (!this.isFrozen)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < this.Pieces.Count; i++)
 			{
-				if (list[i].Id == this.selectedId)
+				if (this.Pieces[i].Id == this.selectedId)
 				{
-					selected = list[i];
+					selected = this.Pieces[i];
 				}
 			}
 			if (selected == null)
@@ -834,7 +833,7 @@ internal sealed class BoardView : CardBoardView
 			this.ReferencePoint.X = centre.X;
 			this.ReferencePoint.Y = centre.Y;
 		}
-		this.DrawRotatedScene(bounds, this.ReferencePoint.X, this.ReferencePoint.Y, (double)this.ViewAngle, 1f);
+		this.DrawRotatedScene(bounds, this.ReferencePoint.X, this.ReferencePoint.Y, this.ViewAngle, 1f);
 	}
 	/// <summary>
 	/// Fills every visible cell polygon with its segment's surface colour. Segments outside the
@@ -1017,7 +1016,7 @@ internal sealed class BoardView : CardBoardView
 			{
 				brush = Brushes.Gray;
 			}
-			this.HudBuffer.Graphics.DrawString(item.Text, item.Font, brush, (float)(bounds.Left + 5), (float)y);
+			this.HudBuffer.Graphics.DrawString(item.Text, item.Font, brush, bounds.Left + 5, y);
 			// One line per label, 40 px apart, written in FontSize30.
 			y += 40;
 		}
@@ -1081,7 +1080,7 @@ internal sealed class BoardView : CardBoardView
 			}
 		}
 		// The +1 gives the last grid cell its own span and keeps a one-cell-wide course from
-		// dividing by zero. For GridX 0..3 in a 200 px width, the span is 4, giving 50 px per
+		// dividing by zero. For X 0..3 in a 200 px width, the span is 4, giving 50 px per
 		// cell.
 		maxX++;
 		maxY++;
@@ -1118,7 +1117,7 @@ internal sealed class BoardView : CardBoardView
 				if (j == this.Pieces[k].Position.Segment)
 				{
 					// Piece k is offset by k*2 px so racers on the same segment do not cover each
-					// other. A piece whose column matches no minimap entry keeps offset 0,0.
+					// other. A piece whose segment matches no minimap entry keeps offset 0,0.
 					pieceX[k] = offsetX + k * 2;
 					pieceY[k] = offsetY + k * 2;
 				}
@@ -1164,7 +1163,7 @@ internal sealed class BoardView : CardBoardView
 			// The fill width is Width * value / max minus margins. Multiplying first keeps integer
 			// precision: width 200, value 50, max 100 gives 100 - 8 - 10 = 82.
 			bar = new Rectangle(marginX * 2 + bounds.X + 10, marginY * 2 + bounds.Y, bounds.Width * this.progressValue / this.progressMax - marginX * 4 - 10, bounds.Height - marginY * 4);
-			this.HudBuffer.Graphics.DrawString(StringTable.GetString(96626203), this.FontSize10, this.MarkerBrushB, (float)bounds.Left + 2f, (float)(marginY * 2) + (float)bounds.Y);
+			this.HudBuffer.Graphics.DrawString(StringTable.GetString(96626203), this.FontSize10, this.MarkerBrushB, bounds.Left + 2f, (float)(marginY * 2) + bounds.Y);
 			this.HudBuffer.Graphics.FillRectangle(this.MarkerBrushB, bar);
 		}
 	}
