@@ -35,7 +35,7 @@ public sealed partial class TrafficSimulation
     public List<Route> GetFinishedVehicles() { return FinishedVehicles; }
     public Route ResolveSorted(Route vehicle) { return FindVehicleById(vehicle.GetId()); }
     public Status StateAt(int index) { return Vehicles[index].State; }
-    //Get Car Type
+    //Get driver profile
     public DriverProfile ProfileAt(int index) { return Vehicles[index].GetDriver(); }
     //Get ID
     public int VehicleIdAt(int index) { return Vehicles[index].GetId(); }
@@ -44,8 +44,8 @@ public sealed partial class TrafficSimulation
     public Route FindVehicleById(int id) { foreach (Route vehicle in Vehicles) { if (vehicle.GetId() == id) { return vehicle; }  }
         return null; }
     /// <summary>
-    /// Linear race progress: band times segment count plus current row. For example, band 2 with 40
-    /// segments at row 7 gives 87. Gap and ordering checks compare these values.
+    /// Linear race progress: lap times segment count plus current segment. For example, lap 2 with 40
+    /// segments at segment 7 gives 87. Gap and ordering checks compare these values.
     /// </summary>
     public int ProgressOf(Route vehicle) { return vehicle.GetState().Laps * Track.GetSegmentCount() + vehicle.GetState().Position.Segment; }
     public int ProgressAt(Location position, int lap) { return lap * Track.GetSegmentCount() + position.Segment; }
@@ -55,7 +55,7 @@ public sealed partial class TrafficSimulation
     public Status StateById(int id) { Route vehicle = FindVehicleById(id); if (vehicle == null) { return null; }  return vehicle.State;  }
     public int RemainingLapsOf(Route vehicle) { return Track.LapCount - vehicle.GetState().Laps; }
     /// <summary>
-    /// Uses segment length here, not segment count as in LaneOrderOf.
+    /// Uses segment length here, not segment count as in ProgressOf.
     /// </summary>
     public int PositionWithOffset(Route vehicle) { return vehicle.GetState().Laps * Track.GetSegmentLength() + vehicle.GetState().Position.Segment; }
     public int RowStart(Route vehicle) { return vehicle.GetState().Laps * Track.LapCount; }
@@ -89,7 +89,7 @@ public sealed partial class TrafficSimulation
         sequence = Vehicles.Count + 1;
         state.StartPlace = sequence;
         state.DriverCode = code;
-        // pid3 picks one of ten driving personalities. Any other value leaves awn as Route set it
+        // code picks one of ten driving personalities. Any other value leaves Driver as Route set it
         // up.
         if (code == 1) {
             vehicle.Driver.Path = PathStyle.Cautious;
@@ -152,14 +152,14 @@ public sealed partial class TrafficSimulation
             vehicle.Driver.ItemUse = ItemUseStyle.Late;
         }
 
-            // Ids start at 1 (Count + 1). PlaceInSlot uses that id as the grid sequence number, so
-            // the spawn order fixes the grid slot.
+            // Sequence numbers start at 1 (Count + 1). PlaceInSlot uses that number as the grid
+            // sequence number, so the spawn order fixes the grid slot.
             PlaceInSlot(bandCount, carCount, sequence, state);
             vehicle.ItemCosts= new int[4];
             vehicle.ItemCounts =new int[4]; spent = 0;
             vehicle.ItemCosts[0]=2; vehicle.ItemCosts[1]=3; vehicle.ItemCosts[2]=4; vehicle.ItemCosts[3]=5;
-            // pid2 is a budget. Each pick adds its slot index plus 2, matching the costs 2 to 5 in
-            // awq. The loop stops once the total passes pid2, and the pick that crossed it is
+            // budget limits the picks. Each pick adds its slot index plus 2, matching the costs 2 to 5 in
+            // ItemCosts. The loop stops once the total passes budget, and the pick that crossed it is
             // kept. For example, with a budget of 5, picks 1 and then 2 reach 7, and both are
             // kept.
             for(pick=0;pick<budget;pick++)
@@ -177,7 +177,7 @@ public sealed partial class TrafficSimulation
 
         public void AssignBand(Route vehicle, int band) { vehicle.GetState().Position.Across = band * Dimensions.Unit; vehicle.GetState().TargetBand = band; }
 
-    //Fix lanes for car positions
+    //Fix grid slots for car positions
     public void RelayoutAll()
     {
         int bandCount = Track.GetBandCount(CurrentVehicleState().GetPosition().Segment);
@@ -191,8 +191,8 @@ public sealed partial class TrafficSimulation
     public void PlaceInSlot(int bands, int total, int seq, Status state)
     {
         int gridRow = 0;
-        // With 3 bands the column cycles 1, 2, 3 by id modulo 3. Band counts other than 3 or 5
-        // keep the old column and use row 0.
+        // With 3 bands the band cycles 1, 2, 3 by seq modulo 3. Band counts other than 3 or 5
+        // keep the old band and use row 0.
         if (bands == 3)
         {
             if (seq % 3 == 0) { state.TargetBand = 1; }
@@ -205,7 +205,7 @@ public sealed partial class TrafficSimulation
             if (seq % 3 == 1) { state.TargetBand = 2; }
             if (seq % 3 == 2) { state.TargetBand = 0; }
             // Rows fill from the back. For example, with 8 cars, ids 1 to 3 go to row 3, ids 4 to
-            // 6 to row 2, and the rest to row 0. Id 5 has remainder 2, so it lands in column 0,
+            // 6 to row 2, and the rest to row 0. Id 5 has remainder 2, so it lands in band 0,
             // row 2.
             if (total < 4) { gridRow = 0; }
             else if (total < 7) { if (seq < 4) { gridRow = 2; } else { gridRow = 0; } }
@@ -216,7 +216,7 @@ public sealed partial class TrafficSimulation
             else { gridRow = 0; }
         }
         state.Position.Segment = 0;
-        // Lateral position is centred in the column: column times Unit plus half a Unit.
+        // Lateral position is centred in the band: band times Unit plus half a Unit.
         state.Position.Across = state.TargetBand * Dimensions.Unit + Dimensions.Unit / 2;
         state.Position.Along = gridRow * Dimensions.Unit;
     }
@@ -237,12 +237,12 @@ public sealed partial class TrafficSimulation
     public void MoveVehicle(Route vehicle, int segment, int row, int column, int lap)
     {
         Status state = vehicle.State;
-        // A car under codes Six, Two or Thirteen only runs axu and does not move.
+        // A car under Held, Warp or Guard only runs HoldPosition and does not move.
         if (state.HasEffect(CodeValues.Held) || state.HasEffect(CodeValues.Warp) || state.HasEffect(CodeValues.Guard)) { vehicle.HoldPosition(); return; }
         if (state.Fuel < 1) { return; }
         if (state.Durability < 1) { return; }
-        // Changing column uses one unit of the bkr reserve, except while the car is flagged as
-        // blocked side by side (bjl).
+        // Changing column uses one unit of the Fuel reserve, except while the car is flagged as
+        // running in a slipstream (InSlipstream).
         if (state.Position.Along != column && !state.InSlipstream) { state.Fuel--; }
         vehicle.SavePosition();
         state.Laps = lap;
@@ -254,7 +254,7 @@ public sealed partial class TrafficSimulation
         if (state.Position.Across < Dimensions.Unit / 2) { state.Position.Across = Dimensions.Unit / 2; }
         if (state.Position.Across > Dimensions.Medium - Dimensions.Unit / 2) { state.Position.Across = Dimensions.Medium - Dimensions.Unit / 2; }
         // After finishing, the car keeps moving for 10 more steps. On the 11th it is marked
-        // retired (bjp), which moves it to the shared last place in SortBy.
+        // retired (Parked).
         if (state.Finished && !state.Parked)
         {
             state.MovesSinceFinish++;
@@ -268,8 +268,8 @@ public sealed partial class TrafficSimulation
     {
         int index;
         int count = 0;
-        // With both lists empty, every car counts as active. Otherwise only pending cars with both
-        // ayb and ayd positive are counted.
+        // With both lists empty, every car counts as active. Otherwise only running cars with both
+        // GetFuel() and GetDurability() positive are counted.
         if (RunningVehicles.Count == 0 && FinishedVehicles.Count == 0) { return Vehicles.Count; }
         for (index = 0; index < RunningVehicles.Count; index++)
         {
@@ -299,7 +299,7 @@ public sealed partial class TrafficSimulation
 
     public Direction ColorForCode(int code)
     {
-        // Codes outside 2 to 10 fall back to Straight.
+        // Codes outside 2 to 10 fall back to Silver.
         Direction color = Direction.Silver;
         if (code == 2) { color = Direction.Black; }
         if (code == 3) { color = Direction.Silver; }
@@ -317,7 +317,7 @@ public sealed partial class TrafficSimulation
     {
         Direction color = Direction.Silver;
         int pick = KeyMap.Random(7);
-        // Values above 6 are clamped to 6, which maps to Back.
+        // Values above 6 are clamped to 6, which maps to Blue.
         if (pick > 6) { pick = 6; }
         if (pick == 0) { color = Direction.Black; }
         if (pick == 1) { color = Direction.Silver; }
@@ -345,7 +345,7 @@ public sealed partial class TrafficSimulation
         }
     }
 
-    //Return the car from a lane at given position
+    //Return the other car near the given position
     public Route FindCollider(Route vehicle, Location position)
     {
         foreach (Route other in Vehicles)
@@ -362,9 +362,9 @@ public sealed partial class TrafficSimulation
         foreach (Route other in Vehicles)
         {
             otherState = other.State;
-            // Only cars on the same band (GetRow) are considered. The first car in list order within
-            // dist is returned, and it need not be the nearest. A negative difference also passes,
-            // so a car on the opposite side matches too.
+            // Only cars on the same band (GetLane) are considered. The first car in list order
+            // within distance is returned, and it need not be the nearest. A negative difference also
+            // passes, so a car on the opposite side matches too.
             if (vehicle.GetId() != otherState.Id && state.Position.GetLane() == otherState.Position.GetLane())
             {
                 int gap = 0;
@@ -378,7 +378,7 @@ public sealed partial class TrafficSimulation
                 }
                 if (gap <= distance)
                 {
-                    // Returns the car's bio number, or -1 when no car matches.
+                    // Returns the car's Id, or -1 when no car matches.
                     return otherState.Id;
                 }
             }
@@ -388,7 +388,7 @@ public sealed partial class TrafficSimulation
 
     /// <summary>
     /// Pass 0 rebuilds SortedVehicles with every car. Pass 1 then assigns places and rebuilds
-    /// PendingVehicles.
+    /// RunningVehicles.
     /// </summary>
     public void SortAll() { SortBy(0); SortBy(1); }
     public void SortBy(int pass)
@@ -439,8 +439,8 @@ public sealed partial class TrafficSimulation
                     RunningVehicles.Add(vehicle);
                 }
             }
-            // Every stalled or wrecked car (bjp set or bkt below 1) shares the one place after the
-            // last running car, rather than getting a place each.
+            // Every stalled or wrecked car (Parked set or Durability below 1) shares the one place
+            // after the last running car, rather than getting a place each.
             place++;
             for (index = 0; index < keys.Count; index++)
             {
@@ -461,7 +461,8 @@ public sealed partial class TrafficSimulation
     }
     public bool AllFinished() { for (int index = 0; index < Vehicles.Count; index++) { if (Vehicles[index].GetFinishPlace() < 1) { return false; } }  return true; }
     /// <summary>
-    /// Picks the eligible car with the lowest cja. Returns null if that car's axw is below mp.Column.
+    /// Picks the eligible car with the lowest GetPlace(). Returns null if that car's GetSegment() is
+    /// below position.Segment.
     /// </summary>
     public Route FindFrontRunner(Location position) { int index; Route leader = null; for (index = 0; index < Vehicles.Count; index++) { Route car = Vehicles[index]; if (!car.GetState().HasEffect(CodeValues.Guard) && !car.IsOut()) { if (leader == null) { leader = car; } else { if (car.GetPlace() < leader.GetPlace()) { leader = car; } } } }
         if (leader == null) { return leader; } if (leader.GetSegment() < position.Segment) { leader = null; } return leader; }
@@ -470,7 +471,7 @@ public sealed partial class TrafficSimulation
     public Route FindByRank(int rank) { for (int index = 0; index < Vehicles.Count; index++)
         { if (Vehicles[index].GetStanding() == rank) { return Vehicles[index]; }  }  return null; }
     /// <summary>
-    /// Band offset starts at band 1, so band 1 adds nothing.
+    /// Lap offset starts at lap 1, so lap 1 adds nothing.
     /// </summary>
     public int ProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); int progress = vehicle.GetPosition().Segment + lapOffset;  return progress; }
     public int PreviousProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); int progress = vehicle.GetPreviousPosition().Segment + lapOffset;  return progress; }
@@ -478,7 +479,7 @@ public sealed partial class TrafficSimulation
     }
     /// <summary>
     /// Level when the two differences are equal. Otherwise the result depends on the shortest spans
-    /// between the screen ends and starts.
+    /// between the cars' progress less one lap, before and now.
     /// </summary>
     public RelationKind RelativeMotion(Route vehicle, Route other) { RelationKind trend = RelationKind.None; int previousGap = PreviousProgressOf(vehicle) - PreviousProgressOf(other); int gap = ProgressOf(vehicle) - ProgressOf(other);
     int previousSpan = Track.GetShortestSpan(PreviousProgressMinusLapOf(vehicle), PreviousProgressMinusLapOf(other));
@@ -487,7 +488,8 @@ public sealed partial class TrafficSimulation
         return trend; 
     }
     public RelationKind GapTrend(Route vehicle, Route other) { RelationKind trend = RelationKind.None; int previousGap = PreviousProgressOf(vehicle) - PreviousProgressOf(other); int gap = ProgressOf(vehicle) - ProgressOf(other);
-        // Compares the gap from PixelPosition (bld row) with the gap from LaneOrderOf (blc row).
+        // Compares the gap from PreviousProgressOf (PreviousPosition segment) with the gap from
+        // ProgressOf (Position segment).
         if (previousGap > gap) { trend = RelationKind.Diverging; } if (previousGap < gap) { trend = RelationKind.Converging; } if (previousGap == gap) { trend = RelationKind.Level; }
         return trend; 
     }
@@ -529,7 +531,7 @@ public sealed partial class TrafficSimulation
 
                         vehicle.State.GapClass = ClassifyPair(vehicle, ahead, behind);
                          // Gained when the place number dropped since the last update, and Lost
-                         // when it rose. bju stores the place for the next comparison.
+                         // when it rose. PreviousPlace stores the place for the next comparison.
                          if(vehicle.State.Place< vehicle.State.PreviousPlace){vehicle.State.PlaceChange=RelationKind.Gained;}
                         if (vehicle.State.Place > vehicle.State.PreviousPlace) { vehicle.State.PlaceChange = RelationKind.Lost; }
                          vehicle.State.PreviousPlace = vehicle.State.Place;
@@ -562,15 +564,15 @@ public sealed partial class TrafficSimulation
     {
         if (vehicle.GetId() == other.GetId()) { return true; }
         Status state = vehicle.GetState(); Status otherState = other.GetState();
-        // True for the same car, or when the other car is exactly one row ahead.
+        // True for the same car, or when the other car is exactly one segment ahead.
         if (otherState.Position.Segment - state.Position.Segment < 2 && otherState.Position.Segment - state.Position.Segment > 0) { return true; }
         return false;
     }
 
     public int SideFromCurrentVehicle(Location position)
     {
-        // Result is relative to the selected car: -1 when mp is on a lower band, 1 when higher, 0
-        // when level.
+        // Result is relative to the selected car: -1 when position is on a lower band, 1 when
+        // higher, 0 when level.
         int currentBand = CurrentVehicle().State.Position.GetLane();
         int band = position.GetLane();
         int difference = currentBand - band;
@@ -581,8 +583,8 @@ public sealed partial class TrafficSimulation
 
     public int TryApplyAction(Route vehicle, int slot)
     {
-        // Returns -1 under codes Six or Two, and 0 when the slot's xt refuses. Otherwise it marks
-        // the action pending (aws).
+        // Returns -1 under Held or Warp, and 0 when the slot's TrySelect refuses. Otherwise it marks
+        // the action pending (ItemRequested).
         if (vehicle.GetState().HasEffect(CodeValues.Held) == true) { return -1; }
         if (vehicle.GetState().HasEffect(CodeValues.Warp) == true) { return -1; }
         Route car = vehicle;
@@ -614,12 +616,12 @@ public sealed partial class TrafficSimulation
         for (int slot = 0; slot < 4; slot++)
         {
             PendingAction action = vehicle.ItemSlots[slot];
-            // A slot is usable only if it holds this action, has count above 0, and xq is not set.
+            // A slot is usable only if it holds this action, has count above 0, and Spent is not set.
             if (action.DriverItem == kind && action.Count>0 && action.Spent == false) { return slot; }
         }
         return -1;
 }
-    //Probe how many cars are left/right near each car, used as a gap fix
+    //Flag each car running in the slipstream of a car ahead in its band
     public void LinkSlipstreams()
     {
         for (int index = 0; index < Vehicles.Count; index++)
@@ -635,8 +637,8 @@ public sealed partial class TrafficSimulation
                     Status otherState = Vehicles[otherIndex].State;
                     if (!otherState.Parked && vehicle.SharesBand(otherState))
                     {
-                        // Once a side-by-side partner is found, the remaining cars are not
-                        // checked, unless code Five on either car cleared the flag.
+                        // Once a slipstream leader is found, the remaining cars are not
+                        // checked, unless Ghost on either car cleared the flag.
                         if (CheckAheadWithin(otherState, state, 10) == 1) { inSlipstream = true; }
                         if (otherState.HasEffect(CodeValues.Ghost) || state.HasEffect(CodeValues.Ghost)) { inSlipstream = false; }
                         vehicle.State.InSlipstream = inSlipstream; if (inSlipstream) { vehicle.SlipstreamLeader = Vehicles[otherIndex]; }
@@ -649,13 +651,13 @@ public sealed partial class TrafficSimulation
     private int CheckAheadWithin(Status otherState, Status state, int range)
     {
         int otherSegment = otherState.Position.Segment; int segment = state.Position.Segment;
-        // In multi-band mode, a car whose row is lower than ours is treated as one lap ahead by
+        // In multi-lap mode, a car whose segment is lower than ours is treated as one lap ahead by
         // adding the segment count.
         if (Track.LapCount > 1 && segment > otherSegment) { otherSegment += Track.GetSegmentCount(); }
         if (otherSegment == segment)
         {
             if (otherState.Position.Along < state.Position.Along) { return -1; }
-            // On the same row, the other car counts as alongside only when it is more than 10
+            // On the same segment, the other car counts as ahead only when it is more than 10
             // columns ahead.
             if (otherState.Position.Along - 10 > state.Position.Along) { return 1; }
             return -1;
@@ -701,8 +703,8 @@ public sealed partial class TrafficSimulation
              watchedState = Vehicles[state.WatchedCarIndex].State;
          }
         // The base step is a random value plus 2. Personality then overrides it: Aggressive 5,
-        // Tactical 5 (2 when in first place), Steady 2, and Shadow 1 while its tracked car bjy is
-        // placed behind it.
+        // Tactical 5 (2 when in first place), Steady 2, and Shadow 1 while its tracked car
+        // (WatchedCarIndex) is placed behind it.
         move = KeyMap.Random(4)+2;
         if (profile.Pace == PaceStyle.Aggressive) { move= 5; }
         if (profile.Pace == PaceStyle.Tactical) { move = 5; if (state.Place == 1) { move = 2; } }
@@ -723,14 +725,14 @@ public sealed partial class TrafficSimulation
          sideInput = car.State.SideInput;
          bool blocked = false;
          Cell[,] cells = Track.GetCellGrid(state.Position.Segment);
-         // A pending sideways input is dropped when bjh is below 1.
+         // A pending sideways input is dropped when SteeringGate is below 1.
          if (sideInput != Side.None && car.State.SteeringGate < 1) { sideInput = Side.None; }
                 
              for (step = 0; step < stepCount; step++)
              {
                  column++;
-                 // Looks pt cells ahead in the car's lane. The path counts as blocked at the grid
-                 // edge (Large) or at a Blocked cell. Each Hazard cell passed calls cjd(1).
+                 // Looks stepCount cells ahead in the car's row. The path counts as blocked at the grid
+                 // edge (Large) or at a Blocked cell. Each Hazard cell passed calls AddHandling(1).
                  if (column >= Dimensions.Large) { blocked = true; } else {  if (cells[row, column].State==CellState.Blocked) { blocked = true; } if (cells[row, column].State==CellState.Hazard) { car.AddHandling(1); }   } 
                  if (blocked == true)
                  {
@@ -740,8 +742,8 @@ public sealed partial class TrafficSimulation
             if (blocked == true) { result = MoveResult.Stopped; } 
            //Calc Final DX
              car.State.SideInput = sideInput;
-             // The car advances pt single steps. Forced means one of those steps ended the race
-             // for it.
+             // The car advances stepCount single steps. Finished means one of those steps ended the
+             // race for it.
              for (step = 0; step < stepCount; step++)
              {
                  if (StepVehicle(car, 1, stepCount, car.State.SideInput) == true) { result = MoveResult.Finished; }
@@ -772,9 +774,9 @@ public sealed partial class TrafficSimulation
          segmentInfo = Track.GetSegmentData(segment);
          int bandCount = Track.GetBandCount(segment);
          forcedSide = Side.None;
-         // A Drain tile takes 1 from bks on every step unless code Five is set.
+         // A Sand tile takes 1 from Energy on every step unless Ghost is set.
          if (!state.HasEffect(CodeValues.Ghost) && segmentInfo.Tile == Session.Sand) { vehicle.State.Energy -= 1; }
-         //Exchange then we are on a road workzone, not intersection
+         //On entering a turning segment, the car is forced toward the side opposite the turn
          if (state.Position.Segment != state.PreviousPosition.Segment)
          {
              turn = Track.GetSegmentTurn(state.Position.Segment);
@@ -793,10 +795,10 @@ public sealed partial class TrafficSimulation
                  }
              }
          }
-         //Override heap if force occured
+         //Override the input if force occured
          if (forcedSide == Side.None)
          {
-             // With no forced steering, a negative cjd(0) can snap the target column to the
+             // With no forced steering, a negative AddHandling(0) can snap the target band to the
              // current band, and player input is ignored.
              if (vehicle.AddHandling(0) < 0)
              {
@@ -813,7 +815,7 @@ public sealed partial class TrafficSimulation
          
          if (segmentInfo.Tile == Session.Mud && !state.HasEffect(CodeValues.Ghost))
          {
-             // On Drift tiles, every 10 steps the target column shifts one either way at random,
+             // On Mud tiles, every 10 steps the target band shifts one either way at random,
              // clamped to 0 to 4.
              if (state.MudCountdown <= 0)
              {
@@ -828,8 +830,8 @@ public sealed partial class TrafficSimulation
          {
              state.MudCountdown = 0;
          }
-         // The lane moves at most 1 toward the centre of the target column per step. For example,
-         // with a Unit of 10 and target column 2, the target is 25.
+         // The row moves at most 1 toward the centre of the target band per step. For example,
+         // with a Unit of 5 and target band 2, the target is 12.
          int targetRow = state.TargetBand * Dimensions.Unit + (Dimensions.Unit / 2);
          if (state.Position.Across == targetRow) { row = state.Position.Across; }
          else
@@ -842,13 +844,13 @@ public sealed partial class TrafficSimulation
              row = state.Position.Across - 1;
          }
 
-         //High speed turbulence at high speeds
+         //Tile effects: Water pushes the car sideways, Spring may spin it
          if (!state.HasEffect(CodeValues.Ghost))
          {
              if (segmentInfo.Tile == Session.Water)
              {
-                 // On Turbulent tiles, the last sideways input (bjj) keeps pushing the car one
-                 // lane per step even without new input.
+                 // On Water tiles, the last sideways input (LatchedSide) keeps pushing the car one
+                 // row per step even without new input.
                  if (state.SideInput == Side.Right) { state.LatchedSide = Side.Right; }
                  if (state.SideInput == Side.Left) { state.LatchedSide = Side.Left; }
                  if (state.LatchedSide == Side.Right)
@@ -868,7 +870,7 @@ public sealed partial class TrafficSimulation
              {
                  if (segmentInfo.Tile == Session.Spring)
                  {
-                     // Breakdown tiles set bkv when the random draw is above 97.
+                     // Spring tiles set SpinRequest when the random draw is above 97.
                      if (KeyMap.Random(100) > 97)
                      {
                          state.SpinRequest = true;
@@ -887,14 +889,14 @@ public sealed partial class TrafficSimulation
          if (segmentInfo.Turn == InputKind.Right && state.LatchedSide == Side.Left) { column++; }
 
          int clampSide = Track.AdvanceCellPosition(ref segment, ref row, ref column, ref lap);
-         // The sign returned by AdvanceCellPosition records a wall contact. That later sets bku to
-         // 2 or 3, and either value costs 1 bkt.
+         // The sign returned by AdvanceCellPosition records a wall contact. That later sets
+         // WallContact to 2 or 3, and either value costs 1 Durability.
          if (clampSide < 0) { wallSide = InputKind.Left; }
          if (clampSide > 0) { wallSide = InputKind.Right; }
 
          MoveVehicle(vehicle, segment, row, column, lap);
-         // bja counts consecutive steps without sideways input, and bjb counts steps with it. Each
-         // resets the other.
+         // StepsWithoutSteering counts consecutive steps without sideways input, and
+         // StepsWithSteering counts steps with it. Each resets the other.
          if (sideInput != Side.None)
          {
              vehicle.State.StepsWithoutSteering = 0;
@@ -915,8 +917,8 @@ public sealed partial class TrafficSimulation
              state.LatchedSide = Side.None;
          } 
 
-         // The car finishes when its band reaches ViewMode (only when ViewMode is positive) or
-         // when it is on a Finish tile. bji is left as set on that step.
+         // The car finishes when its lap reaches LapCount (only when LapCount is positive) or
+         // when it is on a Goal tile. SideInput is left as set on that step.
          if ((Track.LapCount > 0 && lap >= Track.LapCount) || segmentInfo.Tile == Session.Goal)
          {
              MarkFinished(vehicle);
@@ -956,12 +958,13 @@ public sealed partial class TrafficSimulation
          Session tile = Track.GetSegmentTile(state.Position.Segment);
 
          ChooseStep(car);
-         // snk is the middle column index: rows divided by Unit, halved.
+         // middleBand is the middle band index: rows divided by Unit, halved.
          int middleBand = rowCount / Dimensions.Unit / 2;
          Track.GetSegmentInfo(state.Position.Segment);
          Track.GetSegmentInfo(state.Position.Segment + 1);
         
-         // wap is this car's place minus the reserve count. It indexes PendingVehicles as wap - 1.
+         // runningPlace is this car's place minus the finished count. It indexes RunningVehicles as
+         // runningPlace - 1.
          runningPlace = state.Place - FinishedVehicles.Count;
          state.SideInput = Side.None;
 
@@ -1044,7 +1047,8 @@ if (profile.Attack == AttackStyle.Attacker) {
          // MeasureSignedDistance.
          if (CountWithin(car, 2) >= Vehicles.Count / 2) { crowded = true; }
          runningAhead = null;
-         // caro is only set when the pending list is long enough to hold index wap - 1.
+         // runningAhead is only set when the running list is long enough to hold index
+         // runningPlace - 1.
          if (runningPlace > 1 && RunningVehicles.Count >= runningPlace) { runningAhead = RunningVehicles[runningPlace - 1]; }
          if (Track.GetSegmentTile(vehicle.GetSegment()) != Session.Ice)
          {
@@ -1052,8 +1056,8 @@ if (profile.Attack == AttackStyle.Attacker) {
              useItems = false;
              if (profile.ItemUse == ItemUseStyle.Rare && choice > 98) { useItems = true; }
              if (profile.ItemUse == ItemUseStyle.Occasional && choice > 96) { useItems = true; }
-             // Late users fire only in the last quarter of the segments in single-band mode, for
-             // example rows above 30 of 40, or only on the final band otherwise.
+             // Late users fire only in the last quarter of the segments in single-lap mode, for
+             // example segments above 30 of 40, or only when Laps equals LapCount otherwise.
              if (profile.ItemUse == ItemUseStyle.Late && choice > 90) { if (Track.LapCount < 2) { if (state.Position.Segment > Track.GetSegmentCount() / 4 * 3) { useItems = true; } } else { if (state.Laps == Track.LapCount) { useItems = true; } } }
              if (profile.Limit == DriverLimit.NoItems) { useItems = false; }
              if (useItems)
@@ -1120,7 +1124,7 @@ if (profile.Attack == AttackStyle.Attacker) {
                      if (zone == ZoneKind.Back || state.GapTrendAhead == RelationKind.FrontClose || state.GapTrendAhead == RelationKind.Level) { TryApplyAction(vehicle, slot); }
                  }
              }
-             // Fuel and Repair checks run even when useItems is false, but never on NoActions
+             // Fuel and Repair checks run even when useItems is false, but never on Ice
              // tiles.
              slot = FindActionSlot(vehicle, DriverItemKind.Fuel);
              if (slot > -1 && vehicle.GetState().Energy < 1) { TryApplyAction(vehicle, slot); }
@@ -1128,9 +1132,9 @@ if (profile.Attack == AttackStyle.Attacker) {
              if (slot > -1 && vehicle.GetState().Durability < 1) { TryApplyAction(vehicle, slot); }
          }
         lowReserve = false;
-        // The reserve counts as low when the remaining rows times 25 exceed bkr. For example, 10
-        // rows left need 250. When low, forward is cancelled and the car follows the segment
-        // state.
+        // The reserve counts as low when the remaining segments times 25 exceed Fuel. For example,
+        // 10 segments left need 250. When low, forward is cancelled and the car follows the
+        // segment turn.
         if ((Track.GetSegmentCount() - state.GetPosition().Segment) * 25 > state.Fuel) { lowReserve = true; }
         if (!state.InSlipstream)
         {
@@ -1156,14 +1160,14 @@ if (profile.Attack == AttackStyle.Attacker) {
         targetBand = car.GetState().TargetBand;
         if (steer == InputKind.Right) { targetBand += 1; }
         if (steer == InputKind.Left) { targetBand -= 1; }
-        // If the column it would steer into is a Hazard, the car goes straight, or turns inward
-        // when already on an edge column.
+        // If the band it would steer into is a Hazard, the car goes straight, or turns inward
+        // when already on an edge band.
         if (Track.GetCellStateDefault(state.Position.Segment, 0, targetBand)==CellState.Hazard) { steer = InputKind.Straight; if (car.GetState().GetPosition().GetLane() == 0) { steer = InputKind.Right; } if (car.GetState().GetPosition().GetLane() >= rowCount / Dimensions.Unit - 1) { steer = InputKind.Left; } }
 if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone != ZoneKind.Back)
         {
             
-            // On a pit lane outside contested zones, awu is set when damage, fuel or reserve is
-            // low.
+            // On a Warp tile outside the Back zone, WarpRequested is set when durability, energy or
+            // fuel is low.
             if (car.GetState().Durability < 5 || car.GetState().Energy < 5 || car.GetState().Fuel<20 )
             {
                 car.WarpRequested = true;
@@ -1186,7 +1190,7 @@ if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone 
     {
         InputKind steer = InputKind.Straight;
         Location position = vehicle.GetPosition();
-        // Only reacts to a car on the same row within one lateral unit. It steers Left when our
+        // Only reacts to a car on the same segment within one lateral unit. It steers Left when our
         // lateral position is smaller.
         if (position.Segment == otherPosition.Segment && position.Across > otherPosition.Across - 2 && position.Across < otherPosition.Across + 2)
         {
@@ -1203,7 +1207,7 @@ if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone 
         int rowShift = 0;
         if (winnerState.Position.Across < loserState.Position.Across) { rowShift = Dimensions.Unit; }
         if (winnerState.Position.Across > loserState.Position.Across) { rowShift = -Dimensions.Unit; }
-        //Now calc it for cell types
+        //Now snap it to the centre of a band
         rowShift = (loserState.Position.Across + rowShift) / Dimensions.Unit * Dimensions.Unit + Dimensions.Unit / 2;
         rowShift -= loserState.Position.Across;
         moved = Track.GetStepSegment(loserState.Position, rowShift, 0);
@@ -1224,7 +1228,7 @@ if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone 
 
     public void AddFinished(Route vehicle)
     {
-        // Ids are kept unique in the reserve list.
+        // Ids are kept unique in the finished list.
         foreach (Route finished in FinishedVehicles)
         {
             if (finished.GetId() == vehicle.GetId()) { return; }
