@@ -31,8 +31,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         Segments = new List<ItemRecord>();
     }
     /// <summary>
-    /// Every 20th segment gets two lanes. Otherwise a roll of 4 or below from KeyMap.Random(10) paints
-    /// a run of 3 segments with a random shape, and the loop then skips ahead past that run.
+    /// Every 20th segment gets an Item tile. Otherwise a roll of 4 or below from KeyMap.Random(10)
+    /// paints a run of 3 segments with a random tile, and the loop then skips ahead past that run.
     /// </summary>
     public void AssignRandomTiles()
     {
@@ -131,8 +131,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         else
         {
-            // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
-            // the segment. The first and last sixths of the total are classed as left or right
+            // Outside LapCount 1, position counts across laps: the lap (Laps) times the length, plus
+            // the segment. The first and last sixths of the total are classed as Front or Back
             // zones.
             int progress = status.Laps * GetSegmentLength() + status.Position.Segment;
             if (progress < GetTotalSlots() / 6) { zone = ZoneKind.Front; }
@@ -224,7 +224,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                 Segments[segmentIndex].Info.Turn = InputKind.Left;
                 for (int row = 0; row < rowCount; row++)
                 {
-                    // A left turn blocks everything past column row+2. Lower rows keep fewer
+                    // A left turn blocks everything from column row+2 on. Lower rows keep fewer
                     // cells, which gives the inner side of the corner its shorter length.
                     for (int column = row + 2; column < Dimensions.Large; column++)
                     {
@@ -662,9 +662,9 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Signed cell distance between routes. The sign is -1 when the second route's aya is larger.
-    /// The loop takes whole laps off from.Column, at most 100 of them, until it is within one lap of
-    /// to.
+    /// Signed cell distance between routes. The sign is -1 when the second route's GetLaps() is
+    /// larger. The loop takes whole laps off from.Segment, at most 100 of them, until it is within one
+    /// lap of to.
     /// </summary>
     public int MeasureSignedDistance(Route first, Route second)
     {
@@ -698,8 +698,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         return this.CountCellsBetween(first.GetPositionOverLaps(), second.GetPositionOverLaps());
     }
     /// <summary>
-    /// Counts the free cells along row to.Depth from the lower position to the higher one, stopping
-    /// each segment at its first blocked cell. Dividing by Unit gives the distance in bands.
+    /// Counts the free cells along row to.Across from the lower position to the higher one, stopping
+    /// each segment at its first blocked cell. Dividing by Unit gives the distance in whole Units.
     /// </summary>
     public int CountCellsBetween(Location from, Location to)
     {
@@ -710,7 +710,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         segmentSpan = GetShortestSpan(to.Segment, from.Segment);
         int endColumn = from.Along;
         int startColumn = to.Along;
-        // Segments are ordered by Column*100 + Lane, which assumes Lane stays below 100.
+        // Positions are ordered by Segment*100 + Along, which assumes Along stays below 100.
         if (to.Segment * 100 + to.Along > from.Segment * 100 + from.Along)
         {
             endColumn = to.Along;
@@ -1019,7 +1019,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         return this.GetCellStateForKind(index, offset, band, InputKind.Straight);
     }
     /// <summary>
-    /// Shifts the lane by one against the turn direction, clamps it to the band range, and reads
+    /// Shifts the band by one to the side of kind, clamps it to the band range, and reads
     /// the state at that band's middle row in column 0.
     /// </summary>
     public CellState GetCellStateForKind(int index, int offset, int band, InputKind kind)
@@ -1121,9 +1121,9 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Builds the four screen corners of every cell in one segment, starting from (sx, zy), and
-    /// returns the point where the next segment begins. The straight part uses square cells; turn
-    /// parts use slanted cells whose height is h*sqrt(3)/2.
+    /// Builds the four screen corners of every cell in one segment, starting from (originX,
+    /// originY), and returns the point where the next segment begins. The straight part uses square
+    /// cells; turn parts use slanted cells whose height is cellHeight*sqrt(3)/2.
     /// </summary>
     public System.Drawing.Point LayoutHexRow(int segmentIndex, int originX, int originY, float cellWidth, float cellHeight, InputKind turn, int rotAngle)
     {
@@ -1134,7 +1134,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
         float width = cellWidth;
         float height = cellHeight;
-        // Height of an equilateral triangle with side tileH; the slanted cells use it as their
+        // Height of an equilateral triangle with side cellHeight; the slanted cells use it as their
         // vertical step.
         float slantHeight = (float)((height / 2f) * Math.Sqrt(3d));
         Point endPoint;
@@ -1216,7 +1216,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
                     // From the second slanted cell on, corners are copied from neighbouring cells
                     // already placed, so adjacent cells share edges without rounding gaps. The
-                    // indices r+mean_size±1 depend on mean_size being 1 for turns.
+                    // indices column+straightColumns±1 depend on straightColumns being 1 for turns.
                     if (turn == InputKind.Left)
                     {
                         if (column > 0)
@@ -1342,8 +1342,8 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Lays out a segment by stacking cells onto the first column of segment prevIdx, then rotates
-    /// them. Straight segments fill only columns Large/2 down to 0.
+    /// Lays out a segment by stacking cells onto the first column of segment previousIndex, then
+    /// rotates them. Straight segments fill only columns Large/2 down to 0.
     /// </summary>
     public Point LayoutRowPoints(int segmentIndex, int previousIndex, int cellWidth, int cellHeight, InputKind turn, int rotAngle)
     {
@@ -1513,7 +1513,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Lays out half the track, or all of it when ViewMode is 0, carrying on from the last segment
+    /// Lays out half the track, or all of it when LapCount is 0, carrying on from the last segment
     /// laid out. Origin and angle carry across calls, so a second layout continues the path rather
     /// than redrawing it.
     /// </summary>
@@ -1559,8 +1559,8 @@ public sealed class TrackBoard//트랙 관련 클래스
             // previous segment's stored cell angle.
             layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, (float)cellWidth, (float)cellHeight, segment.Info.Turn, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
             lastLaidOutIndex = segmentIndex;
-            // When passing segment 0 on a later phase, it is retiled: as a line on the last phase,
-            // otherwise as two lanes.
+            // When passing segment 0 on a later lap, it is retiled: as the finish line on the last
+            // lap, otherwise as an Item tile.
             if (this.CursorLap > 0 && segmentIndex == 0) { if (this.CursorLap == LapCount - 1) { Segments[0].Info.Tile = Session.Goal; } else { Segments[0].Info.Tile = Session.Item; } }
         }
     } //
@@ -1591,7 +1591,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         return Segments[index].LaidOut;
     }
     /// <summary>
-    /// True when par1 is the cursor or one of the next 3 segments, wrapping around the loop.
+    /// True when index is the cursor or one of the next 3 segments, wrapping around the loop.
     /// </summary>
     public bool IsNearCursor(int index)
     {
