@@ -916,8 +916,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         Point nextPoint = new Point(nextInfo.X, nextInfo.Y);
         Point toPrevious = new Point(previousPoint.X - currentPoint.X, previousPoint.Y - currentPoint.Y);
         Point toNext = new Point(nextPoint.X - currentPoint.X, nextPoint.Y - currentPoint.Y);
-        baseAngle = Math.Atan2((double)toPrevious.Y, (double)toPrevious.X);
-        angle = Math.Atan2((double)toNext.Y, (double)toNext.X) - baseAngle;
+        baseAngle = Math.Atan2(toPrevious.Y, toPrevious.X);
+        angle = Math.Atan2(toNext.Y, toNext.X) - baseAngle;
         if (angle > 3.141592653589793d)
         {
             angle -= 6.283185307179586d;
@@ -1044,7 +1044,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             shiftedBand = rowCount / Dimensions.Unit - 1;
         }
-        int row = (shiftedBand * Dimensions.Unit) + (int)(Dimensions.Unit / 2);
+        int row = (shiftedBand * Dimensions.Unit) + (Dimensions.Unit / 2);
         return GetSegment(index + offset).Cells[row, 0].State;
     }
     private Direction2 RotateDirection(Direction2 direction, InputKind kind)
@@ -1156,7 +1156,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             // Number of columns drawn straight. For a turn it stays 1, so only the first column is
             // square and the rest are laid out by the slant loop.
-            straightColumns = Dimensions.Large - rowCount + (int)Math.Ceiling((float)(rowCount / 2f));
+            straightColumns = Dimensions.Large - rowCount + (int)Math.Ceiling(rowCount / 2f);
         }
 
         for (row = 0; row < rowCount; row++)
@@ -1557,7 +1557,7 @@ public sealed class TrackBoard//트랙 관련 클래스
             segment.LaidOut = true;
             // The layout must run before ApplySegmentAngle, because the angle update reads the
             // previous segment's stored cell angle.
-            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, (float)cellWidth, (float)cellHeight, segment.Info.Turn, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
+            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, cellWidth, cellHeight, segment.Info.Turn, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
             lastLaidOutIndex = segmentIndex;
             // When passing segment 0 on a later lap, it is retiled: as the finish line on the last
             // lap, otherwise as an Item tile.
