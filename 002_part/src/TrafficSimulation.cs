@@ -473,8 +473,8 @@ public sealed partial class TrafficSimulation
     /// <summary>
     /// Lap offset starts at lap 1, so lap 1 adds nothing.
     /// </summary>
-    public int ProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); int progress = vehicle.GetPosition().Segment + lapOffset;  return progress; }
-    public int PreviousProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); int progress = vehicle.GetPreviousPosition().Segment + lapOffset;  return progress; }
+    public int ProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); return vehicle.GetPosition().Segment + lapOffset; }
+    public int PreviousProgressMinusLapOf(Route vehicle) { int lapOffset = Track.GetSegmentLength() * (vehicle.GetState().Laps - 1); return vehicle.GetPreviousPosition().Segment + lapOffset; }
     public void ClearPlaceChanges() { for (int index = 0; index < Vehicles.Count; index++) { Vehicles[index].State.ClearPlaceChange(); }
     }
     /// <summary>
@@ -587,18 +587,15 @@ public sealed partial class TrafficSimulation
         // the action pending (ItemRequested).
         if (vehicle.GetState().HasEffect(CodeValues.Held) == true) { return -1; }
         if (vehicle.GetState().HasEffect(CodeValues.Warp) == true) { return -1; }
-        Route car = vehicle;
-        int slotIndex = slot;
-        if (!car.ItemSlots[slotIndex].TrySelect()) { return 0; }
-        car.ItemRequested = true;
+        if (!vehicle.ItemSlots[slot].TrySelect()) { return 0; }
+        vehicle.ItemRequested = true;
            return 1;
     }
     public int TryAction(Route vehicle, DriverItemKind kind)
     {
-        Route car = vehicle;
-        int slot = car.FindDriverItemSlot(kind);
+        int slot = vehicle.FindDriverItemSlot(kind);
         if (slot < 0) { return -1; }
-            return TryApplyAction(car, slot);
+            return TryApplyAction(vehicle, slot);
     }
     public int CountWithin(Route vehicle, int distance)
     {
@@ -692,11 +689,10 @@ public sealed partial class TrafficSimulation
      }
 
      public int ChooseStep(Route vehicle) {
-         Route car = vehicle;
         int move = 1;
 
-         DriverProfile profile = car.Driver;
-         Status state = car.State;
+         DriverProfile profile = vehicle.Driver;
+         Status state = vehicle.State;
          Status watchedState = null;
          if (state.WatchedCarIndex> -1)
          {
@@ -710,30 +706,29 @@ public sealed partial class TrafficSimulation
         if (profile.Pace == PaceStyle.Tactical) { move = 5; if (state.Place == 1) { move = 2; } }
         if (profile.Pace == PaceStyle.Steady) { move = 2; }
         if (profile.Pace == PaceStyle.Shadow) { if (watchedState != null) { if (watchedState.Place > state.Place) { move = 1; } } }
-        return car.SetStep(move);
+        return vehicle.SetStep(move);
      }
      public MoveResult ScanAhead(Route vehicle)
      {
-         Route car = vehicle;
          int step, stepCount;
-         Status state = car.State;
+         Status state = vehicle.State;
          MoveResult result = MoveResult.None;
-         stepCount = car.GetStep();
+         stepCount = vehicle.GetStep();
          int row = state.Position.Across;
          int column = state.Position.Along;
          Side sideInput;
-         sideInput = car.State.SideInput;
+         sideInput = vehicle.State.SideInput;
          bool blocked = false;
          Cell[,] cells = Track.GetCellGrid(state.Position.Segment);
          // A pending sideways input is dropped when SteeringGate is below 1.
-         if (sideInput != Side.None && car.State.SteeringGate < 1) { sideInput = Side.None; }
+         if (sideInput != Side.None && vehicle.State.SteeringGate < 1) { sideInput = Side.None; }
                 
              for (step = 0; step < stepCount; step++)
              {
                  column++;
                  // Looks stepCount cells ahead in the car's row. The path counts as blocked at the grid
                  // edge (Large) or at a Blocked cell. Each Hazard cell passed calls AddHandling(1).
-                 if (column >= Dimensions.Large) { blocked = true; } else {  if (cells[row, column].State==CellState.Blocked) { blocked = true; } if (cells[row, column].State==CellState.Hazard) { car.AddHandling(1); }   } 
+                 if (column >= Dimensions.Large) { blocked = true; } else {  if (cells[row, column].State==CellState.Blocked) { blocked = true; } if (cells[row, column].State==CellState.Hazard) { vehicle.AddHandling(1); }   } 
                  if (blocked == true)
                  {
                     break;
@@ -741,12 +736,12 @@ public sealed partial class TrafficSimulation
              }
             if (blocked == true) { result = MoveResult.Stopped; } 
            //Calc Final DX
-             car.State.SideInput = sideInput;
+             vehicle.State.SideInput = sideInput;
              // The car advances stepCount single steps. Finished means one of those steps ended the
              // race for it.
              for (step = 0; step < stepCount; step++)
              {
-                 if (StepVehicle(car, 1, stepCount, car.State.SideInput) == true) { result = MoveResult.Finished; }
+                 if (StepVehicle(vehicle, 1, stepCount, vehicle.State.SideInput) == true) { result = MoveResult.Finished; }
              }
              return result;
      }
@@ -932,9 +927,8 @@ public sealed partial class TrafficSimulation
      public bool DecideAction(Route vehicle)
      {
          Status state;
-         Route car = vehicle;
-         DriverProfile profile = car.Driver;
-            state = car.State;
+         DriverProfile profile = vehicle.Driver;
+            state = vehicle.State;
          
          int slot;
          InputKind steer;
@@ -957,7 +951,7 @@ public sealed partial class TrafficSimulation
          int rowCount = Track.GetRowCount(state.GetPosition().Segment);
          Session tile = Track.GetSegmentTile(state.Position.Segment);
 
-         ChooseStep(car);
+         ChooseStep(vehicle);
          // middleBand is the middle band index: rows divided by Unit, halved.
          int middleBand = rowCount / Dimensions.Unit / 2;
          Track.GetSegmentInfo(state.Position.Segment);
@@ -990,20 +984,20 @@ public sealed partial class TrafficSimulation
  }
 //Attack Ahead!
 if (profile.Attack == AttackStyle.Attacker) {
-            ahead = car.CarAhead;
+            ahead = vehicle.CarAhead;
     if (ahead != null) {
-                if (car.GetState().TargetBand > ahead.GetState().TargetBand) { steer = InputKind.Left; }
-                if (car.GetState().TargetBand < ahead.GetState().TargetBand) { steer = InputKind.Right; }
-                if (car.GetState().TargetBand == ahead.GetState().TargetBand) { forward = true; }
+                if (vehicle.GetState().TargetBand > ahead.GetState().TargetBand) { steer = InputKind.Left; }
+                if (vehicle.GetState().TargetBand < ahead.GetState().TargetBand) { steer = InputKind.Right; }
+                if (vehicle.GetState().TargetBand == ahead.GetState().TargetBand) { forward = true; }
             }
  }
          if (profile.Attack == AttackStyle.Rusher || profile.Attack == AttackStyle.Evasive)
          {
             foreach (Route other in Vehicles)
             {
-                if (other != car && other.GetSegment() == car.GetSegment() && state.Position.Along > other.GetPosition().Along - 2 && state.Position.Along < other.GetPosition().Along + 2)
+                if (other != vehicle && other.GetSegment() == vehicle.GetSegment() && state.Position.Along > other.GetPosition().Along - 2 && state.Position.Along < other.GetPosition().Along + 2)
                  {
-                    avoidSteer = SteerAwayFrom(car, other.GetPosition());
+                    avoidSteer = SteerAwayFrom(vehicle, other.GetPosition());
                     if (avoidSteer != InputKind.Straight) { steer=avoidSteer; }
                  }
             }
@@ -1012,9 +1006,9 @@ if (profile.Attack == AttackStyle.Attacker) {
         if (profile.Attack == AttackStyle.Rusher && runningPlace > 1)
         {
             runningAhead = RunningVehicles[runningPlace - 1];
-            band = car.GetBand();
+            band = vehicle.GetBand();
             aheadBand = runningAhead.GetBand();
-            if (ProgressOf(runningAhead) - ProgressOf(car) < 3)
+            if (ProgressOf(runningAhead) - ProgressOf(vehicle) < 3)
             {
                 steer = InputKind.Left; 
                 if (band > middleBand) {
@@ -1045,7 +1039,7 @@ if (profile.Attack == AttackStyle.Attacker) {
         crowded = false;
          // Crowded means at least half the field is measured within 2 of this car by
          // MeasureSignedDistance.
-         if (CountWithin(car, 2) >= Vehicles.Count / 2) { crowded = true; }
+         if (CountWithin(vehicle, 2) >= Vehicles.Count / 2) { crowded = true; }
          runningAhead = null;
          // runningAhead is only set when the running list is long enough to hold index
          // runningPlace - 1.
@@ -1089,7 +1083,7 @@ if (profile.Attack == AttackStyle.Attacker) {
                          if (state.GapTrendAhead == RelationKind.FrontClose || state.GapTrendAhead == RelationKind.Level || state.GapTrendAhead == RelationKind.Converging || state.GapTrendAhead == RelationKind.Diverging) { TryApplyAction(vehicle, slot); }
                      }
                      slot = FindActionSlot(vehicle, DriverItemKind.Missile);
-                     if (slot > -1 && target.GetBand() == car.GetBand())
+                     if (slot > -1 && target.GetBand() == vehicle.GetBand())
                      {
                          if (state.GapTrendAhead == RelationKind.FrontFar || state.GapTrendAhead == RelationKind.Converging) { TryApplyAction(vehicle, slot); }
                      }
@@ -1148,7 +1142,7 @@ if (profile.Attack == AttackStyle.Attacker) {
         {
             if (profile.Pace == PaceStyle.Shadow || profile.Pace == PaceStyle.Steady || profile.Pace == PaceStyle.Tactical)
             {
-                if (runningAhead != null) { steer = SteerAwayFrom(car, runningAhead.GetPosition()); }
+                if (runningAhead != null) { steer = SteerAwayFrom(vehicle, runningAhead.GetPosition()); }
                 forward = true;
             }
         }
@@ -1157,20 +1151,20 @@ if (profile.Attack == AttackStyle.Attacker) {
                         forward = true;
                     }
         if (lowReserve) { forward = false; }
-        targetBand = car.GetState().TargetBand;
+        targetBand = vehicle.GetState().TargetBand;
         if (steer == InputKind.Right) { targetBand += 1; }
         if (steer == InputKind.Left) { targetBand -= 1; }
         // If the band it would steer into is a Hazard, the car goes straight, or turns inward
         // when already on an edge band.
-        if (Track.GetCellStateDefault(state.Position.Segment, 0, targetBand)==CellState.Hazard) { steer = InputKind.Straight; if (car.GetState().GetPosition().GetLane() == 0) { steer = InputKind.Right; } if (car.GetState().GetPosition().GetLane() >= rowCount / Dimensions.Unit - 1) { steer = InputKind.Left; } }
-if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone != ZoneKind.Back)
+        if (Track.GetCellStateDefault(state.Position.Segment, 0, targetBand)==CellState.Hazard) { steer = InputKind.Straight; if (vehicle.GetState().GetPosition().GetLane() == 0) { steer = InputKind.Right; } if (vehicle.GetState().GetPosition().GetLane() >= rowCount / Dimensions.Unit - 1) { steer = InputKind.Left; } }
+if (tile == Session.Warp && !vehicle.GetState().HasEffect(CodeValues.Ghost) && zone != ZoneKind.Back)
         {
             
             // On a Warp tile outside the Back zone, WarpRequested is set when durability, energy or
             // fuel is low.
-            if (car.GetState().Durability < 5 || car.GetState().Energy < 5 || car.GetState().Fuel<20 )
+            if (vehicle.GetState().Durability < 5 || vehicle.GetState().Energy < 5 || vehicle.GetState().Fuel<20 )
             {
-                car.WarpRequested = true;
+                vehicle.WarpRequested = true;
             }
            
         }
@@ -1181,8 +1175,8 @@ if (tile == Session.Warp && !car.GetState().HasEffect(CodeValues.Ghost) && zone 
 
         if (lowReserve) { steer = Track.GetSegmentTurn(state.Position.Segment); }
         if (profile.Limit == DriverLimit.NoSteering) { steer = InputKind.Straight; }
-        if (steer == InputKind.Right) { car.State.SideInput = Side.Right; }
-        if (steer == InputKind.Left) { car.State.SideInput = Side.Left; }
+        if (steer == InputKind.Right) { vehicle.State.SideInput = Side.Right; }
+        if (steer == InputKind.Left) { vehicle.State.SideInput = Side.Left; }
          return false; 
     }
     //Calc dx vect
