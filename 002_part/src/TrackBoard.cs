@@ -624,8 +624,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
     public ItemRecord GetCurrentSegment()
     {
-        ItemRecord current = GetSegmentAhead(0);
-        return current;
+        return GetSegmentAhead(0);
     }
     public ItemRecord GetSegmentAhead(int offset)
     {
@@ -1132,14 +1131,11 @@ public sealed class TrackBoard//트랙 관련 클래스
         ItemRecord segment;
         Point[] cellCorners;
 
-        float width = cellWidth;
-        float height = cellHeight;
         // Height of an equilateral triangle with side cellHeight; the slanted cells use it as their
         // vertical step.
-        float slantHeight = (float)((height / 2f) * Math.Sqrt(3d));
+        float slantHeight = (float)((cellHeight / 2f) * Math.Sqrt(3d));
         Point endPoint;
         int straightColumns;//기준로드
-        int rotation = rotAngle;
 
         endPoint = new Point();
 
@@ -1165,14 +1161,14 @@ public sealed class TrackBoard//트랙 관련 클래스
             {
                 zeroPoint = new Point(0, 0); corners[0] = zeroPoint; corners[1] = zeroPoint; corners[2] = zeroPoint; corners[3] = zeroPoint;
 
-                corners[0].X = startCorners[0].X + (int)(width * row);
-                corners[0].Y = startCorners[0].Y - (int)(height * column);
-                corners[1].X = corners[0].X + (int)width;
+                corners[0].X = startCorners[0].X + (int)(cellWidth * row);
+                corners[0].Y = startCorners[0].Y - (int)(cellHeight * column);
+                corners[1].X = corners[0].X + (int)cellWidth;
                 corners[1].Y = corners[0].Y;
                 corners[2].X = corners[1].X;
-                corners[2].Y = corners[1].Y - (int)height;
+                corners[2].Y = corners[1].Y - (int)cellHeight;
                 corners[3].X = corners[0].X;
-                corners[3].Y = corners[0].Y - (int)height;
+                corners[3].Y = corners[0].Y - (int)cellHeight;
 
                 for (int corner = 0; corner < 4; corner++)
                 {
@@ -1185,7 +1181,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             int ty, tx;
             tx = startCorners[0].X;
-            ty = startCorners[0].Y - ((int)(height * straightColumns));
+            ty = startCorners[0].Y - ((int)(cellHeight * straightColumns));
 
             for (row = 0; row < rowCount; row++)
             {
@@ -1201,15 +1197,15 @@ public sealed class TrackBoard//트랙 관련 클래스
                     {
                         layoutRow = rowCount - 1 - row;
                     }
-                    corners[0].X = tx + (int)((width * layoutRow) + ((width / 2d) * column));
+                    corners[0].X = tx + (int)((cellWidth * layoutRow) + ((cellWidth / 2d) * column));
                     corners[0].Y = ty - (int)(slantHeight * column);
                     if (turn == InputKind.Left)
                     {
-                        corners[0].X -= (int)(width * column);
+                        corners[0].X -= (int)(cellWidth * column);
                     }
-                    corners[1].X = corners[0].X + (int)(width / 2f);
+                    corners[1].X = corners[0].X + (int)(cellWidth / 2f);
                     corners[1].Y = corners[0].Y + (int)slantHeight;
-                    corners[2].X = corners[0].X + (int)width;
+                    corners[2].X = corners[0].X + (int)cellWidth;
                     corners[2].Y = corners[0].Y;
                     corners[3].X = corners[1].X;
                     corners[3].Y = corners[0].Y - (int)slantHeight;
@@ -1287,7 +1283,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
                     // A nonzero angle rotates every corner about the segment origin. Corners that
                     // already sit on the origin are skipped.
-                    if (rotation != 0)
+                    if (rotAngle != 0)
                     {
                         for (int corner = 0; corner < 4; corner++)
                         {
@@ -1295,7 +1291,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                             {
                                 float rotatedX = cellCorners[corner].X;
                                 float rotatedY = cellCorners[corner].Y;// 포인트를 회전합니다.
-                                float radians = (float)Math.PI * rotation / 180.0f;
+                                float radians = (float)Math.PI * rotAngle / 180.0f;
                                 this.RotatePoint(cellCorners[corner].X, cellCorners[corner].Y, startCorners[0].X, startCorners[0].Y, radians, out rotatedX, out rotatedY);
 
                                 cellCorners[corner].X = (int)rotatedX;
@@ -1354,7 +1350,6 @@ public sealed class TrackBoard//트랙 관련 클래스
         ItemRecord segment, previous;
         int slantHeight = (int)(cellHeight / 2 * Math.Sqrt(3d));
         Point endPoint = new Point();
-        int rotation = rotAngle;
 
         segment = Segments[segmentIndex];
         previous = Segments[previousIndex];
@@ -1448,7 +1443,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                 if (segment.Cells[row, column].State != CellState.Blocked)
                 {
                     cellCorners = segment.Cells[row, column].Corners;
-                    if (rotation != 0)
+                    if (rotAngle != 0)
                     {
                         for (corner = 0; corner < 4; corner++)
                         {
@@ -1456,7 +1451,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                             {
                                 float rotatedX = cellCorners[corner].X;
                                 float rotatedY = cellCorners[corner].Y;// 포인트를 회전합니다.
-                                float radians = (float)Math.PI * rotation / 180.0f;
+                                float radians = (float)Math.PI * rotAngle / 180.0f;
                                 this.RotatePoint(cellCorners[corner].X, cellCorners[corner].Y, basePoints[corner].X, basePoints[corner].Y, radians, out rotatedX, out rotatedY);
 
                                 cellCorners[corner].X = (int)rotatedX;
@@ -1624,12 +1619,10 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// </summary>
     public int CompareSegmentOffsets(int lapA, int indexA, int lapB, int indexB)
     {
-        int difference = 0;
         ItemRecord recordA = Segments[indexA];
         ItemRecord recordB = Segments[indexB];
         int segmentCount = Segments.Count;
-        difference = (lapA * segmentCount + indexA) - (lapB * segmentCount + indexB);
-        return difference;
+        return (lapA * segmentCount + indexA) - (lapB * segmentCount + indexB);
     }
 
     /// <summary>
