@@ -917,16 +917,16 @@ public sealed class TrackBoard//트랙 관련 클래스
         Point toNext = new Point(nextPoint.X - currentPoint.X, nextPoint.Y - currentPoint.Y);
         baseAngle = Math.Atan2(toPrevious.Y, toPrevious.X);
         angle = Math.Atan2(toNext.Y, toNext.X) - baseAngle;
-        if (angle > 3.141592653589793d)
+        if (angle > Math.PI)
         {
-            angle -= 6.283185307179586d;
+            angle -= 2.0d * Math.PI;
         }
-        else if (-3.141592653589793d > angle)
+        else if (-Math.PI > angle)
         {
-            angle += 6.283185307179586d;
+            angle += 2.0d * Math.PI;
         }
         // Converts radians to degrees and truncates toward zero; for example, pi/3 gives 60.
-        return (int)((angle / 3.141592653589793d) * 180d);
+        return (int)((angle / Math.PI) * 180d);
 
     }
     public int AdvancePosition(ref Location position, ref int lap)
