@@ -204,8 +204,8 @@ public sealed partial class TrafficSimulation
             if (seq % 3 == 0) { state.TargetBand = 4; }
             if (seq % 3 == 1) { state.TargetBand = 2; }
             if (seq % 3 == 2) { state.TargetBand = 0; }
-            // Rows fill from the back. For example, with 8 cars, ids 1 to 3 go to row 3, ids 4 to
-            // 6 to row 2, and the rest to row 0. Id 5 has remainder 2, so it lands in band 0,
+            // Rows fill from the back. For example, with 8 cars, seq 1 to 3 go to row 3, seq 4 to
+            // 6 to row 2, and the rest to row 0. Seq 5 has remainder 2, so it lands in band 0,
             // row 2.
             if (total < 4) { gridRow = 0; }
             else if (total < 7) { if (seq < 4) { gridRow = 2; } else { gridRow = 0; } }
