@@ -31,8 +31,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         Segments = new List<ItemRecord>();
     }
     /// <summary>
-    /// Every 20th segment gets two lanes. Otherwise a roll of 4 or below from KeyMap.Random(10) paints
-    /// a run of 3 segments with a random shape, and the loop then skips ahead past that run.
+    /// Every 20th segment gets an Item tile. Otherwise a roll of 4 or below from KeyMap.Random(10)
+    /// paints a run of 3 segments with a random tile, and the loop then skips ahead past that run.
     /// </summary>
     public void AssignRandomTiles()
     {
@@ -131,8 +131,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         }
         else
         {
-            // Outside ViewMode 1, position counts across laps: the lap bjn times the length, plus
-            // the segment. The first and last sixths of the total are classed as left or right
+            // Outside LapCount 1, position counts across laps: the lap (Laps) times the length, plus
+            // the segment. The first and last sixths of the total are classed as Front or Back
             // zones.
             int progress = status.Laps * GetSegmentLength() + status.Position.Segment;
             if (progress < GetTotalSlots() / 6) { zone = ZoneKind.Front; }
@@ -224,7 +224,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                 Segments[segmentIndex].Info.Turn = InputKind.Left;
                 for (int row = 0; row < rowCount; row++)
                 {
-                    // A left turn blocks everything past column row+2. Lower rows keep fewer
+                    // A left turn blocks everything from column row+2 on. Lower rows keep fewer
                     // cells, which gives the inner side of the corner its shorter length.
                     for (int column = row + 2; column < Dimensions.Large; column++)
                     {
@@ -624,8 +624,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
     public ItemRecord GetCurrentSegment()
     {
-        ItemRecord current = GetSegmentAhead(0);
-        return current;
+        return GetSegmentAhead(0);
     }
     public ItemRecord GetSegmentAhead(int offset)
     {
@@ -662,9 +661,9 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Signed cell distance between routes. The sign is -1 when the second route's aya is larger.
-    /// The loop takes whole laps off from.Column, at most 100 of them, until it is within one lap of
-    /// to.
+    /// Signed cell distance between routes. The sign is -1 when the second route's GetLaps() is
+    /// larger. The loop takes whole laps off from.Segment, at most 100 of them, until it is within one
+    /// lap of to.
     /// </summary>
     public int MeasureSignedDistance(Route first, Route second)
     {
@@ -698,8 +697,8 @@ public sealed class TrackBoard//트랙 관련 클래스
         return this.CountCellsBetween(first.GetPositionOverLaps(), second.GetPositionOverLaps());
     }
     /// <summary>
-    /// Counts the free cells along row to.Depth from the lower position to the higher one, stopping
-    /// each segment at its first blocked cell. Dividing by Unit gives the distance in bands.
+    /// Counts the free cells along row to.Across from the lower position to the higher one, stopping
+    /// each segment at its first blocked cell. Dividing by Unit gives the distance in whole Units.
     /// </summary>
     public int CountCellsBetween(Location from, Location to)
     {
@@ -710,7 +709,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         segmentSpan = GetShortestSpan(to.Segment, from.Segment);
         int endColumn = from.Along;
         int startColumn = to.Along;
-        // Segments are ordered by Column*100 + Lane, which assumes Lane stays below 100.
+        // Positions are ordered by Segment*100 + Along, which assumes Along stays below 100.
         if (to.Segment * 100 + to.Along > from.Segment * 100 + from.Along)
         {
             endColumn = to.Along;
@@ -916,18 +915,18 @@ public sealed class TrackBoard//트랙 관련 클래스
         Point nextPoint = new Point(nextInfo.X, nextInfo.Y);
         Point toPrevious = new Point(previousPoint.X - currentPoint.X, previousPoint.Y - currentPoint.Y);
         Point toNext = new Point(nextPoint.X - currentPoint.X, nextPoint.Y - currentPoint.Y);
-        baseAngle = Math.Atan2((double)toPrevious.Y, (double)toPrevious.X);
-        angle = Math.Atan2((double)toNext.Y, (double)toNext.X) - baseAngle;
-        if (angle > 3.141592653589793d)
+        baseAngle = Math.Atan2(toPrevious.Y, toPrevious.X);
+        angle = Math.Atan2(toNext.Y, toNext.X) - baseAngle;
+        if (angle > Math.PI)
         {
-            angle -= 6.283185307179586d;
+            angle -= 2.0d * Math.PI;
         }
-        else if (-3.141592653589793d > angle)
+        else if (-Math.PI > angle)
         {
-            angle += 6.283185307179586d;
+            angle += 2.0d * Math.PI;
         }
         // Converts radians to degrees and truncates toward zero; for example, pi/3 gives 60.
-        return (int)((angle / 3.141592653589793d) * 180d);
+        return (int)((angle / Math.PI) * 180d);
 
     }
     public int AdvancePosition(ref Location position, ref int lap)
@@ -1019,7 +1018,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         return this.GetCellStateForKind(index, offset, band, InputKind.Straight);
     }
     /// <summary>
-    /// Shifts the lane by one against the turn direction, clamps it to the band range, and reads
+    /// Shifts the band by one to the side of kind, clamps it to the band range, and reads
     /// the state at that band's middle row in column 0.
     /// </summary>
     public CellState GetCellStateForKind(int index, int offset, int band, InputKind kind)
@@ -1044,7 +1043,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             shiftedBand = rowCount / Dimensions.Unit - 1;
         }
-        int row = (shiftedBand * Dimensions.Unit) + (int)(Dimensions.Unit / 2);
+        int row = (shiftedBand * Dimensions.Unit) + (Dimensions.Unit / 2);
         return GetSegment(index + offset).Cells[row, 0].State;
     }
     private Direction2 RotateDirection(Direction2 direction, InputKind kind)
@@ -1121,9 +1120,9 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Builds the four screen corners of every cell in one segment, starting from (sx, zy), and
-    /// returns the point where the next segment begins. The straight part uses square cells; turn
-    /// parts use slanted cells whose height is h*sqrt(3)/2.
+    /// Builds the four screen corners of every cell in one segment, starting from (originX,
+    /// originY), and returns the point where the next segment begins. The straight part uses square
+    /// cells; turn parts use slanted cells whose height is cellHeight*sqrt(3)/2.
     /// </summary>
     public System.Drawing.Point LayoutHexRow(int segmentIndex, int originX, int originY, float cellWidth, float cellHeight, InputKind turn, int rotAngle)
     {
@@ -1132,14 +1131,11 @@ public sealed class TrackBoard//트랙 관련 클래스
         ItemRecord segment;
         Point[] cellCorners;
 
-        float width = cellWidth;
-        float height = cellHeight;
-        // Height of an equilateral triangle with side tileH; the slanted cells use it as their
+        // Height of an equilateral triangle with side cellHeight; the slanted cells use it as their
         // vertical step.
-        float slantHeight = (float)((height / 2f) * Math.Sqrt(3d));
+        float slantHeight = (float)((cellHeight / 2f) * Math.Sqrt(3d));
         Point endPoint;
         int straightColumns;//기준로드
-        int rotation = rotAngle;
 
         endPoint = new Point();
 
@@ -1156,7 +1152,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             // Number of columns drawn straight. For a turn it stays 1, so only the first column is
             // square and the rest are laid out by the slant loop.
-            straightColumns = Dimensions.Large - rowCount + (int)Math.Ceiling((float)(rowCount / 2f));
+            straightColumns = Dimensions.Large - rowCount + (int)Math.Ceiling(rowCount / 2f);
         }
 
         for (row = 0; row < rowCount; row++)
@@ -1165,14 +1161,14 @@ public sealed class TrackBoard//트랙 관련 클래스
             {
                 zeroPoint = new Point(0, 0); corners[0] = zeroPoint; corners[1] = zeroPoint; corners[2] = zeroPoint; corners[3] = zeroPoint;
 
-                corners[0].X = startCorners[0].X + (int)(width * row);
-                corners[0].Y = startCorners[0].Y - (int)(height * column);
-                corners[1].X = corners[0].X + (int)width;
+                corners[0].X = startCorners[0].X + (int)(cellWidth * row);
+                corners[0].Y = startCorners[0].Y - (int)(cellHeight * column);
+                corners[1].X = corners[0].X + (int)cellWidth;
                 corners[1].Y = corners[0].Y;
                 corners[2].X = corners[1].X;
-                corners[2].Y = corners[1].Y - (int)height;
+                corners[2].Y = corners[1].Y - (int)cellHeight;
                 corners[3].X = corners[0].X;
-                corners[3].Y = corners[0].Y - (int)height;
+                corners[3].Y = corners[0].Y - (int)cellHeight;
 
                 for (int corner = 0; corner < 4; corner++)
                 {
@@ -1185,7 +1181,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         {
             int ty, tx;
             tx = startCorners[0].X;
-            ty = startCorners[0].Y - ((int)(height * straightColumns));
+            ty = startCorners[0].Y - ((int)(cellHeight * straightColumns));
 
             for (row = 0; row < rowCount; row++)
             {
@@ -1201,22 +1197,22 @@ public sealed class TrackBoard//트랙 관련 클래스
                     {
                         layoutRow = rowCount - 1 - row;
                     }
-                    corners[0].X = tx + (int)((width * layoutRow) + ((width / 2d) * column));
+                    corners[0].X = tx + (int)((cellWidth * layoutRow) + ((cellWidth / 2d) * column));
                     corners[0].Y = ty - (int)(slantHeight * column);
                     if (turn == InputKind.Left)
                     {
-                        corners[0].X -= (int)(width * column);
+                        corners[0].X -= (int)(cellWidth * column);
                     }
-                    corners[1].X = corners[0].X + (int)(width / 2f);
+                    corners[1].X = corners[0].X + (int)(cellWidth / 2f);
                     corners[1].Y = corners[0].Y + (int)slantHeight;
-                    corners[2].X = corners[0].X + (int)width;
+                    corners[2].X = corners[0].X + (int)cellWidth;
                     corners[2].Y = corners[0].Y;
                     corners[3].X = corners[1].X;
                     corners[3].Y = corners[0].Y - (int)slantHeight;
 
                     // From the second slanted cell on, corners are copied from neighbouring cells
                     // already placed, so adjacent cells share edges without rounding gaps. The
-                    // indices r+mean_size±1 depend on mean_size being 1 for turns.
+                    // indices column+straightColumns±1 depend on straightColumns being 1 for turns.
                     if (turn == InputKind.Left)
                     {
                         if (column > 0)
@@ -1287,7 +1283,7 @@ public sealed class TrackBoard//트랙 관련 클래스
 
                     // A nonzero angle rotates every corner about the segment origin. Corners that
                     // already sit on the origin are skipped.
-                    if (rotation != 0)
+                    if (rotAngle != 0)
                     {
                         for (int corner = 0; corner < 4; corner++)
                         {
@@ -1295,7 +1291,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                             {
                                 float rotatedX = cellCorners[corner].X;
                                 float rotatedY = cellCorners[corner].Y;// 포인트를 회전합니다.
-                                float radians = (float)Math.PI * rotation / 180.0f;
+                                float radians = (float)Math.PI * rotAngle / 180.0f;
                                 this.RotatePoint(cellCorners[corner].X, cellCorners[corner].Y, startCorners[0].X, startCorners[0].Y, radians, out rotatedX, out rotatedY);
 
                                 cellCorners[corner].X = (int)rotatedX;
@@ -1342,8 +1338,8 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Lays out a segment by stacking cells onto the first column of segment prevIdx, then rotates
-    /// them. Straight segments fill only columns Large/2 down to 0.
+    /// Lays out a segment by stacking cells onto the first column of segment previousIndex, then
+    /// rotates them. Straight segments fill only columns Large/2 down to 0.
     /// </summary>
     public Point LayoutRowPoints(int segmentIndex, int previousIndex, int cellWidth, int cellHeight, InputKind turn, int rotAngle)
     {
@@ -1354,7 +1350,6 @@ public sealed class TrackBoard//트랙 관련 클래스
         ItemRecord segment, previous;
         int slantHeight = (int)(cellHeight / 2 * Math.Sqrt(3d));
         Point endPoint = new Point();
-        int rotation = rotAngle;
 
         segment = Segments[segmentIndex];
         previous = Segments[previousIndex];
@@ -1448,7 +1443,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                 if (segment.Cells[row, column].State != CellState.Blocked)
                 {
                     cellCorners = segment.Cells[row, column].Corners;
-                    if (rotation != 0)
+                    if (rotAngle != 0)
                     {
                         for (corner = 0; corner < 4; corner++)
                         {
@@ -1456,7 +1451,7 @@ public sealed class TrackBoard//트랙 관련 클래스
                             {
                                 float rotatedX = cellCorners[corner].X;
                                 float rotatedY = cellCorners[corner].Y;// 포인트를 회전합니다.
-                                float radians = (float)Math.PI * rotation / 180.0f;
+                                float radians = (float)Math.PI * rotAngle / 180.0f;
                                 this.RotatePoint(cellCorners[corner].X, cellCorners[corner].Y, basePoints[corner].X, basePoints[corner].Y, radians, out rotatedX, out rotatedY);
 
                                 cellCorners[corner].X = (int)rotatedX;
@@ -1513,7 +1508,7 @@ public sealed class TrackBoard//트랙 관련 클래스
     }
 
     /// <summary>
-    /// Lays out half the track, or all of it when ViewMode is 0, carrying on from the last segment
+    /// Lays out half the track, or all of it when LapCount is 0, carrying on from the last segment
     /// laid out. Origin and angle carry across calls, so a second layout continues the path rather
     /// than redrawing it.
     /// </summary>
@@ -1557,10 +1552,10 @@ public sealed class TrackBoard//트랙 관련 클래스
             segment.LaidOut = true;
             // The layout must run before ApplySegmentAngle, because the angle update reads the
             // previous segment's stored cell angle.
-            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, (float)cellWidth, (float)cellHeight, segment.Info.Turn, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
+            layoutOrigin = this.LayoutHexRow(segmentIndex, layoutOrigin.X, layoutOrigin.Y, cellWidth, cellHeight, segment.Info.Turn, layoutAngle); layoutAngle = this.ApplySegmentAngle(segmentIndex, layoutAngle);
             lastLaidOutIndex = segmentIndex;
-            // When passing segment 0 on a later phase, it is retiled: as a line on the last phase,
-            // otherwise as two lanes.
+            // When passing segment 0 on a later lap, it is retiled: as the finish line on the last
+            // lap, otherwise as an Item tile.
             if (this.CursorLap > 0 && segmentIndex == 0) { if (this.CursorLap == LapCount - 1) { Segments[0].Info.Tile = Session.Goal; } else { Segments[0].Info.Tile = Session.Item; } }
         }
     } //
@@ -1591,7 +1586,7 @@ public sealed class TrackBoard//트랙 관련 클래스
         return Segments[index].LaidOut;
     }
     /// <summary>
-    /// True when par1 is the cursor or one of the next 3 segments, wrapping around the loop.
+    /// True when index is the cursor or one of the next 3 segments, wrapping around the loop.
     /// </summary>
     public bool IsNearCursor(int index)
     {
@@ -1624,12 +1619,10 @@ public sealed class TrackBoard//트랙 관련 클래스
     /// </summary>
     public int CompareSegmentOffsets(int lapA, int indexA, int lapB, int indexB)
     {
-        int difference = 0;
         ItemRecord recordA = Segments[indexA];
         ItemRecord recordB = Segments[indexB];
         int segmentCount = Segments.Count;
-        difference = (lapA * segmentCount + indexA) - (lapB * segmentCount + indexB);
-        return difference;
+        return (lapA * segmentCount + indexA) - (lapB * segmentCount + indexB);
     }
 
     /// <summary>
