@@ -114,7 +114,7 @@ public sealed partial class BattleControl : GameScreenBase
         this.ui.ScreenPanel = UILayer;
         this.ui.InitializeLayout(this);
         this.StepCounter.Start();
-        // The touch counter runs at a rate of 100.
+        // The step counter runs at a rate of 100.
         this.StepCounter.SetRate(100);
         this.RaceEndTime = 0;
         this.LevelNumber = 1;
@@ -293,7 +293,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 level = 1;
                 size = 1;
-                // Ten or more opponents on Cup1 marks the game over.
+                // Ten or more opponents on Cup1 marks the final stage.
                 if(OpponentCount >= 10)
                     {
                     FinalStage = true;
@@ -311,8 +311,8 @@ public sealed partial class BattleControl : GameScreenBase
                     level = 4;
                     }
                 size = OpponentCount;
-                // A course size with no matching catalog entry marks the game as over instead of
-                // failing.
+                // With no catalog entry at size + 1 there is no next stage, so this one is marked as the
+                // final stage.
                 if(!CourseCatalog.Current.Exists(level, size + 1))
                     {
                     FinalStage = true;
@@ -368,7 +368,7 @@ public sealed partial class BattleControl : GameScreenBase
                     controls.Add(2);
                     }
                 seats.Add(index);
-                // A network car's colour comes from its entry's Y value.
+                // A network car's colour comes from its entry's ColorIndex.
                 colors.Add(ColorForIndex(entry.ColorIndex));
                 }
             index = 0;
@@ -463,7 +463,7 @@ public sealed partial class BattleControl : GameScreenBase
         StartingVehicleCount = 0;
         Track.LapCount = Track.Settings.LapCount;
         AppSettings.SoundPlayer.SetListener(0, 0, 1);
-        // std1速度 carries the car count into every SpawnVehicle call.
+        // StartingVehicleCount carries the car count into every SpawnVehicle call.
         StartingVehicleCount = codes.Count;
         index = 0;
         for(; index < StartingVehicleCount; index++)
@@ -502,7 +502,7 @@ public sealed partial class BattleControl : GameScreenBase
             Battlefield.VehicleAt(index).Seat = seats[index];
             }
         ui.OnInitialize();
-        // CurrentIndex is replaced by whatever SelectVehicle returns, which may differ from
+        // CurrentVehicleId is replaced by whatever SelectVehicle returns, which may differ from
         // playerNumber.
         CurrentVehicleId = Battlefield.SelectVehicle(playerNumber);
         if(AppSettings.AutoPilot && Battlefield.VehicleCount() > 1)
@@ -545,7 +545,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     /// <summary>
     /// The player's car gets engine, skid, wind and tire loops. The skid, wind and tire loops start
-    /// paused. Other cars get only engine and wind, quieter.
+    /// paused. Other cars get only engine and wind, the wind quieter.
     /// </summary>
     private void SetupSounds()
         {
@@ -582,7 +582,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         VehicleSoundsStopped = false;
-        // Commit(1) applies the queued listener and volume changes together.
+        // Commit(1) changes nothing that is heard: volumes apply at once, and positions are ignored.
         AppSettings.SoundPlayer.Commit(1);
         }
 
@@ -824,7 +824,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     /// <summary>
     /// The countdown runs in 1000 ms steps: 3, 2, 1, Go, then a clear. The timer starts last, so
-    /// the race clock begins at Go.
+    /// the race clock begins 1000 ms after Go.
     /// </summary>
     private int ScheduleCountdown(int start)
         {
@@ -2263,7 +2263,7 @@ public sealed partial class BattleControl : GameScreenBase
     public int AnnounceTime(int start)
         {
         int delay = start;
-        // Integer division drops the remainder, so 1250 becomes 1.
+        // Integer division drops the remainder, so 1250 becomes 2.
         int minutes = ElapsedTime / 600;
         Post(Layout.Speak, 100, 1, minutes, delay);
         delay += 2000;
@@ -2407,7 +2407,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(IsHost() || NetworkEndFlag == 2)
             {
-            // The end deadline is set only once, while ModeCounter is still 0. The race is then
+            // The end deadline is set only once, while RaceEndTime is still 0. The race is then
             // closed 3000 ms after ShouldEnd first reports true, which gives clients a final sync.
             if(RaceEndTime == 0 && ShouldEnd())
                 {
@@ -2696,7 +2696,7 @@ public sealed partial class BattleControl : GameScreenBase
                     ui.SyncPiece(vehicle.State);
                     }
                 }
-            // Blockers are relinked before each pass, so ordering decisions use current positions.
+            // Slipstreams are relinked before each pass, so ordering decisions use current positions.
             for(loop = 0; loop < loops; loop++)
                 {
                 Battlefield.LinkSlipstreams();
@@ -2728,7 +2728,7 @@ public sealed partial class BattleControl : GameScreenBase
                         result = TrafficSimulation.MoveResult.None;
                         if(vehicle.GetState().HasEffect(CodeValues.Steal))
                             {
-                            // With the CodeZero effect a car moves on roughly one tick in three.
+                            // With the Steal effect a car moves on roughly one tick in three.
                             if(RandomInt(3) == 0)
                                 {
                                 result = Battlefield.ScanAhead(vehicle);
@@ -2774,7 +2774,7 @@ public sealed partial class BattleControl : GameScreenBase
                     if(pending.Count > 0)
                         {
                         first = pending[0];
-                        // A moving target within 3 segments of the first pending car is halted
+                        // A moving target within 3 segments of the first running car is halted
                         // before it is advanced.
                         if(Track.GetShortestSpan(first.GetPosition().Segment, moving.Position.Segment) < 3)
                             {
@@ -2789,7 +2789,7 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         destination = moving.ChasedCar.GetState().GetPosition();
                         }
-                    // A homing target with no owner adopts the first-placed car as its owner, but
+                    // A homing target with no chased car chases the first-placed car, but
                     // only while it is still behind that car.
                     if(moving.Mode == TargetMode.Homing && moving.ChasedCar == null)
                         {
@@ -2873,8 +2873,8 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         engine = player.GetState().EngineSound;
-        // Engine pan is centred on column 12 and spans twelve columns to each side. Column 18
-        // gives 0.5, column 0 gives -1, and column 24 gives 1.
+        // Engine pan is centred on Across 12 and spans twelve units to each side. Across 18
+        // gives 0.5, Across 0 gives -1, and Across 24 gives 1.
         AppSettings.SoundPlayer.SetPan(engine, (float)((player.GetPosition().Across - 12) / 12f));
         AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
         loadChange = player.Sounds.DetectBlockedChange();
