@@ -668,7 +668,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(current == player)
             {
             AppSettings.SoundPlayer.Play(player.GetState().EngineSound);
-            AppSettings.SoundPlayer.SetPitch(engine, (float)speed);
+            AppSettings.SoundPlayer.SetPitch(engine, speed);
             }
         else
             {
@@ -691,7 +691,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             AppSettings.SoundPlayer.Play(engine);
             SetLevel(engine, level);
-            AppSettings.SoundPlayer.SetPan(engine, (float)pan);
+            AppSettings.SoundPlayer.SetPan(engine, pan);
             AppSettings.SoundPlayer.SetPitch(engine, pitch);
             }
         change = current.Sounds.DetectActiveChange();
@@ -714,7 +714,7 @@ public sealed partial class BattleControl : GameScreenBase
         if(current != player)
             {
             SetLevel(wind, level);
-            AppSettings.SoundPlayer.SetPan(wind, (float)pan);
+            AppSettings.SoundPlayer.SetPan(wind, pan);
             AppSettings.SoundPlayer.SetPitch(wind, pitch);
             }
         if(current.GetState().Bumped)
@@ -722,7 +722,7 @@ public sealed partial class BattleControl : GameScreenBase
             current.GetState().Bumped = false;
             int bump = Play(SoundEffect.Bump);
             SetLevel(bump, level);
-            AppSettings.SoundPlayer.SetPan(bump, (float)pan);
+            AppSettings.SoundPlayer.SetPan(bump, pan);
             AppSettings.SoundPlayer.SetPitch(bump, pitch);
             }
         return false;
@@ -2875,8 +2875,8 @@ public sealed partial class BattleControl : GameScreenBase
         engine = player.GetState().EngineSound;
         // Engine pan is centred on Across 12 and spans twelve units to each side. Across 18
         // gives 0.5, Across 0 gives -1, and Across 24 gives 1.
-        AppSettings.SoundPlayer.SetPan(engine, (float)((player.GetPosition().Across - 12) / 12f));
-        AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
+        AppSettings.SoundPlayer.SetPan(engine, (player.GetPosition().Across - 12) / 12f);
+        AppSettings.SoundPlayer.SetPitch(engine, player.Speed());
         loadChange = player.Sounds.DetectBlockedChange();
         tires = Battlefield.CurrentVehicleState().TireSound;
         if(loadChange == StateTracker.ChangeKind.On)
