@@ -739,15 +739,15 @@ public sealed partial class BattleControl : GameScreenBase
             {
             if(first == InputKind.Straight)
                 {
-                Queue(Layout.Sound, SoundEffect.CueStraight, 0, delay);
+                Queue(Layout.Sound, SoundEffect.CueStraight, SortOrder.Equal, delay);
                 }
             else if(first == InputKind.Right)
                 {
-                Queue(Layout.Sound, SoundEffect.CueRight, 0, delay);
+                Queue(Layout.Sound, SoundEffect.CueRight, SortOrder.Equal, delay);
                 }
             else if(first == InputKind.Left)
                 {
-                Queue(Layout.Sound, SoundEffect.CueLeft, 0, delay);
+                Queue(Layout.Sound, SoundEffect.CueLeft, SortOrder.Equal, delay);
                 }
             return delay;
             }
@@ -815,7 +815,7 @@ public sealed partial class BattleControl : GameScreenBase
         lines = VoiceLines(9, 2, 1);
         Queue(Layout.Speak, lines, delay);
         delay = ScheduleCountdown(delay);
-        Queue(Layout.Command, 8, 1, delay);
+        Queue(Layout.Command, 8, (int)GameScreenBase.PlayMode.Realtime, delay);
         // The time of the last spoken line is set to now, which holds commentary off for three
         // seconds.
         LastSpeechTime = now;
@@ -942,7 +942,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(kind == Layout.Speak)
                 {
-                if(skip || TutorialStage > 0)
+                if(skip || TutorialStage > TutorialStep.None)
                     {
                     continue;
                     }
@@ -2004,7 +2004,7 @@ public sealed partial class BattleControl : GameScreenBase
                 ui.ReleaseScreen();
                 // Menu id 72 ends the round directly. In a network game a first-place car counts
                 // as a win, and anything else counts as a loss.
-                if(selected == 72)
+                if(selected == (int)LayoutSlot.Retry)
                     {
                     if(IsNetworkGame())
                         {
@@ -2752,7 +2752,7 @@ public sealed partial class BattleControl : GameScreenBase
                             {
                             if(automatic)
                                 {
-                                Post(Layout.Menu, 1, 1, 0, delay);
+                                Post(Layout.Menu, (int)MenuKind.Status, 1, 0, delay);
                                 }
                             }
                         if(vehicle.GetState().ShakeRequest == 1)
@@ -2848,7 +2848,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(drift == 2)
                         {
-                        PlayAtVolume(SoundEffect.TurnStraight, 0, 30);
+                        PlayAtVolume(SoundEffect.TurnStraight, SortOrder.Equal, 30);
                         }
                     if(drift == 3)
                         {
@@ -2863,7 +2863,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(drift == 2)
                         {
-                        PlayAtVolume(SoundEffect.TurnStraight, 0, 30);
+                        PlayAtVolume(SoundEffect.TurnStraight, SortOrder.Equal, 30);
                         }
                     if(drift == 3)
                         {
@@ -3001,12 +3001,12 @@ public sealed partial class BattleControl : GameScreenBase
 
     private int PlayLooped(SoundEffect effect)
         {
-        return PlaySound(effect, 0, true, false);
+        return PlaySound(effect, SortOrder.Equal, true, false);
         }
 
     private int PlayLooped(SoundEffect effect, bool paused)
         {
-        return PlaySound(effect, 0, true, paused);
+        return PlaySound(effect, SortOrder.Equal, true, paused);
         }
 
     public string SoundKey(SoundEffect effect)
