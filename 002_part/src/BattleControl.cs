@@ -633,11 +633,10 @@ public sealed partial class BattleControl : GameScreenBase
         {
         VehicleSoundsStopped = false;
         Route player = Battlefield.CurrentVehicle();
-        Route current = vehicle;
         Status state = vehicle.GetState();
         int engine = state.EngineSound;
         int wind = state.WindSound;
-        int speed = current.Speed();
+        int speed = vehicle.Speed();
         if(IsState(ScreenState.Finished))
             {
             speed = 0;
@@ -646,7 +645,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             speed = 0;
             }
-        int distance = Track.MeasureSignedDistance(current, player);
+        int distance = Track.MeasureSignedDistance(vehicle, player);
         // Loudness falls off linearly over five units on either side of the player. A distance of
         // 2 or -2 gives 0.6, 5 gives 0, and 6 gives -0.2, which the caller treats as out of
         // earshot.
@@ -656,8 +655,8 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f + distance) / 5f;
             }
         float pitch = distance;
-        int pan = Battlefield.SideFromCurrentVehicle(current.GetPosition());
-        if(current.GetStanding() > player.GetStanding())
+        int pan = Battlefield.SideFromCurrentVehicle(vehicle.GetPosition());
+        if(vehicle.GetStanding() > player.GetStanding())
             {
             pitch = -pitch;
             }
@@ -665,14 +664,14 @@ public sealed partial class BattleControl : GameScreenBase
         // behind the player. A distance of 3 gives 1.3, or 0.7 when flipped.
         pitch = 1f + pitch / 10f;
         StateTracker.ChangeKind change;
-        if(current == player)
+        if(vehicle == player)
             {
             AppSettings.SoundPlayer.Play(player.GetState().EngineSound);
             AppSettings.SoundPlayer.SetPitch(engine, speed);
             }
         else
             {
-            StateTracker.ChangeKind flag = current.Sounds.DetectFarChange(distance);
+            StateTracker.ChangeKind flag = vehicle.Sounds.DetectFarChange(distance);
             // When this change begins, both loops are stopped and true is returned early, so the
             // bump and wind handling below is skipped for this car on this pass.
             if(flag == StateTracker.ChangeKind.On)
@@ -694,11 +693,11 @@ public sealed partial class BattleControl : GameScreenBase
             AppSettings.SoundPlayer.SetPan(engine, pan);
             AppSettings.SoundPlayer.SetPitch(engine, pitch);
             }
-        change = current.Sounds.DetectActiveChange();
+        change = vehicle.Sounds.DetectActiveChange();
         if(change == StateTracker.ChangeKind.On)
             {
             AppSettings.SoundPlayer.Play(wind);
-            if(current != player)
+            if(vehicle != player)
                 {
                 StopSound(engine);
                 }
@@ -706,20 +705,20 @@ public sealed partial class BattleControl : GameScreenBase
         else if(change == StateTracker.ChangeKind.Off)
             {
             StopSound(wind);
-            if(current != player)
+            if(vehicle != player)
                 {
                 AppSettings.SoundPlayer.Play(engine);
                 }
             }
-        if(current != player)
+        if(vehicle != player)
             {
             SetLevel(wind, level);
             AppSettings.SoundPlayer.SetPan(wind, pan);
             AppSettings.SoundPlayer.SetPitch(wind, pitch);
             }
-        if(current.GetState().Bumped)
+        if(vehicle.GetState().Bumped)
             {
-            current.GetState().Bumped = false;
+            vehicle.GetState().Bumped = false;
             int bump = Play(SoundEffect.Bump);
             SetLevel(bump, level);
             AppSettings.SoundPlayer.SetPan(bump, pan);
@@ -2297,42 +2296,41 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     private bool HandleAction(int action)
         {
-        int code = action;
         Route player = Battlefield.CurrentVehicle();
         int bands = Track.GetBandCount(player.GetSegment());
-        if(code == 63)
+        if(action == 63)
             {
             player.Steer(Steer.Left, bands);
             }
-        if(code == 62)
+        if(action == 62)
             {
             player.Steer(Steer.Right, bands);
             }
-        if(code == 65)
+        if(action == 65)
             {
             player.Steer(Steer.LeftFast, bands);
             }
-        if(code == 64)
+        if(action == 64)
             {
             player.Steer(Steer.RightFast, bands);
             }
-        if(code == 67)
+        if(action == 67)
             {
             UseItemOfKind(player, player.ItemSlots[0].Kind);
             }
-        if(code == 68)
+        if(action == 68)
             {
             UseItemOfKind(player, player.ItemSlots[1].Kind);
             }
-        if(code == 69)
+        if(action == 69)
             {
             UseItemOfKind(player, player.ItemSlots[2].Kind);
             }
-        if(code == 70)
+        if(action == 70)
             {
             UseItemOfKind(player, player.ItemSlots[3].Kind);
             }
-        if(code == 66)
+        if(action == 66)
             {
             TryJump(player);
             }
