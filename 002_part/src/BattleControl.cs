@@ -114,7 +114,7 @@ public sealed partial class BattleControl : GameScreenBase
         this.ui.ScreenPanel = UILayer;
         this.ui.InitializeLayout(this);
         this.StepCounter.Start();
-        // The touch counter runs at a rate of 100.
+        // The step counter runs at a rate of 100.
         this.StepCounter.SetRate(100);
         this.RaceEndTime = 0;
         this.LevelNumber = 1;
@@ -293,7 +293,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 level = 1;
                 size = 1;
-                // Ten or more opponents on Cup1 marks the game over.
+                // Ten or more opponents on Cup1 marks the final stage.
                 if(OpponentCount >= 10)
                     {
                     FinalStage = true;
@@ -311,8 +311,8 @@ public sealed partial class BattleControl : GameScreenBase
                     level = 4;
                     }
                 size = OpponentCount;
-                // A course size with no matching catalog entry marks the game as over instead of
-                // failing.
+                // With no catalog entry at size + 1 there is no next stage, so this one is marked as the
+                // final stage.
                 if(!CourseCatalog.Current.Exists(level, size + 1))
                     {
                     FinalStage = true;
@@ -368,7 +368,7 @@ public sealed partial class BattleControl : GameScreenBase
                     controls.Add(2);
                     }
                 seats.Add(index);
-                // A network car's colour comes from its entry's Y value.
+                // A network car's colour comes from its entry's ColorIndex.
                 colors.Add(ColorForIndex(entry.ColorIndex));
                 }
             index = 0;
@@ -463,7 +463,7 @@ public sealed partial class BattleControl : GameScreenBase
         StartingVehicleCount = 0;
         Track.LapCount = Track.Settings.LapCount;
         AppSettings.SoundPlayer.SetListener(0, 0, 1);
-        // std1速度 carries the car count into every SpawnVehicle call.
+        // StartingVehicleCount carries the car count into every SpawnVehicle call.
         StartingVehicleCount = codes.Count;
         index = 0;
         for(; index < StartingVehicleCount; index++)
@@ -502,7 +502,7 @@ public sealed partial class BattleControl : GameScreenBase
             Battlefield.VehicleAt(index).Seat = seats[index];
             }
         ui.OnInitialize();
-        // CurrentIndex is replaced by whatever SelectVehicle returns, which may differ from
+        // CurrentVehicleId is replaced by whatever SelectVehicle returns, which may differ from
         // playerNumber.
         CurrentVehicleId = Battlefield.SelectVehicle(playerNumber);
         if(AppSettings.AutoPilot && Battlefield.VehicleCount() > 1)
@@ -545,7 +545,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     /// <summary>
     /// The player's car gets engine, skid, wind and tire loops. The skid, wind and tire loops start
-    /// paused. Other cars get only engine and wind, quieter.
+    /// paused. Other cars get only engine and wind, the wind quieter.
     /// </summary>
     private void SetupSounds()
         {
@@ -582,7 +582,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         VehicleSoundsStopped = false;
-        // Commit(1) applies the queued listener and volume changes together.
+        // Commit(1) changes nothing that is heard: volumes apply at once, and positions are ignored.
         AppSettings.SoundPlayer.Commit(1);
         }
 
@@ -633,11 +633,10 @@ public sealed partial class BattleControl : GameScreenBase
         {
         VehicleSoundsStopped = false;
         Route player = Battlefield.CurrentVehicle();
-        Route current = vehicle;
         Status state = vehicle.GetState();
         int engine = state.EngineSound;
         int wind = state.WindSound;
-        int speed = current.Speed();
+        int speed = vehicle.Speed();
         if(IsState(ScreenState.Finished))
             {
             speed = 0;
@@ -646,7 +645,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             speed = 0;
             }
-        int distance = Track.MeasureSignedDistance(current, player);
+        int distance = Track.MeasureSignedDistance(vehicle, player);
         // Loudness falls off linearly over five units on either side of the player. A distance of
         // 2 or -2 gives 0.6, 5 gives 0, and 6 gives -0.2, which the caller treats as out of
         // earshot.
@@ -656,8 +655,8 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f + distance) / 5f;
             }
         float pitch = distance;
-        int pan = Battlefield.SideFromCurrentVehicle(current.GetPosition());
-        if(current.GetStanding() > player.GetStanding())
+        int pan = Battlefield.SideFromCurrentVehicle(vehicle.GetPosition());
+        if(vehicle.GetStanding() > player.GetStanding())
             {
             pitch = -pitch;
             }
@@ -665,14 +664,14 @@ public sealed partial class BattleControl : GameScreenBase
         // behind the player. A distance of 3 gives 1.3, or 0.7 when flipped.
         pitch = 1f + pitch / 10f;
         StateTracker.ChangeKind change;
-        if(current == player)
+        if(vehicle == player)
             {
             AppSettings.SoundPlayer.Play(player.GetState().EngineSound);
-            AppSettings.SoundPlayer.SetPitch(engine, (float)speed);
+            AppSettings.SoundPlayer.SetPitch(engine, speed);
             }
         else
             {
-            StateTracker.ChangeKind flag = current.Sounds.DetectFarChange(distance);
+            StateTracker.ChangeKind flag = vehicle.Sounds.DetectFarChange(distance);
             // When this change begins, both loops are stopped and true is returned early, so the
             // bump and wind handling below is skipped for this car on this pass.
             if(flag == StateTracker.ChangeKind.On)
@@ -691,14 +690,14 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             AppSettings.SoundPlayer.Play(engine);
             SetLevel(engine, level);
-            AppSettings.SoundPlayer.SetPan(engine, (float)pan);
+            AppSettings.SoundPlayer.SetPan(engine, pan);
             AppSettings.SoundPlayer.SetPitch(engine, pitch);
             }
-        change = current.Sounds.DetectActiveChange();
+        change = vehicle.Sounds.DetectActiveChange();
         if(change == StateTracker.ChangeKind.On)
             {
             AppSettings.SoundPlayer.Play(wind);
-            if(current != player)
+            if(vehicle != player)
                 {
                 StopSound(engine);
                 }
@@ -706,23 +705,23 @@ public sealed partial class BattleControl : GameScreenBase
         else if(change == StateTracker.ChangeKind.Off)
             {
             StopSound(wind);
-            if(current != player)
+            if(vehicle != player)
                 {
                 AppSettings.SoundPlayer.Play(engine);
                 }
             }
-        if(current != player)
+        if(vehicle != player)
             {
             SetLevel(wind, level);
-            AppSettings.SoundPlayer.SetPan(wind, (float)pan);
+            AppSettings.SoundPlayer.SetPan(wind, pan);
             AppSettings.SoundPlayer.SetPitch(wind, pitch);
             }
-        if(current.GetState().Bumped)
+        if(vehicle.GetState().Bumped)
             {
-            current.GetState().Bumped = false;
+            vehicle.GetState().Bumped = false;
             int bump = Play(SoundEffect.Bump);
             SetLevel(bump, level);
-            AppSettings.SoundPlayer.SetPan(bump, (float)pan);
+            AppSettings.SoundPlayer.SetPan(bump, pan);
             AppSettings.SoundPlayer.SetPitch(bump, pitch);
             }
         return false;
@@ -739,15 +738,15 @@ public sealed partial class BattleControl : GameScreenBase
             {
             if(first == InputKind.Straight)
                 {
-                Queue(Layout.Sound, SoundEffect.CueStraight, 0, delay);
+                Queue(Layout.Sound, SoundEffect.CueStraight, SortOrder.Equal, delay);
                 }
             else if(first == InputKind.Right)
                 {
-                Queue(Layout.Sound, SoundEffect.CueRight, 0, delay);
+                Queue(Layout.Sound, SoundEffect.CueRight, SortOrder.Equal, delay);
                 }
             else if(first == InputKind.Left)
                 {
-                Queue(Layout.Sound, SoundEffect.CueLeft, 0, delay);
+                Queue(Layout.Sound, SoundEffect.CueLeft, SortOrder.Equal, delay);
                 }
             return delay;
             }
@@ -815,7 +814,7 @@ public sealed partial class BattleControl : GameScreenBase
         lines = VoiceLines(9, 2, 1);
         Queue(Layout.Speak, lines, delay);
         delay = ScheduleCountdown(delay);
-        Queue(Layout.Command, 8, 1, delay);
+        Queue(Layout.Command, 8, (int)GameScreenBase.PlayMode.Realtime, delay);
         // The time of the last spoken line is set to now, which holds commentary off for three
         // seconds.
         LastSpeechTime = now;
@@ -824,7 +823,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     /// <summary>
     /// The countdown runs in 1000 ms steps: 3, 2, 1, Go, then a clear. The timer starts last, so
-    /// the race clock begins at Go.
+    /// the race clock begins 1000 ms after Go.
     /// </summary>
     private int ScheduleCountdown(int start)
         {
@@ -942,7 +941,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(kind == Layout.Speak)
                 {
-                if(skip || TutorialStage > 0)
+                if(skip || TutorialStage > TutorialStep.None)
                     {
                     continue;
                     }
@@ -2004,7 +2003,7 @@ public sealed partial class BattleControl : GameScreenBase
                 ui.ReleaseScreen();
                 // Menu id 72 ends the round directly. In a network game a first-place car counts
                 // as a win, and anything else counts as a loss.
-                if(selected == 72)
+                if(selected == (int)LayoutSlot.Retry)
                     {
                     if(IsNetworkGame())
                         {
@@ -2263,7 +2262,7 @@ public sealed partial class BattleControl : GameScreenBase
     public int AnnounceTime(int start)
         {
         int delay = start;
-        // Integer division drops the remainder, so 1250 becomes 1.
+        // Integer division drops the remainder, so 1250 becomes 2.
         int minutes = ElapsedTime / 600;
         Post(Layout.Speak, 100, 1, minutes, delay);
         delay += 2000;
@@ -2297,42 +2296,41 @@ public sealed partial class BattleControl : GameScreenBase
     /// </summary>
     private bool HandleAction(int action)
         {
-        int code = action;
         Route player = Battlefield.CurrentVehicle();
         int bands = Track.GetBandCount(player.GetSegment());
-        if(code == 63)
+        if(action == 63)
             {
             player.Steer(Steer.Left, bands);
             }
-        if(code == 62)
+        if(action == 62)
             {
             player.Steer(Steer.Right, bands);
             }
-        if(code == 65)
+        if(action == 65)
             {
             player.Steer(Steer.LeftFast, bands);
             }
-        if(code == 64)
+        if(action == 64)
             {
             player.Steer(Steer.RightFast, bands);
             }
-        if(code == 67)
+        if(action == 67)
             {
             UseItemOfKind(player, player.ItemSlots[0].Kind);
             }
-        if(code == 68)
+        if(action == 68)
             {
             UseItemOfKind(player, player.ItemSlots[1].Kind);
             }
-        if(code == 69)
+        if(action == 69)
             {
             UseItemOfKind(player, player.ItemSlots[2].Kind);
             }
-        if(code == 70)
+        if(action == 70)
             {
             UseItemOfKind(player, player.ItemSlots[3].Kind);
             }
-        if(code == 66)
+        if(action == 66)
             {
             TryJump(player);
             }
@@ -2407,7 +2405,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(IsHost() || NetworkEndFlag == 2)
             {
-            // The end deadline is set only once, while ModeCounter is still 0. The race is then
+            // The end deadline is set only once, while RaceEndTime is still 0. The race is then
             // closed 3000 ms after ShouldEnd first reports true, which gives clients a final sync.
             if(RaceEndTime == 0 && ShouldEnd())
                 {
@@ -2696,7 +2694,7 @@ public sealed partial class BattleControl : GameScreenBase
                     ui.SyncPiece(vehicle.State);
                     }
                 }
-            // Blockers are relinked before each pass, so ordering decisions use current positions.
+            // Slipstreams are relinked before each pass, so ordering decisions use current positions.
             for(loop = 0; loop < loops; loop++)
                 {
                 Battlefield.LinkSlipstreams();
@@ -2728,7 +2726,7 @@ public sealed partial class BattleControl : GameScreenBase
                         result = TrafficSimulation.MoveResult.None;
                         if(vehicle.GetState().HasEffect(CodeValues.Steal))
                             {
-                            // With the CodeZero effect a car moves on roughly one tick in three.
+                            // With the Steal effect a car moves on roughly one tick in three.
                             if(RandomInt(3) == 0)
                                 {
                                 result = Battlefield.ScanAhead(vehicle);
@@ -2752,7 +2750,7 @@ public sealed partial class BattleControl : GameScreenBase
                             {
                             if(automatic)
                                 {
-                                Post(Layout.Menu, 1, 1, 0, delay);
+                                Post(Layout.Menu, (int)MenuKind.Status, 1, 0, delay);
                                 }
                             }
                         if(vehicle.GetState().ShakeRequest == 1)
@@ -2774,7 +2772,7 @@ public sealed partial class BattleControl : GameScreenBase
                     if(pending.Count > 0)
                         {
                         first = pending[0];
-                        // A moving target within 3 segments of the first pending car is halted
+                        // A moving target within 3 segments of the first running car is halted
                         // before it is advanced.
                         if(Track.GetShortestSpan(first.GetPosition().Segment, moving.Position.Segment) < 3)
                             {
@@ -2789,7 +2787,7 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         destination = moving.ChasedCar.GetState().GetPosition();
                         }
-                    // A homing target with no owner adopts the first-placed car as its owner, but
+                    // A homing target with no chased car chases the first-placed car, but
                     // only while it is still behind that car.
                     if(moving.Mode == TargetMode.Homing && moving.ChasedCar == null)
                         {
@@ -2848,7 +2846,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(drift == 2)
                         {
-                        PlayAtVolume(SoundEffect.TurnStraight, 0, 30);
+                        PlayAtVolume(SoundEffect.TurnStraight, SortOrder.Equal, 30);
                         }
                     if(drift == 3)
                         {
@@ -2863,7 +2861,7 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(drift == 2)
                         {
-                        PlayAtVolume(SoundEffect.TurnStraight, 0, 30);
+                        PlayAtVolume(SoundEffect.TurnStraight, SortOrder.Equal, 30);
                         }
                     if(drift == 3)
                         {
@@ -2873,10 +2871,10 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         engine = player.GetState().EngineSound;
-        // Engine pan is centred on column 12 and spans twelve columns to each side. Column 18
-        // gives 0.5, column 0 gives -1, and column 24 gives 1.
-        AppSettings.SoundPlayer.SetPan(engine, (float)((player.GetPosition().Across - 12) / 12f));
-        AppSettings.SoundPlayer.SetPitch(engine, (float)player.Speed());
+        // Engine pan is centred on Across 12 and spans twelve units to each side. Across 18
+        // gives 0.5, Across 0 gives -1, and Across 24 gives 1.
+        AppSettings.SoundPlayer.SetPan(engine, (player.GetPosition().Across - 12) / 12f);
+        AppSettings.SoundPlayer.SetPitch(engine, player.Speed());
         loadChange = player.Sounds.DetectBlockedChange();
         tires = Battlefield.CurrentVehicleState().TireSound;
         if(loadChange == StateTracker.ChangeKind.On)
@@ -3001,12 +2999,12 @@ public sealed partial class BattleControl : GameScreenBase
 
     private int PlayLooped(SoundEffect effect)
         {
-        return PlaySound(effect, 0, true, false);
+        return PlaySound(effect, SortOrder.Equal, true, false);
         }
 
     private int PlayLooped(SoundEffect effect, bool paused)
         {
-        return PlaySound(effect, 0, true, paused);
+        return PlaySound(effect, SortOrder.Equal, true, paused);
         }
 
     public string SoundKey(SoundEffect effect)
