@@ -3497,8 +3497,8 @@ public sealed partial class BattleControl : GameScreenBase
         Post(Layout.Music, MusicTrack.Stop, delay);
         Battlefield.ResetMatching(vehicle);
         List<Card> lines;
-        // The player's own turn ends in command 2/3, which opens the menu. A computer turn ends in
-        // 2/5, which runs its moves.
+        // The player's own turn ends in command 2/3, which sets the Racing state. A computer turn
+        // ends in 2/5, which runs its moves.
         if(id == CurrentVehicleId)
             {
             lines = FillTextName(MessageLines(10, 1), vehicle);
@@ -3696,7 +3696,7 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool TryWarp(Route vehicle, int start)
         {
-        // A car with the CodeFive effect cannot warp or pick up items.
+        // A car with the Ghost effect cannot warp or pick up items.
         if(vehicle.GetState().HasEffect(CodeValues.Ghost))
             {
             return false;
@@ -3811,7 +3811,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         bool used = false;
         int segment = vehicle.GetSegment();
-        // Items cannot be used on an ice tile. The car gets a CodeTwelve effect for one second
+        // Items cannot be used on an ice tile. The car gets a Blocked effect for one second
         // instead.
         if(Track.GetSegmentTile(segment) == Session.Ice)
             {
@@ -4067,7 +4067,7 @@ public sealed partial class BattleControl : GameScreenBase
                 index = 0;
                 for(; index < 15; index++)
                     {
-                    // A warp moves the car 15 rows forward, one at a time, so segment and lane
+                    // A warp moves the car 15 rows forward, one at a time, so segment and lap
                     // wrapping is applied on every step.
                     current.State.Position.Along++;
                     Track.AdvancePosition(ref current.State.Position, ref current.State.Laps);
@@ -4202,7 +4202,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 state = vehicle.State;
                 cell = Track.GetSegment(state.Position.Segment).Cells[state.Position.Across, state.Position.Along];
-                // Tag 0 means unpainted, so a matching tag must also be nonzero.
+                // Marker 0 means unpainted, so a matching marker must also be nonzero.
                 if(cell.Marker != 0 && cell.Marker == marker)
                     {
                     shake = 0;
@@ -4426,7 +4426,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return false;
             }
-        // Two cars collide only when both have the CodeFive effect or neither does.
+        // Two cars collide only when both have the Ghost effect or neither does.
         if(first.HasEffect(CodeValues.Ghost) && !second.HasEffect(CodeValues.Ghost))
             {
             return false;
@@ -4470,7 +4470,7 @@ public sealed partial class BattleControl : GameScreenBase
         int now = AppSettings.Clock.Now();
         current = vehicle;
         Status state = current.GetState();
-        // The CodeFour effect skips all target contact.
+        // The Magnet effect skips all target contact.
         if(state.HasEffect(CodeValues.Magnet))
             {
             return delay;
@@ -4585,7 +4585,7 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f - distance) / 5f;
             change = player.Sounds.DetectFarChange(distance);
             // A target's hum is released when it is out of range, on cooldown, or when the
-            // player's flag change begins.
+            // player's DetectFarChange reports On (the distance has just gone above 2).
             if(level < 0f || target.Cooldown > 0 || change == StateTracker.ChangeKind.On)
                 {
                 if(sound > 0)
@@ -4619,8 +4619,8 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         AppSettings.SoundPlayer.Play(sound);
                         }
-                    // Pitch shows relative depth: 0.8 when the player is deeper than the target,
-                    // 1.2 when shallower, and 1 when level.
+                    // Pitch shows relative Across position: 0.8 when the player's is greater than
+                    // the target's, 1.2 when smaller, and 1 when equal.
                     if(player.GetPosition().Across > target.Position.Across)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
@@ -4724,7 +4724,7 @@ public sealed partial class BattleControl : GameScreenBase
         int count = 0;
         delay = start;
         List<Card> lines = null;
-        // The first two pending cars get a rank announcement before their own line.
+        // The first two running cars get a rank announcement before their own line.
         foreach(Route vehicle in Battlefield.GetRunningVehicles())
             {
             if(count == 0 || count == 1)
@@ -4949,7 +4949,7 @@ public sealed partial class BattleControl : GameScreenBase
             foreach(Route vehicle in Battlefield.GetRunningVehicles())
                 {
                 standing = vehicle.GetStanding();
-                // A LastValue of 0 means the first report, which logs the standing and seeds the
+                // A LastPlace of 0 means the first report, which logs the standing and seeds the
                 // value.
                 if(vehicle.Ranking.LastPlace == 0)
                     {
@@ -6530,8 +6530,8 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int index;
         Route vehicle = null;
-        // Remote keys map from the client id in X to the vehicle id in Z. Unknown clients are
-        // ignored.
+        // Remote keys map from the client id in ClientId to the vehicle id in VehicleId. Unknown
+        // clients are ignored.
         for(index = 0; index < NetworkRoster.Count; index++)
             {
             TripleInt entry = NetworkRoster[index];
@@ -6592,7 +6592,7 @@ public sealed partial class BattleControl : GameScreenBase
                 if(code == COMM_DATA_FINISH)
                     {
                     ScoreRecord score = NetworkCodec.DecodeScore(data);
-                    // Lives equal to 1 marks a finish, and Coins carries the vehicle id.
+                    // A Kind of 1 (Finish) marks a finish, and VehicleId carries the vehicle id.
                     if(score.Kind == 1)
                         {
                         Route vehicle = Battlefield.FindVehicleById(score.VehicleId);
