@@ -6734,7 +6734,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(IsHost())
             {
-            Send(COMM_SOUND, 1, (byte)(int)effect);
+            Send(COMM_SOUND, 1, (byte)effect);
             }
         }
 
