@@ -3597,45 +3597,44 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool HandleVehicleKey(Route vehicle, Keys key)
         {
-        Route current = vehicle;
-        int rows = Track.GetRowCount(current.GetSegment());
+        int rows = Track.GetRowCount(vehicle.GetSegment());
         if(KeyMap.IsLeft(key))
             {
-            current.Steer(Steer.Left, rows);
+            vehicle.Steer(Steer.Left, rows);
             }
         if(KeyMap.IsRight(key))
             {
-            current.Steer(Steer.Right, rows);
+            vehicle.Steer(Steer.Right, rows);
             }
         if(KeyMap.IsUp(key))
             {
-            TryJump(current);
+            TryJump(vehicle);
             }
         if(KeyMap.IsDown(key))
             {
-            current.UseBrake();
+            vehicle.UseBrake();
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626072)))
             {
-            UseItem(current, 0);
+            UseItem(vehicle, 0);
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626144)))
             {
-            UseItem(current, 1);
+            UseItem(vehicle, 1);
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626152)))
             {
-            UseItem(current, 2);
+            UseItem(vehicle, 2);
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626160)))
             {
-            UseItem(current, 3);
+            UseItem(vehicle, 3);
             }
-        if(KeyMap.IsKey(key, StringTable.Get(96626168)) && !TryPickup(current, 0))
+        if(KeyMap.IsKey(key, StringTable.Get(96626168)) && !TryPickup(vehicle, 0))
             {
-            if(TryWarp(current, 0))
+            if(TryWarp(vehicle, 0))
                 {
-                PlayFor(current, SoundEffect.Boost, 0);
+                PlayFor(vehicle, SoundEffect.Boost, 0);
                 // A remote car's result goes to its client as an event. The local player's result
                 // is shown here.
                 if(vehicle != Battlefield.CurrentVehicle())
@@ -3657,7 +3656,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         // The menu key is handled only for the local player's car.
-        if(Battlefield.CurrentVehicle() != current)
+        if(Battlefield.CurrentVehicle() != vehicle)
             {
             return true;
             }
@@ -3933,10 +3932,8 @@ public sealed partial class BattleControl : GameScreenBase
 
     private int ApplySelectedItem(Route vehicle, int start)
         {
-        Route current;
         int delay = start;
-        current = vehicle;
-        current.GetId();
+        vehicle.GetId();
         ItemKind item;
         int index;
         Route target, other;
@@ -3956,16 +3953,16 @@ public sealed partial class BattleControl : GameScreenBase
         // Only the first selected slot among the four is used and consumed.
         for(; index < 4; index++)
             {
-            if(current.ItemSlots[index].Selected)
+            if(vehicle.ItemSlots[index].Selected)
                 {
-                target = current.ItemSlots[index].Target;
+                target = vehicle.ItemSlots[index].Target;
                 // Using an item zeroes the heading, which in turn-based play makes the Heading
                 // check end the turn.
-                current.State.Heading = 0;
-                item = current.ItemSlots[index].Kind;
-                current.Ranking.SetPendingAction(current.ItemSlots[index]);
-                current.Progress.SetPendingAction(new PendingAction { Kind = item, Target = target });
-                current.ItemSlots[index].Consume();
+                vehicle.State.Heading = 0;
+                item = vehicle.ItemSlots[index].Kind;
+                vehicle.Ranking.SetPendingAction(vehicle.ItemSlots[index]);
+                vehicle.Progress.SetPendingAction(new PendingAction { Kind = item, Target = target });
+                vehicle.ItemSlots[index].Consume();
                 break;
                 }
             }
@@ -3975,56 +3972,56 @@ public sealed partial class BattleControl : GameScreenBase
             effect = SoundEffect.None;
             if(item == ItemKind.Boost)
                 {
-                current.Boost();
+                vehicle.Boost();
                 PlayFor(vehicle, SoundEffect.Boost, delay);
                 }
             if(item == ItemKind.Shield)
                 {
-                ApplyEffect(current, CodeValues.Shield, SoundEffect.Shield, 3);
+                ApplyEffect(vehicle, CodeValues.Shield, SoundEffect.Shield, 3);
                 }
             if(item == ItemKind.Heavy)
                 {
-                ApplyEffect(current, CodeValues.Heavy, SoundEffect.Heavy, 5);
+                ApplyEffect(vehicle, CodeValues.Heavy, SoundEffect.Heavy, 5);
                 }
             if(item == ItemKind.Ghost)
                 {
-                ApplyEffect(current, CodeValues.Ghost, SoundEffect.Ghost, 5);
+                ApplyEffect(vehicle, CodeValues.Ghost, SoundEffect.Ghost, 5);
                 }
             if(item == ItemKind.Magnet)
                 {
-                ApplyEffect(current, CodeValues.Magnet, SoundEffect.Magnet, 5);
+                ApplyEffect(vehicle, CodeValues.Magnet, SoundEffect.Magnet, 5);
                 }
             if(item == ItemKind.Anchor)
                 {
-                ApplyEffect(current, CodeValues.Anchor, SoundEffect.Anchor, 5);
+                ApplyEffect(vehicle, CodeValues.Anchor, SoundEffect.Anchor, 5);
                 }
             if(item == ItemKind.Curse)
                 {
-                CurseRandom(current, delay);
+                CurseRandom(vehicle, delay);
                 }
             if(item == ItemKind.Mine)
                 {
-                Effects.Drop(current, ItemKind.Mine, current.Tail());
-                Effects.Drop(current, ItemKind.Mine, current.Offset(Dimensions.Unit, 0));
-                Effects.Drop(current, ItemKind.Mine, current.Offset(Dimensions.Unit / 2, 0));
+                Effects.Drop(vehicle, ItemKind.Mine, vehicle.Tail());
+                Effects.Drop(vehicle, ItemKind.Mine, vehicle.Offset(Dimensions.Unit, 0));
+                Effects.Drop(vehicle, ItemKind.Mine, vehicle.Offset(Dimensions.Unit / 2, 0));
                 PlayFor(vehicle, SoundEffect.Mine, delay);
                 delay += 200;
                 }
             if(item == ItemKind.Paint)
                 {
-                PaintArea(current.Head(), 5, 3, 1, delay);
+                PaintArea(vehicle.Head(), 5, 3, 1, delay);
                 PlayFor(vehicle, SoundEffect.Barrier, delay);
                 delay += 200;
-                delay = HitCarsOnMarker(current, 1, ItemKind.Paint, delay);
+                delay = HitCarsOnMarker(vehicle, 1, ItemKind.Paint, delay);
                 delay += 1000;
                 }
             if(item == ItemKind.Missile)
                 {
                 if(target == null)
                     {
-                    target = Battlefield.FindOtherReady(current);
+                    target = Battlefield.FindOtherReady(vehicle);
                     }
-                Effects.Launch(current, ItemKind.Missile, current.Head(), target);
+                Effects.Launch(vehicle, ItemKind.Missile, vehicle.Head(), target);
                 PlayFor(vehicle, SoundEffect.Missile, delay);
                 delay += 200;
                 }
@@ -4037,8 +4034,8 @@ public sealed partial class BattleControl : GameScreenBase
                     // still plays.
                     effect = SoundEffect.None;
                     }
-                current.Brake();
-                ApplyEffect(current, CodeValues.Oil, effect, 1);
+                vehicle.Brake();
+                ApplyEffect(vehicle, CodeValues.Oil, effect, 1);
                 PlayFor(vehicle, SoundEffect.Oil, delay);
                 delay += 200;
                 }
@@ -4046,7 +4043,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(target == null)
                     {
-                    target = Battlefield.FindOtherReady(current);
+                    target = Battlefield.FindOtherReady(vehicle);
                     }
                 effect = SoundEffect.Steal;
                 if(isPlayer)
@@ -4069,8 +4066,8 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     // A warp moves the car 15 rows forward, one at a time, so segment and lap
                     // wrapping is applied on every step.
-                    current.State.Position.Along++;
-                    Track.AdvancePosition(ref current.State.Position, ref current.State.Laps);
+                    vehicle.State.Position.Along++;
+                    Track.AdvancePosition(ref vehicle.State.Position, ref vehicle.State.Laps);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
                 delay += 200;
@@ -4086,7 +4083,7 @@ public sealed partial class BattleControl : GameScreenBase
                 other = Battlefield.SortedVehicleList()[0];
                 // The partner is the top-ranked car, or the second one when the user is the top
                 // car.
-                if(other == current)
+                if(other == vehicle)
                     {
                     other = Battlefield.SortedVehicleList()[1];
                     }
@@ -4094,11 +4091,11 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     target = other;
                     }
-                Direction ownColor = current.GetColor();
+                Direction ownColor = vehicle.GetColor();
                 Direction otherColor = other.GetColor();
-                Recolor(current, otherColor, false);
+                Recolor(vehicle, otherColor, false);
                 Recolor(other, ownColor, false);
-                current.RefreshColor();
+                vehicle.RefreshColor();
                 other.RefreshColor();
                 PlayFor(vehicle, SoundEffect.Swap, delay);
                 AnnounceHit(other, ItemKind.Swap);
@@ -4107,13 +4104,13 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(item == ItemKind.Reset)
                 {
-                ResetItems(current);
+                ResetItems(vehicle);
                 PlayFor(vehicle, SoundEffect.Reset, delay);
                 delay += 200;
                 }
             if(item == ItemKind.Shockwave)
                 {
-                Shockwave(current);
+                Shockwave(vehicle);
                 PlayFor(vehicle, SoundEffect.Shockwave, delay);
                 delay += 200;
                 }
@@ -4121,13 +4118,13 @@ public sealed partial class BattleControl : GameScreenBase
             // Other cars' item use is also spoken as a message. The player only gets the log line.
             if(!isPlayer)
                 {
-                lines = FillTextNames(MessageLines(100, messageIndex), current, target);
+                lines = FillTextNames(MessageLines(100, messageIndex), vehicle, target);
                 Queue(Layout.SayOther, lines, delay);
                 }
             // The generic log line is used only when the item did not write its own.
             if(logLines.Count == 0)
                 {
-                logLines = FillTextNames(MessageLines(100, ItemMessageIndex(item)), current, target);
+                logLines = FillTextNames(MessageLines(100, ItemMessageIndex(item)), vehicle, target);
                 }
             AddLog(logLines);
             }
@@ -4297,31 +4294,28 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool MoveTarget(Target target, int rows, int columns)
         {
-        Target moving = target;
-        int segment = moving.Position.Segment;
-        int column = moving.Position.Across + columns;
-        int row = moving.Position.Along + rows;
+        int segment = target.Position.Segment;
+        int column = target.Position.Across + columns;
+        int row = target.Position.Along + rows;
         int lap = 0;
         Track.AdvanceCellPosition(ref segment, ref column, ref row, ref lap);
-        moving.Touch();
-        moving.Position.Segment = segment;
-        moving.Position.Along = row;
-        moving.Position.Across = column;
+        target.Touch();
+        target.Position.Segment = segment;
+        target.Position.Along = row;
+        target.Position.Across = column;
         // Range drops only on forward row moves.
         if(rows > 0)
             {
-            moving.Range--;
+            target.Range--;
             }
         return false;
         }
 
     public int ResolveCollision(Route vehicle, int start)
         {
-        Route current, other;
         int delay = start;
-        current = vehicle;
         List<Card> lines;
-        Status state = current.GetState();
+        Status state = vehicle.GetState();
         Status otherState;
         bool wins;
         ItemKind stolen;
@@ -4346,14 +4340,13 @@ public sealed partial class BattleControl : GameScreenBase
             if(otherState.Id != state.Id && !candidate.IsOutOfRace() && Collides(state, otherState))
                 {
                 wins = false;
-                other = candidate;
                 lines = null;
                 // An invincible opponent is skipped entirely. No rival is linked and no damage is
                 // dealt.
                 if(otherState.Invincible <= 0)
                     {
-                    Battlefield.ResolveVehicle(current).Rival = other;
-                    Battlefield.ResolveVehicle(other).Rival = current;
+                    Battlefield.ResolveVehicle(vehicle).Rival = candidate;
+                    Battlefield.ResolveVehicle(candidate).Rival = vehicle;
                     if(state.HasEffect(CodeValues.Heavy) && !otherState.HasEffect(CodeValues.Heavy))
                         {
                         wins = true;
@@ -4368,43 +4361,43 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(wins)
                         {
-                        Battlefield.SnapToGrid(current, candidate);
-                        other.Damage(1);
-                        ShakeVehicle(other, delay, 1);
-                        other.State.Flagged = false;
-                        other.State.BoostTime = 0;
+                        Battlefield.SnapToGrid(vehicle, candidate);
+                        candidate.Damage(1);
+                        ShakeVehicle(candidate, delay, 1);
+                        candidate.State.Flagged = false;
+                        candidate.State.BoostTime = 0;
                         stealing = false;
                         stolen = ItemKind.None;
                         // Only a yellow car takes an item from the car it beats.
-                        if(current.GetColor() == Direction.Yellow)
+                        if(vehicle.GetColor() == Direction.Yellow)
                             {
-                            stolen = current.Steal(ref other.ItemSlots);
+                            stolen = vehicle.Steal(ref candidate.ItemSlots);
                             if(stolen != ItemKind.None)
                                 {
-                                PlayFor(current, SoundEffect.Grab, 0);
+                                PlayFor(vehicle, SoundEffect.Grab, 0);
                                 }
                             stealing = true;
                             }
-                        PlayFor(current, SoundEffect.Collision, delay + 500);
-                        lines = FillName(VoiceLines(30, 1, 9), other);
-                        SpeakFor(current, lines);
+                        PlayFor(vehicle, SoundEffect.Collision, delay + 500);
+                        lines = FillName(VoiceLines(30, 1, 9), candidate);
+                        SpeakFor(vehicle, lines);
                         if(stealing)
                             {
                             firstIndex = ItemMessageIndex(stolen);
                             lines = VoiceLines(101, 1, firstIndex);
-                            SpeakFor(current, lines);
+                            SpeakFor(vehicle, lines);
                             }
-                        PlayFor(other, SoundEffect.Collision, delay);
-                        lines = FillName(VoiceLines(30, 1, 10), current);
-                        SpeakFor(other, lines);
+                        PlayFor(candidate, SoundEffect.Collision, delay);
+                        lines = FillName(VoiceLines(30, 1, 10), vehicle);
+                        SpeakFor(candidate, lines);
                         if(stealing)
                             {
                             secondIndex = ItemMessageIndex(stolen);
                             lines = VoiceLines(101, 2, secondIndex);
-                            SpeakFor(other, lines);
+                            SpeakFor(candidate, lines);
                             }
-                        PlayFor(current, SoundEffect.Crash, delay);
-                        PlayFor(other, SoundEffect.Crash, delay);
+                        PlayFor(vehicle, SoundEffect.Crash, delay);
+                        PlayFor(candidate, SoundEffect.Crash, delay);
                         LastSpeechTime = now;
                         // Only the first colliding car that is beaten is handled per call. The
                         // method returns straight after it.
@@ -4465,11 +4458,9 @@ public sealed partial class BattleControl : GameScreenBase
         {
         Target target;
         int delay = start;
-        Route current;
         List<Card> lines = null;
         int now = AppSettings.Clock.Now();
-        current = vehicle;
-        Status state = current.GetState();
+        Status state = vehicle.GetState();
         // The Magnet effect skips all target contact.
         if(state.HasEffect(CodeValues.Magnet))
             {
@@ -4486,8 +4477,8 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(target.Kind == ItemKind.Spike)
                 {
-                lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), current);
-                SayLinesFor(current, lines);
+                lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), vehicle);
+                SayLinesFor(vehicle, lines);
                 AddLog(lines);
                 AnnounceHit(vehicle, target.Kind);
                 delay += 500;
@@ -4498,13 +4489,13 @@ public sealed partial class BattleControl : GameScreenBase
             // Traps and boosters cause no damage but still shake the car and are consumed.
             if(target.Kind != ItemKind.Trap && target.Kind != ItemKind.Booster)
                 {
-                current.Damage(target.Damage);
+                vehicle.Damage(target.Damage);
                 }
-            ShakeVehicle(current, delay, 2);
+            ShakeVehicle(vehicle, delay, 2);
             AnnounceHit(vehicle, target.Kind);
             vehicle.GetState().Bumped = true;
-            lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), current);
-            SayLinesFor(current, lines);
+            lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), vehicle);
+            SayLinesFor(vehicle, lines);
             AddLog(lines);
             delay += 500;
             Queue(Layout.Draw, 4, target.Id, 0, 0, delay);
@@ -4526,10 +4517,9 @@ public sealed partial class BattleControl : GameScreenBase
         {
         StateMessage message = new StateMessage();
         Status copy = new Status();
-        Status source = state;
         copy.CopyFrom(state);
         message.Status = copy;
-        message.Tick = source.Tick;
+        message.Tick = state.Tick;
         return message;
         }
 
