@@ -3701,7 +3701,6 @@ public sealed partial class BattleControl : GameScreenBase
             return false;
             }
         List<Card> lines = null;
-        int delay = start;
         int segment = vehicle.GetSegment();
         Track.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         vehicle.WarpRequested = false;
@@ -3713,7 +3712,7 @@ public sealed partial class BattleControl : GameScreenBase
         // every car.
         if(vehicle.GetId() == CurrentVehicleId)
             {
-            Queue(Layout.Say, 122, 2, delay);
+            Queue(Layout.Say, 122, 2, start);
             MessageText(122, 2);
             }
         lines = FillTextName(MessageLines(40, 5), vehicle);
@@ -3737,7 +3736,6 @@ public sealed partial class BattleControl : GameScreenBase
         string text;
         bool crashed, reset;
         int segment, roll, index;
-        int delay = start;
         segment = vehicle.GetSegment();
         Track.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         if(Track.GetSegmentTile(segment) != Session.Item)
@@ -3760,7 +3758,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(crashed)
             {
-            SpinVehicle(vehicle, delay);
+            SpinVehicle(vehicle, start);
             }
         else if(reset)
             {
@@ -4248,17 +4246,16 @@ public sealed partial class BattleControl : GameScreenBase
 
     private int HitWithShockwave(Route vehicle, int start)
         {
-        int delay = start;
         List<Card> lines = FillTextName(MessageLines(100, 14), vehicle);
         AddLog(lines);
         vehicle.Damage(3);
-        ShakeVehicle(vehicle, delay, 1);
+        ShakeVehicle(vehicle, start, 1);
         AnnounceHit(vehicle, ItemKind.Shockwave);
         if(vehicle == Battlefield.CurrentVehicle())
             {
             ApplyEffect(vehicle, CodeValues.Crash, SoundEffect.Shockwave, 2);
             }
-        return delay;
+        return start;
         }
 
     private int SpinVehicle(Route vehicle, int start)
@@ -4313,7 +4310,6 @@ public sealed partial class BattleControl : GameScreenBase
 
     public int ResolveCollision(Route vehicle, int start)
         {
-        int delay = start;
         List<Card> lines;
         Status state = vehicle.GetState();
         Status otherState;
@@ -4325,12 +4321,12 @@ public sealed partial class BattleControl : GameScreenBase
         // Invincible and out cars neither cause nor take collisions.
         if(state.Invincible > 0)
             {
-            return delay;
+            return start;
             }
         Battlefield.CurrentVehicle().ClientId();
         if(vehicle.IsOutOfRace())
             {
-            return delay;
+            return start;
             }
         int firstIndex, secondIndex;
         foreach(Route candidate in Battlefield.VehicleList())
@@ -4363,7 +4359,7 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         Battlefield.SnapToGrid(vehicle, candidate);
                         candidate.Damage(1);
-                        ShakeVehicle(candidate, delay, 1);
+                        ShakeVehicle(candidate, start, 1);
                         candidate.State.Flagged = false;
                         candidate.State.BoostTime = 0;
                         stealing = false;
@@ -4378,7 +4374,7 @@ public sealed partial class BattleControl : GameScreenBase
                                 }
                             stealing = true;
                             }
-                        PlayFor(vehicle, SoundEffect.Collision, delay + 500);
+                        PlayFor(vehicle, SoundEffect.Collision, start + 500);
                         lines = FillName(VoiceLines(30, 1, 9), candidate);
                         SpeakFor(vehicle, lines);
                         if(stealing)
@@ -4387,7 +4383,7 @@ public sealed partial class BattleControl : GameScreenBase
                             lines = VoiceLines(101, 1, firstIndex);
                             SpeakFor(vehicle, lines);
                             }
-                        PlayFor(candidate, SoundEffect.Collision, delay);
+                        PlayFor(candidate, SoundEffect.Collision, start);
                         lines = FillName(VoiceLines(30, 1, 10), vehicle);
                         SpeakFor(candidate, lines);
                         if(stealing)
@@ -4396,17 +4392,17 @@ public sealed partial class BattleControl : GameScreenBase
                             lines = VoiceLines(101, 2, secondIndex);
                             SpeakFor(candidate, lines);
                             }
-                        PlayFor(vehicle, SoundEffect.Crash, delay);
-                        PlayFor(candidate, SoundEffect.Crash, delay);
+                        PlayFor(vehicle, SoundEffect.Crash, start);
+                        PlayFor(candidate, SoundEffect.Crash, start);
                         LastSpeechTime = now;
                         // Only the first colliding car that is beaten is handled per call. The
                         // method returns straight after it.
-                        return delay;
+                        return start;
                         }
                     }
                 }
             }
-        return delay;
+        return start;
         }
 
     private bool Collides(Status first, Status second)
@@ -4507,10 +4503,9 @@ public sealed partial class BattleControl : GameScreenBase
 
     public int CheckCell(Route vehicle, int start)
         {
-        int delay = start;
         Status state = vehicle.GetState();
         Track.GetCellAt(state.Position);
-        return delay;
+        return start;
         }
 
     private object SnapshotState(Status state)
@@ -4632,10 +4627,9 @@ public sealed partial class BattleControl : GameScreenBase
     private int DrawVehicle(Route vehicle, int start)
         {
         Battlefield.CurrentVehicle();
-        int delay = start;
         if(vehicle.IsHidden())
             {
-            return delay;
+            return start;
             }
         // The snapshot is only needed outside realtime mode, where the drawing is deferred through
         // a posted event.
@@ -4648,7 +4642,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Post(Layout.Draw, 1, snapshot, start);
             }
-        return delay;
+        return start;
         }
 
     private int DrawTarget(Target target, int start)
@@ -5057,7 +5051,6 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void AnnounceItem(Route vehicle, ItemKind item, int start)
         {
-        int delay = start;
         List<Card> lines = null;
         int clientId = vehicle.ClientId();
         int index = ItemMessageIndex(item);
@@ -5071,7 +5064,7 @@ public sealed partial class BattleControl : GameScreenBase
             // client.
             if(vehicle == Battlefield.CurrentVehicle())
                 {
-                Queue(Layout.Speak, lines, delay);
+                Queue(Layout.Speak, lines, start);
                 LastSpeechTime = Environment.TickCount;
                 return;
                 }
