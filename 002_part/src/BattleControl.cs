@@ -5916,7 +5916,7 @@ public sealed partial class BattleControl : GameScreenBase
             AppSettings.SoundPlayer.Stop(Battlefield.StateAt(index).TireSound);
             }
         Post(Layout.Sound, SoundEffect.Lesson, delay);
-        Post(Layout.Command, 8, 2, delay);
+        Post(Layout.Command, 8, (int)GameScreenBase.PlayMode.Silent, delay);
         delay = PlayLesson(step, delay);
         if(step == TutorialStep.Intro)
             {
@@ -6575,8 +6575,8 @@ public sealed partial class BattleControl : GameScreenBase
                 if(code == COMM_DATA_FINISH)
                     {
                     ScoreRecord score = NetworkCodec.DecodeScore(data);
-                    // A Kind of 1 (Finish) marks a finish, and VehicleId carries the vehicle id.
-                    if(score.Kind == 1)
+                    // A Kind of Finish marks a finish, and VehicleId carries the vehicle id.
+                    if(score.Kind == (int)PacketCodec.Kind.Finish)
                         {
                         Route vehicle = Battlefield.FindVehicleById(score.VehicleId);
                         OnFinished(vehicle);
