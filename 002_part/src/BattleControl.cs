@@ -3495,8 +3495,8 @@ public sealed partial class BattleControl : GameScreenBase
         Post(Layout.Music, MusicTrack.Stop, delay);
         Battlefield.ResetMatching(vehicle);
         List<Card> lines;
-        // The player's own turn ends in command 2/3, which opens the menu. A computer turn ends in
-        // 2/5, which runs its moves.
+        // The player's own turn ends in command 2/3, which sets the Racing state. A computer turn
+        // ends in 2/5, which runs its moves.
         if(id == CurrentVehicleId)
             {
             lines = FillTextName(MessageLines(10, 1), vehicle);
@@ -3595,45 +3595,44 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool HandleVehicleKey(Route vehicle, Keys key)
         {
-        Route current = vehicle;
-        int rows = Track.GetRowCount(current.GetSegment());
+        int rows = Track.GetRowCount(vehicle.GetSegment());
         if(KeyMap.IsLeft(key))
             {
-            current.Steer(Steer.Left, rows);
+            vehicle.Steer(Steer.Left, rows);
             }
         if(KeyMap.IsRight(key))
             {
-            current.Steer(Steer.Right, rows);
+            vehicle.Steer(Steer.Right, rows);
             }
         if(KeyMap.IsUp(key))
             {
-            TryJump(current);
+            TryJump(vehicle);
             }
         if(KeyMap.IsDown(key))
             {
-            current.UseBrake();
+            vehicle.UseBrake();
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626072)))
             {
-            UseItem(current, 0);
+            UseItem(vehicle, 0);
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626144)))
             {
-            UseItem(current, 1);
+            UseItem(vehicle, 1);
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626152)))
             {
-            UseItem(current, 2);
+            UseItem(vehicle, 2);
             }
         if(KeyMap.IsKey(key, StringTable.Get(96626160)))
             {
-            UseItem(current, 3);
+            UseItem(vehicle, 3);
             }
-        if(KeyMap.IsKey(key, StringTable.Get(96626168)) && !TryPickup(current, 0))
+        if(KeyMap.IsKey(key, StringTable.Get(96626168)) && !TryPickup(vehicle, 0))
             {
-            if(TryWarp(current, 0))
+            if(TryWarp(vehicle, 0))
                 {
-                PlayFor(current, SoundEffect.Boost, 0);
+                PlayFor(vehicle, SoundEffect.Boost, 0);
                 // A remote car's result goes to its client as an event. The local player's result
                 // is shown here.
                 if(vehicle != Battlefield.CurrentVehicle())
@@ -3655,7 +3654,7 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             }
         // The menu key is handled only for the local player's car.
-        if(Battlefield.CurrentVehicle() != current)
+        if(Battlefield.CurrentVehicle() != vehicle)
             {
             return true;
             }
@@ -3694,13 +3693,12 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool TryWarp(Route vehicle, int start)
         {
-        // A car with the CodeFive effect cannot warp or pick up items.
+        // A car with the Ghost effect cannot warp or pick up items.
         if(vehicle.GetState().HasEffect(CodeValues.Ghost))
             {
             return false;
             }
         List<Card> lines = null;
-        int delay = start;
         int segment = vehicle.GetSegment();
         Track.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         vehicle.WarpRequested = false;
@@ -3712,7 +3710,7 @@ public sealed partial class BattleControl : GameScreenBase
         // every car.
         if(vehicle.GetId() == CurrentVehicleId)
             {
-            Queue(Layout.Say, 122, 2, delay);
+            Queue(Layout.Say, 122, 2, start);
             MessageText(122, 2);
             }
         lines = FillTextName(MessageLines(40, 5), vehicle);
@@ -3736,7 +3734,6 @@ public sealed partial class BattleControl : GameScreenBase
         string text;
         bool crashed, reset;
         int segment, roll, index;
-        int delay = start;
         segment = vehicle.GetSegment();
         Track.GetCellStateDefault(segment, 0, vehicle.GetPosition().GetLane());
         if(Track.GetSegmentTile(segment) != Session.Item)
@@ -3759,7 +3756,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(crashed)
             {
-            SpinVehicle(vehicle, delay);
+            SpinVehicle(vehicle, start);
             }
         else if(reset)
             {
@@ -3809,7 +3806,7 @@ public sealed partial class BattleControl : GameScreenBase
         {
         bool used = false;
         int segment = vehicle.GetSegment();
-        // Items cannot be used on an ice tile. The car gets a CodeTwelve effect for one second
+        // Items cannot be used on an ice tile. The car gets a Blocked effect for one second
         // instead.
         if(Track.GetSegmentTile(segment) == Session.Ice)
             {
@@ -3931,10 +3928,8 @@ public sealed partial class BattleControl : GameScreenBase
 
     private int ApplySelectedItem(Route vehicle, int start)
         {
-        Route current;
         int delay = start;
-        current = vehicle;
-        current.GetId();
+        vehicle.GetId();
         ItemKind item;
         int index;
         Route target, other;
@@ -3954,16 +3949,16 @@ public sealed partial class BattleControl : GameScreenBase
         // Only the first selected slot among the four is used and consumed.
         for(; index < 4; index++)
             {
-            if(current.ItemSlots[index].Selected)
+            if(vehicle.ItemSlots[index].Selected)
                 {
-                target = current.ItemSlots[index].Target;
+                target = vehicle.ItemSlots[index].Target;
                 // Using an item zeroes the heading, which in turn-based play makes the Heading
                 // check end the turn.
-                current.State.Heading = 0;
-                item = current.ItemSlots[index].Kind;
-                current.Ranking.SetPendingAction(current.ItemSlots[index]);
-                current.Progress.SetPendingAction(new PendingAction { Kind = item, Target = target });
-                current.ItemSlots[index].Consume();
+                vehicle.State.Heading = 0;
+                item = vehicle.ItemSlots[index].Kind;
+                vehicle.Ranking.SetPendingAction(vehicle.ItemSlots[index]);
+                vehicle.Progress.SetPendingAction(new PendingAction { Kind = item, Target = target });
+                vehicle.ItemSlots[index].Consume();
                 break;
                 }
             }
@@ -3973,56 +3968,56 @@ public sealed partial class BattleControl : GameScreenBase
             effect = SoundEffect.None;
             if(item == ItemKind.Boost)
                 {
-                current.Boost();
+                vehicle.Boost();
                 PlayFor(vehicle, SoundEffect.Boost, delay);
                 }
             if(item == ItemKind.Shield)
                 {
-                ApplyEffect(current, CodeValues.Shield, SoundEffect.Shield, 3);
+                ApplyEffect(vehicle, CodeValues.Shield, SoundEffect.Shield, 3);
                 }
             if(item == ItemKind.Heavy)
                 {
-                ApplyEffect(current, CodeValues.Heavy, SoundEffect.Heavy, 5);
+                ApplyEffect(vehicle, CodeValues.Heavy, SoundEffect.Heavy, 5);
                 }
             if(item == ItemKind.Ghost)
                 {
-                ApplyEffect(current, CodeValues.Ghost, SoundEffect.Ghost, 5);
+                ApplyEffect(vehicle, CodeValues.Ghost, SoundEffect.Ghost, 5);
                 }
             if(item == ItemKind.Magnet)
                 {
-                ApplyEffect(current, CodeValues.Magnet, SoundEffect.Magnet, 5);
+                ApplyEffect(vehicle, CodeValues.Magnet, SoundEffect.Magnet, 5);
                 }
             if(item == ItemKind.Anchor)
                 {
-                ApplyEffect(current, CodeValues.Anchor, SoundEffect.Anchor, 5);
+                ApplyEffect(vehicle, CodeValues.Anchor, SoundEffect.Anchor, 5);
                 }
             if(item == ItemKind.Curse)
                 {
-                CurseRandom(current, delay);
+                CurseRandom(vehicle, delay);
                 }
             if(item == ItemKind.Mine)
                 {
-                Effects.Drop(current, ItemKind.Mine, current.Tail());
-                Effects.Drop(current, ItemKind.Mine, current.Offset(Dimensions.Unit, 0));
-                Effects.Drop(current, ItemKind.Mine, current.Offset(Dimensions.Unit / 2, 0));
+                Effects.Drop(vehicle, ItemKind.Mine, vehicle.Tail());
+                Effects.Drop(vehicle, ItemKind.Mine, vehicle.Offset(Dimensions.Unit, 0));
+                Effects.Drop(vehicle, ItemKind.Mine, vehicle.Offset(Dimensions.Unit / 2, 0));
                 PlayFor(vehicle, SoundEffect.Mine, delay);
                 delay += 200;
                 }
             if(item == ItemKind.Paint)
                 {
-                PaintArea(current.Head(), 5, 3, 1, delay);
+                PaintArea(vehicle.Head(), 5, 3, 1, delay);
                 PlayFor(vehicle, SoundEffect.Barrier, delay);
                 delay += 200;
-                delay = HitCarsOnMarker(current, 1, ItemKind.Paint, delay);
+                delay = HitCarsOnMarker(vehicle, 1, ItemKind.Paint, delay);
                 delay += 1000;
                 }
             if(item == ItemKind.Missile)
                 {
                 if(target == null)
                     {
-                    target = Battlefield.FindOtherReady(current);
+                    target = Battlefield.FindOtherReady(vehicle);
                     }
-                Effects.Launch(current, ItemKind.Missile, current.Head(), target);
+                Effects.Launch(vehicle, ItemKind.Missile, vehicle.Head(), target);
                 PlayFor(vehicle, SoundEffect.Missile, delay);
                 delay += 200;
                 }
@@ -4035,8 +4030,8 @@ public sealed partial class BattleControl : GameScreenBase
                     // still plays.
                     effect = SoundEffect.None;
                     }
-                current.Brake();
-                ApplyEffect(current, CodeValues.Oil, effect, 1);
+                vehicle.Brake();
+                ApplyEffect(vehicle, CodeValues.Oil, effect, 1);
                 PlayFor(vehicle, SoundEffect.Oil, delay);
                 delay += 200;
                 }
@@ -4044,7 +4039,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 if(target == null)
                     {
-                    target = Battlefield.FindOtherReady(current);
+                    target = Battlefield.FindOtherReady(vehicle);
                     }
                 effect = SoundEffect.Steal;
                 if(isPlayer)
@@ -4065,10 +4060,10 @@ public sealed partial class BattleControl : GameScreenBase
                 index = 0;
                 for(; index < 15; index++)
                     {
-                    // A warp moves the car 15 rows forward, one at a time, so segment and lane
+                    // A warp moves the car 15 rows forward, one at a time, so segment and lap
                     // wrapping is applied on every step.
-                    current.State.Position.Along++;
-                    Track.AdvancePosition(ref current.State.Position, ref current.State.Laps);
+                    vehicle.State.Position.Along++;
+                    Track.AdvancePosition(ref vehicle.State.Position, ref vehicle.State.Laps);
                     }
                 PlayFor(vehicle, SoundEffect.Warp, delay);
                 delay += 200;
@@ -4084,7 +4079,7 @@ public sealed partial class BattleControl : GameScreenBase
                 other = Battlefield.SortedVehicleList()[0];
                 // The partner is the top-ranked car, or the second one when the user is the top
                 // car.
-                if(other == current)
+                if(other == vehicle)
                     {
                     other = Battlefield.SortedVehicleList()[1];
                     }
@@ -4092,11 +4087,11 @@ public sealed partial class BattleControl : GameScreenBase
                     {
                     target = other;
                     }
-                Direction ownColor = current.GetColor();
+                Direction ownColor = vehicle.GetColor();
                 Direction otherColor = other.GetColor();
-                Recolor(current, otherColor, false);
+                Recolor(vehicle, otherColor, false);
                 Recolor(other, ownColor, false);
-                current.RefreshColor();
+                vehicle.RefreshColor();
                 other.RefreshColor();
                 PlayFor(vehicle, SoundEffect.Swap, delay);
                 AnnounceHit(other, ItemKind.Swap);
@@ -4105,13 +4100,13 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(item == ItemKind.Reset)
                 {
-                ResetItems(current);
+                ResetItems(vehicle);
                 PlayFor(vehicle, SoundEffect.Reset, delay);
                 delay += 200;
                 }
             if(item == ItemKind.Shockwave)
                 {
-                Shockwave(current);
+                Shockwave(vehicle);
                 PlayFor(vehicle, SoundEffect.Shockwave, delay);
                 delay += 200;
                 }
@@ -4119,13 +4114,13 @@ public sealed partial class BattleControl : GameScreenBase
             // Other cars' item use is also spoken as a message. The player only gets the log line.
             if(!isPlayer)
                 {
-                lines = FillTextNames(MessageLines(100, messageIndex), current, target);
+                lines = FillTextNames(MessageLines(100, messageIndex), vehicle, target);
                 Queue(Layout.SayOther, lines, delay);
                 }
             // The generic log line is used only when the item did not write its own.
             if(logLines.Count == 0)
                 {
-                logLines = FillTextNames(MessageLines(100, ItemMessageIndex(item)), current, target);
+                logLines = FillTextNames(MessageLines(100, ItemMessageIndex(item)), vehicle, target);
                 }
             AddLog(logLines);
             }
@@ -4200,7 +4195,7 @@ public sealed partial class BattleControl : GameScreenBase
                 {
                 state = vehicle.State;
                 cell = Track.GetSegment(state.Position.Segment).Cells[state.Position.Across, state.Position.Along];
-                // Tag 0 means unpainted, so a matching tag must also be nonzero.
+                // Marker 0 means unpainted, so a matching marker must also be nonzero.
                 if(cell.Marker != 0 && cell.Marker == marker)
                     {
                     shake = 0;
@@ -4249,17 +4244,16 @@ public sealed partial class BattleControl : GameScreenBase
 
     private int HitWithShockwave(Route vehicle, int start)
         {
-        int delay = start;
         List<Card> lines = FillTextName(MessageLines(100, 14), vehicle);
         AddLog(lines);
         vehicle.Damage(3);
-        ShakeVehicle(vehicle, delay, 1);
+        ShakeVehicle(vehicle, start, 1);
         AnnounceHit(vehicle, ItemKind.Shockwave);
         if(vehicle == Battlefield.CurrentVehicle())
             {
             ApplyEffect(vehicle, CodeValues.Crash, SoundEffect.Shockwave, 2);
             }
-        return delay;
+        return start;
         }
 
     private int SpinVehicle(Route vehicle, int start)
@@ -4295,31 +4289,27 @@ public sealed partial class BattleControl : GameScreenBase
 
     public bool MoveTarget(Target target, int rows, int columns)
         {
-        Target moving = target;
-        int segment = moving.Position.Segment;
-        int column = moving.Position.Across + columns;
-        int row = moving.Position.Along + rows;
+        int segment = target.Position.Segment;
+        int column = target.Position.Across + columns;
+        int row = target.Position.Along + rows;
         int lap = 0;
         Track.AdvanceCellPosition(ref segment, ref column, ref row, ref lap);
-        moving.Touch();
-        moving.Position.Segment = segment;
-        moving.Position.Along = row;
-        moving.Position.Across = column;
+        target.Touch();
+        target.Position.Segment = segment;
+        target.Position.Along = row;
+        target.Position.Across = column;
         // Range drops only on forward row moves.
         if(rows > 0)
             {
-            moving.Range--;
+            target.Range--;
             }
         return false;
         }
 
     public int ResolveCollision(Route vehicle, int start)
         {
-        Route current, other;
-        int delay = start;
-        current = vehicle;
         List<Card> lines;
-        Status state = current.GetState();
+        Status state = vehicle.GetState();
         Status otherState;
         bool wins;
         ItemKind stolen;
@@ -4329,12 +4319,12 @@ public sealed partial class BattleControl : GameScreenBase
         // Invincible and out cars neither cause nor take collisions.
         if(state.Invincible > 0)
             {
-            return delay;
+            return start;
             }
         Battlefield.CurrentVehicle().ClientId();
         if(vehicle.IsOutOfRace())
             {
-            return delay;
+            return start;
             }
         int firstIndex, secondIndex;
         foreach(Route candidate in Battlefield.VehicleList())
@@ -4344,14 +4334,13 @@ public sealed partial class BattleControl : GameScreenBase
             if(otherState.Id != state.Id && !candidate.IsOutOfRace() && Collides(state, otherState))
                 {
                 wins = false;
-                other = candidate;
                 lines = null;
                 // An invincible opponent is skipped entirely. No rival is linked and no damage is
                 // dealt.
                 if(otherState.Invincible <= 0)
                     {
-                    Battlefield.ResolveVehicle(current).Rival = other;
-                    Battlefield.ResolveVehicle(other).Rival = current;
+                    Battlefield.ResolveVehicle(vehicle).Rival = candidate;
+                    Battlefield.ResolveVehicle(candidate).Rival = vehicle;
                     if(state.HasEffect(CodeValues.Heavy) && !otherState.HasEffect(CodeValues.Heavy))
                         {
                         wins = true;
@@ -4366,52 +4355,52 @@ public sealed partial class BattleControl : GameScreenBase
                         }
                     if(wins)
                         {
-                        Battlefield.SnapToGrid(current, candidate);
-                        other.Damage(1);
-                        ShakeVehicle(other, delay, 1);
-                        other.State.Flagged = false;
-                        other.State.BoostTime = 0;
+                        Battlefield.SnapToGrid(vehicle, candidate);
+                        candidate.Damage(1);
+                        ShakeVehicle(candidate, start, 1);
+                        candidate.State.Flagged = false;
+                        candidate.State.BoostTime = 0;
                         stealing = false;
                         stolen = ItemKind.None;
                         // Only a yellow car takes an item from the car it beats.
-                        if(current.GetColor() == Direction.Yellow)
+                        if(vehicle.GetColor() == Direction.Yellow)
                             {
-                            stolen = current.Steal(ref other.ItemSlots);
+                            stolen = vehicle.Steal(ref candidate.ItemSlots);
                             if(stolen != ItemKind.None)
                                 {
-                                PlayFor(current, SoundEffect.Grab, 0);
+                                PlayFor(vehicle, SoundEffect.Grab, 0);
                                 }
                             stealing = true;
                             }
-                        PlayFor(current, SoundEffect.Collision, delay + 500);
-                        lines = FillName(VoiceLines(30, 1, 9), other);
-                        SpeakFor(current, lines);
+                        PlayFor(vehicle, SoundEffect.Collision, start + 500);
+                        lines = FillName(VoiceLines(30, 1, 9), candidate);
+                        SpeakFor(vehicle, lines);
                         if(stealing)
                             {
                             firstIndex = ItemMessageIndex(stolen);
                             lines = VoiceLines(101, 1, firstIndex);
-                            SpeakFor(current, lines);
+                            SpeakFor(vehicle, lines);
                             }
-                        PlayFor(other, SoundEffect.Collision, delay);
-                        lines = FillName(VoiceLines(30, 1, 10), current);
-                        SpeakFor(other, lines);
+                        PlayFor(candidate, SoundEffect.Collision, start);
+                        lines = FillName(VoiceLines(30, 1, 10), vehicle);
+                        SpeakFor(candidate, lines);
                         if(stealing)
                             {
                             secondIndex = ItemMessageIndex(stolen);
                             lines = VoiceLines(101, 2, secondIndex);
-                            SpeakFor(other, lines);
+                            SpeakFor(candidate, lines);
                             }
-                        PlayFor(current, SoundEffect.Crash, delay);
-                        PlayFor(other, SoundEffect.Crash, delay);
+                        PlayFor(vehicle, SoundEffect.Crash, start);
+                        PlayFor(candidate, SoundEffect.Crash, start);
                         LastSpeechTime = now;
                         // Only the first colliding car that is beaten is handled per call. The
                         // method returns straight after it.
-                        return delay;
+                        return start;
                         }
                     }
                 }
             }
-        return delay;
+        return start;
         }
 
     private bool Collides(Status first, Status second)
@@ -4424,7 +4413,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             return false;
             }
-        // Two cars collide only when both have the CodeFive effect or neither does.
+        // Two cars collide only when both have the Ghost effect or neither does.
         if(first.HasEffect(CodeValues.Ghost) && !second.HasEffect(CodeValues.Ghost))
             {
             return false;
@@ -4463,12 +4452,10 @@ public sealed partial class BattleControl : GameScreenBase
         {
         Target target;
         int delay = start;
-        Route current;
         List<Card> lines = null;
         int now = AppSettings.Clock.Now();
-        current = vehicle;
-        Status state = current.GetState();
-        // The CodeFour effect skips all target contact.
+        Status state = vehicle.GetState();
+        // The Magnet effect skips all target contact.
         if(state.HasEffect(CodeValues.Magnet))
             {
             return delay;
@@ -4484,8 +4471,8 @@ public sealed partial class BattleControl : GameScreenBase
                 }
             if(target.Kind == ItemKind.Spike)
                 {
-                lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), current);
-                SayLinesFor(current, lines);
+                lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), vehicle);
+                SayLinesFor(vehicle, lines);
                 AddLog(lines);
                 AnnounceHit(vehicle, target.Kind);
                 delay += 500;
@@ -4496,13 +4483,13 @@ public sealed partial class BattleControl : GameScreenBase
             // Traps and boosters cause no damage but still shake the car and are consumed.
             if(target.Kind != ItemKind.Trap && target.Kind != ItemKind.Booster)
                 {
-                current.Damage(target.Damage);
+                vehicle.Damage(target.Damage);
                 }
-            ShakeVehicle(current, delay, 2);
+            ShakeVehicle(vehicle, delay, 2);
             AnnounceHit(vehicle, target.Kind);
             vehicle.GetState().Bumped = true;
-            lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), current);
-            SayLinesFor(current, lines);
+            lines = FillTextName(MessageLines(42, ItemMessageIndex(target.Kind)), vehicle);
+            SayLinesFor(vehicle, lines);
             AddLog(lines);
             delay += 500;
             Queue(Layout.Draw, 4, target.Id, 0, 0, delay);
@@ -4514,20 +4501,18 @@ public sealed partial class BattleControl : GameScreenBase
 
     public int CheckCell(Route vehicle, int start)
         {
-        int delay = start;
         Status state = vehicle.GetState();
         Track.GetCellAt(state.Position);
-        return delay;
+        return start;
         }
 
     private object SnapshotState(Status state)
         {
         StateMessage message = new StateMessage();
         Status copy = new Status();
-        Status source = state;
         copy.CopyFrom(state);
         message.Status = copy;
-        message.Tick = source.Tick;
+        message.Tick = state.Tick;
         return message;
         }
 
@@ -4583,7 +4568,7 @@ public sealed partial class BattleControl : GameScreenBase
             level = (5f - distance) / 5f;
             change = player.Sounds.DetectFarChange(distance);
             // A target's hum is released when it is out of range, on cooldown, or when the
-            // player's flag change begins.
+            // player's DetectFarChange reports On (the distance has just gone above 2).
             if(level < 0f || target.Cooldown > 0 || change == StateTracker.ChangeKind.On)
                 {
                 if(sound > 0)
@@ -4617,8 +4602,8 @@ public sealed partial class BattleControl : GameScreenBase
                         {
                         AppSettings.SoundPlayer.Play(sound);
                         }
-                    // Pitch shows relative depth: 0.8 when the player is deeper than the target,
-                    // 1.2 when shallower, and 1 when level.
+                    // Pitch shows relative Across position: 0.8 when the player's is greater than
+                    // the target's, 1.2 when smaller, and 1 when equal.
                     if(player.GetPosition().Across > target.Position.Across)
                         {
                         AppSettings.SoundPlayer.SetPitch(sound, 0.8f);
@@ -4640,10 +4625,9 @@ public sealed partial class BattleControl : GameScreenBase
     private int DrawVehicle(Route vehicle, int start)
         {
         Battlefield.CurrentVehicle();
-        int delay = start;
         if(vehicle.IsHidden())
             {
-            return delay;
+            return start;
             }
         // The snapshot is only needed outside realtime mode, where the drawing is deferred through
         // a posted event.
@@ -4656,7 +4640,7 @@ public sealed partial class BattleControl : GameScreenBase
             {
             Post(Layout.Draw, 1, snapshot, start);
             }
-        return delay;
+        return start;
         }
 
     private int DrawTarget(Target target, int start)
@@ -4722,7 +4706,7 @@ public sealed partial class BattleControl : GameScreenBase
         int count = 0;
         delay = start;
         List<Card> lines = null;
-        // The first two pending cars get a rank announcement before their own line.
+        // The first two running cars get a rank announcement before their own line.
         foreach(Route vehicle in Battlefield.GetRunningVehicles())
             {
             if(count == 0 || count == 1)
@@ -4947,7 +4931,7 @@ public sealed partial class BattleControl : GameScreenBase
             foreach(Route vehicle in Battlefield.GetRunningVehicles())
                 {
                 standing = vehicle.GetStanding();
-                // A LastValue of 0 means the first report, which logs the standing and seeds the
+                // A LastPlace of 0 means the first report, which logs the standing and seeds the
                 // value.
                 if(vehicle.Ranking.LastPlace == 0)
                     {
@@ -5065,7 +5049,6 @@ public sealed partial class BattleControl : GameScreenBase
 
     private void AnnounceItem(Route vehicle, ItemKind item, int start)
         {
-        int delay = start;
         List<Card> lines = null;
         int clientId = vehicle.ClientId();
         int index = ItemMessageIndex(item);
@@ -5079,7 +5062,7 @@ public sealed partial class BattleControl : GameScreenBase
             // client.
             if(vehicle == Battlefield.CurrentVehicle())
                 {
-                Queue(Layout.Speak, lines, delay);
+                Queue(Layout.Speak, lines, start);
                 LastSpeechTime = Environment.TickCount;
                 return;
                 }
@@ -5931,7 +5914,7 @@ public sealed partial class BattleControl : GameScreenBase
             AppSettings.SoundPlayer.Stop(Battlefield.StateAt(index).TireSound);
             }
         Post(Layout.Sound, SoundEffect.Lesson, delay);
-        Post(Layout.Command, 8, 2, delay);
+        Post(Layout.Command, 8, (int)GameScreenBase.PlayMode.Silent, delay);
         delay = PlayLesson(step, delay);
         if(step == TutorialStep.Intro)
             {
@@ -6528,8 +6511,8 @@ public sealed partial class BattleControl : GameScreenBase
         {
         int index;
         Route vehicle = null;
-        // Remote keys map from the client id in X to the vehicle id in Z. Unknown clients are
-        // ignored.
+        // Remote keys map from the client id in ClientId to the vehicle id in VehicleId. Unknown
+        // clients are ignored.
         for(index = 0; index < NetworkRoster.Count; index++)
             {
             TripleInt entry = NetworkRoster[index];
@@ -6590,8 +6573,8 @@ public sealed partial class BattleControl : GameScreenBase
                 if(code == COMM_DATA_FINISH)
                     {
                     ScoreRecord score = NetworkCodec.DecodeScore(data);
-                    // Lives equal to 1 marks a finish, and Coins carries the vehicle id.
-                    if(score.Kind == 1)
+                    // A Kind of Finish marks a finish, and VehicleId carries the vehicle id.
+                    if(score.Kind == (int)PacketCodec.Kind.Finish)
                         {
                         Route vehicle = Battlefield.FindVehicleById(score.VehicleId);
                         OnFinished(vehicle);
@@ -6732,7 +6715,7 @@ public sealed partial class BattleControl : GameScreenBase
             }
         if(IsHost())
             {
-            Send(COMM_SOUND, 1, (byte)(int)effect);
+            Send(COMM_SOUND, 1, (byte)effect);
             }
         }
 
